@@ -1,0 +1,10 @@
+namespace Oas.Commands
+{
+  /// <summary>
+  /// One command per value of the CMD parameter.
+  /// </summary>
+  public interface ICommand
+  {
+    void Run();
+  }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
+using System.Windows;
+using WelralinFndWPF.Controls;
+using Oas.Properties;
+
+namespace Oas.Helpers
+{
+    public static class ArgumentsService
+    {
+        [DllImport("kernel32.dll", SetLastError = true)]
+        static extern string GetCommandLineA();
+        public static Dictionary<string, string> GetParametersFromArgs(string[] args, bool fromCustomUrl = false)
+        {
+            var values = new Dictionary<string, string>();
+
+            try
+            {
+                string cmdLine = Environment.CommandLine;
+                // A custom link carries its arguments joined by "&"; they are rebuilt into a
+                // command line with a dummy program name so the same parsing applies.
+                if (fromCustomUrl) cmdLine = "oas.exe " + string.Join(" ", args).Replace("oasexe:", string.Empty).Replace("&", " ");
+                string progPath;
+
+                // A quoted program path ends at its closing quote; otherwise it ends at the first
+                // space, which is kept so the replace below removes it too.
+                if (cmdLine.StartsWith("\"")) progPath = cmdLine.Substring(0, cmdLine.IndexOf("\"", 1, StringComparison.InvariantCulture) + 1);
+                else progPath = cmdLine.Substring(0, cmdLine.IndexOf(" ", 1, StringComparison.InvariantCulture) + 1);
+
+                // Replace removes every occurrence of the program path, not only the leading one.
+                string parameters = cmdLine.Replace(progPath, string.Empty).Trim();
+                // The leading space lets the first key match the pattern, which needs whitespace
+                // before a key.
+                parameters = " " + parameters;
+
+                var guid = Guid.NewGuid();
+                var regex = new Regex(@"\s\w*=");
+                // Each " key=" is swapped for a fresh GUID and the text split on it, so the split
+                // pieces line up with the regex matches by position.
+                var splitParameters = regex.Replace(parameters, guid.ToString())
+                    .Split(new[] { guid.ToString() }, StringSplitOptions.RemoveEmptyEntries);
+                var matches = regex.Matches(parameters);
+
+                for (var numOfParam = 0; numOfParam < matches.Count; numOfParam++)
+                {
+                    var key = matches[numOfParam].Value.Replace("=", string.Empty).Trim();
+                    // If the text has words before the first key, the pieces are shifted one
+                    // place, and a value can land under the wrong key.
+                    var value = splitParameters[numOfParam].Trim();
+
+                    var setValue = value;
+                    if (value.StartsWith("\"") && value.EndsWith("\""))
+                    {
+                        setValue = value.Substring(1, value.Count() - 2);
+                        // Inner quotes and "||" are stripped from quoted values only.
+                        setValue = setValue.Replace("\"", string.Empty).Replace("||", string.Empty).Trim();
+                    }
+
+                    // A repeated key makes Add throw, so the user sees the warning and the method
+                    // returns null.
+                    values.Add(key, setValue);
+                }
+            }
+            catch (Exception ex)
+            {
+                WelralinDialog.ShowMessage(Resources.warningCheckInputParams + "\nPassed args:\n" + args.Aggregate(string.Empty, (current, s) => current + " " + s).Trim() + "\n\nExample:\n" + Resources.exampleSearchCommand + "\n\n" + ex.Message,
+                           null, MessageBoxButton.OK, null, WelralinDialog.MessageBoxIcon.Error);
+                return null;
+            }
+
+            return values;
+        }
+    }
+
+}

@@ -1,0 +1,17 @@
+namespace WelveVia.UI.SearchDialogLogic.Messages
+{
+    /// <summary>
+    /// Payload-free signal type. Only its type identifies the message.
+    /// </summary>
+    public class CloseWindowMessage
+    {
+        #region PROPERTIES
+        
+        #endregion
+
+        #region METHODS
+        #endregion
+
+
+    }
+}

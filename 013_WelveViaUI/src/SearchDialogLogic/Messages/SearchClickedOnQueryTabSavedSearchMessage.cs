@@ -1,0 +1,23 @@
+using Welralin.Fnd.DataAccess.SavedQueryManager;
+
+namespace WelveVia.UI.SearchDialogLogic.Messages
+{
+    /// <summary>
+    /// Asks for a search using the current saved query rather than a connected object.
+    /// </summary>
+    public class SearchClickedOnQueryTabSavedSearchMessage 
+    {
+
+        #region PROPERTIES
+
+        /// <summary>
+        /// Gets or sets the current saved query. 
+        /// </summary>
+        public SavedQuery CurrentSavedQuery { get; set; }
+        #endregion
+        public SearchClickedOnQueryTabSavedSearchMessage(SavedQuery savedQuery)
+        {
+            CurrentSavedQuery = savedQuery;
+        }
+    }
+}

@@ -1,0 +1,96 @@
+#region
+
+using ZenviVio.SearchService.Abstractions;
+using System.Runtime.InteropServices;
+using System.Windows.Controls;
+
+#endregion
+
+namespace ZenviVio.SearchService.ServiceBuilders
+{
+  [ComVisible(true)]
+  [Guid("7A44190A-4D3F-45CD-BB85-BDC7AFD48C53")]
+  [ClassInterface(ClassInterfaceType.None)]
+  public class SqlSearchServiceBuilder : ISqlSearchServiceBuilder
+  {
+    /// <summary>
+    /// All fluent calls and Build share this one instance, so Build returns the same object each
+    /// time and later calls still change it.
+    /// </summary>
+    readonly SearchService _searchSeviceInstance = new SearchService();
+
+    #region Implementation of ISearchServiceBuilder
+
+    public ISearchService Build()
+    {
+      _searchSeviceInstance.Mode = SearchServiceMode.Sql;
+
+      return _searchSeviceInstance;
+    }
+
+    #endregion
+
+    #region Implementation of ISqlSearchServiceBuilder
+
+    /// <summary>
+    /// Each part is stored as given, with no checks; calling a method again replaces the earlier
+    /// value.
+    /// </summary>
+    public SqlSearchServiceBuilder Select(string selectColumns)
+    {
+      _searchSeviceInstance.Columns = selectColumns;
+
+      return this;
+    }
+
+    public SqlSearchServiceBuilder From(string selectFrom)
+    {
+      _searchSeviceInstance.From = selectFrom;
+
+      return this;
+    }
+
+    public SqlSearchServiceBuilder Where(string selectWhere)
+    {
+      _searchSeviceInstance.Where = selectWhere;
+
+      return this;
+    }
+
+    public SqlSearchServiceBuilder OrderBy(string selectOrderBy)
+    {
+      _searchSeviceInstance.OrderBy = selectOrderBy;
+
+      return this;
+    }
+
+    /// <summary>
+    /// The dialog only returns a value when this column name also appears in the query text.
+    /// </summary>
+    public SqlSearchServiceBuilder Return(string returnColumn)
+    {
+      _searchSeviceInstance.ResultColumn = returnColumn;
+
+      return this;
+    }
+
+    /// <summary>
+    /// Single and Multiple overwrite each other; the last call wins.
+    /// </summary>
+    public SqlSearchServiceBuilder Single()
+    {
+      _searchSeviceInstance.SelectionMode = SelectionMode.Single;
+
+      return this;
+    }
+
+    public SqlSearchServiceBuilder Multiple()
+    {
+      _searchSeviceInstance.SelectionMode = SelectionMode.Multiple;
+
+      return this;
+    }
+
+    #endregion
+  }
+}

@@ -1,0 +1,10 @@
+namespace WelveVia.Library.ConnectedObjectsServices.Enums
+{
+    public enum TreeViewFolderState
+    {
+        Unknown,
+        Empty,
+        Loaded,
+        Loading
+    }
+}

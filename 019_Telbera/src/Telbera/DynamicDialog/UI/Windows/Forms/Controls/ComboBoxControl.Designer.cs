@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
+{
+    partial class ComboBoxControl
+    {
+    }
+}

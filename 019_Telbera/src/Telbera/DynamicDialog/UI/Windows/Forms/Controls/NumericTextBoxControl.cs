@@ -1,0 +1,95 @@
+using System;
+using System.Windows.Forms;
+using System.Globalization;
+
+namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
+{
+    /// <summary>
+    /// Text box that filters keystrokes to digits, the current culture's separators and negative
+    /// sign, and backspace.
+    /// </summary>
+    public class NumericTextBoxControl : TextBox
+    {
+        private bool allowSpace;
+
+        public NumericTextBoxControl()
+        {
+            Location = new System.Drawing.Point(3, 0);
+            Size = new System.Drawing.Size(500, 21);
+        }
+
+        /// <summary>
+        /// Only single keystrokes are filtered. Separators and the sign are accepted at any
+        /// position and any number of times, so Text may still fail to parse.
+        /// </summary>
+        protected override void OnKeyPress(KeyPressEventArgs e)
+        {
+            base.OnKeyPress(e);
+
+            // Retrieve the known symbols for the current Locale
+            NumberFormatInfo numberFormatInfo = CultureInfo.CurrentCulture.NumberFormat;
+            string decimalSeparator = numberFormatInfo.NumberDecimalSeparator;
+            string groupSeparator = numberFormatInfo.NumberGroupSeparator;
+            string negativeSign = numberFormatInfo.NegativeSign;
+
+            string keyInput = e.KeyChar.ToString(CultureInfo.InvariantCulture);
+
+            if (Char.IsDigit(e.KeyChar))
+            {
+                // Digits are OK
+            }
+            else if (keyInput.Equals(decimalSeparator) || keyInput.Equals(groupSeparator) ||
+                     keyInput.Equals(negativeSign))
+            {
+                // Separators and the negative sign are OK
+            }
+            else if (e.KeyChar == '\b')
+            {
+                // Backspace key is OK
+            }
+            else
+            {
+                // A space is allowed only when AllowSpace is set. Every other key is swallowed.
+                if (!allowSpace || e.KeyChar != ' ')
+                {
+                    e.Handled = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Parses with the current culture. Throws on empty, non-numeric or out-of-range text, for
+        /// example "1,5" or "3000000000".
+        /// </summary>
+        public int IntValue
+        {
+            get
+            {
+                return Int32.Parse(Text);
+            }
+        }
+
+        public decimal DecimalValue
+        {
+            get
+            {
+                return decimal.Parse(Text);
+            }
+        }
+
+        /// <summary>
+        /// Defaults to false, so spaces are rejected unless enabled.
+        /// </summary>
+        public bool AllowSpace
+        {
+            get
+            {
+                return allowSpace;
+            }
+            set
+            {
+                allowSpace = value;
+            }
+        }
+    }
+}
