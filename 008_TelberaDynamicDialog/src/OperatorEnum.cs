@@ -19,6 +19,16 @@ namespace Telbera.DynamicDialog
         NotNull,
         Enabled,
         And,
-        Or
+        Or,
+        // Spellings of 019's validators: new meanings take the next values, the other spellings
+        // share the value of the member of the same meaning (the first name is the one written).
+        None,
+        In,
+        NotIn,
+        Contains,
+        Visible,
+        IsSet,
+        NotEquals = NotEqualTo,
+        IsNotNull = NotNull
     }
 }

@@ -1,6 +1,6 @@
 using Telbera.DynamicDialog.UI.Windows.Forms.Properties;
 using JaltaRix;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 using System.Collections.Generic;
 using System.Data;
 
@@ -8,6 +8,8 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms
 {
     public static partial class DataContext
     {
+        private static DataAccess _dataAccess;
+
         /// <summary>
         /// Created and logged on at first use and then reused; the check is not locked, so two
         /// threads racing can each create one.

@@ -44,12 +44,13 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms
 
                     tokens = GetTokens(result.ParserResults);
                 }
-                // Any exception, such as a malformed or unknown token, returns the partly replaced
-                // text with the flag left as the last token set it.
                 return result;
             }
             catch
             {
+                // Any exception, such as a malformed or unknown token, returns the partly replaced
+                // text marked as failed.
+                result.SuccessfullyParsed = false;
                 return result;
             }
         }
@@ -86,7 +87,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms
             string propertyKey = keyItems[0];
             string propertyName = keyItems[1];
 
-            Log.WriteLine("Parsed token: " + key);
+            Log.WriteLine("Parsed token: {0}", key);
 
             object keyValue = null;
 

@@ -7,7 +7,7 @@ using Welralin.Fnd.DataAccess;
 using Telbera.DynamicDialog.UI.Windows.Forms.Models;
 using Telbera.DynamicDialog.UI.Windows.Forms.Validators;
 using JaltaRix;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 
 namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 {
@@ -81,7 +81,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 
         public void RestoreState(IGeneratedControlState state)
         {
-            textBoxValue.Text = state["value"];
+            textBoxValue.Text = (string)state["value"];
         }
 
         public IValidator Validator

@@ -42,6 +42,16 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
             UIReady = true;
         }
 
+        public object GetValue()
+        {
+            return null;
+        }
+
+        public object GetValue(string propertyName)
+        {
+            return null;
+        }
+
         public IValidator Validator
         {
             get { return _validator ?? (_validator = new BasicStringValidator()); }

@@ -153,7 +153,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
             }
             // The Outlook layout is used only when an Outlook-specific script is configured.
             // Otherwise Outlook falls through to the generic branch and keeps all buttons.
-            if ( _applictionType == "OUTLOOK" && DynamicMapping.ControlMetadata.GetParameter("OnCheckInButtonsGroupClickFromOutlook") != null)
+            if ( _applictionType == "OUTLOOK" && !string.IsNullOrEmpty(DynamicMapping.ControlMetadata.GetParameter("OnCheckInButtonsGroupClickFromOutlook")))
             {
                 Hide(CheckInButton.CheckInAndClose);
                 // With CheckInAndClose hidden, CheckInAndContinue becomes the plain check-in
@@ -504,11 +504,12 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
                     Welralin.Fnd.Library.WelralinRegistry.WriteCurrentUser("DynamicDialog", "ProjectValue", GeneratedUI.DynamicParameters["project_value"],false,"");
                 }
                 var resultOfCheckin = CompilerContext.EvaluateCode(onCloseResult.ParserResults);
-                GeneratedUI.DynamicParameters["checkin_result"] = resultOfCheckin.ToString();
+                GeneratedUI.DynamicParameters["checkin_result"] = Convert.ToString(resultOfCheckin);
             }
             // The result is read from DynamicParameters, so when parsing fails, the value left
-            // from an earlier check-in, if any, decides whether the dialog closes.
-            if (GeneratedUI.DynamicParameters["checkin_result"].ToString() != "error")
+            // from an earlier check-in, if any, decides whether the dialog closes; with none it
+            // stays open.
+            if (GeneratedUI.DynamicParameters.TryGetValue("checkin_result", out object checkinResult) && Convert.ToString(checkinResult) != "error")
             {
                 // Outlook keeps the dialog open after a successful check-in: all check-in buttons
                 // are disabled, Cancel becomes "Close" and the mail rows are refreshed. Every

@@ -88,6 +88,15 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
             get { return false; }
         }
 
+        public IGeneratedControlState GetState()
+        {
+            return null;
+        }
+
+        public void RestoreState(IGeneratedControlState state)
+        {
+        }
+
         public event Action<DynamicMapping> OnChange;
     }
 }

@@ -1,4 +1,3 @@
-using Telbera.DynamicDialog.BaseLibrary.Extensions;
 using Telbera.DynamicDialog.UI.Windows.Forms.Models;
 using Telbera.DynamicDialog.UI.Windows.Forms.Validators;
 using System;

@@ -5,6 +5,7 @@ using WelveVia.UI.Windows.ObjectConnectionWindow;
 using WelveVia.Library.Entities;
 using ZenviVio.Bindings.GUI;
 using System.Data;
+using WindowsFormsUIs.Controls;
 
 namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 {

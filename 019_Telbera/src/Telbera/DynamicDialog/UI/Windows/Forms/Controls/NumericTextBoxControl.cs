@@ -1,6 +1,8 @@
 using System;
 using System.Windows.Forms;
 using System.Globalization;
+using Telbera.DynamicDialog.UI.Windows.Forms.Models;
+using Telbera.DynamicDialog.UI.Windows.Forms.Validators;
 
 namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 {
@@ -8,7 +10,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
     /// Text box that filters keystrokes to digits, the current culture's separators and negative
     /// sign, and backspace.
     /// </summary>
-    public class NumericTextBoxControl : TextBox
+    public class NumericTextBoxControl : TextBox, IGeneratedControl
     {
         private bool allowSpace;
 
@@ -91,5 +93,58 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
                 allowSpace = value;
             }
         }
+
+        private IValidator _validator;
+
+        public bool UIReady { get; private set; }
+        public DynamicMapping DynamicMapping { get; private set; }
+        public GeneratedUI GeneratedUI { get; private set; }
+
+        public void OnUIReady(DynamicMapping dynamicMapping, GeneratedUI ui)
+        {
+            DynamicMapping = dynamicMapping;
+            GeneratedUI = ui;
+            UIReady = true;
+            TextChanged += (sender, args) => OnChange?.Invoke(DynamicMapping);
+        }
+
+        public object GetValue()
+        {
+            return Text;
+        }
+
+        public object GetValue(string propertyName)
+        {
+            return Text;
+        }
+
+        public IValidator Validator
+        {
+            get { return _validator ?? (_validator = new BasicStringValidator()); }
+        }
+
+        public bool ValidateControl(DynamicMapping dynamicMapping, string callingControl)
+        {
+            return ValidationHelper.ValidateControl(this, callingControl);
+        }
+
+        public bool SupportsStateOperations
+        {
+            get { return true; }
+        }
+
+        public IGeneratedControlState GetState()
+        {
+            var state = new IGeneratedControlState();
+            state.Put("value", Text);
+            return state;
+        }
+
+        public void RestoreState(IGeneratedControlState state)
+        {
+            Text = (string)state?["value"];
+        }
+
+        public event Action<DynamicMapping> OnChange;
     }
 }

@@ -5,11 +5,10 @@ using System.Linq;
 using System.Windows.Forms;
 using JaltaRix;
 using JaltaRix.GUI;
-using CompilerContext;
+using static Telbera.DynamicDialog.UI.Windows.Forms.CompilerContext;
 using WelveVia.UI.Windows.ObjectConnectionWindow;
 using WelveVia.Library.Entities;
 
-using Telbera.DynamicDialog.BaseLibrary.Extensions;
 using Telbera.DynamicDialog.UI.Windows.Forms.Models;
 using Telbera.DynamicDialog.UI.Windows.Forms.Validators;
 using System.Windows;
@@ -79,8 +78,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
             // Publishes the links to the shared compiler parameters, where other code reads them.
             CompilerBase.CommonParams["object_connections"] = this.ObjectsList;
 
-            // The count text updates only when a QuickConnectionsControl exists; otherwise the
-            // label keeps its old text.
+            // The count text adds the quick connections when a QuickConnectionsControl exists.
             this.SetConnectionsNumber();
 
             if (this.Mode == TaskPaneMode.Mail)
@@ -123,6 +121,10 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
                 int quickConnections = quickConnectionsControl.GetNumberOfConnections();
 
                 SetConnectionsNumber(quickConnections);
+            }
+            else
+            {
+                SetConnectionsNumber(0);
             }
         }
 

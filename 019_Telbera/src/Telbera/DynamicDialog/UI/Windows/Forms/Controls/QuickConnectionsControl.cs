@@ -7,6 +7,7 @@ using JaltaRix;
 using JaltaRix.GUI;
 using WelveVia.Library.Entities;
 using WelveVia.UI.Windows.ObjectConnectionWindow;
+using ZenviVio.DocMan;
 using Welralin.Fnd.Base;
 using System.Windows.Forms;
 using Telbera.DynamicDialog.UI.Windows.Forms.Validators;

@@ -41,6 +41,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
             if (!string.IsNullOrEmpty(defaultValue))
             {
                 var parseResult = DynamicTokensParser.ParseDynamicTokens(ui, defaultValue);
+                defaultValue = parseResult.SuccessfullyParsed ? parseResult.ParserResults : null;
 
                 if (parseResult.SuccessfullyParsed)
                 {
@@ -211,7 +212,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
                 return;
             }
 
-            Text = state["value"];
+            Text = (string)state["value"];
         }
 
         public event Action<DynamicMapping> OnChange;

@@ -23,6 +23,8 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Models
             DynamicParameters = new Dictionary<string, object>();
         }
 
+        public DataAccess DataAccess { get; set; }
+
         public GeneratedUI(DataAccess dataAccess)
             : this()
         {
@@ -78,7 +80,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Models
                     {
                         // The data comes from the static DataContext.DataAccess, not from this
                         // instance's DataAccess.
-                        datAccessControl.RefreshData(dm.ControlMetadata, Telbera.DynamicDialog.Models.DataContext.DataAccess);
+                        datAccessControl.RefreshData(dm.ControlMetadata, DataContext.DataAccess);
                     }
                 }
             }
@@ -176,7 +178,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Models
         /// Key, so its own value stays.
         /// </summary>
         public void StateChanged(Controls.IGeneratedControl control,
-            Controls.StateManager stateManager, int previousStateId, int currentStateId)
+            StateManager stateManager, int previousStateId, int currentStateId)
         {
             string changedControlName = ((Control)(control)).Name;
 

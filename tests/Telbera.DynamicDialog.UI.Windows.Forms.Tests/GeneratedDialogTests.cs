@@ -1,0 +1,116 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using Telbera.DynamicDialog.Models;
+using Telbera.DynamicDialog.UI.Windows.Forms;
+using Telbera.DynamicDialog.UI.Windows.Forms.Models;
+using Telbera.DynamicDialog.UI.Windows.Forms.Validators;
+using Xunit;
+using Dialog = Telbera.DynamicDialog.Models.DynamicDialog;
+
+namespace Telbera.DynamicDialog.UI.Windows.Forms.Tests
+{
+    public class GeneratedDialogTests
+    {
+        private const string Xml = @"<DynamicDialog><Controls>
+ <Group Id='1' Label='Document'><Controls>
+  <Control Key='title' Type='string' Label='Title' Group='1'><Parameters><Parameter Key='default_text' Value='[@dynamic_title.x]'/></Parameters></Control>
+  <Control Key='kind' Type='combobox' Label='Kind' Group='1' Sequence='1'><Parameters><Parameter Key='items' Value='a,b'/></Parameters></Control>
+  <Control Key='pages' Type='int' Label='Pages' Group='1' Sequence='2'/>
+  <Control Key='states' Type='state_list_tester' Label='States' Group='1' Sequence='3'/>
+  <Control Key='checkin' Type='check_in_buttons' Label='' Group='1' Sequence='4'>
+   <Parameters><Parameter Key='OnCheckInClick' Value='CommonParams[&quot;result&quot;] = &quot;[@kind.value]/[@pages.value]&quot;;'/></Parameters>
+   <Conditions><Condition DependentOf='kind' Operator='Equals' Value='b'/><Condition DependentOf='pages' Operator='NotEquals' Value=''/></Conditions>
+  </Control>
+ </Controls></Group>
+ <Group Id='2' Label='Items list'><Controls><Control Key='other' Type='string' Group='2'/></Controls></Group>
+</Controls></DynamicDialog>";
+
+        private static GeneratedUI Show(params string[] excludeControls)
+        {
+            var dialog = Dialog.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(Xml)));
+            GeneratedUI ui = new UIGenerator().Generate(dialog, new[] { 2 }, excludeControls);
+            ui.DynamicParameters["dynamic_title"] = "Report";
+            ui.DynamicParameters["state_list_tester_states"] = "first,second";
+            ui.DynamicMappings[0].WindowsFormsControl.Control.FindForm().Show();
+            return ui;
+        }
+
+        private static T Get<T>(GeneratedUI ui, string key) where T : Control
+        {
+            return (T)ui.DynamicMappings.Single(m => m.Key == key).WindowsFormsControl.Control;
+        }
+
+        [Fact]
+        public void CheckIn_IsEnabledByItsConditionsAndRunsTheScriptWithTheDialogsValues()
+        {
+            GeneratedUI ui = Show();
+            Button checkIn = Get<Control>(ui, "checkin").Controls.OfType<Button>().Single();
+
+            Assert.Equal("Report", Get<TextBox>(ui, "title").Text);
+            Assert.DoesNotContain(ui.DynamicMappings, m => m.Key == "other");
+            Assert.False(Get<Control>(ui, "checkin").Enabled);
+
+            Get<ComboBox>(ui, "kind").SelectedIndex = 1;
+            Get<TextBox>(ui, "pages").Text = "12";
+            Assert.True(Get<Control>(ui, "checkin").Enabled);
+
+            checkIn.PerformClick();
+            Assert.Equal("b/12", CompilerContext.CompilerBase.CommonParams["result"]);
+        }
+
+        [Fact]
+        public void StateChange_SavesTheOtherControlsAndRestoresThemWhenTheStateComesBack()
+        {
+            GeneratedUI ui = Show("checkin");
+            ListBox states = Get<Control>(ui, "states").Controls.OfType<ListBox>().Single();
+            TextBox pages = Get<TextBox>(ui, "pages");
+
+            states.SelectedIndex = 0;
+            pages.Text = "1";
+            states.SelectedIndex = 1;
+            Assert.Equal(string.Empty, pages.Text);
+            pages.Text = "2";
+            states.SelectedIndex = 0;
+
+            Assert.Equal("1", pages.Text);
+        }
+
+        [Fact]
+        public void Tokens_FailWhenAKeyIsUnknownEvenAfterOthersWereReplaced()
+        {
+            GeneratedUI ui = Show();
+
+            var parsed = DynamicTokensParser.ParseDynamicTokens(ui, "[@dynamic_title.x] [@missing.x]");
+
+            Assert.False(parsed.SuccessfullyParsed);
+            Assert.StartsWith("Report ", parsed.ParserResults);
+        }
+
+        [Theory]
+        [InlineData(OperatorEnum.NotEquals, "a", "b", true)]
+        [InlineData(OperatorEnum.LessThan, "9", "10", true)]
+        [InlineData(OperatorEnum.GreaterThan, "b", "a", true)]
+        [InlineData(OperatorEnum.In, "b", "a,b", true)]
+        [InlineData(OperatorEnum.NotIn, "b", "a,b", false)]
+        [InlineData(OperatorEnum.Contains, "report", "port", true)]
+        [InlineData(OperatorEnum.IsSet, "False", null, false)]
+        [InlineData(OperatorEnum.IsNotNull, "", null, false)]
+        public void BasicStringValidator_ComparesTheValueWithTheCondition(OperatorEnum op, string value, string expected, bool result)
+        {
+            var condition = new Condition("other", op, expected);
+
+            Assert.Equal(result, new BasicStringValidator().Validates(null, null, condition, value));
+        }
+
+        [Fact]
+        public void BasicStringValidator_TakesAListAsItsItems()
+        {
+            var condition = new Condition("other", OperatorEnum.NotNull, null);
+
+            Assert.False(new BasicStringValidator().Validates(null, null, condition, new string[0]));
+            Assert.True(new BasicStringValidator().Validates(null, null, new Condition("other", OperatorEnum.Equals, "a,b"), new[] { "a", "b" }));
+        }
+    }
+}
