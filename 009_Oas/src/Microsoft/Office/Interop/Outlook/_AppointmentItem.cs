@@ -10,8 +10,7 @@ namespace Microsoft.Office.Interop.Outlook
   /// </summary>
   [Guid("00063033-0000-0000-C000-000000000046")]
   [ComImport]
-  [TypeIdentifier]
-  public interface _AppointmentItem
+  public partial interface _AppointmentItem
   {
     /// <summary>
     /// Read-only; add files through the returned collection rather than assigning it.

@@ -10,8 +10,7 @@ namespace Microsoft.Office.Interop.Outlook
   /// </summary>
   [Guid("00063034-0000-0000-C000-000000000046")]
   [ComImport]
-  [TypeIdentifier]
-  public interface _MailItem
+  public partial interface _MailItem
   {
     [DispId(63509)]
     Attachments Attachments { [MethodImpl(MethodImplOptions.InternalCall), DispId(63509)] [return: MarshalAs(UnmanagedType.Interface)] get; }

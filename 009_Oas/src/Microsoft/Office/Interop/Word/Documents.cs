@@ -10,9 +10,8 @@ namespace Microsoft.Office.Interop.Word
   /// </summary>
   [Guid("0002096C-0000-0000-C000-000000000046")]
   [DefaultMember("Item")]
-  [TypeIdentifier]
   [ComImport]
-  public interface Documents : IEnumerable
+  public partial interface Documents : IEnumerable
   {
     /// <summary>
     /// Every argument is passed by ref as a variant; unused ones must be Type.Missing, not null, so

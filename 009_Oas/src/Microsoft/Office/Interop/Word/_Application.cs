@@ -10,8 +10,7 @@ namespace Microsoft.Office.Interop.Word
   [Guid("00020970-0000-0000-C000-000000000046")]
   [DefaultMember("Name")]
   [ComImport]
-  [TypeIdentifier]
-  public interface _Application
+  public partial interface _Application
   {
     [DispId(0)]
     string Name { [MethodImpl(MethodImplOptions.InternalCall), DispId(0)] [return: MarshalAs(UnmanagedType.BStr)] get; }

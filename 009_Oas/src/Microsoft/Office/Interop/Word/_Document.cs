@@ -9,9 +9,8 @@ namespace Microsoft.Office.Interop.Word
   /// </summary>
   [Guid("0002096B-0000-0000-C000-000000000046")]
   [DefaultMember("Name")]
-  [TypeIdentifier]
   [ComImport]
-  public interface _Document
+  public partial interface _Document
   {
     [DispId(0)]
     string Name { [MethodImpl(MethodImplOptions.InternalCall), DispId(0)] [return: MarshalAs(UnmanagedType.BStr)] get; }

@@ -8,10 +8,9 @@ namespace Microsoft.Office.Interop.Outlook
     /// Embedded Outlook COM type. The Guid and DispIds must match Outlook's own, because calls are
     /// dispatched by these numbers, not by member name.
     /// </summary>
-    [TypeIdentifier]
     [Guid("00063007-0000-0000-C000-000000000046")]
     [ComImport]
-    public interface Attachment
+    public partial interface Attachment
     {
         [DispId(113)]
         object Parent

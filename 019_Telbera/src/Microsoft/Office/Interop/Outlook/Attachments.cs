@@ -8,10 +8,9 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>
     /// Embedded Outlook attachment collection. Its DispIds must match Outlook's.
     /// </summary>
-    [TypeIdentifier]
     [Guid("0006303C-0000-0000-C000-000000000046")]
     [ComImport]
-    public interface Attachments : IEnumerable
+    public partial interface Attachments : IEnumerable
     {
         [DispId(80)]
         int Count

@@ -6,7 +6,6 @@ namespace Microsoft.Office.Interop.Outlook
     /// Values are implicit, starting at 0 for olTXT. Do not reorder or insert members, since
     /// Outlook reads the numbers.
     /// </summary>
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlSaveAsType")]
     public enum OlSaveAsType
     {
         olTXT,

@@ -6,10 +6,9 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>
     /// Embedded Outlook recipient type, reduced to the address.
     /// </summary>
-    [TypeIdentifier]
     [Guid("00063045-0000-0000-C000-000000000046")]
     [ComImport]
-    public interface Recipient
+    public partial interface Recipient
     {
         [DispId(12291)]
         string Address

@@ -8,20 +8,8 @@ namespace Microsoft.Office.Interop.Outlook
     /// Embedded Outlook mail item interface. Only the members in use are declared, each bound by
     /// its DispId.
     /// </summary>
-    [TypeIdentifier]
-    [Guid("00063034-0000-0000-C000-000000000046")]
-    [ComImport]
-    public interface _MailItem
+    public partial interface _MailItem
     {
-        [DispId(63509)]
-        Attachments Attachments
-        {
-            [MethodImpl(MethodImplOptions.InternalCall)]
-            [DispId(63509)]
-            [return: MarshalAs(UnmanagedType.Interface)]
-            get;
-        }
-
         [DispId(36865)]
         string Categories
         {
@@ -31,24 +19,6 @@ namespace Microsoft.Office.Interop.Outlook
             get;
             [MethodImpl(MethodImplOptions.InternalCall)]
             [DispId(36865)]
-            [param: In]
-            [param: MarshalAs(UnmanagedType.BStr)]
-            set;
-        }
-
-        /// <summary>
-        /// The mail title. Writing it changes the item in Outlook, but the change is not persisted
-        /// until Save is called.
-        /// </summary>
-        [DispId(55)]
-        string Subject
-        {
-            [MethodImpl(MethodImplOptions.InternalCall)]
-            [DispId(55)]
-            [return: MarshalAs(UnmanagedType.BStr)]
-            get;
-            [MethodImpl(MethodImplOptions.InternalCall)]
-            [DispId(55)]
             [param: In]
             [param: MarshalAs(UnmanagedType.BStr)]
             set;
@@ -65,15 +35,6 @@ namespace Microsoft.Office.Interop.Outlook
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(61521)]
         void SaveAs([MarshalAs(UnmanagedType.BStr), In] string Path, [MarshalAs(UnmanagedType.Struct), Optional, In] object Type);
-
-        [DispId(63508)]
-        Recipients Recipients
-        {
-            [MethodImpl(MethodImplOptions.InternalCall)]
-            [DispId(63508)]
-            [return: MarshalAs(UnmanagedType.Interface)]
-            get;
-        }
 
         [DispId(3098)]
         string SenderName

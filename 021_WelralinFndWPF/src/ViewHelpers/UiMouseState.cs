@@ -1,6 +1,6 @@
 using System.Windows.Input;
 
-namespace Telbera.CheckInNewRevisionWindow.ViewHelpers
+namespace WelralinFndWPF.ViewHelpers
 {
     /// <summary>
     /// Static class to inform the mouse state of the user interface.

@@ -1,0 +1,140 @@
+// Stand-ins of the shared Office objects: document properties, custom XML parts and a ribbon control.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using Microsoft.Office.Interop;
+
+namespace Microsoft.Office.Core
+{
+    /// <summary>A document's custom or built-in properties; indexed from 1 or by name, as in Office.</summary>
+    public class DocumentPropertiesClass : DocumentProperties
+    {
+        internal readonly List<DocumentPropertyClass> Items = new List<DocumentPropertyClass>();
+
+        public DocumentPropertiesClass(params string[] builtInNames)
+        {
+            foreach (string name in builtInNames)
+                Items.Add(new DocumentPropertyClass(this, name, MsoDocProperties.msoPropertyTypeString, string.Empty));
+        }
+
+        public int Count => Items.Count;
+
+        public DocumentProperty this[object Index] =>
+            (Index is int i ? Items.ElementAtOrDefault(i - 1) : Items.FirstOrDefault(p => string.Equals(p.Name, Index as string, StringComparison.OrdinalIgnoreCase)))
+            ?? throw new ArgumentException("Invalid procedure call or argument: " + Index);
+
+        public DocumentProperty Add(string Name, bool LinkToContent, object Type, object Value, object LinkSource)
+        {
+            if (Items.Any(p => string.Equals(p.Name, Name, StringComparison.OrdinalIgnoreCase)))
+                throw new ArgumentException("A property named " + Name + " exists.");
+            var property = new DocumentPropertyClass(this, Name, Type is MsoDocProperties type ? type : MsoDocProperties.msoPropertyTypeString, Value);
+            Items.Add(property);
+            StandIn.Record($"DocumentProperties.Add {Name}={Value}");
+            return property;
+        }
+
+        public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
+    }
+
+    public class DocumentPropertyClass : DocumentProperty
+    {
+        private readonly DocumentPropertiesClass _owner;
+        private object _value;
+
+        internal DocumentPropertyClass(DocumentPropertiesClass owner, string name, MsoDocProperties type, object value)
+        {
+            _owner = owner;
+            Name = name;
+            Type = type;
+            _value = value;
+        }
+
+        public string Name { get; }
+        public MsoDocProperties Type { get; }
+
+        public object Value
+        {
+            get => _value;
+            set
+            {
+                _value = value;
+                StandIn.Record($"DocumentProperty.Value {Name}={value}");
+            }
+        }
+
+        public void Delete()
+        {
+            _owner.Items.Remove(this);
+            StandIn.Record("DocumentProperty.Delete " + Name);
+        }
+    }
+
+    public class CustomXMLPartsClass : CustomXMLParts
+    {
+        internal readonly List<CustomXMLPartClass> Items;
+
+        public CustomXMLPartsClass() : this(new List<CustomXMLPartClass>()) { }
+
+        private CustomXMLPartsClass(List<CustomXMLPartClass> items) => Items = items;
+
+        public int Count => Items.Count;
+        public CustomXMLPart this[object Index] => Index is int i ? Items[i - 1] : SelectByID(Index as string);
+
+        public CustomXMLPart Add(string XML, object SchemaCollection)
+        {
+            var part = new CustomXMLPartClass(this, XML);
+            Items.Add(part);
+            StandIn.Record("CustomXMLParts.Add " + part.Id);
+            return part;
+        }
+
+        public CustomXMLPart SelectByID(string Id) => Items.FirstOrDefault(p => p.Id == Id);
+
+        public CustomXMLParts SelectByNamespace(string NamespaceURI) => new CustomXMLPartsClass(Items.Where(p => p.NamespaceURI == NamespaceURI).ToList());
+
+        public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
+    }
+
+    public class CustomXMLPartClass : CustomXMLPart
+    {
+        private readonly CustomXMLPartsClass _owner;
+
+        internal CustomXMLPartClass(CustomXMLPartsClass owner, string xml)
+        {
+            _owner = owner;
+            XML = xml;
+            NamespaceURI = string.IsNullOrEmpty(xml) ? string.Empty : XDocument.Parse(xml).Root.Name.NamespaceName;
+        }
+
+        public string Id { get; } = Guid.NewGuid().ToString("B").ToUpperInvariant();
+        public string NamespaceURI { get; }
+        public string XML { get; }
+
+        public void Delete()
+        {
+            _owner.Items.Remove(this);
+            StandIn.Record("CustomXMLPart.Delete " + Id);
+        }
+    }
+
+    /// <summary>The control whose callback the host invokes.</summary>
+    public class RibbonControlClass : IRibbonControl
+    {
+        public RibbonControlClass(string id) => Id = id;
+
+        public string Id { get; }
+        public object Context { get; set; }
+        public string Tag { get; set; }
+    }
+
+    /// <summary>The ribbon handed to an add-in's onLoad callback; it records the invalidations.</summary>
+    public class RibbonUIClass : IRibbonUI
+    {
+        public void Invalidate() => StandIn.Record("Ribbon.Invalidate");
+        public void InvalidateControl(string ControlID) => StandIn.Record("Ribbon.InvalidateControl " + ControlID);
+        public void ActivateTab(string ControlID) => StandIn.Record("Ribbon.ActivateTab " + ControlID);
+        public void ActivateTabQ(string ControlID, string Namespace) => StandIn.Record($"Ribbon.ActivateTabQ {ControlID} {Namespace}");
+    }
+}

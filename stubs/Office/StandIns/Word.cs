@@ -1,0 +1,159 @@
+// Stand-in for the Word application: an in-memory Word holding documents; it records what the code did (StandIn.Log).
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Office.Core;
+
+namespace Microsoft.Office.Interop.Word
+{
+    /// <summary>Word: documents opened or added, the active one, and Quit.</summary>
+    public class ApplicationClass : Application
+    {
+        public ApplicationClass()
+        {
+            Application = this;
+            Documents = new DocumentsClass(this);
+        }
+
+        public object Run(string MacroName, object varg1, object varg2, object varg3, object varg4, object varg5, object varg6, object varg7, object varg8, object varg9, object varg10, object varg11, object varg12, object varg13, object varg14, object varg15, object varg16, object varg17, object varg18, object varg19, object varg20, object varg21, object varg22, object varg23, object varg24, object varg25, object varg26, object varg27, object varg28, object varg29, object varg30) => throw StandIn.NotModelled();
+        public Application Application { get; set; }
+        public Document ActiveDocument => ((DocumentsClass)Documents).Items.LastOrDefault(d => d.Active) ?? ((DocumentsClass)Documents).Items.LastOrDefault();
+        public string ActivePrinter { get; set; }
+        public Window ActiveWindow { get; set; }
+        public CommandBars CommandBars { get; set; }
+        public int Height { get; set; }
+        public int Left { get; set; }
+        public int Top { get; set; }
+        public int Width { get; set; }
+        public Options Options { get; set; }
+        public bool ScreenUpdating { get; set; }
+        public Selection Selection { get; set; }
+        public string StatusBar { get; set; }
+        public SystemObject System { get; set; }
+        public string Version { get; set; } = "16.0";
+        public void Activate() => StandIn.Record("Word.Activate");
+        public void Quit(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument) => StandIn.Record("Word.Quit");
+        public string Name => "Microsoft Word";
+        public Documents Documents { get; }
+        public bool Visible { get; set; }
+    }
+
+    public class DocumentsClass : Documents
+    {
+        internal readonly List<DocumentClass> Items = new List<DocumentClass>();
+
+        internal DocumentsClass(ApplicationClass application) => Application = application;
+
+        public int Count => Items.Count;
+        public Application Application { get; }
+
+        public Document Add(object Template, object NewTemplate, object DocumentType, object Visible) => Open("Document" + (Items.Count + 1), false);
+
+        public Document Open(ref object FileName, ref object ConfirmConversions, ref object ReadOnly, ref object AddToRecentFiles, ref object PasswordDocument, ref object PasswordTemplate, ref object Revert, ref object WritePasswordDocument, ref object WritePasswordTemplate, ref object Format, ref object Encoding, ref object Visible, ref object OpenAndRepair, ref object DocumentDirection, ref object NoEncodingDialog, ref object XMLTransform) =>
+            Open((string)FileName, ReadOnly is bool readOnly && readOnly);
+
+        /// <summary>Opens (or, for a name without a file, adds) a document and makes it the active one.</summary>
+        public DocumentClass Open(string fileName, bool readOnly)
+        {
+            var document = new DocumentClass((ApplicationClass)Application, fileName) { ReadOnly = readOnly };
+            Items.Add(document);
+            document.Activate();
+            StandIn.Record("Documents.Open " + fileName);
+            return document;
+        }
+
+        public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
+    }
+
+    /// <summary>A document: its file name, custom and built-in properties, custom XML parts, fields, and what was done to it.</summary>
+    public class DocumentClass : Document
+    {
+        internal bool Active;
+
+        public DocumentClass(ApplicationClass application, string fullName)
+        {
+            Application = application;
+            FullName = fullName;
+        }
+
+        public void Activate()
+        {
+            ((DocumentsClass)Application.Documents).Items.ForEach(d => d.Active = d == this);
+            StandIn.Record("Document.Activate " + Name);
+        }
+        public bool CanCheckin() => false;
+        public void CheckIn(bool SaveChanges, object Comments, bool MakePublic) => throw StandIn.NotModelled();
+        public void ExportAsFixedFormat(string OutputFileName, WdExportFormat ExportFormat, bool OpenAfterExport, WdExportOptimizeFor OptimizeFor, WdExportRange Range, int From, int To, WdExportItem Item, bool IncludeDocProps, bool KeepIRM, WdExportCreateBookmarks CreateBookmarks, bool DocStructureTags, bool BitmapMissingFonts, bool UseISO19005_1, object FixedFormatExtClassPtr) => throw StandIn.NotModelled();
+        public Range GoTo(ref object What, ref object Which, ref object Count, ref object Name) => throw StandIn.NotModelled();
+        public void PrintOut(ref object Background, ref object Append, ref object Range, ref object OutputFileName, ref object From, ref object To, ref object Item, ref object Copies, ref object Pages, ref object PageType, ref object PrintToFile, ref object Collate, ref object ActivePrinterMacGX, ref object ManualDuplexPrint, ref object PrintZoomColumn, ref object PrintZoomRow, ref object PrintZoomPaperWidth, ref object PrintZoomPaperHeight) => throw StandIn.NotModelled();
+        public Range Range(ref object Start, ref object End) => throw StandIn.NotModelled();
+        public void Save()
+        {
+            Saved = true;
+            StandIn.Record("Document.Save " + FullName);
+        }
+        public void SaveAs2(object FileName, object FileFormat, object LockComments, object Password, object AddToRecentFiles, object WritePassword, object ReadOnlyRecommended, object EmbedTrueTypeFonts, object SaveNativePictureFormat, object SaveFormsData, object SaveAsAOCELetter, object Encoding, object InsertLineBreaks, object AllowSubstitutions, object LineEnding, object AddBiDiMarks, object CompatibilityMode) => SaveAs((string)FileName);
+        public void UndoClear() => throw StandIn.NotModelled();
+        public void Unprotect(ref object Password) => throw StandIn.NotModelled();
+        public string FullName { get; private set; }
+        public string Path => System.IO.Path.GetDirectoryName(FullName) ?? string.Empty;
+        public string Name => System.IO.Path.GetFileName(FullName);
+        public bool Saved { get; set; } = true;
+        public bool ReadOnly { get; set; }
+        public bool HasVBProject { get; set; }
+        public object BuiltInDocumentProperties { get; } = new DocumentPropertiesClass("Title", "Subject", "Author", "Keywords", "Comments", "Category", "Manager", "Company", "Creation Date", "Last Save Time");
+        public CustomXMLParts CustomXMLParts { get; } = new CustomXMLPartsClass();
+        public Window ActiveWindow { get; set; }
+        public Bookmarks Bookmarks { get; set; }
+        public Range Content { get; set; }
+        public ContentControls ContentControls { get; set; }
+        public Fields Fields { get; } = new FieldsClass();
+        public InlineShapes InlineShapes { get; set; }
+        public MailMerge MailMerge { get; set; }
+        public Sections Sections { get; } = new SectionsClass();
+        public Tables Tables { get; set; }
+        public TablesOfContents TablesOfContents { get; set; }
+        public Hyperlinks Hyperlinks { get; set; }
+        public object CommandBars { get; set; }
+        public Variables Variables { get; set; }
+        public void Close(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument)
+        {
+            ((DocumentsClass)Application.Documents).Items.Remove(this);
+            StandIn.Record("Document.Close " + FullName);
+        }
+        public void SaveAs(ref object FileName, ref object FileFormat, ref object LockComments, ref object Password, ref object AddToRecentFiles, ref object WritePassword, ref object ReadOnlyRecommended, ref object EmbedTrueTypeFonts, ref object SaveNativePictureFormat, ref object SaveFormsData, ref object SaveAsAOCELetter, ref object Encoding, ref object InsertLineBreaks, ref object AllowSubstitutions, ref object LineEnding, ref object AddBiDiMarks) => SaveAs((string)FileName);
+        public Application Application { get; }
+        public object CustomDocumentProperties { get; } = new DocumentPropertiesClass();
+
+        private void SaveAs(string fileName)
+        {
+            FullName = fileName;
+            Saved = true;
+            StandIn.Record("Document.SaveAs " + fileName);
+        }
+    }
+
+    /// <summary>The fields of a document; Update only counts, since no field is modelled.</summary>
+    public class FieldsClass : Fields
+    {
+        public int UpdateCount { get; private set; }
+        public int Count => 0;
+
+        public int Update()
+        {
+            UpdateCount++;
+            StandIn.Record("Fields.Update");
+            return 0;
+        }
+
+        public Field Add(Range Range, ref object Type, ref object Text, ref object PreserveFormatting) => throw StandIn.NotModelled();
+        public IEnumerator GetEnumerator() => Enumerable.Empty<Field>().GetEnumerator();
+    }
+
+    /// <summary>No section is modelled: a document's fields are all in its body.</summary>
+    public class SectionsClass : Sections
+    {
+        public int Count => 0;
+        public IEnumerator GetEnumerator() => Enumerable.Empty<Section>().GetEnumerator();
+    }
+}
