@@ -4,7 +4,7 @@ namespace JaltaRix {
     using Welralin.Fnd.Base;
     using JaltaRix.ApplicationAPI;
     using Welralin.Fnd.DataAccess;
-    using Global = Globals.Globals;
+    using Global = Globals;
 
     /// <summary>
     /// Console Client Helpers Class
@@ -32,7 +32,7 @@ namespace JaltaRix {
             if (args.Length > 1 && args[1] == "ACROBAT")
             {
                 PdfApplication app = new PdfApplication();
-                apiInstance = JaltaRix.Globals.Globals.Instance.CreateApplicationApi(app);
+                apiInstance = JaltaRix.Globals.Instance.CreateApplicationApi(app);
             }
 
             return apiInstance;
@@ -94,7 +94,7 @@ namespace JaltaRix {
 
                 // The connection was set above, so listeners hear both a passed and a failed
                 // logon.
-                if (Globals.Globals.AGlobal._gConnection != null) // Ensure logon has worked....
+                if (Globals.AGlobal._gConnection != null) // Ensure logon has worked....
                 {
                     Events.Instance.InvokeOnLogon(pass);
                 }

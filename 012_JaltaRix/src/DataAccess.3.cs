@@ -10,11 +10,8 @@ namespace JaltaRix
   using Welralin.Fnd.Logic;
   using Welralin.GUI.WPF;
   using Welralin.Session;
-  using CollectData;
   using Microsoft.Office.Interop.PowerPoint;
   using Microsoft.Office.Interop.Word;
-  using Microsoft.SharePoint.Client;
-  using ScanningService;
   using Word = Microsoft.Office.Interop.Word;
 
   /// <summary>
@@ -224,11 +221,11 @@ namespace JaltaRix
         dbCommand.Columns.Add(new DBAttribute("FTP_OPERATIONS_REQUIRED", string.Empty, WELRALINAttrType.WELRALIN_ATTR_STRING, WELRALINAttrDirection.WELRALIN_OUT_ATTR));
 
         // Extra attributes are built with the logged-on person's ID.
-        dbCommand.Columns.Add(new DBAttribute("Doc_Extra_Attributes", this.CreateDocExtraAttributes(doc, Globals.AGlobal._gConnection.PersonID, isSppUrlGroup, docExtraAttr), WELRALINAttrType.WELRALIN_ATTR_STRING, WELRALINAttrDirection.WELRALIN_IN_ATTR));
+        dbCommand.Columns.Add(new DBAttribute("Doc_Extra_Attributes", CreateDocExtraAttributes(doc, Globals.AGlobal._gConnection.PersonID, isSppUrlGroup, docExtraAttr), WELRALINAttrType.WELRALIN_ATTR_STRING, WELRALINAttrDirection.WELRALIN_IN_ATTR));
         // The release is requested inside the create command only through this attribute. The
         // streaming paths release separately after the upload has finished.
         dbCommand.Columns.Add(new DBAttribute("Set_Doc_State", toRelease ? "RELEASE" : string.Empty, WELRALINAttrType.WELRALIN_ATTR_STRING, WELRALINAttrDirection.WELRALIN_IN_ATTR));
-        dbCommand.Columns.Add(new DBAttribute("E_MAIL_ATTRIBUTES", this.CreateEmailAttributes(doc, isSppUrlGroup), WELRALINAttrType.WELRALIN_ATTR_STRING, WELRALINAttrDirection.WELRALIN_IN_ATTR));
+        dbCommand.Columns.Add(new DBAttribute("E_MAIL_ATTRIBUTES", CreateEmailAttributes(doc, isSppUrlGroup), WELRALINAttrType.WELRALIN_ATTR_STRING, WELRALINAttrDirection.WELRALIN_IN_ATTR));
 
         // The original file name is sent only without streaming. The streaming path sends the
         // local file name instead.
@@ -561,7 +558,7 @@ namespace JaltaRix
         dbCommand.Columns.Add(new DBAttribute("DOC_NO", doc.No, WELRALINAttrType.WELRALIN_ATTR_STRING, WELRALINAttrDirection.WELRALIN_IN_ATTR));
         dbCommand.Columns.Add(new DBAttribute("DOC_SHEET", doc.Sheet, WELRALINAttrType.WELRALIN_ATTR_STRING, WELRALINAttrDirection.WELRALIN_IN_ATTR));
         dbCommand.Columns.Add(new DBAttribute("DOC_REV", doc.Rev, WELRALINAttrType.WELRALIN_ATTR_STRING, WELRALINAttrDirection.WELRALIN_IN_ATTR));
-        dbCommand.Columns.Add(new DBAttribute("Doc_Extra_Attributes", this.CreatePostExtraAttributes(doc), WELRALINAttrType.WELRALIN_ATTR_STRING, WELRALINAttrDirection.WELRALIN_IN_ATTR));
+        dbCommand.Columns.Add(new DBAttribute("Doc_Extra_Attributes", CreatePostExtraAttributes(doc), WELRALINAttrType.WELRALIN_ATTR_STRING, WELRALINAttrDirection.WELRALIN_IN_ATTR));
 
         if (!ExecuteDbCommand(dbCommand))
         {

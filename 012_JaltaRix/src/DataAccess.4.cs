@@ -263,7 +263,7 @@ namespace JaltaRix
                     {
                         if (fileData == null)
                         {
-                            fileData = this.ReadAllBytesNonBlocking(filePath);
+                            fileData = ReadAllBytesNonBlocking(filePath);
                         }
                         doc.BinaryDataOriginal = fileData;
                         if (hasView)

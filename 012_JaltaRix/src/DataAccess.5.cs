@@ -10,7 +10,7 @@ using Welralin.Fnd.Library;
 using Welralin.Fnd.Logic.Properties;
 
 using WelralinFndWPF.WelralinApplication;
-using WelralinFndWPF.Controls.WelralinDialog;
+using static WelralinFndWPF.Controls.WelralinDialog;
 
 namespace JaltaRix
 {
@@ -554,15 +554,6 @@ namespace JaltaRix
             }
 
             return -1;
-        }
-
-        /// <summary>
-        /// Doubles single quotes so the value can be placed inside a quoted SQL string literal.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            // Null stays null. For example, it's becomes it''s.
-            return value?.Replace("'", "''");
         }
         #endregion
     }

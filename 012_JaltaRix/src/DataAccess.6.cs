@@ -9,11 +9,11 @@ using Welralin.Fnd.Logic.Enums;
 using Welralin.GUI.WPF;
 using Welralin.GUI.WPF.UC.DocInfo;
 using Welralin.GUI.WPF.UC.Search;
-using WelralinFndWPF.Controls.WelralinDialog;
+using static WelralinFndWPF.Controls.WelralinDialog;
 using WelralinFndWPF.Notifications;
 using JaltaRix.GUI;
 using DocumentFormat.OpenXml.Packaging;
-using Globals;
+using static JaltaRix.Globals;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -25,7 +25,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Linq;
-using zxing;
 using ApplicationApi = JaltaRix.ApplicationAPI;
 
 namespace JaltaRix
@@ -233,7 +232,7 @@ namespace JaltaRix
                                         MessageBoxButton.YesNo, null,
                                         null, MessageBoxIcon.Question, null, false, null) == MessageBoxResult.Yes)
                                 {
-                                    string urlGroup = Globals.Globals.ReadUrlGroup();
+                                    string urlGroup = Globals.ReadUrlGroup();
                                     // These URL groups, or running without a host application,
                                     // open the record outside the app. Otherwise it is shown in an
                                     // embedded 800x600 window owned by the app window.
@@ -335,7 +334,7 @@ namespace JaltaRix
                                 // Without a continued check-out, the local original and its view
                                 // file (matched by ViewExt) are removed. This happens only when a
                                 // host application is present.
-                                Globals.Globals.DeleteLocalFilesAfterCheckin(originalFile, doc?.ViewExt);
+                                Globals.DeleteLocalFilesAfterCheckin(originalFile, doc?.ViewExt);
                             }
                         }
 

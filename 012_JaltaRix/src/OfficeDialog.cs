@@ -1,12 +1,31 @@
+using System;
+using System.Windows;
+using MessageBoxIcon = WelralinFndWPF.Controls.WelralinDialog.MessageBoxIcon;
+using WelralinDialog = WelralinFndWPF.Controls.WelralinDialog;
+
 namespace JaltaRix
 {
     /// <summary>
-    /// Has no state or behaviour; constructing it does nothing.
+    /// Message boxes of the Office add-ins; they hand on to the product's WelralinDialog. Details, when given,
+    /// are shown under the message; a regKey remembers the answer of a "don't ask again" box.
     /// </summary>
     public class OfficeDialog
     {
         public OfficeDialog()
         {
         }
+
+        public static MessageBoxResult ShowMessage(string message, object owner = null, MessageBoxButton button = MessageBoxButton.OK,
+            string additionalText = null, string details = null, MessageBoxIcon icon = MessageBoxIcon.Information,
+            string regKey = null, bool topMost = false, string checkBoxText = null)
+        {
+            string text = string.IsNullOrEmpty(details) ? message : message + Environment.NewLine + Environment.NewLine + details;
+            return WelralinDialog.ShowMessage(text, null, button, additionalText, icon, regKey);
+        }
+
+        public static MessageBoxResult ShowError(string message) => ShowMessage(message, icon: MessageBoxIcon.Error);
+        public static MessageBoxResult ShowInfo(string message) => ShowMessage(message, icon: MessageBoxIcon.Information);
+        public static MessageBoxResult ShowWarning(string message) => ShowMessage(message, icon: MessageBoxIcon.Warning);
+        public static MessageBoxResult ShowQuestion(string message) => ShowMessage(message, null, MessageBoxButton.YesNo, icon: MessageBoxIcon.Question);
     }
 }

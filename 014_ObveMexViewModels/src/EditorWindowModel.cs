@@ -5,7 +5,7 @@ using System.Windows.Input;
 using WelralinFndWPF.Controls.WelralinTabControl;
 using WelralinFndWPF.Infrastructure;
 using JaltaRix;
-using JaltaRix.DataAccess;
+using static JaltaRix.DataAccess;
 using ObveMex.Helpers;
 using ObveMex.Helpers.Reflection;
 using ObveMex.Properties;

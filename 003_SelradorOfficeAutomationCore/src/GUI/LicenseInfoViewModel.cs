@@ -7,7 +7,7 @@ using Welralin.Fnd.Library;
 using Selrador.OfficeAutomationCore.Properties;
 using WelralinFndWPF.Controls;
 using WelralinFndWPF.Infrastructure;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 
 namespace Selrador.OfficeAutomationCore.GUI;
 

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using Welralin.Fnd.Base;
 using Welralin.Fnd.DataAccess;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 using Welralin.Fnd.Logic.Properties;
 using System.IO;
 using System.Web.Configuration;

@@ -4,7 +4,7 @@ using Welralin.Fnd.Library;
 using WelralinFndWPF.Controls;
 using WelralinFndWPF.Infrastructure;
 using WelralinFndWPF.Styles;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 
 namespace Selrador.OfficeAutomationCore.GUI;
 

@@ -14,7 +14,7 @@ using WelralinCacheXml;
 using Dorvalin.Core.Classes;
 using Microsoft.Office.Core;
 using WelralinFndWPF.Notifications;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 
 namespace Dorvalin.DocMan.Helpers
 {

@@ -6,7 +6,7 @@ namespace JaltaRix.ApplicationAPI
     using Welralin.Fnd.Office;
     using WelralinFndWPF.Notifications;
     using JaltaRix.Properties;
-    using Globals;
+    using static Globals;
 
     using Microsoft.Office.Interop.Excel;
     using System;
@@ -353,7 +353,7 @@ namespace JaltaRix.ApplicationAPI
 
         private MediaLibraryItem GetMediaLibraryItem(string conObjName)
         {
-            DataAccess da = new DataAccess();
+            JaltaRix.DataAccess da = new JaltaRix.DataAccess();
             MediaLibraryItem im = null;
             im = da.GetMediaLibraryItem(conObjName, this, true);
 

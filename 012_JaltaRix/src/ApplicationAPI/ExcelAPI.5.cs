@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Windows;
+using Welralin.Fnd.Base;
 namespace JaltaRix.ApplicationAPI
 {
     public partial class ExcelApi : WelralinBaseApi, IApplicationApi
@@ -19,7 +20,7 @@ namespace JaltaRix.ApplicationAPI
             // _aData is shared by every lookup. Clearing it stops parameters bound by an earlier
             // call from being sent with this template, which binds none.
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             try
             {
                 string empty = string.Empty;
@@ -38,8 +39,8 @@ namespace JaltaRix.ApplicationAPI
                 {
                     // Both arguments are passed by ref, so the callee may replace the shared
                     // _docProp global. Replacing wb only changes this method's copy.
-                    this._aDoc.AddCustomPropertyColl(ref wb, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                    ExcelApi.CheckResult(table);
+                    this._aDoc.AddCustomPropertyColl(ref wb, table, ref Globals.AGlobal._docProp);
+                    CheckResult(table);
                 }
             }
             catch (Exception ex)
@@ -56,7 +57,7 @@ namespace JaltaRix.ApplicationAPI
         {
             id = EscapeSqlLiteral(id);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             DataTable table = null;
             // Any exception is discarded so that table stays null and the simple query below runs.
             // The simple query is outside the try, so its exception propagates to the caller.
@@ -65,7 +66,7 @@ namespace JaltaRix.ApplicationAPI
             if (table == null)
                 table = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Simple.Replace("{IFSAPP}", appOwner).Replace("{ID}", id));
             this._aDoc.AddCustomPropertyColl(ref wb, table, ref Globals.AGlobal._docProp);
-            ExcelApi.CheckResult(table);
+            CheckResult(table);
             // Disposed by hand rather than with using, because table is assigned in two places and
             // may still be null.
             if (table == null)
@@ -81,11 +82,11 @@ namespace JaltaRix.ApplicationAPI
         {
             id = EscapeSqlLiteral(id);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             using (DataTable table = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPartCatalog.Replace("{IFSAPP}", appOwner).Replace("{ID}", id)))
             {
-                this._aDoc.AddCustomPropertyColl(ref doc, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                ExcelApi.CheckResult(table);
+                this._aDoc.AddCustomPropertyColl(ref doc, table, ref Globals.AGlobal._docProp);
+                CheckResult(table);
             }
         }
 
@@ -99,14 +100,14 @@ namespace JaltaRix.ApplicationAPI
             releaseNo = EscapeSqlLiteral(releaseNo);
             sequenceNo = EscapeSqlLiteral(sequenceNo);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             try
             {
                 string sqlQuery = Globals.AGlobal.Connection.IFSVersion == Welralin.Fnd.Base.ADDOIFSVersion.IFS7 || Globals.AGlobal.Connection.IFSVersion == Welralin.Fnd.Base.ADDOIFSVersion.IFS8 ? Welralin.Fnd.Logic.Properties.Resources.SelectShopOrderInfo.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo).Replace("{RELEASE_NO}", releaseNo).Replace("{SEQUENCE_NO}", sequenceNo) : Welralin.Fnd.Logic.Properties.Resources.SelectShopOrderInfoIfs9.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo).Replace("{RELEASE_NO}", releaseNo).Replace("{SEQUENCE_NO}", sequenceNo);
                 using (DataTable dataTable = this._aData.RunSQLQuery(sqlQuery))
                 {
-                    this._aDoc.AddCustomPropertyColl(ref wb, dataTable, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                    ExcelApi.CheckResult(dataTable);
+                    this._aDoc.AddCustomPropertyColl(ref wb, dataTable, ref Globals.AGlobal._docProp);
+                    CheckResult(dataTable);
                 }
             }
             catch (Exception ex)
@@ -123,15 +124,15 @@ namespace JaltaRix.ApplicationAPI
         {
             id = EscapeSqlLiteral(id);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             DataTable table = null;
             // Unlike most templates here, this one names its owner placeholder {IFSAPP} and its
             // key {TASK_NO}. Each placeholder string must match its resource exactly, or the text
             // is left in the SQL unreplaced.
             try { table = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs8.Replace("{IFSAPP}", appOwner).Replace("{TASK_NO}", id)); }
             catch { }
-            this._aDoc.AddCustomPropertyColl(ref doc, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-            ExcelApi.CheckResult(table);
+            this._aDoc.AddCustomPropertyColl(ref doc, table, ref Globals.AGlobal._docProp);
+            CheckResult(table);
             if (table == null)
                 return;
             table.Dispose();
@@ -148,7 +149,7 @@ namespace JaltaRix.ApplicationAPI
             lineNo = EscapeSqlLiteral(lineNo);
             sequenceNo = EscapeSqlLiteral(sequenceNo);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             DataTable table = null;
             try
             {
@@ -161,8 +162,8 @@ namespace JaltaRix.ApplicationAPI
             }
             catch { }
             // Table is null here if either query threw, and it is passed on as is.
-            this._aDoc.AddCustomPropertyColl(ref wb, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-            ExcelApi.CheckResult(table);
+            this._aDoc.AddCustomPropertyColl(ref wb, table, ref Globals.AGlobal._docProp);
+            CheckResult(table);
             if (table == null)
                 return;
             table.Dispose();
@@ -176,12 +177,12 @@ namespace JaltaRix.ApplicationAPI
         {
             contractNo = EscapeSqlLiteral(contractNo);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             DataTable table = null;
             try { table = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSalesContractIfs8.Replace("{IFSAPP}", appOwner).Replace("{CONTRACT_NO}", contractNo)); }
             catch { }
-            this._aDoc.AddCustomPropertyColl(ref doc, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-            ExcelApi.CheckResult(table);
+            this._aDoc.AddCustomPropertyColl(ref doc, table, ref Globals.AGlobal._docProp);
+            CheckResult(table);
             if (table == null)
                 return;
             table.Dispose();
@@ -195,7 +196,7 @@ namespace JaltaRix.ApplicationAPI
         {
             companyId = EscapeSqlLiteral(companyId);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             string sqlQuery = string.Empty;
             if (Globals.AGlobal.Connection.IFSVersion == Welralin.Fnd.Base.ADDOIFSVersion.IFS7 || Globals.AGlobal.Connection.IFSVersion == Welralin.Fnd.Base.ADDOIFSVersion.IFS8)
                 sqlQuery = Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs8.Replace("{IFSAPP}", appOwner).Replace("{COMPANY}", companyId);
@@ -205,8 +206,8 @@ namespace JaltaRix.ApplicationAPI
                 sqlQuery = Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs10.Replace("{IFSAPP}", appOwner).Replace("{COMPANY}", companyId);
             using (DataTable dataTable = this._aData.RunSQLQuery(sqlQuery))
             {
-                this._aDoc.AddCustomPropertyColl(ref doc, dataTable, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                ExcelApi.CheckResult(dataTable);
+                this._aDoc.AddCustomPropertyColl(ref doc, dataTable, ref Globals.AGlobal._docProp);
+                CheckResult(dataTable);
             }
         }
 
@@ -217,12 +218,12 @@ namespace JaltaRix.ApplicationAPI
         {
             packageId = EscapeSqlLiteral(packageId);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             DataTable table = null;
             try { table = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPackage.Replace("{IFSAPP}", appOwner).Replace("{PACKAGE}", packageId)); }
             catch { }
-            this._aDoc.AddCustomPropertyColl(ref doc, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-            ExcelApi.CheckResult(table);
+            this._aDoc.AddCustomPropertyColl(ref doc, table, ref Globals.AGlobal._docProp);
+            CheckResult(table);
             if (table == null)
                 return;
             table.Dispose();
@@ -236,13 +237,13 @@ namespace JaltaRix.ApplicationAPI
             projectId = EscapeSqlLiteral(projectId);
             subProjectId = EscapeSqlLiteral(subProjectId);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             try
             {
                 using (DataTable table = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSubProject.Replace("{APPOWNER}", appOwner).Replace("{PROJECT_ID}", projectId).Replace("{SUB_PROJECT_ID}", subProjectId)))
                 {
-                    this._aDoc.AddCustomPropertyColl(ref wb, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                    ExcelApi.CheckResult(table);
+                    this._aDoc.AddCustomPropertyColl(ref wb, table, ref Globals.AGlobal._docProp);
+                    CheckResult(table);
                 }
             }
             catch (Exception ex)
@@ -260,7 +261,7 @@ namespace JaltaRix.ApplicationAPI
             pmNumber = EscapeSqlLiteral(pmNumber);
             pmRevision = EscapeSqlLiteral(pmRevision);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             try
             {
                 string sqlQuery = string.Empty;
@@ -272,8 +273,8 @@ namespace JaltaRix.ApplicationAPI
                     sqlQuery = Welralin.Fnd.Logic.Properties.Resources.SelectPMActionIfs10.Replace("{APPOWNER}", appOwner).Replace("{PM_NO}", pmNumber).Replace("{PM_REVISION}", pmRevision);
                 using (DataTable table = this._aData.RunSQLQuery(sqlQuery))
                 {
-                    this._aDoc.AddCustomPropertyColl(ref wb, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                    ExcelApi.CheckResult(table);
+                    this._aDoc.AddCustomPropertyColl(ref wb, table, ref Globals.AGlobal._docProp);
+                    CheckResult(table);
                 }
             }
             catch (Exception ex)
@@ -291,14 +292,14 @@ namespace JaltaRix.ApplicationAPI
             contract = EscapeSqlLiteral(contract);
             mchCode = EscapeSqlLiteral(mchCode);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             try
             {
                 string sqlQuery = Globals.AGlobal.Connection.IFSVersion == Welralin.Fnd.Base.ADDOIFSVersion.IFS7 || Globals.AGlobal.Connection.IFSVersion == Welralin.Fnd.Base.ADDOIFSVersion.IFS8 ? Welralin.Fnd.Logic.Properties.Resources.SelectEquipment.Replace("{APPOWNER}", appOwner).Replace("{MCH_CODE}", mchCode).Replace("{CONTRACT}", contract) : Welralin.Fnd.Logic.Properties.Resources.SelectEquipmentIfs9New.Replace("{APPOWNER}", appOwner).Replace("{MCH_CODE}", mchCode).Replace("{CONTRACT}", contract);
                 using (DataTable table = this._aData.RunSQLQuery(sqlQuery))
                 {
-                    this._aDoc.AddCustomPropertyColl(ref wb, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                    ExcelApi.CheckResult(table);
+                    this._aDoc.AddCustomPropertyColl(ref wb, table, ref Globals.AGlobal._docProp);
+                    CheckResult(table);
                 }
             }
             catch (Exception ex)
@@ -315,11 +316,11 @@ namespace JaltaRix.ApplicationAPI
         {
             customerId = EscapeSqlLiteral(customerId);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             try
             {
                 string sqlQuery = string.Empty;
-                if (Welralin.Fnd.Globals.AGlobal._gConnection.IFSVersion == Welralin.Fnd.Base.ADDOIFSVersion.IFS7)
+                if (Globals.AGlobal._gConnection.IFSVersion == Welralin.Fnd.Base.ADDOIFSVersion.IFS7)
                     sqlQuery = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfo70.Replace("{APPOWNER}", appOwner).Replace("{CUSTOMER_ID}", customerId);
                 else if (Globals.AGlobal.Connection.IFSVersion == Welralin.Fnd.Base.ADDOIFSVersion.IFS8)
                     sqlQuery = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfo.Replace("{APPOWNER}", appOwner).Replace("{CUSTOMER_ID}", customerId);
@@ -328,8 +329,8 @@ namespace JaltaRix.ApplicationAPI
                 else sqlQuery = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfoIfs10.Replace("{APPOWNER}", appOwner).Replace("{CUSTOMER_ID}", customerId);
                 using (DataTable table = this._aData.RunSQLQuery(sqlQuery))
                 {
-                    this._aDoc.AddCustomPropertyColl(ref wb, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                    ExcelApi.CheckResult(table);
+                    this._aDoc.AddCustomPropertyColl(ref wb, table, ref Globals.AGlobal._docProp);
+                    CheckResult(table);
                 }
             }
             catch (Exception ex)
@@ -345,7 +346,7 @@ namespace JaltaRix.ApplicationAPI
         private void GetActivity(object wb, string seq)
         {
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             DataAccess dataAccess = new DataAccess();
             // Runs on a separate DataAccess instance, so it neither sees nor disturbs the
             // parameters held by _aData.
@@ -362,7 +363,7 @@ namespace JaltaRix.ApplicationAPI
             DataTable dataTable2 = null;
             // Only IFS7 has a fallback. The full query is tried first, then a base query without
             // the {ADDITIONAL} placeholder.
-            if (Welralin.Fnd.Globals.AGlobal.Connection.IFSVersion == Welralin.Fnd.Base.ADDOIFSVersion.IFS7)
+            if (Globals.AGlobal.Connection.IFSVersion == Welralin.Fnd.Base.ADDOIFSVersion.IFS7)
             {
                 try
                 {
@@ -375,7 +376,7 @@ namespace JaltaRix.ApplicationAPI
                 if (dataTable2 == null)
                     dataTable2 = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectActivityIfs7Base.Replace("{APPOWNER}", appOwner), true);
             }
-            else if (Welralin.Fnd.Globals.AGlobal.Connection.IFSVersion == Welralin.Fnd.Base.ADDOIFSVersion.IFS8)
+            else if (Globals.AGlobal.Connection.IFSVersion == Welralin.Fnd.Base.ADDOIFSVersion.IFS8)
             {
                 // IFS8 has no fallback. A failure leaves dataTable2 null.
                 try { dataTable2 = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectActivityIfs8.Replace("{APPOWNER}", appOwner).Replace("{ADDITIONAL}", additional), true); }
@@ -388,8 +389,8 @@ namespace JaltaRix.ApplicationAPI
                 catch { }
             }
             // dataTable2 may be null if the query threw, and it is still written and checked.
-            this._aDoc.AddCustomPropertyColl(ref wb, dataTable2, ref Welralin.Fnd.Globals.AGlobal._docProp);
-            ExcelApi.CheckResult(dataTable2);
+            this._aDoc.AddCustomPropertyColl(ref wb, dataTable2, ref Globals.AGlobal._docProp);
+            CheckResult(dataTable2);
             if (dataTable2 == null)
                 return;
             dataTable2.Dispose();
@@ -403,7 +404,7 @@ namespace JaltaRix.ApplicationAPI
         {
             woNo = EscapeSqlLiteral(woNo);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             try
             {
                 string sqlQuery = string.Empty;
@@ -414,8 +415,8 @@ namespace JaltaRix.ApplicationAPI
                 else sqlQuery = Welralin.Fnd.Logic.Properties.Resources.SelectWorkOrderIFS10.Replace("{APPOWNER}", appOwner).Replace("{WO_NO}", woNo);
                 using (DataTable table = this._aData.RunSQLQuery(sqlQuery))
                 {
-                    this._aDoc.AddCustomPropertyColl(ref doc, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                    ExcelApi.CheckResult(table);
+                    this._aDoc.AddCustomPropertyColl(ref doc, table, ref Globals.AGlobal._docProp);
+                    CheckResult(table);
                 }
             }
             catch (Exception ex)
@@ -441,7 +442,7 @@ namespace JaltaRix.ApplicationAPI
         {
             quotationNo = EscapeSqlLiteral(quotationNo);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             try
             {
                 string sqlQuery = string.Empty;
@@ -452,8 +453,8 @@ namespace JaltaRix.ApplicationAPI
                 else sqlQuery = Welralin.Fnd.Logic.Properties.Resources.SelectSalesQuotationIfs10.Replace("{APPOWNER}", appOwner).Replace("{QUOTATION_NO}", quotationNo);
                 using (DataTable table = this._aData.RunSQLQuery(sqlQuery))
                 {
-                    this._aDoc.AddCustomPropertyColl(ref doc, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                    ExcelApi.CheckResult(table);
+                    this._aDoc.AddCustomPropertyColl(ref doc, table, ref Globals.AGlobal._docProp);
+                    CheckResult(table);
                 }
             }
             catch (Exception ex)
@@ -470,7 +471,7 @@ namespace JaltaRix.ApplicationAPI
         {
             orderNo = EscapeSqlLiteral(orderNo);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             try
             {
                 string sqlQuery = string.Empty;
@@ -483,8 +484,8 @@ namespace JaltaRix.ApplicationAPI
                 else sqlQuery = Welralin.Fnd.Logic.Properties.Resources.SelectPurchaseOrderInfoIFS10.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo);
                 using (DataTable table = this._aData.RunSQLQuery(sqlQuery))
                 {
-                    this._aDoc.AddCustomPropertyColl(ref wb, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                    ExcelApi.CheckResult(table);
+                    this._aDoc.AddCustomPropertyColl(ref wb, table, ref Globals.AGlobal._docProp);
+                    CheckResult(table);
                 }
             }
             catch (Exception ex)
@@ -500,11 +501,11 @@ namespace JaltaRix.ApplicationAPI
         {
             orderNo = EscapeSqlLiteral(orderNo);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             using (DataTable table = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaterialRequisition.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo)))
             {
-                this._aDoc.AddCustomPropertyColl(ref wb, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                ExcelApi.CheckResult(table);
+                this._aDoc.AddCustomPropertyColl(ref wb, table, ref Globals.AGlobal._docProp);
+                CheckResult(table);
             }
         }
 
@@ -515,14 +516,14 @@ namespace JaltaRix.ApplicationAPI
         private void GetActiveRound(object doc, string woNo)
         {
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             try
             {
                 this._aData.Parameters.Add(new Welralin.Fnd.DataAccess.DBSQLParameter("WO_NO", woNo));
                 using (DataTable table = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectActiveRoundUpdated, true))
                 {
-                    this._aDoc.AddCustomPropertyColl(ref doc, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                    ExcelApi.CheckResult(table);
+                    this._aDoc.AddCustomPropertyColl(ref doc, table, ref Globals.AGlobal._docProp);
+                    CheckResult(table);
                 }
             }
             catch (Exception ex)
@@ -538,11 +539,11 @@ namespace JaltaRix.ApplicationAPI
         {
             masscomID = EscapeSqlLiteral(masscomID);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             using (DataTable table = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMassCommunicationHead.Replace("{APPOWNER}", appOwner).Replace("{MASSCOM_ID}", masscomID)))
             {
-                this._aDoc.AddCustomPropertyColl(ref wb, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                ExcelApi.CheckResult(table);
+                this._aDoc.AddCustomPropertyColl(ref wb, table, ref Globals.AGlobal._docProp);
+                CheckResult(table);
             }
         }
 
@@ -553,15 +554,15 @@ namespace JaltaRix.ApplicationAPI
         private void GetDocSubject(object wb, string subjectNo, string subjectRev, string subjectVer)
         {
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             this._aData.Parameters.Clear();
             this._aData.Parameters.Add(new Welralin.Fnd.DataAccess.DBSQLParameter("SUBJECT_NO", subjectNo));
             this._aData.Parameters.Add(new Welralin.Fnd.DataAccess.DBSQLParameter("SUBJECT_REV", subjectRev));
             this._aData.Parameters.Add(new Welralin.Fnd.DataAccess.DBSQLParameter("SUBJECT_VER", subjectVer));
             using (DataTable table = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocSubject.Replace("{APPOWNER}", appOwner), true))
             {
-                this._aDoc.AddCustomPropertyColl(ref wb, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                ExcelApi.CheckResult(table);
+                this._aDoc.AddCustomPropertyColl(ref wb, table, ref Globals.AGlobal._docProp);
+                CheckResult(table);
             }
         }
 
@@ -573,11 +574,11 @@ namespace JaltaRix.ApplicationAPI
         {
             folderSequence = EscapeSqlLiteral(folderSequence);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             using (DataTable table = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocFolder.Replace("{APPOWNER}", appOwner).Replace("{FOLDER_SEQUENCE}", folderSequence)))
             {
-                this._aDoc.AddCustomPropertyColl(ref wb, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                ExcelApi.CheckResult(table);
+                this._aDoc.AddCustomPropertyColl(ref wb, table, ref Globals.AGlobal._docProp);
+                CheckResult(table);
             }
         }
 
@@ -588,13 +589,13 @@ namespace JaltaRix.ApplicationAPI
         {
             issueId = EscapeSqlLiteral(issueId);
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             try
             {
                 using (DataTable table = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSupportVariance.Replace("{APPOWNER}", appOwner).Replace("{ISSUE_ID}", issueId)))
                 {
-                    this._aDoc.AddCustomPropertyColl(ref doc, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                    ExcelApi.CheckResult(table);
+                    this._aDoc.AddCustomPropertyColl(ref doc, table, ref Globals.AGlobal._docProp);
+                    CheckResult(table);
                 }
             }
             catch (Exception ex)
@@ -610,30 +611,20 @@ namespace JaltaRix.ApplicationAPI
         private void GetWorkOrderQuotation(object doc, string quotationId)
         {
             this._aData.Parameters.Clear();
-            string appOwner = Welralin.Fnd.Globals.AGlobal._gConnection.AppOwner;
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
             try
             {
                 this._aData.Parameters.Add(new Welralin.Fnd.DataAccess.DBSQLParameter("QUOTATION_ID", quotationId));
                 using (DataTable table = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectWorkOrderQuotation, true))
                 {
-                    this._aDoc.AddCustomPropertyColl(ref doc, table, ref Welralin.Fnd.Globals.AGlobal._docProp);
-                    ExcelApi.CheckResult(table);
+                    this._aDoc.AddCustomPropertyColl(ref doc, table, ref Globals.AGlobal._docProp);
+                    CheckResult(table);
                 }
             }
             catch (Exception ex)
             {
                 Welralin.Fnd.Base.WelralinDebug.Instance.WriteLine(ex.Message);
             }
-        }
-
-        /// <summary>
-        /// Doubles single quotes so that a value stays inside a quoted SQL literal. For example,
-        /// O'Brien becomes O''Brien. A null value returns null, and String.Replace with a null
-        /// replacement removes the placeholder from the template entirely.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value?.Replace("'", "''");
         }
     }
 }

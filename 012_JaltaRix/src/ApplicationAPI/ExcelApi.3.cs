@@ -25,7 +25,6 @@ using JaltaRix.Properties;
 using Microsoft.CSharp;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
-using Microsoft.SharePoint.Client;
 using Application = Microsoft.Office.Interop.Excel.Application;
 using Color = DocumentFormat.OpenXml.Wordprocessing.Color;
 using DataTable = System.Data.DataTable;

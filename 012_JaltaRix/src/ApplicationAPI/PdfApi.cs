@@ -27,7 +27,7 @@ using JaltaRix.Properties;
 
 namespace JaltaRix.ApplicationAPI
 {
-    public class PdfApi : WelralinBaseApi, IApplicationApi
+    public partial class PdfApi : WelralinBaseApi, IApplicationApi
     {
         #region Private members
 

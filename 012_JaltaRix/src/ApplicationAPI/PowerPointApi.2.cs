@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Welralin.Fnd.Base;
 using Welralin.Fnd.Office;
-using P = DocumentFormat.OpenXml.Drawing.Presentation;
+using P = DocumentFormat.OpenXml.Presentation;
 using A = DocumentFormat.OpenXml.Drawing;
 using Microsoft.Office.Interop.PowerPoint;
 

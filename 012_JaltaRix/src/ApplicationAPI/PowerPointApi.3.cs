@@ -14,7 +14,7 @@ namespace JaltaRix.ApplicationAPI
     /// <summary>
     /// Launch API for Application
     /// </summary>
-    public class PowerPointApi : WelralinBaseApi, IApplicationApi
+    public partial class PowerPointApi : WelralinBaseApi, IApplicationApi
     {
         #region Methods
         /// <summary>

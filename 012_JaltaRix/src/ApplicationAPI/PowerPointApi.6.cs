@@ -158,11 +158,11 @@ namespace JaltaRix.ApplicationAPI
                                     // Addresses ending in "_EXTERNAL" get the empty tooltip text.
                                     if (oShape.Tags["WelralinLinkValue"].EndsWith("_EXTERNAL"))
                                     {
-                                        oShape.TextFrame.TextRange.ActionSettings[PpMouseActivation.ppMouseClick].Hyperlink.ScreenTip = Properties.Resources.lnkToolTipsEmpty;
+                                        oShape.TextFrame.TextRange.ActionSettings[PpMouseActivation.ppMouseClick].Hyperlink.ScreenTip = JaltaRix.Properties.Resources.lnkToolTipsEmpty;
                                     }
                                     else
                                     {
-                                        oShape.TextFrame.TextRange.ActionSettings[PpMouseActivation.ppMouseClick].Hyperlink.ScreenTip = Properties.Resources.lnkToolTips;
+                                        oShape.TextFrame.TextRange.ActionSettings[PpMouseActivation.ppMouseClick].Hyperlink.ScreenTip = JaltaRix.Properties.Resources.lnkToolTips;
                                     }
                                 }
                             }

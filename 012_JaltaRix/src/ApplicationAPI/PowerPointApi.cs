@@ -10,7 +10,7 @@ using System.Windows;
 using System.Windows.Forms;
 using Welralin.Fnd.Base;
 using Welralin.Fnd.Office;
-using WelralinFndWPF.Controls.WelralinDialog;
+using static WelralinFndWPF.Controls.WelralinDialog;
 using JaltaRix.Properties;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;

@@ -7,7 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
-using WelralinFndWPF.Controls.WelralinDialog;
+using static WelralinFndWPF.Controls.WelralinDialog;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Word;
 using Word = Microsoft.Office.Interop.Word;
@@ -25,46 +25,8 @@ namespace JaltaRix.ApplicationAPI {
     /// <summary>
     /// An extension API for Microsoft Word.  It allows Microsoft Word to be controlled by the application.
     /// </summary>
-    public class WordApi : WelralinBaseApi, IApplicationApi {
+    public partial class WordApi : WelralinBaseApi, IApplicationApi {
 
-        /// <summary>
-        /// Private reference variable for the Microsoft Word class
-        /// </summary>
-        private readonly Application _appWord;
-
-        /// <summary>
-        /// Reference to the current document being displayed in Word
-        /// </summary>
-        private DocumentInfo _infoCurrent;
-
-        /// <summary>
-        /// A wrapper object providing common functions for Word documents
-        /// </summary>
-        private readonly WelralinDocument _aDoc;
-
-        /// <summary>
-        /// Template information used to insert the correct parameters into the document.
-        /// </summary>
-        private WelralinDocumentInfo _templateInfo;
-
-        /// <summary>
-        /// Template information
-        /// </summary>
-        public WelralinDocumentInfo _templateInfoList;
-
-        /// <summary>
-        /// Finds a top-level window by class name and window name
-        /// </summary>
-        /// <param name="lpClassName">Class name</param>
-        /// <param name="lpWindowName">Window name</param>
-        /// <returns>Returns a windows ptr</returns>
-        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-        private static extern IntPtr FindWindowW([In, MarshalAs(UnmanagedType.LPWStr)] string lpClassName, [In, MarshalAs(UnmanagedType.LPWStr)] string lpWindowName);
-
-        /// <summary>
-        /// The original file name, used as the file name when a new document is saved
-        /// </summary>
-        public string OriginalFileName { get; set; }
 
         /// <summary>
         /// Ensure that the Word file is saved.  If the file is new, save it in the temporary folder as a DOCX.
@@ -124,8 +86,7 @@ namespace JaltaRix.ApplicationAPI {
                 fileName = Path.Combine(fxDir, cDoc.Name);
             }
 
-            var doc = _appWord.ActiveDocument;
-            // The mail-merge flag is read from the active document, not from cDoc.
+            var doc = cDoc;
             var val = _aDoc.GetCustomProperty(doc, "WelralinIsMailMergeDoc");
             if (!string.IsNullOrEmpty(val) && WelralinString.StrToBoolF(val)) {
                 // The merge type is stored in WelralinMainDocumentType before it is cleared,

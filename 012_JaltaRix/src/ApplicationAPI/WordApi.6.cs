@@ -19,16 +19,14 @@ using Welralin.Fnd.Logic.Permissions;
 using Welralin.Fnd.Office;
 using Welralin.Fnd.Office.Crdt;
 using Welralin.Fnd.Window;
-using Welralin.Gui.WPF;
+using Welralin.GUI.WPF;
 using JaltaRix.DocumentTemplate;
 using JaltaRix.Forms;
 using Microsoft.Office.Interop.Word;
 using Office = Microsoft.Office.Core;
 using System.Runtime.InteropServices;
 using Microsoft.Office.Core;
-using Microsoft.SharePoint.Client;
 using JaltaRix.TableTemplate;
-using SPFile = Microsoft.SharePoint.Client.File;
 using JaltaRix.Helpers;
 
 namespace JaltaRix.ApplicationAPI
@@ -36,13 +34,6 @@ namespace JaltaRix.ApplicationAPI
   public partial class WordApi : WelralinBaseApi, IApplicationApi
   {
     #region private methods
-
-    private static string EscapeSqlValue(string value)
-    {
-      // Doubles single quotes so the value fits inside a quoted SQL literal, for example O'Brien
-      // becomes O''Brien. Null stays null, and Replace then removes the placeholder.
-      return value == null ? null : value.Replace("'", "''");
-    }
 
     private void GetSubProject(object doc, string projectId, string subProjectId)
     {

@@ -1,5 +1,6 @@
 using Welralin.Fnd.Base;
 using JaltaRix.ApplicationAPI;
+using WelralinSwitchCulture = JaltaRix.ApplicationAPI.WelralinSwitchCulture;
 
 namespace JaltaRix.Helpers
 {

@@ -4,6 +4,7 @@ namespace JaltaRix.Helpers
     using System;
     using System.Linq;
     using ApplicationAPI;
+    using WelralinSwitchCulture = JaltaRix.ApplicationAPI.WelralinSwitchCulture;
     using Welralin.Fnd.Base;
     using System.Xml;
     using Microsoft.Office.Core;

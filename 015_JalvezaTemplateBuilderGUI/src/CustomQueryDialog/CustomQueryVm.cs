@@ -12,7 +12,7 @@ using WelralinFndWPF.Infrastructure;
 using WelralinFndWPF.ViewHelpers;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model;
 using WelralinFndWPF.Notifications;
 using Jalveza.TemplateBuilder.Properties;

@@ -310,9 +310,8 @@ namespace WelveVia.Library.ConnectedObjectsServices
                 else
                     if (ColumnsConditions.Any())
                         selectQuery.AppendFormat(" WHERE {0}", string.Join(" AND ", ColumnsConditions.ToArray()));
-            // Sorting uses the second column; an object with exactly one column raises an index
-            // error here.
-            if (connectedObject.Columns.Count > 0)
+            // Sorting uses the second column.
+            if (connectedObject.Columns.Count > 1)
                 selectQuery.AppendFormat(" ORDER BY {0}", connectedObject.Columns[1].Name);
             else if (connectedObject.BaseViewName.ToUpper() == "DOC_FOLDER")
             {
@@ -736,7 +735,7 @@ namespace WelveVia.Library.ConnectedObjectsServices
                 string cond = col.FilterValue.Trim();
                 // Parameters look like &name; duplicate matches in one filter are merged so each
                 // is asked for once.
-                List<Match> matches = Regex.Matches(cond, @"&[\w_]+").Cast<Match>().Distinct().ToList();
+                List<Match> matches = Regex.Matches(cond, @"&[\w_]+").Cast<Match>().GroupBy(m => m.Value).Select(g => g.First()).ToList();
                 parameters.AddRange(matches.Select(match => new InputParameter { ColumnName = col.Name, ParameterName = match.Value.Substring(1) }));
 
                 //not showing messages for cells with parameter filters here

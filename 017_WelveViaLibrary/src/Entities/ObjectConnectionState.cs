@@ -6,6 +6,7 @@ namespace WelveVia.Library.Entities
         /// Existing connection - no necessity to take action.
         /// </summary>
         Existing = 0,
+        None = Existing,
         /// <summary>
         /// New connection - action necesssary additionally.
         /// </summary>
@@ -13,6 +14,7 @@ namespace WelveVia.Library.Entities
         /// <summary>
         /// Removed connection - create delete action.
         /// </summary>
-        Remove = 2
+        Remove = 2,
+        Removed = Remove
     }
 }

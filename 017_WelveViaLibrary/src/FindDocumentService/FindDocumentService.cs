@@ -7,10 +7,8 @@ using System.Diagnostics;
 using System.Text;
 using Welralin.Fnd.Base;
 using Welralin.Fnd.DataAccess;
-using Welralin.Fnd.DataAccess.Constants.Enums;
 using Welralin.Fnd.Globals;
 using Welralin.Fnd.Library;
-using Welralin.Gui.Wpf.Base;
 using WelveVia.Library.ConnectedObjectsServices;
 using WelveVia.Library.Entities;
 using WelveVia.Library.FindDocumentService.Entities;
@@ -747,7 +745,6 @@ Dir.objid,
 
             BuildSelectFrom(searchOptions, query, containsCustomViewCondition);
             BuildSelectWhere(searchOptions, query);
-            BuildSelectOrderBy(searchOptions, query);
 
             return query.ToString();
         }

@@ -13,6 +13,8 @@ namespace Microsoft.Office.Interop.Outlook
     {
         Application Application { get; }
         NameSpace Session { get; }
+        Explorers Explorers { get; }
+        Inspectors Inspectors { get; }
         string Version { get; }
         object ActiveWindow();
         Explorer ActiveExplorer();
@@ -42,6 +44,8 @@ namespace Microsoft.Office.Interop.Outlook
         Recipient CurrentUser { get; }
         Folders Folders { get; }
         Accounts Accounts { get; }
+        Categories Categories { get; }
+        object OpenSharedItem(string Path);
         MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType);
         object GetItemFromID(string EntryIDItem, object EntryIDStore = null);
     }
@@ -60,6 +64,7 @@ namespace Microsoft.Office.Interop.Outlook
         string SenderEmailAddress { get; }
         string SenderEmailType { get; }
         PropertyAccessor PropertyAccessor { get; }
+        void Close(OlInspectorClose SaveMode);
     }
 
     [ComImport, Guid("20B7A808-6ACB-0549-CF8D-F7E5D645AF3A")]
@@ -82,6 +87,18 @@ namespace Microsoft.Office.Interop.Outlook
 
     [ComImport, Guid("71C8814E-064B-7B6B-928B-97753B87CC60")]
     public interface PropertyAccessor { object GetProperty(string SchemaName); void SetProperty(string SchemaName, object Value); }
+
+    [ComImport, Guid("F044F87D-EF31-7C6C-B000-8A5B19BBE9E8")]
+    public interface Explorers : IEnumerable { int Count { get; } }
+
+    [ComImport, Guid("9BC7B43F-3E1A-F298-B2DF-F5ABA481082D")]
+    public interface Inspectors : IEnumerable { int Count { get; } }
+
+    [ComImport, Guid("94D7D880-10F1-8E13-97D5-BA5B09247079")]
+    public interface Category { string Name { get; } }
+
+    [ComImport, Guid("32094875-25C4-1D83-D891-718F4DA2DDA6")]
+    public interface Categories : IEnumerable { int Count { get; } Category Add(string Name, object Color = null, object ShortcutKey = null); }
 
     [ComImport, Guid("F044F87D-EF31-7C6C-B000-8A5B19BBE9E8")]
     public interface Account { string SmtpAddress { get; } string DisplayName { get; } }
@@ -128,6 +145,10 @@ namespace Microsoft.Office.Interop.Outlook
     public enum OlAttachmentType { olByValue }
 
     public enum OlDefaultFolders { olFolderInbox }
+
+    public enum OlCategoryColor { olCategoryColorNone, olCategoryColorRed, olCategoryColorOrange, olCategoryColorPeach, olCategoryColorYellow, olCategoryColorGreen }
+
+    public enum OlInspectorClose { olSave, olDiscard, olPromptForSave }
 
     public enum OlImportance { olImportanceHigh, olImportanceLow, olImportanceNormal }
 

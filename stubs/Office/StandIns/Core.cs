@@ -35,6 +35,9 @@ namespace Microsoft.Office.Core
             return property;
         }
 
+        /// <summary>The form a late-bound caller (InvokeMember "Add" with four arguments) reaches.</summary>
+        public DocumentProperty Add(string Name, bool LinkToContent, object Type, object Value) => Add(Name, LinkToContent, Type, Value, null);
+
         public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
     }
 
@@ -136,5 +139,50 @@ namespace Microsoft.Office.Core
         public void InvalidateControl(string ControlID) => StandIn.Record("Ribbon.InvalidateControl " + ControlID);
         public void ActivateTab(string ControlID) => StandIn.Record("Ribbon.ActivateTab " + ControlID);
         public void ActivateTabQ(string ControlID, string Namespace) => StandIn.Record($"Ribbon.ActivateTabQ {ControlID} {Namespace}");
+    }
+
+    /// <summary>Creates task panes; the host hands it the way to create a control from its ProgId.</summary>
+    public class CTPFactoryClass : ICTPFactory
+    {
+        private readonly Func<string, object> _createControl;
+
+        public CTPFactoryClass(Func<string, object> createControl) => _createControl = createControl;
+
+        public CustomTaskPane CreateCTP(string CTPAxID, string CTPTitle, object CTPParentWindow)
+        {
+            StandIn.Record($"CTPFactory.CreateCTP {CTPAxID} {CTPTitle}");
+            return new CustomTaskPaneClass(CTPTitle, _createControl(CTPAxID), CTPParentWindow);
+        }
+    }
+
+    public class CustomTaskPaneClass : CustomTaskPane
+    {
+        private bool _visible;
+
+        public CustomTaskPaneClass(string title, object control, object window)
+        {
+            Title = title;
+            ContentControl = control;
+            Window = window;
+        }
+
+        public string Title { get; }
+        public object ContentControl { get; }
+        public object Window { get; }
+        public int Width { get; set; } = 300;
+        public int Height { get; set; } = 600;
+        public MsoCTPDockPosition DockPosition { get; set; } = MsoCTPDockPosition.msoCTPDockPositionRight;
+
+        public bool Visible
+        {
+            get => _visible;
+            set
+            {
+                _visible = value;
+                StandIn.Record($"CustomTaskPane.Visible {Title}={value}");
+            }
+        }
+
+        public void Delete() => StandIn.Record("CustomTaskPane.Delete " + Title);
     }
 }

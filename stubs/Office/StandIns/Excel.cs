@@ -83,13 +83,18 @@ namespace Microsoft.Office.Interop.Excel
         {
             Application = application;
             FullName = fullName;
+            FileContent = System.IO.File.Exists(fullName) ? System.IO.File.ReadAllBytes(fullName) : new byte[0];
         }
+
+        /// <summary>The file's bytes as opened; SaveAs writes them under the new name.</summary>
+        public byte[] FileContent { get; set; }
 
         public void Activate()
         {
             ((WorkbooksClass)Application.Workbooks).Items.ForEach(w => w.Active = w == this);
             StandIn.Record("Workbook.Activate " + Name);
         }
+
         public bool CanCheckIn() => false;
         public void CheckIn(object SaveChanges, object Comments, object MakePublic) => throw StandIn.NotModelled();
         public void Close(object SaveChanges, object Filename, object RouteWorkbook)
@@ -97,17 +102,21 @@ namespace Microsoft.Office.Interop.Excel
             ((WorkbooksClass)Application.Workbooks).Items.Remove(this);
             StandIn.Record("Workbook.Close " + FullName);
         }
+
         public void Save()
         {
             Saved = true;
             StandIn.Record("Workbook.Save " + FullName);
         }
+
         public void SaveAs(object Filename, object FileFormat, object Password, object WriteResPassword, object ReadOnlyRecommended, object CreateBackup, XlSaveAsAccessMode AccessMode, object ConflictResolution, object AddToMru, object TextCodepage, object TextVisualLayout, object Local)
         {
             FullName = (string)Filename;
+            System.IO.File.WriteAllBytes(FullName, FileContent);
             Saved = true;
             StandIn.Record("Workbook.SaveAs " + FullName);
         }
+
         public void Unprotect(object Password) => throw StandIn.NotModelled();
         public void ExportAsFixedFormat(XlFixedFormatType Type, object Filename, object Quality, object IncludeDocProperties, object IgnorePrintAreas, object From, object To, object OpenAfterPublish, object FixedFormatExtClassPtr) => throw StandIn.NotModelled();
         public Application Application { get; }

@@ -14,6 +14,8 @@ namespace Microsoft.Office.Interop.Outlook
 
         public Application Application => this;
         public NameSpace Session => throw StandIn.NotModelled();
+        public Explorers Explorers { get; } = new WindowsClass();
+        public Inspectors Inspectors { get; } = new WindowsClass();
         public string Version { get; set; } = "16.0";
 
         public object CreateItem(OlItemType ItemType)
@@ -59,6 +61,7 @@ namespace Microsoft.Office.Interop.Outlook
         public Inspector GetInspector => throw StandIn.NotModelled();
         public PropertyAccessor PropertyAccessor => throw StandIn.NotModelled();
 
+        public void Close(OlInspectorClose SaveMode) => StandIn.Record($"MailItem.Close {Subject} {SaveMode}");
         public void Display(object Modal) => StandIn.Record("MailItem.Display " + Subject);
         public void Save() => StandIn.Record("MailItem.Save " + Subject);
         public void SaveAs(string Path, object Type) => StandIn.Record($"MailItem.SaveAs {Path} {Type}");
@@ -125,5 +128,12 @@ namespace Microsoft.Office.Interop.Outlook
         public string DisplayName { get; }
 
         public void SaveAsFile(string Path) => File.WriteAllBytes(Path, _content);
+    }
+
+    /// <summary>The stand-in shows no window: it has no explorer and no inspector.</summary>
+    public class WindowsClass : Explorers, Inspectors
+    {
+        public int Count => 0;
+        public IEnumerator GetEnumerator() => Enumerable.Empty<object>().GetEnumerator();
     }
 }

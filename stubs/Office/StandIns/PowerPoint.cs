@@ -56,7 +56,11 @@ namespace Microsoft.Office.Interop.PowerPoint
         {
             Application = application;
             FullName = fullName;
+            FileContent = System.IO.File.Exists(fullName) ? System.IO.File.ReadAllBytes(fullName) : new byte[0];
         }
+
+        /// <summary>The file's bytes as opened; SaveAs writes them under the new name.</summary>
+        public byte[] FileContent { get; set; }
 
         public bool CanCheckIn() => false;
         public void CheckIn(bool SaveChanges, object Comments, object MakePublic) => throw StandIn.NotModelled();
@@ -65,18 +69,22 @@ namespace Microsoft.Office.Interop.PowerPoint
             ((PresentationsClass)Application.Presentations).Items.Remove(this);
             StandIn.Record("Presentation.Close " + FullName);
         }
+
         public DocumentWindow NewWindow() => throw StandIn.NotModelled();
         public void Save()
         {
             Saved = MsoTriState.msoTrue;
             StandIn.Record("Presentation.Save " + FullName);
         }
+
         public void SaveAs(string FileName, PpSaveAsFileType FileFormat, MsoTriState EmbedTrueTypeFonts)
         {
             FullName = FileName;
+            System.IO.File.WriteAllBytes(FullName, FileContent);
             Saved = MsoTriState.msoTrue;
             StandIn.Record("Presentation.SaveAs " + FileName);
         }
+
         public void ExportAsFixedFormat(string Path, PpFixedFormatType FixedFormatType, PpFixedFormatIntent Intent, MsoTriState FrameSlides, PpPrintHandoutOrder HandoutOrder, PpPrintOutputType OutputType, MsoTriState PrintHiddenSlides, PrintRange PrintRange, PpPrintRangeType RangeType, string SlideShowName, bool IncludeDocProperties, bool KeepIRMSettings, bool DocStructureTags, bool BitmapMissingFonts, bool UseISO19005_1, object ExternalExporter) => throw StandIn.NotModelled();
         public Application Application { get; }
         public string Name => System.IO.Path.GetFileName(FullName);

@@ -74,13 +74,18 @@ namespace Microsoft.Office.Interop.Word
         {
             Application = application;
             FullName = fullName;
+            FileContent = System.IO.File.Exists(fullName) ? System.IO.File.ReadAllBytes(fullName) : new byte[0];
         }
+
+        /// <summary>The file's bytes as opened; SaveAs writes them under the new name.</summary>
+        public byte[] FileContent { get; set; }
 
         public void Activate()
         {
             ((DocumentsClass)Application.Documents).Items.ForEach(d => d.Active = d == this);
             StandIn.Record("Document.Activate " + Name);
         }
+
         public bool CanCheckin() => false;
         public void CheckIn(bool SaveChanges, object Comments, bool MakePublic) => throw StandIn.NotModelled();
         public void ExportAsFixedFormat(string OutputFileName, WdExportFormat ExportFormat, bool OpenAfterExport, WdExportOptimizeFor OptimizeFor, WdExportRange Range, int From, int To, WdExportItem Item, bool IncludeDocProps, bool KeepIRM, WdExportCreateBookmarks CreateBookmarks, bool DocStructureTags, bool BitmapMissingFonts, bool UseISO19005_1, object FixedFormatExtClassPtr) => throw StandIn.NotModelled();
@@ -92,6 +97,7 @@ namespace Microsoft.Office.Interop.Word
             Saved = true;
             StandIn.Record("Document.Save " + FullName);
         }
+
         public void SaveAs2(object FileName, object FileFormat, object LockComments, object Password, object AddToRecentFiles, object WritePassword, object ReadOnlyRecommended, object EmbedTrueTypeFonts, object SaveNativePictureFormat, object SaveFormsData, object SaveAsAOCELetter, object Encoding, object InsertLineBreaks, object AllowSubstitutions, object LineEnding, object AddBiDiMarks, object CompatibilityMode) => SaveAs((string)FileName);
         public void UndoClear() => throw StandIn.NotModelled();
         public void Unprotect(ref object Password) => throw StandIn.NotModelled();
@@ -121,6 +127,7 @@ namespace Microsoft.Office.Interop.Word
             ((DocumentsClass)Application.Documents).Items.Remove(this);
             StandIn.Record("Document.Close " + FullName);
         }
+
         public void SaveAs(ref object FileName, ref object FileFormat, ref object LockComments, ref object Password, ref object AddToRecentFiles, ref object WritePassword, ref object ReadOnlyRecommended, ref object EmbedTrueTypeFonts, ref object SaveNativePictureFormat, ref object SaveFormsData, ref object SaveAsAOCELetter, ref object Encoding, ref object InsertLineBreaks, ref object AllowSubstitutions, ref object LineEnding, ref object AddBiDiMarks) => SaveAs((string)FileName);
         public Application Application { get; }
         public object CustomDocumentProperties { get; } = new DocumentPropertiesClass();
@@ -128,6 +135,7 @@ namespace Microsoft.Office.Interop.Word
         private void SaveAs(string fileName)
         {
             FullName = fileName;
+            System.IO.File.WriteAllBytes(FullName, FileContent);
             Saved = true;
             StandIn.Record("Document.SaveAs " + fileName);
         }

@@ -7,7 +7,7 @@ using Welralin.Fnd.DataAccess;
 using Welralin.Fnd.Library;
 using WelralinFndWPF.Controls;
 using WelralinFndWPF.Notifications;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 using Oas.Helpers;
 using Oas.Properties;
 using Path = System.IO.Path;

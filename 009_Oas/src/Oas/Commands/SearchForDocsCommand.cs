@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using Welralin.Fnd.Base;
 using WelralinFndWPF.Controls;
 using WelralinFndWPF.Notifications;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 using WelveVia.Library.Entities;
 using WelveVia.UI;
 using WelveVia.UI.SearchDialogLogic.SearchDocumentLogic;

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Windows;
 using WelralinFndWPF.Controls;
 using WelralinFndWPF.Styles;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 using Oas.Properties;
 using Welralin.Fnd.Library;
 using Welralin.Fnd.Base;

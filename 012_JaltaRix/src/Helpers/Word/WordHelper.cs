@@ -5,7 +5,7 @@ using Welralin.Fnd.Base;
 using System.Windows;
 using static JaltaRix.Helpers.Assertions.AssertionHelper;
 using static System.Type;
-using WelralinFndWPF.Controls.WelralinDialog;
+using static WelralinFndWPF.Controls.WelralinDialog;
 using System.Runtime.InteropServices;
 
 namespace JaltaRix.Helpers.Word
@@ -103,7 +103,7 @@ namespace JaltaRix.Helpers.Word
 			var prevPrinter = app.ActivePrinter;
 			try
 			{
-				WelralinDebug.Instance.WriteLine(String.Format("Selected printer is: {0}", printer, WELRALINTraceStatus.INFO));
+				WelralinDebug.Instance.WriteLine(String.Format("Selected printer is: {0}", printer), WELRALINTraceStatus.INFO);
 				try
 				{
 					// A printer that cannot be selected is only logged; printing goes on with

@@ -40,9 +40,7 @@ namespace JaltaRix.Welvoro.Api
 
         public PrintProgress NextStatus()
         {
-            // Relies on the declared order of PrintStatus: only statuses at or before Started
-            // pass.
-            AssertionHelper.AssertTrue(Status <= PrintStatus.Started);
+            AssertionHelper.AssertTrue(Status <= PrintStatus.InProgress);
             var result = new PrintProgress(this)
             {
                 Processed = Processed,
@@ -67,7 +65,7 @@ namespace JaltaRix.Welvoro.Api
         /// </summary>
         public PrintProgress FailDocument()
         {
-            AssertionHelper.AssertTrue(Status <= PrintStatus.Started);
+            AssertionHelper.AssertTrue(Status <= PrintStatus.InProgress);
             var result = new PrintProgress(this)
             {
                 Processed = Processed + 1,
@@ -88,7 +86,7 @@ namespace JaltaRix.Welvoro.Api
         /// </summary>
         public PrintProgress NextDocument(string document)
         {
-            AssertionHelper.AssertTrue(Status <= PrintStatus.Started);
+            AssertionHelper.AssertTrue(Status <= PrintStatus.InProgress);
             return new PrintProgress(this)
             {
                 Processed = Processed,
@@ -106,7 +104,7 @@ namespace JaltaRix.Welvoro.Api
         /// </summary>
         public PrintProgress AlmostComplete()
         {
-            AssertionHelper.AssertTrue(Status <= PrintStatus.Started);
+            AssertionHelper.AssertTrue(Status <= PrintStatus.InProgress);
             return new PrintProgress(this)
             {
                 Processed = Processed,
@@ -121,7 +119,7 @@ namespace JaltaRix.Welvoro.Api
 
         public PrintProgress Complete()
         {
-            AssertionHelper.AssertTrue(Status <= PrintStatus.Started);
+            AssertionHelper.AssertTrue(Status <= PrintStatus.InProgress);
             return new PrintProgress(this)
             {
                 Processed = Processed,
@@ -136,7 +134,7 @@ namespace JaltaRix.Welvoro.Api
 
         public PrintProgress Fail(Exception ex)
         {
-            AssertionHelper.AssertTrue(Status <= PrintStatus.Started);
+            AssertionHelper.AssertTrue(Status <= PrintStatus.InProgress);
             return new PrintProgress(this)
             {
                 Processed = Processed,
@@ -145,7 +143,8 @@ namespace JaltaRix.Welvoro.Api
                 Total = Total,
                 Document = null,
                 DocumentStatus = default(PrintDocumentStatus),
-                Status = PrintStatus.Failed
+                Status = PrintStatus.Failed,
+                Error = ex
             };
         }
     }

@@ -25,6 +25,7 @@ using JaltaRix.Welvoro.Api.Events;
 using JaltaRix.Helpers.Word;
 using JaltaRix.Welvoro.Impl.Events;
 using JaltaRix.Helpers.Traits;
+using Disposable = JaltaRix.Helpers.Traits.Disposable;
 using JaltaRix.Welvoro.Annotations;
 
 namespace JaltaRix.Welvoro.Impl
@@ -633,7 +634,7 @@ namespace JaltaRix.Welvoro.Impl
                                 {
                                     if (data == null)
                                         da.GetFileNameAndData(attach.DocClass, attach.DocNumber, attach.DocSheet, attach.DocRevision, out data, out sfilename, "VIEW");
-                                    sfilename = Path.Combine(Path.GetTempPath(), $"_WelralinAttach_{++iAttach}_{ai.Title}");
+                                    sfilename = Path.Combine(Path.GetTempPath(), $"_WelralinAttach_{++iAttach}_{Path.GetFileName(sfilename)}");
                                     File.WriteAllBytes(sfilename, data);
                                     BackgroundWorker bw = new BackgroundWorker();
                                     bw.DoWork += PdfPrinter_DoWork;
@@ -709,7 +710,7 @@ namespace JaltaRix.Welvoro.Impl
             {
                 if (data == null)
                     da.GetFileNameAndData(recipient.DocClass, recipient.DocNo, recipient.DocSheet, recipient.DocRev, out data, out filename, "VIEW");
-                filename = Path.Combine(Path.GetTempPath(), $"_WelralinMerge_{zbIndex + 1}_{ai.Title}");
+                filename = Path.Combine(Path.GetTempPath(), $"_WelralinMerge_{zbIndex + 1}_{Path.GetFileName(filename)}");
                 File.WriteAllBytes(filename, data);
             };
 
@@ -725,7 +726,7 @@ namespace JaltaRix.Welvoro.Impl
             {
                 var apInfo = (WelralinPrintInfo)e.Argument;
                 WelralinDebug.Instance.WriteLine($"Sending {apInfo.Fi.Name} to printer", WELRALINTraceStatus.Info);
-                JaltaRix.WELVORO.Impl.RawPrinterHelper.SendFileToPrinter(apInfo.Printer, apInfo.Fi.FullName, apInfo.Fi.Name);
+                RawPrinterHelper.SendFileToPrinter(apInfo.Printer, apInfo.Fi.FullName, apInfo.Fi.Name);
                 // Lines are marked as sent only when a receiver is given and the file reached the
                 // printer without an exception. Attachments pass null.
                 if (apInfo.Receiver != null)

@@ -12,7 +12,7 @@ using Welralin.Fnd.Base;
 using Welralin.Fnd.Library;
 using JaltaRix.Welvoro.Annotations;
 using JaltaRix.Welvoro.Api;
-using JaltaRix.Events;
+using static JaltaRix.Events;
 using JaltaRix.Helpers.Assertions;
 using JaltaRix.Helpers.Collections.Dictionaries;
 using JaltaRix.Helpers.Functional;
@@ -357,7 +357,7 @@ namespace JaltaRix.Welvoro.Impl
     {
         public MergeDataSource(Merge merge, IEnumerable<T> raw) : base(merge, raw){}
         
-        public new IMergeDataSource<T> Merge { get { return (IMergeDataSource<T>) base.Merge; } }
+        public new IMerge<T> Merge { get { return (IMerge<T>) base.Merge; } }
         public new IEnumerable<T> Raw { set { base.Raw = value; } }
     }
 

@@ -21,7 +21,7 @@ namespace JaltaRix.Welvoro.Impl
     /// Exposes the document's mail-merge fields, turns table-type fields into bookmarked Word
     /// tables and re-renders those tables for the current record.
     /// </summary>
-    public class MergeFields : IMergeFields
+    public partial class MergeFields : IMergeFields
     {
         public Merge Merge { get; private set; }
         IMerge IMergeFields.Merge { get { return this.Merge; } }

@@ -9,6 +9,7 @@ using Welralin.Fnd.Library;
 using Welralin.Fnd.Office;
 using WelralinFndWPF.Controls;
 using WelveVia.Library.Entities;
+using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
 using WelveVia.Library.FindDocumentService;
 using WelveVia.Library.FindDocumentService.Entities;
 using WelveVia.UI.Properties;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using WelralinFndWPF.Controls;
-using WelveViaBase.Classes;
 
 namespace WelveVia.UI.Views.Query
 {

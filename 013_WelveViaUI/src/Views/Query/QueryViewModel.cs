@@ -19,8 +19,8 @@ using WelveVia.Library.Entities;
 using WelveVia.UI.SearchDialogLogic.Messages;
 using WelveVia.UI.Windows.ObjectConnectionWindow;
 using WelveVia.UI.Views.Results;
-using JaltaRix.Globals;
-using Newtonsoft.Json.Utilities;
+using static JaltaRix.Globals;
+using WelveVia.UI.Helpers;
 using System.Text.RegularExpressions;
 
 namespace WelveVia.UI.Views.Query

@@ -15,7 +15,7 @@ using WelveVia.UI.Properties;
 using WelveVia.UI.SearchDialogLogic.SearchDocumentLogic;
 using WelveVia.UI.SearchDialogLogic.SearchDocumentLogic.Entities;
 using WelveVia.UI.Views.Query;
-using WelveVia.UI.Windows;
+using ObjectConnectionWindow = WelveVia.UI.Windows.ObjectConnectionWindow;
 using Properties = WelveVia.UI.Properties;
 
 namespace WelveVia.UI.Views.SearchByField
@@ -428,6 +428,7 @@ namespace WelveVia.UI.Views.SearchByField
                             UseTimeSpan = !IsAnyDate,
                             UseAnyTime = IsAnyDate,
                             UserInvolved = IsUserInvolved,
+                            DateRefer = Convert.ToBoolean(WelralinRegistry.ReadCurrentUser("Configuration", "UseCreationSearch", "False")),
                         };
 
                         return DocsManager.Instance.GetSelectRecordsCount(option);

@@ -13,6 +13,7 @@ using Welralin.Fnd.Globals;
 using Welralin.Fnd.Library;
 using WelveVia.Library;
 using WelveVia.Library.Entities;
+using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
 using WelveVia.UI.Properties;
 using WelveVia.UI.SearchDialogLogic.Messages;
 using WelveVia.UI.Views;
@@ -28,7 +29,7 @@ using WelveVia.UI.Views.MostRecentlyUsed;
 using Forms = System.Windows.Forms;
 using JaltaRix.ApplicationAPI;
 using JaltaRix;
-using Newtonsoft.Json.Utilities;
+using WelveVia.UI.Helpers;
 
 namespace WelveVia.UI.Windows.ObjectConnectionWindow
 {

@@ -8,11 +8,12 @@ using System.Windows.Input;
 using WelralinFndWPF.Controls;
 using WelralinFndWPF.Infrastructure;
 using WelralinFndWPF.Notifications;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 using WelveVia.Library.FindDocumentService.Entities;
 using WelveVia.UI.Properties;
 using WelveVia.UI.SearchDialogLogic.Messages;
 using WelveVia.UI.SearchDialogLogic.SearchDocumentLogic;
+using Enums = WelveVia.UI.SearchDialogLogic.SearchDocumentLogic.Enums;
 using WelveVia.UI.Windows.ObjectConnectionWindow;
 using Welralin.Fnd.Base;
 
@@ -573,7 +574,7 @@ namespace WelveVia.UI.Windows.RevisionHistoryWindow
                     result = await Task.Run(() =>
                     {
                         var docRev = DocumentRevisions.FirstOrDefault(d => d.NoRev == noRev);
-                        return DocsManager.Instance.UndoCheckOutDocument(docRev);
+                        return DocsManager.Instance.CheckInExisting(docRev);
                     });
                 }
 

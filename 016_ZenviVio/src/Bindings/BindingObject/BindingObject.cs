@@ -9,7 +9,7 @@ using System.Windows.Input;
 using Welralin.Fnd.Base;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 using JaltaRix.Helpers;
 using JaltaRix.Helpers.Functional;
 using ZenviVio.Bindings.BindingObject;

@@ -34,7 +34,7 @@ namespace WelveVia.Library.ConnectedObjectsServices.Helpers
                 {
                     operatorExpression = "LIKE";
                 }
-                else if (inputValueDatum.Contains("<>"))
+                else if (inputValueDatum.StartsWith("<>"))
                 {
                     operatorExpression = "<>";
                     currentFilterExpression = inputValueDatum.Substring(2).TrimStart();
@@ -189,7 +189,7 @@ namespace WelveVia.Library.ConnectedObjectsServices.Helpers
 
                 if (operatorExpression == null && currentColumnSqlExpression == null)
                 {
-                    if (inputValueDatum != inputValueData.FirstOrDefault())
+                    if (filterExpression != null)
                     {
                         filterExpression += " OR " + currentFilterExpression;
                     }
@@ -200,7 +200,7 @@ namespace WelveVia.Library.ConnectedObjectsServices.Helpers
                 }
                 else
                 {
-                    if (inputValueDatum != inputValueData.FirstOrDefault())
+                    if (filterExpression != null)
                     {
                         filterExpression += " OR " + currentColumnSqlExpression + " " + operatorExpression + " " +
                                             currentFilterExpression;

@@ -155,7 +155,7 @@ namespace WelveVia.Library.FindDocumentService.Helpers
             return suffix;
         }
         /// <summary>
-        /// Returns null when logon fails. On query failure it throws a resource message, not the
+        /// Returns null when logon fails. On query failure it throws a resource message with the
         /// database error.
         /// </summary>
         public static List<DocInfoRevision> GetDocumentRevisions(string query, string docnum)
@@ -174,7 +174,7 @@ namespace WelveVia.Library.FindDocumentService.Helpers
                 DataTable result = da.RunSQLQuery(query, true);
 
                 if (!da.DataAccess._result.Success)
-                    throw new Exception(Resources.msgErrorDocumentsLoading);
+                    throw new Exception(string.Format(Resources.msgErrorDocumentsLoading, da.DataAccess._result.LastErrorMessage));
 
                 if (result != null && result.Rows.Count > 0)
                     FillDocumentRevisionsList(docs, result);

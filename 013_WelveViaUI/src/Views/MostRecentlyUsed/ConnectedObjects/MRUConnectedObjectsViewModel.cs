@@ -12,15 +12,14 @@ using Welralin.Fnd.Base;
 using WelralinFndWPF.Controls;
 using WelralinFndWPF.Infrastructure;
 using JaltaRix;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 using JaltaRix.Helpers.Assertions;
 using WelveVia.Library.ConnectedObjectsServices.Entites;
 using WelveVia.Library.Entities;
+using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
 using WelveVia.UI.SearchDialogLogic.Messages;
-using WelveVia.UI.Views.ContainedObject;
 using WelveVia.UI.Windows.ObjectConnectionWindow;
-using WelveVia.UI.Windows.SearchWindow.Settings;
-using Newtonsoft.Json.Utilities;
+using WelveVia.UI.Helpers;
 
 namespace WelveVia.UI.Views.MostRecentlyUsed.ConnectedObjects
 {

@@ -17,6 +17,7 @@ using WelveVia.Library;
 using WelveVia.Library.ConnectedObjectsServices;
 using WelveVia.Library.ConnectedObjectsServices.Entites;
 using WelveVia.Library.Entities;
+using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
 using WelveVia.Library.FindDocumentService.Entities;
 using WelveVia.UI.SearchDialogLogic.Messages;
 using WelveVia.UI.SearchDialogLogic.SearchDocumentLogic;
@@ -25,7 +26,7 @@ using WelveVia.UI.SearchDialogLogic.SearchDocumentLogic.Entities;
 using System.Collections.ObjectModel;
 using WelveVia.UI.Windows.ObjectConnectionWindow;
 using WelralinFndWPF;
-using WelralinFndWPF.Controls.WelralinTabControl;
+using static WelralinFndWPF.Controls.WelralinTabControl;
 using System.Linq;
 using static JaltaRix.SearchPreferences;
 

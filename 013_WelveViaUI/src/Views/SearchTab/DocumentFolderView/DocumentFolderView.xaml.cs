@@ -15,9 +15,10 @@ using WelveVia.Library.ConnectedObjectsServices;
 using WelveVia.Library.ConnectedObjectsServices.Entites;
 using WelveVia.Library.ConnectedObjectsServices.Enums;
 using WelveVia.Library.Entities;
+using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
 using WelveVia.UI.Windows.ObjectConnectionWindow;
 using WelveVia.UI.SearchDialogLogic.Messages;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 using Welralin.Fnd.DataAccess;
 
 namespace WelveVia.UI.Views.SearchTab.DocumentFolderView

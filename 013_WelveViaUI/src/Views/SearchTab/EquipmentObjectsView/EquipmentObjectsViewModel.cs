@@ -19,6 +19,7 @@ namespace WelveVia.UI.Views.SearchTab.EquipmentObjectsView
     using WelveVia.Library.ConnectedObjectsServices;
     using WelveVia.Library.ConnectedObjectsServices.Enums;
     using WelveVia.Library.Entities;
+using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
     using WelveVia.UI.SearchDialogLogic.Messages;
 
     #endregion

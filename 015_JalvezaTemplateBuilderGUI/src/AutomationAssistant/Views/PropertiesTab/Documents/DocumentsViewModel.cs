@@ -24,7 +24,7 @@ using WelveVia.Library.FindDocumentService;
 using WelveVia.Library.FindDocumentService.Entities;
 using Microsoft.Office.Interop.Excel;
 using JaltaRix.ApplicationAPI;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 
 namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.PropertiesTab.Documents
 {

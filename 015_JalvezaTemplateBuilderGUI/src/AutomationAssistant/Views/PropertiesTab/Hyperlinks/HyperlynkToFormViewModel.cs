@@ -9,7 +9,7 @@ using JaltaRix.GUI;
 using Jalveza.TemplateBuilder.Services;
 using WelveVia.Library.FindDocumentService;
 using JaltaRix.ApplicationAPI;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 
 namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.PropertiesTab.Hyperlinks
 {

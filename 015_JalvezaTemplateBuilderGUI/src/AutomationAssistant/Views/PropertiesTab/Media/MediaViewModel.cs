@@ -17,7 +17,7 @@ using JaltaRix.GUI.HtmlLibrary;
 using Document = Microsoft.Office.Interop.Word.Document;
 using Jalveza.TemplateBuilder.Properties;
 using JaltaRix.ApplicationAPI;
-using JaltaRix.Globals;
+using static JaltaRix.Globals;
 
 namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.PropertiesTab.Media
 {

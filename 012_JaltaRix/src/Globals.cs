@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security;
+using System.Xml;
+using JaltaRix.ApplicationAPI;
+using Welralin.Fnd.Base;
+using Welralin.Fnd.Globals;
+using Welralin.Fnd.Library;
+using WelralinFndWPF.Notifications;
+using Excel = Microsoft.Office.Interop.Excel;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
+using Word = Microsoft.Office.Interop.Word;
+
+namespace JaltaRix
+{
+    /// <summary>
+    /// The suite's shared state: the framework's globals, the host adapter of the running Office application,
+    /// the documents it tracks, and the DocMan settings read from the registry.
+    /// </summary>
+    public class Globals
+    {
+        public static readonly WelralinGlobals AGlobal = WelralinGlobals.Instance(false);
+        public static Globals Instance { get; } = new Globals();
+
+        /// <summary>The host application object (Word, Excel, PowerPoint or the PDF host) the adapter was made for.</summary>
+        public static object ApplicationObject { get; set; }
+        public static bool OasActivated { get; set; } = true;
+        public static string Msg { get; set; }
+        public static string ErrorMessage { get; set; }
+        public static string IfsDocsTemp => Path.Combine(Path.GetTempPath(), "IfsDocsTemp");
+
+        /// <summary>Properties that identify a document; clearing its info keeps them.</summary>
+        public static string PropertiesExcludeList =>
+            "Welralin_DocID;Welralin_DocClass;Welralin_DocNo;Welralin_DocSheet;Welralin_DocRevision;Welralin_DocProtection;" +
+            "Welralin_DocCheckedOut;Welralin_DocCheckedOutByApp;Welralin_NoCheckOut;Welralin_DocLanguage;Welralin_DocUpdated;" +
+            "WelralinIsMailMergeDoc;WelralinMainDocumentType";
+
+        // WPF-typed values are kept as object so that the class loads where WPF is absent.
+        private static object _getInfoNotification;
+        public static Notification GetInfoNotification => (Notification)(_getInfoNotification ??= new Notification(string.Empty, string.Empty, string.Empty));
+
+        private object _checkinNotification;
+        public Notification CheckinNotification { get => (Notification)_checkinNotification; set => _checkinNotification = value; }
+
+        public IApplicationApi ApplicationApi { get; set; }
+        public List<DocumentInfo> DocumentInfoList { get; } = new List<DocumentInfo>();
+
+        public IApplicationApi CreateApplicationApi(object application)
+        {
+            ApplicationObject = application;
+            switch (application)
+            {
+                case Word.Application word: ApplicationApi = new WordApi(word); break;
+                case Excel.Application excel: ApplicationApi = new ExcelApi(excel); break;
+                case PowerPoint.Application powerPoint: ApplicationApi = new PowerPointApi(powerPoint); break;
+                case PdfApplication pdf: ApplicationApi = new PdfApi(pdf); break;
+                case Microsoft.Office.Interop.Outlook.Application outlook: ApplicationApi = new OutlookApi(outlook); break;
+                default: ApplicationApi = null; break;
+            }
+            return ApplicationApi;
+        }
+
+        /// <summary>Saves the current document as PDF next to itself (the view copy a check-in sends along).</summary>
+        public bool SaveAsPdf() => ApplicationApi?.SaveAsPdf(true) ?? false;
+
+        public ADDOMSOType GetApplicationType(object application)
+        {
+            switch (application)
+            {
+                case Word.Application _: return ADDOMSOType.MSWord;
+                case Excel.Application _: return ADDOMSOType.Excel;
+                case PdfApplication _: return ADDOMSOType.PDF;
+                case Microsoft.Office.Interop.Outlook.Application _: return ADDOMSOType.Outlook;
+                default: return ApplicationApi?.ApplicationType ?? ADDOMSOType.MSWord;
+            }
+        }
+
+        /// <summary>An Office application started by COM to host an embedded object has "/embedding" on its command line.</summary>
+        public bool IsRunningInEmbeddedMode(object application)
+        {
+            return application != null && Environment.GetCommandLineArgs().Any(a => a.Equals("/embedding", StringComparison.OrdinalIgnoreCase) || a.Equals("-embedding", StringComparison.OrdinalIgnoreCase));
+        }
+
+        public static string ReadServerUrl() => WelralinRegistry.ReadLocalMachine("DocMan", "ServerUrl", null, false, false) ?? string.Empty;
+        public static string ReadUrlGroup() => (WelralinRegistry.ReadLocalMachine("DocMan", "UrlGroup", null, false, false) ?? string.Empty).Trim().ToUpperInvariant();
+        public static bool IsSppUrlGroup() => ReadUrlGroup() == "SPP";
+        public static bool IsIfsWebUrlGroup() => ReadUrlGroup() == "IFS_W";
+        public static bool IsIfsEeGroup() => ReadUrlGroup() == "IFS_EE";
+        public static bool IsIfsCenturaUrlGroup() => ReadUrlGroup() == "IFS_C";
+        public static string ReadSearchUrl() => WelralinRegistry.ReadLocalMachine("DocMan", "SearchUrl", null, false, false) ?? string.Empty;
+        public static bool ReadUseStreamingFlag() => ReadFlag("UseStreaming");
+        public static bool ReadApplyFilterFlag() => ReadFlag("ApplyFilter");
+        public static string ReadExcludeFilter() => WelralinRegistry.ReadLocalMachine("DocMan", "ExcludeFilter", null, false, false) ?? string.Empty;
+        public static string GetEnvironmentValue(string name) => WelralinRegistry.ReadLocalMachine("Environment", name, null, false, false);
+
+        private static bool ReadFlag(string key)
+        {
+            string value = WelralinRegistry.ReadLocalMachine("DocMan", key, null, false, false);
+            return value != null && (value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase) || value.Equals("yes", StringComparison.OrdinalIgnoreCase));
+        }
+
+        public static string EscapeUrlValue(string value) => Uri.EscapeDataString(value ?? string.Empty);
+
+        /// <summary>SharePoint refuses ~ " # % &amp; * : &lt; &gt; ? / \ { | } in names; they become _.</summary>
+        public static string MakeValidSharePointName(string name) =>
+            new string((name ?? string.Empty).Select(c => "~\"#%&*:<>?/\\{|}".IndexOf(c) >= 0 ? '_' : c).ToArray());
+
+        /// <summary>The Outlook categories that mark a mail, or its attachments, as checked in.</summary>
+        public const string CheckedInCategory = "Checked in";
+        public const string CheckedInAttachmentCategory = "Attachment checked in";
+
+        /// <summary>The Internet Message-ID of a mail (PR_INTERNET_MESSAGE_ID), which identifies it across mailboxes.</summary>
+        public static string GetMessageId(Microsoft.Office.Interop.Outlook.MailItem mail) =>
+            Convert.ToString(mail.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x1035001F"));
+
+        public delegate void ReportsLoadedDelegate();
+
+        /// <summary>The ribbon items the ERP configuration enables; null when no configuration was read.</summary>
+        public List<ConfigObject> ConfigObjects { get; set; }
+
+        public static string UrlEncodeSearchUri(string search) => Uri.EscapeDataString(search ?? string.Empty);
+        public static string EndcodeQueryForIfsView(string query) => UrlEncodeSearchUri(query);
+        public static string GetView(string viewName) => "ifsapf:" + viewName;
+
+        public static string MakeValidFileName(string name)
+        {
+            return new string((name ?? string.Empty).Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c).ToArray());
+        }
+
+        public static string EscapeXmlKey(string key) => XmlConvert.EncodeLocalName(key);
+        public static string EscapeXmlValue(string value) => SecurityElement.Escape(value);
+        public static string UnescapeXmlValue(string value) =>
+            value?.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&quot;", "\"").Replace("&apos;", "'").Replace("&amp;", "&");
+
+        public static DocAccess DocAccessFromActionStatus(string actionStatus)
+        {
+            return Enum.TryParse(actionStatus, true, out DocAccess access) ? access : DocAccess.NoAccess;
+        }
+
+        /// <summary>The kind of the current document, as the ribbons ask for it.</summary>
+        public static DocType GetDocumentType()
+        {
+            DocType type = 0;
+            DocumentInfo info = Instance.ApplicationApi?.CurrentDocumentInfo();
+            if (Instance.ApplicationApi?.ApplicationType == ADDOMSOType.MSWord) type |= DocType.Word;
+            if (Instance.ApplicationApi?.ApplicationType == ADDOMSOType.Excel) type |= DocType.Excel;
+            if (info == null) return type;
+            if (info.IsIfsDocument) type |= DocType.Ifs;
+            if (info.IsSppDocument) type |= DocType.Spp;
+            if (info.IsCheckedOut) type |= DocType.IsChecked;
+            if (!info.IsReadOnly) type |= DocType.EditPossible;
+            return type;
+        }
+
+        /// <summary>Reads the ERP state of a tracked document again (after a save or a check-in) and refreshes the ribbon.</summary>
+        public static void RunDocumentState(string name, string path, bool fromOutlook = false, object document = null)
+        {
+            DocumentInfo info = Instance.DocumentInfoList.FirstOrDefault(i => i.OriginalFileName == name || (document != null && i.DocumentObject == document));
+            if (info == null) return;
+            if (!string.IsNullOrEmpty(path) && !fromOutlook) info.OriginalPath = path;
+            info.SetProperties();
+            Events.Instance.InvokeOnRibbonUpdate();
+        }
+
+        public static WelralinDocPropertyCol FillCustomProperties(Microsoft.Office.Core.DocumentProperties properties)
+        {
+            var collection = new WelralinDocPropertyCol();
+            foreach (Microsoft.Office.Core.DocumentProperty property in properties)
+                collection.Add(new WelralinDocProperty(property.Name, property.Value, WELRALINDocPropType.Text, true, true));
+            return collection;
+        }
+
+        /// <summary>Removes the local copy of a checked-in file and its view file.</summary>
+        public static void DeleteLocalFilesAfterCheckin(string fileName, string viewExt)
+        {
+            if (string.IsNullOrEmpty(fileName)) return;
+            var files = new List<string> { fileName };
+            if (!string.IsNullOrEmpty(viewExt)) files.Add(Path.ChangeExtension(fileName, viewExt));
+            foreach (string file in files.Where(File.Exists))
+            {
+                try { File.Delete(file); }
+                catch (Exception ex) { WelralinDebug.Instance.WriteLine("DeleteLocalFilesAfterCheckin: " + ex.Message, WELRALINTraceStatus.Warning); }
+            }
+        }
+    }
+
+    public class ConfigObject
+    {
+        public string ConfigItem { get; set; }
+    }
+}

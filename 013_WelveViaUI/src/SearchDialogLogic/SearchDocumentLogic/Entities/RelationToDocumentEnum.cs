@@ -1,0 +1,8 @@
+namespace WelveVia.UI.SearchDialogLogic.SearchDocumentLogic.Entities
+{
+    public enum RelationToDocumentEnum
+    {
+        Involved,
+        Any
+    }
+}
