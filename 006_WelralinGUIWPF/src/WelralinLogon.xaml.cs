@@ -79,6 +79,23 @@ namespace Welralin.GUI.WPF
             this.BackgroundContent = this.FindResource("WindowBackgroundContent");
         }
 
+        // A PasswordBox has no bindable Password: the view model's value is handed over both ways here.
+        private void WelralinWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            var viewModel = (WelralinLogonViewModel)this.DataContext;
+            this.TxtPassword.Password = viewModel.Password ?? string.Empty;
+            viewModel.PropertyChanged += (s, a) =>
+            {
+                if (a.PropertyName == nameof(viewModel.Password) && this.TxtPassword.Password != (viewModel.Password ?? string.Empty))
+                    this.TxtPassword.Password = viewModel.Password ?? string.Empty;
+            };
+        }
+
+        private void TxtPassword_OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((WelralinLogonViewModel)this.DataContext).Password = this.TxtPassword.Password;
+        }
+
         private void WelralinWindow_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // Only growth can push the window off screen, so shrinking never moves it.

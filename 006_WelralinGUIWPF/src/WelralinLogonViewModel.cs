@@ -755,7 +755,7 @@ namespace Welralin.GUI.WPF
                 {
                     sResMessage = sResMessage + "\n\n" + _aGlobal._gDbAccess.DataAccess._result.LastMessage2;
                 }
-                else if (string.IsNullOrEmpty(_aGlobal._gDbAccess.DataAccess._result.LastErrorMessage) 
+                else if (!string.IsNullOrEmpty(_aGlobal._gDbAccess.DataAccess._result.LastErrorMessage) 
                       || sResMessage.Contains("Unable to complete test query. Reason:") && string.IsNullOrEmpty(_aGlobal._gDbAccess.DataAccess._result.LastMessage2))
                 {
                     sResMessage = sResMessage + "\n\n" + _aGlobal._gDbAccess.DataAccess._result.LastErrorMessage;

@@ -14,10 +14,11 @@ namespace ObdeTra {
     using Welralin.Fnd.Base;
     using Welralin.Fnd.Globals;
     using Welralin.Fnd.Library;
-    using WelralinFndWPF.Controls.WelralinTabControl;
+    using static WelralinFndWPF.Controls.WelralinTabControl;
     using WelralinFndWPF.Infrastructure;
     using JaltaRix;
     using JaltaRix.ApplicationAPI;
+    using JaltaRix.Dialogs;
     using ObdeTra.Controls;
 
     public class MainViewModel : ViewModelBase

@@ -54,6 +54,11 @@ namespace ObdeTra
             }
         }
 
+        private void ClassFormat_OnSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            ((NewDocumentViewModel)DataContext).SelectedDocClassFormat = e.NewValue as JaltaRix.Dialogs.DocClassFormatTreeItem;
+        }
+
         private void OnDropDownClosed(object sender, EventArgs e)
         {
             NewDocumentViewModel viewmodel = (NewDocumentViewModel)this.DataContext;

@@ -1,15 +1,10 @@
 using Welralin.Fnd.Base;
 using Welralin.Fnd.Base.Enums;
-using Welralin.Fnd.Base.Exceptions;
-using Welralin.Fnd.Base.Office;
 using Welralin.Fnd.DataAccess;
 using Welralin.Fnd.Library;
 using Welralin.Fnd.Logic;
-using Welralin.Fnd.Logic.Enums;
-using Welralin.GUI.WPF;
-using Welralin.GUI.WPF.UC.DocInfo;
-using Welralin.GUI.WPF.UC.Search;
 using static WelralinFndWPF.Controls.WelralinDialog;
+using Welralin.GUI.WPF;
 using WelralinFndWPF.Notifications;
 using JaltaRix.GUI;
 using DocumentFormat.OpenXml.Packaging;

@@ -3,7 +3,6 @@ using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using Welralin.Fnd.Base;
-using Welralin.Fnd.Base.JaltaRix;
 using Welralin.Fnd.DataAccess;
 using JaltaRix.Properties;
 

@@ -11,10 +11,7 @@ using System.Xml.Linq;
 using Welralin.Fnd.Globals;
 using Welralin.Fnd.Logic.Properties;
 using Welralin.Fnd.Library;
-using Welralin.Fnd.IniFile;
-using Welralin.Fnd.Script;
 using Welralin.Fnd.DataAccess.SavedQueryManager;
-using Welralin.Fnd.XmlParser;
 using System.Web;
 
 namespace JaltaRix

@@ -40,7 +40,7 @@ namespace WelveVia.UI
             List<WelralinConnectionObject> objects = null, ADDOMSOType applicationType = default(ADDOMSOType), bool isTwinObj = false,
             Window window = null, bool isMultiselect = false)
         {
-            var viewModel = new ObjectConnectionWindowViewModel(applicationType, targetConnectedObject, singleSelection && !isMultiselect, fileSelecting, objects);
+            var viewModel = ObjectConnectionWindow.CreateViewModel(applicationType, targetConnectedObject, singleSelection && !isMultiselect, fileSelecting, objects);
             return Show(new ObjectConnectionWindow(viewModel) { Owner = window }, null);
         }
 
@@ -53,7 +53,7 @@ namespace WelveVia.UI
             if (ActiveSearchWindow != null)
                 return null;
             var target = new ConnectedObject("DocIssue", "Document Revision", "DOC_ISSUE_REFERENCE");
-            var viewModel = new ObjectConnectionWindowViewModel(applicationType, target, true, fileSelecting, null, null, search, selectMRUDocument: fileSelecting);
+            var viewModel = ObjectConnectionWindow.CreateViewModel(applicationType, target, true, fileSelecting, null, search);
             using (var pipes = new PipeServers(viewModel))
                 return Show(new ObjectConnectionWindow(viewModel), pipes);
         }
@@ -137,19 +137,31 @@ namespace WelveVia.UI
                 {
                     while (!_stopped)
                     {
+                        NamedPipeServerStream server;
                         try
                         {
-                            using (var server = new NamedPipeServerStream(pipeName, direction, 1))
+                            server = new NamedPipeServerStream(pipeName, direction, 1);
+                        }
+                        catch (Exception ex)
+                        {
+                            // Another search dialog serves this pipe, or the platform has no named pipes.
+                            WelralinDebug.Instance.WriteLine(ex.Message, WELRALINTraceStatus.Error);
+                            return;
+                        }
+
+                        using (server)
+                        {
+                            try
                             {
                                 server.WaitForConnection();
                                 if (!_stopped)
                                     handle(server);
                             }
-                        }
-                        catch (Exception ex)
-                        {
-                            WelralinDebug.Instance.WriteLine(ex.Message, WELRALINTraceStatus.Error);
-                            return;
+                            catch (Exception ex)
+                            {
+                                // A client that went away mid-exchange; wait for the next one.
+                                WelralinDebug.Instance.WriteLine(ex.Message, WELRALINTraceStatus.Error);
+                            }
                         }
                     }
                 }) { IsBackground = true, Name = pipeName }.Start();

@@ -97,8 +97,8 @@ namespace Office.Tests
         {
             var api = new WelralinCommonApi(_word, null);
 
-            api.GetLUInformation("Project", null, _doc);
-            Assert.Contains("Project", api.Result.DisplayErrorMessage);
+            api.GetLUInformation("NoSuchUnit", null, _doc);
+            Assert.Contains("NoSuchUnit", api.Result.DisplayErrorMessage);
 
             Welralin.Fnd.Globals.WelralinGlobals.Instance()._gDbAccess = null;
             api.GetLUInformation("Person", null, _doc);

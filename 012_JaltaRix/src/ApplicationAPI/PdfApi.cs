@@ -15,6 +15,7 @@ using Microsoft.Office.Core;
 using WelralinFndWPF.Controls.WelralinControls;
 using Welralin.Fnd.Library;
 using Welralin.Fnd.Base;
+using Welralin.Fnd.Office;
 using Welralin.Fnd.Logic;
 
 using WelralinFndWPF.Notifications;

@@ -4,6 +4,7 @@ using System.Data;
 using System.Diagnostics;
 using System.Windows.Forms;
 using Welralin.Fnd.Base;
+using Welralin.Fnd.Office;
 using Microsoft.Office.Interop.PowerPoint;
 using Application = Microsoft.Office.Interop.PowerPoint.Application;
 using Presentation = Microsoft.Office.Interop.PowerPoint.Presentation;

@@ -25,7 +25,6 @@ using JaltaRix.Properties;
 using ContentControl = System.Windows.Controls.ContentControl;
 using CustomProperties = Microsoft.Office.Core.DocumentProperties;
 using Office = Microsoft.Office.Core;
-using ProductInfo = Welralin.Fnd.Base.ProductInfo;
 using Task = System.Threading.Tasks.Task;
 using MessageBox = System.Windows.Forms.MessageBox;
 using WelralinFndWPF.Notifications;

@@ -15,7 +15,6 @@ using WelralinFndWPF.Notifications;
 using JaltaRix.Logic;
 using JaltaRix.Properties;
 using Microsoft.Office.Interop.Word;
-using Globals = Welralin.Fnd.Library.WelralinDocGlobals.Globals;
 using Window = Microsoft.Office.Interop.Word.Window;
 
 namespace JaltaRix.ApplicationAPI

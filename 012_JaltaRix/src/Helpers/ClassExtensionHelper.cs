@@ -1,6 +1,6 @@
 using Welralin.Fnd.Base;
 using JaltaRix.ApplicationAPI;
-using WelralinSwitchCulture = JaltaRix.ApplicationAPI.WelralinSwitchCulture;
+using WelralinSwitchCulture = Welralin.Fnd.Base.WelralinSwitchCulture;
 
 namespace JaltaRix.Helpers
 {

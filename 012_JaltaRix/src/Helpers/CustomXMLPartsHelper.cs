@@ -4,7 +4,7 @@ namespace JaltaRix.Helpers
     using System;
     using System.Linq;
     using ApplicationAPI;
-    using WelralinSwitchCulture = JaltaRix.ApplicationAPI.WelralinSwitchCulture;
+    using WelralinSwitchCulture = Welralin.Fnd.Base.WelralinSwitchCulture;
     using Welralin.Fnd.Base;
     using System.Xml;
     using Microsoft.Office.Core;

@@ -484,7 +484,8 @@ namespace WelveVia.UI.Views
 
         public async void SearchSavedQuery(SearchClickedOnQueryTabSavedSearchMessage message)
         {
-            await SearchSavedQueryAsync(message);
+            if (QueryViewModel.SelectedConnectionView.MatchesToFindDocumentMode())
+                await SearchSavedQueryAsync(message);
         }
 
         private async Task SearchSavedQueryAsync(SearchClickedOnQueryTabSavedSearchMessage message)
@@ -624,7 +625,8 @@ namespace WelveVia.UI.Views
 
         private async void CountSavedSearch(CountClickedOnQueryTabSavedSearchMessage message)
         {
-            await CountSavedSearchAsync(message);
+            if (QueryViewModel.SelectedConnectionView.MatchesToFindDocumentMode())
+                await CountSavedSearchAsync(message);
         }
 
         private async Task CountSavedSearchAsync(CountClickedOnQueryTabSavedSearchMessage message)

@@ -11,7 +11,7 @@ namespace Welralin.Fnd.Base
     {
         public WelralinDocProperty() { }
 
-        public WelralinDocProperty(string name, object value, WELRALINDocPropType type, bool updated, bool linked = false)
+        public WelralinDocProperty(string name, object value, WELRALINDocPropType type, bool updated = true, bool linked = false)
         {
             Name = name;
             Value = value;
@@ -64,7 +64,7 @@ namespace Welralin.Fnd.Base
             _items.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
 
         /// <summary>The value of a property; an empty string when there is none.</summary>
-        public object Value(string name) => Item(name)?.Value ?? string.Empty;
+        public dynamic Value(string name) => Item(name)?.Value ?? string.Empty;
 
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }

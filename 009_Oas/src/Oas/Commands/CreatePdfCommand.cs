@@ -43,7 +43,7 @@ namespace Oas.Commands
         protected override bool ProcessTemplate(ref WelralinDocumentInfo doc, Notification notification, bool unsafeMode = false)
         {
             bool result = false;
-            if (this.da.CreateAndCheckInDocument(doc, "PRELIMINARY", string.Empty, out bool _, false, false))
+            if (this.da.CreateAndCheckInDocument(doc, "PRELIMINARY", string.Empty, out bool _, false, unsafeMode))
             {
                 notification.Message = Oas.Properties.Resources.toastDetailsCheckIn;
                 DeleteFile(doc.FullFileName);
@@ -64,9 +64,12 @@ namespace Oas.Commands
                     {
                         WelralinDialog.ShowMessage(Oas.Properties.Resources.warningTemplatePopulate);
                     }
-                    DeleteFile(docName);
-                    File.Move(doc.FullFileName, docName);
-                    doc.LocalFileName = prevFileName;
+                    if (doc.FullFileName != docName)
+                    {
+                        DeleteFile(docName);
+                        File.Move(doc.FullFileName, docName);
+                        doc.LocalFileName = prevFileName;
+                    }
                 }
                 else
                 {
@@ -165,7 +168,7 @@ namespace Oas.Commands
         private static void UpdateLocalFileName(WelralinDocumentInfo doc)
         {
             int dotPosition = doc.LocalFileName.IndexOf(" (" + doc.Class, StringComparison.Ordinal);
-            string attachedString = doc.LocalFileName.Substring(dotPosition);
+            string attachedString = dotPosition < 0 ? Path.GetExtension(doc.LocalFileName) : doc.LocalFileName.Substring(dotPosition);
             string oldTitle = doc.Title;
             int i = 0;
             do
@@ -178,7 +181,7 @@ namespace Oas.Commands
                 doc.LocalFileName = $"{doc.Title}{attachedString}";
                 i++;
             }
-            while (File.Exists(doc.FullFileName) || i == byte.MaxValue);
+            while (File.Exists(doc.FullFileName) && i < byte.MaxValue);
 
             if (i == byte.MaxValue)
             {
@@ -311,7 +314,7 @@ namespace Oas.Commands
 
         private void LockField(int fieldType, string fieldName)
         {
-            if (LockFields == LockFields.Filled && fieldType >= 2 && fieldType <= 5)
+            if (LockFields == LockFields.Filled && fieldType >= 2 && fieldType <= 6)
             {
                 this._pdfStamper.PartialFormFlattening(fieldName);
             }
@@ -321,13 +324,15 @@ namespace Oas.Commands
         {
             if (imageData != null)
             {
-                IList<AcroFields.FieldPosition> signaturePositions = this._pdfStamper.AcroFields.GetFieldPositions(fieldName);
-                foreach (AcroFields.FieldPosition position in signaturePositions)
+                // The LGPL iTextSharp gives each position as five numbers: page, left, bottom, right, top.
+                float[] signaturePositions = this._pdfStamper.AcroFields.GetFieldPositions(fieldName) ?? new float[0];
+                for (int p = 0; p + 4 < signaturePositions.Length; p += 5)
                 {
+                    Rectangle position = new Rectangle(signaturePositions[p + 1], signaturePositions[p + 2], signaturePositions[p + 3], signaturePositions[p + 4]);
                     Image image = Image.GetInstance(imageData);
-                    image.ScaleToFit(position.position.Width, position.position.Height);
-                    image.SetAbsolutePosition((position.position.Right + position.position.Left - image.ScaledWidth) / 2, (position.position.Top + position.position.Bottom - image.ScaledHeight) / 2);
-                    this._pdfStamper.GetOverContent(position.page).AddImage(image);
+                    image.ScaleToFit(position.Width, position.Height);
+                    image.SetAbsolutePosition((position.Right + position.Left - image.ScaledWidth) / 2, (position.Top + position.Bottom - image.ScaledHeight) / 2);
+                    this._pdfStamper.GetOverContent((int)signaturePositions[p]).AddImage(image);
                 }
             }
             this._pdfStamper.AcroFields.RemoveField(fieldName);

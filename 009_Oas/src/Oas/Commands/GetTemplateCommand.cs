@@ -50,11 +50,10 @@ namespace Oas.Commands
 
         protected override bool ProcessTemplate(ref WelralinDocumentInfo doc, Notification notification, bool unsafeMode = false)
         {
-            string createdFileName = this.DocTitle.MakeValidFileName() + Path.GetExtension(doc.LocalFileName);
+            string createdFileName = Globals.MakeValidFileName(this.DocTitle) + Path.GetExtension(doc.LocalFileName);
             string createdDocFullFileName = Path.Combine(doc.LocalPath, createdFileName);
             
             string dontWarningRegistryValue = WelralinRegistry.ReadCurrentUser("Configuration", "DontShowWarnTemplateFile");
-            bool replaceFile = false;
             MessageBoxResult dialogResult = MessageBoxResult.None;
             
             if (File.Exists(createdDocFullFileName))
@@ -70,11 +69,14 @@ namespace Oas.Commands
                             WelralinDialog.MessageBoxIcon.Question, 
                             "DontShowWarnTemplateFile"
                         );
+                    if (dialogResult != MessageBoxResult.Yes)
+                    {
+                        return false;
+                    }
                 }
                 try
                 {
                     File.Delete(createdDocFullFileName);
-                    replaceFile = true;
                 }
                 catch (IOException)
                 {
@@ -87,7 +89,7 @@ namespace Oas.Commands
 
             UpdateOrInsertCustomProperties(createdDocFullFileName);
 
-            return replaceFile && dialogResult != MessageBoxResult.Yes ? false : true;
+            return true;
         }
 
         private void UpdateOrInsertCustomProperties(string fileName)

@@ -211,7 +211,7 @@ namespace Oas.Commands
                 {
                     n.Subheading = Resources.toastHeaderFinished;
                     n.Message = string.Empty;
-                    SearchDialog.SearchDocuments(false, default(ADDOMSOType), search);
+                    SearchDialog.SearchDocuments(false, appType, search);
                 }
                 else
                 {

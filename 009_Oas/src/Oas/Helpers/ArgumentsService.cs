@@ -38,18 +38,16 @@ namespace Oas.Helpers
 
                 var guid = Guid.NewGuid();
                 var regex = new Regex(@"\s\w*=");
-                // Each " key=" is swapped for a fresh GUID and the text split on it, so the split
-                // pieces line up with the regex matches by position.
+                // Each " key=" is swapped for a fresh GUID and the text split on it; piece 0 is the
+                // text before the first key, so piece n + 1 is the value of match n (empty ones kept).
                 var splitParameters = regex.Replace(parameters, guid.ToString())
-                    .Split(new[] { guid.ToString() }, StringSplitOptions.RemoveEmptyEntries);
+                    .Split(new[] { guid.ToString() }, StringSplitOptions.None);
                 var matches = regex.Matches(parameters);
 
                 for (var numOfParam = 0; numOfParam < matches.Count; numOfParam++)
                 {
                     var key = matches[numOfParam].Value.Replace("=", string.Empty).Trim();
-                    // If the text has words before the first key, the pieces are shifted one
-                    // place, and a value can land under the wrong key.
-                    var value = splitParameters[numOfParam].Trim();
+                    var value = splitParameters[numOfParam + 1].Trim();
 
                     var setValue = value;
                     if (value.StartsWith("\"") && value.EndsWith("\""))

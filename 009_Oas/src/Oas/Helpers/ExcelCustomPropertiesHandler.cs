@@ -16,8 +16,7 @@ namespace Oas.Helpers
         public void InsertOrUpdate(string fileName, Dictionary<string, string> properties)
         {
             // open excel in memory
-            Type officeType = Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046"));
-            var officeApp = (Application)Activator.CreateInstance(officeType);
+            var officeApp = new Application();
             var excelDoc = new WelralinDocument(officeApp);
             officeApp.Visible = false;
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text;
 
 namespace Oas.Helpers
 {
@@ -11,6 +12,12 @@ namespace Oas.Helpers
         {
             return values.ContainsKey(key) ? values[key] : null;
         }
+
+        /// <summary>Null and DBNull give an empty string.</summary>
+        public static string SafeToString(this object value) => value == null || value is System.DBNull ? string.Empty : value.ToString();
+
+        /// <summary>The text of an embedded file (UTF-8, with or without its byte order mark).</summary>
+        public static string ToText(this byte[] data) => data == null ? null : Encoding.UTF8.GetString(data).TrimStart('\uFEFF');
     }
 
 }

@@ -83,11 +83,11 @@ namespace Oas.Helpers
 
                 // Finally, set the value
                 oBuiltInPropsType.InvokeMember(
-                    "Item",
+                    "Value",
                     BindingFlags.SetProperty,
                     null,
-                    oCustomProps,
-                    new Object[] { strPropName, strPropValue });
+                    oDocBuiltInProps,
+                    new Object[] { strPropValue });
             }
             catch (Exception)
             {

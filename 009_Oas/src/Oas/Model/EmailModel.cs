@@ -307,21 +307,18 @@ namespace Oas.Model
             // result that later calls copy from.
             DataTable dtDocList = save_Dt;
             _docIdList = string.Empty;
+            _docList = string.Empty;
 
             if (dtDocList != null)
             {
-                string separator = string.Empty;
-
                 for (int i = 0; i < docList.Rows.Count; i++)
                 {
-                    if (i > 0)
-                        separator = "; ";
                     // Column 0 of the dialog list holds the check state as text. A row whose value
                     // is "False" is dropped from the saved result where its column 1 equals the
                     // saved row's column 2.
                     if (docList.Rows[i].ItemArray[0].ToString() == "False")
                     {
-                        for (int j = 0; j < dtDocList.Rows.Count; j++)
+                        for (int j = dtDocList.Rows.Count - 1; j >= 0; j--)
                         {
                             if (docList.Rows[i].ItemArray[1].ToString() == dtDocList.Rows[j].ItemArray[2].ToString())
                                 dtDocList.Rows.RemoveAt(j);
@@ -335,7 +332,7 @@ namespace Oas.Model
                     // history parameter. Column 3 supplies the display name for the order history
                     // list.
                     _docIdList = _docIdList + dtDocList.Rows[k].ItemArray[4] + field_separator + dtDocList.Rows[k].ItemArray[5] + field_separator + dtDocList.Rows[k].ItemArray[6] + field_separator + dtDocList.Rows[k].ItemArray[7] + record_separator;
-                    _docList = _docList + separator + dtDocList.Rows[k].ItemArray[3];
+                    _docList = _docList + (k > 0 ? "; " : string.Empty) + dtDocList.Rows[k].ItemArray[3];
                 }
             }
             else
@@ -454,8 +451,7 @@ namespace Oas.Model
                     }
                     else
                     {
-                        oApp = (Microsoft.Office.Interop.Outlook.Application)Activator.CreateInstance(
-     Type.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046")));
+                        oApp = new Microsoft.Office.Interop.Outlook.Application();
                     }
                 }
                 catch (System.Exception e)
@@ -614,7 +610,7 @@ namespace Oas.Model
                             Welralin.Fnd.Base.WelralinDebug.Instance.WriteLine("Attachments query:" + sqlCommand);
                             if (Dt == null || Dt.Columns.Count == 0)
                             {
-                                string _genMsg = string.Format(Properties.Resources.CreateOutlookMail_DocumentTextError, meetingArgs[0], _user);
+                                string _genMsg = string.Format(Properties.Resources.CreateOutlookMail_DocumentTextError, key, _user);
                                 Welralin.Fnd.Base.WelralinDebug.Instance.WriteLine(_genMsg);
                                 return Dt;
                             }
@@ -656,7 +652,7 @@ namespace Oas.Model
         {
             bool sendImmediately = false;
 
-            string _customProfile = string.Empty;
+            string _customProfile = _welralinStandardProfile;
             string key = string.Empty;
             string subject = string.Empty;
             string greeting = string.Empty;
@@ -725,8 +721,7 @@ namespace Oas.Model
                         }
                         else
                         {
-                            oApp = (Microsoft.Office.Interop.Outlook.Application)Activator.CreateInstance(
-         Type.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046")));
+                            oApp = new Microsoft.Office.Interop.Outlook.Application();
                         }
                     }
                     catch (System.Exception e)
@@ -784,9 +779,9 @@ namespace Oas.Model
 
                     DataTable dtSubject = da.RunSqlQuery(subjectQuery);
 
-                    Welralin.Fnd.Base.WelralinDebug.Instance.WriteLine("Subject rows found:" + dtSubject.Rows.Count.ToString());
+                    Welralin.Fnd.Base.WelralinDebug.Instance.WriteLine("Subject rows found:" + (dtSubject?.Rows.Count ?? 0));
                     // With no subject row, the subject stays empty.
-                    if (dtSubject.Rows.Count > 0)
+                    if (dtSubject != null && dtSubject.Rows.Count > 0)
                     {
                         subject = dtSubject.Rows[0][0].ToString();
                         Welralin.Fnd.Base.WelralinDebug.Instance.WriteLine("Subject result:" + subject);
@@ -795,8 +790,8 @@ namespace Oas.Model
 
                     DataTable dtbodyText = da.RunSqlQuery(bodyText);
 
-                    Welralin.Fnd.Base.WelralinDebug.Instance.WriteLine("bodyText row count:" + dtbodyText.Rows.Count.ToString());
-                    if (dtbodyText.Rows.Count > 0)
+                    Welralin.Fnd.Base.WelralinDebug.Instance.WriteLine("bodyText row count:" + (dtbodyText?.Rows.Count ?? 0));
+                    if (dtbodyText != null && dtbodyText.Rows.Count > 0)
                     {
                         greeting = dtbodyText.Rows[0][0].ToString();
                         Welralin.Fnd.Base.WelralinDebug.Instance.WriteLine("E-mail body:" + greeting);
@@ -834,7 +829,7 @@ namespace Oas.Model
                         DataTable testDT = da.RunSqlQuery(dateTime);
                         // Column 0 is the start and column 1 is the end of the first row. Both are
                         // parsed with the current culture.
-                        if (testDT.Columns.Count > 0)
+                        if (testDT != null && testDT.Columns.Count > 0)
                         {
                             startDateTime = DateTime.Parse(testDT.Rows[0].ItemArray[0].ToString());
                             endDateTime = DateTime.Parse(testDT.Rows[0].ItemArray[1].ToString());
@@ -849,7 +844,7 @@ namespace Oas.Model
                         // The body is Markdown from the first body row. It is converted to HTML
                         // and then to RTF. Encoding.Default is the system ANSI code page, so the
                         // RTF has to stay within it.
-                        string header = Markdig.Markdown.ToHtml(dtbodyText.Rows[0][0].ToString());
+                        string header = Markdig.Markdown.ToHtml(greeting);
 
                         string rtf = new MarkupConverter.MarkupConverter().ConvertHtmlToRtf(header);
 
@@ -1047,7 +1042,7 @@ namespace Oas.Model
                             }
                         }
 
-                        string strBody = dtbodyText.Rows[0][0].ToString();
+                        string strBody = greeting;
 
                         // The greeting is Markdown from the first body row, converted to HTML in
                         // front of Outlook's own content.
@@ -1066,6 +1061,7 @@ namespace Oas.Model
                     // value.
                     if (sendImmediately && !string.IsNullOrEmpty(postRunUpdate))
                     {
+                        postRunUpdate = postRunUpdate.Replace(":key_no_", SqlLiteral(key));
                         DataTable testUpdate = da.RunSqlQuery(postRunUpdate);
                         Welralin.Fnd.Base.WelralinDebug.Instance.WriteLine("PV_PostRunUpdate query:" + postRunUpdate + ", result: " + testUpdate);
 

@@ -71,7 +71,7 @@ namespace Oas.ViewModel
 
         public DataTable TblData
         {
-            get => GetDocumentList(OrderNo)[0];
+            get => _dataTable;
             set
             {
                 _dataTable = value;

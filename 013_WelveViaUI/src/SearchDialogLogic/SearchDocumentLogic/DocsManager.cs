@@ -693,6 +693,7 @@ namespace WelveVia.UI.SearchDialogLogic.SearchDocumentLogic
                         // #1 Write the file..
                         File.WriteAllBytes(doc.LocalPath + doc.LocalFileName, resultOperation.FileBytes);
                         OpenDocument(doc);
+                        retval = true;
                     }
                     else
                     {

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Controls;
 using WelralinFndWPF.Controls;
+using WelveViaBase.Classes;
 
 namespace WelveVia.UI.Views.Query
 {

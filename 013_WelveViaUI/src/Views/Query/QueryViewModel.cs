@@ -455,7 +455,7 @@ namespace WelveVia.UI.Views.Query
                     {
                         if (AGlobal.Connection.IFSVersion != ADDOIFSVersion.FND)
                         {
-                            _excludeFilter = JaltaRix.Globals.Globals.ReadExcludeFilter();
+                            _excludeFilter = JaltaRix.Globals.ReadExcludeFilter();
                         }
                         ConnectedObjectsList.Clear();
                         ConnectedObjectsList.AddRange(list);

@@ -840,7 +840,7 @@ namespace WelveVia.UI.Views.Results
                 ObjectTree.Clear();
                 var rootObjectId = SelectedObject.Row[this.TreeFolder.FolderId].ToString();
                 var objects = await ConnObjServiceAsync.GetFolderChildernAsync(rootObjectId, 
-                    TreeFolder, overrideFolderProperties: false, showEquipmentObjectAsStructure: true);
+                    TreeFolder, false, true);
 
                 if (objects == null)
                 {

@@ -7,6 +7,7 @@ using System.Windows.Threading;
 using JaltaRix;
 using Welralin.Fnd.Base;
 using WelralinFndWPF.Controls;
+using WelralinFndWPF.Styles;
 using WelveVia.UI.SearchDialogLogic.Messages;
 using WelveVia.UI.SearchDialogLogic.SearchDocumentLogic.Entities;
 using WelveVia.UI.Windows.RevisionHistoryWindow;
@@ -26,8 +27,19 @@ namespace WelveVia.UI.Windows.ObjectConnectionWindow
 
         public ObjectConnectionWindow(ConnectedObject targetConnectedObject, bool singleSelection = false, bool fileSelecting = false,
             List<WelralinConnectionObject> selectedObjects = null)
-            : this(new ObjectConnectionWindowViewModel(default(ADDOMSOType), targetConnectedObject, singleSelection, fileSelecting, selectedObjects))
+            : this(CreateViewModel(default(ADDOMSOType), targetConnectedObject, singleSelection, fileSelecting, selectedObjects))
         {
+        }
+
+        /// <summary>
+        /// The view model, built after the theme is loaded into the application (which is created here
+        /// when an Office add-in opens the window): its tabs read resources of the theme.
+        /// </summary>
+        public static ObjectConnectionWindowViewModel CreateViewModel(ADDOMSOType applicationType, ConnectedObject targetConnectedObject, bool singleSelection,
+            bool fileSelecting, List<WelralinConnectionObject> selectedObjects, string cmdParameters = null)
+        {
+            AppearanceManager.Sync();
+            return new ObjectConnectionWindowViewModel(applicationType, targetConnectedObject, singleSelection, fileSelecting, selectedObjects, null, cmdParameters);
         }
 
         public ObjectConnectionWindow(ObjectConnectionWindowViewModel viewModel)
@@ -54,8 +66,8 @@ namespace WelveVia.UI.Windows.ObjectConnectionWindow
             viewModel.PropertyChanged += OnViewModelPropertyChanged;
             Loaded += (s, e) =>
             {
-                new DataAccess().LogOn();
-                messenger.Send(new LogOnMessage());
+                if (new DataAccess().LogOn())
+                    messenger.Send(new LogOnMessage());
             };
             Closing += OnClosing;
         }
@@ -96,13 +108,16 @@ namespace WelveVia.UI.Windows.ObjectConnectionWindow
             DocumentResults.Visibility = ViewModel.WindowMode == MainWindowMode.FindDocumentResults ? Visibility.Visible : Visibility.Collapsed;
         }
 
+        /// <summary>The first close waits for the view models' clean-up (window geometry, recently used lists), then closes.</summary>
         private async void OnClosing(object sender, CancelEventArgs e)
         {
             if (_cleanedUp)
                 return;
+            e.Cancel = true;
             _cleanedUp = true;
             ViewModel.MessengerInstance.Unregister(this);
             await ViewModel.CleanUp();
+            await Dispatcher.BeginInvoke(new Action(Close));
         }
     }
 }

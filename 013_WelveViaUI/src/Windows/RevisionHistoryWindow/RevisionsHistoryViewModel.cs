@@ -496,7 +496,7 @@ namespace WelveVia.UI.Windows.RevisionHistoryWindow
 
                 // The title uses the revision whose Rev equals the one given to the constructor,
                 // not NoRev. If none matches, ListTitle stays unset.
-                var docRev = DocumentRevisions.FirstOrDefault(d => d.Rev == documentRevision);
+                var docRev = DocumentRevisions?.FirstOrDefault(d => d.Rev == documentRevision);
                 if (docRev != null)
                 {
                     ListTitle = docRev.NoTitleRev;

@@ -18,7 +18,9 @@ using WelveVia.Library.ConnectedObjectsServices.Entites;
 using WelveVia.Library.Entities;
 using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
 using WelveVia.UI.SearchDialogLogic.Messages;
+using WelveVia.UI.Views.ContainedObject;
 using WelveVia.UI.Windows.ObjectConnectionWindow;
+using WelveVia.UI.Windows.SearchWindow.Settings;
 using WelveVia.UI.Helpers;
 
 namespace WelveVia.UI.Views.MostRecentlyUsed.ConnectedObjects

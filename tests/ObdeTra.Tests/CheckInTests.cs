@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using JaltaRix;
+using JaltaRix.Dialogs;
+using Microsoft.Win32;
+using ObdeTra.Controls;
+using ObdeTra.Service;
+using Welralin.Fnd.Base;
+using Welralin.Fnd.DataAccess;
+using Welralin.Fnd.Library;
+using Xunit;
+using Text = ObdeTra.Properties.Resources;
+
+namespace ObdeTra.Tests
+{
+    // The tab view models' check-in, as the dialog's buttons call it, against the ERP stand-in
+    // (stubs/erp/setup.sh); the environment is a setting: ERP_DATABASE_URL, else this machine.
+    public class CheckInTests
+    {
+        private static readonly string DocClass = "OBD" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant();
+
+        private static void LogOn()
+        {
+            using (var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.EnvironmentRoot + @"\ErpStandIn"))
+            {
+                env.SetValue("DatabaseURL", Environment.GetEnvironmentVariable("ERP_DATABASE_URL") ?? "Host=localhost;Port=5432;Database=erp");
+                env.SetValue("AppOwner", "IFSAPP");
+                env.SetValue("IFSVersion", "IFS10");
+                env.SetValue("User", Environment.GetEnvironmentVariable("ERP_USER") ?? "oasuser");
+                env.SetValue("ConfigDefault", "True");
+            }
+            if (JaltaRix.Globals.AGlobal._gConnection?.Connected != true)
+            {
+                JaltaRix.Globals.AGlobal._gConnection = new WelralinConnection(true, false) { Password = Environment.GetEnvironmentVariable("ERP_PASSWORD") ?? "oasuser" };
+                JaltaRix.Globals.AGlobal._gDbAccess = null;
+            }
+            var da = new DataAccess();
+            Assert.True(da.LogOn(false), da.GetLastError());
+            var cmd = new DBCommand { CommandString = "BEGIN INSERT INTO &AO.doc_class (doc_class, doc_name) SELECT :CLS, :CLS FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.doc_class WHERE doc_class = :CLS); END;" };
+            cmd.Columns.Add(new DBAttribute("CLS", DocClass, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
+            Assert.True(da.ExecuteDbCommand(cmd), da.GetLastError());
+        }
+
+        private static DocumentViewModel NewFile(string title)
+        {
+            var path = Path.Combine(Path.GetTempPath(), title + ".txt");
+            File.WriteAllText(path, title);
+            var doc = new DocumentViewModel { FileName = path, Selected = true };
+            doc.UpdateDocClassFormat(new DocClassFormatTreeItem(new DocClass(DocClass, DocClass), null, null), false);
+            return doc;
+        }
+
+        [Fact]
+        public void CheckinFilesTheSelectedFileAndTheRevisionTabChecksInItsNextRevision()
+        {
+            LogOn();
+            var doc = NewFile("obdetra-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            var docs = new List<DocumentViewModel> { doc };
+            var newDocument = new NewDocumentViewModel(docs, ADDOMSOType.None, false, null);
+
+            newDocument.Checkin(false, false);
+
+            Assert.Equal(Text.msgCheckInDone_Text, newDocument.Message);
+            Assert.True(doc.IsCheckedIn);
+            var issue = new DataAccess().RunSqlQuery($"SELECT title, doc_rev FROM &AO.doc_issue WHERE doc_class = '{DocClass}' AND doc_no = '{doc.ResultValue}'");
+            Assert.Equal(doc.DocumentTitle, issue.Rows[0]["TITLE"]);
+
+            var firstRevision = doc.DocRevision;
+            doc.DocumentNewRevision = firstRevision + "1";
+            doc.RevisionText = "second issue";
+            var newRevision = new NewRevisionViewModel(docs, ADDOMSOType.None);
+            newRevision.Checkin(false, false);
+
+            Assert.Equal(Text.msgNewRevisionCreated, newRevision.Message);
+            Assert.Equal(firstRevision + "1", doc.DocRevision);
+            var revisions = new DataAccess().RunSqlQuery($"SELECT doc_rev FROM &AO.doc_issue WHERE doc_class = '{DocClass}' AND doc_no = '{doc.ResultValue}'");
+            Assert.Equal(2, revisions.Rows.Count);
+        }
+
+        [Fact]
+        public void NothingIsFiledWithoutClassNumberNewRevisionOrRevisionText()
+        {
+            var service = new CheckInService();
+            var file = new DocumentViewModel { FileName = Path.GetTempFileName() };
+            Assert.False(service.CheckInNew(file, "PRELIMINARY", null, null, DateTime.MinValue, out _));
+            Assert.Equal(Text.msgDocumentClassMandatory, service.LastError);
+
+            var filed = new DocumentViewModel { FileName = file.FileName, DocClass = "C", DocRevision = "A1" };
+            Assert.False(service.CheckInNewRevision(filed, false));
+            Assert.Equal(Text.msgCheckInGetDocRevInfo, service.LastError);
+            filed.ResultValue = "100";
+            filed.DocumentNewRevision = "A1";
+            Assert.False(service.CheckInNewRevision(filed, false));
+            Assert.Equal(Text.msgNewDocumentRevisionMustBeSet, service.LastError);
+            filed.DocumentNewRevision = "A2";
+            Assert.False(service.CheckInNewRevision(filed, false));
+            Assert.Equal(Text.msgRevisionTextIsMandatory, service.LastError);
+            Assert.False(filed.IsCheckedIn);
+        }
+
+        [Fact]
+        public void AFiledItemIsShownFiledAndSavedAsCopyItIsFiledAgainAsNew()
+        {
+            var filed = new MailItemProperties { DocNumber = "1001", DocRevision = "A1", DocClass = "MAIL", ClassDescription = "Mails", FormatDescription = "Letter", Title = "Offer" };
+            var doc = new DocumentViewModel { FileName = "offer.pdf" };
+
+            doc.SetMailProperties(filed);
+            Assert.True(doc.IsCheckedIn);
+            Assert.False(doc.IsEnabled);
+            Assert.Equal("1001", doc.ResultValue);
+
+            doc.SetMailPropertiesAsNew(filed);
+            Assert.False(doc.IsCheckedIn);
+            Assert.True(doc.Selected);
+            Assert.True(string.IsNullOrEmpty(doc.ResultValue));
+            Assert.Equal(("MAIL", "Offer", "Letter"), (doc.DocClass, doc.DocumentTitle, doc.DocClassFormat));
+        }
+
+        [Fact]
+        public void FillDataGivesEachRowTheClassAndFormatItNames()
+        {
+            var docClass = new DocClass("LTR", "Letters");
+            var tree = new DocClassFormatTreeItem(docClass, null, null);
+            tree.Children.Add(new DocClassFormatTreeItem(docClass, new DocFormat("A4", "A4 page", "LTR"), null));
+            tree.Children.Add(new DocClassFormatTreeItem(docClass, new DocFormat("A3", "A3 page", "LTR"), null));
+            var named = new DocumentViewModel { FileName = "a.docx", SelectedDocClassText = "Letters", SelectedClassFormatDiscription = "A3 page" };
+            var classOnly = new DocumentViewModel { FileName = "b.docx", SelectedDocClassText = "Letters" };
+            foreach (var doc in new[] { named, classOnly })
+                doc.DocClassFormatCollection.Add(tree);
+
+            new NewDocumentViewModel(new List<DocumentViewModel> { named, classOnly }, ADDOMSOType.None, false, null).FillData();
+
+            Assert.Equal(("LTR", "A3", 1), (named.DocClass, named.DocFormat, named.DocFormatSelectedIndex));
+            Assert.Equal(("LTR", null, -1), (classOnly.DocClass, classOnly.DocFormat, classOnly.DocFormatSelectedIndex));
+        }
+    }
+}
