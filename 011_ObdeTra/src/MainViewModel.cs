@@ -410,21 +410,20 @@ namespace ObdeTra {
             WindowHeight = _globals.CheckinWindowSize.Item2 != 0 ? _globals.CheckinWindowSize.Item2 : 600;
             WindowWidth = _globals.CheckinWindowSize.Item1 != 0 ? _globals.CheckinWindowSize.Item1 : 1200;
             // Without a saved position the window is centred on the screen under the mouse cursor.
-            // Example: a 1920 x 1080 screen and a 1200 x 600 window give left 360, top 240. These
-            // values come from that screen's size only, not its offset, so on a secondary monitor
-            // they are measured from the virtual-screen origin.
-            LocationLeft = _globals.CheckinWindowLocation.Item1 != 0 ? _globals.CheckinWindowLocation.Item1 : (screen.Bounds.Width - WindowWidth) / 2;
-            LocationTop = _globals.CheckinWindowLocation.Item2 != 0 ? _globals.CheckinWindowLocation.Item2 : (screen.Bounds.Height - WindowHeight) / 2;
+            // Example: a 1920 x 1080 screen at the origin and a 1200 x 600 window give left 360,
+            // top 240; a screen's offset is added, so the window opens on that screen.
+            LocationLeft = _globals.CheckinWindowLocation.Item1 != 0 ? _globals.CheckinWindowLocation.Item1 : screen.Bounds.X + (screen.Bounds.Width - WindowWidth) / 2;
+            LocationTop = _globals.CheckinWindowLocation.Item2 != 0 ? _globals.CheckinWindowLocation.Item2 : screen.Bounds.Y + (screen.Bounds.Height - WindowHeight) / 2;
 
             // A saved or computed position that would put the window partly outside the virtual
             // desktop is replaced by the centre of the whole virtual desktop. Example: a 3840-wide
             // desktop with a 1200-wide window gives left 1320.
-            if (LocationLeft < SystemParameters.VirtualScreenLeft || LocationLeft + WindowWidth > SystemParameters.VirtualScreenWidth)
+            if (LocationLeft < SystemParameters.VirtualScreenLeft || LocationLeft + WindowWidth > SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth)
             {
                 LocationLeft = (SystemParameters.VirtualScreenWidth - WindowWidth) / 2;
             }
 
-            if (LocationTop < SystemParameters.VirtualScreenTop || LocationTop + WindowHeight > SystemParameters.VirtualScreenHeight)
+            if (LocationTop < SystemParameters.VirtualScreenTop || LocationTop + WindowHeight > SystemParameters.VirtualScreenTop + SystemParameters.VirtualScreenHeight)
             {
                 LocationTop = (SystemParameters.VirtualScreenHeight - WindowHeight) / 2;
             }
@@ -712,10 +711,10 @@ namespace ObdeTra {
                 {
                     // The first document that qualifies sets enabled and ends the loop. Every
                     // document before it sets false first, so the final value depends on whether
-                    // any qualifying document exists. For a non-mail item ParentMailModel is
-                    // dereferenced, so such items rely on having a parent mail here.
+                    // any qualifying document exists. A non-mail item qualifies when its parent
+                    // mail is checked in; a file without a parent mail does not.
                     if ((model.IsMailItem && (model.Selected || model.SelectedAll) && model.AttachmentsList.Count > 0) || 
-                        (!model.IsMailItem && model.ParentMailModel.IsCheckedIn))
+                        (!model.IsMailItem && model.ParentMailModel?.IsCheckedIn == true))
                     {
 
                         EnabledStructuredDocuments = true;

@@ -48,7 +48,7 @@ namespace ObdeTra
 
             // A value whose time part is midnight turns IsMail off. This includes the 1/1/0001
             // value set when the field is cleared.
-            if (viewModel.LetterDateSelected.ToString().Contains("00:00:00"))
+            if (viewModel.LetterDateSelected.TimeOfDay == TimeSpan.Zero)
             {
                 viewModel.IsMail = false;
             }

@@ -118,8 +118,7 @@ namespace JaltaRix
                     LastMessage = ex.Message
                 };
                 WelralinDebug.Instance.WriteLine(ex.Message, WELRALINTraceStatus.WELRALIN_ERROR);
-                OfficeDialog.ShowMessage(ex.Message, null, MessageBoxButton.OK, null,
-                    null, MessageBoxIcon.Warning, null, false, null);
+                OfficeDialog.ShowWarning(ex.Message);
             }
             return buffer;
         }

@@ -23,9 +23,9 @@ namespace JaltaRix
             return WelralinDialog.ShowMessage(text, null, button, additionalText, icon, regKey);
         }
 
-        public static MessageBoxResult ShowError(string message) => ShowMessage(message, icon: MessageBoxIcon.Error);
-        public static MessageBoxResult ShowInfo(string message) => ShowMessage(message, icon: MessageBoxIcon.Information);
-        public static MessageBoxResult ShowWarning(string message) => ShowMessage(message, icon: MessageBoxIcon.Warning);
+        public static void ShowError(string message) => ShowMessage(message, icon: MessageBoxIcon.Error);
+        public static void ShowInfo(string message) => ShowMessage(message, icon: MessageBoxIcon.Information);
+        public static void ShowWarning(string message) => ShowMessage(message, icon: MessageBoxIcon.Warning);
         public static MessageBoxResult ShowQuestion(string message) => ShowMessage(message, null, MessageBoxButton.YesNo, icon: MessageBoxIcon.Question);
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using JaltaRix;
+using DataAccess = JaltaRix.DataAccess;
 using JaltaRix.Dialogs;
 using Microsoft.Win32;
 using ObdeTra.Controls;

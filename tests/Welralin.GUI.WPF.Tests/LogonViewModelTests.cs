@@ -14,10 +14,14 @@ namespace Welralin.GUI.WPF.Tests
     {
         private const string Url = "Host=localhost;Port=5432;Database=erp";
 
-        // The last used environment is shared with the other tests' settings: put it back.
+        // The settings are shared with the other tests: the last used environment is put back.
         private readonly object _lastUsed = Registry.CurrentUser.OpenSubKey(WelralinRegistry.Root + @"\LogonInfo")?.GetValue("Environment");
 
-        public void Dispose() => WelralinRegistry.WriteCurrentUser("LogonInfo", "Environment", _lastUsed ?? string.Empty);
+        public void Dispose()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(WelralinRegistry.EnvironmentRoot + @"\GuiTest", false);
+            WelralinRegistry.WriteCurrentUser("LogonInfo", "Environment", _lastUsed ?? string.Empty);
+        }
 
         private static WelralinLogonViewModel OpenOnStoredEnvironment()
         {

@@ -22,6 +22,7 @@ namespace MarkupConverter
             {
                 if (!m.Groups[2].Success)
                 {
+                    if (!pre && m.Value.Trim().Length == 0 && m.Value.Contains("\n")) continue;   // line breaks between blocks
                     string text = WebUtility.HtmlDecode(m.Value);
                     if (!pre) text = Regex.Replace(text, @"\s+", " ");
                     Escape(rtf, text);

@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using Welralin.Fnd.Base;
 using WelralinFndWPF.Controls;
 using Microsoft.Win32;
 using System.Windows.Controls;

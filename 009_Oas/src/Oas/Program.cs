@@ -28,32 +28,7 @@ namespace Oas
                 Application.SetCompatibleTextRenderingDefault(false);
 
                 // protocol activation
-                Uri uriResult;
-                // Protocol activation: args[0] is an absolute URI with the oasexe scheme, matched
-                // case-insensitively.
-                if (args.Length > 0 && Uri.TryCreate(args[0], UriKind.Absolute, out uriResult) && string.Equals(uriResult.Scheme, "oasexe", StringComparison.OrdinalIgnoreCase))
-                {
-                    // Cuts the 7 characters of "oasexe:"; for example "oasexe:A&B" becomes "A&B"
-                    // and then {"A", "B"}.
-                    string argStr = args[0].Length > 7 ? args[0].Substring(7) : string.Empty;
-                    // Decoding happens before the split, so an encoded ampersand also acts as a
-                    // separator.
-                    argStr = System.Net.WebUtility.UrlDecode(argStr);
-                    if (!String.IsNullOrEmpty(argStr))
-                    {
-                        if (argStr.Contains('&'))
-                        {
-                            // The split replaces the whole array, so any arguments after the URI
-                            // are dropped.
-                            args = argStr.Split('&').Select(o => o.Trim()).ToArray();
-                        }
-                        else
-                        {
-                            args[0] = argStr.TrimEnd('/'); ;
-                        }
-                    }
-                    fromCustomProtocol = true;
-                }
+                args = ArgumentsService.ArgsFromCustomUrl(args, ref fromCustomProtocol);
                 
                 // Language is set before any resource text is read.
                 WelralinLanguage.SetLanguage();

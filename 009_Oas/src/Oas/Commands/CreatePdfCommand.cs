@@ -195,15 +195,15 @@ namespace Oas.Commands
             string result = null;
 
             var root = pdfReader.Catalog;
-            var document = root?.GetAsDict(PdfName.NAMES);
-            var embeddedFiles = document?.GetAsDict(PdfName.EMBEDDEDFILES);
-            var filespecs = embeddedFiles?.GetAsArray(PdfName.NAMES);
+            var document = root?.GetAsDict(PdfName.Names);
+            var embeddedFiles = document?.GetAsDict(PdfName.Embeddedfiles);
+            var filespecs = embeddedFiles?.GetAsArray(PdfName.Names);
             if (filespecs != null)
             {
                 for (int j = 0; j < filespecs.Size; j += 2)
                 {
                     var filespec = filespecs.GetAsDict(j + 1);
-                    var refs = filespec?.GetAsDict(PdfName.EF);
+                    var refs = filespec?.GetAsDict(new PdfName("EF"));
                     if (refs != null)
                     {
                         foreach (var name in refs.Keys)
@@ -211,7 +211,7 @@ namespace Oas.Commands
                             if (filespec.GetAsString(name).ToString().Equals(attachmentName, StringComparison.OrdinalIgnoreCase))
                             {
                                 var indRef = refs.GetAsIndirectObject(name);
-                                var file = indRef == null ? null : (PRStream)PdfReader.GetPdfObject(indRef);
+                                var file = indRef == null ? null : (PrStream)PdfReader.GetPdfObject(indRef);
                                 if (file != null)
                                 {
                                     result = PdfReader.GetStreamBytes(file).ToText();

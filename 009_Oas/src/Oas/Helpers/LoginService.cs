@@ -7,6 +7,7 @@ using static JaltaRix.Globals;
 using Oas.Properties;
 using Welralin.Fnd.Library;
 using Welralin.Fnd.Base;
+using Welralin.Fnd.DataAccess;
 using static JaltaRix.DataAccess;
 
 namespace Oas.Helpers

@@ -123,7 +123,7 @@ namespace Oas.Model
                 if (!_loggedOn)
                 {
                     if (da == null)
-                        da = new DataAccess();
+                        da = new JaltaRix.DataAccess();
                     _loggedOn = LoginService.LogOn(da);
                 }
                 if (_loggedOn)
@@ -558,7 +558,7 @@ namespace Oas.Model
                 if (!_loggedOn)
                 {
                     if (da == null)
-                        da = new DataAccess();
+                        da = new JaltaRix.DataAccess();
                     _loggedOn = LoginService.LogOn(da);
                 }
                 if (_loggedOn)

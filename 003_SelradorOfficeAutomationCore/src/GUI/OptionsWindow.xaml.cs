@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using WelralinFndWPF.Controls;
+
+namespace Selrador.OfficeAutomationCore.GUI
+{
+    /// <summary>The Options window: one tab per page; a page is initialised when shown and saved on OK.</summary>
+    public partial class OptionsWindow : WelralinWindow
+    {
+        public List<OptionsPageViewModel> Pages { get; }
+        public OptionsPageViewModel SelectedPage { get; set; }
+
+        /// <summary>Without pages the window shows version, licence and administrative pages; without a selection, the first.</summary>
+        public OptionsWindow(IEnumerable<OptionsPageViewModel> pages, OptionsPageViewModel selectedPage)
+        {
+            Pages = pages?.ToList() ?? new List<OptionsPageViewModel> { new VersionInfoViewModel(), new LicenseInfoViewModel(), new AdministrativeTasksViewModel() };
+            SelectedPage = selectedPage ?? Pages[0];
+            SelectedPage.Initialize();
+            DataContext = this;
+            InitializeComponent();
+        }
+
+        private void Pages_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (tabPages.SelectedItem as OptionsPageViewModel)?.Initialize();
+        }
+
+        private void Ok_Click(object sender, RoutedEventArgs e)
+        {
+            foreach (var page in Pages)
+                page.Save();
+            DialogResult = true;
+        }
+    }
+}
