@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Interop;
 using ObdeTra;
 using ObdeTra.Controls;
-using WelralinFndWPF.Controls.WelralinDialog;
+using static WelralinFndWPF.Controls.WelralinDialog;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
 using static JaltaRix.Globals;

@@ -268,6 +268,7 @@ namespace Dorvalin.DocMan
 
 		public async Task BtnCustomPropertyList_OnActiontest(IRibbonControl control)
 		{
+			await OpenCustomPropertyList();
 		}
 
 

@@ -8,10 +8,9 @@ using System.Web;
 using System.Windows;
 
 using Welralin.Fnd.Base;
-using WelralinFndWPF.Controls.WelralinDialog;
+using static WelralinFndWPF.Controls.WelralinDialog;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
-using JaltaRix.Diagnostek;
 using JaltaRix.GUI;
 using WelralinFndWPF.Notifications;
 

@@ -10,13 +10,11 @@ using Word = Microsoft.Office.Interop.Word;
 using JaltaRix;
 using System;
 using System.IO;
-using DocumentManagement.ViewModels;
 using Microsoft.Office.Interop.Word;
 using WelralinFndWPF;
 using WelralinFndWPF.Controls;
 using System.Reflection;
 using Welralin.Fnd.Library;
-using Selrador.OfficeAutomationCore;
 
 
 namespace Dorvalin.DocMan

@@ -16,7 +16,7 @@ namespace Dorvalin.DocMan
 {
     public partial class Connect
     {
-        public static List<CheckInMailObject> CheckinMailObjs { get; set; }
+        public static List<CheckInMailObject> CheckinMailObjs { get; set; } = new List<CheckInMailObject>();
 
         void CheckInSyncFolderAttachments(List<Microsoft.Office.Interop.Outlook.Attachment> attachments, List<Welralin.Fnd.Base.WelralinDocumentInfo> attachmentInfo, string msgId, bool toContinue, bool checkinExistingItems = false, Microsoft.Office.Interop.Outlook.MailItem mi = null, Welralin.Fnd.Base.WelralinDocumentInfo mainDoc = null)
         {

@@ -6,13 +6,10 @@ using ObdeTra;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
 using Dorvalin.DocMan.Properties;
-using WelralinFnd.Extensions;
 using JaltaRix.Helpers.Functional;
 using Welralin.Fnd.Base;
 using Dorvalin.DocMan.GUI;
-using Welralin.Fnd.Globals.Globals;
 using Welralin.Fnd.Library;
-using Welralin.Fnd.Office.Helper;
 using Extensibility;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
@@ -223,7 +220,7 @@ namespace Dorvalin.DocMan
         /// Outlook, PowerPoint above version 12 and Excel above 14. Older PowerPoint and Excel
         /// share a single pane whose context is switched to the active document.
         /// </summary>
-        private async Task RefreshCustomTaskPane(bool reloadData)
+        private async Task RefreshCustomTaskPane(bool reloadData = false)
         {
             try
             {
@@ -323,7 +320,7 @@ namespace Dorvalin.DocMan
             ctpInst.VisibleStateChange += CtpVisibleStateChange;
                 // In Outlook the pane starts hidden. In the other hosts it opens as soon as it is
                 // created.
-                ctpInst.Visible = !(_applicationObject.ObjectModelType == ADDOMSOType.acOutlook);
+                ctpInst.Visible = !(_applicationObject.ApplicationType == ADDOMSOType.acOutlook);
                 _taskPanes.Add(_taskPanesDocMan.TaskPaneControl);
                 return _taskPanesDocMan.TaskPaneControl;
 

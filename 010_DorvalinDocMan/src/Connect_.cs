@@ -9,7 +9,6 @@ namespace Dorvalin.DocMan
     using JaltaRix.GUI;
     using Welralin.Fnd.Base;
     using Welralin.Fnd.Library;
-    using Telbera.CheckInNewRevisionWindow;
     using Telbera.DynamicDialog;
     using Telbera.DynamicDialog.UI.Windows.Forms;
     using Dorvalin.DocMan.GUI;
@@ -491,7 +490,7 @@ namespace Dorvalin.DocMan
             string profileId = null;
             // profileId is filled in by the call. A null table leaves every startup condition at
             // its default.
-            Dictionary<string, string> dialogHashTable = DataContext.GetDialogStartupConditions(ref profileId, da);
+            Dictionary<string, string> dialogHashTable = DataContext.GetDialogStartupConditions(out profileId, da);
 
             if (dialogHashTable != null)
             {

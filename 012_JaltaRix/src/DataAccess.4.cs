@@ -358,7 +358,7 @@ namespace JaltaRix
             {
                 WelralinDebug.Instance.WriteLine(Globals.AGlobal._gDbAccess.DataAccess._result.LastMessage2, WELRALINTraceStatus.TraceWarning);
             }
-            OfficeDialog.ShowMessage(Resources.msgFailed_Text + "\n" + this.TrapSpecificErrorMessage(this._errorMessage), null, MessageBoxButton.OK, null, null, WelralinFndWPF.Controls.WelralinDialog.MessageBoxIcon.Exclamation, null, false, null);
+            OfficeDialog.ShowWarning(Resources.msgFailed_Text + "\n" + this.TrapSpecificErrorMessage(this._errorMessage));
             return false;
         }
 

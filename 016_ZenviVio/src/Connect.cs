@@ -1,4 +1,3 @@
-using WelralinFnd.Library;
 using ZenviVio.ExcelTools;
 using ZenviVio.GUI;
 using ZenviVio.Utilities;
@@ -29,6 +28,7 @@ using JaltaRix;
 using ADDOIFSVersion = Welralin.Fnd.Base.ADDOIFSVersion;
 using JaltaRix.ApplicationAPI;
 using JaltaRix.Helpers;
+using Welralin.Fnd.Base;
 
 namespace ZenviVio
 {
@@ -385,7 +385,7 @@ namespace ZenviVio
             _licenseValid = Globals.AGlobal.License.ValidateLicense(string.Empty);
             if (_licenseValid)
             {
-                JaltaRix.Globals.AGlobal.License.ActiveProduct = Welralin.Fnd.Base.WELRALINProducts.ZenviVio;
+                JaltaRix.Globals.AGlobal.License.ActiveProduct = global::Welralin.Fnd.Base.WELRALINProducts.ZenviVio;
                 WELRALINLicenseState state = JaltaRix.Globals.AGlobal.License.CheckLicenseState();
                 if (state == WELRALINLicenseState.Demo || state == WELRALINLicenseState.Trial)
                 {

@@ -14,6 +14,9 @@ namespace ZenviVio
     [ComSourceInterfaces(typeof(IWelralinDebug))]
     public class WelralinDebug : IWelralinDebug
     {
+        [ComVisible(false)]
+        public static global::Welralin.Fnd.Base.WelralinDebug Instance => global::Welralin.Fnd.Base.WelralinDebug.Instance;
+
         /// <summary>
         /// Does nothing when no shared debug instance exists, so scripts can call it without
         /// checking first.
@@ -23,7 +26,7 @@ namespace ZenviVio
             try
             {
                 if (global::Welralin.Fnd.Base.WelralinDebug.Instance != null)
-                    global::Welralin.Fnd.Base.WelralinDebug.Instance.WriteLine(message, status);
+                    global::Welralin.Fnd.Base.WelralinDebug.Instance.WriteLine(message, (WELRALINTraceStatus)Enum.Parse(typeof(WELRALINTraceStatus), status.ToString()));
             }
             catch (Exception ex)
             {

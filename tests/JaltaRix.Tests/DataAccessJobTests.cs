@@ -1,23 +1,23 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using Welralin.Fnd.Base;
 using Welralin.Fnd.DataAccess;
+using JaltaRix.ApplicationAPI;
 using Welralin.Fnd.Library;
+using Welralin.Fnd.Office;
 using Xunit;
 using static JaltaRix.Globals;
 
 namespace JaltaRix.Tests
 {
-    // 012's document jobs through JaltaRix.DataAccess, against the ERP stand-in (stubs/erp/setup.sh).
-    [Collection("ERP")]
-    public class DataAccessJobTests
+    // The settings of the ERP stand-in's environment, as the programs read them: ERP_DATABASE_URL, else this machine.
+    internal static class Erp
     {
-        private readonly DataAccess _data = new DataAccess();
-
-        public DataAccessJobTests()
+        public static void LogOn(DataAccess data)
         {
             using (var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.EnvironmentRoot + @"\ErpStandIn"))
             {
@@ -29,8 +29,17 @@ namespace JaltaRix.Tests
             }
             if (AGlobal._gConnection == null)
                 AGlobal._gConnection = new WelralinConnection(true, false) { Password = Environment.GetEnvironmentVariable("ERP_PASSWORD") ?? "oasuser" };
-            Assert.True(_data.LogOn(false), _data.GetLastError());
+            Assert.True(data.LogOn(false), data.GetLastError());
         }
+    }
+
+    // 012's document jobs through JaltaRix.DataAccess, against the ERP stand-in (stubs/erp/setup.sh).
+    [Collection("ERP")]
+    public class DataAccessJobTests
+    {
+        private readonly DataAccess _data = new DataAccess();
+
+        public DataAccessJobTests() => Erp.LogOn(_data);
 
         internal static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();
 
@@ -44,7 +53,7 @@ namespace JaltaRix.Tests
         [Fact]
         public void DocumentIsCreatedCheckedOutCheckedInReadBackAndConnected()
         {
-            string cls = Unique("J"), order = Unique("CO"), folder = Path.Combine(Path.GetTempPath(), cls);
+            string cls = Unique("J"), order = Unique("CO"), folder = Path.Combine(Path.GetTempPath(), cls + "\\"); // the jobs write Windows folders: "...\\"
             Sql("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Letters'); INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O, 'Planned'); end;", ("C", cls), ("O", order));
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "letter.docx"), "first version");
@@ -54,11 +63,22 @@ namespace JaltaRix.Tests
             Assert.False(canceled);
             Assert.False(string.IsNullOrEmpty(doc.No));
 
-            Assert.True(_data.CheckOut(ref doc), _data.GetLastError());
+            // CheckOut's server step (its replace-file question is WPF, which Mono lacks).
+            Assert.True(_data.CheckInAndOutDocument(doc, "CHECK_OUT", string.Empty), _data.GetLastError());
             Assert.True(_data.IsCheckedOutToMe(doc));
+            Assert.False(_data.CheckInAndOutDocument(doc, "CHECK_OUT", string.Empty));
+            Assert.Equal(Properties.Resources.msgCheckOutByYou, _data.GetLastErrorAsInfoMessage());
+            Assert.Equal("first version", System.Text.Encoding.UTF8.GetString(doc.BinaryDataOriginal));
             File.WriteAllText(doc.FullFileName, "second version");
             Assert.True(_data.CheckInExisting(doc, "", false, out canceled), _data.GetLastError());
             Assert.False(_data.IsCheckedOutToMe(doc));
+            Assert.False(_data.CheckInAndOutDocument(doc, "CHECK_IN_EXISTING", string.Empty));
+            Assert.Equal(Properties.Resources.msgAlreadyCheckIn, _data.GetLastErrorAsInfoMessage());
+
+            Assert.True(_data.CheckInAndOutDocument(doc, "CHECK_OUT", string.Empty));
+            File.WriteAllText(doc.FullFileName, "discarded");
+            Assert.True(_data.UndoCheckOut(ref doc), _data.GetLastError());
+            Assert.False(_data.IsCheckedOutToMe(doc) || File.Exists(doc.FullFileName));
 
             Assert.True(_data.GetFileNameAndData(doc.Class, doc.No, doc.Sheet, doc.Rev, out byte[] data, out string fileName, "ORIGINAL"));
             Assert.Equal("second version", System.Text.Encoding.UTF8.GetString(data));
@@ -66,6 +86,71 @@ namespace JaltaRix.Tests
             _data.AddObjectConnection(doc, "CustomerOrder", "ORDER_NO=" + order + "^");
             Assert.Equal(new[] { "CustomerOrder|ORDER_NO=" + order + "^" },
                 _data.GetObjectConnections(doc).Rows.Cast<DataRow>().Select(r => r["LU_NAME"] + "|" + r["KEY_REF"]));
+
+            // Get Info as the hosts run it: the document's properties name it, the connections are read into its info.
+            var info = new DocumentInfo(Guid.NewGuid().ToString(), "letter.docx");
+            foreach (var (name, value) in new[] { ("Welralin_DocClass", doc.Class), ("Welralin_DocNo", doc.No), ("Welralin_DocSheet", doc.Sheet), ("Welralin_DocRevision", doc.Rev) })
+                info.PropertiesList.PropertyCollection.Add(new WelralinDocProperty(name, value, WELRALINDocPropType.Text));
+            info.SetProperties();
+            var api = new WelralinCommonApi(null, null);
+            api.GetConnectedObjects(ref info);
+            Assert.Equal(1, api.Result.RowCount);
+            Assert.Equal("ORDER_NO=" + order + "^", info.GetConnectedObjectValue("CustomerOrder"));
+            Assert.True(info.GetConnectedObject("CustomerOrder").IsSupported);
+
+            string state = _data.GetDocumentState(doc);
+            Assert.True(_data.ApproveAndReleaseDocument(doc), _data.GetLastError());
+            Assert.NotEqual(state, _data.GetDocumentState(doc));
+            Assert.Equal("Released", _data.GetDocumentState(doc));
+        }
+
+        [Fact]
+        public void QuickReportSqlIsWrittenAndTheNewVersionKept()
+        {
+            string id = Unique("QR");
+            Sql("begin INSERT INTO &AO.QUICK_REPORT (quick_report_id, description, sql_expression) VALUES (:I, 'Orders', 'SELECT 1 FROM dual'); end;", ("I", id));
+            string versionSelect = $"SELECT objid, objversion FROM &AO.QUICK_REPORT WHERE quick_report_id = '{id}'";
+            var report = new QuickReport();
+
+            Assert.True(_data.WriteQuickReport(report, versionSelect, "SELECT order_no FROM customer_order"), _data.GetLastError());
+            var row = _data.RunSqlQuery($"SELECT sql_expression, objversion FROM &AO.QUICK_REPORT WHERE quick_report_id = '{id}'").Rows[0];
+            Assert.Equal("SELECT order_no FROM customer_order", row[0]);
+            Assert.Equal(row[1], report.Version);
+            Assert.False(_data.WriteQuickReport(report, "SELECT objid FROM &AO.NO_SUCH_VIEW", "x"));
+        }
+
+        // Outlook marks the mails whose id a revision holds (ids over 100 characters are split in two columns).
+        [Fact]
+        public void CheckedInMailsAreFoundByTheirIds()
+        {
+            string cls = Unique("M"), folder = Path.Combine(Path.GetTempPath(), cls + "\\");
+            Sql("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Mails'); end;", ("C", cls));
+            Directory.CreateDirectory(folder);
+            string shortId = "<" + cls + "'short@mail>", longId = "<" + cls + new string('x', 120) + "@mail>";
+            foreach (var id in new[] { shortId, longId })
+            {
+                File.WriteAllText(Path.Combine(folder, "mail.msg"), id);
+                var doc = new WelralinDocumentInfo { Class = cls, LocalPath = folder, LocalFileName = "mail.msg", FileExt = "MSG", Title = "Mail", FormatSize = "A4", Language = "en" };
+                doc.SetMailId(id, string.Empty);
+                Assert.True(_data.CreateAndCheckInDocument(doc, "", "", out bool canceled) && !canceled, _data.GetLastError());
+            }
+
+            Assert.Equal(new[] { longId, shortId }, _data.IsCheckedInMail(new List<string> { shortId, "<" + cls + "other@mail>", longId }).OrderByDescending(i => i.Length));
+        }
+
+        [Fact]
+        public void ClassListLeavesOutTheExcludedClasses()
+        {
+            string shown = Unique("V"), hidden = Unique("H");
+            Sql("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:V, 'Visible letters'); INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:H, 'Old letters'); end;", ("V", shown), ("H", hidden));
+            using (var key = Registry.LocalMachine.CreateSubKey(WelralinRegistry.Root + @"\DocMan")) key.SetValue("ExcludeFilter", "Old ");
+            try
+            {
+                var classes = _data.LoadDocClassList();
+                Assert.Contains(classes, c => c.Value == shown && c.Description == "Visible letters");
+                Assert.DoesNotContain(classes, c => c.Value == hidden);
+            }
+            finally { Registry.LocalMachine.DeleteSubKeyTree(WelralinRegistry.Root + @"\DocMan", false); }
         }
     }
 }

@@ -81,6 +81,21 @@ namespace ObdeTra.Tests
         }
 
         [Fact]
+        public void CheckinAndReleaseFilesTheDocumentReleasedWithTheLetterDate()
+        {
+            LogOn();
+            var doc = NewFile("obdetra-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            var newDocument = new NewDocumentViewModel(new List<DocumentViewModel> { doc }, ADDOMSOType.None, false, null) { LetterDateSelected = new DateTime(2026, 3, 4) };
+
+            newDocument.CheckinAndRelease(false, false);
+
+            Assert.Equal(Text.msgCheckInAndReleaseDone_Text, newDocument.Message);
+            var issue = new DataAccess().RunSqlQuery($"SELECT state, letter_date FROM &AO.doc_issue WHERE doc_class = '{DocClass}' AND doc_no = '{doc.ResultValue}'");
+            Assert.Equal("Released", issue.Rows[0]["STATE"]);
+            Assert.StartsWith("2026-03-04", issue.Rows[0]["LETTER_DATE"].ToString());
+        }
+
+        [Fact]
         public void NothingIsFiledWithoutClassNumberNewRevisionOrRevisionText()
         {
             var service = new CheckInService();

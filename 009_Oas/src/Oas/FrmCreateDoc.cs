@@ -41,10 +41,12 @@ namespace Oas
             {
                 switch (parameters["CMD"])
                 {
+                    case "TEST_CREATE_DOC":
                     case "CREATE_DOC":
                         CreateDoc(parameters);
                         break;
 
+                    case "TEST_CREATE_PDF":
                     case "CREATE_PDF":
                         CreatePdf(parameters);
                         break;
@@ -53,6 +55,7 @@ namespace Oas
                         SearchForDocs(parameters);
                         break;
 
+                    case "TEST_GET_TEMPLATE":
                     case "GET_TEMPLATE":
                         GetTemplate(parameters);
                         break;

@@ -22,7 +22,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Microsoft.Office.Core;
 using WelralinFndWPF.Notifications;
-using WelralinFndWPF.Controls.WelralinDialog;
+using static WelralinFndWPF.Controls.WelralinDialog;
 
 
 namespace Dorvalin.DocMan.GUI

@@ -10,8 +10,6 @@ using Dorvalin.DocMan.Properties;
 using System.Windows.Threading;
 using System.Threading.Tasks;
 using WelveVia;
-using WelralinCacheXml;
-using Dorvalin.Core.Classes;
 using Microsoft.Office.Core;
 using WelralinFndWPF.Notifications;
 using static JaltaRix.Globals;

@@ -264,3 +264,12 @@ namespace Dorvalin.DocMan.Qat
         }
     }
     }
+
+namespace Dorvalin.DocMan.Qat
+{
+    /// <summary>Merges the add-in's buttons into the host's quick access toolbar.</summary>
+    public interface IQat
+    {
+        void Inject();
+    }
+}

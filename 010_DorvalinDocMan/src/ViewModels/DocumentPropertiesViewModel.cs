@@ -109,7 +109,7 @@ namespace Dorvalin.DocMan.ViewModels
 				{"Welralin_DocSheet",docInfo.Sheet		}
 			};
 
-            var hyperlink = UrlConfig.DocumentInfoUrl(replacements);
+            var hyperlink = UrlConfig.DocumentInfoUrl(replacements, false);
 
             try
             {

@@ -6,7 +6,7 @@ using Welralin.Fnd.Globals;
 using Welralin.Fnd.Library;
 using Welralin.Fnd.Logic;
 using Welralin.Fnd.Office;
-using WelralinFndWPF.Controls.WelralinDialog;
+using static WelralinFndWPF.Controls.WelralinDialog;
 using JaltaRix;
 using ZenviVio.DB.DBCommand;
 using ZenviVio.DB.DataSet;

@@ -1,6 +1,5 @@
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
-using JaltaRix.Dictionary;
 using ZenviVio.DB;
 using ZenviVio.Properties;
 using Att = ZenviVio.DB.DBHelper;
@@ -567,7 +566,7 @@ namespace ZenviVio.ExcelTools
                     {
                         if (ws != null)
                         {
-                            ((Range) ws.Cells[1, colRef]).EntireColumn.Hidden = true;
+                            ((Microsoft.Office.Interop.Excel.Range) ws.Cells[1, colRef]).EntireColumn.Hidden = true;
                             Result.Success = true;
                         }
                     }
@@ -627,7 +626,7 @@ namespace ZenviVio.ExcelTools
                     {
                         if (ws != null)
                         {
-                            ((Range) ws.Cells[1, colRef]).EntireColumn.Hidden = false;
+                            ((Microsoft.Office.Interop.Excel.Range) ws.Cells[1, colRef]).EntireColumn.Hidden = false;
                             Result.Success = true;
                         }
                     }
@@ -849,12 +848,12 @@ namespace ZenviVio.ExcelTools
                         }
                         if (tableOrRange.IsListObject())
                         {
-                            Range rng = ((ListObject)tableOrRange).Range;
+                            Microsoft.Office.Interop.Excel.Range rng = ((ListObject)tableOrRange).Range;
                             rng.EntireRow.Delete(XlDeleteShiftDirection.xlShiftUp);
                         }
                         else if (tableOrRange.IsRange())
                         {
-                            Range rng = (Range)tableOrRange;
+                            Microsoft.Office.Interop.Excel.Range rng = (Microsoft.Office.Interop.Excel.Range)tableOrRange;
                             rng.EntireRow.Delete(XlDeleteShiftDirection.xlShiftUp);
                         }
                         else if (tableOrRange is string)
@@ -864,14 +863,14 @@ namespace ZenviVio.ExcelTools
                                                      select table).SingleOrDefault();
                             if (listObject != null)
                             {
-                                Range rng = listObject.Range;
+                                Microsoft.Office.Interop.Excel.Range rng = listObject.Range;
                                 rng.EntireRow.Delete(XlDeleteShiftDirection.xlShiftUp);
                             }
                             else
                             {
                                 try
                                 {
-                                    Range rng = MsExcelDocument.Range(tableOrRange.ToString());
+                                    Microsoft.Office.Interop.Excel.Range rng = MsExcelDocument.Range(tableOrRange.ToString());
                                     rng.EntireRow.Delete(XlDeleteShiftDirection.xlShiftUp);
                                 }
                                 catch (Exception ex)
@@ -1014,10 +1013,10 @@ namespace ZenviVio.ExcelTools
                             Result.Message = "CurrentDocument is null. Please, set it to ActiveWorkbook";
                             throw new WelralinException(Result.Message);
                         }
-                        Range rng;
-                        if (cell is Range)
+                        Microsoft.Office.Interop.Excel.Range rng;
+                        if (cell is Microsoft.Office.Interop.Excel.Range)
                         {
-                            rng = (Range)cell;
+                            rng = (Microsoft.Office.Interop.Excel.Range)cell;
                         }
                         else if (cell is string)
                         {
@@ -1087,10 +1086,10 @@ namespace ZenviVio.ExcelTools
                 using (new WelralinSwitchCulture())
                 {
                     Result.Clear();
-                    Range rng;
-                    if (cell is Range)
+                    Microsoft.Office.Interop.Excel.Range rng;
+                    if (cell is Microsoft.Office.Interop.Excel.Range)
                     {
-                        rng = (Range)cell;
+                        rng = (Microsoft.Office.Interop.Excel.Range)cell;
                     }
                     else if (cell is string)
                     {
@@ -1109,7 +1108,7 @@ namespace ZenviVio.ExcelTools
 
                     try
                     {
-                        Range arange = (Range)rng.Cells[1, 1];
+                        Microsoft.Office.Interop.Excel.Range arange = (Microsoft.Office.Interop.Excel.Range)rng.Cells[1, 1];
                         if (arange.Comment != null)
                         {
                             return supressAuthorName ? StripComment(arange) :
@@ -1137,10 +1136,10 @@ namespace ZenviVio.ExcelTools
                 using (new WelralinSwitchCulture())
                 {
                     Result.Clear();
-                    Range rng;
-                    if (cell is Range)
+                    Microsoft.Office.Interop.Excel.Range rng;
+                    if (cell is Microsoft.Office.Interop.Excel.Range)
                     {
-                        rng = (Range)cell;
+                        rng = (Microsoft.Office.Interop.Excel.Range)cell;
                     }
                     else if (cell is string)
                     {
@@ -1159,7 +1158,7 @@ namespace ZenviVio.ExcelTools
 
                     try
                     {
-                        Range arange = (Range)rng.Cells[1, 1];
+                        Microsoft.Office.Interop.Excel.Range arange = (Microsoft.Office.Interop.Excel.Range)rng.Cells[1, 1];
                         arange.ClearComments();
                         arange.AddComment(text);
                         arange.Comment.Visible = false;
@@ -1197,7 +1196,7 @@ namespace ZenviVio.ExcelTools
         }
 
         [Obsolete("Use method ClearComments instead of this method")]
-        public void ClearComment(Range cell)
+        public void ClearComment(Microsoft.Office.Interop.Excel.Range cell)
         {
             ClearComments(cell);
         }
@@ -1209,10 +1208,10 @@ namespace ZenviVio.ExcelTools
                 using (new WelralinSwitchCulture())
                 {
                     Result.Clear();
-                    Range rng;
-                    if (range is Range)
+                    Microsoft.Office.Interop.Excel.Range rng;
+                    if (range is Microsoft.Office.Interop.Excel.Range)
                     {
-                        rng = (Range)range;
+                        rng = (Microsoft.Office.Interop.Excel.Range)range;
                     }
                     else if (range is string)
                     {
@@ -1257,10 +1256,10 @@ namespace ZenviVio.ExcelTools
                 Result.Clear();
                 using (new WelralinSwitchCulture())
                 {
-                    Range rng;
-                    if (cell is Range)
+                    Microsoft.Office.Interop.Excel.Range rng;
+                    if (cell is Microsoft.Office.Interop.Excel.Range)
                     {
-                        rng = (Range)cell;
+                        rng = (Microsoft.Office.Interop.Excel.Range)cell;
                     }
                     else if (cell is string)
                     {
@@ -1278,7 +1277,7 @@ namespace ZenviVio.ExcelTools
                     }
                     try
                     {
-                        Range arange = (Range)rng.Cells[1, 1];
+                        Microsoft.Office.Interop.Excel.Range arange = (Microsoft.Office.Interop.Excel.Range)rng.Cells[1, 1];
                         if (arange.Comment != null)
                         {
                             StringBuilder comment = new StringBuilder(arange.Comment.Text(Type.Missing, Type.Missing, Type.Missing));
@@ -1495,7 +1494,7 @@ namespace ZenviVio.ExcelTools
                                 sh => sh.Name.ToLower() == appProp.SheetName.ToLower());
                             if (worksheet != null)
                             {
-                                Range rng = worksheet.Range[appProp.StatusTextPosition];
+                                Microsoft.Office.Interop.Excel.Range rng = worksheet.Range[appProp.StatusTextPosition];
                                 rng.Value2 = statusText;
                                 rng.Font.Color = Att.EnumToAttrTextColor(color);
                                 Result.Success = true;
@@ -1570,10 +1569,10 @@ namespace ZenviVio.ExcelTools
                         {
                             indexValue = index;
                         }
-                        Range rng;
-                        if (range is Range)
+                        Microsoft.Office.Interop.Excel.Range rng;
+                        if (range is Microsoft.Office.Interop.Excel.Range)
                         {
-                            rng = (Range)range;
+                            rng = (Microsoft.Office.Interop.Excel.Range)range;
                         }
                         else if (range is string)
                         {
@@ -1624,10 +1623,10 @@ namespace ZenviVio.ExcelTools
                 Result.Clear();
                 using (new WelralinSwitchCulture())
                 {
-                    Range rng;
-                    if (cell is Range)
+                    Microsoft.Office.Interop.Excel.Range rng;
+                    if (cell is Microsoft.Office.Interop.Excel.Range)
                     {
-                        rng = (Range)cell;
+                        rng = (Microsoft.Office.Interop.Excel.Range)cell;
                     }
                     else if (cell is string)
                     {
@@ -1790,7 +1789,7 @@ namespace ZenviVio.ExcelTools
                                     ws.Range[ws.Cells[1, i + 1], ws.Cells[rowCount, i + 1]].EntireColumn.NumberFormat = Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern + ";@";
                                 }
                             }
-                            Range rng = ws.Range[ws.Cells[startRowIndex, 1], ws.Cells[rowCount + startRowIndex - 1, colCount]];
+                            Microsoft.Office.Interop.Excel.Range rng = ws.Range[ws.Cells[startRowIndex, 1], ws.Cells[rowCount + startRowIndex - 1, colCount]];
                             string headersAndData =
                                 "=" + ws.Range[ws.Cells[startRowIndex + 1, 1], ws.Cells[rowCount + startRowIndex - 1, colCount]].AddressExternal();
                             string idColumnAllRows =
@@ -1938,7 +1937,7 @@ namespace ZenviVio.ExcelTools
                                     ws.Range[ws.Cells[1, i + 1], ws.Cells[rowCount, i + 1]].EntireColumn.NumberFormat = Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern + ";@";
                                 }
                             }
-                            Range rng = ws.Range[ws.Cells[startRowIndex, 1], ws.Cells[rowCount + startRowIndex - 1, colCount]];
+                            Microsoft.Office.Interop.Excel.Range rng = ws.Range[ws.Cells[startRowIndex, 1], ws.Cells[rowCount + startRowIndex - 1, colCount]];
                             string headersAndData =
                                 "=" + ws.Range[ws.Cells[startRowIndex + 1, 1], ws.Cells[rowCount + startRowIndex - 1, colCount]].AddressExternal();
                             string idColumnAllRows =
@@ -1971,7 +1970,7 @@ namespace ZenviVio.ExcelTools
 
         #region Private Functions
 
-        private bool LockUnlockRegion(Range region, bool lockRegion)
+        private bool LockUnlockRegion(Microsoft.Office.Interop.Excel.Range region, bool lockRegion)
         {
             try
             {

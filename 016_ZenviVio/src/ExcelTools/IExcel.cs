@@ -67,7 +67,7 @@ namespace ZenviVio.ExcelTools
         /// </summary>
         [Obsolete("Use method ClearComments instead of ClearComment")]
         [DispId(22)]
-        void ClearComment(Range cell);
+        void ClearComment(Microsoft.Office.Interop.Excel.Range cell);
         [DispId(23)]
         void ClearComments(object range);
         [DispId(24)]

@@ -1,6 +1,5 @@
 using Welralin.Fnd.Base;
 using System.Runtime.InteropServices;
-using WelralinExcelLib = Welralin.Fnd.Office.Excel;
 using MsExcel = Microsoft.Office.Interop.Excel;
 
 namespace ZenviVio.ExcelTools

@@ -30,7 +30,7 @@ namespace ZenviVio.ExcelTools
             // branch the API is created and checked but the workbook is not fetched here.
             if (Globals.Instance.ApplicationApi == null)
             {
-                var applinkAPI = Globals.Instance.CreateApplicationApi((Excel.Application)MsExcelApplication);
+                var applinkAPI = Globals.Instance.CreateApplicationApi((Microsoft.Office.Interop.Excel.Application)MsExcelApplication);
                 if (!(applinkAPI is ExcelApi))
                     throw new WelralinException("PowerTools can be used in Excel only.");
             }
@@ -38,11 +38,11 @@ namespace ZenviVio.ExcelTools
             {
                 // The API is created again even though one exists, so the "Excel only" check runs
                 // on every construction.
-                var applinkAPI = Globals.Instance.CreateApplicationApi((Excel.Application)MsExcelApplication);
+                var applinkAPI = Globals.Instance.CreateApplicationApi((Microsoft.Office.Interop.Excel.Application)MsExcelApplication);
                 if (!(applinkAPI is ExcelApi))
                     throw new WelralinException("PowerTools can be used in Excel only.");
                 else
-                    MsExcelDocument = (Excel.Workbook)Globals.Instance.ApplicationApi.CurrentDocument();
+                    MsExcelDocument = (Microsoft.Office.Interop.Excel.Workbook)Globals.Instance.ApplicationApi.CurrentDocument();
             }
         }
 
@@ -65,7 +65,7 @@ namespace ZenviVio.ExcelTools
                     throw new WelralinException(Result.Message);
                 }
 
-                Excel.Name newName;
+                Microsoft.Office.Interop.Excel.Name newName;
                 // All Excel access sits inside the culture switch, so addresses and values are
                 // read and written under the culture it sets and restored when it is disposed.
                 using (var sc = new WelralinSwitchCulture())
@@ -147,7 +147,7 @@ namespace ZenviVio.ExcelTools
                         Result.Message = "CurrentDocument is null. Please, set it to ActiveWorkbook";
                         throw new WelralinException(Result.Message);
                     }
-                    Excel.Name namedRange;
+                    Microsoft.Office.Interop.Excel.Name namedRange;
                     try
                     {
                         // Any lookup failure, including two case-variant matches or a null name,
@@ -170,7 +170,7 @@ namespace ZenviVio.ExcelTools
                             // without '$' go to the string branches below.
                             if (namedRange.RefersTo.ToString().Contains("$"))
                             {
-                                Excel.Range reference;
+                                Microsoft.Office.Interop.Excel.Range reference;
                                 try
                                 {
                                     // If the text cannot be resolved as a range, the stored value
@@ -190,9 +190,9 @@ namespace ZenviVio.ExcelTools
                                 // Cells are joined with '\' within a row and rows with ';', blanks
                                 // written as a space. E.g. 2x2 with A,B / blank,D gives "A\B; \D".
                                 StringBuilder strContent = new StringBuilder();
-                                foreach (Excel.Range row in reference.Rows)
+                                foreach (Microsoft.Office.Interop.Excel.Range row in reference.Rows)
                                 {
-                                    foreach (Excel.Range column in row.Cells)
+                                    foreach (Microsoft.Office.Interop.Excel.Range column in row.Cells)
                                         strContent.AppendFormat("{0}\\", column.IsEmpty() ? " " : column.Text.ToString());
                                     // Drops the trailing '\' after the last cell of the row.
                                     strContent.Remove(strContent.Length - 1, 1);
@@ -259,10 +259,10 @@ namespace ZenviVio.ExcelTools
                         Result.Message = "CurrentDocument is null. Please, set it to ActiveWorkbook";
                         throw new WelralinException(Result.Message);
                     }
-                    Excel.Name namedRange = MsExcelDocument.DefinedNames().SingleOrDefault(n => n.Name.ToLower() == name.ToLower());
+                    Microsoft.Office.Interop.Excel.Name namedRange = MsExcelDocument.DefinedNames().SingleOrDefault(n => n.Name.ToLower() == name.ToLower());
                     if (namedRange != null)
                     {
-                        Excel.Range reference = null;
+                        Microsoft.Office.Interop.Excel.Range reference = null;
                         try
                         {
                             // RefersToRange throws when the name is not a range, which is what
@@ -333,7 +333,7 @@ namespace ZenviVio.ExcelTools
                         Result.Message = "CurrentDocument is null. Please, set it to ActiveWorkbook";
                         throw new WelralinException(Result.Message);
                     }
-                    Excel.Name namedRange = MsExcelDocument.DefinedNames().SingleOrDefault(n => n.Name.ToLower() == name.ToLower());
+                    Microsoft.Office.Interop.Excel.Name namedRange = MsExcelDocument.DefinedNames().SingleOrDefault(n => n.Name.ToLower() == name.ToLower());
                     if (namedRange != null)
                     {
                         try
@@ -351,7 +351,7 @@ namespace ZenviVio.ExcelTools
                     else
                     {
                         // Tables are searched by DisplayName only when no defined name matches.
-                        Excel.ListObject table = MsExcelDocument.Tables().SingleOrDefault(t => t.DisplayName.ToLower() == name.ToLower());
+                        Microsoft.Office.Interop.Excel.ListObject table = MsExcelDocument.Tables().SingleOrDefault(t => t.DisplayName.ToLower() == name.ToLower());
                         if (table != null)
                         {
                             // Message is set but Success stays false, so callers can tell a table
@@ -389,12 +389,12 @@ namespace ZenviVio.ExcelTools
                         throw new WelralinException(Result.Message);
                     }
 
-                    Excel.Name namedRange = MsExcelDocument.DefinedNames().SingleOrDefault(n => n.Name.ToLower() == name.ToLower());
+                    Microsoft.Office.Interop.Excel.Name namedRange = MsExcelDocument.DefinedNames().SingleOrDefault(n => n.Name.ToLower() == name.ToLower());
                     if (namedRange != null)
                     {
                         try
                         {
-                            Excel.Range refrange = null;
+                            Microsoft.Office.Interop.Excel.Range refrange = null;
                             try
                             {
                                 // A failure to resolve is swallowed; refrange stays null and the
@@ -454,7 +454,7 @@ namespace ZenviVio.ExcelTools
                         throw new WelralinException(Result.Message);
                     }
 
-                    Excel.Name namedRange = MsExcelDocument.DefinedNames().SingleOrDefault(n => n.Name.ToLower() == name.ToLower());
+                    Microsoft.Office.Interop.Excel.Name namedRange = MsExcelDocument.DefinedNames().SingleOrDefault(n => n.Name.ToLower() == name.ToLower());
                     if (namedRange != null)
                     {
                         try

@@ -21,7 +21,7 @@ namespace ZenviVio.ExcelTools
         /// Set by Initialize and Create and cleared by Delete; GetAddress, IsEmpty, Clear and
         /// Delete all require it to be set.
         /// </summary>
-        private Excel.Range _range { get; set; }
+        private Microsoft.Office.Interop.Excel.Range _range { get; set; }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="Range"/> class.
@@ -33,17 +33,17 @@ namespace ZenviVio.ExcelTools
             // already existed.
             if (Globals.Instance.ApplicationApi == null)
             {
-                var applinkAPI = Globals.Instance.CreateApplicationApi((Excel.Application)MsExcelApplication);
+                var applinkAPI = Globals.Instance.CreateApplicationApi((Microsoft.Office.Interop.Excel.Application)MsExcelApplication);
                 if (!(applinkAPI is ExcelApi))
                     throw new WelralinException("PowerTools can be used in Excel only.");
             }
             else
             {
-                var applinkAPI = Globals.Instance.CreateApplicationApi((Excel.Application)MsExcelApplication);
+                var applinkAPI = Globals.Instance.CreateApplicationApi((Microsoft.Office.Interop.Excel.Application)MsExcelApplication);
                 if (!(applinkAPI is ExcelApi))
                     throw new WelralinException("PowerTools can be used in Excel only.");
                 else
-                    MsExcelDocument = (Excel.Workbook)Globals.Instance.ApplicationApi.CurrentDocument();
+                    MsExcelDocument = (Microsoft.Office.Interop.Excel.Workbook)Globals.Instance.ApplicationApi.CurrentDocument();
             }
         }
 
@@ -70,7 +70,7 @@ namespace ZenviVio.ExcelTools
 
                     // Matching is case-insensitive and stops at the first hit; returns false when
                     // no name matches.
-                    foreach (Excel.Name namedRng in MsExcelDocument.Names)
+                    foreach (Microsoft.Office.Interop.Excel.Name namedRng in MsExcelDocument.Names)
                     {
                         if (name.ToLower() == namedRng.Name.ToLower())
                         {
@@ -126,9 +126,9 @@ namespace ZenviVio.ExcelTools
                         throw new WelralinException(Result.Message);
                     }
 
-                    Excel.Range selectedRange;
-                    if (range is Excel.Range)
-                        selectedRange = (Excel.Range)range;
+                    Microsoft.Office.Interop.Excel.Range selectedRange;
+                    if (range is Microsoft.Office.Interop.Excel.Range)
+                        selectedRange = (Microsoft.Office.Interop.Excel.Range)range;
                     else if (range is string)
                     {
                         try
@@ -148,7 +148,7 @@ namespace ZenviVio.ExcelTools
                         Result.Message = Properties.Resources.msgReferenceIsNotCorrect;
                         throw new WelralinException(Result.Message);
                     }
-                    Excel.Name namedRange = MsExcelDocument.DefinedNames().SingleOrDefault(n => n.Name.ToLower() == name.ToLower());
+                    Microsoft.Office.Interop.Excel.Name namedRange = MsExcelDocument.DefinedNames().SingleOrDefault(n => n.Name.ToLower() == name.ToLower());
                     // get_Address with only the reference style gives an absolute A1 address
                     // without a sheet name, e.g. "$A$1:$B$3".
                     if (namedRange != null)
@@ -348,13 +348,13 @@ namespace ZenviVio.ExcelTools
 
                         // The range must carry a name; reading Name on an unnamed range fails and
                         // is reported through the catch.
-                        Excel.Name name = (Excel.Name)_range.Name;
+                        Microsoft.Office.Interop.Excel.Name name = (Microsoft.Office.Interop.Excel.Name)_range.Name;
                         // Contents are cleared before the name is removed; this call resets
                         // Result, which is why Success is set only after it.
                         this.Clear();
                         // Unlike the other lookups this compare is exact-case, against the name
                         // Excel reports for the range.
-                        Excel.Name namedRange = MsExcelDocument.DefinedNames().SingleOrDefault(n => n.Name == name.Name);
+                        Microsoft.Office.Interop.Excel.Name namedRange = MsExcelDocument.DefinedNames().SingleOrDefault(n => n.Name == name.Name);
                         if (namedRange != null)
                         {
 

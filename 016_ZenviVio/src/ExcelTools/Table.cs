@@ -73,8 +73,8 @@ namespace ZenviVio.ExcelTools
                 // With a data body, the indices are 1-based within the body. Without one they are
                 // offset by one so the header row is skipped.
                 var targetCell = _table.DataBodyRange != null
-                    ? (Range) _table.DataBodyRange.Cells[rowIndex, columnIndex]
-                    : (Range) _table.Range.Cells[rowIndex + 1, columnIndex + 1];
+                    ? (Microsoft.Office.Interop.Excel.Range) _table.DataBodyRange.Cells[rowIndex, columnIndex]
+                    : (Microsoft.Office.Interop.Excel.Range) _table.Range.Cells[rowIndex + 1, columnIndex + 1];
                 // Cells[] can address cells beyond the range, so cells outside the data body are
                 // rejected here.
                 if (_table.Application.Intersect(_table.DataBodyRange, targetCell) == null)
@@ -220,7 +220,7 @@ namespace ZenviVio.ExcelTools
 
         }
 
-        public bool Create(object worksheet, object range, DataSet.DataSet ds, string tableName = null)
+        public bool Create(object worksheet, object range, DB.DataSet.DataSet ds, string tableName = null)
         {
             #region Variables declaration
 
@@ -239,10 +239,10 @@ namespace ZenviVio.ExcelTools
                 {
                     Result.Clear();
 
-                    Range targetCell;
-                    if (range is Range)
+                    Microsoft.Office.Interop.Excel.Range targetCell;
+                    if (range is Microsoft.Office.Interop.Excel.Range)
                     {
-                        targetCell = (Range) range;
+                        targetCell = (Microsoft.Office.Interop.Excel.Range) range;
                     }
                     else if (range is string)
                     {
@@ -294,8 +294,8 @@ namespace ZenviVio.ExcelTools
                     if (ds != null)
                     {
                         var table = ds.GetDataTable();
-                        Range r = null;
-                        Range rc = null;
+                        Microsoft.Office.Interop.Excel.Range r = null;
+                        Microsoft.Office.Interop.Excel.Range rc = null;
                         try
                         {
                             // Only the first table on the sheet with this name is considered. It
@@ -312,7 +312,7 @@ namespace ZenviVio.ExcelTools
                                 break;
                             }
 
-                            var xlTable = (Range) targetCell.Cells[1, 1];
+                            var xlTable = (Microsoft.Office.Interop.Excel.Range) targetCell.Cells[1, 1];
                             if (table != null)
                             {
                                 rowCount = table.Rows.Count;
@@ -330,7 +330,7 @@ namespace ZenviVio.ExcelTools
 
                             // The range spans rowCount rows and colCount columns from the top-left
                             // cell. For example, at B2 with rowCount 5 and colCount 3 it is B2:D6.
-                            Range tableRange = xlTable.Application.Range[xlTable,
+                            Microsoft.Office.Interop.Excel.Range tableRange = xlTable.Application.Range[xlTable,
                                 xlTable.Cells[rowCount, colCount]];
                             // Value2 returns object[,] only for a multi-cell range. For a single
                             // cell it returns a scalar, and the overlap check is skipped.
@@ -406,7 +406,7 @@ namespace ZenviVio.ExcelTools
 
                                 if (flag) //delete empty row if any
                                 {
-                                    ((Range) xlTable.Application
+                                    ((Microsoft.Office.Interop.Excel.Range) xlTable.Application
                                             .Range[xlTable, xlTable.Cells[1, colCount]])
                                         .Delete(XlDeleteShiftDirection.xlShiftUp);
                                     flag = false;
@@ -415,7 +415,7 @@ namespace ZenviVio.ExcelTools
                                 var missing = Type.Missing;
                                 // This finds cells whose value contains "href" anywhere in it,
                                 // without regard to case (MatchCase is false).
-                                r = ((Range) listObject.DataBodyRange).Find("href", missing,
+                                r = ((Microsoft.Office.Interop.Excel.Range) listObject.DataBodyRange).Find("href", missing,
                                     XlFindLookIn.xlValues, XlLookAt.xlPart, XlSearchOrder.xlByRows,
                                     XlSearchDirection.xlNext, false, Type.Missing, Type.Missing);
                                 // Find and FindNext wrap around the range. The first hit is
@@ -436,14 +436,14 @@ namespace ZenviVio.ExcelTools
                                     }
                                     // Each pass converts the cell returned by FindNext, and Value2
                                     // is read from that cell.
-                                    r = (Range) listObject.DataBodyRange.FindNext(r);
+                                    r = (Microsoft.Office.Interop.Excel.Range) listObject.DataBodyRange.FindNext(r);
                                     var hrefString = ((object) r.Value2).ToString();
                                     // The dictionary is read under the "url" and "keywords" keys.
                                     // The display text falls back to the url when keywords is
                                     // empty.
                                     var dic = DBHelper.ExtractLinks(hrefString);
                                     if (dic.Count > 0)
-                                        r.Hyperlinks.Add((Range) r,
+                                        r.Hyperlinks.Add((Microsoft.Office.Interop.Excel.Range) r,
                                             !IsNullOrEmpty(dic["url"]) ? dic["url"] : Empty,
                                             missing, missing,
                                             !IsNullOrEmpty(dic["keywords"]) ? dic["keywords"] : dic["url"]);
@@ -564,7 +564,7 @@ namespace ZenviVio.ExcelTools
                         Result.Message = Resources.tableNull;
                         throw new WelralinException(Result.Message);
                     }
-                    // Range rows minus the header row. A larger index is clamped down to this
+                    // Microsoft.Office.Interop.Excel.Range rows minus the header row. A larger index is clamped down to this
                     // count.
                     var cnt = _table.Range.Rows.Count - 1;
                     if (index > cnt)
@@ -805,14 +805,14 @@ namespace ZenviVio.ExcelTools
 
                 using (new WelralinSwitchCulture())
                 {
-                    Range startCell;
+                    Microsoft.Office.Interop.Excel.Range startCell;
                     // The current selection is saved because the filtered copy below uses Select,
                     // and the selection is restored afterwards.
-                    var selection = _table.Application.Selection as Range;
+                    var selection = _table.Application.Selection as Microsoft.Office.Interop.Excel.Range;
 
-                    if (targetCell is Range)
+                    if (targetCell is Microsoft.Office.Interop.Excel.Range)
                     {
-                        startCell = (Range) targetCell;
+                        startCell = (Microsoft.Office.Interop.Excel.Range) targetCell;
                     }
                     else if (targetCell is string)
                     {
@@ -849,7 +849,7 @@ namespace ZenviVio.ExcelTools
                             _table.ShowTotals = totals;
                             return Result.Success;
                         }
-                        var xlTable = (Range) startCell.Cells[1, 1];
+                        var xlTable = (Microsoft.Office.Interop.Excel.Range) startCell.Cells[1, 1];
                         // The start address is kept as text so it can be resolved again after
                         // inserts have shifted the cells.
                         var xlRange = xlTable.get_Address(Type.Missing, Type.Missing);
@@ -857,9 +857,9 @@ namespace ZenviVio.ExcelTools
                         if (skipEmptyRows)
                         {
                             var r = 0;
-                            foreach (Range row in _table.DataBodyRange.Rows)
+                            foreach (Microsoft.Office.Interop.Excel.Range row in _table.DataBodyRange.Rows)
                             {
-                                if (!((Range) row.Cells[1, GetColumnIndex(mandatoryDataCol)]).IsEmpty())
+                                if (!((Microsoft.Office.Interop.Excel.Range) row.Cells[1, GetColumnIndex(mandatoryDataCol)]).IsEmpty())
                                     r++;
                             }
                             // Counts the non-empty cells in the mandatory column, plus one for the
@@ -931,7 +931,7 @@ namespace ZenviVio.ExcelTools
                             {
                                 var colIndex = GetColumnIndex(mandatoryDataCol);
                                 var lstCriteria = new List<string>();
-                                foreach (Range crit in ((Range)_table.DataBodyRange.Columns[colIndex, Type.Missing]).Cells)
+                                foreach (Microsoft.Office.Interop.Excel.Range crit in ((Microsoft.Office.Interop.Excel.Range)_table.DataBodyRange.Columns[colIndex, Type.Missing]).Cells)
                                 {
                                     if (!crit.IsEmpty())
                                         lstCriteria.Add(crit.Value.ToString());
@@ -942,7 +942,7 @@ namespace ZenviVio.ExcelTools
                                 // rows only.
                                 _table.Range.AutoFilter(colIndex, lstCriteria.ToArray(), XlAutoFilterOperator.xlFilterValues, Type.Missing, Type.Missing);
                                 _table.Range.Select();
-                                ((Range)_table.Range.Application.Selection).Copy(targetRange);
+                                ((Microsoft.Office.Interop.Excel.Range)_table.Range.Application.Selection).Copy(targetRange);
                                 selection.Select();
                                 // The filter on that column is cleared again after the copy.
                                 _table.Range.AutoFilter(colIndex, Type.Missing, XlAutoFilterOperator.xlAnd, Type.Missing, Type.Missing);
@@ -962,7 +962,7 @@ namespace ZenviVio.ExcelTools
                             {
                                 var colIndex = GetColumnIndex(mandatoryDataCol);
                                 var lstCriteria = new List<string>();
-                                foreach (Range crit in ((Range)_table.DataBodyRange.Columns[colIndex, Type.Missing]).Cells)
+                                foreach (Microsoft.Office.Interop.Excel.Range crit in ((Microsoft.Office.Interop.Excel.Range)_table.DataBodyRange.Columns[colIndex, Type.Missing]).Cells)
                                 {
                                     if (!crit.IsEmpty())
                                         lstCriteria.Add(crit.Value.ToString());
@@ -970,7 +970,7 @@ namespace ZenviVio.ExcelTools
 
                                 _table.Range.AutoFilter(colIndex, lstCriteria.ToArray(), XlAutoFilterOperator.xlAnd, Type.Missing, Type.Missing);
                                 _table.DataBodyRange.Select();
-                                ((Range)_table.Range.Application.Selection).Copy(targetRange);
+                                ((Microsoft.Office.Interop.Excel.Range)_table.Range.Application.Selection).Copy(targetRange);
                                 selection.Select();
                                 _table.Range.AutoFilter(colIndex, Type.Missing, XlAutoFilterOperator.xlAnd, Type.Missing, Type.Missing);
                                 // Without copied headers the new table is created with headers set
@@ -1056,8 +1056,8 @@ namespace ZenviVio.ExcelTools
                         throw new WelralinException(Result.Message);
                     }
                     var targetCell = _table.DataBodyRange != null
-                        ? (Range) _table.DataBodyRange.Cells[rowIndex, columnIndex]
-                        : (Range) _table.Range.Cells[rowIndex + 1, columnIndex + 1];
+                        ? (Microsoft.Office.Interop.Excel.Range) _table.DataBodyRange.Cells[rowIndex, columnIndex]
+                        : (Microsoft.Office.Interop.Excel.Range) _table.Range.Cells[rowIndex + 1, columnIndex + 1];
 
                     if (_table.Range.Application.Intersect(_table.DataBodyRange, targetCell) == null)
                     {
@@ -1216,8 +1216,8 @@ namespace ZenviVio.ExcelTools
                     }
 
                     var targetCell = _table.DataBodyRange != null
-                        ? (Range) _table.DataBodyRange.Cells[rowIndex, columnIndex]
-                        : (Range) _table.Range.Cells[rowIndex + 1, columnIndex + 1];
+                        ? (Microsoft.Office.Interop.Excel.Range) _table.DataBodyRange.Cells[rowIndex, columnIndex]
+                        : (Microsoft.Office.Interop.Excel.Range) _table.Range.Cells[rowIndex + 1, columnIndex + 1];
 
                     if (_table.Range.Application.Intersect(_table.DataBodyRange, targetCell) == null)
                     {
@@ -1227,7 +1227,7 @@ namespace ZenviVio.ExcelTools
 
                     try
                     {
-                        var value = ((Range) targetCell.Cells[1, 1]).Value;
+                        var value = ((Microsoft.Office.Interop.Excel.Range) targetCell.Cells[1, 1]).Value;
                         Result.Success = true;
                         // A null cell, or a value whose text equals this number, both come back as
                         // null.
@@ -1262,8 +1262,8 @@ namespace ZenviVio.ExcelTools
                 using (new WelralinSwitchCulture())
                 {
                     var targetCell = _table.DataBodyRange != null
-                        ? (Range) _table.DataBodyRange.Cells[rowIndex, columnIndex]
-                        : (Range) _table.Range.Cells[rowIndex + 1, columnIndex + 1];
+                        ? (Microsoft.Office.Interop.Excel.Range) _table.DataBodyRange.Cells[rowIndex, columnIndex]
+                        : (Microsoft.Office.Interop.Excel.Range) _table.Range.Cells[rowIndex + 1, columnIndex + 1];
 
                     try
                     {
@@ -1273,11 +1273,11 @@ namespace ZenviVio.ExcelTools
                             throw new WelralinException(Result.Message);
                         }
 
-                        var xStartCell = (Range) targetCell.Cells[1, 1];
-                        var targetRow = ((Range) _table.Range.Cells[1, 1]).Row;
-                        var targetColumn = ((Range) _table.Range.Cells[1, 1]).Column;
-                        var targetEndRow = ((Range) _table.Range.Cells[_table.Range.Rows.Count, 1]).Row;
-                        var targetEndColumn = ((Range) _table.Range.Cells[1, _table.Range.Columns.Count]).Column;
+                        var xStartCell = (Microsoft.Office.Interop.Excel.Range) targetCell.Cells[1, 1];
+                        var targetRow = ((Microsoft.Office.Interop.Excel.Range) _table.Range.Cells[1, 1]).Row;
+                        var targetColumn = ((Microsoft.Office.Interop.Excel.Range) _table.Range.Cells[1, 1]).Column;
+                        var targetEndRow = ((Microsoft.Office.Interop.Excel.Range) _table.Range.Cells[_table.Range.Rows.Count, 1]).Row;
+                        var targetEndColumn = ((Microsoft.Office.Interop.Excel.Range) _table.Range.Cells[1, _table.Range.Columns.Count]).Column;
 
                         // The row must be strictly below the header row, so the header cannot be
                         // written. A cell outside these bounds leaves Success false without
@@ -1431,9 +1431,9 @@ namespace ZenviVio.ExcelTools
                         // stays in the first column.
                         if (beforeColumnIndex == 1 && _table.ShowTotals)
                         {
-                            var val = ((Range) _table.TotalsRowRange.Cells[1, 2]).Value;
-                            ((Range) _table.TotalsRowRange.Cells[1, 2]).Value = null;
-                            ((Range) _table.TotalsRowRange.Cells[1, 1]).Value = val;
+                            var val = ((Microsoft.Office.Interop.Excel.Range) _table.TotalsRowRange.Cells[1, 2]).Value;
+                            ((Microsoft.Office.Interop.Excel.Range) _table.TotalsRowRange.Cells[1, 2]).Value = null;
+                            ((Microsoft.Office.Interop.Excel.Range) _table.TotalsRowRange.Cells[1, 1]).Value = val;
                         }
                     }
                     catch (Exception ex)
@@ -1504,15 +1504,15 @@ namespace ZenviVio.ExcelTools
                         if (_table.ShowTotals)
                         {
                             var val =
-                                ((Range)
+                                ((Microsoft.Office.Interop.Excel.Range)
                                         _table.TotalsRowRange.Cells[1,
                                             _table.TotalsRowRange.Cells.Count])
                                     .Value;
-                            ((Range)
+                            ((Microsoft.Office.Interop.Excel.Range)
                                     _table.TotalsRowRange.Cells[1,
                                         _table.TotalsRowRange.Cells.Count])
                                 .Value = null;
-                            ((Range) _table.TotalsRowRange.Cells[1, 1]).Value = val;
+                            ((Microsoft.Office.Interop.Excel.Range) _table.TotalsRowRange.Cells[1, 1]).Value = val;
                         }
                         Result.Success = true;
                     }
@@ -1810,7 +1810,7 @@ namespace ZenviVio.ExcelTools
                     // filled, empty, filled gives 2.
                     foreach (ListRow lRow in _table.ListRows)
                     {
-                        if (((Range) lRow.Range.Cells[1, columnIndex]).IsEmpty())
+                        if (((Microsoft.Office.Interop.Excel.Range) lRow.Range.Cells[1, columnIndex]).IsEmpty())
                         {
                             return i;
                         }

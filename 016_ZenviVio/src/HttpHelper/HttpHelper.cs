@@ -147,7 +147,7 @@ namespace ZenviVio.HttpHelper
 
 		private void EventExecute(WelralinGlobals aGlobal, string luName, string eventId, string message)
 		{
-			var builder = new StringBuilder(Welralin.Fnd.Logic.Properties.Resources.EventExecute);
+			var builder = new StringBuilder(global::Welralin.Fnd.Logic.Properties.Resources.EventExecute);
 			// Single quotes are doubled before the values are placed into the resource command
 			// text.
 			builder.Replace("{luName}", luName?.Replace("'", "''"));

@@ -53,8 +53,18 @@ namespace ZenviVio.SearchService
         private SearchServiceManager SearchDialogStarter
         {
             // Built lazily and reused until the mode changes or the workbook closes.
-            get => _searchDialogStarter ?? (_searchDialogStarter = CreateStarterDialogFor(Mode));
+            get => _searchDialogStarter ?? (_searchDialogStarter = CreateStarterDialogFor(Mode, _targetCell));
             set => _searchDialogStarter = value;
+        }
+
+        private Range _targetCell;
+
+        public SearchService SetTargetCell(Range targetCellRange)
+        {
+            // The result goes to this cell; a dialog built for another cell is dropped.
+            _targetCell = targetCellRange;
+            _searchDialogStarter = null;
+            return this;
         }
 
         public void Search()

@@ -3,7 +3,6 @@ using Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Interop.Word;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using WelralinExcelLib = Welralin.Fnd.Office.Excel;
 
 namespace ZenviVio.WordTools
 {

@@ -20,7 +20,7 @@ namespace ZenviVio.WordTools
             if (Globals.Instance.ApplicationApi == null)
             {
                 var api = Globals.Instance.CreateApplicationApi(MsWordApplication);
-                if (!(api is ExcelApi))
+                if (!(api is WordApi))
                     throw new WelralinException("PowerTools' IWord can be used in Word only.");
             }
             else

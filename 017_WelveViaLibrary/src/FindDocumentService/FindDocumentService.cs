@@ -14,6 +14,7 @@ using WelveVia.Library.Entities;
 using WelveVia.Library.FindDocumentService.Entities;
 using WelveVia.Library.FindDocumentService.Helpers;
 using JaltaRix;
+using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
 namespace WelveVia.Library.FindDocumentService
 {
     public class FindDocumentService

@@ -60,6 +60,10 @@ namespace Welralin.Fnd.Base
         {
             MailId = messageId;
             MailAttachment = attachment;
+            // The revision keeps the id in DESCRIPTION5 (100 characters) and DESCRIPTION4 (the rest), the attachment in DESCRIPTION6.
+            Description5 = messageId?.Length > 100 ? messageId.Substring(0, 100) : messageId;
+            Description4 = messageId?.Length > 100 ? messageId.Substring(100) : null;
+            Description6 = attachment;
         }
 
         /// <summary>The letter date in the ERP client's date format (yyyy-MM-dd-HH.mm.ss).</summary>

@@ -74,7 +74,7 @@ namespace Microsoft.Office.Interop.Excel
         Names Names { get; }
         XmlMaps XmlMaps { get; }
         object BuiltinDocumentProperties { get; }
-        object CustomDocumentProperties { get; }
+        dynamic CustomDocumentProperties { get; }
         Core.CustomXMLParts CustomXMLParts { get; }
         void Activate();
         bool CanCheckIn();

@@ -65,6 +65,7 @@ namespace Microsoft.Office.Interop.Outlook
         string SenderEmailType { get; }
         PropertyAccessor PropertyAccessor { get; }
         void Close(OlInspectorClose SaveMode);
+        object Move(MAPIFolder DestFldr);
     }
 
     [ComImport, Guid("20B7A808-6ACB-0549-CF8D-F7E5D645AF3A")]
@@ -132,7 +133,7 @@ namespace Microsoft.Office.Interop.Outlook
     public interface Items : IEnumerable { int Count { get; } }
 
     [ComImport, Guid("17DBFFD6-E73A-7B6C-998B-788CCCB44D1A")]
-    public interface UserDefinedProperties : IEnumerable { UserDefinedProperty Find(string Name); UserDefinedProperty Add(string Name, OlUserPropertyType Type, object DisplayFormat = null, object Formula = null); }
+    public interface UserDefinedProperties : IEnumerable { UserDefinedProperty Find(string Name); UserDefinedProperty Add(string Name, OlUserPropertyType Type, object AddToFolderFields = null, object DisplayFormat = null); }
 
     [ComImport, Guid("0519EFD1-190A-F796-94D5-15B67867827D")]
     public interface UserDefinedProperty { string Name { get; } }

@@ -50,7 +50,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         PageSetup PageSetup { get; }
         DocumentWindows Windows { get; }
         object BuiltInDocumentProperties { get; }
-        object CustomDocumentProperties { get; }
+        dynamic CustomDocumentProperties { get; }
         Core.CustomXMLParts CustomXMLParts { get; }
         bool CanCheckIn();
         void CheckIn(bool SaveChanges = true, object Comments = null, object MakePublic = null);

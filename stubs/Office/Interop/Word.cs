@@ -45,6 +45,8 @@ namespace Microsoft.Office.Interop.Word
         string FullName { get; }
         string Path { get; }
         bool Saved { get; set; }
+        new dynamic CustomDocumentProperties { get; }
+        bool Undo([Optional] ref object Times);
         bool ReadOnly { get; }
         bool HasVBProject { get; }
         object BuiltInDocumentProperties { get; }
@@ -65,7 +67,7 @@ namespace Microsoft.Office.Interop.Word
         void Activate();
         bool CanCheckin();
         void CheckIn(bool SaveChanges = true, object Comments = null, bool MakePublic = false);
-        void ExportAsFixedFormat(string OutputFileName, WdExportFormat ExportFormat, bool OpenAfterExport = false, WdExportOptimizeFor OptimizeFor = WdExportOptimizeFor.wdExportOptimizeForPrint, WdExportRange Range = WdExportRange.wdExportAllDocument, int From = 1, int To = 1, WdExportItem Item = WdExportItem.wdExportDocumentContent, bool IncludeDocProps = false, bool KeepIRM = true, WdExportCreateBookmarks CreateBookmarks = WdExportCreateBookmarks.wdExportCreateNoBookmarks, bool DocStructureTags = true, bool BitmapMissingFonts = true, bool UseISO19005_1 = false, object FixedFormatExtClassPtr = null);
+        void ExportAsFixedFormat(string OutputFileName, WdExportFormat ExportFormat, [Optional] bool OpenAfterExport, [Optional] WdExportOptimizeFor OptimizeFor, [Optional] WdExportRange Range, [Optional] int From, [Optional] int To, [Optional] WdExportItem Item, [Optional] bool IncludeDocProps, [Optional] bool KeepIRM, [Optional] WdExportCreateBookmarks CreateBookmarks, [Optional] bool DocStructureTags, [Optional] bool BitmapMissingFonts, [Optional] bool UseISO19005_1, [Optional] ref object FixedFormatExtClassPtr);
         Range GoTo([Optional] ref object What, [Optional] ref object Which, [Optional] ref object Count, [Optional] ref object Name);
         void PrintOut([Optional] ref object Background, [Optional] ref object Append, [Optional] ref object Range, [Optional] ref object OutputFileName, [Optional] ref object From, [Optional] ref object To, [Optional] ref object Item, [Optional] ref object Copies, [Optional] ref object Pages, [Optional] ref object PageType, [Optional] ref object PrintToFile, [Optional] ref object Collate, [Optional] ref object ActivePrinterMacGX, [Optional] ref object ManualDuplexPrint, [Optional] ref object PrintZoomColumn, [Optional] ref object PrintZoomRow, [Optional] ref object PrintZoomPaperWidth, [Optional] ref object PrintZoomPaperHeight);
         Range Range([Optional] ref object Start, [Optional] ref object End);
@@ -221,7 +223,7 @@ namespace Microsoft.Office.Interop.Word
     public interface MailMergeFields : IEnumerable { int Count { get; } MailMergeField Add(Range Range, string Name); }
 
     [ComImport, Guid("89669D6A-73EE-040C-1DFD-E719194DDD6B")]
-    public interface Table { bool AllowPageBreaks { get; set; } void AutoFitBehavior(WdAutoFitBehavior Behavior); string ID { get; set; } Borders Borders { get; } Cell Cell(int Row, int Column); void Delete(); Columns Columns { get; } Rows Rows { get; } Range Range { get; } object Parent { get; } }
+    public interface Table { void Select(); bool AllowPageBreaks { get; set; } void AutoFitBehavior(WdAutoFitBehavior Behavior); string ID { get; set; } Borders Borders { get; } Cell Cell(int Row, int Column); void Delete(); Columns Columns { get; } Rows Rows { get; } Range Range { get; } object Parent { get; } }
 
     [ComImport, Guid("7777326C-469E-0384-9E2A-9703C2F49E2E")]
     public interface Tables : IEnumerable { int Count { get; } Table this[int Index] { get; } Table Add(Range Range, int NumRows, int NumColumns, [Optional] ref object DefaultTableBehavior, [Optional] ref object AutoFitBehavior); }
@@ -357,5 +359,4 @@ namespace Microsoft.Office.Interop.Word
 
     public enum WdWindowState { wdWindowStateMinimize }
 
-    public delegate void ApplicationEvents4_WindowSelectionChangeEventHandler(Selection Sel);
 }

@@ -8,8 +8,17 @@ using Microsoft.Office.Core;
 namespace Microsoft.Office.Interop.Excel
 {
     /// <summary>Excel: workbooks opened or added, the active one, application-wide names, and Quit.</summary>
-    public class ApplicationClass : Application
+    public class ApplicationClass : Application, AppEvents_Event
     {
+        public event AppEvents_WindowActivateEventHandler WindowActivate;
+        public event AppEvents_WorkbookDeactivateEventHandler WorkbookDeactivate;
+        public event AppEvents_WorkbookBeforeCloseEventHandler WorkbookBeforeClose;
+        public event AppEvents_WorkbookBeforeSaveEventHandler WorkbookBeforeSave;
+        public event AppEvents_SheetActivateEventHandler SheetActivate;
+        public event AppEvents_SheetDeactivateEventHandler SheetDeactivate;
+        public event AppEvents_SheetBeforeDoubleClickEventHandler SheetBeforeDoubleClick;
+        public event AppEvents_SheetChangeEventHandler SheetChange;
+
         public ApplicationClass()
         {
             Application = this;

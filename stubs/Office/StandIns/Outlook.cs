@@ -64,6 +64,7 @@ namespace Microsoft.Office.Interop.Outlook
         public void Close(OlInspectorClose SaveMode) => StandIn.Record($"MailItem.Close {Subject} {SaveMode}");
         public void Display(object Modal) => StandIn.Record("MailItem.Display " + Subject);
         public void Save() => StandIn.Record("MailItem.Save " + Subject);
+        public object Move(MAPIFolder DestFldr) { StandIn.Record("MailItem.Move " + Subject + " " + DestFldr?.FullFolderPath); return this; }
         public void SaveAs(string Path, object Type) => StandIn.Record($"MailItem.SaveAs {Path} {Type}");
     }
 

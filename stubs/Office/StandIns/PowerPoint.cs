@@ -7,8 +7,11 @@ using Microsoft.Office.Core;
 namespace Microsoft.Office.Interop.PowerPoint
 {
     /// <summary>PowerPoint: presentations opened, the active one, and Quit.</summary>
-    public class ApplicationClass : Application
+    public class ApplicationClass : Application, EApplication_Event
     {
+        public event EApplication_WindowActivateEventHandler WindowActivate;
+        public event EApplication_PresentationCloseEventHandler PresentationClose;
+
         public ApplicationClass() => Presentations = new PresentationsClass(this);
 
         public void Activate() => StandIn.Record("PowerPoint.Activate");

@@ -7,8 +7,18 @@ using Microsoft.Office.Core;
 namespace Microsoft.Office.Interop.Word
 {
     /// <summary>Word: documents opened or added, the active one, and Quit.</summary>
-    public class ApplicationClass : Application
+    public class ApplicationClass : Application, ApplicationEvents4_Event
     {
+        public event ApplicationEvents4_DocumentChangeEventHandler DocumentChange;
+        public event ApplicationEvents4_DocumentBeforeSaveEventHandler DocumentBeforeSave;
+        public event ApplicationEvents4_DocumentBeforeCloseEventHandler DocumentBeforeClose;
+        public event ApplicationEvents4_WindowBeforeDoubleClickEventHandler WindowBeforeDoubleClick;
+        public event ApplicationEvents4_WindowSelectionChangeEventHandler WindowSelectionChange;
+        public event ApplicationEvents4_MailMergeBeforeMergeEventHandler MailMergeBeforeMerge;
+        public event ApplicationEvents4_MailMergeBeforeRecordMergeEventHandler MailMergeBeforeRecordMerge;
+        public event ApplicationEvents4_MailMergeAfterRecordMergeEventHandler MailMergeAfterRecordMerge;
+        public event ApplicationEvents4_MailMergeAfterMergeEventHandler MailMergeAfterMerge;
+
         public ApplicationClass()
         {
             Application = this;
@@ -66,8 +76,14 @@ namespace Microsoft.Office.Interop.Word
     }
 
     /// <summary>A document: its file name, custom and built-in properties, custom XML parts, fields, and what was done to it.</summary>
-    public class DocumentClass : Document
+    public class DocumentClass : Document, DocumentEvents2_Event
     {
+        private DocumentEvents2_CloseEventHandler _close;
+        event DocumentEvents2_CloseEventHandler DocumentEvents2_Event.Close { add => _close += value; remove => _close -= value; }
+        public event DocumentEvents2_ContentControlOnEnterEventHandler ContentControlOnEnter;
+        public event DocumentEvents2_ContentControlOnExitEventHandler ContentControlOnExit;
+        public event DocumentEvents2_ContentControlBeforeDeleteEventHandler ContentControlBeforeDelete;
+
         internal bool Active;
 
         public DocumentClass(ApplicationClass application, string fullName)
@@ -88,7 +104,8 @@ namespace Microsoft.Office.Interop.Word
 
         public bool CanCheckin() => false;
         public void CheckIn(bool SaveChanges, object Comments, bool MakePublic) => throw StandIn.NotModelled();
-        public void ExportAsFixedFormat(string OutputFileName, WdExportFormat ExportFormat, bool OpenAfterExport, WdExportOptimizeFor OptimizeFor, WdExportRange Range, int From, int To, WdExportItem Item, bool IncludeDocProps, bool KeepIRM, WdExportCreateBookmarks CreateBookmarks, bool DocStructureTags, bool BitmapMissingFonts, bool UseISO19005_1, object FixedFormatExtClassPtr) => throw StandIn.NotModelled();
+        public void ExportAsFixedFormat(string OutputFileName, WdExportFormat ExportFormat, bool OpenAfterExport, WdExportOptimizeFor OptimizeFor, WdExportRange Range, int From, int To, WdExportItem Item, bool IncludeDocProps, bool KeepIRM, WdExportCreateBookmarks CreateBookmarks, bool DocStructureTags, bool BitmapMissingFonts, bool UseISO19005_1, ref object FixedFormatExtClassPtr) => throw StandIn.NotModelled();
+        public bool Undo(ref object Times) => throw StandIn.NotModelled();
         public Range GoTo(ref object What, ref object Which, ref object Count, ref object Name) => throw StandIn.NotModelled();
         public void PrintOut(ref object Background, ref object Append, ref object Range, ref object OutputFileName, ref object From, ref object To, ref object Item, ref object Copies, ref object Pages, ref object PageType, ref object PrintToFile, ref object Collate, ref object ActivePrinterMacGX, ref object ManualDuplexPrint, ref object PrintZoomColumn, ref object PrintZoomRow, ref object PrintZoomPaperWidth, ref object PrintZoomPaperHeight) => throw StandIn.NotModelled();
         public Range Range(ref object Start, ref object End) => throw StandIn.NotModelled();
@@ -124,6 +141,7 @@ namespace Microsoft.Office.Interop.Word
         public Variables Variables { get; set; }
         public void Close(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument)
         {
+            _close?.Invoke();
             ((DocumentsClass)Application.Documents).Items.Remove(this);
             StandIn.Record("Document.Close " + FullName);
         }

@@ -2,18 +2,13 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Welralin.Fnd.Library;
-using Dorvalin.DocMan.TemplateUI.ViewModels;
 using Welralin.Fnd.Base;
 using WelralinFndWPF.Documents.Viewer;
 using System.Security.Principal;
 using System.Windows.Threading;
 using WelralinFndWPF.Globals;
-using Dorvalin.DocMan.GUI.DocDefinitionDisplayWPF;
 using WelralinFndWPF.WPF_Classes;
-using Dorvalin.DocMan.GUI.TemplateUI;
-using Welralin.Fnd.Library.Messenger;
 using WelralinFndWPF.Messanger;
-using Dorvalin.DocMan.Messenger;
 using WelralinFndWPF.Controls;
 using WelralinFndWPF.Styles;
 

@@ -27,7 +27,7 @@ namespace ZenviVio.Bindings.BindingObject
         {
             get
             {
-                using (new ApplicationAPI.WelralinSwitchCulture())
+                using (new WelralinSwitchCulture())
                 {
                     return
                         ((IEnumerable) ToArray()).OfType<ColumnMetadata>().Where(col => col.ColumnName == columnName).First();

@@ -4,7 +4,6 @@ using System.Linq;
 using Welralin.Fnd.Base;
 using JaltaRix;
 using ZenviVio.Bindings.Interfaces;
-using ZenviVio.PreBuildEvents.PreCompiledLogic;
 using Microsoft.Office.Interop.Excel;
 using DataTable = System.Data.DataTable;
 
@@ -133,7 +132,7 @@ namespace ZenviVio.Bindings.BindingObject
         /// </summary>
         public static System.Data.DataTable RangeToDataTable(Range inputRange, bool firstRowIsHeading = false)
         {
-            using (new ApplicationAPI.WelralinSwitchCulture())
+            using (new WelralinSwitchCulture())
             {
                 var output = new DataTable();
 
@@ -239,7 +238,7 @@ namespace ZenviVio.Bindings.BindingObject
         /// </summary>
         public static object[,] DataTableTo2DArray(DataTable inputTable,BindingObject owner)
         {
-            using (new ApplicationAPI.WelralinSwitchCulture())
+            using (new WelralinSwitchCulture())
             {
                 // The grid has one header row and then one row per non-deleted table row. Its
                 // width is the number of visible session columns.

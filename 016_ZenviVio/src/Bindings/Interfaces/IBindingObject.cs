@@ -4,11 +4,9 @@ using System.Windows.Controls;
 using System.Xml.Serialization;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
-using JaltaRix.Tasks;
 using ZenviVio.Bindings.BindingObject;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
-using Application = JaltaRix.ApplicationAPI.Application;
 using DataTable = System.Data.DataTable;
 
 namespace ZenviVio.Bindings.Interfaces

@@ -17,13 +17,13 @@ namespace ZenviVio.DB.DBCommand
     [ComSourceInterfaces(typeof(IBindVariables))]
     public class BindVariables : IBindVariables, IComInterface
     {
-        private readonly Welralin.Fnd.DataAccess.DBCommand _command;
+        private readonly global::Welralin.Fnd.DataAccess.DBCommand _command;
 
         /// <summary>
         /// The command is shared, not copied: the owning DBCommand passes its own instance, and
         /// later changes made through either object show in both.
         /// </summary>
-        public BindVariables(Welralin.Fnd.DataAccess.DBCommand command)
+        public BindVariables(global::Welralin.Fnd.DataAccess.DBCommand command)
         {
             _command = command;
         }
@@ -51,10 +51,10 @@ namespace ZenviVio.DB.DBCommand
                 var myAttrType = DBHelper.EnumToAttrType(type);
                 var attrDirection = DBHelper.EnumToAttrDirection(direction);
 
-                var attr = new Welralin.Fnd.DataAccess.DBAttribute(name, value, myAttrType, attrDirection);
+                var attr = new global::Welralin.Fnd.DataAccess.DBAttribute(name, value, myAttrType, attrDirection);
                 // A new name is appended at the end; if the name is already present, the old entry
                 // is removed and the new one appended, so its position moves to the end.
-                if (_command.Columns.Cast<Welralin.Fnd.DataAccess.DBAttribute>().All(a => a.Name != attr.Name))
+                if (_command.Columns.Cast<global::Welralin.Fnd.DataAccess.DBAttribute>().All(a => a.Name != attr.Name))
                 {
                     _command.Columns.Add(attr);
                     return;
@@ -63,7 +63,7 @@ namespace ZenviVio.DB.DBCommand
                 // Single is safe only while names are unique, which Add and AddColumn keep; a list
                 // assigned some other way with duplicate names would make this throw.
                 var existingAttribute =
-                    _command.Columns.Cast<Welralin.Fnd.DataAccess.DBAttribute>().Single(a => a.Name == attr.Name);
+                    _command.Columns.Cast<global::Welralin.Fnd.DataAccess.DBAttribute>().Single(a => a.Name == attr.Name);
                 _command.Columns.Remove(existingAttribute);
                 _command.Columns.Add(attr);
             }
@@ -83,7 +83,7 @@ namespace ZenviVio.DB.DBCommand
         {
             try
             {
-                var attr = _command.Columns.Cast<Welralin.Fnd.DataAccess.DBAttribute>()
+                var attr = _command.Columns.Cast<global::Welralin.Fnd.DataAccess.DBAttribute>()
                     .SingleOrDefault(a => a.Name == attribute.Name);
 
                 _command.Columns.Remove(attr);
@@ -126,7 +126,7 @@ namespace ZenviVio.DB.DBCommand
         {
             try
             {
-                var atr = _command.Columns.Cast<Welralin.Fnd.DataAccess.DBAttribute>().SingleOrDefault(a => a.Name == name);
+                var atr = _command.Columns.Cast<global::Welralin.Fnd.DataAccess.DBAttribute>().SingleOrDefault(a => a.Name == name);
                 return new DBAttribute
                 {
                     Name = atr?.Name, Value = atr?.Value, Direction = DBHelper.WelralinDirectionToEnum(atr.Direction),
@@ -145,7 +145,7 @@ namespace ZenviVio.DB.DBCommand
         /// </summary>
         public ArrayList GetAttributesByType(DataType dataType)
         {
-            return new ArrayList(_command.Columns.Cast<Welralin.Fnd.DataAccess.DBAttribute>()
+            return new ArrayList(_command.Columns.Cast<global::Welralin.Fnd.DataAccess.DBAttribute>()
                 .Where(attr => attr.Type == DBHelper.EnumToAttrType(dataType)).Select(a => new DBAttribute
                 {
                     Direction = DBHelper.WelralinDirectionToEnum(a.Direction), Name = a.Name,
@@ -158,7 +158,7 @@ namespace ZenviVio.DB.DBCommand
         /// </summary>
         public ArrayList GetAttributesByDirection(Direction direction)
         {
-            return new ArrayList(_command.Columns.Cast<Welralin.Fnd.DataAccess.DBAttribute>()
+            return new ArrayList(_command.Columns.Cast<global::Welralin.Fnd.DataAccess.DBAttribute>()
                 .Where(c => c.Direction == DBHelper.EnumToAttrDirection(direction)).Select(a => new DBAttribute
                 {
                     Direction = DBHelper.WelralinDirectionToEnum(a.Direction), Name = a.Name,
@@ -171,7 +171,7 @@ namespace ZenviVio.DB.DBCommand
         /// does not write back to the command.
         /// </summary>
         public ArrayList Variables =>
-            new ArrayList(_command.Columns.Cast<Welralin.Fnd.DataAccess.DBAttribute>().Select(a => new DBAttribute
+            new ArrayList(_command.Columns.Cast<global::Welralin.Fnd.DataAccess.DBAttribute>().Select(a => new DBAttribute
                 {
                     Direction = DBHelper.WelralinDirectionToEnum(a.Direction), Name = a.Name,
                     Type = DBHelper.WelralinDataTypeToEnum(a.Type), Value = a.Value

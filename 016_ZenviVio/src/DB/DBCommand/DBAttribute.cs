@@ -13,11 +13,11 @@ namespace ZenviVio.DB.DBCommand
     [ComSourceInterfaces(typeof(IDBAttribute))]
     public class DBAttribute : IDBAttribute, IComInterface
     {
-        private readonly Welralin.Fnd.DataAccess.DBAttribute _welralinAttribute;
+        private readonly global::Welralin.Fnd.DataAccess.DBAttribute _welralinAttribute;
 
         public DBAttribute()
         {
-            _welralinAttribute = new Welralin.Fnd.DataAccess.DBAttribute();
+            _welralinAttribute = new global::Welralin.Fnd.DataAccess.DBAttribute();
         }
 
         public object Value

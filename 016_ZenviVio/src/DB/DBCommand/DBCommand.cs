@@ -25,7 +25,7 @@ namespace ZenviVio.DB.DBCommand
         /// Created at field initialization, before any constructor body runs, so both the
         /// constructors and the BindVariables wrapper always get a non-null instance.
         /// </summary>
-        private Welralin.Fnd.DataAccess.DBCommand _cmd = new Welralin.Fnd.DataAccess.DBCommand();
+        private global::Welralin.Fnd.DataAccess.DBCommand _cmd = new global::Welralin.Fnd.DataAccess.DBCommand();
         private readonly ResultHolder _result = new ResultHolder();
 
         public DBCommand()
@@ -91,15 +91,15 @@ namespace ZenviVio.DB.DBCommand
 
                 var myAttrType = DBHelper.EnumToAttrType(type);
 
-                var attr = new Welralin.Fnd.DataAccess.DBAttribute(name, value, myAttrType);
-                if (_cmd.Columns.Cast<Welralin.Fnd.DataAccess.DBAttribute>().All(a => a.Name != attr.Name))
+                var attr = new global::Welralin.Fnd.DataAccess.DBAttribute(name, value, myAttrType);
+                if (_cmd.Columns.Cast<global::Welralin.Fnd.DataAccess.DBAttribute>().All(a => a.Name != attr.Name))
                 {
                     _cmd.Columns.Add(attr);
                     return;
                 }
 
                 var existingAttribute =
-                    _cmd.Columns.Cast<Welralin.Fnd.DataAccess.DBAttribute>().Single(a => a.Name == attr.Name);
+                    _cmd.Columns.Cast<global::Welralin.Fnd.DataAccess.DBAttribute>().Single(a => a.Name == attr.Name);
                 _cmd.Columns.Remove(existingAttribute);
                 _cmd.Columns.Add(attr);
             }
@@ -119,7 +119,7 @@ namespace ZenviVio.DB.DBCommand
             {
                 try
                 {
-                    return _cmd.Columns.ToArray().Cast<Welralin.Fnd.DataAccess.DBAttribute>().Select(c => new DBAttribute
+                    return _cmd.Columns.ToArray().Cast<global::Welralin.Fnd.DataAccess.DBAttribute>().Select(c => new DBAttribute
                     {
                         Name = c.Name, Direction = DBHelper.WelralinDirectionToEnum(c.Direction),
                         Type = DBHelper.WelralinDataTypeToEnum(c.Type), Value = c.Value
@@ -136,7 +136,7 @@ namespace ZenviVio.DB.DBCommand
                 {
                     // Names are not checked for uniqueness here; duplicate names would later make
                     // the Single lookups in Add, AddColumn and Field throw.
-                    var list = value.ToArray().Select(c => new Welralin.Fnd.DataAccess.DBAttribute(c.Name, c.Value,
+                    var list = value.ToArray().Select(c => new global::Welralin.Fnd.DataAccess.DBAttribute(c.Name, c.Value,
                         DBHelper.EnumToAttrType(c.Type),
                         DBHelper.EnumToAttrDirection(c.Direction))).ToList();
                     _cmd.Columns = new ArrayList(list);
@@ -414,7 +414,7 @@ namespace ZenviVio.DB.DBCommand
         /// Swapping the command here does not rebind _bindVariables, which still points to the
         /// command it was constructed with.
         /// </summary>
-        public Welralin.Fnd.DataAccess.DBCommand WelralinDBCommand
+        public global::Welralin.Fnd.DataAccess.DBCommand WelralinDBCommand
         {
             get
             {
@@ -479,7 +479,7 @@ namespace ZenviVio.DB.DBCommand
             if (!(indexOrName is string) && int.TryParse(indexOrName.ToString(), out index))
                 try
                 {
-                    var attr = (Welralin.Fnd.DataAccess.DBAttribute) _cmd.Columns[index];
+                    var attr = (global::Welralin.Fnd.DataAccess.DBAttribute) _cmd.Columns[index];
                     dbAttribute = new DBAttribute
                     {
                         Direction = DBHelper.WelralinDirectionToEnum(attr.Direction),
@@ -500,7 +500,7 @@ namespace ZenviVio.DB.DBCommand
                 {
                     if (_cmd != null)
                     {
-                        var attr = _cmd.Columns.Cast<Welralin.Fnd.DataAccess.DBAttribute>()
+                        var attr = _cmd.Columns.Cast<global::Welralin.Fnd.DataAccess.DBAttribute>()
                             .Single(attr2 => attr2.Name == name);
                         dbAttribute = new DBAttribute()
                         {
@@ -540,7 +540,7 @@ namespace ZenviVio.DB.DBCommand
                 if (_cmd == null)
                     return null;
 
-                return _cmd.Columns.Cast<Welralin.Fnd.DataAccess.DBAttribute>().Select(f => new DataField
+                return _cmd.Columns.Cast<global::Welralin.Fnd.DataAccess.DBAttribute>().Select(f => new DataField
                     {Name = f.Name, Value = f.Value, Type = DBHelper.AttrTypeToVBAType(f.Type)}).ToArray();
             }
             catch (Exception ex)

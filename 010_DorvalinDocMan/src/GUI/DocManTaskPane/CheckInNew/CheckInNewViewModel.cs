@@ -20,7 +20,7 @@ using JaltaRix.Messages;
 using WelveVia.Library.ConnectedObjectsServices;
 using WelveVia.Library.Entities;
 using WelveVia.UI;
-using WelveVia.UI.SearchDialogLogic.Messages;
+using JaltaRix.Dialogs;
 using Welralin.Fnd.Base;
 using Welralin.Fnd.Library;
 using Dorvalin.DocMan.GUI.DocManTaskPane.Messages;
@@ -980,7 +980,7 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane.CheckInNew
             _messagesService.Register<DocClassFormatSelectedMessage>(this, OnDocClassFormatSelected);
             _messagesService.Register<SaveContextMessage>(this, OnSaveContextMessage);
             _messagesService.Register<LoadTaskPaneDataMessage>(this, OnLoadData);
-            _messagesService.Register<LogOnMessage>(this, OnLogOn);
+            Messenger.Instance.Register<Welralin.GUI.WPF.Messages.LogOnMessage>(this, OnLogOn);
         }
 
         #endregion
@@ -1071,7 +1071,7 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane.CheckInNew
                 InitDocClassFormatColletion();
         }
 
-        private void OnLogOn(LogOnMessage msg)
+        private void OnLogOn(Welralin.GUI.WPF.Messages.LogOnMessage msg)
         {
             ResetViewModel(clearSenderReceiver: true);
             SelectedConnectedObjectsDesc = string.Empty;
