@@ -26,7 +26,6 @@ using Dorvalin.DocMan.GUI;
 using Dorvalin.DocMan.Properties;
 using Telbera.DynamicDialog.Models;
 using Microsoft.CSharp.RuntimeBinder;
-using Extensions = Dorvalin.DocMan.Extensions.Extensions;
 using Dorvalin.DocMan.GUI.CustomPropertyList.ViewModels;
 using System.IO;
 using System.Linq.Expressions;

@@ -12,6 +12,7 @@ namespace Dorvalin.DocMan
     using JaltaRix.ApplicationAPI;
     using JaltaRix;
     using Properties;
+    using ImgConverter = Dorvalin.DocMan.GUI.ImgConverter;
 
 
 

@@ -163,8 +163,8 @@ namespace Dorvalin.DocMan
             var btnCmdBar = (CommandBarButton)cmdBar.Controls.Add(type, Type.Missing, Type.Missing, Type.Missing, true);
             btnCmdBar.Style = style;
             btnCmdBar.Caption = caption;
-            btnCmdBar.Picture = ImgConverter.Convert((Image)icon);
-            btnCmdBar.Mask = ImgConverter.Convert((Image)mask);
+            btnCmdBar.Picture = GUI.ImgConverter.Convert((Image)icon);
+            btnCmdBar.Mask = GUI.ImgConverter.Convert((Image)mask);
             btnCmdBar.Tag = tag;
             btnCmdBar.Click += clickHandler;
             btnCmdBar.Visible = true;

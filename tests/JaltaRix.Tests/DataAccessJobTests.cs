@@ -66,9 +66,9 @@ namespace JaltaRix.Tests
             // CheckOut's server step (its replace-file question is WPF, which Mono lacks).
             Assert.True(_data.CheckInAndOutDocument(doc, "CHECK_OUT", string.Empty), _data.GetLastError());
             Assert.True(_data.IsCheckedOutToMe(doc));
+            Assert.Equal("first version", System.Text.Encoding.UTF8.GetString(doc.BinaryDataOriginal));
             Assert.False(_data.CheckInAndOutDocument(doc, "CHECK_OUT", string.Empty));
             Assert.Equal(Properties.Resources.msgCheckOutByYou, _data.GetLastErrorAsInfoMessage());
-            Assert.Equal("first version", System.Text.Encoding.UTF8.GetString(doc.BinaryDataOriginal));
             File.WriteAllText(doc.FullFileName, "second version");
             Assert.True(_data.CheckInExisting(doc, "", false, out canceled), _data.GetLastError());
             Assert.False(_data.IsCheckedOutToMe(doc));
@@ -98,9 +98,8 @@ namespace JaltaRix.Tests
             Assert.Equal("ORDER_NO=" + order + "^", info.GetConnectedObjectValue("CustomerOrder"));
             Assert.True(info.GetConnectedObject("CustomerOrder").IsSupported);
 
-            string state = _data.GetDocumentState(doc);
+            Assert.NotEqual("Released", _data.GetDocumentState(doc));
             Assert.True(_data.ApproveAndReleaseDocument(doc), _data.GetLastError());
-            Assert.NotEqual(state, _data.GetDocumentState(doc));
             Assert.Equal("Released", _data.GetDocumentState(doc));
         }
 

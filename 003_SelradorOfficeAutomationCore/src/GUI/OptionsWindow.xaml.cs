@@ -12,10 +12,15 @@ namespace Selrador.OfficeAutomationCore.GUI
         public List<OptionsPageViewModel> Pages { get; }
         public OptionsPageViewModel SelectedPage { get; set; }
 
-        /// <summary>Without pages the window shows version, licence and administrative pages; without a selection, the first.</summary>
+        /// <summary>
+        /// Without pages the window shows the version and licence pages, and the administrative tasks once a connection
+        /// exists (the page shows its environment); without a selection, the first page.
+        /// </summary>
         public OptionsWindow(IEnumerable<OptionsPageViewModel> pages, OptionsPageViewModel selectedPage)
         {
-            Pages = pages?.ToList() ?? new List<OptionsPageViewModel> { new VersionInfoViewModel(), new LicenseInfoViewModel(), new AdministrativeTasksViewModel() };
+            Pages = pages?.ToList() ?? new List<OptionsPageViewModel> { new VersionInfoViewModel(), new LicenseInfoViewModel() };
+            if (pages == null && JaltaRix.Globals.AGlobal.Connection != null)
+                Pages.Add(new AdministrativeTasksViewModel());
             SelectedPage = selectedPage ?? Pages[0];
             SelectedPage.Initialize();
             DataContext = this;

@@ -74,9 +74,17 @@ namespace Dorvalin.DocMan.GUI
 
         private void Translate()
         {
-            lblTitle.Text = Resources.lblTitle_Text;
+            lblTitle.Text = Resources.lblTitle_Label;
             lblClassFormat.Text = Resources.lblClassFormat_Text;
-            lblFormat.Text = Resources.lblFormat_Text;
+            lblFormat.Text = Resources.lblFormat_Label;
+            lblConnections.Text = Resources.lblObjectConnections_Label;
+            grpArchive.Text = Resources.grpArchive_Text;
+            grpDocId.Text = Resources.grpDocID_Text;
+            grpLocal.Text = Resources.grpLocal_Text;
+            grpState.Text = Resources.grpState_Text;
+            grpLetterInfo.Text = Resources.grpSenderReceiver_Text;
+            btnCancel.Text = Resources.btnCancel_Label;
+            btnUserDefinedAttributes.Text = Resources.btnUserDefinedAttributes_Label;
             SetToolTips();
         }
 

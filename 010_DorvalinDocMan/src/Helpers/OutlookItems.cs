@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using WelveVia;
 using Microsoft.Office.Core;
 using WelralinFndWPF.Notifications;
+using JaltaRix;
 using static JaltaRix.Globals;
 
 namespace Dorvalin.DocMan.Helpers

@@ -5,7 +5,6 @@ using JaltaRix;
 using WelveVia.Library;
 using WelveVia.Library.FindDocumentService.Entities;
 using Welralin.Fnd.Base;
-using Dorvalin.DocMan.Infrastructure;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;

@@ -58,7 +58,7 @@ namespace ZenviVio.DB
                     return false;
                 }
 
-                var da = new DataAccess();
+                var da = new JaltaRix.DataAccess();
                 // Result.Message takes the data layer's last error even on success, so callers
                 // should test Success rather than an empty message.
                 bResults = da.LogOn(true);

@@ -1,5 +1,6 @@
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
+using JaltaRix.GUI;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using System;

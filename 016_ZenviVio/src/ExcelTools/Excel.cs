@@ -963,7 +963,7 @@ namespace ZenviVio.ExcelTools
                             Result.Message = Resources.tableNull;
                             throw new WelralinException(Result.Message);
                         }
-                        JaltaRix.Table myTable = new JaltaRix.Table();
+                        Table myTable = new Table();
                         if (myTable.CurrentDocument == null)
                         {
                             myTable.CurrentDocument = MsExcelDocument;

@@ -181,7 +181,7 @@ namespace ZenviVio.GUI
                         progressnotification.Message = intPercentWorkDone + "%";
 
                         // docs feeds the list box, so it must be changed on the UI thread.
-                        Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
+                        Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, new System.Action(() =>
                         {
                             docs.Remove(Merge_C + " " + docx.DocNo + " " + docx.DocSheet);
                         }));

@@ -761,10 +761,9 @@ namespace WelveVia.Library.ConnectedObjectsServices
             if (parameters.Count > 0)
             {
                 var uc = new InputParametersViewModel(parameters);
-                var dg = new InputParametersWindow(uc);
                 // Closing or cancelling the dialog returns null, which stops the whole query
                 // composition.
-                if (dg.ShowDialog() != true)
+                if (ShowParametersDialog(uc) != true)
                     return null;
                 foreach (var parameter in uc.ParametersList)
                 {
@@ -810,6 +809,10 @@ namespace WelveVia.Library.ConnectedObjectsServices
                 conditions.Add(contractCondition);
             return conditions;
         }
+
+        // The dialog is WPF: it stays in its own method so that the conditions without parameters
+        // are built where WPF is absent.
+        private static bool? ShowParametersDialog(InputParametersViewModel viewModel) => new InputParametersWindow(viewModel).ShowDialog();
 
         public string GetObjIdFor(ConnectedObject connectedObject, DataRow row)
         {

@@ -20,6 +20,7 @@ using ZenviVio.DB.DBCommand;
 using ZenviVio.Properties;
 using Microsoft.Office.Interop.Excel;
 using DataTable = System.Data.DataTable;
+using DataRow = System.Data.DataRow;
 
 namespace ZenviVio.Bindings.BindingObject
 {

@@ -41,7 +41,7 @@ namespace ZenviVio.Bindings.BindingObject
     }
     public enum LovType
     {
-        Online, Range
+        Online, Range, Sql = Online
     }
     /// <summary>
     /// The upper case member names are part of the contract and are used as they are.

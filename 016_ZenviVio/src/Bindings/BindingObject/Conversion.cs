@@ -193,7 +193,7 @@ namespace ZenviVio.Bindings.BindingObject
         /// Values are paired with session metadata by position. The row must not have more items
         /// than SessionMetadata, or the indexer throws.
         /// </summary>
-        public static UpdatedDataRow ItemArrayToListOfUpdatedRecords(Range excelRow, DataRow item, RowState state, int rowNumber, BindingObject owner)
+        public static UpdatedDataRow ItemArrayToListOfUpdatedRecords(this Range excelRow, DataRow item, RowState state, int rowNumber, BindingObject owner)
         {
             var etDataRow = new  UpdatedDataRow {ReferenceRow = item, ExcelRow = excelRow, RowState = state};
             for (int count2 = 0; count2 < item.ItemArray.Length; count2++)
@@ -213,7 +213,7 @@ namespace ZenviVio.Bindings.BindingObject
             return etDataRow;
         }
 
-        public static UpdatedDataRow ItemArrayToListOfUpdatedRecords(object[] customItemArray, DataRow item, RowState state, int rowNumber, BindingObject owner)
+        public static UpdatedDataRow ItemArrayToListOfUpdatedRecords(this object[] customItemArray, DataRow item, RowState state, int rowNumber, BindingObject owner)
         {
             var etDataRow = new UpdatedDataRow { ReferenceRow = item, RowState = state };
             for (int count2 = 0; count2 < customItemArray.Length; count2++)

@@ -6,7 +6,6 @@ using Welralin.Fnd.Base;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
 using Microsoft.Office.Interop.Excel;
-using WelralinException = Welralin.Fnd.Base.WelralinException;
 
 namespace ZenviVio.Bindings.BindingObject
 {
