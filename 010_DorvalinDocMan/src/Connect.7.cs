@@ -191,7 +191,7 @@ namespace Dorvalin.DocMan
             }
             catch (Exception ex)
             {
-                string logMsg = string.Format("Exception (ZenviVio)'{0}' {1}", ex.Message, ex.StackTrace);
+                string logMsg = string.Format("Exception (DocMan)'{0}' {1}", ex.Message, ex.StackTrace);
                 WelralinDebug.Instance.WriteLine(logMsg, WELRALINTraceStatus.Error);
                 OfficeDialog.ShowMessage(string.Format(Resources.msgErrorThrown, logMsg), null, MessageBoxButton.OK, null, null, WelralinDialog.MessageBoxIcon.Error);
             }

@@ -142,7 +142,7 @@ namespace Dorvalin.DocMan
                                     // The category change is saved to the mail before the
                                     // attachments are checked in.
                                     mi.Save();
-                                    CheckInSyncFolderAttachments(_outlookAttachments, _welralinDocumentInfo, msgId, false, false, mi);
+                                    CheckInSyncFolderAttachments(_outlookAttachments, _welralinDocumentInfo, msgId, false, checkinExistingItems, mi);
                                 }
                                 if (!checkinExistingItems)
                                 {
@@ -353,7 +353,7 @@ namespace Dorvalin.DocMan
                                         else if (!mi.Categories.Contains(Globals.CheckedInAttachmentCategory))
                                             mi.Categories += $",{Globals.CheckedInAttachmentCategory}";
                                         mi.Save();
-                                        CheckInSyncFolderAttachments(_outlookAttachments, _welralinDocumentInfo, msgId, false, false, mi, doc1);
+                                        CheckInSyncFolderAttachments(_outlookAttachments, _welralinDocumentInfo, msgId, false, checkinExistingItems, mi, doc1);
                                     }
                                 }
                             }

@@ -108,7 +108,7 @@ namespace Dorvalin.DocMan
                     {
                         if(mi != null)
                         {
-                            mi.Categories = mi?.Categories?.Remove(mi.Categories.IndexOf(JaltaRix.Globals.CheckedInAttachmentCategory));
+                            mi.Categories = string.Join(",", (mi.Categories ?? string.Empty).Split(',').Select(c => c.Trim()).Where(c => c != JaltaRix.Globals.CheckedInAttachmentCategory));
                             mi.Save();
                         }
                         _error = da.GetLastError();
@@ -232,7 +232,7 @@ namespace Dorvalin.DocMan
                 if (!string.IsNullOrEmpty(mi.To))
                 {
                     // The To line is cut to at most 100 characters before it is stored.
-                    _doc.FromAddress = mi.To.Substring(0, Math.Min(mi.To.Length, 100));
+                    _doc.ToAddress = mi.To.Substring(0, Math.Min(mi.To.Length, 100));
                 }
 
                 WelralinDebug.Instance.WriteLine($"[Application_ItemSend] Format: {_doc.FormatSize}");
@@ -257,7 +257,7 @@ namespace Dorvalin.DocMan
             {
                 // On any exception the mail is saved again after the checked-in category is taken
                 // off, so the mark is not left on a mail that was not filed.
-                mi.Categories = mi?.Categories?.Remove(mi.Categories.IndexOf(JaltaRix.Globals.CheckedInCategory));
+                mi.Categories = string.Join(",", (mi.Categories ?? string.Empty).Split(',').Select(c => c.Trim()).Where(c => c != JaltaRix.Globals.CheckedInCategory));
                 mi.Save();
                 string msg = string.Format("Exception (DocMan) - '{0}' {1}", ex.Message, ex.StackTrace);
                 WelralinDebug.Instance.WriteLine(msg, WELRALINTraceStatus.WELRALIN_TR_ERROR);

@@ -99,7 +99,6 @@ namespace Dorvalin.DocMan
                 _appType = _applicationObject.ApplicationType;
                 _appVersion = _applicationObject.OfficeVersion();
                 _appTheme = WelralinRegistry.Theme(_appVersion);
-                Dispatcher = Dispatcher.CurrentDispatcher;
                 SetVersion();
 
                 _applicationObject.OnWindowActivate += ThisAddIn_WindowActivate;
@@ -119,11 +118,12 @@ namespace Dorvalin.DocMan
 
                 switch (_appType)
                 {
-                    case ADDOMSOType.acWord: _qat = new WordQat(); break;
-                    case ADDOMSOType.acExcel: _qat = new ExcelQat(); break;
-                    case ADDOMSOType.acPowerPoint: _qat = new PowerPointQat(); break;
-                    case ADDOMSOType.acOutlook: _qat = new OutlookQat(); break;
+                    case ADDOMSOType.acWord: _qat = new WordQat(_applicationObject); break;
+                    case ADDOMSOType.acExcel: _qat = new ExcelQat(_applicationObject); break;
+                    case ADDOMSOType.acPowerPoint: _qat = new PowerPointQat(_applicationObject); break;
+                    case ADDOMSOType.acOutlook: _qat = new OutlookQat(_applicationObject); break;
                 }
+                Dispatcher = Dispatcher.CurrentDispatcher;
             }
             catch (Exception ex)
             {

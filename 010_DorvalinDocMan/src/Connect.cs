@@ -509,7 +509,7 @@ namespace Dorvalin.DocMan
             {
                 inbox = mapiNameSpace.GetDefaultFolder(OlDefaultFolders.olFolderInbox);
                 listFoldersSelection = new List<Folder>();
-                EnumerateFolders(inbox, level);
+                EnumerateFolders(inbox, level, true);
                 var selectedInbox = listFoldersSelection.Where(x=>x.FullFolderPath == folderPath).FirstOrDefault();
                
                 if (selectedInbox != null)

@@ -82,9 +82,7 @@ namespace Dorvalin.DocMan
                     }
 
                     var receivedTime = mi.ReceivedTime;
-                    // This sets the letter date on the _doc field, not on the doc parameter; the
-                    // two can be different objects.
-                    _doc.SetLetterDateWithTime(mi.ReceivedTime);
+                    doc.SetLetterDateWithTime(mi.ReceivedTime);
 
                     //update temp file to new name
                     var tempPath = Path.GetTempFileName();
@@ -183,7 +181,7 @@ namespace Dorvalin.DocMan
                         System.Windows.Application.Current.Dispatcher.Invoke(() =>
 
                         {
-                                                 mi.Categories = mi?.Categories?.Remove(mi.Categories.IndexOf(JaltaRix.Globals.CheckedInCategory));
+                                                 mi.Categories = string.Join(",", (mi.Categories ?? string.Empty).Split(',').Select(c => c.Trim()).Where(c => c != JaltaRix.Globals.CheckedInCategory));
                                                          mi.Save();  MessageBox.ShowError(string.Format(Properties.Resources.errorMailCheckInFailed, _error)); });
                     }
 

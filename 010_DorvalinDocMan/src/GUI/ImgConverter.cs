@@ -106,3 +106,17 @@ namespace Dorvalin.DocMan.GUI
     }
   }
 }
+
+namespace Dorvalin.DocMan.GUI
+{
+    /// <summary>The OLE picture types (IPictureDisp.Type).</summary>
+    internal enum PICTYPE : short
+    {
+        PICTYPE_UNINITIALIZED = -1,
+        PICTYPE_NONE = 0,
+        PICTYPE_BITMAP = 1,
+        PICTYPE_METAFILE = 2,
+        PICTYPE_ICON = 3,
+        PICTYPE_ENHMETAFILE = 4
+    }
+}

@@ -248,11 +248,8 @@ namespace Dorvalin.DocMan.GUI
             var row = item.Value;
             connectionCheckPassed = true;
             objectConnectionCheck = false;
-            // The counter divides by the full row count, checked or not and already filed or not.
-            // With 2 of 5 rows queued, the message stops at "2 of 5" and the progress bar at 40
-            // before the final set to 100.
             notification.Message = string.Format(Resources.msgProcessing_Text, ++itemsProcessed,
-              dgvOutlookItems1.Rows.Count);
+              documentsList.Count);
             // On release, a document with no linked objects asks the server whether its class
             // needs a connection. When the answer allows it but useBizRule is still true, the item
             // is marked as failing for a missing connection and skipped.
@@ -327,7 +324,7 @@ namespace Dorvalin.DocMan.GUI
               dgvOutlookItems1.UpdateItemRowFailed(row, errorMsg);
             }
             notification.ProgressInfo.Progress =
-              (int)((float)(itemsProcessed) / (float)dgvOutlookItems1.Rows.Count * (float)100);
+              (int)((float)(itemsProcessed) / (float)documentsList.Count * (float)100);
           }
           if (countSucceeded > 0)
           {

@@ -179,7 +179,7 @@ namespace Dorvalin.DocMan.Qat
         private Dictionary<string, bool> LoadInjections()
         {
             var name = string.Format("{0}Injected", GetType().Name);
-            var serialized = WelralinRegistry.ReadLocalMachine("Ribbon", name);
+            var serialized = WelralinRegistry.ReadCurrentUser("Ribbon", name);
             var dic = new Dictionary<string, bool>();
             var pairs = serialized.Split(new[] { ',' }).Select(sInjection => sInjection.Trim()).Where(sInjection => !string.IsNullOrEmpty(sInjection));
             foreach (var pair in pairs)

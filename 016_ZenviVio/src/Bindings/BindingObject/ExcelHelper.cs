@@ -26,7 +26,7 @@ namespace ZenviVio.Bindings.BindingObject
                     Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                     Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                     Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
-                    Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+                    Type.Missing, Type.Missing, Type.Missing);
                 // Reaching here means the macro ran with these arguments.
                 return true;
             }

@@ -217,7 +217,7 @@ namespace ZenviVio.DB.DataSet
                         {
                             Name = _dataTable.Columns[colIndex].ColumnName,
                             Value = dataRow.ItemArray[colIndex],
-                            Type = dataRow.ItemArray[colIndex] == null
+                            Type = Convert.IsDBNull(dataRow.ItemArray[colIndex])
                                 ? Welralin.vbNull
                                 : DataField.OfType(_dataTable.Columns[colIndex])
                         };
@@ -249,7 +249,7 @@ namespace ZenviVio.DB.DataSet
                     {
                         Name = _dataTable.Columns[colIndex].ColumnName,
                         Value = _dataTable.Rows[_rowCursor][colIndex],
-                        Type = _dataTable.Rows[_rowCursor][colIndex] == null
+                        Type = Convert.IsDBNull(_dataTable.Rows[_rowCursor][colIndex])
                             ? Welralin.vbNull
                             : DataField.OfType(_dataTable.Columns[colIndex])
                     };
@@ -277,7 +277,7 @@ namespace ZenviVio.DB.DataSet
                     {
                         Name = _dataTable.Columns[colIndex].ColumnName,
                         Value = _dataTable.Rows[rowIndex][colIndex],
-                        Type = _dataTable.Rows[rowIndex][colIndex] == null
+                        Type = Convert.IsDBNull(_dataTable.Rows[rowIndex][colIndex])
                             ? Welralin.vbNull
                             : DataField.OfType(_dataTable.Columns[colIndex])
                     };

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Welralin.Fnd.Base;
+using Welralin.Fnd.DataAccess;
+
+namespace JaltaRix
+{
+    /// <summary>
+    /// The look-ups of the connected-object search and the document search (WelveVia): statement
+    /// variables, LOV columns of a view or logical unit, key references, the user's default company
+    /// and site, and the stored file of a revision.
+    /// </summary>
+    public partial class DataAccess
+    {
+        private const string RecentlyUsedSection = "User/Telbera/UserSettings/RecentlyUsed";
+
+        public bool IsConnected => Globals.AGlobal._gConnection?.Connected == true;
+
+        /// <summary>
+        /// The statement with its owner placeholder and its client variables (#USER_ID#, #PERSON_ID#,
+        /// #COMPANY#, #CONTRACT#, #TODAY#, ...) turned into the server expressions that give their values.
+        /// </summary>
+        public string Replace_Stmt_Value(string statement)
+        {
+            if (string.IsNullOrEmpty(statement)) return statement;
+            string ao = AppOwner;
+            string user = ao + ".Fnd_Session_API.Get_Fnd_User()";
+            var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+            {
+                ["USER_ID"] = user,
+                ["USER"] = user,
+                ["PERSON_ID"] = ao + ".Person_Info_API.Get_Id_For_User(" + user + ")",
+                ["COMPANY"] = ao + ".User_Finance_API.Get_Default_Company_Func()",
+                ["CONTRACT"] = ao + ".User_Allowed_Site_API.Get_Default_Site()",
+                ["SITE"] = ao + ".User_Allowed_Site_API.Get_Default_Site()",
+                ["TODAY"] = "TRUNC(SYSDATE)",
+                ["SYSDATE"] = "SYSDATE",
+                ["NOW"] = "SYSDATE",
+            };
+            statement = statement.Replace("&AO", ao).Replace("{APPOWNER}", ao);
+            return Regex.Replace(statement, @"#(\w+)#", m => values.TryGetValue(m.Groups[1].Value, out var value) ? value : m.Value);
+        }
+
+        /// <summary>The LOV columns of a view; null with the error kept when they cannot be read.</summary>
+        public ConnectedObjectProperties LoadViewColumns(string viewName) => LoadColumns(viewName, null);
+
+        /// <summary>The LOV columns of a logical unit's view; it must have OBJKEY to be picked and remembered.</summary>
+        public ConnectedObjectProperties LoadObjectConnectionColumns(string luName)
+        {
+            string viewName = GetViewName(luName);
+            if (string.IsNullOrEmpty(viewName))
+            {
+                if (string.IsNullOrEmpty(_errorMessage)) _errorMessage = "No view found for " + luName;
+                return null;
+            }
+            if (!ColumnAvailable(viewName, "OBJKEY"))
+            {
+                _errorMessage = "View missing OBJKEY: " + viewName;
+                return null;
+            }
+            return LoadColumns(viewName, luName);
+        }
+
+        private ConnectedObjectProperties LoadColumns(string viewName, string luName)
+        {
+            var cmd = new DBCommand
+            {
+                CommandString = "begin reference_sys.get_lov_properties_(view_name_ => :view_name_, key_names_ => :key_names_, col_names_ => :col_names_, " +
+                                "col_prompts_ => :col_prompts_, col_types_ => :col_types_, col_refs_ => :col_refs_, col_db_names_ => :col_db_names_, sort_info_ => :sort_info_); end;"
+            };
+            cmd.Columns.Add(In("view_name_", viewName));
+            foreach (string name in new[] { "key_names_", "col_names_", "col_prompts_", "col_types_", "col_refs_", "col_db_names_", "sort_info_" })
+                cmd.Columns.Add(new DBAttribute(name, string.Empty, WELRALINAttrType.STRING, WELRALINAttrDirection.InputOutput));
+            if (!ExecuteDbCommand(cmd)) return null;
+            string Out(int i) => ((DBAttribute)cmd.Columns[i]).Value?.ToString() ?? string.Empty;
+            string List(int i) => string.Join(",", Out(i).Split(new[] { '^' }, StringSplitOptions.RemoveEmptyEntries));
+            string Trimmed(int i) => Out(i).TrimEnd('^');
+            var properties = new ConnectedObjectProperties
+            {
+                ViewName = viewName, BaseViewName = viewName, MruViewName = viewName,
+                KeyNames = List(1), ColNames = List(2), ColPromts = Trimmed(3), ColTypes = Trimmed(4),
+                ColRefs = Trimmed(5), ColDbNames = Trimmed(6), SortInfo = Trimmed(7),
+            };
+            properties.MruKeyNames = properties.KeyNames;
+            properties.MruColNames = properties.ColNames;
+            properties.MruColPromts = properties.ColPromts;
+            properties.MruColTypes = properties.ColTypes;
+            properties.MruColRefs = properties.ColRefs;
+            properties.MruColDbNames = properties.ColDbNames;
+            properties.MruSortInfo = properties.SortInfo;
+            properties.MruObjIds = luName == null ? string.Empty : GetRecentlyUsedObjectIds(luName);
+            return properties;
+        }
+
+        /// <summary>The object ids the user last picked for a logical unit (profile entry of the recently used list).</summary>
+        private string GetRecentlyUsedObjectIds(string luName)
+        {
+            var table = Query($"select profile_value from {AppOwner}.fndrr_user_client_profile cp, {AppOwner}.fndrr_client_profile_value cpv " +
+                              "where identity = :IDENTITY and ordinal = 0 and cp.profile_id = cpv.profile_id and profile_section = :SECTION and profile_entry = :LU_NAME",
+                              ("IDENTITY", Globals.AGlobal._gConnection.UserID), ("SECTION", RecentlyUsedSection), ("LU_NAME", luName));
+            return table?.Rows[0]["PROFILE_VALUE"].ToString() ?? string.Empty;
+        }
+
+        /// <summary>The key reference (KEY=value^...) of the row of a logical unit with the given OBJID or OBJKEY.</summary>
+        public string GetKeyReference(string luName, string objId, string objKey)
+        {
+            var properties = LoadObjectConnectionColumns(luName);
+            if (properties == null) return null;
+            string[] keys = properties.KeyNames.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            if (keys.Length == 0) return null;
+            var table = Query($"select {string.Join(", ", keys)} from {AppOwner}.{properties.ViewName} where objid = :OBJID or objkey = :OBJKEY",
+                              ("OBJID", objId), ("OBJKEY", objKey));
+            if (table == null) return null;
+            return string.Concat(keys.Select(k => k + "=" + table.Rows[0][k] + "^"));
+        }
+
+        public string GetObjectConnectionDescription(string luName, string keyRef)
+        {
+            var table = Query($"select {AppOwner}.object_connection_sys.get_instance_description(:LU_NAME, null, :KEY_REF) description from dual",
+                              ("LU_NAME", luName), ("KEY_REF", keyRef));
+            return table?.Rows[0]["DESCRIPTION"].ToString() ?? string.Empty;
+        }
+
+        public void GetDefaultCompanyAndSite(out string company, out string site)
+        {
+            var table = Query($"select {AppOwner}.user_finance_api.get_default_company_func() company, {AppOwner}.user_allowed_site_api.get_default_site() site from dual");
+            company = table?.Rows[0]["COMPANY"].ToString() ?? string.Empty;
+            site = table?.Rows[0]["SITE"].ToString() ?? string.Empty;
+        }
+
+        /// <summary>A copy of a document revision (doc.Type: ORIGINAL or VIEW; from the template file when useTemplate).</summary>
+        public bool GetDocument(ref WelralinDocumentInfo doc, out byte[] data, bool useTemplate = false)
+        {
+            data = null;
+            if (!CheckInAndOutDocument(doc, "GET_COPY", string.Empty, false, false, useTemplate)) return false;
+            data = doc.Type == "VIEW" && doc.BinaryDataView != null ? doc.BinaryDataView : doc.BinaryDataOriginal;
+            return true;
+        }
+
+        public bool GetDocument(ref WelralinDocumentInfo doc) => GetDocument(ref doc, out _);
+
+        /// <summary>The size in bytes of the stored file of a revision; 0 when it cannot be read.</summary>
+        public long GetFileSize(string docClass, string docNo, string docSheet, string docRev, string docType)
+        {
+            var table = Query($"select nvl(sum(dbms_lob.getlength(file_data)), 0) file_size from {AppOwner}.edm_file_storage " +
+                              "where doc_class = :DOC_CLASS and doc_no = :DOC_NO and doc_sheet = :DOC_SHEET and doc_rev = :DOC_REV and doc_type = :DOC_TYPE",
+                              ("DOC_CLASS", docClass), ("DOC_NO", docNo), ("DOC_SHEET", docSheet), ("DOC_REV", docRev), ("DOC_TYPE", docType));
+            return table == null ? 0 : Convert.ToInt64(table.Rows[0]["FILE_SIZE"]);
+        }
+    }
+}

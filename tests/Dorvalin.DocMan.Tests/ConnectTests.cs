@@ -1,0 +1,61 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using Dorvalin.DocMan.Properties;
+using Dorvalin.DocMan.Qat;
+using Extensibility;
+using Microsoft.Office.Core;
+using Welralin.Fnd.Library;
+using Xunit;
+using Word = Microsoft.Office.Interop.Word;
+using Outlook = Microsoft.Office.Interop.Outlook;
+
+namespace Dorvalin.DocMan.Tests
+{
+    // The add-in as the host joins it: connected to a stand-in application, asked for its ribbon, its callbacks called.
+    public class ConnectTests
+    {
+        private static Connect Connected(object application)
+        {
+            var connect = new Connect();
+            Array custom = new object[0];
+            connect.OnConnection(application, ext_ConnectMode.ext_cm_Startup, null, ref custom);
+            return connect;
+        }
+
+        [Fact]
+        public void BothRibbonsNameOnlyCallbacksThatConnectHas()
+        {
+            var methods = typeof(Connect).GetMethods(BindingFlags.Public | BindingFlags.Instance).Select(m => m.Name).ToList();
+            foreach (var xml in new[] { Resources.Ribbon, Resources.Ribbon2010 })
+            {
+                var callbacks = XDocument.Parse(xml).Descendants().SelectMany(e => e.Attributes())
+                    .Where(a => a.Name.LocalName.StartsWith("on") || a.Name.LocalName.StartsWith("get")).Select(a => a.Value).Distinct().ToList();
+                Assert.NotEmpty(callbacks);
+                Assert.Empty(callbacks.Except(methods));
+            }
+            Assert.Equal(Resources.Ribbon2010, Connected(new Word.ApplicationClass()).GetCustomUI("Microsoft.Word.Document"));
+        }
+
+        [Fact]
+        public void DocumentButtonsShowInWordAndNotInOutlook()
+        {
+            var control = new RibbonControlClass("btnCreateNewDocument");
+
+            Assert.True(Connected(new Word.ApplicationClass()).Button_GetVisible(control));
+            Assert.False(Connected(new Outlook.ApplicationClass()).Button_GetVisible(control));
+        }
+
+        [Fact]
+        public void QuickAccessToolbarIsMergedOncePerUserAndKeepsTheOtherUsersMarks()
+        {
+            WelralinRegistry.WriteCurrentUser("Ribbon", "WordQatInjected", "someone=True", false, "");
+
+            new WordQat(null).Inject();
+
+            Assert.Equal(new[] { "someone=True", Environment.UserName + "=True" },
+                WelralinRegistry.ReadCurrentUser("Ribbon", "WordQatInjected").Split(new[] { ", " }, StringSplitOptions.None));
+        }
+    }
+}
