@@ -335,3 +335,17 @@ namespace Dorvalin.DocMan
         }
     }
 }
+
+namespace Dorvalin.DocMan
+{
+    /// <summary>Which ribbon control a job last marked as the pressed one (the way a revision is delivered).</summary>
+    internal static class RibbonPressedItem
+    {
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<IRibbonUI, string[]> Pressed =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<IRibbonUI, string[]>();
+
+        public static string GetPressedItemControlText(this IRibbonUI ribbon) => Pressed.GetValue(ribbon, r => new string[1])[0] ?? string.Empty;
+
+        public static void SetPressedItemControlText(this IRibbonUI ribbon, string controlId) => Pressed.GetValue(ribbon, r => new string[1])[0] = controlId;
+    }
+}

@@ -28,7 +28,7 @@ namespace JaltaRix
             if (string.IsNullOrEmpty(statement)) return statement;
             string ao = AppOwner;
             string user = ao + ".Fnd_Session_API.Get_Fnd_User()";
-            var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+            var values = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase)
             {
                 ["USER_ID"] = user,
                 ["USER"] = user,
@@ -141,6 +141,13 @@ namespace JaltaRix
         }
 
         public bool GetDocument(ref WelralinDocumentInfo doc) => GetDocument(ref doc, out _);
+
+        /// <summary>Whether documents of the class need a view copy (PDF) beside the original.</summary>
+        public bool GetViewCopyRequired(string docClass)
+        {
+            var table = Query($"select view_file_req from {AppOwner}.doc_class where doc_class = :DOC_CLASS", ("DOC_CLASS", docClass));
+            return string.Equals(table?.Rows[0]["VIEW_FILE_REQ"].ToString(), "TRUE", StringComparison.OrdinalIgnoreCase);
+        }
 
         /// <summary>The size in bytes of the stored file of a revision; 0 when it cannot be read.</summary>
         public long GetFileSize(string docClass, string docNo, string docSheet, string docRev, string docType)

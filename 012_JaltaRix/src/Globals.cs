@@ -65,6 +65,29 @@ namespace JaltaRix
         /// <summary>Saves the current document as PDF next to itself (the view copy a check-in sends along).</summary>
         public bool SaveAsPdf() => ApplicationApi?.SaveAsPdf(true) ?? false;
 
+        public bool GetViewCopyRequired(string docClass) => new DataAccess().GetViewCopyRequired(docClass);
+
+        /// <summary>
+        /// When the document class needs a view copy, writes the mail (sender, recipients, date, subject and body
+        /// text) as a PDF beside the saved .msg, under the same name, where the check-in takes it as the view file.
+        /// </summary>
+        public void SaveMailBodyAsPdfIfRequired(Microsoft.Office.Interop.Outlook.MailItem mail, string msgPath, string docClass)
+        {
+            if (mail == null || string.IsNullOrEmpty(msgPath) || !GetViewCopyRequired(docClass)) return;
+            string body = System.Text.RegularExpressions.Regex.Replace(mail.HTMLBody ?? string.Empty, @"<(br|/p|/div|/tr)\b[^>]*>", "\n", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            body = System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(body, "<[^>]*>", string.Empty));
+            var pdf = new iTextSharp.text.Document();
+            using (var stream = new FileStream(Path.ChangeExtension(msgPath, ".pdf"), FileMode.Create))
+            {
+                iTextSharp.text.pdf.PdfWriter.GetInstance(pdf, stream);
+                pdf.Open();
+                foreach (string line in new[] { mail.SenderName + " <" + mail.SenderEmailAddress + ">", mail.To, mail.ReceivedTime.ToString("g"), mail.Subject })
+                    pdf.Add(new iTextSharp.text.Paragraph(line ?? string.Empty));
+                pdf.Add(new iTextSharp.text.Paragraph(body));
+                pdf.Close();
+            }
+        }
+
         public ADDOMSOType GetApplicationType(object application)
         {
             switch (application)

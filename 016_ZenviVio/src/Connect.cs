@@ -136,7 +136,7 @@ namespace ZenviVio
                         {
                             if (!openedDocs.Contains(pane.DocumentId))
                             {
-                                var aPane = pane as CustomTaskPane;
+                                var aPane = pane.AttachmentsTaskPane;
                                 if (aPane != null)
                                 {
                                     aPane.Delete();

@@ -25,6 +25,8 @@ CREATE VIEW public.all_tab_columns AS SELECT upper(table_schema) owner, upper(ta
   upper(data_type) data_type, ordinal_position column_id FROM information_schema.columns;
 CREATE PROCEDURE public.raise_application_error(code int, message text) LANGUAGE plpgsql AS $$
 BEGIN RAISE EXCEPTION 'ORA%: %', -code, message USING ERRCODE = 'P0001'; END $$;
+CREATE SCHEMA dbms_lob;
+CREATE FUNCTION dbms_lob.getlength(b bytea) RETURNS bigint LANGUAGE sql IMMUTABLE AS 'SELECT octet_length(b)::bigint';
 
 -- Foundation ------------------------------------------------------------------------------------
 CREATE SEQUENCE objid_seq;
@@ -38,6 +40,7 @@ CREATE TABLE fndrr_client_profile_value (profile_id text, profile_section text, 
   objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion(), PRIMARY KEY (profile_id, profile_section, profile_entry));
 CREATE TABLE company (company text PRIMARY KEY, name text, country text);
 CREATE TABLE user_finance (userid text, company text, default_company text DEFAULT 'TRUE');
+CREATE TABLE user_allowed_site (userid text, contract text, user_site_type text DEFAULT 'DEFAULT SITE');
 
 CREATE SCHEMA fnd_session_api;
 CREATE FUNCTION fnd_session_api.get_fnd_user() RETURNS text LANGUAGE sql STABLE AS 'SELECT upper(session_user::text)';
@@ -77,6 +80,9 @@ CREATE FUNCTION dictionary_sys.key_columns(lu_name text) RETURNS SETOF text LANG
   JOIN information_schema.key_column_usage kcu ON kcu.constraint_name = tc.constraint_name AND kcu.table_schema = tc.table_schema
   WHERE tc.table_schema = 'ifsapp' AND tc.table_name = dictionary_sys.table_of(lu_name) AND tc.constraint_type = 'PRIMARY KEY'
   ORDER BY kcu.ordinal_position $$;
+-- The views of the logical units (a view of the table's logical unit, or the table itself).
+CREATE VIEW dictionary_sys_view_tab AS SELECT upper(table_name) view_name, dictionary_sys.get_logical_unit(table_name) lu_name
+  FROM information_schema.tables WHERE table_schema = 'ifsapp';
 
 CREATE SCHEMA reference_sys;
 CREATE PROCEDURE reference_sys.get_lov_properties_(view_name_ text, INOUT key_names_ text, INOUT col_names_ text, INOUT col_prompts_ text,
@@ -114,7 +120,8 @@ BEGIN
 END $$;
 
 -- Document management ---------------------------------------------------------------------------
-CREATE TABLE doc_class (doc_class text PRIMARY KEY, doc_name text, obj_conn_req text DEFAULT 'FALSE', counter bigint DEFAULT 1000000);
+CREATE TABLE doc_class (doc_class text PRIMARY KEY, doc_name text, obj_conn_req text DEFAULT 'FALSE', counter bigint DEFAULT 1000000,
+  view_file_req text DEFAULT 'FALSE');
 CREATE TABLE doc_format (format_size text PRIMARY KEY, description text);
 CREATE TABLE doc_class_format (doc_class text, format_size text, PRIMARY KEY (doc_class, format_size));
 CREATE TABLE document_reason_for_issue (doc_class text, reason_for_issue text, description text, PRIMARY KEY (doc_class, reason_for_issue));
@@ -164,6 +171,9 @@ CREATE FUNCTION person_info_api.get_id_for_user(user_id_ text) RETURNS text LANG
 CREATE SCHEMA user_finance_api;
 CREATE FUNCTION user_finance_api.get_default_company_func() RETURNS text LANGUAGE sql STABLE AS
   $$SELECT company FROM ifsapp.user_finance WHERE userid = fnd_session_api.get_fnd_user() AND default_company = 'TRUE' LIMIT 1$$;
+CREATE SCHEMA user_allowed_site_api;
+CREATE FUNCTION user_allowed_site_api.get_default_site() RETURNS text LANGUAGE sql STABLE AS
+  $$SELECT contract FROM ifsapp.user_allowed_site WHERE userid = fnd_session_api.get_fnd_user() AND user_site_type = 'DEFAULT SITE' LIMIT 1$$;
 CREATE SCHEMA doc_class_api;
 CREATE FUNCTION doc_class_api.get_name(doc_class_ text) RETURNS text LANGUAGE sql STABLE AS 'SELECT doc_name FROM ifsapp.doc_class WHERE doc_class = doc_class_';
 CREATE SCHEMA doc_format_api;

@@ -340,7 +340,7 @@ namespace ZenviVio.ExcelTools
                         {
                             if (!openDocIds.Contains(taskPane.DocumentId))
                             {
-                                Microsoft.Office.Core.CustomTaskPane ctp = taskPane as Microsoft.Office.Core.CustomTaskPane;
+                                Microsoft.Office.Core.CustomTaskPane ctp = taskPane.AttachmentsTaskPane;
                                 if (ctp != null)
                                 {
                                     ctp.Delete();

@@ -1291,6 +1291,7 @@ namespace ZenviVio.ExcelTools
                                 }
                                 comment.Remove(index, length);
                             }
+                            Result.Success = true;
                             return comment.ToString();
                         }
                         Result.Success = true;

@@ -152,7 +152,10 @@ namespace ZenviVio.ExcelTools
                     // get_Address with only the reference style gives an absolute A1 address
                     // without a sheet name, e.g. "$A$1:$B$3".
                     if (namedRange != null)
+                    {
                         namedRange.RefersTo = "=" + selectedRange.get_Address(ReferenceStyle: XlReferenceStyle.xlA1);
+                        Result.Success = true;
+                    }
                     else
                         try
                         {

@@ -49,7 +49,8 @@ namespace Welralin.Fnd.Base
         public string MailId { get; set; }
         public string MailAttachment { get; set; }
         public List<WelralinConnectionObject> ObjectConnections { get; set; } = new List<WelralinConnectionObject>();
-        public List<WelralinConnectionObject> ObjectConnection { get => ObjectConnections; set => ObjectConnections = value; }
+        /// <summary>The object connections as text, one connection a line (the search dialogs show and edit them so).</summary>
+        public string ObjectConnection { get; set; }
 
         public string FullFileName => Path.Combine(LocalPath ?? string.Empty, LocalFileName ?? string.Empty);
         /// <summary>The view file (e.g. the PDF) beside the local file.</summary>

@@ -1111,10 +1111,7 @@ namespace ZenviVio.Bindings.BindingObject
                                             targetRow.Cells[1, i].Value = value;
                                             break;
                                         case DataType.TimeStamp:
-                                            // The format argument is the value itself, so only
-                                            // literal text that has no format characters
-                                            // round-trips.
-                                            targetRow.Cells[1, i].Value = DateTime.ParseExact(value, value, CultureInfo.InvariantCulture);
+                                            targetRow.Cells[1, i].Value = DateTime.Parse(value, CultureInfo.InvariantCulture);
                                             break;
                                         case DataType.Date:
                                             // Date defaults must be written as dd.MM.yyyy, for
