@@ -21,7 +21,6 @@ using WelralinFndWPF.Controls;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
 using JaltaRix.Helpers.Functional;
-using WelveVia.Library.Models;
 using Dorvalin.DocMan.GUI;
 using Dorvalin.DocMan.Properties;
 using Telbera.DynamicDialog.Models;

@@ -142,6 +142,83 @@ namespace JaltaRix
 
         public bool GetDocument(ref WelralinDocumentInfo doc) => GetDocument(ref doc, out _);
 
+        /// <summary>Whether the caller shows toast notifications while this layer works for it.</summary>
+        public bool ToastNotificationsEnabled { get; set; }
+
+        /// <summary>
+        /// A value of a client profile, the profile given by its name or id; empty when it is not there (a
+        /// required one is then logged as missing).
+        /// </summary>
+        public string GetProfileEntry(string profile, string section, string entry, bool required)
+        {
+            var table = Query($"select v.profile_value from {AppOwner}.fndrr_client_profile p, {AppOwner}.fndrr_client_profile_value v " +
+                              "where (p.description = :PROFILE or p.profile_id = :PROFILE) and v.profile_id = p.profile_id and v.profile_section = :SECTION and v.profile_entry = :ENTRY",
+                              ("PROFILE", profile), ("SECTION", section), ("ENTRY", entry));
+            string value = table?.Rows[0]["PROFILE_VALUE"].ToString() ?? string.Empty;
+            if (value.Length == 0 && required)
+                WelralinDebug.Instance.WriteLine($"Profile entry {section}/{entry} is missing in profile {profile}", WELRALINTraceStatus.TraceWarning);
+            return value;
+        }
+
+        /// <summary>The template document for new documents of a class (optionally of a format and language); null when there is none.</summary>
+        public WelralinDocumentInfo GetEdmFileTemplate(string docClass, string docFormat, string language)
+        {
+            string sql = $"select doc_class, doc_no, doc_sheet, doc_rev, file_extension from {AppOwner}.edm_file_template where nvl(template_class, doc_class) = :DOC_CLASS";
+            if (!string.IsNullOrEmpty(docFormat)) sql += " and format_size = :FORMAT_SIZE";
+            if (!string.IsNullOrEmpty(language)) sql += " and language_code = :LANGUAGE_CODE";
+            var table = Query(sql + " order by doc_no", ("DOC_CLASS", docClass), ("FORMAT_SIZE", docFormat), ("LANGUAGE_CODE", language));
+            if (table == null) return null;
+            DataRow row = table.Rows[0];
+            return new WelralinDocumentInfo
+            {
+                Class = row["DOC_CLASS"].ToString(), No = row["DOC_NO"].ToString(), Sheet = row["DOC_SHEET"].ToString(), Rev = row["DOC_REV"].ToString(),
+                Type = "ORIGINAL", FileExt = row["FILE_EXTENSION"].ToString(), FormatSize = docFormat, Language = language,
+            };
+        }
+
+        /// <summary>The formats of every document class (DocFormat.DocClass names the class).</summary>
+        public List<DocFormat> GetDocFormats()
+        {
+            var table = Query($"select cf.doc_class, cf.format_size, {AppOwner}.doc_format_api.get_description(cf.format_size) description " +
+                              $"from {AppOwner}.doc_class_format cf order by cf.doc_class, cf.format_size");
+            return table == null ? new List<DocFormat>() : table.Rows.Cast<DataRow>()
+                .Select(r => new DocFormat(r["FORMAT_SIZE"].ToString(), r["DESCRIPTION"].ToString(), r["DOC_CLASS"].ToString())).ToList();
+        }
+
+        /// <summary>The documents checked in from a mail (its Message-ID), one a row: the mail itself and its attachments.</summary>
+        public List<MailItemProperties> GetMailItems(string messageId) => ReadMailItems(messageId, null);
+
+        /// <summary>The document checked in from a mail (attachment empty) or from one of its attachments; null when there is none.</summary>
+        public MailItemProperties GetMailItem(string messageId, string attachment = "") => ReadMailItems(messageId, attachment ?? string.Empty)?.FirstOrDefault();
+
+        private List<MailItemProperties> ReadMailItems(string messageId, string attachment)
+        {
+            if (string.IsNullOrEmpty(messageId)) return null;
+            // The Message-ID is stored in DESCRIPTION5 (its first 100 characters) and DESCRIPTION4, the attachment name in DESCRIPTION6.
+            string id5 = messageId.Length > 100 ? messageId.Substring(0, 100) : messageId;
+            string id4 = messageId.Length > 100 ? messageId.Substring(100) : null;
+            string sql = "select di.description5 || nvl(di.description4, '') entry_id, di.description6 attach_name, " +
+                         $"{AppOwner}.doc_format_api.get_description(di.format_size) format_description, {AppOwner}.doc_class_api.get_name(di.doc_class) class_description, " +
+                         "di.doc_no, di.doc_class, di.doc_rev, di.doc_sheet, di.state, f.doc_type, di.title doc_title, f.user_file_name, f.checked_in_sign checked_in_by, " +
+                         $"f.checked_in_date, (select count(*) from {AppOwner}.doc_reference_object o where o.doc_class = di.doc_class and o.doc_no = di.doc_no " +
+                         "and o.doc_sheet = di.doc_sheet and o.doc_rev = di.doc_rev) connections_number, di.format_size " +
+                         $"from {AppOwner}.doc_issue_reference di left join {AppOwner}.edm_file f on f.doc_class = di.doc_class and f.doc_no = di.doc_no " +
+                         "and f.doc_sheet = di.doc_sheet and f.doc_rev = di.doc_rev and f.doc_type = 'ORIGINAL' where di.description5 = :ID5 " +
+                         (id4 == null ? "and di.description4 is null" : "and di.description4 = :ID4");
+            if (attachment != null)
+                sql += attachment.Length == 0 ? " and di.description6 is null" : " and di.description6 = :ATTACH";
+            var table = Query(sql + " order by di.doc_no", ("ID5", id5), ("ID4", id4), ("ATTACH", attachment));
+            if (table == null) return null;
+            table.Columns.Add("FILE_EXTENSION", typeof(string));
+            foreach (DataRow row in table.Rows)
+            {
+                row["FILE_EXTENSION"] = System.IO.Path.GetExtension(row["USER_FILE_NAME"].ToString()).TrimStart('.').ToUpperInvariant();
+                foreach (DataColumn column in table.Columns)
+                    if (column.DataType == typeof(string) && row.IsNull(column)) row[column] = string.Empty;
+            }
+            return table.Rows.Cast<DataRow>().Select(r => new MailItemProperties(r)).ToList();
+        }
+
         /// <summary>Whether documents of the class need a view copy (PDF) beside the original.</summary>
         public bool GetViewCopyRequired(string docClass)
         {

@@ -65,6 +65,24 @@ namespace JaltaRix
         /// <summary>Saves the current document as PDF next to itself (the view copy a check-in sends along).</summary>
         public bool SaveAsPdf() => ApplicationApi?.SaveAsPdf(true) ?? false;
 
+        /// <summary>
+        /// The result columns of a query and their types, as the quick-report service gives them: a heading line, then
+        /// one ":NAME = type" line a column (string, date, number or other). The state of the call is in _gDbAccess.
+        /// </summary>
+        public static string QuickReportApiGetDataTypes(string sql)
+        {
+            var table = AGlobal._gDbAccess?.RunSQLQuery(sql, 1, 0, false);
+            var text = new System.Text.StringBuilder("DATA_TYPES");
+            foreach (System.Data.DataColumn column in table?.Columns.Cast<System.Data.DataColumn>() ?? Enumerable.Empty<System.Data.DataColumn>())
+            {
+                TypeCode code = Type.GetTypeCode(column.DataType);
+                string type = code == TypeCode.String ? "string" : code == TypeCode.DateTime ? "date"
+                    : code >= TypeCode.SByte && code <= TypeCode.Decimal ? "number" : "other";
+                text.Append("\n:").Append(column.ColumnName).Append(" = ").Append(type);
+            }
+            return text.ToString();
+        }
+
         public bool GetViewCopyRequired(string docClass) => new DataAccess().GetViewCopyRequired(docClass);
 
         /// <summary>

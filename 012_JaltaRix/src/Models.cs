@@ -49,6 +49,8 @@ namespace JaltaRix
 
         public DocClass() { }
         public DocClass(string value, string description) { Value = value; Description = description; }
+        /// <summary>The text the lists show and match on.</summary>
+        public string ValueDescription => Description;
         public override string ToString() => Description;
     }
 
@@ -63,6 +65,8 @@ namespace JaltaRix
 
         public DocFormat() { }
         public DocFormat(string value, string description, string docClass) { Value = value; Description = description; DocClass = docClass; }
+        /// <summary>The text the lists show and match on.</summary>
+        public string ValueDescription => Description;
         public override string ToString() => Description;
     }
 

@@ -35,6 +35,7 @@ CREATE FUNCTION public.new_objversion() RETURNS text LANGUAGE sql AS $$SELECT to
 
 CREATE TABLE fnd_user (identity text PRIMARY KEY, description text, active text DEFAULT 'TRUE');
 CREATE TABLE person_info (person_id text PRIMARY KEY, name text, user_id text, objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion());
+CREATE TABLE fndrr_client_profile (profile_id text PRIMARY KEY, description text);
 CREATE TABLE fndrr_user_client_profile (identity text, profile_id text, ordinal int DEFAULT 0);
 CREATE TABLE fndrr_client_profile_value (profile_id text, profile_section text, profile_entry text, profile_value text,
   objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion(), PRIMARY KEY (profile_id, profile_section, profile_entry));

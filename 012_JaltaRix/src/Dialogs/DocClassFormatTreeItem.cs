@@ -1,10 +1,22 @@
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 
 namespace JaltaRix.Dialogs
 {
     /// <summary>A document class (with DocFormat null) or one of its formats, as a node of the class/format tree.</summary>
-    public class DocClassFormatTreeItem
+    public class DocClassFormatTreeItem : INotifyPropertyChanged
     {
+        private bool _isSelected;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>Whether the node is the selected one of the tree (bound by the tree's item style).</summary>
+        public bool IsSelected
+        {
+            get => _isSelected;
+            set { _isSelected = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsSelected))); }
+        }
+
         public DocClass DocClass { get; }
         public DocFormat DocFormat { get; }
         public object MessagesService { get; }

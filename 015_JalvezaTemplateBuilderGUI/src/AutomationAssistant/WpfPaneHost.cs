@@ -11,7 +11,6 @@ using WelralinFndWPF.Notifications;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
 using JaltaRix.GUI.Themes;
-using WelveVia.GUI.BuildingBlock.Controls;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using Task = System.Threading.Tasks.Task;
@@ -35,7 +34,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant
         /// Set only in Initialize and null until then. ReloadReportData and ReleaseTaskPaneObject
         /// branch on its concrete Word or Excel type.
         /// </summary>
-        private ApplicationAPI.IApplicationApi _applicationObject;
+        private JaltaRix.ApplicationAPI.IApplicationApi _applicationObject;
 
         /// <summary>
         /// The Office pane that hosts this control. Visible reads and writes go through it, and
@@ -315,7 +314,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant
             _messagesService.Send(new Messages.GridQueryMessages.RefreshXmlMapMessage());
         }
 
-        public void Initialize(CustomTaskPane ctp, ApplicationAPI.IApplicationApi applicationObject)
+        public void Initialize(CustomTaskPane ctp, JaltaRix.ApplicationAPI.IApplicationApi applicationObject)
         {
             _customTaskPane = ctp;
 

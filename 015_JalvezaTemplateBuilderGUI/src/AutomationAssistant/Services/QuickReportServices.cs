@@ -21,7 +21,7 @@ using Welralin.Fnd.DataAccess;
 using Welralin.Fnd.Office;
 using Jalveza.TemplateBuilder.Properties;
 using DataTable = System.Data.DataTable;
-using WelralinFndWPF.Controls.WelralinDialog;
+using static WelralinFndWPF.Controls.WelralinDialog;
 using Word = Microsoft.Office.Interop.Word;
 using MessageBoxButton = System.Windows.MessageBoxButton;
 

@@ -20,7 +20,6 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model.DocumentBlocks
             Blocks = new DispatcherFriendlyObservableCollection<Block>();
         }
 
-        [DebuggerStepThrough]
         public ObservableCollection<Block> Blocks
         {
             get { return _blocks; }

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using WelralinFndWPF.Controls.WelralinDialog;
+using static WelralinFndWPF.Controls.WelralinDialog;
 using WelralinFndWPF.Infrastructure;
 using WelralinFndWPF.Messanger;
 using WelralinFndWPF.Notifications;

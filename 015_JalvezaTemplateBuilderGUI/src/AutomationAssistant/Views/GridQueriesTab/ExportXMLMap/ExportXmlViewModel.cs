@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using Welralin.Fnd.GUI.Helpers;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
 

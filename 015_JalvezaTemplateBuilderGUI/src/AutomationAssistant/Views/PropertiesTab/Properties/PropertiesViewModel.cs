@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using WelralinFndWPF.Controls.WelralinDialog;
+using static WelralinFndWPF.Controls.WelralinDialog;
 using WelralinFndWPF.Infrastructure;
 using WelralinFndWPF.Interface.DragDrop;
 using WelralinFndWPF.Messanger;
