@@ -289,14 +289,14 @@ namespace Alnovex.SignatureManagement
                 if (appVersion >= 16)
                 {
                     if (_appTheme.Value == Themes16.Black.ToString())
-                        p = GUI.ImgConverter.Convert(Properties.Resources.ManageSignatureO365);
+                        p = ImgConverter.Convert(Properties.Resources.ManageSignatureO365);
                     else
-                        p = GUI.ImgConverter.Convert(Properties.Resources.ManageSignatureO365W);
+                        p = ImgConverter.Convert(Properties.Resources.ManageSignatureO365W);
                 }
                 else if (appVersion == 15)
-                    p = GUI.ImgConverter.Convert(Properties.Resources.ManageSignatureO13);
+                    p = ImgConverter.Convert(Properties.Resources.ManageSignatureO13);
                 else
-                    p = GUI.ImgConverter.Convert(Properties.Resources.ManageSignatureO13);
+                    p = ImgConverter.Convert(Properties.Resources.ManageSignatureO13);
             }
             return p;
         }
@@ -334,6 +334,19 @@ namespace Alnovex.SignatureManagement
             //Check if config item WELRALIN_SIGN_btnManageSignature exists.
             return Globals.Instance != null && Globals.Instance.ConfigObjects != null && 
                 Globals.Instance.ConfigObjects.ToArray().Any(co => { return co.ConfigItem == "WELRALIN_SIGN_btnManageSignature"; });
+        }
+
+        /// <summary>
+        /// Runs the signing workflow on the active document in its dialog, owned by the Office window.
+        /// </summary>
+        public void BtnSignDocument_OnAction(IRibbonControl control)
+        {
+            _signatureViewModel = new ViewModels.ProcessSignatureViewModel(_applicationObject);
+            var window = new Views.ProcessSignatureWindow { DataContext = _signatureViewModel };
+            _signatureViewModel.CloseAction = window.Close;
+            new WindowInteropHelper(window).Owner = _applicationObject.GetWindowHandle();
+            window.ShowDialog();
+            _ribbon?.Invalidate();
         }
 
         public void BtnManageSignature_OnAction(IRibbonControl control)

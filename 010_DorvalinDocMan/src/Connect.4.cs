@@ -26,6 +26,7 @@ using Welralin.Fnd.WPF;
 using Welralin.GUI.WPF;
 using Window = System.Windows.Window;
 using Exception = System.Exception;
+using DataAccess = JaltaRix.DataAccess;
 using Microsoft.Office.Interop.Outlook;
 
 namespace Dorvalin.DocMan
@@ -217,7 +218,7 @@ namespace Dorvalin.DocMan
                 // WelralinOAS.
                 if (currentFolder?.UserDefinedProperties.Find("WelralinOAS") != null)
                 {
-                    var outlookSyncFolders = OutlookSyncFolders.LoadOutlookSyncFolders();
+                    var outlookSyncFolders = JaltaRix.OutlookSyncFolders.LoadOutlookSyncFolders();
                     foreach (var outlookSyncFolder in outlookSyncFolders)
                     {
                         // A sync folder matches only when both its environment and its folder path
@@ -357,7 +358,7 @@ namespace Dorvalin.DocMan
                         //if in Welralin OAS folder do not open any progress msg box and put all emails from all conversations into one synchronization row
                         if (outlookOasFolder)
                         {
-                            var outlookSyncFolders = OutlookSyncFolders.LoadOutlookSyncFolders();
+                            var outlookSyncFolders = JaltaRix.OutlookSyncFolders.LoadOutlookSyncFolders();
                             bool matchedEnvironmentAndFolder = false;
                             foreach (var outlookSyncFolder in outlookSyncFolders)
                             {
@@ -477,7 +478,7 @@ namespace Dorvalin.DocMan
                         if (outlookOasFolder)
                         {
                             bool matchedEnvironmentAndFolder = false;
-                            var outlookSyncFolders = OutlookSyncFolders.LoadOutlookSyncFolders();
+                            var outlookSyncFolders = JaltaRix.OutlookSyncFolders.LoadOutlookSyncFolders();
                             foreach (var outlookSyncFolder in outlookSyncFolders)
                             {
                                 if (Globals.AGlobal._gConnection.Environment == outlookSyncFolder.SelectedEnvironment)

@@ -127,7 +127,7 @@ namespace Dorvalin.DocMan
                 // released.
                 if (docState.IsCheckedOut)
                 {
-                    success = dataAccess.CheckInExisting(docInfo, "RELEASE", true, ref isStatusMatched);
+                    success = dataAccess.CheckInExisting(docInfo, "RELEASE", true, out isStatusMatched);
                     checkInSucceeded = success;
                     
                 }
@@ -345,7 +345,7 @@ namespace Dorvalin.DocMan
                 // fails, the method returns before the tab is activated.
                 if (Globals.AGlobal._gConnection == null)
                 {
-                    Globals.AGlobal._gConnection = new WelralinConnection(true, false);
+                    Globals.AGlobal._gConnection = new Welralin.Fnd.DataAccess.WelralinConnection(true, false);
                     using (new WelralinSwitchGlobalCursor(false))
                     {
                         JaltaRix.DataAccess dataAccess = new JaltaRix.DataAccess();

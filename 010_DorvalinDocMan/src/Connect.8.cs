@@ -20,6 +20,7 @@ using WelralinFndWPF.Messanger;
 using Microsoft.Office.Interop.Outlook;
 using WelveVia.Library.Entities;
 using Application = System.Windows.Application;
+using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
 using Exception = System.Exception;
 namespace Dorvalin.DocMan
 {

@@ -77,7 +77,7 @@ namespace Dorvalin.DocMan
                     var statusMessage = _docStatus ? "RELEASE" : "PRELIMINARY";
                     // isContinue is set through ref by the check-in call. When it is true, the
                     // finally block reports the check-in as canceled rather than done.
-                    if (da.CreateAndCheckInDocument(ai, statusMessage, string.Empty, ref isContinue, false, false))
+                    if (da.CreateAndCheckInDocument(ai, statusMessage, string.Empty, out isContinue, false, false))
                     {
                         // The temp copy is removed only after a successful check-in.
                         File.Delete(tempFile);

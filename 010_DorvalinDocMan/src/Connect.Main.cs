@@ -49,8 +49,8 @@ namespace Dorvalin.DocMan
         private bool _isTaskPaneControlVisible;
         private bool _isAnyQuickReportExecuting;
         private bool _isAnyGridQueryExecuting;
-        private readonly int _navShortFadeout = 3;
-        private readonly int _navLongFadeout = 8;
+        private const int _navShortFadeout = 3000;
+        private const int _navLongFadeout = 8000;
         private string _error;
         private Notification simpleNotification;
         private Notification _notificationCheckin;
@@ -83,6 +83,7 @@ namespace Dorvalin.DocMan
         private List<Outlook.Folder> listFolders = new List<Outlook.Folder>();
         private List<Outlook.Folder> listFoldersSelection = new List<Outlook.Folder>();
         private List<Helpers.OutlookItems> _outlookItems = new List<Helpers.OutlookItems>();
+        private ObservableCollection<WelralinOutlookSync> OutlookSyncFolders;
 
         private static ResourceManager ResourceManager => Resources.ResourceManager;
 
@@ -104,8 +105,8 @@ namespace Dorvalin.DocMan
                 _applicationObject.OnWindowActivate += ThisAddIn_WindowActivate;
                 Events.Instance.OnLogon += success =>
                 {
-                    if (success) _applicationObject_LogOnCompleted();
-                    else _applicationObject_OnLogOff();
+                    if (!success) _applicationObject_OnLogOff();
+                    else if (TaskPaneControl != null) _applicationObject_LogOnCompleted();
                 };
                 Events.Instance.OnGridQueriesExecutionStarted += DocMan_ExecuteSearchGridStarted;
                 Events.Instance.OnGridQueriesExecutionFinished += DocMan_ExecuteSearchGridCompleted;
@@ -207,7 +208,7 @@ namespace Dorvalin.DocMan
             if (!new DataAccess().LogOn())
                 return;
             var environment = Globals.AGlobal._gConnection.Environment;
-            foreach (var sync in OutlookSyncFolders.LoadOutlookSyncFolders().Where(s => s.SelectedEnvironment == environment))
+            foreach (var sync in JaltaRix.OutlookSyncFolders.LoadOutlookSyncFolders().Where(s => s.SelectedEnvironment == environment))
             {
                 var folder = Helpers.OutlookItems.FindFolder(mapiNameSpace, sync.FolderPath);
                 if (folder != null)

@@ -8,6 +8,7 @@ namespace Dorvalin.DocMan
     using JaltaRix.ApplicationAPI;
     using JaltaRix.GUI;
     using Welralin.Fnd.Base;
+    using WelralinSwitchCulture = Welralin.Fnd.Base.WelralinSwitchCulture;
     using Welralin.Fnd.Library;
     using Telbera.DynamicDialog;
     using Telbera.DynamicDialog.UI.Windows.Forms;
@@ -137,7 +138,7 @@ namespace Dorvalin.DocMan
                     bool isSendToEachRecipientChecked = false;
                     // When the server reports send-to-each-recipient, the call succeeds but this
                     // method still returns false and mailprops stays null.
-                    if (da.CreateAndCheckInDocument(doc, toRelease ? "RELEASE" : "PRELIMINARY", string.Empty, ref isSendToEachRecipientChecked))
+                    if (da.CreateAndCheckInDocument(doc, toRelease ? "RELEASE" : "PRELIMINARY", string.Empty, out isSendToEachRecipientChecked))
                     {
                         if (!isSendToEachRecipientChecked)
                         {
@@ -619,7 +620,7 @@ namespace Dorvalin.DocMan
                    WelveVia.UI.SearchDialog.ActiveSearchWindow.Close();
                 }
 
-                    if (da.CheckInExisting(doc, string.Empty, true, ref canceled))
+                    if (da.CheckInExisting(doc, string.Empty, true, out canceled))
                     {
                         // The check-in can report success together with canceled, and the closed
                         // document is then reopened.

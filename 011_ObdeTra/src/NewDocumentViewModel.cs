@@ -117,13 +117,16 @@ namespace ObdeTra
         /// <summary>Reads the classes and formats (once per host application) and builds the class/format tree of every row.</summary>
         public void LoadClassAndFormat()
         {
-            var dataAccess = new DataAccess();
-            var classes = _application?.DocClasses ?? dataAccess.GetDocClasses();
-            var formats = _application?.DocFormats ?? dataAccess.GetDocFormats();
-            if (_application != null)
+            var classes = _application?.DocClasses;
+            var formats = _application?.DocFormats;
+            if (classes == null || formats == null)
             {
-                _application.DocClasses = classes;
-                _application.DocFormats = formats;
+                new DataAccess().LoadClassAndFormat(ref classes, ref formats);
+                if (_application != null)
+                {
+                    _application.DocClasses = classes;
+                    _application.DocFormats = formats;
+                }
             }
             DocClassFormatCollection.Clear();
             foreach (var document in DocumentsList)
@@ -203,7 +206,7 @@ namespace ObdeTra
             Message = Resources.msgCheckInAndContinueDone_Text;
         }
 
-        /// <summary>The selected rows not filed yet; with structured filing, each mail's attachments follow the mail.</summary>
+        /// <summary>The selected rows not filed yet; with structured filing, each mail's attachments follow the mail (and go under it).</summary>
         private List<DocumentViewModel> Pending(bool structured)
         {
             var pending = new List<DocumentViewModel>();
@@ -236,10 +239,12 @@ namespace ObdeTra
                     document.DocClass = parent.DocClass;
                     document.DocFormat = parent.DocFormat;
                 }
-                if (service.CheckInNew(document, state, ObjectConnections, SenderText(), LetterDate(document), out _))
-                    checkedIn++;
-                else
+                if (!service.CheckInNew(document, state, ObjectConnections, SenderText(), LetterDate(document), out var info))
                     error = service.LastError;
+                else if (structured && parent != null && parent != document && parent.IsCheckedIn && !service.CheckInSub(parent, info))
+                    error = service.LastError;
+                else
+                    checkedIn++;
             }
             Message = error == null
                 ? (structured ? string.Format(Resources.msgStructuredCheckInSub, checkedIn, pending.Count) : done)

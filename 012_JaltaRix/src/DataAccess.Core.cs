@@ -37,6 +37,7 @@ namespace JaltaRix
 
         /// <summary>Whether the ERP's document revisions have the extended fields (attention, reference, archive, responsible person); read once.</summary>
         public static bool ExtendedFieldsUsed => _extendedFieldsUsed ??= new DataAccess().ColumnAvailable("DOC_ISSUE", "ATTENTION");
+        internal static void InvalidateCaches() => _extendedFieldsUsed = null;
 
         /// <summary>How often a logon dialog has been shown in this process.</summary>
         public static int CountLoginDlgPopup { get; set; }
@@ -178,7 +179,7 @@ namespace JaltaRix
         {
             string ext = Path.GetExtension(fileName ?? string.Empty).TrimStart('.').ToUpperInvariant();
             if (ext.Length == 0) return string.Empty;
-            var table = Query($"select doc_type, file_type from {AppOwner}.edm_application where upper(file_extention) = :EXT", ("EXT", ext));
+            var table = Query($"select document_type doc_type, file_type from {AppOwner}.edm_application where upper(file_extension) = :EXT", ("EXT", ext));
             return table?.Rows[0][column].ToString() ?? string.Empty;
         }
 

@@ -41,7 +41,8 @@ namespace JaltaRix
                 ["NOW"] = "SYSDATE",
             };
             statement = statement.Replace("&AO", ao).Replace("{APPOWNER}", ao);
-            return Regex.Replace(statement, @"#(\w+)#", m => values.TryGetValue(m.Groups[1].Value, out var value) ? value : m.Value);
+            // Text in quotes stays as written.
+            return Regex.Replace(statement, @"'(?:[^']|'')*'|#(\w+)#", m => m.Groups[1].Success && values.TryGetValue(m.Groups[1].Value, out var value) ? value : m.Value);
         }
 
         /// <summary>The LOV columns of a view; null with the error kept when they cannot be read.</summary>
@@ -64,15 +65,21 @@ namespace JaltaRix
             return LoadColumns(viewName, luName);
         }
 
+        private static bool HasValidityMode => Globals.AGlobal._gConnection.IFSVersion != ADDOIFSVersion.IFSVersion422 &&
+                                               Globals.AGlobal._gConnection.IFSVersion != ADDOIFSVersion.IFSVersion5 &&
+                                               Globals.AGlobal._gConnection.IFSVersion != ADDOIFSVersion.IFSVersionApps9;
+
         private ConnectedObjectProperties LoadColumns(string viewName, string luName)
         {
             var cmd = new DBCommand
             {
                 CommandString = "begin reference_sys.get_lov_properties_(view_name_ => :view_name_, key_names_ => :key_names_, col_names_ => :col_names_, " +
-                                "col_prompts_ => :col_prompts_, col_types_ => :col_types_, col_refs_ => :col_refs_, col_db_names_ => :col_db_names_, sort_info_ => :sort_info_); end;"
+                                "col_prompts_ => :col_prompts_, col_types_ => :col_types_, col_refs_ => :col_refs_, col_db_names_ => :col_db_names_, sort_info_ => :sort_info_" +
+                                // Versions 422, 5 and Apps9 have no validity mode (as in SetLovProperties).
+                                (HasValidityMode ? ", validity_mode_ => :validity_mode_); end;" : "); end;")
             };
             cmd.Columns.Add(In("view_name_", viewName));
-            foreach (string name in new[] { "key_names_", "col_names_", "col_prompts_", "col_types_", "col_refs_", "col_db_names_", "sort_info_" })
+            foreach (string name in new[] { "key_names_", "col_names_", "col_prompts_", "col_types_", "col_refs_", "col_db_names_", "sort_info_", "validity_mode_" }.Take(HasValidityMode ? 8 : 7))
                 cmd.Columns.Add(new DBAttribute(name, string.Empty, WELRALINAttrType.STRING, WELRALINAttrDirection.InputOutput));
             if (!ExecuteDbCommand(cmd)) return null;
             string Out(int i) => ((DBAttribute)cmd.Columns[i]).Value?.ToString() ?? string.Empty;
@@ -217,6 +224,53 @@ namespace JaltaRix
                     if (column.DataType == typeof(string) && row.IsNull(column)) row[column] = string.Empty;
             }
             return table.Rows.Cast<DataRow>().Select(r => new MailItemProperties(r)).ToList();
+        }
+
+        /// <summary>Whether the ERP takes files of the extension (with or without its dot).</summary>
+        public bool IsValidExtension(string extension)
+        {
+            string ext = (extension ?? string.Empty).TrimStart('.').ToUpperInvariant();
+            return ext.Length > 0 && Query($"select file_extension from {AppOwner}.edm_application where upper(file_extension) = :EXT", ("EXT", ext)) != null;
+        }
+
+        public List<string> GetValidExtensions()
+        {
+            var table = Query($"select upper(file_extension) file_extension from {AppOwner}.edm_application order by 1");
+            return table == null ? new List<string>() : table.Rows.Cast<DataRow>().Select(r => r["FILE_EXTENSION"].ToString()).ToList();
+        }
+
+        public bool IsEditAllowed(string docNo, string docClass, string docRev, string docSheet)
+        {
+            var table = Query($"select {AppOwner}.doc_issue_api.get_edit_access_(:DOC_CLASS, :DOC_NO, :DOC_SHEET, :DOC_REV) edit_access from dual",
+                              ("DOC_CLASS", docClass), ("DOC_NO", docNo), ("DOC_SHEET", docSheet), ("DOC_REV", docRev));
+            return table?.Rows[0]["EDIT_ACCESS"].ToString() == "TRUE";
+        }
+
+        /// <summary>The file state (OBJSTATE) and check-out holder (CHECKED_OUT_BY) of a revision's original file.</summary>
+        public DataTable LoadEdmInformation(WelralinDocumentInfo doc)
+        {
+            return Query($"select state objstate, checked_out_sign checked_out_by from {AppOwner}.edm_file " +
+                         "where doc_class = :DOC_CLASS and doc_no = :DOC_NO and doc_sheet = :DOC_SHEET and doc_rev = :DOC_REV and doc_type = 'ORIGINAL'",
+                         ("DOC_CLASS", doc.Class), ("DOC_NO", doc.No), ("DOC_SHEET", doc.Sheet), ("DOC_REV", doc.Rev));
+        }
+
+        public void LoadClassAndFormat(ref List<DocClass> classes, ref List<DocFormat> formats)
+        {
+            classes = LoadDocClassList();
+            formats = GetDocFormats();
+        }
+
+        /// <summary>The documents checked in from the mail and its attachments.</summary>
+        public IList<MailItemProperties> GetMailWithAttachments(Microsoft.Office.Interop.Outlook.MailItem mail) =>
+            GetMailItems(Globals.GetMessageId(mail)) ?? new List<MailItemProperties>();
+
+        /// <summary>Puts the document of a mail's attachment under the mail's document in the document structure.</summary>
+        public bool CheckInSub(WelralinDocumentInfo parent, WelralinDocumentInfo child)
+        {
+            return Execute($"begin insert into {AppOwner}.doc_structure_tab (doc_class, doc_no, doc_sheet, doc_rev, sub_doc_class, sub_doc_no, sub_doc_sheet, sub_doc_rev) " +
+                           "values (:DOC_CLASS, :DOC_NO, :DOC_SHEET, :DOC_REV, :SUB_DOC_CLASS, :SUB_DOC_NO, :SUB_DOC_SHEET, :SUB_DOC_REV); end;",
+                In("DOC_CLASS", parent.Class), In("DOC_NO", parent.No), In("DOC_SHEET", parent.Sheet), In("DOC_REV", parent.Rev),
+                In("SUB_DOC_CLASS", child.Class), In("SUB_DOC_NO", child.No), In("SUB_DOC_SHEET", child.Sheet), In("SUB_DOC_REV", child.Rev));
         }
 
         /// <summary>Whether documents of the class need a view copy (PDF) beside the original.</summary>

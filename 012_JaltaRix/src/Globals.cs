@@ -136,6 +136,55 @@ namespace JaltaRix
         public static string ReadExcludeFilter() => WelralinRegistry.ReadLocalMachine("DocMan", "ExcludeFilter", null, false, false) ?? string.Empty;
         public static string GetEnvironmentValue(string name) => WelralinRegistry.ReadLocalMachine("Environment", name, null, false, false);
 
+        /// <summary>The Startup\Language setting for a language given by its culture code (en, nb-NO, sv); a setting passes unchanged.</summary>
+        public static string CodeToLanguage(string language)
+        {
+            switch ((language ?? string.Empty).Split('-')[0].Trim().ToLowerInvariant())
+            {
+                case "en": return "English (English)";
+                case "nb": case "no": case "nn": return "Norwegian (Bokmal)";
+                case "sv": return "Swedish (Svenska)";
+                default: return language;
+            }
+        }
+
+        /// <summary>Makes this library's texts follow the user interface language that was set.</summary>
+        public static void Translate() => Properties.Resources.Culture = System.Threading.Thread.CurrentThread.CurrentUICulture;
+
+        /// <summary>Reads the Office theme again after the user changed it.</summary>
+        public static void ThemeChanged() => AGlobal.OfficeTheme = WelralinRegistry.Theme(AGlobal.OfficeVersion);
+
+        /// <summary>Whether the framework's assembly carries a valid code-signing certificate (else the ribbon shows a warning).</summary>
+        public static bool CheckWelralinCertificate()
+        {
+            try
+            {
+                var certificate = new System.Security.Cryptography.X509Certificates.X509Certificate2(
+                    System.Security.Cryptography.X509Certificates.X509Certificate.CreateFromSignedFile(typeof(WelralinGlobals).Assembly.Location));
+                return certificate.Verify();
+            }
+            catch (System.Security.Cryptography.CryptographicException)
+            {
+                return false; // not signed
+            }
+        }
+
+        /// <summary>Whether the local file of a document is deleted once it is checked in (setting DeleteCheckedInFile).</summary>
+        public static bool DeleteCheckedInFile() => ReadFlag("DeleteCheckedInFile");
+        public static bool ConnectedToInternet() => System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
+
+        /// <summary>Whether a file name is that of a copy the file system made ("Copy of X", "X - Copy", "X (2)").</summary>
+        public static bool CopyOfDetected(string fileName) =>
+            System.Text.RegularExpressions.Regex.IsMatch(Path.GetFileNameWithoutExtension(fileName ?? string.Empty),
+                @"^Copy( \(\d+\))? of |( - Copy| \(\d+\))$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+
+        /// <summary>Forgets what was read from the previous environment's database, after a logon to another one.</summary>
+        public static void InvalidateEnvironment()
+        {
+            DataAccess.InvalidateCaches();
+            Instance.ConfigObjects = null;
+        }
+
         private static bool ReadFlag(string key)
         {
             string value = WelralinRegistry.ReadLocalMachine("DocMan", key, null, false, false);

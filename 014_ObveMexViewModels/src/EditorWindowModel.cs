@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
-using WelralinFndWPF.Controls.WelralinTabControl;
+using static WelralinFndWPF.Controls.WelralinTabControl;
 using WelralinFndWPF.Infrastructure;
 using JaltaRix;
 using static JaltaRix.DataAccess;

@@ -17,7 +17,7 @@ namespace Jalveza.TemplateBuilder.GUI
             set
             {
                 _selectedButton = value;
-                if (_selectedButton == "QR")
+                if (_selectedButton == "2D")
                     cbQRCode.CheckState = CheckState.Checked;
             }
         }

@@ -186,6 +186,7 @@ namespace Jalveza.TemplateBuilder.GUI
                     }
                 }
             }
+            report.SetNotification(report.ReportName, Resources.executeReportMessage);
             report.StartExecution(CurrentDispatcher);
             ExecutingReports.Add(report);
         }

@@ -34,7 +34,7 @@ namespace Jalveza.TemplateBuilder.GUI
             _currentFrame += _step;
             // Without reverse, stepping past the last frame wraps to 0. With reverse at 4 frames,
             // index 4 flips the step to -1 and frame 3 is returned again.
-            if (_currentFrame >= _frameCount || _currentFrame < 1)
+            if (_currentFrame >= _frameCount || _currentFrame < 0)
             {
                 if (_reverse)
                 {

@@ -14,7 +14,7 @@ namespace Jalveza.TemplateBuilder.GUI
         bool ReportsReloading { get; set; }
 
         void FocusPictureControl(string p1, bool p2);
-        void FillTreeControl(bool p);
+        void FillTreeControl(bool p = true);
         void ClearMediaTab();
         void ClearHyperlinks();
         void DeletePictureControl(string p);

@@ -153,6 +153,9 @@ CREATE TABLE doc_reference_object (doc_class text, doc_no text, doc_sheet text, 
   category text, obj_type text DEFAULT 'VIEW', objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion(),
   PRIMARY KEY (doc_class, doc_no, doc_sheet, doc_rev, lu_name, key_ref));
 CREATE VIEW object_connection AS SELECT * FROM doc_reference_object;
+CREATE TABLE doc_structure_tab (doc_class text, doc_no text, doc_sheet text, doc_rev text, sub_doc_class text, sub_doc_no text, sub_doc_sheet text,
+  sub_doc_rev text, PRIMARY KEY (doc_class, doc_no, doc_sheet, doc_rev, sub_doc_class, sub_doc_no, sub_doc_sheet, sub_doc_rev));
+CREATE VIEW doc_structure AS SELECT * FROM doc_structure_tab;
 CREATE TABLE approval_routing (lu_name text, key_ref text, step_no int, person_id text, group_id text,
   approval_status text DEFAULT 'Not Approved', approval_date timestamp, PRIMARY KEY (lu_name, key_ref, step_no));
 CREATE TABLE technical_object_reference (lu_name text, key_ref text, technical_class text, attribute text, attrib_desc text, rowtype text,
@@ -450,3 +453,13 @@ CREATE SCHEMA customer_info_api;
 CREATE FUNCTION customer_info_api.get_name(customer_id_ text) RETURNS text LANGUAGE sql STABLE AS 'SELECT name FROM ifsapp.customer_info WHERE customer_id = customer_id_';
 CREATE SCHEMA supplier_info_api;
 CREATE FUNCTION supplier_info_api.get_name(supplier_id_ text) RETURNS text LANGUAGE sql STABLE AS 'SELECT name FROM ifsapp.supplier_info WHERE supplier_id = supplier_id_';
+
+-- Every view of a logical unit has OBJID and OBJKEY (the searches pick rows by them and read key references back).
+DO $$
+DECLARE t text;
+BEGIN
+  FOR t IN SELECT c.table_name FROM information_schema.table_constraints c WHERE c.table_schema = 'ifsapp' AND c.constraint_type = 'PRIMARY KEY'
+           AND NOT EXISTS (SELECT 1 FROM information_schema.columns k WHERE k.table_schema = 'ifsapp' AND k.table_name = c.table_name AND k.column_name = 'objkey') LOOP
+    EXECUTE format('ALTER TABLE ifsapp.%I ADD COLUMN IF NOT EXISTS objid text DEFAULT new_objid(), ADD COLUMN objkey text DEFAULT new_objid()', t);
+  END LOOP;
+END $$;

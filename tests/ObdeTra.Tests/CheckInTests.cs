@@ -96,6 +96,24 @@ namespace ObdeTra.Tests
         }
 
         [Fact]
+        public void StructuredCheckinFilesEachAttachmentUnderItsMail()
+        {
+            LogOn();
+            var mail = NewFile("obdetra-mail-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            var attachment = NewFile("obdetra-att-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            attachment.Selected = false;
+            attachment.ParentMailModel = mail;
+            mail.AttachmentsList.Add(attachment);
+            var newDocument = new NewDocumentViewModel(new List<DocumentViewModel> { mail }, ADDOMSOType.None, false, null);
+
+            newDocument.Checkin(true, true);
+
+            Assert.Equal(string.Format(Text.msgStructuredCheckInSub, 2, 2), newDocument.Message);
+            var structure = new DataAccess().RunSqlQuery($"SELECT sub_doc_no FROM &AO.doc_structure WHERE doc_class = '{DocClass}' AND doc_no = '{mail.ResultValue}'");
+            Assert.Equal(attachment.ResultValue, structure.Rows[0]["SUB_DOC_NO"]);
+        }
+
+        [Fact]
         public void NothingIsFiledWithoutClassNumberNewRevisionOrRevisionText()
         {
             var service = new CheckInService();

@@ -607,7 +607,7 @@ namespace Alnovex.SignatureManagement.GUI
             {
                 doc.FormatSize = AGlobal._docProp.PropertyCollection.Item("DOC_FORMAT_SIZE").Value.ToString();
             }
-            var objDataAccess = new DataAccess();
+            var objDataAccess = new JaltaRix.DataAccess();
             // The locale is switched to en-US on the shared connection before the check-in, and it
             // stays so afterwards.
             AGlobal._gConnection.DBLocale = "en-US";

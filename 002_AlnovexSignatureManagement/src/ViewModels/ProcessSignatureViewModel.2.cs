@@ -37,7 +37,7 @@ namespace Alnovex.SignatureManagement.ViewModels {
     /// View model of the signing dialog. Each of the six steps has Checked and Enabled flags, which
     /// the checkboxes bind to, and a State that drives its line, result, symbol and color.
     /// </summary>
-    public class ProcessSignatureViewModel : INotifyPropertyChanged {
+    public partial class ProcessSignatureViewModel : INotifyPropertyChanged {
         #region Members
 
         private const string
@@ -570,8 +570,8 @@ namespace Alnovex.SignatureManagement.ViewModels {
             }
 
             using (DataTable personalData = _aData.RunSQLQuery(sqlTemplate)) {
-                // A successful query must return at least one row. Only the first row is read.
-                if (_aData.DataAccess._result.Success) {
+                // Only the first row is read; no row counts as a failure.
+                if (_aData.DataAccess._result.Success && personalData != null && personalData.Rows.Count > 0) {
                     _userName = personalData.Rows[0]["PERS_NAME"].ToString();
                     _userIdentity = personalData.Rows[0]["PERS_ORACLE_USER"].ToString();
                 }
@@ -639,7 +639,7 @@ namespace Alnovex.SignatureManagement.ViewModels {
         }
 
         private string LoadSignatureFromDb() {
-            DataAccess.UserMediaItemInfo signatureInfo = SignatureEditorDataContext.LoadUserMediaItemInfo(_userIdentity);
+            UserMediaItemInfo signatureInfo = SignatureEditorDataContext.LoadUserMediaItemInfo(_userIdentity);
             return signatureInfo != null && signatureInfo.MEDIA_TEXT.Length > 80 ? signatureInfo.MEDIA_TEXT : null;
         }
 
@@ -844,7 +844,7 @@ namespace Alnovex.SignatureManagement.ViewModels {
                 documentInfo.FormatSize = Globals.AGlobal._docProp.PropertyCollection.Item("DOC_FORMAT_SIZE").Value.ToString();
             }
 
-            DataAccess dataAccess = new DataAccess();
+            JaltaRix.DataAccess dataAccess = new JaltaRix.DataAccess();
 
             // This sets the global connection locale and leaves it set after this method returns.
             Globals.AGlobal._gConnection.DBLocale = "en-US";
@@ -868,7 +868,7 @@ namespace Alnovex.SignatureManagement.ViewModels {
                 // more.
                 if(Globals.ReadUseStreamingFlag()) {
                     if(dataAccess.CheckOut(ref documentInfo, false)) {
-                        WelralinDebug.Instance.WriteLine(string.Format("Document checked out after failed checkin attempt", WELRALINTraceStatus.Information));
+                        WelralinDebug.Instance.WriteLine("Document checked out after failed checkin attempt", WELRALINTraceStatus.Information);
                     }
                     else {
                         WelralinDebug.Instance.WriteLine(string.Format("Checkout failed. Reason: {0}", dataAccess.GetLastError()), WELRALINTraceStatus.Warning);
@@ -881,7 +881,7 @@ namespace Alnovex.SignatureManagement.ViewModels {
                     _applicationObject.Close(null);
                     if(dataAccess.CheckInExisting(documentInfo, string.Empty, true, out _)) {
                         if(dataAccess.CheckOut(ref documentInfo, false)) {
-                            WelralinDebug.Instance.WriteLine(string.Format("Document checked out after preliminary sign checkin", WELRALINTraceStatus.Information));
+                            WelralinDebug.Instance.WriteLine("Document checked out after preliminary sign checkin", WELRALINTraceStatus.Information);
                         }
                     }
                     else {

@@ -1,10 +1,15 @@
 namespace Alnovex.SignatureManagement.ViewModels
 {
     /// <summary>
-    /// Holds no state or behaviour yet; only referenced by a field in Connect.
+    /// The rest of the signing dialog's view model is in ProcessSignatureViewModel.2.cs.
     /// </summary>
-    public class ProcessSignatureViewModel
+    public partial class ProcessSignatureViewModel
     {
     }
+
+    /// <summary>A step's progress; the order matters, the view model compares states with &gt;.</summary>
+    public enum StepState { NotStarted, Started, Failed, Succeeded }
+
+    public enum DocState { Release, Approve, Checkin }
 
 }

@@ -23,6 +23,8 @@ using System.Xml.Linq;
 using Microsoft.Office.Core;
 using WelralinFndWPF.Notifications;
 using static WelralinFndWPF.Controls.WelralinDialog;
+using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
+using DataAccess = JaltaRix.DataAccess;
 
 
 namespace Dorvalin.DocMan.GUI
@@ -174,7 +176,7 @@ namespace Dorvalin.DocMan.GUI
                 // Release creates the document directly in RELEASE state. Close and continue both
                 // create it as PRELIMINARY.
                 string aState = toRelease ? "RELEASE" : "PRELIMINARY";
-                if (access.CreateAndCheckInDocument(aDocCreateInfo, aState, string.Empty, ref showUrlInfo))
+                if (access.CreateAndCheckInDocument(aDocCreateInfo, aState, string.Empty, out showUrlInfo))
                 {
                     #region created and or checkedin
                     _error = string.Empty;

@@ -20,6 +20,7 @@ namespace Dorvalin.DocMan.GUI
     using Microsoft.Office.Interop.Outlook;
     using OutlookApi = JaltaRix.ApplicationAPI.OutlookApi;
     using System.Windows.Threading;
+    using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
 
     #endregion
 
@@ -185,7 +186,7 @@ namespace Dorvalin.DocMan.GUI
                                         (current, rcp) =>
                                         current + (rcp.Address + "; "));
                 bool changesSaved = false;
-                if (dsAccess.CreateAndCheckInDocument(doc, toRelease ? "RELEASE" : "PRELIMINARY", string.Empty, ref changesSaved, false, false))
+                if (dsAccess.CreateAndCheckInDocument(doc, toRelease ? "RELEASE" : "PRELIMINARY", string.Empty, out changesSaved, false, false))
                 {
                     // The record is re-read only when changesSaved stays false. Otherwise the call
                     // returns false with _error left empty.
@@ -270,7 +271,7 @@ namespace Dorvalin.DocMan.GUI
                                         (current, rcp) =>
                                         current + (rcp.Address + "; "));
                 bool changesSaved = false;
-                if (dsAccess.CreateAndCheckInDocument(doc, toRelease ? "RELEASE" : "PRELIMINARY", string.Empty, ref changesSaved, false, false))
+                if (dsAccess.CreateAndCheckInDocument(doc, toRelease ? "RELEASE" : "PRELIMINARY", string.Empty, out changesSaved, false, false))
                 {
                     if (!changesSaved)
                     {

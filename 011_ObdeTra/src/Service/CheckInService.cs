@@ -140,6 +140,16 @@ namespace ObdeTra.Service
             return true;
         }
 
+        /// <summary>Puts a filed attachment's document under its mail's document in the document structure.</summary>
+        public bool CheckInSub(DocumentViewModel parent, WelralinDocumentInfo child)
+        {
+            var parentInfo = new WelralinDocumentInfo { Class = parent.DocClass, No = parent.ResultValue, Sheet = parent.DocSheet, Rev = parent.DocRevision };
+            if (_dataAccess.CheckInSub(parentInfo, child))
+                return true;
+            LastError = _dataAccess.GetLastError();
+            return false;
+        }
+
         /// <summary>Checks the created document out into the check-out folder; returns the local file, or null.</summary>
         public string CheckOut(WelralinDocumentInfo info)
         {

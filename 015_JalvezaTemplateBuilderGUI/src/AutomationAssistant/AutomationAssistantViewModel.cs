@@ -117,7 +117,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant
         /// A field initializer runs before the constructor body, so the application object is
         /// already set when tab availability is evaluated.
         /// </summary>
-        private readonly IApplicationApi _applicationObject = AGlobal.Instance.ApplicationApi;
+        private readonly IApplicationApi _applicationObject = Globals.Instance.ApplicationApi;
 
         #region constructor
         public AutomationAssistantViewModel(Messenger messenger)

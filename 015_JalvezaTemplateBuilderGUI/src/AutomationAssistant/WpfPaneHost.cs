@@ -188,9 +188,11 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant
             {
                 _applicationObject.IsConnected("CCcMassComObjectHead");
             }
-            // OnReportsLoaded is raised right after the reload message is sent.
+            // OnReportsLoaded is raised when the grid-queries tab reports the reload complete, at
+            // once when the pane has no such tab.
             _messagesService.Send(new Messages.GridQueryMessages.ReloadReportDataMessage());
-            InvokeOnReportsLoaded();
+            if (_taskPaneViewModel?.GridQueriesTabVm == null)
+                InvokeOnReportsLoaded();
         }
 
         public void ReleaseTaskPaneObject()

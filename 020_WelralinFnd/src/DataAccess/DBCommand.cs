@@ -29,6 +29,11 @@ namespace Welralin.Fnd.DataAccess
     // One bind variable of a DBCommand (:Name in the block); output values are written back to Value.
     public class DBAttribute
     {
+        public DBAttribute() { }
+
+        public DBAttribute(string name, object value)
+            : this(name, value, WELRALINAttrType.String, WELRALINAttrDirection.Input) { }
+
         public DBAttribute(string name, object value, WELRALINAttrType type)
             : this(name, value, type, WELRALINAttrDirection.Input) { }
 

@@ -21,7 +21,11 @@ namespace Microsoft.Office.Core
     public interface ICTPFactory { CustomTaskPane CreateCTP(string CTPAxID, string CTPTitle, object CTPParentWindow = null); }
 
     [ComImport, Guid("CA440E12-0623-8CB0-4701-477AEE869701")]
-    public interface CustomTaskPane : _CustomTaskPane { }
+    public interface CustomTaskPane : _CustomTaskPane, _CustomTaskPaneEvents_Event { }
+
+    public delegate void _CustomTaskPaneEvents_VisibleStateChangeEventHandler(CustomTaskPane CustomTaskPaneInst);
+
+    public interface _CustomTaskPaneEvents_Event { event _CustomTaskPaneEvents_VisibleStateChangeEventHandler VisibleStateChange; }
 
     [ComImport, Guid("03056846-7793-054B-B6D8-576B7CCF6AD7")]
     public interface _CustomTaskPane

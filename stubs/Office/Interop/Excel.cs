@@ -12,6 +12,7 @@ namespace Microsoft.Office.Interop.Excel
     public interface _Application
     {
         Application Application { get; }
+        Range Cells { get; }
         Workbook ActiveWorkbook { get; }
         dynamic ActiveSheet { get; }
         Range ActiveCell { get; }
@@ -163,7 +164,7 @@ namespace Microsoft.Office.Interop.Excel
         Interior Interior { get; }
         Hyperlinks Hyperlinks { get; }
         Validation Validation { get; }
-        object get_Address(object RowAbsolute = null, object ColumnAbsolute = null, XlReferenceStyle ReferenceStyle = XlReferenceStyle.xlA1, object External = null, object RelativeTo = null);
+        string get_Address(object RowAbsolute = null, object ColumnAbsolute = null, XlReferenceStyle ReferenceStyle = XlReferenceStyle.xlA1, object External = null, object RelativeTo = null);
         object get_Value(object RangeValueDataType = null);
         Comment AddComment(object Text = null);
         void ClearComments();
@@ -236,7 +237,9 @@ namespace Microsoft.Office.Interop.Excel
     public interface XPath { string Value { get; } void SetValue(XmlMap Map, string XPath, object SelectionNamespace = null, object Repeating = null); }
 
     [ComImport, Guid("C41206D3-74C2-F934-6EF5-E7626CCA6CC7")]
-    public interface XmlMap { string Name { get; set; } void Delete(); }
+    public interface XmlMap { string Name { get; set; } object Parent { get; } void Delete(); XlXmlExportResult Export(string Url, object Overwrite = null); }
+
+    public enum XlXmlExportResult { xlXmlExportSuccess, xlXmlExportValidationFailed }
 
     [ComImport, Guid("519E5470-DDFC-E96C-8CF4-8C240D19F720")]
     public interface XmlMaps : IEnumerable { int Count { get; } XmlMap Add(string Schema, object RootElementName = null); }

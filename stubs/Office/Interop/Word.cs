@@ -118,6 +118,7 @@ namespace Microsoft.Office.Interop.Word
     public interface Range
     {
         Application Application { get; }
+        bool InRange(Range Range);
         Document Document { get; }
         string Text { get; set; }
         PageSetup PageSetup { get; }
@@ -187,11 +188,11 @@ namespace Microsoft.Office.Interop.Word
     [ComImport, Guid("6665070E-447C-A7E4-DDEE-D7EEA738EAC0")]
     public interface Font
     {
-        int AllCaps { get; set; } int Animation { get; set; } int Bold { get; set; } WdColor Color { get; set; } int DoubleStrikeThrough { get; set; }
-        int Emboss { get; set; } int EmphasisMark { get; set; } int Engrave { get; set; } int Hidden { get; set; } int Italic { get; set; }
+        int AllCaps { get; set; } WdAnimation Animation { get; set; } int Bold { get; set; } WdColor Color { get; set; } int DoubleStrikeThrough { get; set; }
+        int Emboss { get; set; } WdEmphasisMark EmphasisMark { get; set; } int Engrave { get; set; } int Hidden { get; set; } int Italic { get; set; }
         string Name { get; set; } int Outline { get; set; } int Scaling { get; set; } int Shadow { get; set; } float Size { get; set; }
         int SmallCaps { get; set; } int StrikeThrough { get; set; } int Subscript { get; set; } int Superscript { get; set; }
-        int Underline { get; set; } WdColor UnderlineColor { get; set; }
+        WdUnderline Underline { get; set; } WdColor UnderlineColor { get; set; }
     }
 
     [ComImport, Guid("72246E9A-B2AD-7652-D19A-18CD17B147AB")]
@@ -354,6 +355,9 @@ namespace Microsoft.Office.Interop.Word
     public enum WdSeekView { wdSeekPrimaryFooter, wdSeekPrimaryHeader }
 
     public enum WdTextureIndex { wdTextureNone }
+    public enum WdUnderline { wdUnderlineNone, wdUnderlineSingle }
+    public enum WdAnimation { wdAnimationNone }
+    public enum WdEmphasisMark { wdEmphasisMarkNone }
 
     public enum WdViewType { wdNormalView }
 

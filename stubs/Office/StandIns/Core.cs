@@ -172,14 +172,17 @@ namespace Microsoft.Office.Core
         public int Width { get; set; } = 300;
         public int Height { get; set; } = 600;
         public MsoCTPDockPosition DockPosition { get; set; } = MsoCTPDockPosition.msoCTPDockPositionRight;
+        public event _CustomTaskPaneEvents_VisibleStateChangeEventHandler VisibleStateChange;
 
         public bool Visible
         {
             get => _visible;
             set
             {
+                bool changed = _visible != value;
                 _visible = value;
                 StandIn.Record($"CustomTaskPane.Visible {Title}={value}");
+                if (changed) VisibleStateChange?.Invoke(this);
             }
         }
 

@@ -33,6 +33,7 @@ namespace Microsoft.Office.Interop.Excel
         public Workbook ActiveWorkbook => ((WorkbooksClass)Workbooks).Items.LastOrDefault(w => w.Active) ?? ((WorkbooksClass)Workbooks).Items.LastOrDefault();
         public dynamic ActiveSheet { get; set; }
         public Range ActiveCell { get; set; }
+        public Range Cells => (ActiveSheet as Worksheet)?.Cells;
         public Window ActiveWindow { get; set; }
         public Workbooks Workbooks { get; }
         public Sheets Sheets { get; set; }

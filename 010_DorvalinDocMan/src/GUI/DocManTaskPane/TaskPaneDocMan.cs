@@ -3,7 +3,7 @@ using JaltaRix.ApplicationAPI;
 using Microsoft.Office.Core;
 using Welralin.Fnd.Base;
 
-namespace Dorvalin.DocMan.GUI.DocManTaskPane
+namespace Dorvalin.DocMan.GUI
 {
     /// <summary>
     /// Creates one Office custom task pane with the add-in's pane in it: the WinForms mail pane in Outlook,
@@ -26,7 +26,7 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane
             if (outlook)
                 ((WelralinTaskPane)Ctp.ContentControl).Initialize(Ctp, application);
             else
-                ((DocManTaskPane)Ctp.ContentControl).Initialize(Ctp, application);
+                ((DocManTaskPane.DocManTaskPane)Ctp.ContentControl).Initialize(Ctp, application);
             TaskPaneControl = (IDocManTaskPane)Ctp.ContentControl;
         }
     }

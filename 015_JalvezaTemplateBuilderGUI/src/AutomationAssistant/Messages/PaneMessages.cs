@@ -24,7 +24,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Messages
         internal class DocumentPropertySelectedMessage
         {
             public PropertiesTreeItem SelectionItem { get; set; }
-            public string ConnectedObject { get; set; }
+            public ConnectedObject ConnectedObject { get; set; }
         }
 
         internal class FillDocumentPropertiesInProperiesTreeMessage

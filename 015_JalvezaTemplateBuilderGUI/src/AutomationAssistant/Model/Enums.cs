@@ -33,5 +33,6 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model
         RegularGroup, //unremovable, but it's Properties can be removed
         CustomGroup, //removable
         Property,//also removable
+        DefaultProperties,
     }
 }

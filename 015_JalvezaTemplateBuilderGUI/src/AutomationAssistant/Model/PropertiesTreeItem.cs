@@ -65,7 +65,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model
         {
             _onSelected?.Invoke(this);
             if (IsSelected)
-                _messenger?.Send(new DocumentPropertySelectedMessage { SelectionItem = this, ConnectedObject = ConnectedObjectName });
+                _messenger?.Send(new DocumentPropertySelectedMessage { SelectionItem = this, ConnectedObject = string.IsNullOrEmpty(ConnectedObjectName) ? null : JaltaRix.ConnectedObjectCollection.GetConnectedObjectByPrefixOrName(ConnectedObjectName) });
         }
 
         public override void OnExpanedChanged()

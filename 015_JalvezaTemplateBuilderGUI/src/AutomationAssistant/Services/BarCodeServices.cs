@@ -174,7 +174,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
                         // In PowerPoint the picture goes on the selected slides at the cursor
                         // position; Convert.ToInt16 throws if a coordinate falls outside the short
                         // range.
-                        application.ActiveWindow.Selection.SlideRange.Shapes.AddPicture(filePath, MsoTriState.msoFalse, MsoTriState.msoTrue, Convert.ToInt16(cursorx), Convert.ToInt16(cursory), barcodeWidth, barcodeHeight).Title = "BarCode";
+                        application.ActiveWindow.Selection.SlideRange.Shapes.AddPicture(filePath, MsoTriState.msoFalse, MsoTriState.msoTrue, Convert.ToInt16(documentX), Convert.ToInt16(documentY), barcodeWidth, barcodeHeight).Title = "BarCode";
 
                         var d = new WelralinDocument(_applicationObject.Application());
                         var doc = _applicationObject.CurrentDocument();

@@ -15,6 +15,7 @@ using WelralinFndWPF.Controls;
 using WelralinFndWPF.Notifications;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
+using WelralinSwitchCulture = Welralin.Fnd.Base.WelralinSwitchCulture;
 using Microsoft.Office.Interop.Word;
 using Welralin.Fnd.Base;
 using Welralin.Fnd.Logic;
@@ -140,7 +141,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
         {
             if (string.IsNullOrEmpty(query))
             {
-                return null;
+                return string.Empty;
             }
 
             MatchCollection result = Regex.Matches(query, @":\s*(?<prop>[a-zA-Z0-9_.]+)", RegexOptions.IgnoreCase);

@@ -782,11 +782,10 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
             int columnsCount = sourceTable.Columns.Count;
             foreach (DataRow row in wordReport.ReportData.Rows)
             {
-                foreach (var item in row.ItemArray)
+                foreach (var (item, column) in row.ItemArray.Select((value, i) => (value, i)))
                 {
-                    // The column position is found by value, so the first item equal to this one
-                    // decides whether it is counted.
-                    if (listIndexCoulumns.Contains(row.ItemArray.IndexOf(item)))
+                    // Only the items of the listed columns are counted.
+                    if (listIndexCoulumns.Contains(column))
                     {
                         bia2MediaElementPosition++;
                         if (item.GetType().Name == "Byte[]")

@@ -9,6 +9,8 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
+using WelralinSwitchCulture = Welralin.Fnd.Base.WelralinSwitchCulture;
+using ImgConverter = Jalveza.TemplateBuilder.GUI.ImgConverter;
 using static JaltaRix.Globals;
 using Welralin.Fnd.Base;
 using Welralin.Fnd.Library;
@@ -1255,6 +1257,8 @@ namespace Jalveza.TemplateBuilder
                 await Task.Factory.StartNew(() => { }, CancellationToken.None, TaskCreationOptions.None,
                     TaskScheduler.FromCurrentSynchronizationContext());
 
+                result.Initialize(ctp, _applicationObject);
+                if (ctp != null) ctp.VisibleStateChange += CtpVisibleStateChange;
                 _taskPanes.Add(result);
                 if (ctp != null) SetSheetsVisibility(ctp.Visible);
             }
@@ -2241,7 +2245,7 @@ namespace Jalveza.TemplateBuilder
                         // names make ToDictionary throw.
                         var colNames = columns.ToDictionary(column => column.Name, column => columns.ToList().IndexOf(column));
 
-                        var wordTableStyle = new TableTemplate.WordTableStyle(openXmlTable, colNames);
+                        var wordTableStyle = new JaltaRix.TableTemplate.WordTableStyle(openXmlTable, colNames);
                         if (_applicationObject.CurrentDocumentInfo().TableTemplateList.ContainsKey(tableId))
                         {
                             _applicationObject.CurrentDocumentInfo().TableTemplateList.Remove(tableId);

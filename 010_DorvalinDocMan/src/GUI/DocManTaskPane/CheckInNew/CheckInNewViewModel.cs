@@ -27,6 +27,8 @@ using Dorvalin.DocMan.GUI.DocManTaskPane.Messages;
 using Dorvalin.DocMan.GUI.DocManTaskPane.Services;
 using Dorvalin.DocMan.Properties;
 
+using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
+
 namespace Dorvalin.DocMan.GUI.DocManTaskPane.CheckInNew
 {
     public class CheckInNewViewModel : ViewModelBase
@@ -455,9 +457,7 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane.CheckInNew
 
                 _noDocClassesFound = value;
                 RaisePropertyChanged(() => NoDocClassesFound);
-                // The message text is refreshed only when the flag turns false, even though it is
-                // read while the flag is true.
-                if (!_noDocClassesFound)
+                if (_noDocClassesFound)
                 {
                     RaisePropertyChanged(() => NoDocClassesFoundMessage);
                 }

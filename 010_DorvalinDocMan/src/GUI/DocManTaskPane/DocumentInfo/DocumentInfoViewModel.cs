@@ -258,9 +258,8 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane.DocumentInfo
 
             _context = context;
 
-            // The path is cut down to an unescaped file name, so FileInfo below resolves it
-            // against the current directory rather than the document's folder.
-            string filePath = Uri.UnescapeDataString(Path.GetFileName(_applicationObject.FileName()));
+            string fullPath = Uri.UnescapeDataString(_applicationObject.FileName());
+            string filePath = Path.GetFileName(fullPath);
             // "Report%20v2.docx" becomes "Report v2.docx" and then the title "Report v2".
             Title = Path.GetFileNameWithoutExtension(filePath) ?? string.Empty;
             Class = _context.DocClass.ToString();
@@ -269,7 +268,7 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane.DocumentInfo
             Sheet = _context.DocSheet;
             Number = _context.DocNumber;
             DocumentAccess = _context.DocProtection;
-            var file = new FileInfo(filePath);
+            var file = new FileInfo(fullPath);
             if (file.Exists)
             {
                 // Invariant culture keeps the date format independent of the user's locale.

@@ -6,6 +6,8 @@ using JaltaRix;
 using WelveVia.Library.Entities;
 using WelveVia.UI;
 
+using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
+
 namespace Dorvalin.DocMan.GUI.DocManTaskPane.Services
 {
     public class SenderReceiverProvider : ISenderReceiverProvider

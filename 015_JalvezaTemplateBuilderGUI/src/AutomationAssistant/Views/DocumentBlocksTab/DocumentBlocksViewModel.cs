@@ -208,7 +208,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.DocumentBlocksTa
             }
             catch (Exception e)
             {
-                OfficeDialog.ShowMessage("Editing of the building block has failed: \n" + e.Message, null, MessageBoxButton.OK, null, null, MessageBoxIcon.Error);
+                OfficeDialog.ShowMessage("Deleting of the building block has failed: \n" + e.Message, null, MessageBoxButton.OK, null, null, MessageBoxIcon.Error);
             }
         }
 
@@ -268,13 +268,11 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.DocumentBlocksTa
 
             Context = context;
 
-            // Blocks are appended without clearing first, so loading the context twice would list
-            // each block twice.
-            foreach (var newBlock in Context.DocumentBlocks.Select(Block.Create))
+            // The tree shows the blocks of the loaded context only.
+            DocumentBlocksSuite[0].Blocks.Clear();
+            foreach (var newBlock in Context.DocumentBlocks.Select(Block.Create).Where(b => b != null))
             {
-                // A null result from Block.Create skips the placeholder but is still added to the
-                // tree.
-                newBlock?.Documents.Add(EmptyDocument.Get());
+                newBlock.Documents.Add(EmptyDocument.Get());
                 DocumentBlocksSuite[0].Blocks.Add(newBlock);
             }
         }

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using Welralin.Fnd.Base;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
+using WelralinSwitchCulture = Welralin.Fnd.Base.WelralinSwitchCulture;
 using PdfApplication = JaltaRix.ApplicationAPI.PdfApplication;
 using Word = Microsoft.Office.Interop.Word;
 using PowerPoint = Microsoft.Office.Interop.PowerPoint;

@@ -1,4 +1,5 @@
 using WelralinFndWPF.Controls.Dialogs;
+using JaltaRix.GUI;
 using WelralinFndWPF.Infrastructure;
 using System;
 using System.Collections.Generic;

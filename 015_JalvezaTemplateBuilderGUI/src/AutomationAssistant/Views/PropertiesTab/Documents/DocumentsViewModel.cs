@@ -194,12 +194,12 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.PropertiesTab.Do
 
                 double documentLeft, documentRight, documentTop, documentBottom, cursorX, cursorY;
 
-                Services.DocumentCoordinatesService.GetDocumentAndCursorCoordinates(out documentLeft, out documentTop,
+                DocumentCoordinatesService.GetDocumentAndCursorCoordinates(out documentLeft, out documentTop,
                     out documentRight, out documentBottom, out cursorX, out cursorY);
 
                 _applicationObject.CurrentDocumentInfo().DragDropFlag = false;
 
-                if (Services.DocumentCoordinatesService.IsOnDocument(documentLeft, documentTop, documentRight,
+                if (DocumentCoordinatesService.IsOnDocument(documentLeft, documentTop, documentRight,
                         documentBottom,
                         cursorX, cursorY) && !_applicationObject.CurrentDocumentInfo().IsReadOnly)
                 {

@@ -6,6 +6,7 @@ using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model;
 using JaltaRix.GUI;
 using Jalveza.TemplateBuilder.Services;
 using WelveVia.Library.FindDocumentService;
+using Welralin.Fnd.Base;
 using JaltaRix.ApplicationAPI;
 using static JaltaRix.Globals;
 
@@ -135,12 +136,12 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.PropertiesTab.Hy
 
                 double documentLeft, documentRight, documentTop, documentBottom, cursorX, cursorY;
 
-                Services.DocumentCoordinatesService.GetDocumentAndCursorCoordinates(out documentLeft, out documentTop,
+                DocumentCoordinatesService.GetDocumentAndCursorCoordinates(out documentLeft, out documentTop,
                     out documentRight, out documentBottom, out cursorX, out cursorY);
 
                 _applicationObject.CurrentDocumentInfo().DragDropFlag = false;
 
-                if (Services.DocumentCoordinatesService.IsOnDocument(documentLeft, documentTop, documentRight, documentBottom,
+                if (DocumentCoordinatesService.IsOnDocument(documentLeft, documentTop, documentRight, documentBottom,
                         cursorX, cursorY)
                         && !_applicationObject.CurrentDocumentInfo().IsReadOnly)
                 {

@@ -15,6 +15,7 @@ using Welralin.Fnd.Office;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Messages;
 
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Messages.PropertiesTabMessages;
+using PropertiesTabMessages = Jalveza.TemplateBuilder.GUI.AutomationAssistant.Messages.PropertiesTabMessages;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model;
 using Jalveza.TemplateBuilder.Properties;
 using Jalveza.TemplateBuilder.Services;

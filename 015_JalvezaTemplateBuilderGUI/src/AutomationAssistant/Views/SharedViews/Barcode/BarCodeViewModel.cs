@@ -371,7 +371,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.SharedViews.Barc
                 // Runs after the flag is cleared and before the image is added.
                 SendInputSimulator.MouseLeftClick();
 
-                BarCodeServices.AddBarCodeImage(imageTmpFilePath, SelectedProperty, Width, Height, SelectedFormat);
+                BarCodeServices.AddBarCodeImage(imageTmpFilePath, SelectedProperty, Height, Width, SelectedFormat);
 
                 // Skipped when an earlier step throws.
                 File.Delete(imageTmpFilePath);

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ObveMex.Views
+{
+    public partial class PersonalInfoView : UserControl
+    {
+        public PersonalInfoView()
+        {
+            InitializeComponent();
+        }
+    }
+}

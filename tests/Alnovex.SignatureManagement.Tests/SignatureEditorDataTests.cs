@@ -1,0 +1,50 @@
+using System;
+using Microsoft.Win32;
+using ObveMex;
+using ObveMex.ViewModels;
+using Welralin.Fnd.Base;
+using Welralin.Fnd.DataAccess;
+using Welralin.Fnd.Library;
+using Xunit;
+using static JaltaRix.Globals;
+
+namespace Alnovex.SignatureManagement.Tests
+{
+    // "Manage signature" without its window: the editor's data (014) against the ERP stand-in (stubs/erp/setup.sh),
+    // and the stored signature as the signing workflow reads it.
+    [Collection("Globals")]
+    public class SignatureEditorDataTests
+    {
+        [Fact]
+        public async System.Threading.Tasks.Task PersonIsReadAndTheSignatureIsCreatedUpdatedAndReadBack()
+        {
+            using (var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.EnvironmentRoot + @"\ErpStandIn"))
+            {
+                env.SetValue("DatabaseURL", Environment.GetEnvironmentVariable("ERP_DATABASE_URL") ?? "Host=localhost;Port=5432;Database=erp");
+                env.SetValue("AppOwner", "IFSAPP");
+                env.SetValue("IFSVersion", "IFS10");
+                env.SetValue("User", Environment.GetEnvironmentVariable("ERP_USER") ?? "oasuser");
+                env.SetValue("ConfigDefault", "True");
+            }
+            if (AGlobal._gConnection == null)
+                AGlobal._gConnection = new WelralinConnection(true, false) { Password = Environment.GetEnvironmentVariable("ERP_PASSWORD") ?? "oasuser" };
+            Assert.True(SignatureEditorDataContext.Connect(), SignatureEditorDataContext.DataAccess.GetLastError());
+            string user = AGlobal._gConnection.UserID, person = "P" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var cmd = new DBCommand { CommandString = "begin DELETE FROM &AO.PERSON_INFO WHERE user_id = :U; INSERT INTO &AO.PERSON_INFO (person_id, name, user_id) VALUES (:P, 'Ann O''Neil', :U); end;" };
+            cmd.Columns.Add(new DBAttribute("U", user, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
+            cmd.Columns.Add(new DBAttribute("P", person, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
+            Assert.True(SignatureEditorDataContext.DataAccess.ExecuteDbCommand(cmd), SignatureEditorDataContext.DataAccess.GetLastError());
+
+            var model = new PersonalInfoViewModel();
+            Assert.True(await SignatureEditorDataContext.GetPersonalInfoAsync(model));
+            Assert.Equal(("Ann O'Neil", person, user), (model.PersName, model.PersIdentity, model.PersOracleUser));
+
+            int id = await SignatureEditorDataContext.SaveOrUpdateSignatureAsync(user, string.Empty);
+            Assert.True(id > 0, SignatureEditorDataContext.DataAccess.GetLastError());
+            string signature = new string('S', 100);
+            Assert.Equal(id, await SignatureEditorDataContext.SaveOrUpdateSignatureAsync(user, signature));
+            var item = SignatureEditorDataContext.LoadUserMediaItemInfo(user);
+            Assert.Equal((id, signature), (item.ITEM_ID, item.MEDIA_TEXT));
+        }
+    }
+}
