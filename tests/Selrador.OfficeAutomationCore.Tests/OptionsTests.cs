@@ -14,7 +14,14 @@ namespace Selrador.OfficeAutomationCore.Tests
         {
             WelralinRegistry.WriteCurrentUser("Configuration", "License", InventedKey, false, "");
             var info = new LicenseInfoViewModel();
-            info.Initialize();
+            try
+            {
+                info.Initialize();
+            }
+            finally
+            {
+                WelralinRegistry.WriteCurrentUser("Configuration", "License", "", false, "");
+            }
             Assert.Empty(info.PersonalLiceses);
             Assert.Equal(Properties.Resources.AddPersonalLicense, info.AddButtonText);
         }

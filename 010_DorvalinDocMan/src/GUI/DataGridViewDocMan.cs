@@ -428,7 +428,7 @@ namespace Dorvalin.DocMan.GUI
       row.Cells.Add(cellCheckedIn);
 
       // Rows need to be added by invoking into same thread to avoid ccross thread exceptions
-      InvokeControlAction(this, obj =>
+      this.InvokeControlAction(obj =>
       {
         obj.Rows.Add(row);
       });

@@ -60,7 +60,7 @@ namespace Dorvalin.DocMan.GUI
             row.Cells.Add(new DataGridViewTextBoxCell());
             row.Cells.Add(new DataGridViewComboBoxCell());
             row.Cells.Add(new DataGridViewTextBoxCell());
-            InvokeControlAction(this, obj => obj.Rows.Add(row));
+            this.InvokeControlAction(obj => obj.Rows.Add(row));
             if (!string.IsNullOrEmpty(mailprops?.DocNumber))
                 LoadRevisions(row);
         }

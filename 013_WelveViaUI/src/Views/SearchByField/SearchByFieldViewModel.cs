@@ -381,7 +381,7 @@ namespace WelveVia.UI.Views.SearchByField
                             IsBusy = SearchResults.IsLoading;
                         }
                     };
-                    HasResults = await SearchResults.LoadFirstPage(option, true);
+                    HasResults = await SearchResults.LoadFirstPage();
                 }
                 // Checked after the busy context is disposed, so the message box is not shown
                 // under the busy state.
