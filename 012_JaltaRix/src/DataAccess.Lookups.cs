@@ -273,6 +273,18 @@ namespace JaltaRix
                 In("SUB_DOC_CLASS", child.Class), In("SUB_DOC_NO", child.No), In("SUB_DOC_SHEET", child.Sheet), In("SUB_DOC_REV", child.Rev));
         }
 
+        /// <summary>Writes a quick report's new SQL (keeping the version the server gives back) and its comments.</summary>
+        public bool ModifyQuickReport(QuickReport report, string sqlExpression, string comments)
+        {
+            if (!LogOn()) return false;
+            Ada.Parameters.Clear();
+            Ada.Parameters.Add(new DBSQLParameter("CATEGORY", report.OriginalCategoryName));
+            Ada.Parameters.Add(new DBSQLParameter("REPORT", report.OriginalReportName));
+            return WriteQuickReport(report, $"select objid, objversion from {AppOwner}.quick_report where category_description = :CATEGORY and description = :REPORT", sqlExpression)
+                && Execute($"begin update {AppOwner}.quick_report set comments = :COMMENTS where category_description = :CATEGORY and description = :REPORT; end;",
+                           In("COMMENTS", comments), In("CATEGORY", report.OriginalCategoryName), In("REPORT", report.OriginalReportName));
+        }
+
         /// <summary>Whether documents of the class need a view copy (PDF) beside the original.</summary>
         public bool GetViewCopyRequired(string docClass)
         {

@@ -169,6 +169,10 @@ namespace JaltaRix
             }
         }
 
+        /// <summary>A typed sender/receiver as a value of an attribute string: the attribute separators it may hold are taken out.</summary>
+        public static string EscapeCorrespondentValue(string value) =>
+            value?.Replace(WelralinClientSys.FieldSeparator.ToString(), string.Empty).Replace(WelralinClientSys.RecordSeparator.ToString(), string.Empty);
+
         /// <summary>Whether the local file of a document is deleted once it is checked in (setting DeleteCheckedInFile).</summary>
         public static bool DeleteCheckedInFile() => ReadFlag("DeleteCheckedInFile");
         public static bool ConnectedToInternet() => System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();

@@ -4,6 +4,7 @@
 // GetCustomUI and the ribbon's onLoad, CTPFactoryAvailable and OnStartupComplete, invokes each named callback
 // with a control of that id, and prints what each returned or threw, then what the add-in did to the application.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -45,7 +46,7 @@ namespace OfficeHost
                 callbacks = callbacks.Where((a, i) => i != open && i != open + 1).ToArray();
             }
 
-            Type connectType = Assembly.LoadFrom(addInPath).GetTypes()
+            Type connectType = LoadableTypes(Assembly.LoadFrom(addInPath))
                 .FirstOrDefault(t => t.GetCustomAttribute<ProgIdAttribute>() != null && typeof(IDTExtensibility2).IsAssignableFrom(t));
             if (connectType == null)
             {
@@ -90,8 +91,15 @@ namespace OfficeHost
 
         /// <summary>A task pane's control, created as Office creates an ActiveX control: by the ProgId its class carries.</summary>
         private static object CreateByProgId(Assembly addIn, string progId) =>
-            Activator.CreateInstance(addIn.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ProgIdAttribute>()?.Value == progId)
+            Activator.CreateInstance(LoadableTypes(addIn).FirstOrDefault(t => t.GetCustomAttribute<ProgIdAttribute>()?.Value == progId)
                 ?? throw new TypeLoadException("No class with ProgId " + progId));
+
+        /// <summary>The add-in's types that load here: under Mono those built on WPF do not.</summary>
+        private static IEnumerable<Type> LoadableTypes(Assembly addIn)
+        {
+            try { return addIn.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
+        }
 
         private static string RibbonId(string host) =>
             host == "word" ? "Microsoft.Word.Document" : host == "excel" ? "Microsoft.Excel.Workbook"

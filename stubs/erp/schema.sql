@@ -166,7 +166,7 @@ CREATE TABLE media_library (library_id bigserial PRIMARY KEY, lu_name text, key_
 CREATE TABLE media_library_item (library_id bigint, item_id bigint, PRIMARY KEY (library_id, item_id));
 CREATE VIEW media_library_join AS SELECT l.library_id, l.lu_name, l.key_ref, i.item_id, i.name, i.description, i.objid, i.objversion
   FROM media_library l JOIN media_library_item li ON li.library_id = l.library_id JOIN media_item i ON i.item_id = li.item_id;
-CREATE TABLE quick_report (quick_report_id text PRIMARY KEY, description text, sql_expression text,
+CREATE TABLE quick_report (quick_report_id text PRIMARY KEY, description text, sql_expression text, category_description text, comments text,
   objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion());
 
 CREATE SCHEMA person_info_api;

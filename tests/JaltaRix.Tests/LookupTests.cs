@@ -41,6 +41,21 @@ namespace JaltaRix.Tests
             Assert.Equal(new object[] { "OASUSER", "#USER_ID#" }, table.Rows[0].ItemArray);
         }
 
+        // The template builder's "modify report" (015): the report is found by its category and name, its SQL and comments rewritten.
+        [Fact]
+        public void QuickReportIsModifiedByCategoryAndName()
+        {
+            string id = DataAccessJobTests.Unique("QR");
+            var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.QUICK_REPORT (quick_report_id, category_description, description, sql_expression) VALUES (:I, 'Sales', :I, 'SELECT 1 FROM dual'); end;" };
+            cmd.Columns.Add(new DBAttribute("I", id, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
+            Assert.True(_data.ExecuteDbCommand(cmd), _data.GetLastError());
+            var report = new QuickReport { OriginalCategoryName = "Sales", OriginalReportName = id };
+
+            Assert.True(_data.ModifyQuickReport(report, "SELECT order_no FROM customer_order", "open orders"), _data.GetLastError());
+            var row = _data.RunSqlQuery(_data.Replace_Stmt_Value("SELECT sql_expression, comments, objversion FROM &AO.QUICK_REPORT WHERE quick_report_id = '" + id + "'")).Rows[0];
+            Assert.Equal(new object[] { "SELECT order_no FROM customer_order", "open orders", report.Version }, row.ItemArray);
+        }
+
         // A mail's documents are found by its Message-ID (split over two columns past 100 characters), the mail itself or one attachment.
         [Fact]
         public void MailDocumentsAreFoundByMessageIdAndAttachment()
