@@ -228,7 +228,7 @@ namespace Dorvalin.DocMan
                     _doc.Reference = sender.Substring(0, Math.Min(sender.Length, 100));
                 }
                 var receivedTime = mi.ReceivedTime;
-                _doc.SetLetterDateWithTime(mi.ReceivedTime);
+                _doc.SetLetterDate(mi.ReceivedTime);
                 if (!string.IsNullOrEmpty(mi.To))
                 {
                     // The To line is cut to at most 100 characters before it is stored.

@@ -83,7 +83,7 @@ namespace Dorvalin.DocMan
                     }
 
                     var receivedTime = mi.ReceivedTime;
-                    doc.SetLetterDateWithTime(mi.ReceivedTime);
+                    doc.SetLetterDate(mi.ReceivedTime);
 
                     //update temp file to new name
                     var tempPath = Path.GetTempFileName();

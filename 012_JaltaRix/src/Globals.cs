@@ -201,6 +201,9 @@ namespace JaltaRix
         public static string MakeValidSharePointName(string name) =>
             new string((name ?? string.Empty).Select(c => "~\"#%&*:<>?/\\{|}".IndexOf(c) >= 0 ? '_' : c).ToArray());
 
+        /// <summary>Tells the user that the check-in is refused: the mail's folder is above the level they may check in from.</summary>
+        public static void AccessForbidden() => OfficeDialog.ShowWarning(Properties.Resources.msgNoCheckInAccess);
+
         /// <summary>The Outlook categories that mark a mail, or its attachments, as checked in.</summary>
         public const string CheckedInCategory = "Checked in";
         public const string CheckedInAttachmentCategory = "Attachment checked in";
@@ -283,5 +286,18 @@ namespace JaltaRix
     public class ConfigObject
     {
         public string ConfigItem { get; set; }
+    }
+}
+
+namespace JaltaRix
+{
+    /// <summary>The configuration items (ConfigObject.ConfigItem) that show the document-management ribbon's buttons.</summary>
+    public static class ConfigItems
+    {
+        public const string ButtonSearch = "WELRALIN_DOCMAN_btnSearch";
+        public const string ButtonRelease = "WELRALIN_DOCMAN_btnRelease";
+        public const string ButtonRelease2 = "WELRALIN_DOCMAN_btnReleaseArchive";
+        public const string ButtonConnectionObjects = "WELRALIN_DOCMAN_btnConnectionObjects";
+        public const string ComboDocManTask = "WELRALIN_DOCMAN_cboDocManTask";
     }
 }

@@ -49,6 +49,11 @@ namespace JaltaRix
 
         public DocClass() { }
         public DocClass(string value, string description) { Value = value; Description = description; }
+        /// <summary>Whether documents of the class need a view copy (PDF); read from the class when first asked.</summary>
+        public bool ViewFileReq => _viewFileReq ?? (bool)(_viewFileReq = Value != null && new DataAccess().GetViewCopyRequired(Value));
+        private bool? _viewFileReq;
+        /// <summary>"Y" where a format must be chosen for the class.</summary>
+        public string OverrideFormat { get; set; }
         /// <summary>The text the lists show and match on.</summary>
         public string ValueDescription => Description;
         public override string ToString() => Description;
@@ -73,6 +78,11 @@ namespace JaltaRix
     /// <summary>A document class with one of its formats, as the user picks them for a check-in.</summary>
     public class DocClassFormat
     {
+        /// <summary>The members a list shows an item by: the item itself as its value, its text as its description.</summary>
+        public const string TitleValue = nameof(Self);
+        public const string TitleDescription = nameof(Description);
+        public DocClassFormat Self => this;
+        public string Description => ToString();
         public DocClass DocClass { get; set; }
         public DocFormat DocFormat { get; set; }
 
@@ -133,6 +143,39 @@ namespace JaltaRix
         public string FolderPath { get; set; }
         public string LevelHigh { get; set; }
         public string FolderNotExist { get; set; }
+        public string Checkinattachment { get; set; }
+
+        /// <summary>The folder's settings as the check-in reads them: flags parsed from their "true"/"false" text.</summary>
+        public OutlookSyncCheckinProperties GetSyncProperties()
+        {
+            bool Flag(string text) => string.Equals(text, "true", StringComparison.OrdinalIgnoreCase);
+            return new OutlookSyncCheckinProperties
+            {
+                ClassName = SelectedDocClassVal,
+                ClassFormat = SelectedDocClassFormat,
+                DocFormat = DocFormat,
+                ObjectList = Objectconnection,
+                AlwaysReleaseDocs = Flag(AlwaysReleaseDocument),
+                AlwaysUseDefault = Flag(AlwaysUseDefaultValues),
+                CheckinAttachmentsOnly = Flag(Checkinattachment),
+                Enabled = Flag(Enabled),
+                LevelHigh = Flag(LevelHigh)
+            };
+        }
+    }
+
+    /// <summary>What the automatic check-in of a sync folder's mails uses.</summary>
+    public class OutlookSyncCheckinProperties
+    {
+        public string ClassName { get; set; }
+        public string ClassFormat { get; set; }
+        public string DocFormat { get; set; }
+        public string ObjectList { get; set; }
+        public bool AlwaysReleaseDocs { get; set; }
+        public bool AlwaysUseDefault { get; set; }
+        public bool CheckinAttachmentsOnly { get; set; }
+        public bool Enabled { get; set; }
+        public bool LevelHigh { get; set; }
     }
 
     /// <summary>What a task pane keeps per document.</summary>

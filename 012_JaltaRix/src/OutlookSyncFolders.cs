@@ -102,6 +102,7 @@ namespace JaltaRix
                                     RequireInputs = lstTempFolderProperties.Find(x => x.PROFILE_ENTRY.Contains("RequireInputs")).PROFILE_VALUE ?? string.Empty,
                                     SelectedEnvironment = lstTempFolderProperties.Find(x => x.PROFILE_ENTRY.Contains("SelectedEnvironment")).PROFILE_VALUE ?? string.Empty,
                                     FolderPath = lstTempFolderProperties.Find(x => x.PROFILE_ENTRY.Contains("SelectedFolderPath")).PROFILE_VALUE ?? string.Empty,
+                                    Checkinattachment = lstTempFolderProperties.Find(x => x.PROFILE_ENTRY.Contains("Checkinattachment"))?.PROFILE_VALUE ?? string.Empty,
                                 };
 
                                 // A folder deeper than the configured depth is still used and

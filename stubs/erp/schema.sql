@@ -19,7 +19,10 @@ CREATE FUNCTION public.oracle_date_add(d timestamp, n numeric) RETURNS timestamp
 CREATE FUNCTION public.oracle_date_sub(d timestamp, n numeric) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$SELECT d - n * interval '1 day'$$;
 CREATE OPERATOR public.+ (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = public.oracle_date_add);
 CREATE OPERATOR public.- (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = public.oracle_date_sub);
-CREATE FUNCTION public.instr(s text, sub text) RETURNS int LANGUAGE sql IMMUTABLE AS 'SELECT strpos(s, sub)';
+-- An empty string is NULL in Oracle, so instr(s, '') is NULL.
+CREATE FUNCTION public.instr(s text, sub text) RETURNS int LANGUAGE sql IMMUTABLE AS $$SELECT strpos(s, nullif(sub, ''))$$;
+-- TO_DATE of a value bound as a date keeps it.
+CREATE FUNCTION public.to_date(d timestamp, fmt text) RETURNS timestamp LANGUAGE sql IMMUTABLE AS 'SELECT d';
 CREATE FUNCTION public.trunc(d timestamp) RETURNS timestamp LANGUAGE sql IMMUTABLE AS 'SELECT date_trunc(''day'', d)';
 CREATE VIEW public.all_tab_columns AS SELECT upper(table_schema) owner, upper(table_name) table_name, upper(column_name) column_name,
   upper(data_type) data_type, ordinal_position column_id FROM information_schema.columns;
@@ -95,7 +98,7 @@ BEGIN
          string_agg(upper(data_type) || '^', '' ORDER BY ordinal_position),
          string_agg(CASE WHEN column_name LIKE '%\_db' THEN upper(column_name) || '^' END, '' ORDER BY ordinal_position)
     INTO col_names_, col_prompts_, col_types_, col_db_names_
-    FROM information_schema.columns WHERE table_schema = 'ifsapp' AND table_name = lower(view_name_);
+    FROM information_schema.columns WHERE table_schema = 'ifsapp' AND table_name = lower(view_name_) AND column_name NOT IN ('objid', 'objkey', 'objversion');
   col_refs_ := NULL; sort_info_ := key_names_; validity_mode_ := NULL;
 END $$;
 CREATE PROCEDURE reference_sys.get_lov_properties__(view_name_ text, INOUT key_names_ text, INOUT col_names_ text, INOUT col_prompts_ text,
@@ -121,15 +124,16 @@ BEGIN
 END $$;
 
 -- Document management ---------------------------------------------------------------------------
-CREATE TABLE doc_class (doc_class text PRIMARY KEY, doc_name text, obj_conn_req text DEFAULT 'FALSE', counter bigint DEFAULT 1000000,
+CREATE TABLE doc_class (doc_class text PRIMARY KEY, doc_name text, obj_conn_req text DEFAULT 'FALSE',
   view_file_req text DEFAULT 'FALSE');
 CREATE TABLE doc_format (format_size text PRIMARY KEY, description text);
 CREATE TABLE doc_class_format (doc_class text, format_size text, PRIMARY KEY (doc_class, format_size));
 CREATE TABLE document_reason_for_issue (doc_class text, reason_for_issue text, description text, PRIMARY KEY (doc_class, reason_for_issue));
 CREATE VIEW doc_class_reason_for_issue_lov AS SELECT doc_class, reason_for_issue, description FROM document_reason_for_issue;
 CREATE TABLE application_language (language_code text PRIMARY KEY, description text);
-CREATE TABLE edm_application (document_type text, file_type text, file_extension text PRIMARY KEY, description text);
-CREATE TABLE doc_title (doc_class text, doc_no text, title text, info text, obj_conn_req text DEFAULT 'FALSE',
+CREATE TABLE edm_application (document_type text, file_type text, file_extension text PRIMARY KEY, description text,
+  file_extention text GENERATED ALWAYS AS (upper(file_extension)) STORED);
+CREATE TABLE doc_title (doc_class text, doc_no text, title text, info text, obj_conn_req text DEFAULT 'FALSE', user_created text DEFAULT fnd_session_api.get_fnd_user(),
   objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion(), objkey text DEFAULT new_objid(), PRIMARY KEY (doc_class, doc_no));
 CREATE TABLE doc_issue (doc_class text, doc_no text, doc_sheet text, doc_rev text, title text, format_size text, language_code text,
   state text DEFAULT 'Preliminary', reason_for_issue text, rev_comment text, doc_resp_sign text, correspondent text, party_type_db text,
@@ -137,22 +141,39 @@ CREATE TABLE doc_issue (doc_class text, doc_no text, doc_sheet text, doc_rev tex
   description4 text, description5 text, description6 text, doc_post_type_db text, access_control_db text DEFAULT 'FALSE',
   user_created text DEFAULT fnd_session_api.get_fnd_user(), dt_cre timestamp DEFAULT localtimestamp(0),
   objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion(), objkey text DEFAULT new_objid(),
+  objstate text GENERATED ALWAYS AS (state) STORED, rev_no int, file_type text, approval_update text DEFAULT 'FALSE',
+  doc_rev_text text GENERATED ALWAYS AS (rev_comment) STORED, dt_doc_rev timestamp DEFAULT localtimestamp(0),
   PRIMARY KEY (doc_class, doc_no, doc_sheet, doc_rev));
+-- REV_NO numbers the revisions of a document sheet in the order they are made.
+CREATE FUNCTION doc_issue_rev_no() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  SELECT coalesce(max(rev_no), 0) + 1 INTO NEW.rev_no FROM ifsapp.doc_issue WHERE doc_class = NEW.doc_class AND doc_no = NEW.doc_no AND doc_sheet = NEW.doc_sheet;
+  RETURN NEW;
+END $$;
+CREATE TRIGGER doc_issue_rev_no BEFORE INSERT ON doc_issue FOR EACH ROW EXECUTE FUNCTION doc_issue_rev_no();
 CREATE VIEW doc_issue_reference AS SELECT * FROM doc_issue;
 CREATE VIEW doc_issue_cfv AS SELECT * FROM doc_issue;
-CREATE TABLE document_issue_history (doc_class text, doc_no text, doc_sheet text, doc_rev text, info text,
-  user_created text DEFAULT fnd_session_api.get_fnd_user(), dt_cre timestamp DEFAULT clock_timestamp());
+CREATE TABLE document_issue_history (doc_class text, doc_no text, doc_sheet text, doc_rev text, line_no bigint GENERATED ALWAYS AS IDENTITY,
+  info_category text DEFAULT 'Info', note text, created_by text DEFAULT fnd_session_api.get_fnd_user(), date_created timestamp DEFAULT clock_timestamp());
+-- Who may see a revision: every person may see every revision (the stand-in has no access groups).
+CREATE TABLE document_group_members (group_id text, person_id text, PRIMARY KEY (group_id, person_id));
+CREATE VIEW document_issue_access AS SELECT di.doc_class, di.doc_no, di.doc_sheet, di.doc_rev, p.person_id, NULL::text group_id, 1 view_access
+  FROM doc_issue di CROSS JOIN person_info p;
 CREATE TABLE edm_file (doc_class text, doc_no text, doc_sheet text, doc_rev text, doc_type text, file_no int DEFAULT 1,
   file_name text, user_file_name text, local_path text, local_filename text, file_type text, state text DEFAULT 'Checked In',
   checked_out_sign text, checked_out_date timestamp, checked_in_sign text, checked_in_date timestamp, file_data bytea,
-  objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion(), PRIMARY KEY (doc_class, doc_no, doc_sheet, doc_rev, doc_type, file_no));
+  objstate text GENERATED ALWAYS AS (state) STORED, objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion(), PRIMARY KEY (doc_class, doc_no, doc_sheet, doc_rev, doc_type, file_no));
 CREATE VIEW edm_file_storage AS SELECT doc_class, doc_no, doc_sheet, doc_rev, doc_type, file_no, file_data FROM edm_file;
 CREATE TABLE edm_file_template (doc_class text, doc_no text, doc_sheet text, doc_rev text, format_size text, language_code text,
   template_class text, file_extension text, PRIMARY KEY (doc_class, doc_no, doc_sheet, doc_rev));
 CREATE TABLE doc_reference_object (doc_class text, doc_no text, doc_sheet text, doc_rev text, lu_name text, key_ref text,
   category text, obj_type text DEFAULT 'VIEW', objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion(),
   PRIMARY KEY (doc_class, doc_no, doc_sheet, doc_rev, lu_name, key_ref));
-CREATE VIEW object_connection AS SELECT * FROM doc_reference_object;
+-- The logical units that documents can be connected to: every table of a business object with a key and OBJKEY.
+CREATE VIEW object_connection AS SELECT v.lu_name, object_connection_sys.get_logical_unit_description(v.lu_name) lu_desc, v.view_name,
+  'DocReferenceObject^'::text service_list FROM dictionary_sys_view_tab v
+  WHERE EXISTS (SELECT 1 FROM information_schema.table_constraints c WHERE c.table_schema = 'ifsapp' AND c.table_name = lower(v.view_name) AND c.constraint_type = 'PRIMARY KEY')
+    AND EXISTS (SELECT 1 FROM information_schema.columns k WHERE k.table_schema = 'ifsapp' AND k.table_name = lower(v.view_name) AND k.column_name = 'objkey');
 CREATE TABLE doc_structure_tab (doc_class text, doc_no text, doc_sheet text, doc_rev text, sub_doc_class text, sub_doc_no text, sub_doc_sheet text,
   sub_doc_rev text, PRIMARY KEY (doc_class, doc_no, doc_sheet, doc_rev, sub_doc_class, sub_doc_no, sub_doc_sheet, sub_doc_rev));
 CREATE VIEW doc_structure AS SELECT * FROM doc_structure_tab;
@@ -188,7 +209,9 @@ CREATE FUNCTION document_reason_for_issue_api.get_description(reason_ text) RETU
 CREATE SCHEMA doc_title_api;
 CREATE FUNCTION doc_title_api.get_title(doc_class_ text, doc_no_ text) RETURNS text LANGUAGE sql STABLE AS
   'SELECT title FROM ifsapp.doc_title WHERE doc_class = doc_class_ AND doc_no = doc_no_';
--- A new document: its title (numbered from the class's counter when no number is given) and
+-- Document numbers are unique across classes (the clients look a revision up by number, sheet and revision).
+CREATE SEQUENCE doc_no_seq START 1000001;
+-- A new document: its title (numbered from doc_no_seq when no number is given) and
 -- its first issue.
 CREATE PROCEDURE doc_title_api.new_document(doc_class_ text, INOUT doc_no_ text, INOUT doc_sheet_ text, INOUT doc_rev_ text,
   title_ text, format_size_ text, language_code_ text, attr_ text) LANGUAGE plpgsql AS $$
@@ -197,7 +220,7 @@ BEGIN
     CALL error_sys.record_general('DocTitle', 'NOCLASS: Document class ' || coalesce(doc_class_, '') || ' does not exist.');
   END IF;
   IF doc_no_ IS NULL THEN
-    UPDATE ifsapp.doc_class SET counter = counter + 1 WHERE doc_class = doc_class_ RETURNING counter::text INTO doc_no_;
+    doc_no_ := nextval('ifsapp.doc_no_seq')::text;
   END IF;
   doc_sheet_ := coalesce(doc_sheet_, '1');
   doc_rev_ := coalesce(doc_rev_, 'A1');
@@ -207,7 +230,7 @@ BEGIN
   INSERT INTO ifsapp.doc_issue (doc_class, doc_no, doc_sheet, doc_rev, title, format_size, language_code)
     VALUES (doc_class_, doc_no_, doc_sheet_, doc_rev_, coalesce(title_, doc_no_), format_size_, language_code_);
   CALL doc_issue_api.modify_attr(doc_class_, doc_no_, doc_sheet_, doc_rev_, attr_);
-  INSERT INTO ifsapp.document_issue_history (doc_class, doc_no, doc_sheet, doc_rev, info) VALUES (doc_class_, doc_no_, doc_sheet_, doc_rev_, 'Created');
+  INSERT INTO ifsapp.document_issue_history (doc_class, doc_no, doc_sheet, doc_rev, note) VALUES (doc_class_, doc_no_, doc_sheet_, doc_rev_, 'Created');
 END $$;
 
 CREATE SCHEMA doc_issue_api;
@@ -254,7 +277,7 @@ BEGIN
   UPDATE ifsapp.doc_issue SET state = state_, objversion = new_objversion()
    WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_;
   IF NOT FOUND THEN CALL error_sys.record_general('DocIssue', 'NOTEXIST: The document revision does not exist.'); END IF;
-  INSERT INTO ifsapp.document_issue_history (doc_class, doc_no, doc_sheet, doc_rev, info) VALUES (doc_class_, doc_no_, doc_sheet_, doc_rev_, state_);
+  INSERT INTO ifsapp.document_issue_history (doc_class, doc_no, doc_sheet, doc_rev, note) VALUES (doc_class_, doc_no_, doc_sheet_, doc_rev_, state_);
 END $$;
 -- Released when the class needs no object connection or the revision has one, and no file is checked out.
 CREATE PROCEDURE doc_issue_api.release_document_(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text) LANGUAGE plpgsql AS $$
@@ -281,7 +304,7 @@ BEGIN
   INSERT INTO ifsapp.doc_reference_object (doc_class, doc_no, doc_sheet, doc_rev, lu_name, key_ref, category, obj_type)
     SELECT doc_class, doc_no, doc_sheet, new_rev_, lu_name, key_ref, category, obj_type FROM ifsapp.doc_reference_object
      WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = old_rev_;
-  INSERT INTO ifsapp.document_issue_history (doc_class, doc_no, doc_sheet, doc_rev, info) VALUES (doc_class_, doc_no_, doc_sheet_, new_rev_, 'New revision');
+  INSERT INTO ifsapp.document_issue_history (doc_class, doc_no, doc_sheet, doc_rev, note) VALUES (doc_class_, doc_no_, doc_sheet_, new_rev_, 'New revision');
 END $$;
 
 -- Files of a document revision (ORIGINAL, VIEW) and their check-out state.
@@ -290,11 +313,16 @@ CREATE FUNCTION edm_file_api.get_file_name(doc_class_ text, doc_no_ text, doc_sh
   'SELECT file_name FROM ifsapp.edm_file WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_ AND doc_type = doc_type_ ORDER BY file_no LIMIT 1';
 CREATE FUNCTION edm_file_api.get_original_file_name(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text) RETURNS text LANGUAGE sql STABLE AS
   'SELECT user_file_name FROM ifsapp.edm_file WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_ AND doc_type = doc_type_ ORDER BY file_no LIMIT 1';
+CREATE FUNCTION edm_file_api.get_original_file_name(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text, file_no_ int) RETURNS text LANGUAGE sql STABLE AS
+  'SELECT user_file_name FROM ifsapp.edm_file WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_ AND doc_type = doc_type_ AND file_no = file_no_';
 CREATE FUNCTION edm_file_api.get_state(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text) RETURNS text LANGUAGE sql STABLE AS
   'SELECT state FROM ifsapp.edm_file WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_ AND doc_type = doc_type_ ORDER BY file_no LIMIT 1';
 -- The server's name of a file: <no>-<sheet>-<rev>-<type>.<ext>.
 CREATE FUNCTION edm_file_api.generate_file_name(doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text, file_ext_ text) RETURNS text LANGUAGE sql IMMUTABLE AS
   $$SELECT doc_no_ || '-' || doc_sheet_ || '-' || doc_rev_ || '-' || doc_type_ || CASE WHEN coalesce(file_ext_, '') = '' THEN '' ELSE '.' || upper(file_ext_) END$$;
+-- The file type of an extension (WORD, EXCEL, ...) as the applications list it; else the extension.
+CREATE FUNCTION edm_file_api.file_type_of(file_ext_ text) RETURNS text LANGUAGE sql STABLE AS
+  'SELECT coalesce((SELECT file_type FROM ifsapp.edm_application WHERE file_extention = upper(file_ext_)), upper(file_ext_))';
 -- Adds or replaces a file of the revision; a file that is checked out by another user is refused.
 CREATE PROCEDURE edm_file_api.check_in_file(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text, file_ext_ text,
   user_file_name_ text, local_path_ text, file_data_ bytea) LANGUAGE plpgsql AS $$
@@ -309,12 +337,15 @@ BEGIN
   END IF;
   INSERT INTO ifsapp.edm_file (doc_class, doc_no, doc_sheet, doc_rev, doc_type, file_no, file_name, user_file_name, local_path, local_filename, file_type, state, checked_in_sign, checked_in_date, file_data)
     VALUES (doc_class_, doc_no_, doc_sheet_, doc_rev_, doc_type_, 1, edm_file_api.generate_file_name(doc_no_, doc_sheet_, doc_rev_, doc_type_, file_ext_),
-            user_file_name_, local_path_, edm_file_api.generate_file_name(doc_no_, doc_sheet_, doc_rev_, doc_type_, file_ext_), upper(file_ext_), 'Checked In', me, localtimestamp(0), file_data_)
+            user_file_name_, local_path_, edm_file_api.generate_file_name(doc_no_, doc_sheet_, doc_rev_, doc_type_, file_ext_), edm_file_api.file_type_of(file_ext_), 'Checked In', me, localtimestamp(0), file_data_)
     ON CONFLICT (doc_class, doc_no, doc_sheet, doc_rev, doc_type, file_no) DO UPDATE SET
       file_name = EXCLUDED.file_name, user_file_name = coalesce(EXCLUDED.user_file_name, edm_file.user_file_name), local_path = coalesce(EXCLUDED.local_path, edm_file.local_path),
       local_filename = EXCLUDED.local_filename, file_type = EXCLUDED.file_type, state = 'Checked In', checked_out_sign = NULL, checked_out_date = NULL,
       checked_in_sign = me, checked_in_date = localtimestamp(0), file_data = coalesce(EXCLUDED.file_data, edm_file.file_data), objversion = new_objversion();
-  INSERT INTO ifsapp.document_issue_history (doc_class, doc_no, doc_sheet, doc_rev, info) VALUES (doc_class_, doc_no_, doc_sheet_, doc_rev_, 'Checked in ' || doc_type_);
+  IF doc_type_ = 'ORIGINAL' THEN
+    UPDATE ifsapp.doc_issue SET file_type = edm_file_api.file_type_of(file_ext_) WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_;
+  END IF;
+  INSERT INTO ifsapp.document_issue_history (doc_class, doc_no, doc_sheet, doc_rev, note) VALUES (doc_class_, doc_no_, doc_sheet_, doc_rev_, 'Checked in ' || doc_type_);
 END $$;
 -- Check-out: only a revision that may be edited, and only one user at a time.
 CREATE PROCEDURE edm_file_api.check_out(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text, local_path_ text) LANGUAGE plpgsql AS $$
@@ -332,7 +363,7 @@ BEGIN
   END IF;
   UPDATE ifsapp.edm_file SET state = 'Checked Out', checked_out_sign = me, checked_out_date = localtimestamp(0), local_path = coalesce(local_path_, local_path), objversion = new_objversion()
    WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_ AND doc_type = doc_type_ AND file_no = 1;
-  INSERT INTO ifsapp.document_issue_history (doc_class, doc_no, doc_sheet, doc_rev, info) VALUES (doc_class_, doc_no_, doc_sheet_, doc_rev_, 'Checked out ' || doc_type_);
+  INSERT INTO ifsapp.document_issue_history (doc_class, doc_no, doc_sheet, doc_rev, note) VALUES (doc_class_, doc_no_, doc_sheet_, doc_rev_, 'Checked out ' || doc_type_);
 END $$;
 CREATE PROCEDURE edm_file_api.undo_check_out(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text) LANGUAGE plpgsql AS $$
 BEGIN
@@ -351,6 +382,25 @@ BEGIN
 END $$;
 CREATE FUNCTION edm_file_storage_api.get_file_data(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text) RETURNS bytea LANGUAGE sql STABLE AS
   'SELECT file_data FROM ifsapp.edm_file WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_ AND doc_type = doc_type_ ORDER BY file_no LIMIT 1';
+
+-- A file operation (READ, ...) is written to the revision's history.
+CREATE SCHEMA edm_file_op_announce_api;
+CREATE PROCEDURE edm_file_op_announce_api.announce_file_operation(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, operation_ text) LANGUAGE plpgsql AS $$
+BEGIN
+  INSERT INTO ifsapp.document_issue_history (doc_class, doc_no, doc_sheet, doc_rev, info_category, note) VALUES (doc_class_, doc_no_, doc_sheet_, doc_rev_, 'File', operation_);
+END $$;
+-- Makes the revision a template of its class, format and language (the extension of its original file).
+CREATE SCHEMA edm_file_template_api;
+CREATE PROCEDURE edm_file_template_api.create_file_template(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, language_code_ text, format_size_ text) LANGUAGE plpgsql AS $$
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM ifsapp.doc_issue WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_) THEN
+    CALL error_sys.record_general('EdmFileTemplate', 'NOTEXIST: The document revision does not exist.');
+  END IF;
+  INSERT INTO ifsapp.edm_file_template (doc_class, doc_no, doc_sheet, doc_rev, format_size, language_code, file_extension)
+    VALUES (doc_class_, doc_no_, doc_sheet_, doc_rev_, format_size_, language_code_,
+            (SELECT substring(file_name FROM '\.([^.]*)$') FROM ifsapp.edm_file WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_ AND doc_type = 'ORIGINAL' LIMIT 1))
+    ON CONFLICT (doc_class, doc_no, doc_sheet, doc_rev) DO UPDATE SET format_size = EXCLUDED.format_size, language_code = EXCLUDED.language_code, file_extension = EXCLUDED.file_extension;
+END $$;
 
 CREATE SCHEMA doc_reference_object_api;
 -- Connects a document revision to an object of a logical unit; the object must exist.
@@ -428,7 +478,7 @@ CREATE TABLE purchase_order (order_no text PRIMARY KEY, vendor_no text, contract
 CREATE TABLE order_quotation (quotation_no text PRIMARY KEY, customer_no text, contract text, date_entered timestamp, state text);
 CREATE TABLE budget_version (company text, budget_version text, budget_year text, ledger_id text, description text, state text, PRIMARY KEY (company, budget_version, budget_year, ledger_id));
 CREATE TABLE tender_submission (contract_no text, customer_line_no text, sequence_no text, description text, submission_date timestamp, state text, PRIMARY KEY (contract_no, customer_line_no, sequence_no));
-CREATE TABLE equipment_object (contract text, mch_code text, mch_name text, obj_level text, location_id text, state text, PRIMARY KEY (contract, mch_code));
+CREATE TABLE equipment_object (contract text, mch_code text, mch_name text, obj_level text, location_id text, state text, sup_mch_code text, operational_status_db text DEFAULT 'IN_OPERATION', PRIMARY KEY (contract, mch_code));
 CREATE TABLE pm_action (pm_no text, pm_revision text, description text, contract text, mch_code text, state text, PRIMARY KEY (pm_no, pm_revision));
 CREATE TABLE sub_project (project_id text, sub_project_id text, description text, manager text, PRIMARY KEY (project_id, sub_project_id));
 CREATE TABLE activity (activity_seq text PRIMARY KEY, project_id text, sub_project_id text, activity_no text, description text, early_start timestamp, early_finish timestamp, total_work numeric);
@@ -439,8 +489,12 @@ CREATE TABLE sales_contract (contract_no text PRIMARY KEY, contract_name text, c
 CREATE TABLE package_object (package_no text PRIMARY KEY, description text, state text);
 CREATE TABLE material_requisition (order_no text PRIMARY KEY, contract text, int_customer_no text, due_date timestamp, state text);
 CREATE TABLE c_mass_com_head (masscom_id text PRIMARY KEY, description text, communication_method text, state text);
-CREATE TABLE doc_subject (subject_no text, subject_rev text, subject_ver text, description text, PRIMARY KEY (subject_no, subject_rev, subject_ver));
-CREATE TABLE doc_folder (folder_sequence text PRIMARY KEY, folder_name text, description text, folder_owner text, personal_db text DEFAULT 'FALSE');
+CREATE TABLE c_mass_com_line_tab (mass_com_id text, line_no text, sent_to_printer text DEFAULT 'FALSE', PRIMARY KEY (mass_com_id, line_no));
+CREATE TABLE c_mass_com_attachment_tab (mass_com_id text, doc_class text, doc_no text, doc_sheet text, doc_rev text, sent_to_printer text DEFAULT 'FALSE',
+  PRIMARY KEY (mass_com_id, doc_class, doc_no, doc_sheet, doc_rev));
+CREATE TABLE doc_subject (subject_no text, subject_rev text, subject_ver text, description text, parent_subject_no text, subject_name text, subject_mode_db text DEFAULT 'A', PRIMARY KEY (subject_no, subject_rev, subject_ver));
+CREATE TABLE doc_folder (folder_sequence text PRIMARY KEY, folder_name text, description text, folder_owner text, personal_db text DEFAULT 'FALSE',
+  parent_folder_sequence text, read_only text DEFAULT '0', folder_identifier text);
 CREATE TABLE support_variance (issue_id text PRIMARY KEY, description text, customer_id text, state text);
 CREATE TABLE work_order_quotation (quotation_id text PRIMARY KEY, description text, customer_no text, state text);
 CREATE TABLE incident_case (incident_reference_no text PRIMARY KEY, description text, incident_date timestamp, state text);
@@ -453,6 +507,9 @@ CREATE SCHEMA customer_info_api;
 CREATE FUNCTION customer_info_api.get_name(customer_id_ text) RETURNS text LANGUAGE sql STABLE AS 'SELECT name FROM ifsapp.customer_info WHERE customer_id = customer_id_';
 CREATE SCHEMA supplier_info_api;
 CREATE FUNCTION supplier_info_api.get_name(supplier_id_ text) RETURNS text LANGUAGE sql STABLE AS 'SELECT name FROM ifsapp.supplier_info WHERE supplier_id = supplier_id_';
+-- The name of a correspondent that is a customer or a supplier.
+CREATE FUNCTION doc_issue_api.get_correspondent_name(correspondent_ text, party_type_ text) RETURNS text LANGUAGE sql STABLE AS
+  $$SELECT CASE upper(party_type_) WHEN 'CUSTOMER' THEN customer_info_api.get_name(correspondent_) WHEN 'SUPPLIER' THEN supplier_info_api.get_name(correspondent_) END$$;
 
 -- Every view of a logical unit has OBJID and OBJKEY (the searches pick rows by them and read key references back).
 DO $$

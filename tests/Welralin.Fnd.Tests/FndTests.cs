@@ -118,4 +118,17 @@ namespace Welralin.Fnd.Tests
             Assert.Contains("&lt;b&gt;&amp;", html);
         }
     }
+
+    public class BaseFunctionsTests
+    {
+        // A checked-out file's name is not offered as a new title; any other name is.
+        [Fact]
+        public void OnlyTheServersFileNamesGiveADocumentId()
+        {
+            Assert.True(BaseFunctions.GetDocIDFromFileName("1000-12-1-A1-ORIGINAL.DOCX", out string no, out string sheet, out string rev, out string type, out string ext));
+            Assert.Equal(("1000-12", "1", "A1", "ORIGINAL", "DOCX"), (no, sheet, rev, type, ext));
+            Assert.False(BaseFunctions.GetDocIDFromFileName("Offer to customer.docx", out _, out _, out _, out _, out _));
+            Assert.False(BaseFunctions.GetDocIDFromFileName("Budget-2024-final-v2.xlsx", out _, out _, out _, out _, out _));
+        }
+    }
 }

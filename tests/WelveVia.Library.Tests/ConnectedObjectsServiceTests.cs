@@ -7,6 +7,7 @@ using static JaltaRix.Globals;
 
 namespace WelveVia.Library.Tests
 {
+    [Collection("ERP")]
     public class ConnectedObjectsServiceTests
     {
         public ConnectedObjectsServiceTests()

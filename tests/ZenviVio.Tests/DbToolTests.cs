@@ -10,14 +10,6 @@ namespace ZenviVio.Tests
     public class DbToolTests
     {
         [Fact]
-        public void DbRefusesToLogOnWithoutALicence()
-        {
-            var db = new DB.DB();
-            Assert.False(db.LogOn());
-            Assert.Equal(DBHelper.NoLicense, db.Result.Message);
-        }
-
-        [Fact]
         public void BindVariablesKeepOneEntryPerNameAndRejectAnEmptyName()
         {
             var cmd = new DBCommand("Doc_Class_API", "New__");

@@ -537,7 +537,7 @@ namespace Dorvalin.DocMan.GUI
             if (!String.IsNullOrEmpty(filterExclude))
                 _docFormats.RemoveAll(f => f.Description.Contains(filterExclude));
 
-            _applicationObject.DocClasses = _applicationObject.DocClasses ?? dataaccess.GetDocClasses();
+            _applicationObject.DocClasses = _applicationObject.DocClasses ?? dataaccess.LoadDocClassList();
             _docClasses = _applicationObject.DocClasses;
 
             _docClasses.Sort();

@@ -42,20 +42,23 @@ namespace JaltaRix.ApplicationAPI
         void UpdateDocumentState();
         void UpdateDocumentRevision();
 
-        string FileName(object active, bool fullname);
-        bool EnsureSaved(object active, bool saveReadonly = true);
+        string FileName(object active = null, bool fullname = true);
+        bool EnsureSaved(object active = null, bool saveReadonly = true);
+        void SaveCopy(string filename);
+        void ClearAllCustomXmlParts();
+        bool RibbonMinimized();
         void EnsureSavedAs(object active, string filename);
         bool SetSavedState(bool state);
         bool IsSupportedFile(string fileName);
-        void Close(object active);
+        void Close(object active = null);
         string FileFormat();
         Hashtable Properties();
         IntPtr GetWindowHandle();
-        object OpenDocument(string filename, bool startprocess);
+        object OpenDocument(string filename, bool startprocess = false);
         void RunMacro(string name, bool showError, string arg1 = "", string arg2 = "", string arg3 = "");
         void SetTemplateParameters(WelralinDocumentInfo docInfo);
 
-        string GetDocumentUpdated(object active);
+        string GetDocumentUpdated(object active = null);
         void IncrementDocumentUpdated(string value);
         void SetDocumentUpdated(string value);
         bool ShowFieldCodes();

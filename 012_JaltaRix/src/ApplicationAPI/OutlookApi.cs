@@ -127,6 +127,15 @@ namespace JaltaRix.ApplicationAPI
         public bool SetSavedState(bool state) => true;
         public bool IsSupportedFile(string fileName) => string.Equals(Path.GetExtension(fileName), ".msg", StringComparison.OrdinalIgnoreCase);
 
+        /// <summary>Saves the open mail as a .msg copy; the mail itself stays as it is.</summary>
+        public void SaveCopy(string filename) => GetMailItem()?.SaveAs(filename, Outlook.OlSaveAsType.olMSG);
+
+        /// <summary>A mail holds no custom XML parts.</summary>
+        public void ClearAllCustomXmlParts() { }
+
+        /// <summary>Outlook's ribbon is per window and not measured through command bars here.</summary>
+        public bool RibbonMinimized() => false;
+
         public void Close(object active)
         {
             (active as Outlook.MailItem ?? GetMailItem())?.Close(Outlook.OlInspectorClose.olDiscard);

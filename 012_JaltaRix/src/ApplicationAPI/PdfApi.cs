@@ -385,6 +385,17 @@ namespace JaltaRix.ApplicationAPI
         }
 
         /// <summary>
+        /// Copies the open PDF file to filename.
+        /// </summary>
+        public void SaveCopy(string filename) => File.Copy(_appType.FileName, filename, true);
+
+        /// <summary>A PDF holds no custom XML parts.</summary>
+        public void ClearAllCustomXmlParts() { }
+
+        /// <summary>The PDF viewer has no ribbon.</summary>
+        public bool RibbonMinimized() => false;
+
+        /// <summary>
         /// Closes the document
         /// </summary>
         public void Close(object active)

@@ -507,6 +507,17 @@ namespace JaltaRix.ApplicationAPI
         ///     Method to Clear the CustomXmlParts stored in the PPT document whose
         ///     namespace ends with "metadata/properties".
         /// </summary>
+        public bool RibbonMinimized()
+        {
+            // As in Word and Excel: a bar named Ribbon under 100 high counts as minimized.
+            foreach (CommandBar cmdBar in _appPowerPoint.CommandBars)
+            {
+                if (cmdBar.Name == "Ribbon")
+                    return cmdBar.Height < 100;
+            }
+            return false;
+        }
+
         public void ClearAllCustomXmlParts()
         {
             try

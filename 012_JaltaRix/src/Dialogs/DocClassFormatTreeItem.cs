@@ -18,7 +18,10 @@ namespace JaltaRix.Dialogs
         }
 
         public DocClass DocClass { get; }
-        public DocFormat DocFormat { get; }
+        public DocFormat DocFormat { get; set; }
+        /// <summary>A class node (with its formats below it), or a format node: fixed when the node is made.</summary>
+        public bool IsDocFormatItem { get; }
+        public bool IsDocClassItem => !IsDocFormatItem;
         public object MessagesService { get; }
         public ObservableCollection<DocClassFormatTreeItem> Children { get; } = new ObservableCollection<DocClassFormatTreeItem>();
 
@@ -26,6 +29,7 @@ namespace JaltaRix.Dialogs
         {
             DocClass = docClass;
             DocFormat = docFormat;
+            IsDocFormatItem = docFormat != null;
             MessagesService = messagesService;
         }
 

@@ -8,8 +8,8 @@ namespace Welralin.Fnd.DataAccess
     // The small rewrite that lets the Oracle SQL and PL/SQL of the callers run on the PostgreSQL
     // stand-in of the ERP database (stubs/erp): the owner prefix, bind variables, three-part
     // package names (owner.Package_API.Method -> package_api.method), sysdate, varchar2, ROWNUM
-    // limits, unnamed sub-queries, MINUS, ROWID, DECODE, LISTAGG, and bare procedure calls inside
-    // blocks (CALL ...).
+    // limits, unnamed sub-queries, MINUS, ROWID, DECODE, LISTAGG, DISTINCT sorted by an expression,
+    // and bare procedure calls inside blocks (CALL ...).
     // String literals and comments are left as they stand.
     internal static class OracleText
     {
@@ -39,7 +39,7 @@ namespace Welralin.Fnd.DataAccess
                 binds.Add(m.Groups[1].Value);
                 return "@" + m.Groups[1].Value;
             });
-            text = RowNum(text);
+            text = RowNum(DistinctOrderBy(text));
             text = AliasSubqueries(text);
             return Unmask(text, literals);
         }
@@ -119,18 +119,39 @@ namespace Welralin.Fnd.DataAccess
             return text;
         }
 
-        // WHERE ROWNUM <= n / AND ROWNUM < n  ->  LIMIT n at the end of the statement.
+        // WHERE ROWNUM <= n / AND ROWNUM < n  ->  LIMIT n at the end of the statement, or of the
+        // sub-query in parentheses that holds it.
         private static string RowNum(string text)
         {
             var m = Regex.Match(text, @"\b(where|and)\s+rownum\s*(<=|<|=)\s*(\d+)\s*(and\b)?", Opt);
-            if (!m.Success)
+            while (m.Success)
+            {
+                int limit = int.Parse(m.Groups[3].Value) - (m.Groups[2].Value == "<" ? 1 : 0);
+                if (m.Groups[2].Value == "=")
+                    limit = 1;
+                string keep = m.Groups[1].Value.Equals("where", StringComparison.OrdinalIgnoreCase) && m.Groups[4].Success ? "WHERE " : " ";
+                text = text.Substring(0, m.Index) + keep + text.Substring(m.Index + m.Length);
+                int depth = 0, close = -1;
+                for (int i = m.Index; i < text.Length && close < 0; i++)
+                {
+                    if (text[i] == '(') depth++;
+                    else if (text[i] == ')' && depth-- == 0) close = i;
+                }
+                text = close < 0 ? text.TrimEnd().TrimEnd(';') + " LIMIT " + limit
+                                 : text.Substring(0, close) + " LIMIT " + limit + text.Substring(close);
+                m = Regex.Match(text, @"\b(where|and)\s+rownum\s*(<=|<|=)\s*(\d+)\s*(and\b)?", Opt);
+            }
+            return text;
+        }
+
+        // SELECT DISTINCT ... ORDER BY f(column): PostgreSQL wants the expression in the select list,
+        // Oracle only its columns; the distinct rows are sorted outside.
+        private static string DistinctOrderBy(string text)
+        {
+            var m = Regex.Match(text, @"^\s*select\s+distinct\b(.*)\border\s+by\b([^()]*\(.*)$", Opt | RegexOptions.Singleline);
+            if (!m.Success || m.Groups[2].Value.Split('(').Length != m.Groups[2].Value.Split(')').Length || Regex.IsMatch(m.Groups[2].Value, @"\b(select|from)\b", Opt))
                 return text;
-            int limit = int.Parse(m.Groups[3].Value) - (m.Groups[2].Value == "<" ? 1 : 0);
-            if (m.Groups[2].Value == "=")
-                limit = 1;
-            string keep = m.Groups[1].Value.Equals("where", StringComparison.OrdinalIgnoreCase) && m.Groups[4].Success ? "WHERE " : " ";
-            text = text.Substring(0, m.Index) + keep + text.Substring(m.Index + m.Length);
-            return text.TrimEnd().TrimEnd(';') + " LIMIT " + limit;
+            return "SELECT * FROM (SELECT DISTINCT" + m.Groups[1].Value + ") sq_distinct ORDER BY" + m.Groups[2].Value;
         }
 
         // PostgreSQL wants a name for every sub-query in FROM; Oracle does not.

@@ -55,7 +55,7 @@ namespace Microsoft.Office.Core
     public interface CommandBarControls : IEnumerable { CommandBarControl Add(object Type = null, object Id = null, object Parameter = null, object Before = null, object Temporary = null); }
 
     [ComImport, Guid("B55DFCF8-151E-616A-1465-11029683705E")]
-    public interface CommandBarControl { string Caption { get; set; } string Tag { get; set; } bool Visible { get; set; } int Index { get; } void Delete(object Temporary = null); }
+    public interface CommandBarControl { string Caption { get; set; } string Tag { get; set; } bool Visible { get; set; } bool Enabled { get; set; } int Index { get; } void Delete(object Temporary = null); }
 
     [ComImport, Guid("8B67825A-58B9-B689-AC02-20DC08EE40F3")]
     public interface CommandBarButton : CommandBarControl

@@ -59,6 +59,7 @@ namespace Microsoft.Office.Interop.Outlook
         NameSpace Session { get; }
         string EntryID { get; }
         bool Sent { get; }
+        bool UnRead { get; set; }
         DateTime ReceivedTime { get; }
         AddressEntry Sender { get; }
         string SenderEmailAddress { get; }
@@ -66,6 +67,7 @@ namespace Microsoft.Office.Interop.Outlook
         PropertyAccessor PropertyAccessor { get; }
         void Close(OlInspectorClose SaveMode);
         object Move(MAPIFolder DestFldr);
+        object Copy();
     }
 
     [ComImport, Guid("20B7A808-6ACB-0549-CF8D-F7E5D645AF3A")]
@@ -84,7 +86,7 @@ namespace Microsoft.Office.Interop.Outlook
     public interface Inspector { Core.CommandBars CommandBars { get; } object CurrentItem { get; } int Top { get; set; } int Left { get; set; } int Width { get; set; } int Height { get; set; } void Activate(); }
 
     [ComImport, Guid("7E55AB2B-C5AC-3945-E24E-FF40C403E67C")]
-    public interface Explorer { Core.CommandBars CommandBars { get; } Selection Selection { get; } int Top { get; set; } int Left { get; set; } int Width { get; set; } int Height { get; set; } }
+    public interface Explorer { Core.CommandBars CommandBars { get; } Selection Selection { get; } MAPIFolder CurrentFolder { get; } int Top { get; set; } int Left { get; set; } int Width { get; set; } int Height { get; set; } }
 
     [ComImport, Guid("71C8814E-064B-7B6B-928B-97753B87CC60")]
     public interface PropertyAccessor { object GetProperty(string SchemaName); void SetProperty(string SchemaName, object Value); }
@@ -130,7 +132,15 @@ namespace Microsoft.Office.Interop.Outlook
     public interface Folders : IEnumerable { int Count { get; } MAPIFolder this[object Index] { get; } }
 
     [ComImport, Guid("C7FE8239-6DBB-DD2B-362E-5C6870A8B8E4")]
-    public interface Items : IEnumerable { int Count { get; } }
+    public interface Items : IEnumerable { int Count { get; } event ItemsEvents_ItemAddEventHandler ItemAdd; }
+
+    public delegate void ItemsEvents_ItemAddEventHandler(object Item);
+
+    [ComImport, Guid("6F3A0E52-2C4D-4B8E-9D1A-3C5B7E9F1A24")]
+    public interface ConversationHeader { SimpleItems GetItems(); }
+
+    [ComImport, Guid("0B7E3A41-5D2C-4F96-A8E3-1C4D6B9F2E57")]
+    public interface SimpleItems : IEnumerable { int Count { get; } object this[object Index] { get; } }
 
     [ComImport, Guid("17DBFFD6-E73A-7B6C-998B-788CCCB44D1A")]
     public interface UserDefinedProperties : IEnumerable { UserDefinedProperty Find(string Name); UserDefinedProperty Add(string Name, OlUserPropertyType Type, object AddToFolderFields = null, object DisplayFormat = null); }

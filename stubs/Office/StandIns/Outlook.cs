@@ -51,6 +51,7 @@ namespace Microsoft.Office.Interop.Outlook
         public Account SendUsingAccount { get; set; }
         public string EntryID { get; } = Guid.NewGuid().ToString("N");
         public bool Sent { get; set; }
+        public bool UnRead { get; set; }
         public DateTime ReceivedTime { get; set; }
         public string SenderName { get; set; }
         public string SenderEmailAddress { get; set; }
@@ -64,6 +65,12 @@ namespace Microsoft.Office.Interop.Outlook
         public void Close(OlInspectorClose SaveMode) => StandIn.Record($"MailItem.Close {Subject} {SaveMode}");
         public void Display(object Modal) => StandIn.Record("MailItem.Display " + Subject);
         public void Save() => StandIn.Record("MailItem.Save " + Subject);
+        public object Copy()
+        {
+            var copy = new MailItemClass { Subject = Subject, HTMLBody = HTMLBody, To = To, BCC = BCC, Categories = Categories, Importance = Importance };
+            StandIn.Record("MailItem.Copy " + Subject);
+            return copy;
+        }
         public object Move(MAPIFolder DestFldr) { StandIn.Record("MailItem.Move " + Subject + " " + DestFldr?.FullFolderPath); return this; }
         public void SaveAs(string Path, object Type) => StandIn.Record($"MailItem.SaveAs {Path} {Type}");
     }

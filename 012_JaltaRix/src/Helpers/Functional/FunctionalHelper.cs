@@ -13,6 +13,8 @@ namespace JaltaRix.Helpers.Functional
 
         public static void ForEach<T>(this IEnumerable<T> source, Action<T> action) { foreach (var item in source) action(item); }
         public static void ForEach<T>(this IEnumerable<T> source, Action<T, int> action) { int i = 0; foreach (var item in source) action(item, i++); }
+        /// <summary>ForEach over an untyped collection (an Outlook selection): each item is taken as a T.</summary>
+        public static void ForEach<T>(this System.Collections.IEnumerable source, Action<T> action) { foreach (T item in source) action(item); }
 
         public static bool IsEmpty<T>(this IEnumerable<T> source) => !source.Any();
         public static bool IsEmpty(this System.Collections.IEnumerable source) => !source.GetEnumerator().MoveNext();

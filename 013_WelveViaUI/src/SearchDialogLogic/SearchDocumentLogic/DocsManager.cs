@@ -296,8 +296,7 @@ namespace WelveVia.UI.SearchDialogLogic.SearchDocumentLogic
             {
                 // Answering anything but Yes when the local file is missing ends with success and
                 // leaves the checkout in place.
-                if (WelralinDialog.ShowMessage(Resources.questionUndoCheckoutNoFile, Resources.titleOAS, MessageBoxButton.YesNo,
-                    null, default(WelralinDialog.MessageBoxIcon)) != MessageBoxResult.Yes)
+                if (!ConfirmUndoCheckOutWithoutFile())
                 {
                     result.Succeed = true;
                     return result;
@@ -323,6 +322,12 @@ namespace WelveVia.UI.SearchDialogLogic.SearchDocumentLogic
             }
 
             return result;
+        }
+
+        private static bool ConfirmUndoCheckOutWithoutFile()
+        {
+            return WelralinDialog.ShowMessage(Resources.questionUndoCheckoutNoFile, Resources.titleOAS, MessageBoxButton.YesNo,
+                null, default(WelralinDialog.MessageBoxIcon)) == MessageBoxResult.Yes;
         }
 
         public OperationResult UpdateExtendedProperties(DocInfo docInfo)

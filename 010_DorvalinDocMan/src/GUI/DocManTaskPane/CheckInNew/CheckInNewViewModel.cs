@@ -20,6 +20,7 @@ using JaltaRix.Messages;
 using WelveVia.Library.ConnectedObjectsServices;
 using WelveVia.Library.Entities;
 using WelveVia.UI;
+using WelveVia.UI.Helpers;
 using JaltaRix.Dialogs;
 using Welralin.Fnd.Base;
 using Welralin.Fnd.Library;
@@ -1149,7 +1150,7 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane.CheckInNew
             // result is detected by the count check below.
             if (_applicationObject.DocClasses is null || _applicationObject.DocClasses.Count == 0)
             {
-                _applicationObject.DocClasses = dbAccess.GetDocClasses();
+                _applicationObject.DocClasses = dbAccess.LoadDocClassList();
                 NoDocClassesFound = false;
             }
 

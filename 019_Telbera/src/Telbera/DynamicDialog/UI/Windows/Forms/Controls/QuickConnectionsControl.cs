@@ -12,6 +12,8 @@ using Welralin.Fnd.Base;
 using System.Windows.Forms;
 using Telbera.DynamicDialog.UI.Windows.Forms.Validators;
 using DataAccess = JaltaRix.DataAccess;
+using DocFormat = ZenviVio.DocMan.DocFormat;
+using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
 
 namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 {
