@@ -179,6 +179,8 @@ namespace JaltaRix
             }
         }
 
+        public static stdole.IPictureDisp Convert(System.Drawing.Image image) => (stdole.IPictureDisp)GetIPictureDispFromPicture(image);
+
         /// <summary>
         /// Constructor for exposing methods without the need to create specific object
         /// </summary>

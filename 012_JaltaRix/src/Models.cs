@@ -123,6 +123,9 @@ namespace JaltaRix
         public string Name { get; set; }
         public string Description { get; set; }
         public string UserId { get; set; }
+        public int ITEM_ID { get; set; }
+        public int LIBRARY_ID { get; set; }
+        public string MEDIA_TEXT { get; set; }
     }
 
     /// <summary>An Outlook folder whose new mails are checked in to the ERP, with the defaults the check-in uses.</summary>

@@ -605,6 +605,17 @@ namespace JaltaRix.ApplicationAPI
             }
         }
 
+        public void UpdateDocumentApproval()
+        {
+            object doc = CurrentDocument();
+            string docClass = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocClass").ToString();
+            string docNo = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocNo").ToString();
+            string docRevision = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocRevision").ToString();
+            string docSheet = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocSheet").ToString();
+
+            GetDocumentApproval(doc, docClass, docNo, docRevision, docSheet);
+        }
+
         /// <summary>
         /// Every workbook name starting with DOCAPR_ (any case) is set to a single space. The
         /// matching document property is reset to the default for its type, and other types keep

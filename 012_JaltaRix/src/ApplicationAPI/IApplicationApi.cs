@@ -41,6 +41,7 @@ namespace JaltaRix.ApplicationAPI
         DocumentInfo CurrentDocumentInfo();
         void UpdateDocumentState();
         void UpdateDocumentRevision();
+        void UpdateDocumentApproval();
 
         string FileName(object active = null, bool fullname = true);
         bool EnsureSaved(object active = null, bool saveReadonly = true);

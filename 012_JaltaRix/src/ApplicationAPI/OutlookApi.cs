@@ -99,6 +99,7 @@ namespace JaltaRix.ApplicationAPI
         public DocumentInfo CurrentDocumentInfo() => null;
         public void UpdateDocumentState() { }
         public void UpdateDocumentRevision() { }
+        public void UpdateDocumentApproval() { }
 
         public string FileName(object active, bool fullname)
         {

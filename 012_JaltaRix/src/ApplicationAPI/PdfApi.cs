@@ -204,6 +204,14 @@ namespace JaltaRix.ApplicationAPI
         /// <summary>
         /// Not used in PDF
         /// </summary>
+        public void UpdateDocumentApproval()
+        {
+            return;
+        }
+
+        /// <summary>
+        /// Not used in PDF
+        /// </summary>
         public void UpdateRibbon()
         {
             return;

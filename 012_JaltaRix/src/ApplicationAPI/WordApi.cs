@@ -414,6 +414,18 @@ namespace JaltaRix.ApplicationAPI
             _aDoc.UpdateDocFieldCodes(doc);
         }
 
+        public void UpdateDocumentApproval()
+        {
+            object doc = CurrentDocument();
+            string docClass = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocClass").ToString();
+            string docNo = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocNo").ToString();
+            string docRevision = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocRevision").ToString();
+            string docSheet = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocSheet").ToString();
+
+            GetDocumentApproval(doc, docClass, docNo, docRevision, docSheet);
+            _aDoc.UpdateDocFieldCodes(doc);
+        }
+
         private void ClearApprovalProperties()
         {
             var doc = CurrentDocument();

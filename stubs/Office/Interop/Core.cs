@@ -104,7 +104,7 @@ namespace Microsoft.Office.Core
 
     public enum MsoCTPDockPosition { msoCTPDockPositionRight }
 
-    public enum MsoControlType { msoControlPopup }
+    public enum MsoControlType { msoControlButton = 1, msoControlPopup = 10 }
 
     public enum MsoDocProperties { msoPropertyTypeNumber = 1, msoPropertyTypeBoolean, msoPropertyTypeDate, msoPropertyTypeString, msoPropertyTypeFloat }
 

@@ -48,6 +48,8 @@ namespace Microsoft.Office.Interop.Excel
     public delegate void AppEvents_SheetDeactivateEventHandler(object Sh);
     public delegate void AppEvents_SheetBeforeDoubleClickEventHandler(object Sh, Range Target, ref bool Cancel);
     public delegate void AppEvents_SheetChangeEventHandler(object Sh, Range Target);
+    public delegate void AppEvents_SheetSelectionChangeEventHandler(object Sh, Range Target);
+    public delegate void AppEvents_WorkbookOpenEventHandler(Workbook Wb);
 
     public interface AppEvents_Event
     {
@@ -59,6 +61,8 @@ namespace Microsoft.Office.Interop.Excel
         event AppEvents_SheetDeactivateEventHandler SheetDeactivate;
         event AppEvents_SheetBeforeDoubleClickEventHandler SheetBeforeDoubleClick;
         event AppEvents_SheetChangeEventHandler SheetChange;
+        event AppEvents_SheetSelectionChangeEventHandler SheetSelectionChange;
+        event AppEvents_WorkbookOpenEventHandler WorkbookOpen;
     }
 }
 

@@ -68,7 +68,7 @@ namespace Microsoft.Office.Interop.Excel
         bool Saved { get; set; }
         bool ReadOnly { get; }
         bool HasVBProject { get; }
-        object VBProject { get; }
+        Microsoft.Vbe.Interop.VBProject VBProject { get; }
         dynamic ActiveSheet { get; }
         Sheets Sheets { get; }
         Sheets Worksheets { get; }
@@ -141,6 +141,7 @@ namespace Microsoft.Office.Interop.Excel
         dynamic ShrinkToFit { get; set; }
         dynamic ReadingOrder { get; set; }
         dynamic MergeCells { get; set; }
+        dynamic Name { get; set; }
         Range Offset { get; }
         Range Resize { get; }
         int Count { get; }
@@ -259,8 +260,12 @@ namespace Microsoft.Office.Interop.Excel
     [ComImport, Guid("1653C9DF-5244-8CD2-0DD6-A08C542AEA15")]
     public interface Hyperlinks : IEnumerable { int Count { get; } object Add(object Anchor, string Address, object SubAddress = null, object ScreenTip = null, object TextToDisplay = null); }
 
+    public interface TextFrame { float MarginLeft { get; set; } float MarginTop { get; set; } Characters Characters(object Start = null, object Length = null); }
+
+    public interface Characters { dynamic Font { get; } string Text { get; set; } }
+
     [ComImport, Guid("237BBD94-B823-52FE-EB6A-C2C0BF8DD124")]
-    public interface Shape { string Name { get; set; } string Title { get; set; } float Left { get; set; } float Top { get; set; } float Width { get; set; } float Height { get; set; } void Delete(); }
+    public interface Shape { TextFrame TextFrame { get; } string Name { get; set; } string Title { get; set; } float Left { get; set; } float Top { get; set; } float Width { get; set; } float Height { get; set; } void Delete(); }
 
     [ComImport, Guid("32F7693B-04AA-953E-3D3E-260B6831CDBD")]
     public interface Shapes : IEnumerable { int Count { get; } Shape AddPicture(string Filename, Core.MsoTriState LinkToFile, Core.MsoTriState SaveWithDocument, float Left, float Top, float Width, float Height); }
@@ -272,13 +277,18 @@ namespace Microsoft.Office.Interop.Excel
     public interface PivotTables : IEnumerable { int Count { get; } }
 
     [ComImport, Guid("E4A3BB1D-D229-893A-326E-6E66AC749C4F")]
-    public interface OLEObject { object Delete(); }
+    public interface OLEObject { string Name { get; set; } object Delete(); object Verb(XlOLEVerb Verb = XlOLEVerb.xlVerbPrimary); }
+
+    [ComImport, Guid("3E1E2C51-7A0B-4C9E-9A7F-0F2C8B3D6E41")]
+    public interface OLEObjects : IEnumerable { int Count { get; } OLEObject Add(object ClassType = null, object Filename = null, object Link = null, object DisplayAsIcon = null, object IconFileName = null, object IconIndex = null, object IconLabel = null, object Left = null, object Top = null, object Width = null, object Height = null); object Delete(); }
+
+    public enum XlOLEVerb { xlVerbPrimary = 1, xlVerbOpen = 2 }
 
     [ComImport, Guid("10B10109-7248-5704-019D-04DA4FD1C23A")]
-    public interface Comment { string Text(object Text = null, object Start = null, object Overwrite = null); object Delete(); }
+    public interface Comment { string Text(object Text = null, object Start = null, object Overwrite = null); object Delete(); bool Visible { get; set; } string Author { get; } Shape Shape { get; } }
 
     [ComImport, Guid("70FA5056-02C0-845D-7AD8-ECE5E5842E6C")]
-    public interface Interior { dynamic TintAndShade { get; set; } dynamic PatternTintAndShade { get; set; } dynamic Pattern { get; set; } dynamic Color { get; set; } dynamic ColorIndex { get; set; } }
+    public interface Interior { dynamic PatternColorIndex { get; set; } dynamic ThemeColor { get; set; } dynamic TintAndShade { get; set; } dynamic PatternTintAndShade { get; set; } dynamic Pattern { get; set; } dynamic Color { get; set; } dynamic ColorIndex { get; set; } }
 
     [ComImport, Guid("E74E6456-C4D9-9262-40F8-4394E6A80833")]
     public interface Validation
@@ -365,4 +375,11 @@ namespace Microsoft.Office.Interop.Excel
     public enum XlWindowState { xlMaximized, xlMinimized }
 
     public enum XlYesNoGuess { xlGuess, xlNo, xlYes }
+
+    /// <summary>get_Range(Cell1, Cell2), the accessor form of Excel's indexed Range property.</summary>
+    public static class RangeAccessor
+    {
+        public static Range get_Range(this _Application app, object Cell1, object Cell2 = null) => (Range)(object)app.Range[Cell1, Cell2];
+        public static Range get_Range(this _Worksheet sheet, object Cell1, object Cell2 = null) => (Range)(object)sheet.Range[Cell1, Cell2];
+    }
 }

@@ -18,6 +18,8 @@ namespace Microsoft.Office.Interop.Excel
         public event AppEvents_SheetDeactivateEventHandler SheetDeactivate;
         public event AppEvents_SheetBeforeDoubleClickEventHandler SheetBeforeDoubleClick;
         public event AppEvents_SheetChangeEventHandler SheetChange;
+        public event AppEvents_SheetSelectionChangeEventHandler SheetSelectionChange;
+        public event AppEvents_WorkbookOpenEventHandler WorkbookOpen;
 
         public ApplicationClass()
         {
@@ -136,7 +138,7 @@ namespace Microsoft.Office.Interop.Excel
         public bool Saved { get; set; } = true;
         public bool ReadOnly { get; set; }
         public bool HasVBProject { get; set; }
-        public object VBProject { get; set; }
+        public Microsoft.Vbe.Interop.VBProject VBProject { get; set; }
         public dynamic ActiveSheet { get; set; }
         public Sheets Sheets { get; set; }
         public Sheets Worksheets { get; set; }

@@ -309,7 +309,7 @@ namespace Welralin.Fnd.Logic.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to SELECT i.ITEM_ID, i.NAME, i.DESCRIPTION, l.LIBRARY_ID, i.OBJID, i.OBJVERSION FRO....
+        ///   Looks up a localized string similar to SELECT i.ITEM_ID, i.NAME, i.DESCRIPTION, l.LIBRARY_ID, i.OBJID, i.OBJVERSION, i.M....
         /// </summary>
         public static string GetMediaItemInfo {
             get {
@@ -876,7 +876,7 @@ namespace Welralin.Fnd.Logic.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to SELECT p.PERSON_ID, p.NAME PERS_NAME, p.USER_ID FROM {IFSAPP}.PERSON_INFO p WHER....
+        ///   Looks up a localized string similar to SELECT p.PERSON_ID, p.NAME PERS_NAME, p.USER_ID, p.USER_ID PERS_ORACLE_USER FROM {IFSAPP}.PER....
         /// </summary>
         public static string SelectPersIdentity {
             get {
@@ -885,7 +885,7 @@ namespace Welralin.Fnd.Logic.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to SELECT p.PERSON_ID, p.NAME PERS_NAME, p.USER_ID FROM {IFSAPP}.PERSON_INFO p WHER....
+        ///   Looks up a localized string similar to SELECT p.PERSON_ID, p.NAME PERS_NAME, p.USER_ID, p.USER_ID PERS_ORACLE_USER FROM {IFSAPP}.PER....
         /// </summary>
         public static string SelectPersIdentityInfo9 {
             get {
@@ -894,7 +894,7 @@ namespace Welralin.Fnd.Logic.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to SELECT p.PERSON_ID, p.NAME PERS_NAME, p.USER_ID FROM {IFSAPP}.PERSON_INFO p WHER....
+        ///   Looks up a localized string similar to SELECT p.PERSON_ID, p.NAME PERS_NAME, p.USER_ID, p.USER_ID PERS_ORACLE_USER FROM {IFSAPP}.PER....
         /// </summary>
         public static string SelectPersIdentityInfoIfs10 {
             get {
