@@ -42,7 +42,7 @@ namespace JaltaRix
         }
 
         /// <summary>Stops waiting for the running query; its result is thrown away.</summary>
-        private void CancelRequest()
+        public void CancelRequest()
         {
             _tokenSource?.Cancel();
         }

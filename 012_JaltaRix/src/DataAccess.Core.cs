@@ -133,8 +133,21 @@ namespace JaltaRix
             var table = Query($"select i.item_id, i.name, i.media_file, i.media_object from {AppOwner}.media_library_join j, {AppOwner}.media_item i " +
                               "where j.lu_name = :LU_NAME and j.key_ref = :KEY_REF and i.item_id = j.media_item_id" + (defaultOnly ? " and j.default_media = 'TRUE'" : ""),
                               ("LU_NAME", luName), ("KEY_REF", keyRef));
-            if (table == null) return null;
-            DataRow row = table.Rows[0];
+            return table == null ? null : ToMediaLibraryItem(table.Rows[0]);
+        }
+
+        public enum MediaSource { ItemID }
+
+        /// <summary>The media item found by id, where source says what the id is.</summary>
+        public MediaLibraryItem GetMediaLibraryItem(MediaSource source, string id)
+        {
+            var table = Query($"select i.item_id, i.name, i.media_file, i.media_object from {AppOwner}.media_item i where i.item_id = :ITEM_ID",
+                              ("ITEM_ID", id));
+            return table == null ? null : ToMediaLibraryItem(table.Rows[0]);
+        }
+
+        private static MediaLibraryItem ToMediaLibraryItem(DataRow row)
+        {
             var bytes = row["MEDIA_OBJECT"] as byte[];
             return new MediaLibraryItem
             {

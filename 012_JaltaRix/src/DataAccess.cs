@@ -13,6 +13,8 @@ namespace JaltaRix
     {
         #region public memebers
 
+        public static bool IsOfficeApp { get; set; }
+
         public List<string> IsCheckedInMail(List<string> entryIds)
         {
             List<string> entries = new List<string>();

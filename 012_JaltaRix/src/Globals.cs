@@ -23,6 +23,7 @@ namespace JaltaRix
     {
         public static readonly WelralinGlobals AGlobal = WelralinGlobals.Instance(false);
         public static Globals Instance { get; } = new Globals();
+        public static Welvoro.Api.IMerge Merge { get; set; }
 
         /// <summary>The host application object (Word, Excel, PowerPoint or the PDF host) the adapter was made for.</summary>
         public static object ApplicationObject { get; set; }

@@ -13,6 +13,7 @@ namespace JaltaRix
     {
         public string Lu_Name { get; set; }
         public string DisplayText { get; set; }
+        public bool MediaImageHandledAndNotFound { get; set; }
         public string AttributePrefix { get; set; }
         public string ViewName { get; set; }
         public string[] Keys { get; set; } = new string[0];

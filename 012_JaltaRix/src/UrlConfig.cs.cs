@@ -296,7 +296,7 @@ namespace JaltaRix
         /// <param name="props">DocId properties hash table</param>
         /// <param name="lightmode">Share Point process light mode</param>
         /// <returns>Url to the DocumentId</returns>
-        public static string DocumentInfoUrl(Hashtable props, bool lightmode)
+        public static string DocumentInfoUrl(Hashtable props, bool lightmode = false)
         {
             // Versions above 9 use the filter-style pages; 9 and below use the portal page with a
             // sheet.

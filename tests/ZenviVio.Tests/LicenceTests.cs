@@ -9,6 +9,7 @@ namespace ZenviVio.Tests
         public void DbRefusesToLogOnWithoutALicence()
         {
             var db = new DB.DB();
+            db.LogOff(); // a session another test opened would be reused without asking for the licence
             Assert.False(db.LogOn());
             Assert.Equal(DBHelper.NoLicense, db.Result.Message);
         }

@@ -25,6 +25,7 @@ namespace JaltaRix.ApplicationAPI
         bool UseDefaultOpener { get; }
 
         void SubscribeApplicationEvents();
+        void GetSupportedIFSObjects();
         void InitializeAllDocuments();
         void OnLogonCleanup();
         bool IsInEditMode();
@@ -56,7 +57,7 @@ namespace JaltaRix.ApplicationAPI
         Hashtable Properties();
         IntPtr GetWindowHandle();
         object OpenDocument(string filename, bool startprocess = false);
-        void RunMacro(string name, bool showError, string arg1 = "", string arg2 = "", string arg3 = "");
+        void RunMacro(string name, bool showError = false, string arg1 = "", string arg2 = "", string arg3 = "");
         void SetTemplateParameters(WelralinDocumentInfo docInfo);
 
         string GetDocumentUpdated(object active = null);

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Welralin.Fnd.Base;
 using Welralin.Fnd.DataAccess;
@@ -24,6 +25,49 @@ namespace JaltaRix.ApplicationAPI
         {
             _api = api;
             _notification = notification;
+        }
+
+        public static bool IsCustomProp(WelralinDocProperty prop) => prop.Name.StartsWith("Custom_");
+        public static bool IsRegularProp(WelralinDocProperty prop) => prop.Name.StartsWith("DocConn_");
+        public static bool IsUnsupportedDocProperty(WelralinDocProperty prop) => IsCustomProp(prop) || IsRegularProp(prop);
+
+        /// <summary>Splits prefix + LU name + "_" + column; false where name does not have that form.</summary>
+        public static bool ParsePropertyName(string name, string prefix, out string connObName, out string prefixOfGroup)
+        {
+            connObName = prefixOfGroup = null;
+            int end = name.StartsWith(prefix) ? name.IndexOf('_', prefix.Length) : -1;
+            if (end <= prefix.Length) return false;
+            connObName = name.Substring(prefix.Length, end - prefix.Length);
+            prefixOfGroup = prefix + connObName;
+            return true;
+        }
+
+        /// <summary>Puts NULL in place of each bind variable (:NAME), so a query can be run without its values.</summary>
+        public static string ReplaceBindVariables(string query) => Regex.Replace(query ?? string.Empty, @"(?<![:\w]):\w+", "NULL");
+
+        public string GetQueryFromXml(string luName)
+        {
+            var part = _api.GetCustomXmlPart(_api.GetCustomXmlPartProperty(luName + "_XML_GUID"));
+            return part == null ? string.Empty : XElement.Parse(part.XML).Value;
+        }
+
+        public void SaveQueryToXml(string luName, string query) => _api.UpdateCustomXmlPart(luName + "_XML_GUID", new XElement("Query", query).ToString());
+
+        public void DeleteQueryFromXml(string luName) => _api.GetCustomXmlPart(_api.GetCustomXmlPartProperty(luName + "_XML_GUID"))?.Delete();
+
+        /// <summary>A query of the object's view that names each column Custom_LU_COLUMN, bound to the object's keys; null on failure.</summary>
+        public string GetDefaultCustomQuery(string luName)
+        {
+            ConnectedObject co = ConnectedObjectCollection.GetOrAddConnectedObjectByName(luName);
+            WelralinDataAccess data = Globals.AGlobal._gDbAccess;
+            if (co == null || data == null || string.IsNullOrEmpty(co.ViewName) || co.Keys.Length == 0) return null;
+            data.Parameters.Clear();
+            using (DataTable table = data.RunSQLQuery($"select * from {Globals.AGlobal._gConnection.AppOwner}.{co.ViewName} where 1 = 0"))
+            {
+                if (table == null || !data.DataAccess._result.Success) return null;
+                string columns = string.Join(", ", table.Columns.Cast<DataColumn>().Select(c => $"t.{c.ColumnName} Custom_{luName}_{c.ColumnName}"));
+                return $"select {columns} from {{APPOWNER}}.{co.ViewName} t where " + string.Join(" and ", co.Keys.Select(k => $"t.{k} = :{k}"));
+            }
         }
 
         public bool HasCustomQuery(string luName) => !string.IsNullOrEmpty(_api.GetCustomXmlPartProperty(luName + "_XML_GUID"));

@@ -502,10 +502,6 @@ namespace JaltaRix.ApplicationAPI {
                 }
             }
         }
-        /// <summary>
-        /// These are the content-control titles that ToggleFieldCodes shades.
-        /// </summary>
-        public static readonly List<string> EditablePropeties = new List<string> { "WelralinPersonLookup" };
 
         public static string GetDefaultTextForContentControl() {
             return Resources.AddFieldEditablePropertyDefaultText;

@@ -18,6 +18,11 @@ namespace Welralin.Fnd.Base
         /// <summary>True where a file is opened by the system's default program rather than by this host.</summary>
         public virtual bool UseDefaultOpener => false;
 
+        /// <summary>
+        /// These are the content-control titles that ToggleFieldCodes shades.
+        /// </summary>
+        public static readonly System.Collections.Generic.List<string> EditablePropeties = new System.Collections.Generic.List<string> { "WelralinPersonLookup" };
+
         public void GetSupportedIFSObjects()
         {
             var list = WelralinGlobals.Instance().SupportedIFSObjects.IFSObjects;

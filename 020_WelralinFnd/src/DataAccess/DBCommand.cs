@@ -52,16 +52,9 @@ namespace Welralin.Fnd.DataAccess
     }
 
     // A bind variable of a query run by RunSQLQuery (:Name in the statement).
-    public class DBSQLParameter
+    public class DBSQLParameter : DBAttribute
     {
-        public DBSQLParameter(string name, object value)
-        {
-            Name = name;
-            Value = value;
-        }
-
-        public string Name { get; set; }
-        public object Value { get; set; }
+        public DBSQLParameter(string name, object value) : base(name, value) { }
     }
 
     // The state of the last statement: Success, the server's message and the statement that failed.

@@ -58,7 +58,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
 
                     if (cellText.Contains("<a href"))
                     {
-                      Dictionary<string, string> matches = FrmReportExecution.ExtractLinks(cellText);
+                      Dictionary<string, string> matches = ZenviVio.DB.DBHelper.ExtractLinks(cellText);
 
                       if (matches.Count > 0)
                       {

@@ -681,7 +681,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
             {
                 if (nCell.Range.Text.Contains("<a href"))
                 {
-                    Dictionary<string, string> hrefDictionary = FrmReportExecution.ExtractLinks(nCell.Range.Text);
+                    Dictionary<string, string> hrefDictionary = ZenviVio.DB.DBHelper.ExtractLinks(nCell.Range.Text);
                     if (hrefDictionary.Count > 0)
                     {
                         // Whenever any link is extracted, the dictionary is expected to hold both

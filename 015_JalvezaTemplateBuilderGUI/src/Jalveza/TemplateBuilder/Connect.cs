@@ -336,7 +336,7 @@ namespace Jalveza.TemplateBuilder
                     && !contentControl.Range.Text.StartsWith("\r"))
                 {
                     var result = OfficeDialog.ShowMessage(Properties.Resources.contentControlRemovalQuestion,
-                        buttons: MessageBoxButton.OKCancel,
+                        button: MessageBoxButton.OKCancel,
                         icon: MessageBoxIcon.Question);
                     if (result == MessageBoxResult.Cancel)
                     {
@@ -422,7 +422,7 @@ namespace Jalveza.TemplateBuilder
                 
                 if (OfficeDialog.ShowMessage(
                     string.Format(Properties.Resources.msgMetadataUpdated, no, _contentControls[key], sbText),
-                    buttons: MessageBoxButton.YesNo,
+                    button: MessageBoxButton.YesNo,
                     icon: MessageBoxIcon.Question) == MessageBoxResult.Yes)
                 {
                     var de = new DataAccess();
@@ -582,7 +582,7 @@ namespace Jalveza.TemplateBuilder
                         if (MessageBoxResult.Yes ==
                             OfficeDialog.ShowMessage(
                                 String.Format(Properties.Resources.questionClearInputVariables),
-                                buttons: MessageBoxButton.YesNo,
+                                button: MessageBoxButton.YesNo,
                                 icon: MessageBoxIcon.Question,
                                 regKey: "RemoveLinkedVariables",
                                 checkBoxText:
@@ -665,7 +665,7 @@ namespace Jalveza.TemplateBuilder
                             OfficeDialog.ShowMessage(
                                 string.Format(Properties.Resources.msgMetadataUpdated,
                                     no, _welralinProperty.Value, sbValue),
-                                buttons: MessageBoxButton.YesNo, icon: MessageBoxIcon.Question);
+                                button: MessageBoxButton.YesNo, icon: MessageBoxIcon.Question);
                         var doc = new WelralinDocument(_applicationObject.Application());
                         object workbook = ((Application)_applicationObject.Application()).ActiveWorkbook;
 
@@ -1821,7 +1821,7 @@ namespace Jalveza.TemplateBuilder
 
                     // Holding Ctrl while clicking replaces all mapped properties with stubs.
                     if ((Control.ModifierKeys & Keys.Control) == Keys.Control)
-                        _applicationObject?.ReplaceAllMappedPropertiesWithStub();
+                        (_applicationObject as PowerPointApi)?.ReplaceAllMappedPropertiesWithStub();
 
                     #endregion
                 }
@@ -2033,7 +2033,7 @@ namespace Jalveza.TemplateBuilder
             {
                 if (_applicationObject is ExcelApi && _applicationObject.IsInEditMode()) return;
                 if (OfficeDialog.ShowMessage(Properties.Resources.questionDeleteAllProperties,
-                    buttons: MessageBoxButton.YesNo, icon: MessageBoxIcon.Question) == MessageBoxResult.Yes)
+                    button: MessageBoxButton.YesNo, icon: MessageBoxIcon.Question) == MessageBoxResult.Yes)
                 {
                     _applicationObject.DeleteDocumentProperties(true);
                     if (TaskPaneControl != null)
@@ -2159,7 +2159,7 @@ namespace Jalveza.TemplateBuilder
                 if (!activeDoc.Saved)
                 {
                     if (MessageBoxResult.Yes != OfficeDialog.ShowMessage(
-                        Properties.Resources.questionSaveDocument, buttons: MessageBoxButton.YesNo,
+                        Properties.Resources.questionSaveDocument, button: MessageBoxButton.YesNo,
                         icon: MessageBoxIcon.Question))
                     {
                         OfficeDialog.ShowMessage(Properties.Resources.msgOperationAborted,

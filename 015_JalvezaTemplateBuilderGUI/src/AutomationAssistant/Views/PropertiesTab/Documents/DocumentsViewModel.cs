@@ -1,3 +1,4 @@
+using WelveVia.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;

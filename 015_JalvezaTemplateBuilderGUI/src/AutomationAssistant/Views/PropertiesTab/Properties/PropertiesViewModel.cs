@@ -243,11 +243,12 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.PropertiesTab.Pr
       IApplicationApi currentOfficeApi = Globals.Instance.ApplicationApi;
       Notification notifyMessangerMessages = new Notification(Resources.msgOfficeAutomationSuite_Text, string.Empty, null);
       new UnSupportedObjectsService(currentOfficeApi, notifyMessangerMessages).DeleteQueryFromXml(connectedObjectName);
-      if (currentOfficeApi is PdfApi)
+      if (currentOfficeApi is PdfApi pdfApi)
       {
-        currentOfficeApi.RefreshDocXmlProperties();
+        pdfApi.RefreshDocXmlProperties();
+        pdfApi.DeleteCustomPropertiesByLuName(connectedObjectName);
       }
-      currentOfficeApi.DeleteCustomPropertiesByLuName(connectedObjectName);
+      (currentOfficeApi as PowerPointApi)?.DeleteCustomPropertiesByLuName(connectedObjectName);
       FillTreeControl(new PropertiesTabMessages.FillDocumentPropertiesInProperiesTreeMessage(true));
       _messagesService.Send(new ExpandPropertiesTreeMessage());
     }

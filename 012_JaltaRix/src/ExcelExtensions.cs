@@ -1,4 +1,4 @@
-// JaltaRix's Excel helpers that only ZenviVio calls (namespace JaltaRix, as its callers import it).
+// JaltaRix's Excel helpers that ZenviVio and the template builder call (namespace JaltaRix, as its callers import it).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +12,8 @@ namespace JaltaRix
         {
             return workbook.SheetsToList().SelectMany(ws => ws.ListObjects.Cast<ListObject>()).ToList();
         }
+
+        public static IEnumerable<ListObject> Tables(this Worksheet worksheet) => worksheet.ListObjects.Cast<ListObject>().ToList();
 
         public static IEnumerable<Name> DefinedNames(this Workbook workbook)
         {
