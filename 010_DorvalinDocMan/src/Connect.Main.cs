@@ -105,6 +105,8 @@ namespace Dorvalin.DocMan
                 _applicationObject.OnWindowActivate += ThisAddIn_WindowActivate;
                 Events.Instance.OnLogon += success =>
                 {
+                    _connectionValid = success;
+                    _ribbon?.Invalidate();
                     if (!success) _applicationObject_OnLogOff();
                     else if (TaskPaneControl != null) _applicationObject_LogOnCompleted();
                 };
@@ -161,7 +163,7 @@ namespace Dorvalin.DocMan
                 {
                     var outlook = (Outlook.Application)_applicationObject.Application();
                     _outlookEmailHandler = Office_NewMailEx;
-                    new ComAwareEventInfo(typeof(Outlook.ApplicationEvents_11_Event), "NewMailEx").AddEventHandler(outlook, _outlookEmailHandler);
+                    ((Outlook.ApplicationEvents_11_Event)outlook).NewMailEx += _outlookEmailHandler;
                     mapiNameSpace = outlook.GetNamespace("MAPI");
                     StartSyncFolders();
                 }
@@ -205,7 +207,7 @@ namespace Dorvalin.DocMan
         /// </summary>
         private void StartSyncFolders()
         {
-            if (!new DataAccess().LogOn())
+            if (!(_connectionValid = new DataAccess().LogOn()))
                 return;
             var environment = Globals.AGlobal._gConnection.Environment;
             foreach (var sync in JaltaRix.OutlookSyncFolders.LoadOutlookSyncFolders().Where(s => s.SelectedEnvironment == environment))

@@ -23,8 +23,8 @@ namespace JaltaRix
             strSql.Replace("{AppOwner}", appOwner);
             // Values go into quoted literals, so single quotes are doubled. AppOwner is inserted
             // as it stands.
-            strSql.Replace("{docClass}", EscapeSqlLiteral(docClass));
-            strSql.Replace("{docFormat}", EscapeSqlLiteral(docFormat));
+            strSql.Replace("{docClass}", QuoteSqlValue(docClass));
+            strSql.Replace("{docFormat}", QuoteSqlValue(docFormat));
             DataTable rv = null;
             try
             {
@@ -42,7 +42,7 @@ namespace JaltaRix
                         // unreplaced.
                         strSql.Replace("AND TOR.KEY_REF = 'DOC_CLASS=' || '{docClass}' || '^FORMAT_SIZE=' || '{docFormat}' || '^' ", "AND TOR.KEY_REF = 'DOC_CLASS=' || '{docClass}' || '^' ");
                         strSql.Replace("{AppOwner}", appOwner);
-                        strSql.Replace("{docClass}", EscapeSqlLiteral(docClass));
+                        strSql.Replace("{docClass}", QuoteSqlValue(docClass));
                         rv = RunSqlQuery(strSql.ToString());
                     }
                 }
@@ -264,10 +264,10 @@ namespace JaltaRix
                 strSql.AppendFormat(", {0}.Document_Reason_For_Issue_Api.Get_Description(REASON_FOR_ISSUE) REASON_FOR_ISSUE_DESCR", appOwner);
             strSql.AppendFormat(" from {0}.DOC_ISSUE", appOwner);
             strSql.AppendFormat(" where DOC_CLASS='{0}' and DOC_NO='{1}' and DOC_SHEET='{2}' and DOC_REV='{3}'"
-                , EscapeSqlLiteral(docinfo.DocClass)
-                , EscapeSqlLiteral(docinfo.DocNumber)
-                , EscapeSqlLiteral(docinfo.DocSheet)
-                , EscapeSqlLiteral(docinfo.DocRevision)
+                , QuoteSqlValue(docinfo.DocClass)
+                , QuoteSqlValue(docinfo.DocNumber)
+                , QuoteSqlValue(docinfo.DocSheet)
+                , QuoteSqlValue(docinfo.DocRevision)
             );
             return RunSqlQuery(strSql.ToString());
         }

@@ -8,8 +8,12 @@ namespace JaltaRix
   using Welralin.Fnd.DataAccess;
   using Welralin.Fnd.Library;
   using Welralin.Fnd.Logic;
+  using Welralin.GUI.WPF;
+  using Welralin.Session;
+  using CollectData;
   using Microsoft.Office.Interop.PowerPoint;
   using Microsoft.Office.Interop.Word;
+  using ScanningService;
   using Word = Microsoft.Office.Interop.Word;
 
   /// <summary>

@@ -1,10 +1,15 @@
 using Welralin.Fnd.Base;
 using Welralin.Fnd.Base.Enums;
+using Welralin.Fnd.Base.Exceptions;
+using Welralin.Fnd.Base.Office;
 using Welralin.Fnd.DataAccess;
 using Welralin.Fnd.Library;
 using Welralin.Fnd.Logic;
+using Welralin.Fnd.Logic.Enums;
 using static WelralinFndWPF.Controls.WelralinDialog;
 using Welralin.GUI.WPF;
+using Welralin.GUI.WPF.UC.DocInfo;
+using Welralin.GUI.WPF.UC.Search;
 using WelralinFndWPF.Notifications;
 using JaltaRix.GUI;
 using DocumentFormat.OpenXml.Packaging;
@@ -20,6 +25,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Linq;
+using zxing;
 using ApplicationApi = JaltaRix.ApplicationAPI;
 
 namespace JaltaRix

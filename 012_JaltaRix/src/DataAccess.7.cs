@@ -3,6 +3,7 @@ using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using Welralin.Fnd.Base;
+using Welralin.Fnd.Base.JaltaRix;
 using Welralin.Fnd.DataAccess;
 using JaltaRix.Properties;
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Welralin.Fnd.Base;
+using Welralin.Fnd.Base.JaltaRix;
 using Welralin.Fnd.DataAccess;
 using Welralin.Fnd.Library;
 using JaltaRix.Properties;

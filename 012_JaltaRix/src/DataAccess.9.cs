@@ -11,7 +11,11 @@ using System.Xml.Linq;
 using Welralin.Fnd.Globals;
 using Welralin.Fnd.Logic.Properties;
 using Welralin.Fnd.Library;
+using Welralin.Fnd.IniFile;
+using Welralin.Fnd.Script;
 using Welralin.Fnd.DataAccess.SavedQueryManager;
+using Welralin.Fnd.XmlParser;
+using SavedQueryManager = Welralin.Fnd.DataAccess.SavedQueryManager;
 using System.Web;
 
 namespace JaltaRix
@@ -40,7 +44,7 @@ namespace JaltaRix
                 // Versions 7 and 8 identify rows by OBJID, and later versions by OBJKEY. The same
                 // choice is made wherever profile ids are matched.
                 string objIdColumn = Globals.AGlobal._gConnection.IsIFSVersion7or8 ? "OBJID" : "OBJKEY";
-                string select = string.Format("select {4} from {0}.Doc_Issue where Doc_No = '{1}' and Doc_Rev = '{2}' and Doc_Sheet = '{3}'", Globals.AGlobal._gConnection.AppOwner, EscapeSqlLiteral(doc.No), EscapeSqlLiteral(doc.Rev), EscapeSqlLiteral(doc.Sheet), objIdColumn);
+                string select = string.Format("select {4} from {0}.Doc_Issue where Doc_No = '{1}' and Doc_Rev = '{2}' and Doc_Sheet = '{3}'", Globals.AGlobal._gConnection.AppOwner, SqlLiteral(doc.No), SqlLiteral(doc.Rev), SqlLiteral(doc.Sheet), objIdColumn);
                 string objId = string.Empty;
                 using (var dt = RunSqlQuery(select))
                 {
@@ -53,7 +57,7 @@ namespace JaltaRix
                 // A document with no matching row leaves the profile unchanged.
                 if (!string.IsNullOrEmpty(objId))
                 {
-                    select = "select profile_value from &AO.Fndrr_User_Client_Profile cp, &AO.fndrr_client_profile_value cpv where Identity = '" + EscapeSqlLiteral(Globals.AGlobal._gConnection.UserID) + "' and Ordinal = 0 and cp.profile_id = cpv.profile_id and profile_section like 'User/Telbera/UserSettings/RecentlyUsed' and profile_entry = 'DocIssue'";
+                    select = "select profile_value from &AO.Fndrr_User_Client_Profile cp, &AO.fndrr_client_profile_value cpv where Identity = '" + SqlLiteral(Globals.AGlobal._gConnection.UserID) + "' and Ordinal = 0 and cp.profile_id = cpv.profile_id and profile_section like 'User/Telbera/UserSettings/RecentlyUsed' and profile_entry = 'DocIssue'";
 
                     string profileValue = string.Empty;
                     using (var dt = RunSqlQuery(select))
@@ -330,7 +334,7 @@ namespace JaltaRix
         /// <summary>
         /// Returns null when logon fails or no saved query manager is returned.
         /// </summary>
-        public List<SavedQuery> GetSavedQueries(string subItem = null, string baseViewName = null)
+        public List<SavedQueryManager.SavedQuery> GetSavedQueries(string subItem = null, string baseViewName = null)
         {
             if (LogOn())
             {
@@ -422,7 +426,7 @@ namespace JaltaRix
             string viewName, IEnumerable<string> columns)
         {
             DataTable result = null;
-            string queryClient = "select profile_entry, profile_value from &AO.Fndrr_User_Client_Profile cp, &AO.fndrr_client_profile_value cpv where Identity = '" + EscapeSqlLiteral(Globals.AGlobal._gConnection.UserID) + "' and Ordinal = 0 and cp.profile_id = cpv.profile_id and profile_section like 'User/Telbera/UserSettings/RecentlyUsed' and profile_entry <> 'DocIssue'";
+            string queryClient = "select profile_entry, profile_value from &AO.Fndrr_User_Client_Profile cp, &AO.fndrr_client_profile_value cpv where Identity = '" + SqlLiteral(Globals.AGlobal._gConnection.UserID) + "' and Ordinal = 0 and cp.profile_id = cpv.profile_id and profile_section like 'User/Telbera/UserSettings/RecentlyUsed' and profile_entry <> 'DocIssue'";
 
             result = Ada.RunSQLQuery(queryClient);
 
@@ -445,13 +449,13 @@ namespace JaltaRix
             }
 
             string objIdColumn = Globals.AGlobal._gConnection.IsIFSVersion7or8 ? "OBJID" : "OBJKEY";
-            string andSelect = objIdColumn + @" = " + string.Join(@" or " + objIdColumn + @" = ", recentlyObjectsIds.Select(s => string.Format("'{0}'", EscapeSqlLiteral(s))));
+            string andSelect = objIdColumn + @" = " + string.Join(@" or " + objIdColumn + @" = ", recentlyObjectsIds.Select(s => string.Format("'{0}'", SqlLiteral(s))));
 
             var bCases = new StringBuilder();
             int count = 0;
             foreach (var objId in recentlyObjectsIds)
             {
-                bCases.AppendFormat(@"'{0}', {1}, ", EscapeSqlLiteral(objId), ++count);
+                bCases.AppendFormat(@"'{0}', {1}, ", SqlLiteral(objId), ++count);
             }
 
             // This drops the trailing ", " left by the last pair. It expects at least one id.
@@ -589,7 +593,7 @@ namespace JaltaRix
             {
                 var profileEntries = new List<string>();
 
-                string queryClient = "select profile_entry, profile_value from &AO.Fndrr_User_Client_Profile cp, &AO.fndrr_client_profile_value cpv where Identity = '" + EscapeSqlLiteral(Globals.AGlobal._gConnection.UserID) + "' and Ordinal = 0 and cp.profile_id = cpv.profile_id and profile_section like 'User/Telbera/UserSettings/RecentlyUsed' and profile_entry <> 'DocIssue'";
+                string queryClient = "select profile_entry, profile_value from &AO.Fndrr_User_Client_Profile cp, &AO.fndrr_client_profile_value cpv where Identity = '" + SqlLiteral(Globals.AGlobal._gConnection.UserID) + "' and Ordinal = 0 and cp.profile_id = cpv.profile_id and profile_section like 'User/Telbera/UserSettings/RecentlyUsed' and profile_entry <> 'DocIssue'";
 
                 var recentlyUsedFromProfile = RunSqlQuery(queryClient);
 
@@ -617,7 +621,7 @@ namespace JaltaRix
                             // Each profile entry becomes one condition, such as (dro.LU_NAME='X'
                             // and (dro.KEY_REF='k1' or dro.KEY_REF='k2')). This method uses the
                             // key ref, which is the second part of each "id|keyref" entry.
-                            profileEntries.Add(@"(dro.LU_NAME='" + EscapeSqlLiteral(entry) + @"' and (" + string.Join(" or ", profileRowValues.Select<string, string>((kr => "dro.KEY_REF='" + EscapeSqlLiteral(kr) + "'"))) + "))");
+                            profileEntries.Add(@"(dro.LU_NAME='" + SqlLiteral(entry) + @"' and (" + string.Join(" or ", profileRowValues.Select<string, string>((kr => "dro.KEY_REF='" + SqlLiteral(kr) + "'"))) + "))");
                         }
                     }
                 }

@@ -196,13 +196,24 @@ namespace JaltaRix
             return table?.Rows[0][column].ToString() ?? string.Empty;
         }
 
-        /// <summary>State and access of a document revision (columns STATE and DOC_ACTION_STATUS); null when it is not found.</summary>
+        /// <summary>
+        /// State, access, format, class and the ORIGINAL file's check-in state of a document revision, with its latest
+        /// history line (name^date^category^note); null when it is not found.
+        /// </summary>
         public DataRow GetExtendedProperties(string docNo, string docClass, string docRev, string docSheet)
         {
-            var table = Query($"select state, {AppOwner}.doc_issue_api.get_document_access(doc_class, doc_no, doc_sheet, doc_rev) doc_action_status from {AppOwner}.doc_issue " +
-                              "where doc_class = :DOC_CLASS and doc_no = :DOC_NO and doc_sheet = :DOC_SHEET and doc_rev = :DOC_REV",
+            var table = Query($"select di.state, {AppOwner}.doc_issue_api.get_document_access(di.doc_class, di.doc_no, di.doc_sheet, di.doc_rev) doc_action_status, " +
+                              $"nvl(di.format_size, '') format_size, nvl((select description from {AppOwner}.doc_format f where f.format_size = di.format_size), '') format_description, " +
+                              $"nvl((select doc_name from {AppOwner}.doc_class c where c.doc_class = di.doc_class), '') class_description, nvl(ef.state, '') edm_status, " +
+                              "nvl(ef.checked_out_sign, '') checked_out_by, nvl(ef.checked_in_sign, '') checked_in_by, ef.checked_out_date, ef.checked_in_date, " +
+                              $"(select {AppOwner}.person_info_api.get_name(h.created_by) || '^' || h.date_created || '^' || h.info_category || '^' || h.note from {AppOwner}.document_issue_history h " +
+                              "where h.doc_class = di.doc_class and h.doc_no = di.doc_no and h.doc_sheet = di.doc_sheet and h.doc_rev = di.doc_rev and h.line_no = " +
+                              $"(select max(line_no) from {AppOwner}.document_issue_history where doc_class = di.doc_class and doc_no = di.doc_no and doc_sheet = di.doc_sheet and doc_rev = di.doc_rev)) hi_created_by " +
+                              $"from {AppOwner}.doc_issue di left join {AppOwner}.edm_file ef on ef.doc_class = di.doc_class and ef.doc_no = di.doc_no and ef.doc_sheet = di.doc_sheet " +
+                              "and ef.doc_rev = di.doc_rev and ef.doc_type = 'ORIGINAL' and ef.file_no = 1 " +
+                              "where di.doc_class = :DOC_CLASS and di.doc_no = :DOC_NO and di.doc_sheet = :DOC_SHEET and di.doc_rev = :DOC_REV",
                               ("DOC_CLASS", docClass), ("DOC_NO", docNo), ("DOC_SHEET", docSheet), ("DOC_REV", docRev));
-            return table?.Rows[0];
+            return table != null && table.Rows.Count > 0 ? table.Rows[0] : null;
         }
 
         public string GetDefaultCompanyFromUser()

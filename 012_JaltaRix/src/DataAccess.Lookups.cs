@@ -147,7 +147,15 @@ namespace JaltaRix
             return true;
         }
 
-        public bool GetDocument(ref WelralinDocumentInfo doc) => GetDocument(ref doc, out _);
+        /// <summary>The copy written to doc.LocalPath (the temp folder when none is set).</summary>
+        public bool GetDocument(ref WelralinDocumentInfo doc)
+        {
+            if (!GetDocument(ref doc, out byte[] data)) return false;
+            if (string.IsNullOrEmpty(doc.LocalPath)) doc.LocalPath = System.IO.Path.GetTempPath();
+            System.IO.Directory.CreateDirectory(doc.LocalPath);
+            System.IO.File.WriteAllBytes(doc.FullFileName, data);
+            return true;
+        }
 
         /// <summary>Whether the caller shows toast notifications while this layer works for it.</summary>
         public bool ToastNotificationsEnabled { get; set; }

@@ -215,8 +215,18 @@ namespace JaltaRix
 
         public delegate void ReportsLoadedDelegate();
 
-        /// <summary>The ribbon items the ERP configuration enables; null when no configuration was read.</summary>
-        public List<ConfigObject> ConfigObjects { get; set; }
+        private List<ConfigObject> _configObjects;
+
+        /// <summary>
+        /// The ribbon items the ERP configuration enables: the presentation objects granted to the user, read at the
+        /// first use once logged on (InvalidateEnvironment forgets them); null before.
+        /// </summary>
+        public List<ConfigObject> ConfigObjects
+        {
+            get => _configObjects ??= AGlobal._gConnection?.Connected == true
+                ? AGlobal._gDbAccess?.GetPresentationObjects()?.Select(po => new ConfigObject { ConfigItem = po }).ToList() : null;
+            set => _configObjects = value;
+        }
 
         public static string UrlEncodeSearchUri(string search) => Uri.EscapeDataString(search ?? string.Empty);
         public static string EndcodeQueryForIfsView(string query) => UrlEncodeSearchUri(query);

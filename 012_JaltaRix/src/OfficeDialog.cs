@@ -23,6 +23,10 @@ namespace JaltaRix
             return WelralinDialog.ShowMessage(text, null, button, additionalText, icon, regKey);
         }
 
+        /// <summary>The same box for callers that name the buttons "buttons".</summary>
+        public static MessageBoxResult ShowMessage(string message, MessageBoxButton buttons, MessageBoxIcon icon = MessageBoxIcon.Information,
+            string regKey = null, string checkBoxText = null) => ShowMessage(message, null, buttons, icon: icon, regKey: regKey, checkBoxText: checkBoxText);
+
         public static void ShowError(string message) => ShowMessage(message, icon: MessageBoxIcon.Error);
         public static void ShowInfo(string message) => ShowMessage(message, icon: MessageBoxIcon.Information);
         public static void ShowWarning(string message) => ShowMessage(message, icon: MessageBoxIcon.Warning);

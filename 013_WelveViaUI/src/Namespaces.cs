@@ -6,3 +6,4 @@ namespace WelveVia.UI.Abstractions { internal static class NamespaceAnchor { } }
 namespace WelveVia.UI.Views.ContainedObject { internal static class NamespaceAnchor { } }
 namespace WelveVia.UI.Windows.SearchWindow.Settings { internal static class NamespaceAnchor { } }
 namespace WelveViaBase.Classes { internal static class NamespaceAnchor { } }
+namespace Newtonsoft.Json.Utilities { internal static class NamespaceAnchor { } }

@@ -7,6 +7,8 @@ using Welralin.Fnd.Base;
 using ZenviVio.ExcelTools;
 using Excel = Microsoft.Office.Interop.Excel;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("ZenviVio.Tests")]
+
 namespace ZenviVio
 {
     public partial class Connect

@@ -1,3 +1,4 @@
+using WelralinFnd.Library;
 using ZenviVio.ExcelTools;
 using ZenviVio.GUI;
 using ZenviVio.Utilities;

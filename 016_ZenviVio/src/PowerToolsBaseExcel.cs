@@ -75,8 +75,9 @@ namespace ZenviVio
         {
             // ToInt32 truncates the handle, and the native imports are declared with int handles.
             var hwnd = Process.GetCurrentProcess().MainWindowHandle.ToInt32();
+            // Without a main window (no Win32 windows here) the tools take the Excel the add-in host handed to JaltaRix.
             if (hwnd == 0)
-                return false;
+                return (MsExcelApplication = JaltaRix.Globals.ApplicationObject as Application) != null;
             var hwndChild = 0;
             cb = EnumChildProc;
             EnumChildWindows(hwnd, cb, ref hwndChild);

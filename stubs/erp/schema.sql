@@ -45,6 +45,9 @@ CREATE TABLE fndrr_client_profile_value (profile_id text, profile_section text, 
 CREATE TABLE company (company text PRIMARY KEY, name text, country text);
 CREATE TABLE user_finance (userid text, company text, default_company text DEFAULT 'TRUE');
 CREATE TABLE user_allowed_site (userid text, contract text, user_site_type text DEFAULT 'DEFAULT SITE');
+-- Presentation objects (the ribbon items the configuration enables) granted to users through roles.
+CREATE TABLE fnd_user_role (identity text, role text, PRIMARY KEY (identity, role));
+CREATE TABLE pres_object_grant (po_id text, role text, PRIMARY KEY (po_id, role));
 
 CREATE SCHEMA fnd_session_api;
 CREATE FUNCTION fnd_session_api.get_fnd_user() RETURNS text LANGUAGE sql STABLE AS 'SELECT upper(session_user::text)';
@@ -320,6 +323,10 @@ CREATE FUNCTION edm_file_api.get_state(doc_class_ text, doc_no_ text, doc_sheet_
 -- The server's name of a file: <no>-<sheet>-<rev>-<type>.<ext>.
 CREATE FUNCTION edm_file_api.generate_file_name(doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text, file_ext_ text) RETURNS text LANGUAGE sql IMMUTABLE AS
   $$SELECT doc_no_ || '-' || doc_sheet_ || '-' || doc_rev_ || '-' || doc_type_ || CASE WHEN coalesce(file_ext_, '') = '' THEN '' ELSE '.' || upper(file_ext_) END$$;
+-- The local name of a revision's file, as the server names it.
+CREATE SCHEMA edm_file_util_api;
+CREATE FUNCTION edm_file_util_api.generate_docman_file_name_(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text) RETURNS text LANGUAGE sql STABLE AS
+  'SELECT edm_file_api.get_file_name(doc_class_, doc_no_, doc_sheet_, doc_rev_, doc_type_)';
 -- The file type of an extension (WORD, EXCEL, ...) as the applications list it; else the extension.
 CREATE FUNCTION edm_file_api.file_type_of(file_ext_ text) RETURNS text LANGUAGE sql STABLE AS
   'SELECT coalesce((SELECT file_type FROM ifsapp.edm_application WHERE file_extention = upper(file_ext_)), upper(file_ext_))';

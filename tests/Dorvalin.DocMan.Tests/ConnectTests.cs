@@ -5,6 +5,8 @@ using System.Xml.Linq;
 using Dorvalin.DocMan.Properties;
 using Dorvalin.DocMan.Qat;
 using Extensibility;
+using JaltaRix;
+using Microsoft.Office.Interop;
 using Microsoft.Office.Core;
 using Welralin.Fnd.Library;
 using Xunit;
@@ -45,6 +47,32 @@ namespace Dorvalin.DocMan.Tests
 
             Assert.True(Connected(new Word.ApplicationClass()).Button_GetVisible(control));
             Assert.False(Connected(new Outlook.ApplicationClass()).Button_GetVisible(control));
+        }
+
+        [Fact]
+        public void ALogonShowsTheButtonsWhosePresentationObjectsTheErpGrantsTheUser()
+        {
+            var connect = Connected(new Word.ApplicationClass());
+            connect.Ribbon_OnLoad(new RibbonUIClass());
+            var data = Erp.LogOn();
+            string role = "R" + Guid.NewGuid().ToString("N");
+            data.Execute("begin INSERT INTO &AO.FND_USER_ROLE (identity, role) VALUES (:A, :B); " +
+                         "INSERT INTO &AO.PRES_OBJECT_GRANT (po_id, role) VALUES ('WELRALIN_DOCMAN_btnRelease', :B); end;", Globals.AGlobal._gConnection.UserID, role);
+            try
+            {
+                Globals.InvalidateEnvironment();
+                StandIn.Log.Clear();
+                Events.Instance.InvokeOnLogon(true);
+
+                Assert.Contains("Ribbon.Invalidate", StandIn.Log);
+                Assert.True(connect.Button_GetVisible_Release(new RibbonControlClass("btnRelease")));
+                Assert.False(connect.Button_GetVisible_ObjectConnection(new RibbonControlClass("btnConnectionObjects")));
+            }
+            finally
+            {
+                data.Execute("begin DELETE FROM &AO.FND_USER_ROLE WHERE role = :A; end;", role);
+                Globals.InvalidateEnvironment();
+            }
         }
 
         [Fact]

@@ -2,11 +2,6 @@ using System;
 using System.Linq;
 using Dorvalin.DocMan.GUI.TemplatesList.ViewModels;
 using JaltaRix;
-using DataAccess = JaltaRix.DataAccess;
-using Microsoft.Win32;
-using Welralin.Fnd.Base;
-using Welralin.Fnd.DataAccess;
-using Welralin.Fnd.Library;
 using Xunit;
 using Word = Microsoft.Office.Interop.Word;
 
@@ -18,32 +13,16 @@ namespace Dorvalin.DocMan.Tests
         [Fact]
         public void TheHostsTemplatesAreListedAndThePickedOneIsHandedOn()
         {
-            using (var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.EnvironmentRoot + @"\ErpStandIn"))
-            {
-                env.SetValue("DatabaseURL", Environment.GetEnvironmentVariable("ERP_DATABASE_URL") ?? "Host=localhost;Port=5432;Database=erp");
-                env.SetValue("AppOwner", "IFSAPP");
-                env.SetValue("IFSVersion", "IFS10");
-                env.SetValue("User", Environment.GetEnvironmentVariable("ERP_USER") ?? "oasuser");
-                env.SetValue("ConfigDefault", "True");
-            }
-            Globals.AGlobal._gConnection = new WelralinConnection(true, false) { Password = Environment.GetEnvironmentVariable("ERP_PASSWORD") ?? "oasuser" };
-            var data = new DataAccess();
-            Assert.True(data.LogOn(false), data.GetLastError());
+            var data = Erp.LogOn();
             string cls = "T" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), word = "W" + cls, excel = "X" + cls;
-            var cmd = new DBCommand
-            {
-                CommandString = "begin INSERT INTO &AO.EDM_APPLICATION (document_type, file_extension) VALUES ('WORD', :W); " +
-                                "INSERT INTO &AO.EDM_APPLICATION (document_type, file_extension) VALUES ('EXCEL', :X); " +
-                                "INSERT INTO &AO.DOC_TITLE (doc_class, doc_no, title) VALUES (:C, :C, 'Offer'); " +
-                                "INSERT INTO &AO.DOC_ISSUE (doc_class, doc_no, doc_sheet, doc_rev, title) VALUES (:C, :C, '1', 'A1', 'Offer letter'); " +
-                                "INSERT INTO &AO.DOC_ISSUE (doc_class, doc_no, doc_sheet, doc_rev, title) VALUES (:C, :C, '1', 'A2', 'Price list'); " +
-                                "INSERT INTO &AO.EDM_FILE_TEMPLATE (doc_class, doc_no, doc_sheet, doc_rev, format_size, language_code, file_extension) VALUES (:C, :C, '1', 'A1', 'A4', 'en', :W); " +
-                                "INSERT INTO &AO.EDM_FILE_TEMPLATE (doc_class, doc_no, doc_sheet, doc_rev, format_size, language_code, file_extension) VALUES (:C, :C, '1', 'A2', 'A4', 'en', :X); end;"
-            };
-            cmd.Columns.Add(new DBAttribute("C", cls, WELRALINAttrType.String, WELRALINAttrDirection.Input));
-            cmd.Columns.Add(new DBAttribute("W", word, WELRALINAttrType.String, WELRALINAttrDirection.Input));
-            cmd.Columns.Add(new DBAttribute("X", excel, WELRALINAttrType.String, WELRALINAttrDirection.Input));
-            Assert.True(data.ExecuteDbCommand(cmd), data.GetLastError());
+            data.Execute("begin INSERT INTO &AO.EDM_APPLICATION (document_type, file_extension) VALUES ('WORD', :B); " +
+                         "INSERT INTO &AO.EDM_APPLICATION (document_type, file_extension) VALUES ('EXCEL', :C); " +
+                         "INSERT INTO &AO.DOC_TITLE (doc_class, doc_no, title) VALUES (:A, :A, 'Offer'); " +
+                         "INSERT INTO &AO.DOC_ISSUE (doc_class, doc_no, doc_sheet, doc_rev, title) VALUES (:A, :A, '1', 'A1', 'Offer letter'); " +
+                         "INSERT INTO &AO.DOC_ISSUE (doc_class, doc_no, doc_sheet, doc_rev, title) VALUES (:A, :A, '1', 'A2', 'Price list'); " +
+                         "INSERT INTO &AO.EDM_FILE_TEMPLATE (doc_class, doc_no, doc_sheet, doc_rev, format_size, language_code, file_extension) VALUES (:A, :A, '1', 'A1', 'A4', 'en', :B); " +
+                         "INSERT INTO &AO.EDM_FILE_TEMPLATE (doc_class, doc_no, doc_sheet, doc_rev, format_size, language_code, file_extension) VALUES (:A, :A, '1', 'A2', 'A4', 'en', :C); end;",
+                         cls, word, excel);
             Globals.Instance.CreateApplicationApi(new Word.ApplicationClass());
 
             var model = new TemplatesListViewModel(false, true);

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+using Oas.Commands;
 using Oas.Helpers;
 using Xunit;
 
@@ -29,6 +32,16 @@ namespace OAS.Tests
             Assert.Same(args, ArgumentsService.ArgsFromCustomUrl(args, ref fromLink));
             Assert.False(fromLink);
             Assert.Throws<System.ArgumentException>(() => ArgumentsService.ParseParameters(args, true));
+        }
+
+        [Fact]
+        public void SEARCH_DOC_codes_become_the_conditions_the_search_runs_and_unknown_ones_give_none()
+        {
+            var command = new SearchForDocsCommand(new Dictionary<string, string>(), null, new string[0]);
+
+            Assert.Equal(new[] { "CheckedOut", "Preliminary", "Approval", "Distributed", "Released", "" },
+                new[] { "checkout", "PRELIM", "APPROVE", "DISTR", "RELEASED", "LATEST" }.Select(c => JobTests.Call(command, "GetStrandardQuery", c)));
+            Assert.Equal(new[] { "Latest", "Latest_released", null }, new[] { "latest", "LATEST_RELEASED", "ALL" }.Select(c => JobTests.Call(command, "GetReleaseLevelValue", c)));
         }
     }
 }

@@ -1,11 +1,15 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Telbera.DynamicDialog.Models;
 using Telbera.DynamicDialog.UI.Windows.Forms;
 using Telbera.DynamicDialog.UI.Windows.Forms.Models;
 using Telbera.DynamicDialog.UI.Windows.Forms.Validators;
+using Welralin.Fnd.DataAccess;
+using Welralin.Fnd.Library;
 using Xunit;
 using Dialog = Telbera.DynamicDialog.Models.DynamicDialog;
 
@@ -75,6 +79,30 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Tests
             states.SelectedIndex = 0;
 
             Assert.Equal("1", pages.Text);
+        }
+
+        [Fact]
+        public void Lov_ListsTheRowsOfItsSqlOnceTheControlItNamesHasAValue()
+        {
+            using (var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.EnvironmentRoot + @"\ErpStandIn"))
+            {
+                env.SetValue("DatabaseURL", Environment.GetEnvironmentVariable("ERP_DATABASE_URL") ?? "Host=localhost;Port=5432;Database=erp");
+                env.SetValue("User", Environment.GetEnvironmentVariable("ERP_USER") ?? "oasuser");
+                env.SetValue("ConfigDefault", "True");
+            }
+            JaltaRix.Globals.AGlobal._gConnection = new WelralinConnection(true, false) { Password = Environment.GetEnvironmentVariable("ERP_PASSWORD") ?? "oasuser" };
+            var xml = @"<DynamicDialog><Controls><Control Key='kind' Type='combobox' Label='Kind'><Parameters><Parameter Key='items' Value='a,b'/></Parameters></Control>
+ <Control Key='doc' Type='lov' Label='Doc' Sequence='1' SQL=""SELECT '[@kind.value]' code, 'Kind [@kind.value]' name FROM dual""/></Controls></DynamicDialog>";
+            GeneratedUI ui = new UIGenerator().Generate(Dialog.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(xml))));
+            ComboBox kind = Get<ComboBox>(ui, "kind"), lov = Get<ComboBox>(ui, "doc");
+            kind.FindForm().Show();
+            Assert.Empty(lov.Items);
+
+            kind.SelectedIndex = 1;
+            lov.SelectedIndex = 0;
+
+            Assert.Equal("b", lov.SelectedValue);
+            Assert.Equal("Kind b", lov.Text);
         }
 
         [Fact]

@@ -1,16 +1,21 @@
 using System;
 using System.IO;
+using System.Data;
 using System.Linq;
+using System.Threading;
 using Microsoft.Win32;
 using Welralin.Fnd.Base;
 using Welralin.Fnd.DataAccess;
 using Welralin.Fnd.Library;
+using WelveVia.Library.FindDocumentService;
 using WelveVia.Library.FindDocumentService.Entities;
 using WelveVia.UI.Helpers.DataVirtualization;
 using WelveVia.UI.Properties;
 using WelveVia.UI.SearchDialogLogic.SearchDocumentLogic;
+using WelveVia.UI.Windows.RevisionHistoryWindow;
 using Xunit;
 using static JaltaRix.Globals;
+using WelveVia.UI.Windows.QuickConnectionsWindow;
 
 namespace WelveVia.UI.Tests
 {
@@ -33,8 +38,9 @@ namespace WelveVia.UI.Tests
         }
     }
 
-    // The search dialog's document jobs through DocsManager, against the ERP stand-in (stubs/erp/setup.sh):
-    // the view models themselves hold WPF types (tab pages, SizeToContent) that Mono can't load.
+    // The search dialog's document jobs through DocsManager, against the ERP stand-in (stubs/erp/setup.sh), with the
+    // options each tab's view model builds: those view models need the window's view model, which holds WPF types
+    // (SizeToContent, Visibility) that Mono can't load.
     [Collection("ERP")]
     public class DocumentSearchTests
     {
@@ -76,13 +82,88 @@ namespace WelveVia.UI.Tests
         }
 
         [Fact]
-        public void RevisionHistoryListsTheDocumentsRevisions()
+        public void RevisionHistoryWindowLoadsTheDocumentsRevisions()
         {
             var doc = CheckedOutDocument();
 
-            var revisions = DocsManager.Instance.GetDocumentRevisions(doc.No);
+            // As ObjectConnectionWindow opens it on ShowRevisionHistoryClickedMessage; loading needs no owner.
+            var history = new RevisionsHistoryViewModel(doc.No, doc.Rev, null);
+            Assert.True(SpinWait.SpinUntil(() => !history.IsBusy, 10000));
 
-            Assert.Contains(revisions, r => r.Class == doc.Class && r.Rev == doc.Rev);
+            Assert.Contains(history.DocumentRevisions, r => r.Class == doc.Class && r.Rev == doc.Rev);
+            Assert.Equal(history.DocumentRevisions.First(), history.DocumentInfo);
+            Assert.Equal(history.DocumentRevisions.First(r => r.Rev == doc.Rev).NoTitleRev, history.ListTitle);
+        }
+
+        [Fact]
+        public void SearchByFieldFindsTheTitleWithinTheTimeSpanAndCountsAlike()
+        {
+            var doc = CheckedOutDocument();
+            // As SearchByFieldViewModel's Search and Count set it up (all release levels).
+            var options = new SearchOptions { ApplicationType = ADDOMSOType.Word, SearchKeyAttribText = doc.Class.ToLowerInvariant() + " REPORT",
+                ReleaseLevel = string.Empty, UseTimeSpan = true, FromDate = DateTime.Now.AddDays(-90), ToDate = DateTime.Now.AddDays(1) };
+
+            var found = new DocumentInfoProvider(DocsManager.Instance, options).FetchAllItems();
+
+            Assert.Equal(doc.No, Assert.Single(found).No);
+            Assert.Equal(1, DocsManager.Instance.GetSelectRecordsCount(options));
+            options.ToDate = DateTime.Now.AddDays(-3);
+            Assert.Empty(new DocumentInfoProvider(DocsManager.Instance, options).FetchAllItems());
+        }
+
+        [Fact]
+        public void ObjectsConnectedToADocumentFindItBySearchByObjectAndAreQuickConnectionsOfItsClass()
+        {
+            var doc = CheckedOutDocument();
+            string order = doc.Class + "O";
+            var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O, 'Planned'); end;" };
+            cmd.Columns.Add(new DBAttribute("O", order, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
+            Assert.True(_data.ExecuteDbCommand(cmd), _data.GetLastError());
+
+            // As FrmObjectConnectionMaintenance connects the object picked in the object-connection window.
+            _data.AddObjectConnection(doc, "CustomerOrder", "ORDER_NO=" + order + "^");
+            Assert.Contains(_data.GetObjectConnections(doc).Rows.Cast<DataRow>(), r => r["KEY_REF"].ToString() == "ORDER_NO=" + order + "^");
+
+            // As SearchByObjectViewModel.BuildSearchOptions sets it up.
+            var options = new SearchOptions { ApplicationType = ADDOMSOType.Word, LuName = "CustomerOrder", SearchKeyRef = "ORDER_NO=" + order + "^", UseAnyTime = true };
+            Assert.Equal(doc.No, Assert.Single(new DocumentInfoProvider(DocsManager.Instance, options).FetchAllItems()).No);
+            options.SearchKeyRef = "ORDER_NO=" + order + "X^";
+            Assert.Empty(new DocumentInfoProvider(DocsManager.Instance, options).FetchAllItems());
+
+            // The quick connections of the class and format then offer that object type.
+            var quick = new QuickConnectionsViewModel(new JaltaRix.DocClassFormat(new JaltaRix.DocClass { Value = doc.Class }, new JaltaRix.DocFormat { Value = "A4" }));
+            Assert.Equal(new[] { true, false }, new[] { quick.Object1.IsVisible, quick.Object2.IsVisible });
+            Assert.Equal(("CustomerOrder", "CUSTOMER_ORDER"), (quick.Object1.LuName, quick.Object1.ViewName.ToUpperInvariant()));
+        }
+
+        [Fact]
+        public void CheckInExistingAndUndoCheckOutReleaseTheCheckedOutFile()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "wvui-checkin-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            WelralinRegistry.WriteCurrentUser("Configuration", "CheckOutFolder", folder);
+            try
+            {
+                var checkedOut = new DocumentInfoProvider(DocsManager.Instance, new SearchOptions { ApplicationType = ADDOMSOType.Word, PreDefinedCondition = "CheckedOut", UseAnyTime = true });
+                foreach (var checkIn in new[] { true, false })
+                {
+                    var doc = CheckedOutDocument();
+                    // The row the results list hands to its Check in / Undo check-out commands, and its file in the check-out folder.
+                    var row = checkedOut.FetchAllItems().Single(d => d.Class == doc.Class);
+                    var local = Path.Combine(folder, new FindDocumentService().GetLocalFileName(new WelralinDocumentInfo { Class = row.Class, No = row.No, Sheet = row.Sheet, Rev = row.Rev, Type = row.DocumentType }).LocalFileName);
+                    File.WriteAllText(local, "edited");
+
+                    var result = checkIn ? DocsManager.Instance.CheckInExisting(row) : DocsManager.Instance.UndoCheckOutDocument(row);
+
+                    Assert.True(result.Succeed, result.ErrorMessage);
+                    Assert.False(File.Exists(local));
+                    Assert.DoesNotContain(checkedOut.FetchAllItems(), d => d.Class == doc.Class);
+                }
+            }
+            finally
+            {
+                WelralinRegistry.WriteCurrentUser("Configuration", "CheckOutFolder", string.Empty);
+            }
         }
     
         [Fact]

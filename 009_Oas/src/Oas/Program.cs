@@ -74,18 +74,24 @@ namespace Oas
                 }
                 else
                 {
-                    WelralinDialog.ShowWarning("OAS.exe: Invalid command line, check for missing command arguments.");
+                    ShowWarning("OAS.exe: Invalid command line, check for missing command arguments.");
                 }
             }
             catch (Exception ex)
             {
-                WelralinDialog.ShowWarning(String.Format("Error occured in OAS.exe: \n{0}", ex.ToString()));
+                ShowWarning(String.Format("Error occured in OAS.exe: \n{0}", ex.ToString()));
                 ((System.Diagnostics.TraceListener)WelralinDebug.Instance).WriteLine(String.Format("Error occured in OAS.exe: \n{0}", ex.ToString()));
             }
             WelralinDebug.Instance.WriteLine("=========== Telbera OAS.exe Exit (threads might still be running) ===========", WELRALINTraceStatus.Always);
 
             if (closeApp)
                 Environment.Exit(0);
+        }
+
+        // Main's own body names no WPF type (WelralinDialog's methods return MessageBoxResult), so Main compiles without WPF.
+        static void ShowWarning(string message)
+        {
+            WelralinDialog.ShowWarning(message);
         }
 
         /// <summary>

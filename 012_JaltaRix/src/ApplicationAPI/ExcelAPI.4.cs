@@ -2,6 +2,7 @@ namespace JaltaRix.ApplicationAPI
 {
     using Welralin.Fnd.Base;
     using Welralin.Fnd.DataAccess;
+    using DataAccess = JaltaRix.DataAccess;
     using Welralin.Fnd.Logic;
     using Welralin.Fnd.Office;
     using WelralinFndWPF.Notifications;
@@ -353,7 +354,7 @@ namespace JaltaRix.ApplicationAPI
 
         private MediaLibraryItem GetMediaLibraryItem(string conObjName)
         {
-            JaltaRix.DataAccess da = new JaltaRix.DataAccess();
+            DataAccess da = new DataAccess();
             MediaLibraryItem im = null;
             im = da.GetMediaLibraryItem(conObjName, this, true);
 

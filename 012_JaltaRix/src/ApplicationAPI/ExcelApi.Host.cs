@@ -43,13 +43,16 @@ namespace JaltaRix.ApplicationAPI
             }
         }
 
-        public DataTable GetTechnicalCharacteristics()
-        {
-            if (CurrentDocumentInfo()?.DocClass == null) return null;
-            string docClass = Convert.ToString(Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocClass"));
-            string formatSize = Convert.ToString(Globals.AGlobal._docProp.PropertyCollection.Value("DOC_FORMAT_SIZE"));
-            return new DataAccess().GetTechnicalCharacteristics(docClass, formatSize);
-        }
+        /// <summary>As in a PDF: the workbook's own (not excluded) properties are dropped.</summary>
+        public void RefreshDocXmlProperties() => DeleteDocumentProperties(false);
+
+        public void DeleteCustomPropertiesByLuName(string connectedObjectName) =>
+            PowerPointApi.DeleteCustomPropertiesByLuName(connectedObjectName, _appExcel.ActiveWorkbook.CustomDocumentProperties);
+
+        public void ReplaceAllMappedPropertiesWithStub() =>
+            PowerPointApi.ReplaceAllMappedPropertiesWithStub(_appExcel.ActiveWorkbook, _appExcel.ActiveWorkbook.CustomDocumentProperties, _aDoc, _infoCurrent);
+
+        public DataTable GetTechnicalCharacteristics() => HostHelper.GetTechnicalCharacteristics(CurrentDocumentInfo());
 
         public void FillCharacteristics(DataTable characteristics)
         {
@@ -58,19 +61,7 @@ namespace JaltaRix.ApplicationAPI
             HostHelper.EditCharacteristics(characteristics, (name, value) => _aDoc.SetCustomProperty(ref doc, name, value));
         }
 
-        public string GetCustomXmlPartProperty(string name)
-        {
-            try
-            {
-                var property = ((DocumentProperties)_appExcel.ActiveWorkbook.CustomDocumentProperties).Cast<DocumentProperty>().FirstOrDefault(p => p.Name == name);
-                return property?.Value?.ToString() ?? string.Empty;
-            }
-            catch (Exception ex)
-            {
-                WelralinDebug.Instance.WriteLine("GetCustomXmlPartProperty exception: " + ex.Message, WELRALINTraceStatus.Warning);
-                return string.Empty;
-            }
-        }
+        public string GetCustomXmlPartProperty(string name) => HostHelper.GetCustomXmlPartProperty(() => _appExcel.ActiveWorkbook.CustomDocumentProperties, name);
 
         public void SetCustomXmlPartProperty(string name, string id)
         {
@@ -84,36 +75,21 @@ namespace JaltaRix.ApplicationAPI
             return _appExcel.ActiveWorkbook.CustomXMLParts.SelectByID(id);
         }
 
-        /// <summary>Replaces the part stored under name with a new part holding xml.</summary>
-        public void UpdateCustomXmlPart(string name, string xml)
-        {
-            GetCustomXmlPart(GetCustomXmlPartProperty(name))?.Delete();
-            CustomXMLPart part = _appExcel.ActiveWorkbook.CustomXMLParts.Add(xml, Type.Missing);
-            SetCustomXmlPartProperty(name, part.Id);
-        }
+        public void UpdateCustomXmlPart(string name, string xml) => HostHelper.UpdateCustomXmlPart(this, () => _appExcel.ActiveWorkbook.CustomXMLParts, name, xml);
 
         public void ShowWaitCursor() => System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
         public void ShowNormalCursor() => System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
 
         /// <summary>Exports the whole workbook (publishAll) or its active sheet next to the workbook as PDF.</summary>
-        public bool SaveAsPdf(bool publishAll)
+        public bool SaveAsPdf(bool publishAll) => HostHelper.SaveAsPdf(() =>
         {
-            try
-            {
-                Workbook wb = _appExcel.ActiveWorkbook;
-                string path = HostHelper.PdfPathFor(wb.Path, wb.Name);
-                if (publishAll)
-                    wb.ExportAsFixedFormat(XlFixedFormatType.xlTypePDF, path);
-                else
-                    ((Worksheet)wb.ActiveSheet).ExportAsFixedFormat(XlFixedFormatType.xlTypePDF, path);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                WelralinDebug.Instance.WriteLine("Generating PDF failed. Reason: " + ex.Message, WELRALINTraceStatus.Warning);
-                return false;
-            }
-        }
+            Workbook wb = _appExcel.ActiveWorkbook;
+            string path = HostHelper.PdfPathFor(wb.Path, wb.Name);
+            if (publishAll)
+                wb.ExportAsFixedFormat(XlFixedFormatType.xlTypePDF, path);
+            else
+                ((Worksheet)wb.ActiveSheet).ExportAsFixedFormat(XlFixedFormatType.xlTypePDF, path);
+        });
 
         /// <summary>Replaces every shape named SIGNATURE with the picture, in the shape's bounds.</summary>
         public void InsertSignature(string filename)

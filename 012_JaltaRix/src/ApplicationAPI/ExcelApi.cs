@@ -17,6 +17,7 @@ using Welralin.Fnd.Globals.UILibraryWpf.Controls;
 using Welralin.Fnd.Library;
 using Welralin.Fnd.Office;
 using WelralinFndWPF.Notifications;
+using Welralin.GUI.WPF.Forms.DialogO;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using JaltaRix.Forms;
@@ -605,16 +606,7 @@ namespace JaltaRix.ApplicationAPI
             }
         }
 
-        public void UpdateDocumentApproval()
-        {
-            object doc = CurrentDocument();
-            string docClass = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocClass").ToString();
-            string docNo = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocNo").ToString();
-            string docRevision = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocRevision").ToString();
-            string docSheet = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocSheet").ToString();
-
-            GetDocumentApproval(doc, docClass, docNo, docRevision, docSheet);
-        }
+        public void UpdateDocumentApproval() => InfoLookup.UpdateDocumentApproval(CurrentDocument(), GetDocumentApproval);
 
         /// <summary>
         /// Every workbook name starting with DOCAPR_ (any case) is set to a single space. The

@@ -73,6 +73,9 @@ namespace JaltaRix.ApplicationAPI
         bool GetDocumentInfo(bool silent);
         void ClearDocumentInfo();
         void DeleteDocumentProperties(bool all = false);
+        void RefreshDocXmlProperties();
+        void DeleteCustomPropertiesByLuName(string connectedObjectName);
+        void ReplaceAllMappedPropertiesWithStub();
         bool IsConnected(string name);
         string GetConnectedObjectValue(string luName);
         void FillCharacteristics(DataTable characteristics);

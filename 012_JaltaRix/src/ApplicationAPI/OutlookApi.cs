@@ -168,6 +168,9 @@ namespace JaltaRix.ApplicationAPI
         public bool GetDocumentInfo(bool silent) => false;
         public void ClearDocumentInfo() { }
         public void DeleteDocumentProperties(bool all = false) { }
+        public void RefreshDocXmlProperties() { }
+        public void DeleteCustomPropertiesByLuName(string connectedObjectName) { }
+        public void ReplaceAllMappedPropertiesWithStub() { }
         public bool IsConnected(string name) => false;
         public string GetConnectedObjectValue(string luName) => string.Empty;
         public void FillCharacteristics(DataTable characteristics) { }

@@ -19,5 +19,14 @@ namespace JaltaRix.ApplicationAPI
         {
             _appType.SignatureImage = null;
         }
+
+        /// <summary>As in PowerPoint: a property the fetched info left without a value shows "{NAME N\A}".</summary>
+        public void ReplaceAllMappedPropertiesWithStub()
+        {
+            foreach (PdfCustomProperty prop in _appType.CustomProperties.Properties.CustomProperties)
+                if (string.IsNullOrEmpty(_infoCurrent.PropertiesList.PropertyCollection.Item(prop.Name)?.Value?.ToString()))
+                    prop.Value = "{" + prop.Name + " N\\A}";
+            _appType.MapPropertiesToFields();
+        }
     }
 }

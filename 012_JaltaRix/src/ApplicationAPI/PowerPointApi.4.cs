@@ -10,6 +10,8 @@ using Welralin.Fnd.Office;
 using Welralin.Fnd.Logic.Properties;
 using Shape = Microsoft.Office.Interop.PowerPoint.Shape;
 using Application = Microsoft.Office.Interop.PowerPoint.Application;
+using Welralin.Fnd.Library.ReportLibrary.Models;
+using Welralin.Fnd.Library.ReportLibrary.Services;
 using Welralin.Fnd.DataAccess;
 
 namespace JaltaRix.ApplicationAPI

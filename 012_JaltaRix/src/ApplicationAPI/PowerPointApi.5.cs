@@ -6,6 +6,7 @@ using Welralin.Fnd.Base;
 using Welralin.Fnd.DataAccess;
 using Welralin.Fnd.Logic;
 using Welralin.Fnd.Office;
+using Welralin.GUI.WPF;
 using Microsoft.Office.Interop.PowerPoint;
 using Application = Microsoft.Office.Interop.PowerPoint.Application;
 

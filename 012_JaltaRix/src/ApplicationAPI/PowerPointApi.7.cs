@@ -451,20 +451,25 @@ namespace JaltaRix.ApplicationAPI
 
         public void ReplaceAllMappedPropertiesWithStub()
         {
-            foreach (DocumentProperty documentProperty in _appPowerPoint.ActivePresentation.CustomDocumentProperties)
+            ReplaceAllMappedPropertiesWithStub(_appPowerPoint.ActivePresentation, _appPowerPoint.ActivePresentation.CustomDocumentProperties, _aDoc, _infoCurrent);
+            RefreshMappedProperties();
+        }
+
+        /// <summary>Word and Excel stub their document's custom properties the same way.</summary>
+        internal static void ReplaceAllMappedPropertiesWithStub(object xObj, object customDocumentProperties, WelralinDocument aDoc, DocumentInfo info)
+        {
+            foreach (DocumentProperty documentProperty in (DocumentProperties)customDocumentProperties)
             {
                 // Every custom property with no non-empty value in the current info list gets a
                 // placeholder, e.g. "DocNo" becomes "{DocNo N\A}". The placeholder is written to
                 // both the file and the global collection before the mapped fields are refreshed.
-                if (string.IsNullOrEmpty(_infoCurrent.PropertiesList.PropertyCollection.Item(documentProperty.Name)?.Value?.ToString()))
+                if (string.IsNullOrEmpty(info.PropertiesList.PropertyCollection.Item(documentProperty.Name)?.Value?.ToString()))
                 {
-                    object xObj = _appPowerPoint.ActivePresentation;
                     string stub = "{" + documentProperty.Name + " N\\A}";
-                    _aDoc.SetCustomProperty(ref xObj, documentProperty.Name, stub);
+                    aDoc.SetCustomProperty(ref xObj, documentProperty.Name, stub);
                     Globals.AGlobal._docProp.PropertyCollection.Item(documentProperty.Name).Value = stub;
                 }
             }
-            RefreshMappedProperties();
         }
 
         public void InsertSignature(string filename)

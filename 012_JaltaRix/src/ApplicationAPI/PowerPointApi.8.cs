@@ -4,6 +4,7 @@ using System.Windows.Interop;
 using System.Runtime.InteropServices;
 using Microsoft.Office.Core;
 using System.Text;
+using Welralin.Microsoft;
 using appPowerPoint = Microsoft.Office.Interop.PowerPoint;
 using Welralin.Fnd.Globals;
 using Welralin.Fnd.Base;
@@ -79,16 +80,19 @@ namespace JaltaRix.ApplicationAPI
             }
         }
 
-        public void DeleteCustomPropertiesByLuName(string connectedObjectName)
+        public void DeleteCustomPropertiesByLuName(string connectedObjectName) =>
+            DeleteCustomPropertiesByLuName(connectedObjectName, _appPowerPoint.ActivePresentation.CustomDocumentProperties);
+
+        /// <summary>Word and Excel hand in their document's custom properties to the same deletion.</summary>
+        internal static void DeleteCustomPropertiesByLuName(string connectedObjectName, object customDocumentProperties)
         {
             // A null or empty name leaves the presentation unchanged.
             if (String.IsNullOrEmpty(connectedObjectName)) return;
 
             try
             {
-                var docActive = _appPowerPoint.ActivePresentation;
                 var excludeList = new StringBuilder(Globals.AGlobal._docProp.ExcludeList);
-                var docProp = (DocumentProperties)docActive.CustomDocumentProperties;
+                var docProp = (DocumentProperties)customDocumentProperties;
                 // Office collections are 1-based. The loop stops after the first deletion, so only
                 // one matching GUID property is removed and the shifted indexes are never read.
                 for (var iProp = 1; iProp <= docProp.Count; iProp++)

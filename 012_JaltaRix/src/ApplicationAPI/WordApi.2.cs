@@ -13,6 +13,7 @@ using Microsoft.Office.Interop.Word;
 using Word = Microsoft.Office.Interop.Word;
 using JaltaRix.Properties;
 using Welralin.Fnd.Base;
+using Welralin.Fnd.DataAccess.BLL.SubgenerusMetadata;
 using Welralin.Fnd.Library;
 using Welralin.Fnd.Office;
 using Application = Microsoft.Office.Interop.Word.Application;

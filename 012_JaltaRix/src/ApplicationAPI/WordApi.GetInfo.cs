@@ -2,219 +2,136 @@ using System;
 using System.Data;
 using Welralin.Fnd.Base;
 using Welralin.Fnd.DataAccess;
+using Welralin.Fnd.Logic.Properties;
+using Welralin.Fnd.Office;
 
 namespace JaltaRix.ApplicationAPI
 {
     // Get Info lookups of connected objects that this adapter calls; the same lookups as the PowerPoint adapter's.
     public partial class WordApi
     {
-        private void GetActiveRound(object doc, string woNo)
+        private InfoLookup Lookup => new InfoLookup(_aData, _aDoc, CheckResult);
+
+        private void GetActiveRound(object doc, string woNo) => Lookup.AddQueryResult(doc, true, _ => Resources.SelectActiveRoundUpdated, new DBSQLParameter("WO_NO", woNo));
+
+        private void GetAnalysisResult(object doc, string id) => Lookup.GetAnalysisResult(doc, EscapeSqlValue(id));
+
+        private void GetDocFolder(object doc, string folderSequence) =>
+            Lookup.AddQueryResult(doc, false, owner => Resources.SelectDocFolder.Replace("{APPOWNER}", owner).Replace("{FOLDER_SEQUENCE}", folderSequence));
+
+        private void GetDocSubject(object doc, string subjectNo, string subjectRev, string subjectVer) =>
+            Lookup.AddQueryResult(doc, false, owner => Resources.SelectDocSubject.Replace("{APPOWNER}", owner),
+                new DBSQLParameter("SUBJECT_NO", subjectNo), new DBSQLParameter("SUBJECT_REV", subjectRev), new DBSQLParameter("SUBJECT_VER", subjectVer));
+
+        private void GetIncidentCase(object doc, string id) => Lookup.GetIncidentCase(doc, id);
+
+        private void GetReturnMaterial(object doc, string rmaId) => Lookup.GetReturnMaterial(doc, rmaId);
+
+        private void GetSupportVariance(object doc, string issueId) =>
+            Lookup.AddQueryResult(doc, true, owner => Resources.SelectSupportVariance.Replace("{APPOWNER}", owner).Replace("{ISSUE_ID}", EscapeSqlValue(issueId)));
+
+        private void GetWorkOrderQuotation(object doc, string quotationId) =>
+            Lookup.AddQueryResult(doc, true, _ => Resources.SelectWorkOrderQuotation, new DBSQLParameter("QUOTATION_ID", quotationId));
+
+        private void GetEngPartRevision(object doc, string partNo, string partRev) => Lookup.GetEngPartRevision(doc, partNo, partRev);
+
+        private void GetDocumentApproval(dynamic doc, string docClass, string docNo, string docRev, string docSheet) =>
+            InfoLookup.GetDocumentApproval(ref _aData, _aDoc, (object)doc, docClass, docNo, docRev, docSheet);
+    }
+
+    /// <summary>
+    /// The Get Info lookups of the Word and Excel adapters: each runs its query on the adapter's data access, writes
+    /// the rows into doc's custom properties and hands the table to the adapter's CheckResult.
+    /// </summary>
+    internal sealed class InfoLookup
+    {
+        private readonly WelralinDataAccess _aData;
+        private readonly WelralinDocument _aDoc;
+        private readonly Action<DataTable> _checkResult;
+
+        public InfoLookup(WelralinDataAccess aData, WelralinDocument aDoc, Action<DataTable> checkResult)
+        {
+            _aData = aData;
+            _aDoc = aDoc;
+            _checkResult = checkResult;
+        }
+
+        /// <summary>
+        /// sql gets the application owner; the query binds parameters. Errors are logged and swallowed where
+        /// catchErrors, else they reach the caller.
+        /// </summary>
+        public void AddQueryResult(object doc, bool catchErrors, Func<string, string> sql, params DBSQLParameter[] parameters)
         {
             _aData.Parameters.Clear();
-            _ = Globals.AGlobal._gConnection.AppOwner;
-            
+            string appOwner = Globals.AGlobal._gConnection.AppOwner;
+            _aData.Parameters.AddRange(parameters);
+
             try
             {
-                _aData.Parameters.Add(new DBSQLParameter("WO_NO", woNo));
-                using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectActiveRoundUpdated, true))
+                using (DataTable dt = _aData.RunSQLQuery(sql(appOwner), true))
                 {
                     _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
-                    CheckResult(dt);
+                    _checkResult(dt);
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (catchErrors)
             {
                 WelralinDebug.Instance.WriteLine(ex.Message);
             }
         }
 
-        private void GetAnalysisResult(object doc, string id)
+        // Only IFS9 has its own query; all other versions, IFS10 included, use the base query.
+        public void GetAnalysisResult(object doc, string escapedId) => AddQueryResult(doc, true, owner =>
+            (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.IFS9 ? Resources.SelectAnalysisResultIfs9 : Resources.SelectAnalysisResult)
+                .Replace("{APPOWNER}", owner).Replace("{ID}", escapedId));
+
+        public void GetIncidentCase(object doc, string id) =>
+            AddQueryResult(doc, true, owner => Resources.SelectIncidentCase.Replace("{APPOWNER}", owner).Replace("{INCIDENT_REFERENCE_NO}", id));
+
+        public void GetReturnMaterial(object doc, string rmaId) => AddQueryResult(doc, true, owner =>
         {
-            _aData.Parameters.Clear();
-            var loUser = Globals.AGlobal._gConnection.AppOwner;
+            var version = Globals.AGlobal.Connection.IFSVersion;
+            string query = version == ADDOIFSVersion.VersionIFS7 || version == ADDOIFSVersion.VersionIFS8 ? Resources.SelectReturnMaterial
+                : version == ADDOIFSVersion.VersionIFS9 ? Resources.SelectReturnMaterialIFS9 : Resources.SelectReturnMaterialIFS10;
+            return query.Replace("{APPOWNER}", owner).Replace("{RMA_NO}", rmaId);
+        });
 
-            try
-            {
-                string sql = string.Empty;
-                // Only IFS9 has its own query; all other versions, IFS10 included, use the base
-                // query.
-                if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.IFS9)
-                {
-                    sql = Welralin.Fnd.Logic.Properties.Resources.SelectAnalysisResultIfs9.Replace("{APPOWNER}", loUser).Replace("{ID}", EscapeSqlValue(id));
-                }
-                else
-                {
-                    sql = Welralin.Fnd.Logic.Properties.Resources.SelectAnalysisResult.Replace("{APPOWNER}", loUser).Replace("{ID}", EscapeSqlValue(id));
-                }
-                
-                using (var tbl = _aData.RunSQLQuery(sql))
-                {
-                    _aDoc.AddCustomPropertyColl(ref doc, tbl, ref Globals.AGlobal._docProp);
-                    CheckResult(tbl);
-                }
-            }
-            catch (Exception exc)
-            {
-                WelralinDebug.Instance.WriteLine(exc.Message);
-            }
-        }
+        public void GetEngPartRevision(object doc, string partNo, string partRev) =>
+            AddQueryResult(doc, true, owner => Resources.SelectEngPartRevision.Replace("{APPOWNER}", owner),
+                new DBSQLParameter("PART_NO", partNo), new DBSQLParameter("PART_REV", partRev));
 
-        private void GetDocFolder(object doc, string folderSequence)
-        {
-            _aData.Parameters.Clear();
-            string strIfsApp = Globals.AGlobal._gConnection.AppOwner;
-            
-            using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocFolder.Replace("{APPOWNER}", strIfsApp).Replace("{FOLDER_SEQUENCE}", folderSequence)))
-            {
-                _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
-                CheckResult(dt);
-            }
-        }
-
-        private void GetDocSubject(object doc, string subjectNo, string subjectRev, string subjectVer)
-        {
-            _aData.Parameters.Clear();
-            string strIfsApp = Globals.AGlobal._gConnection.AppOwner;
-            _aData.Parameters.Clear();
-            _aData.Parameters.Add(new DBSQLParameter("SUBJECT_NO", subjectNo));
-            _aData.Parameters.Add(new DBSQLParameter("SUBJECT_REV", subjectRev));
-            _aData.Parameters.Add(new DBSQLParameter("SUBJECT_VER", subjectVer));
-            using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocSubject.Replace("{APPOWNER}", strIfsApp), true))
-            {
-                _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
-                CheckResult(dt);
-            }
-        }
-
-        private void GetIncidentCase(object doc, string id)
-        {
-            _aData.Parameters.Clear();
-            string strIfsApp = Globals.AGlobal._gConnection.AppOwner;
-
-            try
-            {
-                using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectIncidentCase.Replace("{APPOWNER}", strIfsApp).Replace("{INCIDENT_REFERENCE_NO}", id)))
-                {
-                    _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
-                    CheckResult(dt);
-                }
-            }
-            catch (Exception ex)
-            {
-                WelralinDebug.Instance.WriteLine(ex.Message);
-            }
-        }
-
-        private void GetReturnMaterial(object doc, string rmaId)
-        {
-            _aData.Parameters.Clear();
-            string strIfsApp = Globals.AGlobal._gConnection.AppOwner;
-
-            try
-            {
-                string query = string.Empty;
-                
-                if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS7 || 
-                    Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS8)
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterial.Replace("{APPOWNER}", strIfsApp).Replace("{RMA_NO}", rmaId);
-                else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS9)
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterialIFS9.Replace("{APPOWNER}", strIfsApp).Replace("{RMA_NO}", rmaId);
-                else
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterialIFS10.Replace("{APPOWNER}", strIfsApp).Replace("{RMA_NO}", rmaId);
-                
-                using (DataTable dt = _aData.RunSQLQuery(query))
-                {
-                    _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
-                    CheckResult(dt);
-                }
-            }
-            catch (Exception ex)
-            {
-                WelralinDebug.Instance.WriteLine(ex.Message);
-            }
-        }
-
-        private void GetSupportVariance(object doc, string issueId)
-        {
-            _aData.Parameters.Clear();
-            var loUser = Globals.AGlobal._gConnection.AppOwner;
-
-            try
-            {
-                using (var tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSupportVariance.Replace("{APPOWNER}", loUser).Replace("{ISSUE_ID}", EscapeSqlValue(issueId))))
-                {
-                    _aDoc.AddCustomPropertyColl(ref doc, tbl, ref Globals.AGlobal._docProp);
-                    CheckResult(tbl);
-                }
-            }
-            catch (Exception exc)
-            {
-                WelralinDebug.Instance.WriteLine(exc.Message);
-            }
-        }
-
-        private void GetWorkOrderQuotation(object doc, string quotationId)
-        {
-            _aData.Parameters.Clear();
-            _ = Globals.AGlobal._gConnection.AppOwner;
-            
-            try
-            {
-                _aData.Parameters.Add(new DBSQLParameter("QUOTATION_ID", quotationId));
-                using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectWorkOrderQuotation, true))
-                {
-                    _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
-                    CheckResult(dt);
-                }
-            }
-            catch (Exception ex)
-            {
-                WelralinDebug.Instance.WriteLine(ex.Message);
-            }
-        }
-
-        private void GetEngPartRevision(object doc, string partNo, string partRev)
-        {
-            _aData.Parameters.Clear();
-            string strIfsApp = Globals.AGlobal._gConnection.AppOwner;
-            _aData.Parameters.Clear();
-            _aData.Parameters.Add(new DBSQLParameter("PART_NO", partNo));
-            _aData.Parameters.Add(new DBSQLParameter("PART_REV", partRev));
-            
-            try
-            {
-                using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectEngPartRevision.Replace("{APPOWNER}", strIfsApp), true))
-                {
-                    _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
-                    CheckResult(dt);
-                }
-            }
-            catch (Exception ex)
-            {
-                WelralinDebug.Instance.WriteLine(ex.Message);
-            }
-        }
-
-        private void GetDocumentApproval(dynamic doc, string docClass, string docNo, string docRev, string docSheet)
+        /// <summary>Writes the approval rows of the document revision into doc; aData is the global one when unset.</summary>
+        public static void GetDocumentApproval(ref WelralinDataAccess aData, WelralinDocument aDoc, object doc, string docClass, string docNo, string docRev, string docSheet)
         {
             var appOwner = Globals.AGlobal._gConnection.AppOwner;
             // For example class C1, number 100, revision A and sheet 1 give
             // "DOC_CLASS=C1^DOC_NO=100^DOC_REV=A^DOC_SHEET=1^".
             var keyRef = string.Format("DOC_CLASS={0}^DOC_NO={1}^DOC_REV={2}^DOC_SHEET={3}^", docClass, docNo, docRev, docSheet);
 
-            if (_aData == null)
+            if (aData == null)
             {
-                _aData = Globals.AGlobal._gDbAccess;
+                aData = Globals.AGlobal._gDbAccess;
             }
 
-            _aData.Parameters.Clear();
-            _aData.Parameters.Add(new DBSQLParameter("KEY_REF", keyRef));
+            aData.Parameters.Clear();
+            aData.Parameters.Add(new DBSQLParameter("KEY_REF", keyRef));
             // There is no catch here, so query errors reach the caller. The table is disposed once
             // its rows are copied into properties.
-            using (DataTable dtName = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocumentApproval.Replace("{APPOWNER}", appOwner), true))
+            using (DataTable dtName = aData.RunSQLQuery(Resources.SelectDocumentApproval.Replace("{APPOWNER}", appOwner), true))
             {
-                _aDoc.AddApprovalPropertyColl(ref doc, dtName, ref Globals.AGlobal._docProp);
+                aDoc.AddApprovalPropertyColl(ref doc, dtName, ref Globals.AGlobal._docProp);
             }
+        }
+
+        /// <summary>Runs getApproval on doc with the document key held in the current properties.</summary>
+        public static void UpdateDocumentApproval(object doc, Action<object, string, string, string, string> getApproval)
+        {
+            string docClass = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocClass").ToString();
+            string docNo = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocNo").ToString();
+            string docRevision = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocRevision").ToString();
+            string docSheet = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocSheet").ToString();
+
+            getApproval(doc, docClass, docNo, docRevision, docSheet);
         }
     }
 }

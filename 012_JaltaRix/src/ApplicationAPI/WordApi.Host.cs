@@ -102,13 +102,20 @@ namespace JaltaRix.ApplicationAPI
             _aDoc.UpdateDocFieldCodes(doc);
         }
 
-        public DataTable GetTechnicalCharacteristics()
+        /// <summary>As in a PDF: the document's own (not excluded) properties are dropped.</summary>
+        public void RefreshDocXmlProperties() => DeleteDocumentProperties(false);
+
+        public void DeleteCustomPropertiesByLuName(string connectedObjectName) =>
+            PowerPointApi.DeleteCustomPropertiesByLuName(connectedObjectName, _appWord.ActiveDocument.CustomDocumentProperties);
+
+        public void ReplaceAllMappedPropertiesWithStub()
         {
-            if (CurrentDocumentInfo()?.DocClass == null) return null;
-            string docClass = Convert.ToString(Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocClass"));
-            string formatSize = Convert.ToString(Globals.AGlobal._docProp.PropertyCollection.Value("DOC_FORMAT_SIZE"));
-            return new DataAccess().GetTechnicalCharacteristics(docClass, formatSize);
+            object doc = _appWord.ActiveDocument;
+            PowerPointApi.ReplaceAllMappedPropertiesWithStub(doc, _appWord.ActiveDocument.CustomDocumentProperties, _aDoc, _infoCurrent);
+            _aDoc.UpdateDocFieldCodes(doc);
         }
+
+        public DataTable GetTechnicalCharacteristics() => HostHelper.GetTechnicalCharacteristics(CurrentDocumentInfo());
 
         public void FillCharacteristics(DataTable characteristics)
         {
@@ -118,19 +125,7 @@ namespace JaltaRix.ApplicationAPI
                 _aDoc.UpdateDocFieldCodes(doc);
         }
 
-        public string GetCustomXmlPartProperty(string name)
-        {
-            try
-            {
-                var property = ((DocumentProperties)_appWord.ActiveDocument.CustomDocumentProperties).Cast<DocumentProperty>().FirstOrDefault(p => p.Name == name);
-                return property?.Value?.ToString() ?? string.Empty;
-            }
-            catch (Exception ex)
-            {
-                WelralinDebug.Instance.WriteLine("GetCustomXmlPartProperty exception: " + ex.Message, WELRALINTraceStatus.Warning);
-                return string.Empty;
-            }
-        }
+        public string GetCustomXmlPartProperty(string name) => HostHelper.GetCustomXmlPartProperty(() => _appWord.ActiveDocument.CustomDocumentProperties, name);
 
         public void SetCustomXmlPartProperty(string name, string id)
         {
@@ -144,34 +139,19 @@ namespace JaltaRix.ApplicationAPI
             return _appWord.ActiveDocument.CustomXMLParts.SelectByID(id);
         }
 
-        /// <summary>Replaces the part stored under name with a new part holding xml.</summary>
-        public void UpdateCustomXmlPart(string name, string xml)
-        {
-            GetCustomXmlPart(GetCustomXmlPartProperty(name))?.Delete();
-            CustomXMLPart part = _appWord.ActiveDocument.CustomXMLParts.Add(xml, Type.Missing);
-            SetCustomXmlPartProperty(name, part.Id);
-        }
+        public void UpdateCustomXmlPart(string name, string xml) => HostHelper.UpdateCustomXmlPart(this, () => _appWord.ActiveDocument.CustomXMLParts, name, xml);
 
         public void ShowWaitCursor() => System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
         public void ShowNormalCursor() => System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
 
         /// <summary>Exports the active document next to itself as PDF (for print when publishAll, else for screen).</summary>
-        public bool SaveAsPdf(bool publishAll)
+        public bool SaveAsPdf(bool publishAll) => HostHelper.SaveAsPdf(() =>
         {
-            try
-            {
-                Document doc = _appWord.ActiveDocument;
-                string path = HostHelper.PdfPathFor(doc.Path, doc.Name);
-                doc.ExportAsFixedFormat(path, WdExportFormat.wdExportFormatPDF, false,
-                    publishAll ? WdExportOptimizeFor.wdExportOptimizeForPrint : WdExportOptimizeFor.wdExportOptimizeForOnScreen);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                WelralinDebug.Instance.WriteLine("Generating PDF failed. Reason: " + ex.Message, WELRALINTraceStatus.Warning);
-                return false;
-            }
-        }
+            Document doc = _appWord.ActiveDocument;
+            string path = HostHelper.PdfPathFor(doc.Path, doc.Name);
+            doc.ExportAsFixedFormat(path, WdExportFormat.wdExportFormatPDF, false,
+                publishAll ? WdExportOptimizeFor.wdExportOptimizeForPrint : WdExportOptimizeFor.wdExportOptimizeForOnScreen);
+        });
 
         /// <summary>Puts the picture into every content control tagged SIGNATURE.</summary>
         public void InsertSignature(string filename)
@@ -197,6 +177,51 @@ namespace JaltaRix.ApplicationAPI
     /// <summary>What the Word and Excel adapters share for the jobs the PowerPoint adapter does on its own.</summary>
     internal static class HostHelper
     {
+        public static DataTable GetTechnicalCharacteristics(DocumentInfo info)
+        {
+            if (info?.DocClass == null) return null;
+            string docClass = Convert.ToString(Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocClass"));
+            string formatSize = Convert.ToString(Globals.AGlobal._docProp.PropertyCollection.Value("DOC_FORMAT_SIZE"));
+            return new DataAccess().GetTechnicalCharacteristics(docClass, formatSize);
+        }
+
+        public static string GetCustomXmlPartProperty(Func<dynamic> customDocumentProperties, string name)
+        {
+            try
+            {
+                var property = ((DocumentProperties)customDocumentProperties()).Cast<DocumentProperty>().FirstOrDefault(p => p.Name == name);
+                return property?.Value?.ToString() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                WelralinDebug.Instance.WriteLine("GetCustomXmlPartProperty exception: " + ex.Message, WELRALINTraceStatus.Warning);
+                return string.Empty;
+            }
+        }
+
+        /// <summary>Replaces the part stored under name with a new part holding xml.</summary>
+        public static void UpdateCustomXmlPart(IApplicationApi api, Func<CustomXMLParts> parts, string name, string xml)
+        {
+            api.GetCustomXmlPart(api.GetCustomXmlPartProperty(name))?.Delete();
+            CustomXMLPart part = parts().Add(xml, Type.Missing);
+            api.SetCustomXmlPartProperty(name, part.Id);
+        }
+
+        /// <summary>Runs export; false, with the reason logged, where it fails.</summary>
+        public static bool SaveAsPdf(Action export)
+        {
+            try
+            {
+                export();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                WelralinDebug.Instance.WriteLine("Generating PDF failed. Reason: " + ex.Message, WELRALINTraceStatus.Warning);
+                return false;
+            }
+        }
+
         /// <summary>"C:\Docs" + "Book.xlsx" gives "C:\Docs\Book.PDF"; a document stored under https goes to its local copy's folder.</summary>
         public static string PdfPathFor(string folder, string name)
         {

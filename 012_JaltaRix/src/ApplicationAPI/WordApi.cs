@@ -417,12 +417,7 @@ namespace JaltaRix.ApplicationAPI
         public void UpdateDocumentApproval()
         {
             object doc = CurrentDocument();
-            string docClass = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocClass").ToString();
-            string docNo = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocNo").ToString();
-            string docRevision = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocRevision").ToString();
-            string docSheet = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocSheet").ToString();
-
-            GetDocumentApproval(doc, docClass, docNo, docRevision, docSheet);
+            InfoLookup.UpdateDocumentApproval(doc, GetDocumentApproval);
             _aDoc.UpdateDocFieldCodes(doc);
         }
 

@@ -11,6 +11,7 @@ using WelralinFndWPF.Notifications;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
 using JaltaRix.GUI.Themes;
+using WelveVia.GUI.BuildingBlock.Controls;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using Task = System.Threading.Tasks.Task;
@@ -34,7 +35,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant
         /// Set only in Initialize and null until then. ReloadReportData and ReleaseTaskPaneObject
         /// branch on its concrete Word or Excel type.
         /// </summary>
-        private JaltaRix.ApplicationAPI.IApplicationApi _applicationObject;
+        private ApplicationAPI.IApplicationApi _applicationObject;
 
         /// <summary>
         /// The Office pane that hosts this control. Visible reads and writes go through it, and
@@ -316,7 +317,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant
             _messagesService.Send(new Messages.GridQueryMessages.RefreshXmlMapMessage());
         }
 
-        public void Initialize(CustomTaskPane ctp, JaltaRix.ApplicationAPI.IApplicationApi applicationObject)
+        public void Initialize(CustomTaskPane ctp, ApplicationAPI.IApplicationApi applicationObject)
         {
             _customTaskPane = ctp;
 

@@ -467,7 +467,7 @@ namespace Jalveza.TemplateBuilder.GUI.CustomQueryDialog
             // Clearing first keeps the tree from doubling if this runs again.
             DocClassFormatCollection.Clear();
             var dac = new DataAccess();
-            DocClasses = dac.LoadDocClassList();
+            DocClasses = dac.GetDocClasses();
             DocFormats = dac.GetDocFormats();
 
             foreach (var _docClass in DocClasses)

@@ -1,5 +1,6 @@
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
+using JaltaRix.Dictionary;
 using ZenviVio.DB;
 using ZenviVio.Properties;
 using Att = ZenviVio.DB.DBHelper;

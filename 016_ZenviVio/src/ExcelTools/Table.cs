@@ -564,7 +564,7 @@ namespace ZenviVio.ExcelTools
                         Result.Message = Resources.tableNull;
                         throw new WelralinException(Result.Message);
                     }
-                    // Microsoft.Office.Interop.Excel.Range rows minus the header row. A larger index is clamped down to this
+                    // Range rows minus the header row. A larger index is clamped down to this
                     // count.
                     var cnt = _table.Range.Rows.Count - 1;
                     if (index > cnt)

@@ -1,7 +1,9 @@
+using Welralin.Fnd.Base.Globals;
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using ZenviVio.Utilities;
+using JaltaRix.General;
 
 
 namespace ZenviVio.GUI

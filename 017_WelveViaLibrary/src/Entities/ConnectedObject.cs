@@ -9,6 +9,7 @@ using WelveVia.Library.ConnectedObjectsServices.Entites;
 using Welralin.Fnd.Base;
 using System.Collections.ObjectModel;
 using System.Linq.Expressions;
+using WelralinSys.Enums;
 
 namespace WelveVia.Library.Entities
 {

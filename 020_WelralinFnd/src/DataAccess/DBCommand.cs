@@ -26,8 +26,23 @@ namespace Welralin.Fnd.DataAccess
             : string.Format("{0}.{1}.{2}({3})", string.IsNullOrEmpty(AppOwner) ? "&AO" : AppOwner, PackageName, MethodName, GetParameterList());
     }
 
+    // A bind variable of a query run by RunSQLQuery (:Name in the statement).
+    public class DBSQLParameter
+    {
+        protected DBSQLParameter() { }
+
+        public DBSQLParameter(string name, object value)
+        {
+            Name = name;
+            Value = value;
+        }
+
+        public string Name { get; set; }
+        public object Value { get; set; }
+    }
+
     // One bind variable of a DBCommand (:Name in the block); output values are written back to Value.
-    public class DBAttribute
+    public class DBAttribute : DBSQLParameter
     {
         public DBAttribute() { }
 
@@ -38,23 +53,14 @@ namespace Welralin.Fnd.DataAccess
             : this(name, value, type, WELRALINAttrDirection.Input) { }
 
         public DBAttribute(string name, object value, WELRALINAttrType type, WELRALINAttrDirection direction)
+            : base(name, value)
         {
-            Name = name;
-            Value = value;
             Type = type;
             Direction = direction;
         }
 
-        public string Name { get; set; }
-        public object Value { get; set; }
         public WELRALINAttrType Type { get; set; }
         public WELRALINAttrDirection Direction { get; set; }
-    }
-
-    // A bind variable of a query run by RunSQLQuery (:Name in the statement).
-    public class DBSQLParameter : DBAttribute
-    {
-        public DBSQLParameter(string name, object value) : base(name, value) { }
     }
 
     // The state of the last statement: Success, the server's message and the statement that failed.

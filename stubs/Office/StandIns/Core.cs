@@ -1,4 +1,4 @@
-// Stand-ins of the shared Office objects: document properties, custom XML parts and a ribbon control.
+// Stand-ins of the shared Office objects: document properties, custom XML parts, a ribbon control, task panes and command bars (context menus).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -187,5 +187,107 @@ namespace Microsoft.Office.Core
         }
 
         public void Delete() => StandIn.Record("CustomTaskPane.Delete " + Title);
+    }
+}
+
+namespace Microsoft.Office.Core
+{
+    /// <summary>The command bars (context menus) by name, made on first use; no cell is being edited, so every built-in command is enabled.</summary>
+    public class CommandBarsClass : CommandBars
+    {
+        private readonly List<CommandBarClass> _bars = new List<CommandBarClass>();
+
+        public CommandBar this[object Index] => _bars.FirstOrDefault(b => b.Name == (string)Index) ?? Add((string)Index);
+
+        private CommandBarClass Add(string name)
+        {
+            var bar = new CommandBarClass(name);
+            _bars.Add(bar);
+            return bar;
+        }
+
+        public bool GetEnabledMso(string idMso) => true;
+        public void ExecuteMso(string idMso) => StandIn.Record("CommandBars.ExecuteMso " + idMso);
+        public IEnumerator GetEnumerator() => _bars.ToList().GetEnumerator();
+    }
+
+    public class CommandBarClass : CommandBar
+    {
+        internal CommandBarClass(string name) => Name = name;
+
+        public string Name { get; }
+        public int Height => 0;
+        public bool Visible { get; set; }
+        public CommandBarControls Controls { get; } = new CommandBarControlsClass();
+
+        /// <summary>The first control of the type and tag, searched in popups too when Recursive is true.</summary>
+        public CommandBarControl FindControl(object Type, object Id, object Tag, object Visible, object Recursive) =>
+            ((CommandBarControlsClass)Controls).Find(Type as MsoControlType?, Tag as string, Recursive is bool r && r);
+    }
+
+    public class CommandBarControlsClass : CommandBarControls
+    {
+        internal readonly List<CommandBarControlClass> Items = new List<CommandBarControlClass>();
+
+        public CommandBarControl Add(object Type, object Id, object Parameter, object Before, object Temporary)
+        {
+            var control = Type is MsoControlType type && type == MsoControlType.msoControlPopup ? new CommandBarPopupClass(this) : (CommandBarControlClass)new CommandBarButtonClass(this);
+            Items.Add(control);
+            return control;
+        }
+
+        internal CommandBarControl Find(MsoControlType? type, string tag, bool recursive) =>
+            Items.FirstOrDefault(c => (type == null || c.Type == type) && (tag == null || c.Tag == tag))
+            ?? (recursive ? Items.OfType<CommandBarPopupClass>().Select(p => ((CommandBarControlsClass)p.Controls).Find(type, tag, true)).FirstOrDefault(c => c != null) : null);
+
+        public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
+    }
+
+    public abstract class CommandBarControlClass : CommandBarControl
+    {
+        private readonly CommandBarControlsClass _owner;
+
+        protected CommandBarControlClass(CommandBarControlsClass owner) => _owner = owner;
+
+        internal abstract MsoControlType Type { get; }
+        public string Caption { get; set; }
+        public string Tag { get; set; }
+        public bool Visible { get; set; } = true;
+        public bool Enabled { get; set; } = true;
+        public int Index => _owner.Items.IndexOf(this) + 1;
+
+        public void Delete(object Temporary)
+        {
+            _owner.Items.Remove(this);
+            StandIn.Record("CommandBarControl.Delete " + Caption);
+        }
+    }
+
+    public class CommandBarPopupClass : CommandBarControlClass, CommandBarPopup
+    {
+        internal CommandBarPopupClass(CommandBarControlsClass owner) : base(owner) { }
+
+        internal override MsoControlType Type => MsoControlType.msoControlPopup;
+        public CommandBarControls Controls { get; } = new CommandBarControlsClass();
+    }
+
+    /// <summary>A menu command; Execute is the user's click.</summary>
+    public class CommandBarButtonClass : CommandBarControlClass, CommandBarButton
+    {
+        internal CommandBarButtonClass(CommandBarControlsClass owner) : base(owner) { }
+
+        internal override MsoControlType Type => MsoControlType.msoControlButton;
+        public MsoButtonStyle Style { get; set; }
+        public MsoButtonState State { get; set; }
+        public stdole.IPictureDisp Picture { get; set; }
+        public stdole.IPictureDisp Mask { get; set; }
+        public event _CommandBarButtonEvents_ClickEventHandler Click;
+
+        public void Execute()
+        {
+            bool cancel = false;
+            StandIn.Record("CommandBarButton.Execute " + Caption);
+            Click?.Invoke(this, ref cancel);
+        }
     }
 }

@@ -116,7 +116,7 @@ namespace Microsoft.Office.Interop.Word
         }
 
         public void SaveAs2(object FileName, object FileFormat, object LockComments, object Password, object AddToRecentFiles, object WritePassword, object ReadOnlyRecommended, object EmbedTrueTypeFonts, object SaveNativePictureFormat, object SaveFormsData, object SaveAsAOCELetter, object Encoding, object InsertLineBreaks, object AllowSubstitutions, object LineEnding, object AddBiDiMarks, object CompatibilityMode) => SaveAs((string)FileName);
-        public void UndoClear() => throw StandIn.NotModelled();
+        public void UndoClear() => StandIn.Record("Document.UndoClear");
         public void Unprotect(ref object Password) => throw StandIn.NotModelled();
         public string FullName { get; private set; }
         public string Path => System.IO.Path.GetDirectoryName(FullName) ?? string.Empty;
@@ -129,9 +129,9 @@ namespace Microsoft.Office.Interop.Word
         public Window ActiveWindow { get; set; }
         public Bookmarks Bookmarks { get; set; }
         public Range Content { get; set; }
-        public ContentControls ContentControls { get; set; }
+        public ContentControls ContentControls { get; set; } = new ContentControlsClass();
         public Fields Fields { get; } = new FieldsClass();
-        public InlineShapes InlineShapes { get; set; }
+        public InlineShapes InlineShapes { get; set; } = new InlineShapesClass();
         public MailMerge MailMerge { get; set; }
         public Sections Sections { get; } = new SectionsClass();
         public Tables Tables { get; set; }
@@ -181,5 +181,175 @@ namespace Microsoft.Office.Interop.Word
     {
         public int Count => 0;
         public IEnumerator GetEnumerator() => Enumerable.Empty<Section>().GetEnumerator();
+    }
+
+    /// <summary>A document's content controls, in the order they were added.</summary>
+    public class ContentControlsClass : ContentControls
+    {
+        private readonly List<ContentControlClass> _items = new List<ContentControlClass>();
+
+        public int Count => _items.Count;
+        public ContentControl this[object Index] => _items[System.Convert.ToInt32(Index) - 1];
+
+        public ContentControl Add(WdContentControlType Type, ref object Range)
+        {
+            var control = new ContentControlClass();
+            _items.Add(control);
+            return control;
+        }
+
+        public IEnumerator GetEnumerator() => _items.ToList().GetEnumerator();
+    }
+
+    /// <summary>A content control: title, tag, locks and its range (text and tables).</summary>
+    public class ContentControlClass : ContentControl
+    {
+        public string ID { get; } = System.Guid.NewGuid().ToString("N");
+        public string Tag { get; set; }
+        public string Title { get; set; }
+        public bool LockContentControl { get; set; }
+        public bool LockContents { get; set; }
+        public ContentControl ParentContentControl { get; set; }
+        public Range Range { get; } = new RangeClass();
+        public void Delete(bool DeleteContents) => throw StandIn.NotModelled();
+        public void SetPlaceholderText(object BuildingBlock, object Range, object Text) => throw StandIn.NotModelled();
+    }
+
+    /// <summary>A range: its text and the tables in it; formatting and layout are not modelled.</summary>
+    public class RangeClass : Range
+    {
+        public string Text { get; set; } = string.Empty;
+        public Tables Tables { get; } = new TablesClass();
+        public Application Application => throw StandIn.NotModelled();
+        public bool InRange(Range Range) => throw StandIn.NotModelled();
+        public Document Document => throw StandIn.NotModelled();
+        public PageSetup PageSetup => throw StandIn.NotModelled();
+        public Find Find => throw StandIn.NotModelled();
+        public Words Words => throw StandIn.NotModelled();
+        public Paragraphs Paragraphs => throw StandIn.NotModelled();
+        public Hyperlinks Hyperlinks => throw StandIn.NotModelled();
+        public Bookmarks Bookmarks => throw StandIn.NotModelled();
+        public int Start { get; set; }
+        public int End { get; set; }
+        public int Bold { get; set; }
+        public int Italic { get; set; }
+        public Font Font { get; set; }
+        public ParagraphFormat ParagraphFormat { get; set; }
+        public object Style { get; set; }
+        public Cells Cells => throw StandIn.NotModelled();
+        public Fields Fields => throw StandIn.NotModelled();
+        public ContentControls ContentControls => throw StandIn.NotModelled();
+        public InlineShapes InlineShapes => throw StandIn.NotModelled();
+        public Shading Shading => throw StandIn.NotModelled();
+        public void PasteAndFormat(WdRecoveryType Type) => throw StandIn.NotModelled();
+        public void Copy() => throw StandIn.NotModelled();
+        public void Cut() => throw StandIn.NotModelled();
+        public void Paste() => throw StandIn.NotModelled();
+        public int Delete(ref object Unit, ref object Count) => throw StandIn.NotModelled();
+        public void InsertAfter(string Text) => this.Text += Text;
+        public void InsertBreak(ref object Type) => throw StandIn.NotModelled();
+        public void Select() => throw StandIn.NotModelled();
+    }
+
+    /// <summary>The tables of a range; Add makes a table of empty cells.</summary>
+    public class TablesClass : Tables
+    {
+        private readonly List<TableClass> _items = new List<TableClass>();
+
+        public int Count => _items.Count;
+        public Table this[int Index] => _items[Index - 1];
+
+        public Table Add(Range Range, int NumRows, int NumColumns, ref object DefaultTableBehavior, ref object AutoFitBehavior)
+        {
+            var table = new TableClass(NumRows, NumColumns);
+            _items.Add(table);
+            return table;
+        }
+
+        public IEnumerator GetEnumerator() => _items.ToList().GetEnumerator();
+    }
+
+    /// <summary>A table of rows of cells (1-based, as Word counts).</summary>
+    public class TableClass : Table
+    {
+        private readonly RowsClass _rows = new RowsClass();
+
+        public TableClass(int rows, int columns)
+        {
+            for (int r = 0; r < rows; r++)
+                _rows.Items.Add(new RowClass(_rows, columns));
+        }
+
+        public Rows Rows => _rows;
+        public Cell Cell(int Row, int Column) => _rows[Row].Cells[Column];
+        public void Select() => throw StandIn.NotModelled();
+        public bool AllowPageBreaks { get; set; }
+        public void AutoFitBehavior(WdAutoFitBehavior Behavior) => throw StandIn.NotModelled();
+        public string ID { get; set; }
+        public Borders Borders => throw StandIn.NotModelled();
+        public void Delete() => throw StandIn.NotModelled();
+        public Columns Columns => throw StandIn.NotModelled();
+        public Range Range => throw StandIn.NotModelled();
+        public object Parent => throw StandIn.NotModelled();
+    }
+
+    public class RowsClass : Rows
+    {
+        internal readonly List<RowClass> Items = new List<RowClass>();
+
+        public int Count => Items.Count;
+        public Row First => Items.First();
+        public Row Last => Items.Last();
+        public Row this[int Index] => Items[Index - 1];
+        public Row Add(ref object BeforeRow) => throw StandIn.NotModelled();
+        public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
+    }
+
+    public class RowClass : Row
+    {
+        private readonly RowsClass _rows;
+        private readonly CellsClass _cells = new CellsClass();
+
+        internal RowClass(RowsClass rows, int columns)
+        {
+            _rows = rows;
+            for (int c = 0; c < columns; c++)
+                _cells.Items.Add(new CellClass());
+        }
+
+        public Cells Cells => _cells;
+        public Range Range => throw StandIn.NotModelled();
+        public void Delete() => _rows.Items.Remove(this);
+    }
+
+    public class CellsClass : Cells
+    {
+        internal readonly List<CellClass> Items = new List<CellClass>();
+
+        public int Count => Items.Count;
+        public Cell this[int Index] => Items[Index - 1];
+        public Shading Shading => throw StandIn.NotModelled();
+        public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
+    }
+
+    public class CellClass : Cell
+    {
+        public Range Range { get; } = new RangeClass();
+        public int RowIndex => throw StandIn.NotModelled();
+        public int ColumnIndex => throw StandIn.NotModelled();
+        public float LeftPadding { get; set; }
+        public float RightPadding { get; set; }
+        public float Width { get; set; }
+        public Shading Shading => throw StandIn.NotModelled();
+    }
+
+    /// <summary>No inline shape is modelled: a document holds none.</summary>
+    public class InlineShapesClass : InlineShapes
+    {
+        public int Count => 0;
+        public InlineShape this[int Index] => throw StandIn.NotModelled();
+        public InlineShape AddOLEObject(ref object ClassType, ref object FileName, ref object LinkToFile, ref object DisplayAsIcon, ref object IconFileName, ref object IconIndex, ref object IconLabel, ref object Range) => throw StandIn.NotModelled();
+        public InlineShape AddPicture(string FileName, object LinkToFile, object SaveWithDocument, object Range) => throw StandIn.NotModelled();
+        public IEnumerator GetEnumerator() => Enumerable.Empty<InlineShape>().GetEnumerator();
     }
 }

@@ -50,7 +50,7 @@ namespace Oas.Commands
 
         protected override bool ProcessTemplate(ref WelralinDocumentInfo doc, Notification notification, bool unsafeMode = false)
         {
-            string createdFileName = Globals.MakeValidFileName(this.DocTitle) + Path.GetExtension(doc.LocalFileName);
+            string createdFileName = this.DocTitle.MakeValidFileName() + Path.GetExtension(doc.LocalFileName);
             string createdDocFullFileName = Path.Combine(doc.LocalPath, createdFileName);
             
             string dontWarningRegistryValue = WelralinRegistry.ReadCurrentUser("Configuration", "DontShowWarnTemplateFile");

@@ -18,6 +18,9 @@ namespace Oas.Helpers
 
         /// <summary>The text of an embedded file (UTF-8, with or without its byte order mark).</summary>
         public static string ToText(this byte[] data) => data == null ? null : Encoding.UTF8.GetString(data).TrimStart('\uFEFF');
+
+        /// <summary>The title as a file name, by JaltaRix's rule.</summary>
+        public static string MakeValidFileName(this string name) => JaltaRix.Globals.MakeValidFileName(name);
     }
 
 }

@@ -79,7 +79,7 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane
             DocumentId = id;
             if (TaskPaneContextService<DocManTaskPaneContext>.GetContext(id) == null)
                 TaskPaneContextService<DocManTaskPaneContext>.AddContext(id);
-            _messagesService.Send(new LoadTaskPaneContextMessage(id));
+            SendContext();
         }
 
         public void ResetContext()
@@ -109,8 +109,8 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane
 
         public void SetVisible(bool visible, bool refresh)
         {
-            if (refresh && DocumentId != null)
-                _messagesService.Send(new LoadTaskPaneContextMessage(DocumentId));
+            if (visible || refresh)
+                SendContext();
             Visible = visible;
         }
 
@@ -118,6 +118,38 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane
         {
             Mode = mode;
             SetVisible(visible);
+        }
+
+        /// <summary>
+        /// Reads the document's archive keys and its state in the archive into its context once (as the mail pane's
+        /// LoadContext does), then has the view models load that context.
+        /// </summary>
+        private void SendContext()
+        {
+            var context = TaskPaneContextService<DocManTaskPaneContext>.GetContext(DocumentId);
+            if (context != null && !context.Initialized && _applicationObject?.CurrentDocumentInfo() is JaltaRix.ApplicationAPI.DocumentInfo info)
+            {
+                context.DocClass.Value = info.DocClass;
+                context.DocNumber = info.DocNumber;
+                context.DocSheet = info.DocSheet;
+                context.DocRevision = info.DocRevision;
+                context.DocCheckedOut = info.IsCheckedOut;
+                var row = string.IsNullOrEmpty(info.DocNumber) ? null : new DataAccess().GetExtendedProperties(info.DocNumber, info.DocClass, info.DocRevision, info.DocSheet);
+                context.Connected = row != null;
+                if (row != null)
+                {
+                    context.DocFormat.Value = row["FORMAT_SIZE"].ToString();
+                    context.DocFormat.Description = row["FORMAT_DESCRIPTION"].ToString();
+                    context.DocClass.Description = row["CLASS_DESCRIPTION"].ToString();
+                    context.DocState = row["STATE"].ToString();
+                    context.UserCheckedOut = row["CHECKED_OUT_BY"].ToString();
+                    context.UserCheckedIn = row["CHECKED_IN_BY"].ToString();
+                    context.DateTimeCheckedOut = row["CHECKED_OUT_DATE"] is System.DateTime date ? date.ToString(System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
+                }
+                context.Initialized = true;
+            }
+            if (DocumentId != null)
+                _messagesService.Send(new LoadTaskPaneContextMessage(DocumentId));
         }
 
         /// <summary>Puts the mode's view in the host and has its view model load the data of that mode.</summary>
@@ -136,7 +168,7 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane
                 _host.Child = _documentInfoView;
             }
             if (DocumentId != null)
-                _messagesService.Send(new LoadTaskPaneContextMessage(DocumentId));
+                SendContext();
             _messagesService.Send(new LoadTaskPaneDataMessage(_mode));
         }
     }

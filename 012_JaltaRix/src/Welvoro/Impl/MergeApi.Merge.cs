@@ -726,7 +726,7 @@ namespace JaltaRix.Welvoro.Impl
             {
                 var apInfo = (WelralinPrintInfo)e.Argument;
                 WelralinDebug.Instance.WriteLine($"Sending {apInfo.Fi.Name} to printer", WELRALINTraceStatus.Info);
-                RawPrinterHelper.SendFileToPrinter(apInfo.Printer, apInfo.Fi.FullName, apInfo.Fi.Name);
+                JaltaRix.WELVORO.Impl.RawPrinterHelper.SendFileToPrinter(apInfo.Printer, apInfo.Fi.FullName, apInfo.Fi.Name);
                 // Lines are marked as sent only when a receiver is given and the file reached the
                 // printer without an exception. Attachments pass null.
                 if (apInfo.Receiver != null)

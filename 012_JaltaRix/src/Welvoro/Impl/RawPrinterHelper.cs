@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 
-namespace JaltaRix.Welvoro.Impl
+namespace JaltaRix.WELVORO.Impl
 {
     /// <summary>Sends a file's bytes unchanged to a Windows printer queue (the printer renders the PDF itself).</summary>
     public static class RawPrinterHelper

@@ -20,6 +20,7 @@ using WelveVia.UI.SearchDialogLogic.Messages;
 using WelveVia.UI.Windows.ObjectConnectionWindow;
 using WelveVia.UI.Views.Results;
 using static JaltaRix.Globals;
+using Newtonsoft.Json.Utilities;
 using WelveVia.UI.Helpers;
 using System.Text.RegularExpressions;
 

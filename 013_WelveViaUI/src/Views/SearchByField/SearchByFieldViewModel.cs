@@ -15,6 +15,7 @@ using WelveVia.UI.Properties;
 using WelveVia.UI.SearchDialogLogic.SearchDocumentLogic;
 using WelveVia.UI.SearchDialogLogic.SearchDocumentLogic.Entities;
 using WelveVia.UI.Views.Query;
+using WelveVia.UI.Windows;
 using ObjectConnectionWindow = WelveVia.UI.Windows.ObjectConnectionWindow;
 using Properties = WelveVia.UI.Properties;
 

@@ -29,6 +29,7 @@ using WelveVia.UI.Views.MostRecentlyUsed;
 using Forms = System.Windows.Forms;
 using JaltaRix.ApplicationAPI;
 using JaltaRix;
+using Newtonsoft.Json.Utilities;
 using WelveVia.UI.Helpers;
 
 namespace WelveVia.UI.Windows.ObjectConnectionWindow

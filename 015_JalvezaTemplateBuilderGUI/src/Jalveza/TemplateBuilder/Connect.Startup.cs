@@ -4,6 +4,8 @@ using JaltaRix.ApplicationAPI;
 using static JaltaRix.Globals;
 using Welralin.Fnd.Base;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Jalveza.TemplateBuilder.Tests")]
+
 namespace Jalveza.TemplateBuilder
 {
     public partial class Connect

@@ -336,7 +336,7 @@ namespace Jalveza.TemplateBuilder
                     && !contentControl.Range.Text.StartsWith("\r"))
                 {
                     var result = OfficeDialog.ShowMessage(Properties.Resources.contentControlRemovalQuestion,
-                        button: MessageBoxButton.OKCancel,
+                        buttons: MessageBoxButton.OKCancel,
                         icon: MessageBoxIcon.Question);
                     if (result == MessageBoxResult.Cancel)
                     {
@@ -422,7 +422,7 @@ namespace Jalveza.TemplateBuilder
                 
                 if (OfficeDialog.ShowMessage(
                     string.Format(Properties.Resources.msgMetadataUpdated, no, _contentControls[key], sbText),
-                    button: MessageBoxButton.YesNo,
+                    buttons: MessageBoxButton.YesNo,
                     icon: MessageBoxIcon.Question) == MessageBoxResult.Yes)
                 {
                     var de = new DataAccess();
@@ -582,7 +582,7 @@ namespace Jalveza.TemplateBuilder
                         if (MessageBoxResult.Yes ==
                             OfficeDialog.ShowMessage(
                                 String.Format(Properties.Resources.questionClearInputVariables),
-                                button: MessageBoxButton.YesNo,
+                                buttons: MessageBoxButton.YesNo,
                                 icon: MessageBoxIcon.Question,
                                 regKey: "RemoveLinkedVariables",
                                 checkBoxText:
@@ -665,7 +665,7 @@ namespace Jalveza.TemplateBuilder
                             OfficeDialog.ShowMessage(
                                 string.Format(Properties.Resources.msgMetadataUpdated,
                                     no, _welralinProperty.Value, sbValue),
-                                button: MessageBoxButton.YesNo, icon: MessageBoxIcon.Question);
+                                buttons: MessageBoxButton.YesNo, icon: MessageBoxIcon.Question);
                         var doc = new WelralinDocument(_applicationObject.Application());
                         object workbook = ((Application)_applicationObject.Application()).ActiveWorkbook;
 
@@ -1821,7 +1821,7 @@ namespace Jalveza.TemplateBuilder
 
                     // Holding Ctrl while clicking replaces all mapped properties with stubs.
                     if ((Control.ModifierKeys & Keys.Control) == Keys.Control)
-                        (_applicationObject as PowerPointApi)?.ReplaceAllMappedPropertiesWithStub();
+                        _applicationObject?.ReplaceAllMappedPropertiesWithStub();
 
                     #endregion
                 }
@@ -2033,7 +2033,7 @@ namespace Jalveza.TemplateBuilder
             {
                 if (_applicationObject is ExcelApi && _applicationObject.IsInEditMode()) return;
                 if (OfficeDialog.ShowMessage(Properties.Resources.questionDeleteAllProperties,
-                    button: MessageBoxButton.YesNo, icon: MessageBoxIcon.Question) == MessageBoxResult.Yes)
+                    buttons: MessageBoxButton.YesNo, icon: MessageBoxIcon.Question) == MessageBoxResult.Yes)
                 {
                     _applicationObject.DeleteDocumentProperties(true);
                     if (TaskPaneControl != null)
@@ -2159,7 +2159,7 @@ namespace Jalveza.TemplateBuilder
                 if (!activeDoc.Saved)
                 {
                     if (MessageBoxResult.Yes != OfficeDialog.ShowMessage(
-                        Properties.Resources.questionSaveDocument, button: MessageBoxButton.YesNo,
+                        Properties.Resources.questionSaveDocument, buttons: MessageBoxButton.YesNo,
                         icon: MessageBoxIcon.Question))
                     {
                         OfficeDialog.ShowMessage(Properties.Resources.msgOperationAborted,
@@ -2245,7 +2245,7 @@ namespace Jalveza.TemplateBuilder
                         // names make ToDictionary throw.
                         var colNames = columns.ToDictionary(column => column.Name, column => columns.ToList().IndexOf(column));
 
-                        var wordTableStyle = new JaltaRix.TableTemplate.WordTableStyle(openXmlTable, colNames);
+                        var wordTableStyle = new TableTemplate.WordTableStyle(openXmlTable, colNames);
                         if (_applicationObject.CurrentDocumentInfo().TableTemplateList.ContainsKey(tableId))
                         {
                             _applicationObject.CurrentDocumentInfo().TableTemplateList.Remove(tableId);

@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using JaltaRix;
 using ZenviVio.Bindings.Interfaces;
+using ZenviVio.PreBuildEvents.PreCompiledLogic;
 
 namespace ZenviVio.Bindings.BindingObject
 {

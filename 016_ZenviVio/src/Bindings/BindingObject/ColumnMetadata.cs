@@ -108,7 +108,7 @@ namespace ZenviVio.Bindings.BindingObject
                 // The sheet's list column name wins only while no display name has been set
                 // explicitly. After that, _displayName is returned. Interop failures reading the
                 // column fall through to the stored values.
-                using (new WelralinSwitchCulture())
+                using (new ApplicationAPI.WelralinSwitchCulture())
                 {
                     try
                     {
@@ -137,7 +137,7 @@ namespace ZenviVio.Bindings.BindingObject
 
             set
             {
-                using (new WelralinSwitchCulture())
+                using (new ApplicationAPI.WelralinSwitchCulture())
                 {
                     // The name is stored even when the column is hidden or unbound. It is only
                     // pushed to the sheet for a visible bound column, and only when the name
@@ -175,7 +175,7 @@ namespace ZenviVio.Bindings.BindingObject
 
             set
             {
-                using (new WelralinSwitchCulture())
+                using (new ApplicationAPI.WelralinSwitchCulture())
                 {
                     // The flag is stored first. The sheet column is touched only when its hidden
                     // state differs, which avoids an event-suppressed write that would change

@@ -27,7 +27,7 @@ namespace ZenviVio.Bindings.BindingObject
         {
             get
             {
-                using (new WelralinSwitchCulture())
+                using (new ApplicationAPI.WelralinSwitchCulture())
                 {
                     return
                         ((IEnumerable) ToArray()).OfType<ColumnMetadata>().Where(col => col.ColumnName == columnName).First();

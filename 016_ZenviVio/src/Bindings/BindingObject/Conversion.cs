@@ -4,6 +4,7 @@ using System.Linq;
 using Welralin.Fnd.Base;
 using JaltaRix;
 using ZenviVio.Bindings.Interfaces;
+using ZenviVio.PreBuildEvents.PreCompiledLogic;
 using Microsoft.Office.Interop.Excel;
 using DataTable = System.Data.DataTable;
 
@@ -132,7 +133,7 @@ namespace ZenviVio.Bindings.BindingObject
         /// </summary>
         public static System.Data.DataTable RangeToDataTable(Range inputRange, bool firstRowIsHeading = false)
         {
-            using (new WelralinSwitchCulture())
+            using (new ApplicationAPI.WelralinSwitchCulture())
             {
                 var output = new DataTable();
 
@@ -238,7 +239,7 @@ namespace ZenviVio.Bindings.BindingObject
         /// </summary>
         public static object[,] DataTableTo2DArray(DataTable inputTable,BindingObject owner)
         {
-            using (new WelralinSwitchCulture())
+            using (new ApplicationAPI.WelralinSwitchCulture())
             {
                 // The grid has one header row and then one row per non-deleted table row. Its
                 // width is the number of visible session columns.

@@ -27,7 +27,7 @@ namespace ZenviVio.Bindings.BindingObject
         {
             get
             {
-                using (new WelralinSwitchCulture())
+                using (new ApplicationAPI.WelralinSwitchCulture())
                 {
                     // The Excel column index counts only metadata that is visible in Excel, so
                     // hidden columns shift the position. The +1 converts the zero-based indices to
@@ -97,7 +97,7 @@ namespace ZenviVio.Bindings.BindingObject
 
         private void _setValue(object value, bool isFormula = false)
         {
-            using (new WelralinSwitchCulture())
+            using (new ApplicationAPI.WelralinSwitchCulture())
             {
                 try
                 {

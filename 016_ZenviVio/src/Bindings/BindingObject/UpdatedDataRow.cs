@@ -33,7 +33,7 @@ namespace ZenviVio.Bindings.BindingObject
         {
             get
             {
-                using (new WelralinSwitchCulture())
+                using (new ApplicationAPI.WelralinSwitchCulture())
                 {
                     // The lookup is by column name, and the first match wins.
                     var entity = this.OfType<UpdatedDataField>().ToArray().Where(col => col.ColumnMetadata.ColumnName == columnName);

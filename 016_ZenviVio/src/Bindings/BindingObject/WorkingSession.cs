@@ -94,7 +94,7 @@ namespace ZenviVio.Bindings.BindingObject
 
         public void Save(BindingObject owner, string key)
         {
-            using (new WelralinSwitchCulture())
+            using (new ApplicationAPI.WelralinSwitchCulture())
             {
                 LastSaveTime = DateTime.Now;
                 // An unverifiable session is not stored. LastSaveTime has already been updated at
@@ -117,7 +117,7 @@ namespace ZenviVio.Bindings.BindingObject
         {
             var isValid = SourceDataTable != null && MirrorDataTable != null;
             isValid &= !string.IsNullOrEmpty(TargetTableName);
-            using (new WelralinSwitchCulture())
+            using (new ApplicationAPI.WelralinSwitchCulture())
             {
                 // If the current document is not a Workbook, the result rests only on the two
                 // tables and the name check.

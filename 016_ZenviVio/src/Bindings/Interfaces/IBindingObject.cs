@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Xml.Serialization;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
+using JaltaRix.Tasks;
 using ZenviVio.Bindings.BindingObject;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;

@@ -291,7 +291,7 @@ namespace Welralin.Fnd.Logic.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to SELECT dro.LU_NAME, dro.KEY_REF, &amp;AO.Object_Connection_SYS.Get_Logical_Unit_Desc....
+        ///   Looks up a localized string similar to SELECT oc.LU_NAME, oc.LU_DESC LU_NAME_TRANS, oc.VIEW_NAME FROM &amp;AO.OBJECT_CONNECTION oc WHERE oc.SERV....
         /// </summary>
         public static string GetFastConnections {
             get {
@@ -300,7 +300,7 @@ namespace Welralin.Fnd.Logic.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to SELECT dro.LU_NAME, dro.KEY_REF, &amp;AO.Object_Connection_SYS.Get_Logical_Unit_Desc....
+        ///   Looks up a localized string similar to SELECT oc.LU_NAME, oc.LU_DESC LU_NAME_TRANS, oc.VIEW_NAME FROM &amp;AO.OBJECT_CONNECTION oc WHERE oc.SERV....
         /// </summary>
         public static string GetFastConnectionsWithoutDocFormat {
             get {

@@ -21,6 +21,7 @@ using WelveVia.UI.SearchDialogLogic.Messages;
 using WelveVia.UI.Views.ContainedObject;
 using WelveVia.UI.Windows.ObjectConnectionWindow;
 using WelveVia.UI.Windows.SearchWindow.Settings;
+using Newtonsoft.Json.Utilities;
 using WelveVia.UI.Helpers;
 
 namespace WelveVia.UI.Views.MostRecentlyUsed.ConnectedObjects

@@ -9,8 +9,8 @@ using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services;
 namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.GridQueriesTab
 {
     /// <summary>
-    /// The grid-queries tab: reloads the document's reports (each run through the pane's report queue)
-    /// and clears their data, as the ribbon asks through the messenger.
+    /// The grid-queries tab: reloads the document's reports (each run through the pane's report queue),
+    /// clears their data and drops those no longer placed in the document, as the ribbon asks through the messenger.
     /// </summary>
     public class GridQueriesTabViewModel : ViewModelBase
     {
@@ -23,6 +23,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.GridQueriesTab
             LicenseAvailable = licenseAvailable;
             _messagesService.Register<ReloadReportDataMessage>(this, m => OnReloadReportData());
             _messagesService.Register<ClearReportsMessage>(this, m => OnClearReports());
+            _messagesService.Register<CleanUnmappedReports>(this, m => OnCleanUnmappedReports());
             _messagesService.Register<ReportLoadedByExecuteReportToolMessage>(this, m => { if (m.ReportsLeft == 0) _messagesService.Send(new ReportLoadingCompletedMessage()); });
         }
 
@@ -58,6 +59,18 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.GridQueriesTab
         {
             LoadReports();
             QuickReportServices.ClearReportData(_quickReports);
+        }
+
+        /// <summary>Removes the reports that no table of the document maps, with their input variables.</summary>
+        private void OnCleanUnmappedReports()
+        {
+            LoadReports();
+            var unmapped = _quickReports.Where(r => !QuickReportServices.IsReportMappedLight(r)).ToList();
+            if (unmapped.Count == 0) return;
+            var variables = new List<XmlVariable>();
+            QuickReportServices.LoadXmlVariablesTo(variables, new Dictionary<string, string>(), _quickReports);
+            QuickReportServices.UpdateReportQueriesXml(_quickReports.Except(unmapped).ToList());
+            QuickReportServices.UpdateInputVariablesXml(variables.Where(v => unmapped.All(r => r.ReportId != v.ReportID)).ToList());
         }
     }
 }

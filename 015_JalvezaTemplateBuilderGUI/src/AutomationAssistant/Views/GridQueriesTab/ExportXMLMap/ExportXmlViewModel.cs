@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
+using Welralin.Fnd.GUI.Helpers;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
 

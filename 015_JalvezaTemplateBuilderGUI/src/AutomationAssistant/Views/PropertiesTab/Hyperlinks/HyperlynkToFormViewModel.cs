@@ -3,6 +3,8 @@ using System.Linq.Expressions;
 using WelralinFndWPF.Infrastructure;
 using JaltaRix;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model;
+using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.PropertiesTab.Common.LinkHelperExtensions;
+using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.PropertiesTab.LinkWrapExtensions;
 using JaltaRix.GUI;
 using Jalveza.TemplateBuilder.Services;
 using WelveVia.Library.FindDocumentService;

@@ -243,12 +243,11 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.PropertiesTab.Pr
       IApplicationApi currentOfficeApi = Globals.Instance.ApplicationApi;
       Notification notifyMessangerMessages = new Notification(Resources.msgOfficeAutomationSuite_Text, string.Empty, null);
       new UnSupportedObjectsService(currentOfficeApi, notifyMessangerMessages).DeleteQueryFromXml(connectedObjectName);
-      if (currentOfficeApi is PdfApi pdfApi)
+      if (currentOfficeApi is PdfApi)
       {
-        pdfApi.RefreshDocXmlProperties();
-        pdfApi.DeleteCustomPropertiesByLuName(connectedObjectName);
+        currentOfficeApi.RefreshDocXmlProperties();
       }
-      (currentOfficeApi as PowerPointApi)?.DeleteCustomPropertiesByLuName(connectedObjectName);
+      currentOfficeApi.DeleteCustomPropertiesByLuName(connectedObjectName);
       FillTreeControl(new PropertiesTabMessages.FillDocumentPropertiesInProperiesTreeMessage(true));
       _messagesService.Send(new ExpandPropertiesTreeMessage());
     }

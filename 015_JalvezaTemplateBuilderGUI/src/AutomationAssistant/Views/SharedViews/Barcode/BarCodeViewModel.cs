@@ -58,7 +58,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.SharedViews.Barc
         }
         private static List<BarcodeFormat> barCodes1D;
         private static List<BarcodeFormat> barCodes2D;
-        private readonly JaltaRix.ApplicationAPI.IApplicationApi _applicationObject = Globals.Instance.ApplicationApi;
+        private readonly ApplicationAPI.IApplicationApi _applicationObject = Globals.Instance.ApplicationApi;
         private readonly Messenger _messagesService;
         private bool _isDragable;
         private bool _isDragging;

@@ -17,7 +17,6 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
     {
         private DataTable _data;
         private object _value;
-        private IValidator _validator;
 
         public AdvancedLovControl()
         {
@@ -38,15 +37,9 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 
         public void RefreshData(UIControl control, JaltaRix.DataAccess dataAccess)
         {
-            if (string.IsNullOrEmpty(control.SQL))
+            if (GeneratedControlHelper.TryQuery(GeneratedUI, control, dataAccess, out DataTable data))
             {
-                return;
-            }
-
-            var parserResults = DynamicTokensParser.ParseDynamicTokens(GeneratedUI, control.SQL);
-            if (parserResults.SuccessfullyParsed)
-            {
-                _data = dataAccess.RunSqlQuery(parserResults.ParserResults);
+                _data = data;
             }
         }
 
@@ -63,10 +56,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
                 {
                     _value = dialog.SelectedRow.Cells[0].Value;
                     Text = Convert.ToString(dialog.SelectedRow.Cells[_data.Columns.Count - 1].Value);
-                    if (OnChange != null)
-                    {
-                        OnChange(DynamicMapping);
-                    }
+                    OnChange?.Invoke(DynamicMapping);
                 }
             }
         }
@@ -83,7 +73,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 
         public IValidator Validator
         {
-            get { return _validator ?? (_validator = new BasicStringValidator()); }
+            get { return new BasicStringValidator(); }
         }
 
         public bool ValidateControl(DynamicMapping dynamicMapping, string callingControl)

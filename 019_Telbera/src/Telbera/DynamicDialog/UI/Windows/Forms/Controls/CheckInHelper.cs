@@ -8,6 +8,7 @@ using JaltaRix;
 using DataAccess = JaltaRix.DataAccess;
 using Globals = JaltaRix.Globals;
 using Microsoft.Office.Interop.Outlook;
+using Telbera.DynamicDialog.UI.Windows.Forms.Behaviours;
 using Telbera.DynamicDialog.UI.Windows.Forms.Models;
 
 namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
@@ -82,7 +83,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 				var revisionStage = "PRELIMINARY";
 				// The preview mode still goes through create and check-in, and the returned number
 				// is read from doc.No afterwards. The temporary file is not deleted here.
-				accessor.CreateAndCheckInDocument(doc, revisionStage, string.Empty, out inReview, false, false);
+				accessor.CreateAndCheckInDocument(doc, revisionStage, string.Empty, ref inReview, false, false);
 				docNo = doc.No;
 			}
 			
@@ -119,7 +120,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 			bool inReview = false;
 			// A true result with a non-empty last error still counts as failure, because the
 			// document may have been created even though an error was reported.
-			if (accessor.CreateAndCheckInDocument(doc, toRelease ? "RELEASE" : "PRELIMINARY", string.Empty, out inReview, false, false))
+			if (accessor.CreateAndCheckInDocument(doc, toRelease ? "RELEASE" : "PRELIMINARY", string.Empty, ref inReview, false, false))
 			{
 				string errorMessage = accessor.GetLastError();
 				if (!string.IsNullOrEmpty(errorMessage))
@@ -164,7 +165,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 
 			// 试图检入该文档
 			bool inReview = false;
-			if (accessor.CreateAndCheckInDocument(doc, toRelease ? "RELEASE" : "PRELIMINARY", string.Empty, out inReview, false, false))
+			if (accessor.CreateAndCheckInDocument(doc, toRelease ? "RELEASE" : "PRELIMINARY", string.Empty, ref inReview, false, false))
 			{
 				string errorMessage = accessor.GetLastError();
 				if (!string.IsNullOrEmpty(errorMessage))

@@ -15,8 +15,6 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
     /// </summary>
     public class DocumentFormatControl : System.Windows.Forms.CheckedListBox, IGeneratedControl, IDataAccessControl
     {
-        private IValidator _validator;
-
         public DocumentFormatControl()
         {
             CheckOnClick = true;
@@ -44,26 +42,17 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 
         public void RefreshData(UIControl control, JaltaRix.DataAccess dataAccess)
         {
-            if (string.IsNullOrEmpty(control.SQL))
+            if (!GeneratedControlHelper.TryQuery(GeneratedUI, control, dataAccess, out DataTable data))
             {
                 return;
             }
 
-            var parserResults = DynamicTokensParser.ParseDynamicTokens(GeneratedUI, control.SQL);
-            if (!parserResults.SuccessfullyParsed)
-            {
-                return;
-            }
-
-            DataTable data = dataAccess.RunSqlQuery(parserResults.ParserResults);
             Items.Clear();
-            if (data == null || data.Columns.Count == 0)
+            if (!GeneratedControlHelper.BindColumns(this, data))
             {
                 return;
             }
 
-            ValueMember = data.Columns[0].ColumnName;
-            DisplayMember = data.Columns[data.Columns.Count - 1].ColumnName;
             GeneratedUI.DynamicParameters.TryGetValue("dynamic_doc_format", out object current);
             foreach (DataRowView row in data.DefaultView)
             {
@@ -92,9 +81,9 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
                     {
                         return null;
                     }
-                    var classMapping = GeneratedUI.DynamicMappings.FirstOrDefault(m => m.WindowsFormsControl.Control is DocumentClassFormatControl);
-                    object docClass = classMapping != null
-                        ? ((IGeneratedControl)classMapping.WindowsFormsControl.Control).GetValue()
+                    var classControl = GeneratedControlHelper.ControlsOf<DocumentClassFormatControl>(GeneratedUI).FirstOrDefault();
+                    object docClass = classControl != null
+                        ? classControl.GetValue()
                         : GeneratedUI.DynamicParameters.TryGetValue("dynamic_doc_class", out object value) ? value : null;
                     return new DocFormat(Convert.ToString(row[0]), Convert.ToString(row[row.Row.Table.Columns.Count - 1]), Convert.ToString(docClass));
                 default:
@@ -104,7 +93,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 
         public IValidator Validator
         {
-            get { return _validator ?? (_validator = new BasicStringValidator()); }
+            get { return new BasicStringValidator(); }
         }
 
         public bool ValidateControl(DynamicMapping dynamicMapping, string callingControl)

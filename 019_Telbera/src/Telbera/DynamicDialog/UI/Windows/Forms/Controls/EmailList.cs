@@ -17,8 +17,6 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
     /// </summary>
     public class EmailList : DataGridView, IGeneratedControl
     {
-        private IValidator _validator;
-
         public EmailList()
         {
             AllowUserToAddRows = false;
@@ -58,7 +56,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
                 }
             }
 
-            CellValueChanged += (sender, args) => RaiseOnChange();
+            CellValueChanged += (sender, args) => OnChange?.Invoke(DynamicMapping);
             CurrentCellDirtyStateChanged += (sender, args) => CommitEdit(DataGridViewDataErrorContexts.Commit);
             SelectionChanged += (sender, args) => ShowCurrentTitle();
             UIReady = true;
@@ -68,14 +66,6 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
         {
             int index = Rows.Add(mailObject.IsChecked, mailObject.Title, string.Empty, string.Empty);
             Rows[index].Tag = mailObject;
-        }
-
-        private void RaiseOnChange()
-        {
-            if (UIReady && OnChange != null)
-            {
-                OnChange(DynamicMapping);
-            }
         }
 
         /// <summary>
@@ -88,9 +78,9 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
                 return;
             }
 
-            foreach (var mapping in GeneratedUI.DynamicMappings.Where(m => m.WindowsFormsControl.Control is TextBoxControl))
+            foreach (var textBox in GeneratedControlHelper.ControlsOf<TextBoxControl>(GeneratedUI))
             {
-                ((TextBoxControl)mapping.WindowsFormsControl.Control).SetValue(Convert.ToString(CurrentRow.Cells["Title"].Value));
+                textBox.SetValue(Convert.ToString(CurrentRow.Cells["Title"].Value));
             }
         }
 
@@ -120,8 +110,8 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
             mailObject.Title = Convert.ToString(CurrentRow.Cells["Title"].Value);
             mailObject.IsChecked = Convert.ToBoolean(CurrentRow.Cells["Check"].Value);
             mailObject.ConnectedObjects = ((DataGridViewTextBoxButtonCell)CurrentRow.Cells["ConObjects"]).ObjectsList;
-            var classControl = GeneratedUI.DynamicMappings.Select(m => m.WindowsFormsControl.Control).OfType<DocumentClassFormatControl>().FirstOrDefault();
-            var formatControl = GeneratedUI.DynamicMappings.Select(m => m.WindowsFormsControl.Control).OfType<DocumentFormatControl>().FirstOrDefault();
+            var classControl = GeneratedControlHelper.ControlsOf<DocumentClassFormatControl>(GeneratedUI).FirstOrDefault();
+            var formatControl = GeneratedControlHelper.ControlsOf<DocumentFormatControl>(GeneratedUI).FirstOrDefault();
             mailObject.DocClass = Convert.ToString(classControl?.GetValue());
             mailObject.DocFormat = ((string[])formatControl?.GetValue())?.FirstOrDefault();
             mailObject.Project = GeneratedUI.DynamicParameters.TryGetValue("project_value", out object project) ? Convert.ToString(project) : null;
@@ -129,7 +119,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 
         public void AddToCommonParams()
         {
-            CompilerContext.CompilerBase.CommonParams["mails"] = CheckedMailObjects().ToList();
+            CompilerContext.CompilerBase.CommonParams["mails"] = GetValue();
         }
 
         /// <summary>
@@ -150,16 +140,14 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
             }
         }
 
-        private IEnumerable<MailObject> CheckedMailObjects()
+        private IEnumerable<DataGridViewRow> CheckedRows()
         {
-            return Rows.Cast<DataGridViewRow>()
-                .Where(r => Convert.ToBoolean(r.Cells["Check"].Value) && !((MailObject)r.Tag).IsDisabled)
-                .Select(r => (MailObject)r.Tag);
+            return Rows.Cast<DataGridViewRow>().Where(r => Convert.ToBoolean(r.Cells["Check"].Value) && !((MailObject)r.Tag).IsDisabled);
         }
 
         public object GetValue()
         {
-            return CheckedMailObjects().ToList();
+            return CheckedRows().Select(r => (MailObject)r.Tag).ToList();
         }
 
         /// <summary>
@@ -173,9 +161,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
                 case "selecteditem":
                     return CurrentRow?.Tag;
                 case "isAllTitlesFilled":
-                    return Rows.Cast<DataGridViewRow>()
-                        .Where(r => Convert.ToBoolean(r.Cells["Check"].Value) && !((MailObject)r.Tag).IsDisabled)
-                        .All(r => !string.IsNullOrWhiteSpace(Convert.ToString(r.Cells["Title"].Value)));
+                    return CheckedRows().All(r => !string.IsNullOrWhiteSpace(Convert.ToString(r.Cells["Title"].Value)));
                 default:
                     return GetValue();
             }
@@ -183,7 +169,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 
         public IValidator Validator
         {
-            get { return _validator ?? (_validator = new BasicStringValidator()); }
+            get { return new BasicStringValidator(); }
         }
 
         public bool ValidateControl(DynamicMapping dynamicMapping, string callingControl)

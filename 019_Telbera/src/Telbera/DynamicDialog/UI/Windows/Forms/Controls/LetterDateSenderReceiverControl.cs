@@ -14,7 +14,6 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
     {
         private readonly DateTimePicker _date = new DateTimePicker { Format = DateTimePickerFormat.Short };
         private readonly TextBox _senderReceiver = new TextBox { Width = 300 };
-        private IValidator _validator;
 
         public LetterDateSenderReceiverControl()
         {
@@ -74,7 +73,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 
         public IValidator Validator
         {
-            get { return _validator ?? (_validator = new BasicStringValidator()); }
+            get { return new BasicStringValidator(); }
         }
 
         public bool ValidateControl(DynamicMapping dynamicMapping, string callingControl)

@@ -14,8 +14,6 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
     /// </summary>
     public abstract class LovControl : ComboBox, IGeneratedControl, IDataAccessControl
     {
-        private IValidator _validator;
-
         protected LovControl()
         {
             DropDownStyle = ComboBoxStyle.DropDownList;
@@ -44,26 +42,17 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 
         public void RefreshData(UIControl control, JaltaRix.DataAccess dataAccess)
         {
-            if (string.IsNullOrEmpty(control.SQL))
+            if (!GeneratedControlHelper.TryQuery(GeneratedUI, control, dataAccess, out DataTable data))
             {
                 return;
             }
 
-            var parserResults = DynamicTokensParser.ParseDynamicTokens(GeneratedUI, control.SQL);
-            if (!parserResults.SuccessfullyParsed)
-            {
-                return;
-            }
-
-            DataTable data = dataAccess.RunSqlQuery(parserResults.ParserResults);
             DataSource = null;
-            if (data == null || data.Columns.Count == 0)
+            if (!GeneratedControlHelper.BindColumns(this, data))
             {
                 return;
             }
 
-            ValueMember = data.Columns[0].ColumnName;
-            DisplayMember = data.Columns[data.Columns.Count - 1].ColumnName;
             DataSource = data;
             SelectedIndex = -1;
             if (DefaultValueParameter != null && GeneratedUI.DynamicParameters.TryGetValue(DefaultValueParameter, out object defaultValue))
@@ -100,7 +89,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 
         public virtual IValidator Validator
         {
-            get { return _validator ?? (_validator = new BasicStringValidator()); }
+            get { return new BasicStringValidator(); }
         }
 
         public bool ValidateControl(DynamicMapping dynamicMapping, string callingControl)
@@ -170,11 +159,9 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 
     public class WorkPackageControl : LovControl
     {
-        private IValidator _validator;
-
         public override IValidator Validator
         {
-            get { return _validator ?? (_validator = new WorkPackageValidator()); }
+            get { return new WorkPackageValidator(); }
         }
     }
 }

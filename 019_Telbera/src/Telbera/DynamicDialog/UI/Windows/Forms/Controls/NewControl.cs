@@ -1,3 +1,4 @@
+using Telbera.DynamicDialog.UI.Windows.Forms.Extensions;
 using Telbera.DynamicDialog.UI.Windows.Forms.Models;
 using Telbera.DynamicDialog.UI.Windows.Forms.Validators;
 using System;

@@ -1,3 +1,4 @@
+using Telbera.DynamicDialog.BaseLibrary.Extensions;
 using Telbera.DynamicDialog.Models;
 using Telbera.DynamicDialog.UI.Windows.Forms.Models;
 using Telbera.DynamicDialog.UI.Windows.Forms.Validators;

@@ -94,8 +94,6 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
             }
         }
 
-        private IValidator _validator;
-
         public bool UIReady { get; private set; }
         public DynamicMapping DynamicMapping { get; private set; }
         public GeneratedUI GeneratedUI { get; private set; }
@@ -120,7 +118,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 
         public IValidator Validator
         {
-            get { return _validator ?? (_validator = new BasicStringValidator()); }
+            get { return new BasicStringValidator(); }
         }
 
         public bool ValidateControl(DynamicMapping dynamicMapping, string callingControl)

@@ -5,10 +5,12 @@ using System.Linq;
 using System.Windows.Forms;
 using JaltaRix;
 using JaltaRix.GUI;
+using CompilerContext;
 using static Telbera.DynamicDialog.UI.Windows.Forms.CompilerContext;
 using WelveVia.UI.Windows.ObjectConnectionWindow;
 using WelveVia.Library.Entities;
 
+using Telbera.DynamicDialog.BaseLibrary.Extensions;
 using Telbera.DynamicDialog.UI.Windows.Forms.Models;
 using Telbera.DynamicDialog.UI.Windows.Forms.Validators;
 using System.Windows;

@@ -1,0 +1,103 @@
+using System;
+using Microsoft.Office.Interop.Excel;
+using Xunit;
+using ZenviVio.ExcelTools;
+using Range = Microsoft.Office.Interop.Excel.Range;
+
+namespace ZenviVio.Tests
+{
+    // The COM tools a workbook macro creates, on the in-memory Excel that the add-in host handed to the add-in.
+    public class ExcelToolTests
+    {
+        private readonly Workbook _book;
+        private readonly Worksheet _sheet;
+
+        public ExcelToolTests()
+        {
+            var excel = new ApplicationClass();
+            _book = excel.Workbooks.Add();
+            _sheet = (Worksheet)(object)_book.ActiveSheet;
+            Array custom = new object[0];
+            new Connect().OnConnection(excel, Extensibility.ext_ConnectMode.ext_cm_Startup, null, ref custom);
+        }
+
+        [Fact]
+        public void SheetsAreCreatedHiddenAndDeletedButTheLastVisibleStays()
+        {
+            var excel = new ExcelTools.Excel();
+            Assert.True(excel.CreateSheet("Orders"));
+            Assert.True(excel.SheetExist("orders"));
+            Assert.True(excel.HideSheet("Orders"));
+            Assert.Equal(XlSheetVisibility.xlSheetHidden, ((Worksheet)(object)_book.Sheets["Orders"]).Visible);
+            Assert.Throws<global::Welralin.Fnd.Base.WelralinException>(() => excel.HideSheet("Sheet1"));
+            Assert.True(excel.DeleteSheet("Orders"));
+            Assert.False(excel.SheetExist("Orders"));
+        }
+
+        [Fact]
+        public void NamesHoldAValueOrACellAndGiveWhatTheyReferTo()
+        {
+            _sheet.Range["B2"].Value = "Oslo";
+            var name = new ExcelTools.Name();
+            Assert.True(name.Set("City", "Sheet1!$B$2"));
+            Assert.True(name.Set("Rate", "=\"7.5\""));
+            Assert.Equal("Oslo", name.Get("City"));
+            Assert.Equal("7.5", name.Get("Rate"));
+            Assert.Equal("[Book1]Sheet1!$B$2", name.GetReference("City"));
+            Assert.True(name.UpdateCell("City", "Bergen"));
+            Assert.Equal("Bergen", _sheet.Range["B2"].Value);
+            Assert.True(name.Delete("City"));
+            Assert.Equal(string.Empty, name.Get("City"));
+        }
+
+        [Fact]
+        public void RangeIsNamedAddressedAndCleared()
+        {
+            _sheet.Range["A1"].Value = 1;
+            var range = new ExcelTools.Range();
+            Assert.True(range.Create("Block", "Sheet1!$A$1:$B$2"));
+            Assert.True(range.Exist("block"));
+            Assert.Equal("[Book1]Sheet1!$A$1:$B$2", range.GetAddress());
+            Assert.False(range.IsEmpty());
+            Assert.True(range.Clear());
+            Assert.True(range.IsEmpty());
+            Assert.True(range.Delete());
+            Assert.False(range.Exist("Block"));
+        }
+
+        [Fact]
+        public void ValidationAddsAListAndChecksCells()
+        {
+            _sheet.Range["D1"].Value = "NO";
+            _book.Names.Add("Answers", "=Sheet1!$D$1:$D$2");
+            var validate = new Validate();
+            Assert.Equal("=Answers", validate.AddCombo("Sheet1!A1", "Answers", "Pick", null, null, null));
+            var validation = (ValidationClass)_sheet.Range["A1"].Validation;
+            Assert.Equal((int)XlDVType.xlValidateList, validation.Type);
+            Assert.Equal("=Answers", validation.Formula1);
+
+            string status = string.Empty;
+            bool valid = true;
+            _sheet.Range["A2"].Value = "too long";
+            validate.CellStringLength("A2", 3, ref status, ref valid);
+            Assert.False(valid);
+            Assert.Contains("3 characters", status);
+        }
+
+        [Fact]
+        public void TableRowsAreAddedAndTheirCellsWrittenAndRead()
+        {
+            _sheet.Range["A1:B1"].Value2 = new[] { "NO", "NAME" };
+            _sheet.Range["A2:B2"].Value2 = new object[] { 1, "First" };
+            _sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, _sheet.Range["A1:B2"], null, XlYesNoGuess.xlYes).Name = "Orders";
+            var table = new Table();
+            table.Initialize("orders");
+            Assert.Equal(2, table.GetColumnIndex("NAME"));
+            table.AddRow();
+            Assert.True(table.SetCellValue(2, 2, "Second"));
+            Assert.Equal("Second", table.Value(2, 2));
+            Assert.Equal("First", ((Range)table.Row(1).Range.Cells[1, 2]).Value);
+            Assert.Equal("Second", _sheet.Range["B3"].Value);
+        }
+    }
+}

@@ -1,0 +1,122 @@
+using System;
+using System.IO;
+using System.Linq;
+using Extensibility;
+using JaltaRix;
+using Microsoft.Office.Core;
+using Microsoft.Office.Interop.Excel;
+using Microsoft.Win32;
+using Welralin.Fnd.Library;
+using Xunit;
+using ZenviVio.ExcelTools;
+
+namespace ZenviVio.Tests
+{
+    // The add-in's jobs on a workbook, as Excel raises them: the save, the ERP copy and paste context menus, a table bound to the ERP.
+    [Collection("ERP")]
+    public class WorkbookJobTests
+    {
+        private readonly ApplicationClass _excel = new ApplicationClass();
+        private readonly Workbook _book;
+        private readonly Connect _connect = new Connect();
+
+        public WorkbookJobTests()
+        {
+            _book = _excel.Workbooks.Add();
+            ((DocumentProperties)_book.CustomDocumentProperties).Add("Welralin_DocID", false, MsoDocProperties.msoPropertyTypeString, Guid.NewGuid().ToString());
+            Array custom = new object[0];
+            _connect.OnConnection(_excel, ext_ConnectMode.ext_cm_AfterStartup, null, ref custom);
+        }
+
+        [Fact]
+        public void AttachmentsAreSavedWithTheWorkbookAndReadBack()
+        {
+            _connect.CTPFactoryAvailable(new CTPFactoryClass(progId => new AttachmentsTaskPaneControl()));
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + " <notes>.txt");
+            File.WriteAllText(file, "minutes");
+            var sheet = (Worksheet)_book.Sheets.Add();
+            _book.Save();
+            Connect.AttTaskPane.Add(Path.GetFileName(file), file, ((OLEObjects)sheet.OLEObjects()).Add(Filename: file), 7);
+            _book.Save();
+
+            string id = (string)((DocumentProperties)_book.CustomDocumentProperties)["PowerToolsAttachments"].Value;
+            var part = _book.CustomXMLParts.Cast<CustomXMLPart>().Single(p => p.XML.Contains("<Attachments>"));
+            Assert.Equal(id, part.Id);
+            Assert.Contains($"<ShortName>{Path.GetFileName(file).Replace("<", "&lt;").Replace(">", "&gt;")}</ShortName><OleName>Object 1</OleName><ImageKey>.txt</ImageKey><FileSize>7</FileSize>", part.XML);
+            sheet.Name = AttachmentsTaskPane.AttachmentSheetName;
+            var reopened = new AttachmentsTaskPaneControl();
+            reopened.SetContextId("another pane");
+            Assert.Equal(file, reopened.Context.AttachedFiles.Single().FileName);
+            Assert.Equal("Object 1", ((OLEObject)reopened.Context.AttachedFiles[0].FileObject).Name);
+            File.Delete(file);
+        }
+
+        // The context menu's handlers show 021's WPF dialog, so under Mono the test runs what they call (IFSUtilities).
+        [Fact]
+        public void LogonAddsTheErpMenuAndPastedRowsBecomeATableWhoseSelectedRowIsCopiedBack()
+        {
+            Erp.LogOn();
+            using (var key = Registry.LocalMachine.CreateSubKey(WelralinRegistry.Root + @"\DocMan"))
+                key.SetValue("UrlGroup", "IFS_EE");
+            try
+            {
+                Events.Instance.InvokeOnLogon(true);
+                var menu = (CommandBarPopup)_excel.CommandBars["Cell"].FindControl(MsoControlType.msoControlPopup, null, "PowerTools", null, true);
+                Assert.Equal(new[] { Properties.Resources.cptCopy, Properties.Resources.cptPaste }, ((CommandBarControlsClass)menu.Controls).Cast<CommandBarControl>().Select(c => c.Caption));
+                var sheet = (Worksheet)(object)_book.ActiveSheet;
+
+                sheet.Range["B2"].Select();
+                var records = Utilities.IFSUtilities.ParseIFSString("!IFS.COPYOBJECT\n$LU=CustomerInfo\n$VIEW=CUSTOMER_INFO\n$RECORD=!\n-$1:Customer No=C1\n-$2:Name=Acme\n-\n$RECORD=!\n-$1:Customer No=C2\n-$2:Name=Beta & Co\n-\n");
+                Utilities.IFSUtilities.CreateAndFillTableForExcel(Globals.Instance.ApplicationApi, records);
+                var table = sheet.ListObjects.Cast<ListObject>().Single();
+                Assert.StartsWith("CustomerInfo!_ID_!", table.Name);
+                Assert.Equal("$B$2:$C$4", table.Range.Address);
+                Assert.Equal(new object[] { "Customer No", "Name", "C2", "Beta & Co" }, new[] { "B2", "C2", "B4", "C4" }.Select(a => (object)sheet.Range[a].Value));
+
+                sheet.Range["C4"].Select();
+                string layout = (string)((DocumentProperties)_book.CustomDocumentProperties)["IFS_CustomerInfo"].Value;
+                Assert.Equal("!IFS.COPYOBJECT\n$LU=CustomerInfo\n$VIEW=CUSTOMER_INFO\n$RECORD=!\n-$1:Customer No=C2\n-$2:Name=Beta & Co\n-\n",
+                    Utilities.IFSUtilities.GenerateStringForIFS(_excel.ActiveCell, layout).Replace("\r", ""));
+
+                Array custom = new object[0];
+                _connect.OnDisconnection(ext_DisconnectMode.ext_dm_UserClosed, ref custom);
+                Assert.Null(_excel.CommandBars["Cell"].FindControl(MsoControlType.msoControlPopup, null, "PowerTools", null, true));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(WelralinRegistry.Root + @"\DocMan", false);
+            }
+        }
+
+        // A table bound to a view of the ERP: an edit on the sheet reaches the workbook's callback as a modified row.
+        [Fact]
+        public void EditedRowOfABoundTableReachesTheCallbackMacro()
+        {
+            var data = Erp.LogOn();
+            string cls = Erp.Unique("B");
+            Erp.Run(data, "begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Letters'); end;", ("C", cls));
+            var sheet = (Worksheet)(object)_book.ActiveSheet;
+            sheet.Range["A1:B1"].Value2 = new[] { "DOC_CLASS", "DOC_NAME" };
+            sheet.Range["A2:B2"].Value2 = new[] { cls, "Letters" };
+            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B2"], null, XlYesNoGuess.xlYes);
+            Bindings.BindingObject.UpdatedDataRowCollection saved = null;
+            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => saved = (Bindings.BindingObject.UpdatedDataRowCollection)rows);
+
+            var binding = new Bindings.BindingObject.BindingObject();
+            Assert.True(binding.InitializeFromLocal("select doc_class, doc_name from @APPOWNER.DOC_CLASS where doc_class = '" + cls + "'", table, "SaveClasses"));
+            sheet.Range["B2"].Value = "Drawings";
+            binding.Update();
+
+            var row = (Bindings.BindingObject.UpdatedDataRow)saved.Cast<object>().Single();
+            Assert.Equal(Bindings.BindingObject.RowState.MODIFY, row.RowState);
+            Assert.Equal("Drawings", row["DOC_NAME"].Value);
+
+            // The session, saved in the workbook, brings the pending change back into another binding.
+            binding.SaveSession("classes");
+            var resumed = new Bindings.BindingObject.BindingObject();
+            resumed.ResumeSession("classes");
+            Assert.True(resumed.HasPendingChanges());
+            Assert.Equal("Drawings", sheet.Range["B2"].Value);
+        }
+    }
+}
