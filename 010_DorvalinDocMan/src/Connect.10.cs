@@ -95,7 +95,7 @@ namespace Dorvalin.DocMan
 
                     // The setting is compared case-insensitively; an empty default means quick
                     // delivery is off.
-                    if (WelralinRegistry.ReadCurrentUser("Application", "DefaultQuickDelivery", string.Empty, true)
+                    if (RegistryAPI.WelralinReadCurrentUser("Application", "DefaultQuickDelivery", string.Empty, true)
                         .ToLower().Equals("true"))
                     {
                         //get the version of the doc management host that is running

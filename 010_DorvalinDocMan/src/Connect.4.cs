@@ -666,7 +666,7 @@ namespace Dorvalin.DocMan
                 // without the generic error wrapper.
                 if (exc.Message.Contains("Outlook can't do this because a dialog box is open"))
                 {
-                    OfficeDialog.ShowMessage(exc.Message, button: MessageBoxButton.OK, icon: MessageBoxIcon.Warning);
+                    OfficeDialog.ShowMessage(exc.Message, buttons: MessageBoxButton.OK, icon: MessageBoxIcon.Warning);
                 }
                 else
                 {

@@ -432,7 +432,7 @@ namespace Dorvalin.DocMan
 						byte[] templateBuffer = null;
 						// The third argument is true on the template path and false on the create
 						// path below.
-						if (da.GetDocument(ref docDescription, out templateBuffer, true))
+						if (da.GetDocument(ref docDescription, ref templateBuffer, true))
 						{
 							// When the data was not streamed straight to disk, the returned buffer
 							// is written to the target path here. LocalFileName is set again first
@@ -520,7 +520,7 @@ namespace Dorvalin.DocMan
 						};
 
 						byte[] templateBuffer = null;
-						if (da.GetDocument(ref docDescription, out templateBuffer, false))
+						if (da.GetDocument(ref docDescription, ref templateBuffer, false))
 						{
 							if (!docDescription.DataStreamed)
 							{

@@ -15,6 +15,7 @@ using WelralinFndWPF;
 using WelralinFndWPF.Controls;
 using System.Reflection;
 using Welralin.Fnd.Library;
+using Welralin.Fnd.DataAccess;
 
 
 namespace Dorvalin.DocMan
@@ -127,7 +128,7 @@ namespace Dorvalin.DocMan
                 // released.
                 if (docState.IsCheckedOut)
                 {
-                    success = dataAccess.CheckInExisting(docInfo, "RELEASE", true, out isStatusMatched);
+                    success = dataAccess.CheckInExisting(docInfo, "RELEASE", true, ref isStatusMatched);
                     checkInSucceeded = success;
                     
                 }
@@ -191,7 +192,7 @@ namespace Dorvalin.DocMan
             }
             catch (Exception ex)
             {
-                string logMsg = string.Format("Exception (DocMan)'{0}' {1}", ex.Message, ex.StackTrace);
+                string logMsg = string.Format("Exception (ZenviVio)'{0}' {1}", ex.Message, ex.StackTrace);
                 WelralinDebug.Instance.WriteLine(logMsg, WELRALINTraceStatus.Error);
                 OfficeDialog.ShowMessage(string.Format(Resources.msgErrorThrown, logMsg), null, MessageBoxButton.OK, null, null, WelralinDialog.MessageBoxIcon.Error);
             }
@@ -345,7 +346,7 @@ namespace Dorvalin.DocMan
                 // fails, the method returns before the tab is activated.
                 if (Globals.AGlobal._gConnection == null)
                 {
-                    Globals.AGlobal._gConnection = new Welralin.Fnd.DataAccess.WelralinConnection(true, false);
+                    Globals.AGlobal._gConnection = new WelralinConnection(true, false);
                     using (new WelralinSwitchGlobalCursor(false))
                     {
                         JaltaRix.DataAccess dataAccess = new JaltaRix.DataAccess();

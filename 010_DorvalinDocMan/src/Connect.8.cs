@@ -143,7 +143,7 @@ namespace Dorvalin.DocMan
                                     // The category change is saved to the mail before the
                                     // attachments are checked in.
                                     mi.Save();
-                                    CheckInSyncFolderAttachments(_outlookAttachments, _welralinDocumentInfo, msgId, false, checkinExistingItems, mi);
+                                    CheckInSyncFolderAttachments(_outlookAttachments, _welralinDocumentInfo, msgId, false, false, mi);
                                 }
                                 if (!checkinExistingItems)
                                 {
@@ -354,7 +354,7 @@ namespace Dorvalin.DocMan
                                         else if (!mi.Categories.Contains(Globals.CheckedInAttachmentCategory))
                                             mi.Categories += $",{Globals.CheckedInAttachmentCategory}";
                                         mi.Save();
-                                        CheckInSyncFolderAttachments(_outlookAttachments, _welralinDocumentInfo, msgId, false, checkinExistingItems, mi, doc1);
+                                        CheckInSyncFolderAttachments(_outlookAttachments, _welralinDocumentInfo, msgId, false, false, mi, doc1);
                                     }
                                 }
                             }

@@ -77,7 +77,7 @@ namespace Dorvalin.DocMan
                     var statusMessage = _docStatus ? "RELEASE" : "PRELIMINARY";
                     // isContinue is set through ref by the check-in call. When it is true, the
                     // finally block reports the check-in as canceled rather than done.
-                    if (da.CreateAndCheckInDocument(ai, statusMessage, string.Empty, out isContinue, false, false))
+                    if (da.CreateAndCheckInDocument(ai, statusMessage, string.Empty, ref isContinue, false, false))
                     {
                         // The temp copy is removed only after a successful check-in.
                         File.Delete(tempFile);
@@ -108,7 +108,7 @@ namespace Dorvalin.DocMan
                     {
                         if(mi != null)
                         {
-                            mi.Categories = string.Join(",", (mi.Categories ?? string.Empty).Split(',').Select(c => c.Trim()).Where(c => c != JaltaRix.Globals.CheckedInAttachmentCategory));
+                            mi.Categories = mi?.Categories?.Remove(mi.Categories.IndexOf(JaltaRix.Globals.CheckedInAttachmentCategory));
                             mi.Save();
                         }
                         _error = da.GetLastError();
@@ -228,11 +228,11 @@ namespace Dorvalin.DocMan
                     _doc.Reference = sender.Substring(0, Math.Min(sender.Length, 100));
                 }
                 var receivedTime = mi.ReceivedTime;
-                _doc.SetLetterDate(mi.ReceivedTime);
+                _doc.SetLetterDateWithTime(mi.ReceivedTime);
                 if (!string.IsNullOrEmpty(mi.To))
                 {
                     // The To line is cut to at most 100 characters before it is stored.
-                    _doc.ToAddress = mi.To.Substring(0, Math.Min(mi.To.Length, 100));
+                    _doc.FromAddress = mi.To.Substring(0, Math.Min(mi.To.Length, 100));
                 }
 
                 WelralinDebug.Instance.WriteLine($"[Application_ItemSend] Format: {_doc.FormatSize}");
@@ -257,7 +257,7 @@ namespace Dorvalin.DocMan
             {
                 // On any exception the mail is saved again after the checked-in category is taken
                 // off, so the mark is not left on a mail that was not filed.
-                mi.Categories = string.Join(",", (mi.Categories ?? string.Empty).Split(',').Select(c => c.Trim()).Where(c => c != JaltaRix.Globals.CheckedInCategory));
+                mi.Categories = mi?.Categories?.Remove(mi.Categories.IndexOf(JaltaRix.Globals.CheckedInCategory));
                 mi.Save();
                 string msg = string.Format("Exception (DocMan) - '{0}' {1}", ex.Message, ex.StackTrace);
                 WelralinDebug.Instance.WriteLine(msg, WELRALINTraceStatus.WELRALIN_TR_ERROR);

@@ -9,6 +9,7 @@ using Dorvalin.DocMan.Properties;
 using JaltaRix.Helpers.Functional;
 using Welralin.Fnd.Base;
 using Dorvalin.DocMan.GUI;
+using ImgConverter = Dorvalin.DocMan.GUI.ImgConverter;
 using Welralin.Fnd.Library;
 using Extensibility;
 using Microsoft.Office.Core;
@@ -163,8 +164,8 @@ namespace Dorvalin.DocMan
             var btnCmdBar = (CommandBarButton)cmdBar.Controls.Add(type, Type.Missing, Type.Missing, Type.Missing, true);
             btnCmdBar.Style = style;
             btnCmdBar.Caption = caption;
-            btnCmdBar.Picture = GUI.ImgConverter.Convert((Image)icon);
-            btnCmdBar.Mask = GUI.ImgConverter.Convert((Image)mask);
+            btnCmdBar.Picture = ImgConverter.Convert((Image)icon);
+            btnCmdBar.Mask = ImgConverter.Convert((Image)mask);
             btnCmdBar.Tag = tag;
             btnCmdBar.Click += clickHandler;
             btnCmdBar.Visible = true;

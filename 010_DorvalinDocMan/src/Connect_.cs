@@ -83,7 +83,9 @@ namespace Dorvalin.DocMan
                     }
 
                     var receivedTime = mi.ReceivedTime;
-                    doc.SetLetterDate(mi.ReceivedTime);
+                    // This sets the letter date on the _doc field, not on the doc parameter; the
+                    // two can be different objects.
+                    _doc.SetLetterDateWithTime(mi.ReceivedTime);
 
                     //update temp file to new name
                     var tempPath = Path.GetTempFileName();
@@ -138,7 +140,7 @@ namespace Dorvalin.DocMan
                     bool isSendToEachRecipientChecked = false;
                     // When the server reports send-to-each-recipient, the call succeeds but this
                     // method still returns false and mailprops stays null.
-                    if (da.CreateAndCheckInDocument(doc, toRelease ? "RELEASE" : "PRELIMINARY", string.Empty, out isSendToEachRecipientChecked))
+                    if (da.CreateAndCheckInDocument(doc, toRelease ? "RELEASE" : "PRELIMINARY", string.Empty, ref isSendToEachRecipientChecked))
                     {
                         if (!isSendToEachRecipientChecked)
                         {
@@ -182,7 +184,7 @@ namespace Dorvalin.DocMan
                         System.Windows.Application.Current.Dispatcher.Invoke(() =>
 
                         {
-                                                 mi.Categories = string.Join(",", (mi.Categories ?? string.Empty).Split(',').Select(c => c.Trim()).Where(c => c != JaltaRix.Globals.CheckedInCategory));
+                                                 mi.Categories = mi?.Categories?.Remove(mi.Categories.IndexOf(JaltaRix.Globals.CheckedInCategory));
                                                          mi.Save();  MessageBox.ShowError(string.Format(Properties.Resources.errorMailCheckInFailed, _error)); });
                     }
 
@@ -620,7 +622,7 @@ namespace Dorvalin.DocMan
                    WelveVia.UI.SearchDialog.ActiveSearchWindow.Close();
                 }
 
-                    if (da.CheckInExisting(doc, string.Empty, true, out canceled))
+                    if (da.CheckInExisting(doc, string.Empty, true, ref canceled))
                     {
                         // The check-in can report success together with canceled, and the closed
                         // document is then reopened.

@@ -711,10 +711,10 @@ namespace ObdeTra {
                 {
                     // The first document that qualifies sets enabled and ends the loop. Every
                     // document before it sets false first, so the final value depends on whether
-                    // any qualifying document exists. A non-mail item qualifies when its parent
-                    // mail is checked in; a file without a parent mail does not.
+                    // any qualifying document exists. For a non-mail item ParentMailModel is
+                    // dereferenced, so such items rely on having a parent mail here.
                     if ((model.IsMailItem && (model.Selected || model.SelectedAll) && model.AttachmentsList.Count > 0) || 
-                        (!model.IsMailItem && model.ParentMailModel?.IsCheckedIn == true))
+                        (!model.IsMailItem && model.ParentMailModel.IsCheckedIn))
                     {
 
                         EnabledStructuredDocuments = true;

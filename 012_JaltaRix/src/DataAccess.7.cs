@@ -179,7 +179,7 @@ namespace JaltaRix
                 // against.
                 command.Columns.Add(new DBAttribute("STREAMING", useStreaming.ToString().ToUpper(), WELRALINAttrType.STRING));
                 command.Columns.Add(new DBAttribute("STREAMING_END_REQUIRED_", string.Empty, WELRALINAttrType.STRING, WELRALINAttrDirection.Output));
-                command.Columns.Add(new DBAttribute("UNSAFE_MODE", unsafeMode.ToString().ToUpper(), WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
+                command.Columns.Add(new DBAttribute("UNSAFE_MODE", unsafeMode.ToString().ToUpper(), WELRALINAttrType.STRING, WELRALINAttrDirection.Output));
 
                 // The two-argument retry runs only when security classes are disabled. With them
                 // enabled, a failure ends here with status false; a message is shown only if the

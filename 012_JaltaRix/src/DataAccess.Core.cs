@@ -100,6 +100,10 @@ namespace JaltaRix
             return true;
         }
 
+        /// <summary>The original file of a document revision, as the export writes it to disk.</summary>
+        public bool ExportDocuments(string docClass, string docNo, string docSheet, string docRev, out byte[] data, out string fileName, string docType) =>
+            GetFileNameAndData(docClass, docNo, docSheet, docRev, out data, out fileName, docType);
+
         public bool SetDocumentSentToPrinter(string massComId, string lineNo)
         {
             return Execute($"begin update {AppOwner}.c_mass_com_line_tab set sent_to_printer = 'TRUE' where mass_com_id = :MASS_COM_ID and line_no = :LINE_NO; end;",

@@ -117,16 +117,19 @@ namespace JaltaRix
     /// <summary>What the current user may do with a document revision, as the ERP reports it.</summary>
     public enum DocAccess { NoAccess, View, Edit, Write, Admin }
 
-    /// <summary>A user's media item in the ERP media library.</summary>
-    public class UserMediaItemInfo
+    public partial class DataAccess
     {
-        public string ItemId { get; set; }
-        public string Name { get; set; }
-        public string Description { get; set; }
-        public string UserId { get; set; }
-        public int ITEM_ID { get; set; }
-        public int LIBRARY_ID { get; set; }
-        public string MEDIA_TEXT { get; set; }
+        /// <summary>A user's media item in the ERP media library.</summary>
+        public class UserMediaItemInfo
+        {
+            public string ItemId { get; set; }
+            public string Name { get; set; }
+            public string Description { get; set; }
+            public string UserId { get; set; }
+            public int ITEM_ID { get; set; }
+            public int LIBRARY_ID { get; set; }
+            public string MEDIA_TEXT { get; set; }
+        }
     }
 
     /// <summary>An Outlook folder whose new mails are checked in to the ERP, with the defaults the check-in uses.</summary>

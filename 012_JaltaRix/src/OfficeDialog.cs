@@ -23,6 +23,17 @@ namespace JaltaRix
             return WelralinDialog.ShowMessage(text, null, button, additionalText, icon, regKey);
         }
 
+        /// <summary>The same box over an owner window, with a caption.</summary>
+        public static MessageBoxResult ShowMessage(string message, string caption, MessageBoxButton button, Window ownerWindow,
+            string details = null, MessageBoxIcon icon = MessageBoxIcon.Information, string regKey = null, bool topMost = false, string checkBoxText = null)
+        {
+            string text = string.IsNullOrEmpty(details) ? message : message + Environment.NewLine + Environment.NewLine + details;
+            return WelralinDialog.ShowMessage(text, caption, button, null, icon, regKey, ownerWindow: ownerWindow, topmost: topMost);
+        }
+
+        /// <summary>The same box for callers that name the icon "MessageIcon".</summary>
+        public static MessageBoxResult ShowMessage(string message, MessageBoxIcon MessageIcon) => ShowMessage(message, icon: MessageIcon);
+
         /// <summary>The same box for callers that name the buttons "buttons".</summary>
         public static MessageBoxResult ShowMessage(string message, MessageBoxButton buttons, MessageBoxIcon icon = MessageBoxIcon.Information,
             string regKey = null, string checkBoxText = null) => ShowMessage(message, null, buttons, icon: icon, regKey: regKey, checkBoxText: checkBoxText);

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using JaltaRix;
+using static JaltaRix.DataAccess;
 using ObveMex.ViewModels;
 using Welralin.Fnd.Base;
 using LogicResources = Welralin.Fnd.Logic.Properties.Resources;

@@ -17,7 +17,7 @@ namespace Jalveza.TemplateBuilder.GUI
             set
             {
                 _selectedButton = value;
-                if (_selectedButton == "2D")
+                if (_selectedButton == "QR")
                     cbQRCode.CheckState = CheckState.Checked;
             }
         }

@@ -638,7 +638,7 @@ namespace ZenviVio
             if(!paramValue.ToLower().StartsWith("ZenviVio".ToLower()) && paramValue.Split('.').Count() != 3)
             {
                 if (!string.IsNullOrEmpty(paramValue))
-                    _applicationObject.RunMacro(paramValue, true);
+                    _applicationObject.RunMacro(paramValue);
             }
             else
             {
@@ -719,9 +719,9 @@ namespace ZenviVio
                 if (!string.IsNullOrEmpty(paramValue))
                 {
                     if(string.IsNullOrEmpty(_supressErrorValue) || _supressErrorValue == "true")
-                        _applicationObject.RunMacro(paramValue, false);
+                        _applicationObject.RunMacro(paramValue, silent: false);
                     else
-                        _applicationObject.RunMacro(paramValue, true);
+                        _applicationObject.RunMacro(paramValue);
                 }
             }
             else
@@ -808,7 +808,7 @@ namespace ZenviVio
             // Without it, the user sees the NoAccess message.
             if (!Globals.Instance.ConfigObjects.Any(co => co.ConfigItem == "WELRALIN_PT_SIMPLE_MIGRATION"))
             {
-                JaltaRix.OfficeDialog.ShowMessage(Properties.Resources.NoAccess, icon: WelralinFndWPF.Controls.WelralinDialog.MessageBoxIcon.Information);
+                JaltaRix.OfficeDialog.ShowMessage(Properties.Resources.NoAccess, MessageIcon: WelralinFndWPF.Controls.WelralinDialog.MessageBoxIcon.Information);
                 return;
             }
 
@@ -840,7 +840,7 @@ namespace ZenviVio
             {
                 if (!Globals.Instance.ConfigObjects.Any(co => co.ConfigItem == "WELRALIN_PT_SIMPLE_MIGRATION"))
                 {
-                    JaltaRix.OfficeDialog.ShowMessage(Properties.Resources.NoAccess, icon: WelralinFndWPF.Controls.WelralinDialog.MessageBoxIcon.Information);
+                    JaltaRix.OfficeDialog.ShowMessage(Properties.Resources.NoAccess, MessageIcon: WelralinFndWPF.Controls.WelralinDialog.MessageBoxIcon.Information);
                     return;
                 }
 

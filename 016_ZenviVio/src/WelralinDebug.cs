@@ -26,7 +26,7 @@ namespace ZenviVio
             try
             {
                 if (global::Welralin.Fnd.Base.WelralinDebug.Instance != null)
-                    global::Welralin.Fnd.Base.WelralinDebug.Instance.WriteLine(message, (WELRALINTraceStatus)Enum.Parse(typeof(WELRALINTraceStatus), status.ToString()));
+                    global::Welralin.Fnd.Base.WelralinDebug.Instance.WriteLine(message, status);
             }
             catch (Exception ex)
             {

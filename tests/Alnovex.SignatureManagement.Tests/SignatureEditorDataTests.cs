@@ -18,16 +18,9 @@ namespace Alnovex.SignatureManagement.Tests
         [Fact]
         public async System.Threading.Tasks.Task PersonIsReadAndTheSignatureIsCreatedUpdatedAndReadBack()
         {
-            using (var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.EnvironmentRoot + @"\ErpStandIn"))
-            {
-                env.SetValue("DatabaseURL", Environment.GetEnvironmentVariable("ERP_DATABASE_URL") ?? "Host=localhost;Port=5432;Database=erp");
-                env.SetValue("AppOwner", "IFSAPP");
-                env.SetValue("IFSVersion", "IFS10");
-                env.SetValue("User", Environment.GetEnvironmentVariable("ERP_USER") ?? "oasuser");
-                env.SetValue("ConfigDefault", "True");
-            }
+            ErpStandIn.WriteSettings();
             if (AGlobal._gConnection == null)
-                AGlobal._gConnection = new WelralinConnection(true, false) { Password = Environment.GetEnvironmentVariable("ERP_PASSWORD") ?? "oasuser" };
+                AGlobal._gConnection = ErpStandIn.Connection();
             Assert.True(SignatureEditorDataContext.Connect(), SignatureEditorDataContext.DataAccess.GetLastError());
             string user = AGlobal._gConnection.UserID, person = "P" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var cmd = new DBCommand { CommandString = "begin DELETE FROM &AO.PERSON_INFO WHERE user_id = :U; INSERT INTO &AO.PERSON_INFO (person_id, name, user_id) VALUES (:P, 'Ann O''Neil', :U); end;" };

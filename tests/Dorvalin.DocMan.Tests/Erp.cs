@@ -14,17 +14,10 @@ namespace Dorvalin.DocMan.Tests
     {
         public static DataAccess LogOn()
         {
-            using (var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.EnvironmentRoot + @"\ErpStandIn"))
-            {
-                env.SetValue("DatabaseURL", Environment.GetEnvironmentVariable("ERP_DATABASE_URL") ?? "Host=localhost;Port=5432;Database=erp");
-                env.SetValue("AppOwner", "IFSAPP");
-                env.SetValue("IFSVersion", "IFS10");
-                env.SetValue("User", Environment.GetEnvironmentVariable("ERP_USER") ?? "oasuser");
-                env.SetValue("ConfigDefault", "True");
-            }
+            ErpStandIn.WriteSettings();
             if (Globals.AGlobal._gConnection?.Connected != true)
             {
-                Globals.AGlobal._gConnection = new WelralinConnection(true, false) { Password = Environment.GetEnvironmentVariable("ERP_PASSWORD") ?? "oasuser" };
+                Globals.AGlobal._gConnection = ErpStandIn.Connection();
                 Globals.AGlobal._gDbAccess = null;
             }
             var data = new DataAccess();

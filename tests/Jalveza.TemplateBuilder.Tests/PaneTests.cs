@@ -52,15 +52,8 @@ namespace Jalveza.TemplateBuilder.Tests
         [Fact]
         public void ACustomQueryIsTriedOnTheErpStoredInTheDocumentReadBackAndDeletedFromTheTree()
         {
-            using (var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.EnvironmentRoot + @"\ErpStandIn"))
-            {
-                env.SetValue("DatabaseURL", Environment.GetEnvironmentVariable("ERP_DATABASE_URL") ?? "Host=localhost;Port=5432;Database=erp");
-                env.SetValue("AppOwner", "IFSAPP");
-                env.SetValue("IFSVersion", "IFS10");
-                env.SetValue("User", Environment.GetEnvironmentVariable("ERP_USER") ?? "oasuser");
-                env.SetValue("ConfigDefault", "True");
-            }
-            Globals.AGlobal._gConnection = new WelralinConnection(true, false) { Password = Environment.GetEnvironmentVariable("ERP_PASSWORD") ?? "oasuser" };
+            ErpStandIn.WriteSettings();
+            Globals.AGlobal._gConnection = ErpStandIn.Connection();
             var data = new DataAccess();
             Assert.True(data.LogOn(false), data.GetLastError());
             NewDocument();

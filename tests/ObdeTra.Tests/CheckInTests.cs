@@ -24,17 +24,10 @@ namespace ObdeTra.Tests
 
         private static void LogOn()
         {
-            using (var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.EnvironmentRoot + @"\ErpStandIn"))
-            {
-                env.SetValue("DatabaseURL", Environment.GetEnvironmentVariable("ERP_DATABASE_URL") ?? "Host=localhost;Port=5432;Database=erp");
-                env.SetValue("AppOwner", "IFSAPP");
-                env.SetValue("IFSVersion", "IFS10");
-                env.SetValue("User", Environment.GetEnvironmentVariable("ERP_USER") ?? "oasuser");
-                env.SetValue("ConfigDefault", "True");
-            }
+            ErpStandIn.WriteSettings();
             if (JaltaRix.Globals.AGlobal._gConnection?.Connected != true)
             {
-                JaltaRix.Globals.AGlobal._gConnection = new WelralinConnection(true, false) { Password = Environment.GetEnvironmentVariable("ERP_PASSWORD") ?? "oasuser" };
+                JaltaRix.Globals.AGlobal._gConnection = ErpStandIn.Connection();
                 JaltaRix.Globals.AGlobal._gDbAccess = null;
             }
             var da = new DataAccess();

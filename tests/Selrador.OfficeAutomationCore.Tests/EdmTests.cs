@@ -20,15 +20,8 @@ namespace Selrador.OfficeAutomationCore.Tests
 
         public EdmTests()
         {
-            using (var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.EnvironmentRoot + @"\ErpStandIn"))
-            {
-                env.SetValue("DatabaseURL", Environment.GetEnvironmentVariable("ERP_DATABASE_URL") ?? "Host=localhost;Port=5432;Database=erp");
-                env.SetValue("AppOwner", "IFSAPP");
-                env.SetValue("IFSVersion", "IFS10");
-                env.SetValue("User", Environment.GetEnvironmentVariable("ERP_USER") ?? "oasuser");
-                env.SetValue("ConfigDefault", "True");
-            }
-            Globals.AGlobal._gConnection = new WelralinConnection(true, false) { Password = Environment.GetEnvironmentVariable("ERP_PASSWORD") ?? "oasuser" };
+            ErpStandIn.WriteSettings();
+            Globals.AGlobal._gConnection = ErpStandIn.Connection();
             _db = Globals.AGlobal._gDbAccess = new WelralinDataAccess(Globals.AGlobal._gConnection);
             Assert.True(_db.LogOn(false), _db.DataAccess._result.LastErrorMessage);
 

@@ -84,13 +84,8 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Tests
         [Fact]
         public void Lov_ListsTheRowsOfItsSqlOnceTheControlItNamesHasAValue()
         {
-            using (var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.EnvironmentRoot + @"\ErpStandIn"))
-            {
-                env.SetValue("DatabaseURL", Environment.GetEnvironmentVariable("ERP_DATABASE_URL") ?? "Host=localhost;Port=5432;Database=erp");
-                env.SetValue("User", Environment.GetEnvironmentVariable("ERP_USER") ?? "oasuser");
-                env.SetValue("ConfigDefault", "True");
-            }
-            JaltaRix.Globals.AGlobal._gConnection = new WelralinConnection(true, false) { Password = Environment.GetEnvironmentVariable("ERP_PASSWORD") ?? "oasuser" };
+            ErpStandIn.WriteSettings();
+            JaltaRix.Globals.AGlobal._gConnection = ErpStandIn.Connection();
             var xml = @"<DynamicDialog><Controls><Control Key='kind' Type='combobox' Label='Kind'><Parameters><Parameter Key='items' Value='a,b'/></Parameters></Control>
  <Control Key='doc' Type='lov' Label='Doc' Sequence='1' SQL=""SELECT '[@kind.value]' code, 'Kind [@kind.value]' name FROM dual""/></Controls></DynamicDialog>";
             GeneratedUI ui = new UIGenerator().Generate(Dialog.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(xml))));

@@ -20,15 +20,8 @@ namespace Welralin.Fnd.DataAccess.Tests
 
         public DataAccessTests()
         {
-            using (var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.EnvironmentRoot + @"\ErpStandIn"))
-            {
-                env.SetValue("DatabaseURL", Environment.GetEnvironmentVariable("ERP_DATABASE_URL") ?? "Host=localhost;Port=5432;Database=erp");
-                env.SetValue("AppOwner", "IFSAPP");
-                env.SetValue("IFSVersion", "IFS10");
-                env.SetValue("User", Environment.GetEnvironmentVariable("ERP_USER") ?? "oasuser");
-                env.SetValue("ConfigDefault", "True");
-            }
-            _connection = new WelralinConnection(true, false) { Password = Environment.GetEnvironmentVariable("ERP_PASSWORD") ?? "oasuser" };
+            ErpStandIn.WriteSettings();
+            _connection = ErpStandIn.Connection();
             _db = new WelralinDataAccess(_connection);
             Assert.True(_db.LogOn(false), _db.DataAccess._result.LastErrorMessage);
         }
@@ -56,6 +49,7 @@ namespace Welralin.Fnd.DataAccess.Tests
             Assert.Equal(_connection.UserName.ToUpperInvariant(), _connection.UserID);
             Assert.True(_connection.Connected);
             Assert.True(_db.TestQuery());
+            Assert.True(_db.LogOff() && !_connection.Connected);
         }
 
         [Fact]

@@ -42,9 +42,11 @@ namespace Welralin.Fnd.Tests
             {
                 debug.WriteLine("detail " + log, WELRALINTraceStatus.Verbose);
                 debug.WriteLine("problem " + log, WELRALINTraceStatus.Error);
+                debug.WriteLine("caller's status " + log, TraceLevel.Error); // another enum is taken by its member's name
                 ((TraceListener)debug).WriteLine("listener " + log);
 
                 Assert.Contains(debug.LogItems, i => i.Message == "problem " + log && i.Status == WELRALINTraceStatus.Error);
+                Assert.Contains(debug.LogItems, i => i.Message == "caller's status " + log && i.Status == WELRALINTraceStatus.Error);
                 Assert.DoesNotContain(debug.LogItems, i => i.Message.EndsWith(log) && i.Status != WELRALINTraceStatus.Error);
                 string text = File.ReadAllText(log);
                 Assert.Contains("problem " + log, text);

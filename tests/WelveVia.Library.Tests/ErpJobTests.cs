@@ -26,17 +26,11 @@ namespace WelveVia.Library.Tests
 
         public ErpJobTests()
         {
+            ErpStandIn.WriteSettings();
             using (var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.EnvironmentRoot + @"\ErpStandIn"))
-            {
-                env.SetValue("DatabaseURL", Environment.GetEnvironmentVariable("ERP_DATABASE_URL") ?? "Host=localhost;Port=5432;Database=erp");
-                env.SetValue("AppOwner", "IFSAPP");
-                env.SetValue("IFSVersion", "IFS10");
-                env.SetValue("User", Environment.GetEnvironmentVariable("ERP_USER") ?? "oasuser");
-                env.SetValue("ConfigDefault", "True");
                 env.SetValue("UseDocSearchAccessGroup", "True");
-            }
             if (AGlobal._gConnection?.Connected != true)
-                AGlobal._gConnection = new WelralinConnection(true, false) { Password = Environment.GetEnvironmentVariable("ERP_PASSWORD") ?? "oasuser" };
+                AGlobal._gConnection = ErpStandIn.Connection();
             Assert.True(Data.LogOn(false), Data.GetLastError());
             ConnectedObjectsService.ClearCache();
         }

@@ -14,6 +14,7 @@ using WelralinFndWPF.Controls;
 using Alnovex.SignatureManagement.Properties;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
+using DataAccess = JaltaRix.DataAccess;
 using ObveMex;
 using static JaltaRix.Globals;
 using Resources = Alnovex.SignatureManagement.Properties.Resources;
@@ -607,7 +608,7 @@ namespace Alnovex.SignatureManagement.GUI
             {
                 doc.FormatSize = AGlobal._docProp.PropertyCollection.Item("DOC_FORMAT_SIZE").Value.ToString();
             }
-            var objDataAccess = new JaltaRix.DataAccess();
+            var objDataAccess = new DataAccess();
             // The locale is switched to en-US on the shared connection before the check-in, and it
             // stays so afterwards.
             AGlobal._gConnection.DBLocale = "en-US";

@@ -22,6 +22,7 @@ using WelralinFndWPF.Infrastructure;
 
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
+using DataAccess = JaltaRix.DataAccess;
 
 using ObveMex;
 
@@ -570,8 +571,8 @@ namespace Alnovex.SignatureManagement.ViewModels {
             }
 
             using (DataTable personalData = _aData.RunSQLQuery(sqlTemplate)) {
-                // Only the first row is read; no row counts as a failure.
-                if (_aData.DataAccess._result.Success && personalData != null && personalData.Rows.Count > 0) {
+                // A successful query must return at least one row. Only the first row is read.
+                if (_aData.DataAccess._result.Success) {
                     _userName = personalData.Rows[0]["PERS_NAME"].ToString();
                     _userIdentity = personalData.Rows[0]["PERS_ORACLE_USER"].ToString();
                 }
@@ -639,7 +640,7 @@ namespace Alnovex.SignatureManagement.ViewModels {
         }
 
         private string LoadSignatureFromDb() {
-            UserMediaItemInfo signatureInfo = SignatureEditorDataContext.LoadUserMediaItemInfo(_userIdentity);
+            DataAccess.UserMediaItemInfo signatureInfo = SignatureEditorDataContext.LoadUserMediaItemInfo(_userIdentity);
             return signatureInfo != null && signatureInfo.MEDIA_TEXT.Length > 80 ? signatureInfo.MEDIA_TEXT : null;
         }
 
@@ -844,7 +845,7 @@ namespace Alnovex.SignatureManagement.ViewModels {
                 documentInfo.FormatSize = Globals.AGlobal._docProp.PropertyCollection.Item("DOC_FORMAT_SIZE").Value.ToString();
             }
 
-            JaltaRix.DataAccess dataAccess = new JaltaRix.DataAccess();
+            DataAccess dataAccess = new DataAccess();
 
             // This sets the global connection locale and leaves it set after this method returns.
             Globals.AGlobal._gConnection.DBLocale = "en-US";

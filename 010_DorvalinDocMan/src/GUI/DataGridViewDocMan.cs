@@ -17,6 +17,9 @@ namespace Dorvalin.DocMan.GUI
   public class DataGridViewDocMan : DataGridView
   {
     int _delta;
+
+    // The imported SafetyTools method is an extension, which a plain call does not reach.
+    private static void InvokeControlAction(DataGridViewDocMan control, Action<DataGridViewDocMan> action) => JaltaRix.Helpers.SafetyTools.InvokeControlAction(control, action);
     private List<DocClass> _classes = new List<DocClass>();
     private List<DocFormat> _formats = new List<DocFormat>();
 
@@ -428,7 +431,7 @@ namespace Dorvalin.DocMan.GUI
       row.Cells.Add(cellCheckedIn);
 
       // Rows need to be added by invoking into same thread to avoid ccross thread exceptions
-      this.InvokeControlAction(obj =>
+      InvokeControlAction(this, obj =>
       {
         obj.Rows.Add(row);
       });

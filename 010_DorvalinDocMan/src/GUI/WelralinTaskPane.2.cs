@@ -112,7 +112,7 @@ namespace Dorvalin.DocMan.GUI
     private static void LnkCheckedLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
     {
       var mailItemProperties = (MailItemProperties)((System.Windows.Forms.LinkLabel)sender).Tag;
-      var uri = UrlConfig.DocumentInfoUrl(mailItemProperties.DocIdProperties(), false);
+      var uri = UrlConfig.DocumentInfoUrl(mailItemProperties.DocIdProperties());
       WelralinDebug.Instance.WriteLine(string.Format("Hyperlink: {0}", uri));
       // An empty URL means no document link could be built, so nothing is launched.
       if (!string.IsNullOrEmpty(uri))

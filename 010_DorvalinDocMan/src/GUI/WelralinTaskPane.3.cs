@@ -282,7 +282,7 @@ namespace Dorvalin.DocMan.GUI
                     var isCanceled = false;
                     // docInfo is passed by ref and may come back with values from the check-in,
                     // which UpdateItemRow then writes into the row.
-                    if (dataAccess.CheckinNewRevisionFile(ref docInfo, revValue, revText, out isCanceled, attrs, toRelease, false))
+                    if (dataAccess.CheckinNewRevisionFile(ref docInfo, revValue, revText, ref isCanceled, attrs, toRelease, false))
                     {
                         if (isCanceled == false)
                         {

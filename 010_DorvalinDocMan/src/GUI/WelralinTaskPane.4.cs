@@ -176,7 +176,7 @@ namespace Dorvalin.DocMan.GUI
                 // Release creates the document directly in RELEASE state. Close and continue both
                 // create it as PRELIMINARY.
                 string aState = toRelease ? "RELEASE" : "PRELIMINARY";
-                if (access.CreateAndCheckInDocument(aDocCreateInfo, aState, string.Empty, out showUrlInfo))
+                if (access.CreateAndCheckInDocument(aDocCreateInfo, aState, string.Empty, ref showUrlInfo))
                 {
                     #region created and or checkedin
                     _error = string.Empty;
@@ -537,7 +537,7 @@ namespace Dorvalin.DocMan.GUI
             if (!String.IsNullOrEmpty(filterExclude))
                 _docFormats.RemoveAll(f => f.Description.Contains(filterExclude));
 
-            _applicationObject.DocClasses = _applicationObject.DocClasses ?? dataaccess.LoadDocClassList();
+            _applicationObject.DocClasses = _applicationObject.DocClasses ?? dataaccess.GetDocClasses();
             _docClasses = _applicationObject.DocClasses;
 
             _docClasses.Sort();

@@ -186,7 +186,7 @@ namespace Dorvalin.DocMan.GUI
                                         (current, rcp) =>
                                         current + (rcp.Address + "; "));
                 bool changesSaved = false;
-                if (dsAccess.CreateAndCheckInDocument(doc, toRelease ? "RELEASE" : "PRELIMINARY", string.Empty, out changesSaved, false, false))
+                if (dsAccess.CreateAndCheckInDocument(doc, toRelease ? "RELEASE" : "PRELIMINARY", string.Empty, ref changesSaved, false, false))
                 {
                     // The record is re-read only when changesSaved stays false. Otherwise the call
                     // returns false with _error left empty.
@@ -271,7 +271,7 @@ namespace Dorvalin.DocMan.GUI
                                         (current, rcp) =>
                                         current + (rcp.Address + "; "));
                 bool changesSaved = false;
-                if (dsAccess.CreateAndCheckInDocument(doc, toRelease ? "RELEASE" : "PRELIMINARY", string.Empty, out changesSaved, false, false))
+                if (dsAccess.CreateAndCheckInDocument(doc, toRelease ? "RELEASE" : "PRELIMINARY", string.Empty, ref changesSaved, false, false))
                 {
                     if (!changesSaved)
                     {

@@ -108,7 +108,7 @@ namespace Dorvalin.DocMan.ViewModels
 				{"Welralin_DocSheet",docInfo.Sheet		}
 			};
 
-            var hyperlink = UrlConfig.DocumentInfoUrl(replacements, false);
+            var hyperlink = UrlConfig.DocumentInfoUrl(replacements);
 
             try
             {

@@ -33,7 +33,7 @@ namespace JaltaRix.ApplicationAPI
         void SetStateProperty(string val);
         void UpdateRibbon();
         void ResetStatusBar();
-        object Application();
+        dynamic Application();
         int OfficeVersion();
         int DocumentsCount();
         string DocumentId();

@@ -264,6 +264,10 @@ namespace JaltaRix.Helpers
                     return 0.0;
             }
         }
+
+        /// <summary>The macro run in the form that names the flag "silent": a silent run shows no error.</summary>
+        public static void RunMacro(this IApplicationApi api, string name, bool silent) => api.RunMacro(name, !silent);
+
         #endregion
     }
 }

@@ -86,7 +86,7 @@ namespace ZenviVio.DB
             // Logging off while not connected returns false, the same value as a failed logoff.
             if (AGlobals.Connection != null && AGlobals.Connection.Connected)
             {
-                AGlobals._gDbAccess.LogOff(); bResults = !AGlobals.Connection.Connected;
+                bResults = AGlobals._gDbAccess.LogOff();
                 if (bResults)
                 {
                     // The connected flag is cleared only after the data layer reports a successful

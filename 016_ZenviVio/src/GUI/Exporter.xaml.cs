@@ -167,7 +167,7 @@ namespace ZenviVio.GUI
                     // computed before the export runs.
                     var percentWorkDone = 100 * ((double)Process_No / (double)List_No);
                     var intPercentWorkDone = (int)percentWorkDone;
-                    if (da.GetFileNameAndData(Merge_C, docx.DocNo, docx.DocSheet, docx.DocRev, out wordDoc, out fName, "ORIGINAL"))
+                    if (da.ExportDocuments(Merge_C, docx.DocNo, docx.DocSheet, docx.DocRev, out wordDoc, out fName, "ORIGINAL"))
                     {
                         Counter1 = Counter++;
                         var percentageCounter = (double)Counter / (double)List_No;

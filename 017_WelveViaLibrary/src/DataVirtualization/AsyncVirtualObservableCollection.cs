@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;
 using System.Threading.Tasks;
+using WelveVia.Library.FindDocumentService.Entities;
 using WelveVia.Library.Properties;
 
 namespace WelveVia.Library.DataVirtualization
@@ -80,6 +81,12 @@ namespace WelveVia.Library.DataVirtualization
             _ = LoadRemainingPages();
             return Count > 0;
         }
+
+        /// <summary>
+        /// The form a search view calls with its options: they are already the provider's, and the
+        /// first page is always loaded afresh.
+        /// </summary>
+        public Task<bool> LoadFirstPage(SearchOptions options, bool clear) => LoadFirstPage();
 
         /// <summary>
         /// Sorts every row by the provider's rule: rows not fetched yet are fetched first.

@@ -70,6 +70,9 @@ namespace Welralin.Fnd.Base
             WriteLine(args == null || args.Length == 0 ? format : string.Format(format, args), WELRALINTraceStatus.Info);
         }
 
+        // A caller's own status enum (COM callers have one) is taken by its member's name.
+        public void WriteLine(string message, Enum status) => WriteLine(message, (WELRALINTraceStatus)Enum.Parse(typeof(WELRALINTraceStatus), status.ToString()));
+
         public void WriteLine(string message, WELRALINTraceStatus status)
         {
             if (status > TraceLevel)

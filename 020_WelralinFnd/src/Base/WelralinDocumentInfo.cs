@@ -69,5 +69,7 @@ namespace Welralin.Fnd.Base
 
         /// <summary>The letter date in the ERP client's date format (yyyy-MM-dd-HH.mm.ss).</summary>
         public void SetLetterDate(DateTime date) => LetterDate = date.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.InvariantCulture);
+
+        public void SetLetterDateWithTime(DateTime date) => SetLetterDate(date);
     }
 }

@@ -156,4 +156,11 @@ namespace Welralin.Fnd.Library
             return new KeyValuePair<int, string>(code, ThemeNames[code]);
         }
     }
+
+    // The user's setting under the name the add-ins call it by.
+    public static class RegistryAPI
+    {
+        public static string WelralinReadCurrentUser(string section, string name, string defaultValue, bool localMachineFallback) =>
+            WelralinRegistry.ReadCurrentUser(section, name, defaultValue, localMachineFallback);
+    }
 }

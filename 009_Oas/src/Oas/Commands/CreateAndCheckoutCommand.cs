@@ -145,7 +145,7 @@ namespace Oas.Commands
                                 var unsafeMode = this.Parameters.ContainsKey("MODE") && string.Compare(this.Parameters["MODE"], "UNSAFE", StringComparison.InvariantCultureIgnoreCase) == 0;
                                 foreach (var sourceKeyValue in this.Parameters.Where(o => o.Key.Contains("LU_NAME")))
                                 {
-                                    string targetKeyValue = this.Parameters.First(o => o.Key.EndsWith("KEY_REF_" + counter)).Value;
+                                    string targetKeyValue = this.Parameters.First(o => o.Key.Contains("KEY_REF_" + counter)).Value;
                                     if (unsafeMode || this.da.IsObjectConnectionExists(sourceKeyValue.Value, targetKeyValue))
                                     {
                                         doc.ObjectConnections.Add(

@@ -168,7 +168,7 @@ namespace Oas.Commands
         private static void UpdateLocalFileName(WelralinDocumentInfo doc)
         {
             int dotPosition = doc.LocalFileName.IndexOf(" (" + doc.Class, StringComparison.Ordinal);
-            string attachedString = dotPosition < 0 ? Path.GetExtension(doc.LocalFileName) : doc.LocalFileName.Substring(dotPosition);
+            string attachedString = doc.LocalFileName.Substring(dotPosition);
             string oldTitle = doc.Title;
             int i = 0;
             do

@@ -30,6 +30,8 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane
         public DocManTaskPane()
         {
             Controls.Add(_host);
+            // A logon is announced on the shared messenger; the pane's views hear it on their own.
+            Messenger.Instance.Register<Welralin.GUI.WPF.Messages.LogOnMessage>(this, _messagesService.Send);
         }
 
         public string DocumentId { get; set; }

@@ -17,7 +17,8 @@ namespace JaltaRix.Welvoro.Api
     public delegate void IsPreviewingResultsChangedHandler(bool old, bool @new);
     public delegate void CurrentChangedHandler(int old, int @new);
 
-    public enum PrintStatus { Started, InProgress, Completed, Failed }
+    /// <summary>The progress compares statuses by order: a status at or before Started is still running.</summary>
+    public enum PrintStatus { InProgress, Started, Completed, Failed }
     public enum PrintDocumentStatus { Initializing, Downloading, Printing, Succeeded }
     public enum SendStatus { Started, InProgress, Completed, Failed }
     public enum SendDocumentStatus { Initializing, Sending, Succeeded }

@@ -40,7 +40,9 @@ namespace JaltaRix.Welvoro.Api
 
         public PrintProgress NextStatus()
         {
-            AssertionHelper.AssertTrue(Status <= PrintStatus.InProgress);
+            // Relies on the declared order of PrintStatus: only statuses at or before Started
+            // pass.
+            AssertionHelper.AssertTrue(Status <= PrintStatus.Started);
             var result = new PrintProgress(this)
             {
                 Processed = Processed,
@@ -65,7 +67,7 @@ namespace JaltaRix.Welvoro.Api
         /// </summary>
         public PrintProgress FailDocument()
         {
-            AssertionHelper.AssertTrue(Status <= PrintStatus.InProgress);
+            AssertionHelper.AssertTrue(Status <= PrintStatus.Started);
             var result = new PrintProgress(this)
             {
                 Processed = Processed + 1,
@@ -86,7 +88,7 @@ namespace JaltaRix.Welvoro.Api
         /// </summary>
         public PrintProgress NextDocument(string document)
         {
-            AssertionHelper.AssertTrue(Status <= PrintStatus.InProgress);
+            AssertionHelper.AssertTrue(Status <= PrintStatus.Started);
             return new PrintProgress(this)
             {
                 Processed = Processed,
@@ -104,7 +106,7 @@ namespace JaltaRix.Welvoro.Api
         /// </summary>
         public PrintProgress AlmostComplete()
         {
-            AssertionHelper.AssertTrue(Status <= PrintStatus.InProgress);
+            AssertionHelper.AssertTrue(Status <= PrintStatus.Started);
             return new PrintProgress(this)
             {
                 Processed = Processed,
@@ -119,7 +121,7 @@ namespace JaltaRix.Welvoro.Api
 
         public PrintProgress Complete()
         {
-            AssertionHelper.AssertTrue(Status <= PrintStatus.InProgress);
+            AssertionHelper.AssertTrue(Status <= PrintStatus.Started);
             return new PrintProgress(this)
             {
                 Processed = Processed,
@@ -134,7 +136,7 @@ namespace JaltaRix.Welvoro.Api
 
         public PrintProgress Fail(Exception ex)
         {
-            AssertionHelper.AssertTrue(Status <= PrintStatus.InProgress);
+            AssertionHelper.AssertTrue(Status <= PrintStatus.Started);
             return new PrintProgress(this)
             {
                 Processed = Processed,

@@ -382,7 +382,7 @@ namespace WelveVia.UI.Views.SearchByField
                             IsBusy = SearchResults.IsLoading;
                         }
                     };
-                    HasResults = await SearchResults.LoadFirstPage();
+                    HasResults = await SearchResults.LoadFirstPage(option, true);
                 }
                 // Checked after the busy context is disposed, so the message box is not shown
                 // under the busy state.

@@ -280,7 +280,7 @@ namespace WelveVia.UI.Views.Selected
                 }
             }
 
-            _mainWindowViewModel.MessengerInstance.Send(new CloseWindowMessage());
+            _mainWindowViewModel.MessengerInstance.Send(new CloseRevisionWindowMessage());
         }
 
         #endregion

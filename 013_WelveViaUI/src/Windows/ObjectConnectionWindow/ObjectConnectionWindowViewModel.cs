@@ -117,7 +117,7 @@ namespace WelveVia.UI.Windows.ObjectConnectionWindow
                 // When the target is null both sides of the test are null, so SelectedObject
                 // becomes null. A "document revision" target, matched in any letter case, gets an
                 // empty subtitle instead of its description.
-                this.SelectedObject = targetConnectionObject?.ObjectNameDescription?.ToLower() != "document revision" ?  targetConnectionObject?.ObjectNameDescription : String.Empty;
+                this.SelectedObject = targetConnectionObject?.ObjectNameDescription.ToLower() != "document revision" ?  targetConnectionObject?.ObjectNameDescription : String.Empty;
 
                 // Add Selected page first (don't add it within the View? Add it here instead)
                 var selectedVm = new SelectedViewModel(this);

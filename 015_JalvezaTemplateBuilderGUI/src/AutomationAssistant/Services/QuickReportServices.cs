@@ -174,10 +174,10 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
                     foreach (XmlVariable xmlVariable in xmlVariables)
                     {
                         sbMessage.Append(@"<ReportVariable>");
-                        sbMessage.AppendFormat(@"<ReportID>{0}</ReportID>", Globals.EscapeXmlValue(xmlVariable.ReportID));
-                        sbMessage.AppendFormat(@"<ReportName>{0}</ReportName>", Globals.EscapeXmlValue(xmlVariable.ReportName));
-                        sbMessage.AppendFormat(@"<VarName>{0}</VarName>", Globals.EscapeXmlValue(xmlVariable.VarName));
-                        sbMessage.AppendFormat(@"<VarType>{0}</VarType>", Globals.EscapeXmlValue(xmlVariable.VarType));
+                        sbMessage.AppendFormat(@"<ReportID>{0}</ReportID>", xmlVariable.ReportID);
+                        sbMessage.AppendFormat(@"<ReportName>{0}</ReportName>", xmlVariable.ReportName);
+                        sbMessage.AppendFormat(@"<VarName>{0}</VarName>", xmlVariable.VarName);
+                        sbMessage.AppendFormat(@"<VarType>{0}</VarType>", xmlVariable.VarType);
                         sbMessage.AppendFormat(@"<VarValue>{0}</VarValue>", Globals.EscapeXmlValue(xmlVariable.VarValue));
                         sbMessage.Append(@"</ReportVariable>");
                     }

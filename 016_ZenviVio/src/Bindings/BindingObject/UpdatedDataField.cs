@@ -103,7 +103,7 @@ namespace ZenviVio.Bindings.BindingObject
                 {
                     // Events are turned off while writing, so the worksheet's change handlers do
                     // not fire for this write. The finally block always turns them back on.
-                    ((Application)Globals.Instance.ApplicationApi.Application()).Application.EnableEvents = false;
+                    Globals.Instance.ApplicationApi.Application().Application.EnableEvents = false;
                     _value = value;
                     var index = Owner.CurrentSession.SessionMetadata.Where(meta => meta.VisibleInExcel).ToList()
                         .IndexOf(Owner.CurrentSession.SessionMetadata[ColReference]);
@@ -150,7 +150,7 @@ namespace ZenviVio.Bindings.BindingObject
                 }
                 finally
                 {
-                    ((Application)Globals.Instance.ApplicationApi.Application()).Application.EnableEvents = true;
+                    Globals.Instance.ApplicationApi.Application().Application.EnableEvents = true;
                 }
             }
         }

@@ -343,10 +343,10 @@ namespace ZenviVio.DB.DataSet
                         dataColumn.DataType = typeof(string);
                         break;
                     case DataType.Integer:
-                        dataColumn.DataType = typeof(int);
-                        break;
+                    // Number is stored as int, so fractional values assigned later are converted
+                    // or rejected by DataTable.
                     case DataType.Number:
-                        dataColumn.DataType = typeof(decimal);
+                        dataColumn.DataType = typeof(int);
                         break;
                     case DataType.Boolean:
                         dataColumn.DataType = typeof(bool);

@@ -21,7 +21,7 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane.CheckInNew
         /// </summary>
         public void SizeChangedEventHandler(object sender, SizeChangedEventArgs e)
         {
-            (DataContext as CheckInNewViewModel).DynaWidth = Math.Max(0, ActualWidth - 147);
+            (DataContext as CheckInNewViewModel).DynaWidth = Math.Abs(ActualWidth - 147);
         }
 
         private void WelralinDatePicker_KeyUp(object sender, KeyEventArgs e)

@@ -20,6 +20,7 @@ using JaltaRix.Messages;
 using WelveVia.Library.ConnectedObjectsServices;
 using WelveVia.Library.Entities;
 using WelveVia.UI;
+using WelveVia.UI.SearchDialogLogic.Messages;
 using WelveVia.UI.Helpers;
 using JaltaRix.Dialogs;
 using Welralin.Fnd.Base;
@@ -29,6 +30,7 @@ using Dorvalin.DocMan.GUI.DocManTaskPane.Services;
 using Dorvalin.DocMan.Properties;
 
 using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
+using LogOnMessage = Welralin.GUI.WPF.Messages.LogOnMessage;
 
 namespace Dorvalin.DocMan.GUI.DocManTaskPane.CheckInNew
 {
@@ -981,7 +983,7 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane.CheckInNew
             _messagesService.Register<DocClassFormatSelectedMessage>(this, OnDocClassFormatSelected);
             _messagesService.Register<SaveContextMessage>(this, OnSaveContextMessage);
             _messagesService.Register<LoadTaskPaneDataMessage>(this, OnLoadData);
-            Messenger.Instance.Register<Welralin.GUI.WPF.Messages.LogOnMessage>(this, OnLogOn);
+            _messagesService.Register<LogOnMessage>(this, OnLogOn);
         }
 
         #endregion
@@ -1072,7 +1074,7 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane.CheckInNew
                 InitDocClassFormatColletion();
         }
 
-        private void OnLogOn(Welralin.GUI.WPF.Messages.LogOnMessage msg)
+        private void OnLogOn(LogOnMessage msg)
         {
             ResetViewModel(clearSenderReceiver: true);
             SelectedConnectedObjectsDesc = string.Empty;
@@ -1150,7 +1152,7 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane.CheckInNew
             // result is detected by the count check below.
             if (_applicationObject.DocClasses is null || _applicationObject.DocClasses.Count == 0)
             {
-                _applicationObject.DocClasses = dbAccess.LoadDocClassList();
+                _applicationObject.DocClasses = dbAccess.GetDocClasses();
                 NoDocClassesFound = false;
             }
 

@@ -134,7 +134,7 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane.Services
                     var type = toRelease ? "RELEASE" : "PRELIMINARY";
 
                     // Try to checkin document
-                    if (objDataAccess.CreateAndCheckInDocument(docInfo, type, string.Empty, out cancel, false))
+                    if (objDataAccess.CreateAndCheckInDocument(docInfo, type, string.Empty, ref cancel, false))
                     {
                         lastErrorMessage = string.Empty;
                         // The data access call can succeed yet set cancel; the document then stays

@@ -80,7 +80,8 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
             // Publishes the links to the shared compiler parameters, where other code reads them.
             CompilerBase.CommonParams["object_connections"] = this.ObjectsList;
 
-            // The count text adds the quick connections when a QuickConnectionsControl exists.
+            // The count text updates only when a QuickConnectionsControl exists; otherwise the
+            // label keeps its old text.
             this.SetConnectionsNumber();
 
             if (this.Mode == TaskPaneMode.Mail)
@@ -123,10 +124,6 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
                 int quickConnections = quickConnectionsControl.GetNumberOfConnections();
 
                 SetConnectionsNumber(quickConnections);
-            }
-            else
-            {
-                SetConnectionsNumber(0);
             }
         }
 
