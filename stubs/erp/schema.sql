@@ -323,10 +323,13 @@ CREATE FUNCTION edm_file_api.get_state(doc_class_ text, doc_no_ text, doc_sheet_
 -- The server's name of a file: <no>-<sheet>-<rev>-<type>.<ext>.
 CREATE FUNCTION edm_file_api.generate_file_name(doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text, file_ext_ text) RETURNS text LANGUAGE sql IMMUTABLE AS
   $$SELECT doc_no_ || '-' || doc_sheet_ || '-' || doc_rev_ || '-' || doc_type_ || CASE WHEN coalesce(file_ext_, '') = '' THEN '' ELSE '.' || upper(file_ext_) END$$;
--- The local name of a revision's file, as the server names it.
+-- The local name of a revision's file: <title> (<class>-<no>-<sheet>-<rev>).<ext>; null when the revision has no such file.
 CREATE SCHEMA edm_file_util_api;
 CREATE FUNCTION edm_file_util_api.generate_docman_file_name_(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text) RETURNS text LANGUAGE sql STABLE AS
-  'SELECT edm_file_api.get_file_name(doc_class_, doc_no_, doc_sheet_, doc_rev_, doc_type_)';
+  $$SELECT coalesce(nullif(regexp_replace(di.title, '[\\/:*?"<>|]', '_', 'g'), ''), doc_no_) || ' (' || doc_class_ || '-' || doc_no_ || '-' || doc_sheet_ || '-' || doc_rev_ || ')'
+       || coalesce(substring(edm_file_api.get_file_name(doc_class_, doc_no_, doc_sheet_, doc_rev_, doc_type_) FROM '\.[^.]*$'), '')
+     FROM ifsapp.doc_issue di WHERE di.doc_class = doc_class_ AND di.doc_no = doc_no_ AND di.doc_sheet = doc_sheet_ AND di.doc_rev = doc_rev_
+       AND edm_file_api.get_file_name(doc_class_, doc_no_, doc_sheet_, doc_rev_, doc_type_) IS NOT NULL$$;
 -- The file type of an extension (WORD, EXCEL, ...) as the applications list it; else the extension.
 CREATE FUNCTION edm_file_api.file_type_of(file_ext_ text) RETURNS text LANGUAGE sql STABLE AS
   'SELECT coalesce((SELECT file_type FROM ifsapp.edm_application WHERE file_extention = upper(file_ext_)), upper(file_ext_))';

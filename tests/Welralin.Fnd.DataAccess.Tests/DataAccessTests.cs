@@ -151,7 +151,7 @@ namespace Welralin.Fnd.DataAccess.Tests
             var copy = new DBCommand();
             Assert.Null(CheckInAndOut(doc, "GET_COPY", null, copy));
             Assert.Equal(second, (byte[])((DBAttribute)copy.Columns[6]).Value);
-            Assert.Equal(doc.No + "-1-A1-ORIGINAL.DOCX", ((DBAttribute)copy.Columns[22]).Value);
+            Assert.Equal("A letter (" + doc.Class + "-" + doc.No + "-1-A1).DOCX", ((DBAttribute)copy.Columns[22]).Value);
 
             var connect = new DBCommand { CommandString = Templates.AddObjectConnection.Replace("/*CHECK_KEY_REF*/", "AND :KEY_REF_ LIKE Key_Ref_Temp_ ").Replace("{AppOwner}", "IFSAPP") };
             connect.Columns.AddRange(new[] { In("DOC_CLASS_", doc.Class), In("DOC_NO_", doc.No), In("DOC_SHEET_", doc.Sheet), In("DOC_REV_", doc.Rev),
