@@ -32,9 +32,9 @@ namespace Jalveza.TemplateBuilder.Tests
         }
 
         // One Word for all: the report services keep the first host adapter they see.
-        private static readonly Word.ApplicationClass SharedWord = new Word.ApplicationClass();
+        internal static readonly Word.ApplicationClass SharedWord = new Word.ApplicationClass();
 
-        private static Word.Document NewDocument() => ((Word.DocumentsClass)SharedWord.Documents).Open("Offer" + Guid.NewGuid().ToString("N") + ".docx", false);
+        internal static Word.Document NewDocument() => ((Word.DocumentsClass)SharedWord.Documents).Open("Offer" + Guid.NewGuid().ToString("N") + ".docx", false);
 
         [Fact]
         public void GetInfoFillsTheTreeAndACustomQueryTakesOverItsObjectsGroup()

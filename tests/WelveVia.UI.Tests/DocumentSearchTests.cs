@@ -1,12 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Data;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using Welralin.Fnd.Base;
 using Welralin.Fnd.DataAccess;
 using Welralin.Fnd.Library;
+using WelveVia.Library;
+using WelveVia.Library.ConnectedObjectsServices;
+using WelveVia.Library.ConnectedObjectsServices.Entites;
 using WelveVia.Library.FindDocumentService;
 using WelveVia.Library.FindDocumentService.Entities;
 using WelveVia.UI.Helpers.DataVirtualization;
@@ -127,6 +132,42 @@ namespace WelveVia.UI.Tests
             var quick = new QuickConnectionsViewModel(new JaltaRix.DocClassFormat(new JaltaRix.DocClass { Value = doc.Class }, new JaltaRix.DocFormat { Value = "A4" }));
             Assert.Equal(new[] { true, false }, new[] { quick.Object1.IsVisible, quick.Object2.IsVisible });
             Assert.Equal(("CustomerOrder", "CUSTOMER_ORDER"), (quick.Object1.LuName, quick.Object1.ViewName.ToUpperInvariant()));
+        }
+
+        [Fact]
+        public async Task RecentlyUsedDocumentsPanelListsTheDocumentJustCheckedOutFirst()
+        {
+            var doc = CheckedOutDocument();
+            // As QueryViewModel.LoadInformationAbout fills the picked document type and MRUDocumentObjectViewModel.LoadRecentObjects reads it.
+            ConnectedObjectsService.ClearCache();
+            var service = new ConnectedObjectsAsyncService();
+            var docIssue = ConnectedObjectsService.GetAllConnectableObjectsList().Single(o => o.MatchesToFindDocumentMode());
+            docIssue.SetMostRecentlyUsed((await service.GetInformationAboutAsync(docIssue)).MruObjIds);
+
+            var recent = (await service.GetRecentlyUsedDocumentsAsync(docIssue)).Documents;
+
+            Assert.Equal((doc.Class, doc.No, "Checked Out"), (recent[0].Class, recent[0].No, recent[0].FileState));
+        }
+
+        [Fact]
+        public async Task RecentlyUsedObjectsAcrossTypesListThePickedObjectWithItsDocument()
+        {
+            var doc = CheckedOutDocument();
+            string order = doc.Class + "O", keyRef = "ORDER_NO=" + order + "^";
+            var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O, 'Planned'); SELECT objkey INTO :K FROM &AO.CUSTOMER_ORDER WHERE order_no = :O; end;" };
+            cmd.Columns.Add(new DBAttribute("O", order, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
+            cmd.Columns.Add(new DBAttribute("K", string.Empty, WELRALINAttrType.STRING, WELRALINAttrDirection.DBOutput));
+            Assert.True(_data.ExecuteDbCommand(cmd), _data.GetLastError());
+            _data.AddObjectConnection(doc, "CustomerOrder", keyRef);
+            var service = new ConnectedObjectsAsyncService();
+
+            // As MRUConnectedObjectsViewModel.ModifyMruCollection records the picked row and SaveChanges stores it on closing.
+            var picked = new RecentlyUsedProfileValue(((DBAttribute)cmd.Columns[1]).Value.ToString(), keyRef, order);
+            Assert.NotNull(await service.UpdateMostRecentlyUsedForAsync("CustomerOrder", new List<RecentlyUsedProfileValue> { picked }));
+
+            // LoadAllMruItems, the list shown while no object type is chosen.
+            var listed = Assert.Single(await service.GetInformationAboutAllAsync(), o => o.ObjectKeyValue == keyRef);
+            Assert.Equal(("CustomerOrder", "CUSTOMER_ORDER", doc.Title), (listed.ObjectNameValue, listed.ViewName.ToUpperInvariant(), listed.DocumentDescription));
         }
 
         [Fact]

@@ -197,6 +197,17 @@ namespace Microsoft.Office.Interop.Excel
         public CustomXMLParts CustomXMLParts { get; } = new CustomXMLPartsClass();
     }
 
+    /// <summary>A workbook window: whether it shows formulas; panes and layout are not modelled.</summary>
+    public class WindowClass : Window
+    {
+        public Application Application => throw StandIn.NotModelled();
+        public bool DisplayFormulas { get; set; }
+        public bool FreezePanes { get; set; }
+        public double Zoom { get; set; } = 100;
+        public Pane ActivePane => throw StandIn.NotModelled();
+        public Panes Panes => throw StandIn.NotModelled();
+    }
+
     /// <summary>The defined names of a workbook; Add replaces a name of the same text, as Excel does.</summary>
     public class NamesClass : Names
     {

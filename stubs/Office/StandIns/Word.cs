@@ -240,7 +240,7 @@ namespace Microsoft.Office.Interop.Word
         public Fields Fields => throw StandIn.NotModelled();
         public ContentControls ContentControls => throw StandIn.NotModelled();
         public InlineShapes InlineShapes => throw StandIn.NotModelled();
-        public Shading Shading => throw StandIn.NotModelled();
+        public Shading Shading { get; } = new ShadingClass();
         public void PasteAndFormat(WdRecoveryType Type) => throw StandIn.NotModelled();
         public void Copy() => throw StandIn.NotModelled();
         public void Cut() => throw StandIn.NotModelled();
@@ -249,6 +249,36 @@ namespace Microsoft.Office.Interop.Word
         public void InsertAfter(string Text) => this.Text += Text;
         public void InsertBreak(ref object Type) => throw StandIn.NotModelled();
         public void Select() => throw StandIn.NotModelled();
+    }
+
+    public class ShadingClass : Shading
+    {
+        public WdColorIndex BackgroundPatternColorIndex { get; set; }
+        public WdColor ForegroundPatternColor { get; set; }
+        public WdTextureIndex Texture { get; set; }
+        public WdColor BackgroundPatternColor { get; set; }
+    }
+
+    /// <summary>A document's window: its view (field codes shown or not); layout is not modelled.</summary>
+    public class WindowClass : Window
+    {
+        public string Caption => throw StandIn.NotModelled();
+        public Selection Selection => throw StandIn.NotModelled();
+        public int Left { get; set; }
+        public int Top { get; set; }
+        public int Height { get; set; }
+        public int UsableWidth => throw StandIn.NotModelled();
+        public void ToggleRibbon() => StandIn.Record("Window.ToggleRibbon");
+        public View View { get; } = new ViewClass();
+        public Application Application => throw StandIn.NotModelled();
+        public WdWindowState WindowState { get; set; }
+    }
+
+    public class ViewClass : View
+    {
+        public bool ShowFieldCodes { get; set; }
+        public WdViewType Type { get; set; }
+        public WdSeekView SeekView { get; set; }
     }
 
     /// <summary>The tables of a range; Add makes a table of empty cells.</summary>
