@@ -40,7 +40,7 @@ namespace JaltaRix
         public override string ToString() => DisplayText ?? Lu_Name;
     }
 
-    public class DocClass
+    public class DocClass : IComparable<DocClass>
     {
         public const string TitleValue = "Value";
         public const string TitleDescription = "Description";
@@ -58,9 +58,11 @@ namespace JaltaRix
         /// <summary>The text the lists show and match on.</summary>
         public string ValueDescription => Description;
         public override string ToString() => Description;
+        /// <summary>Lists of classes sort by the text they show.</summary>
+        public int CompareTo(DocClass other) => string.Compare(Description, other?.Description, StringComparison.CurrentCulture);
     }
 
-    public class DocFormat
+    public class DocFormat : IComparable<DocFormat>
     {
         public const string TitleValue = "Value";
         public const string TitleDescription = "Description";
@@ -74,6 +76,8 @@ namespace JaltaRix
         /// <summary>The text the lists show and match on.</summary>
         public string ValueDescription => Description;
         public override string ToString() => Description;
+        /// <summary>Lists of formats sort by the text they show.</summary>
+        public int CompareTo(DocFormat other) => string.Compare(Description, other?.Description, StringComparison.CurrentCulture);
     }
 
     /// <summary>A document class with one of its formats, as the user picks them for a check-in.</summary>

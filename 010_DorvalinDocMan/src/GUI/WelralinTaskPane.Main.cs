@@ -128,15 +128,23 @@ namespace Dorvalin.DocMan.GUI
             pnlViewMode.Visible = Mode == TaskPaneMode.DocumentProperties;
             dgvOutlookItems1.Visible = Mode == TaskPaneMode.Mail;
             dgvCheckinNewRevs.Visible = Mode == TaskPaneMode.MailCheckInNewRevision;
-            if (Mode == TaskPaneMode.Mail)
+            if (Mode == TaskPaneMode.Mail || Mode == TaskPaneMode.CheckInNew)
             {
                 LoadClassAndFormat();
-                CreateMailModeControls();
+                // The pane's picker offers the classes (cboFormat their formats), the grid's rows the classes and formats.
+                _loading = true;
+                cboClassFormat.DisplayMember = DocClassFormat.TitleDescription;
+                cboClassFormat.DataSource = _docClasses.Select(c => new DocClassFormat(c, null)).ToList();
+                cboClassFormat.SelectedIndex = -1;
+                _loading = false;
+                if (Mode == TaskPaneMode.Mail)
+                {
+                    dgvOutlookItems1.SetData(_docClasses, _docFormats);
+                    CreateMailModeControls();
+                }
             }
             else if (Mode == TaskPaneMode.MailCheckInNewRevision)
                 CreateMailCheckInNewRevisionModeControls();
-            else if (Mode == TaskPaneMode.CheckInNew)
-                LoadClassAndFormat();
             else
             {
                 LoadLocalOnlySymbol();

@@ -75,7 +75,7 @@ namespace Microsoft.Office.Interop.Excel
         public Range Cells => ActiveWorksheet?.Cells;
         public Window ActiveWindow { get; set; }
         public Workbooks Workbooks { get; }
-        public Sheets Sheets { get; set; }
+        public Sheets Sheets => ActiveWorkbook?.Sheets;
         public Names Names => ActiveWorkbook?.Names;
         /// <summary>References resolve on the active sheet, or on the sheet or defined name they give.</summary>
         public Range Range => ActiveWorksheet?.Range;
@@ -338,7 +338,7 @@ namespace Microsoft.Office.Interop.Excel
         public Range Range => Cells;
         public Range UsedRange => CellMap.Count == 0 ? new RangeClass(this, 1, 1, 1, 1)
             : new RangeClass(this, CellMap.Keys.Min(k => k.Row), CellMap.Keys.Min(k => k.Column), CellMap.Keys.Max(k => k.Row), CellMap.Keys.Max(k => k.Column));
-        public Hyperlinks Hyperlinks => throw StandIn.NotModelled();
+        public Hyperlinks Hyperlinks { get; } = new HyperlinksClass();
         public ListObjects ListObjects { get; }
         public Shapes Shapes => throw StandIn.NotModelled();
 
@@ -880,5 +880,36 @@ namespace Microsoft.Office.Interop.Excel
         public string Name { get; set; }
         public object Delete() => _owner.Items.Remove(this);
         public object Verb(XlOLEVerb Verb) => throw StandIn.NotModelled();
+    }
+
+    /// <summary>A sheet's hyperlinks: the cell each sits on, its address, sub-address, tip and text.</summary>
+    public class HyperlinksClass : Hyperlinks
+    {
+        internal readonly List<Hyperlink> Items = new List<Hyperlink>();
+
+        public int Count => Items.Count;
+
+        public object Add(object Anchor, string Address, object SubAddress, object ScreenTip, object TextToDisplay)
+        {
+            var link = new HyperlinkClass(this, Anchor as Range) { Address = Address, SubAddress = SubAddress as string, ScreenTip = ScreenTip as string, TextToDisplay = TextToDisplay as string };
+            Items.Add(link);
+            return link;
+        }
+
+        public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
+    }
+
+    public class HyperlinkClass : Hyperlink
+    {
+        private readonly HyperlinksClass _owner;
+
+        internal HyperlinkClass(HyperlinksClass owner, Range range) { _owner = owner; Range = range; }
+
+        public string Address { get; set; }
+        public string SubAddress { get; set; }
+        public string ScreenTip { get; set; }
+        public string TextToDisplay { get; set; }
+        public Range Range { get; }
+        public void Delete() => _owner.Items.Remove(this);
     }
 }

@@ -11,6 +11,8 @@ namespace Microsoft.Office.Interop.Outlook
     public class ApplicationClass : Application
     {
         public List<MailItemClass> Items { get; } = new List<MailItemClass>();
+        /// <summary>The mails selected in the main window (the active explorer, when any is selected).</summary>
+        public List<object> Selected { get; } = new List<object>();
 
         public Application Application => this;
         public NameSpace Session => throw StandIn.NotModelled();
@@ -29,7 +31,7 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         public object ActiveWindow() => null;
-        public Explorer ActiveExplorer() => null;
+        public Explorer ActiveExplorer() => Selected.Count == 0 ? null : new ExplorerClass(Selected);
         public Inspector ActiveInspector() => null;
         public NameSpace GetNamespace(string Type) => throw StandIn.NotModelled();
         public void Quit() => StandIn.Record("Outlook.Quit");
@@ -136,6 +138,23 @@ namespace Microsoft.Office.Interop.Outlook
         public string DisplayName { get; }
 
         public void SaveAsFile(string Path) => File.WriteAllBytes(Path, _content);
+    }
+
+    public class ExplorerClass : Explorer, Selection
+    {
+        private readonly List<object> _selected;
+        public ExplorerClass(List<object> selected) => _selected = selected;
+        public Core.CommandBars CommandBars => throw StandIn.NotModelled();
+        public Selection Selection => this;
+        public MAPIFolder CurrentFolder => throw StandIn.NotModelled();
+        public int Top { get; set; }
+        public int Left { get; set; }
+        public int Width { get; set; }
+        public int Height { get; set; }
+        public int Count => _selected.Count;
+        public object this[object Index] => _selected[(int)Index - 1];
+        public Selection GetSelection(OlSelectionContents SelectionContents) => this;
+        public IEnumerator GetEnumerator() => _selected.ToList().GetEnumerator();
     }
 
     /// <summary>The stand-in shows no window: it has no explorer and no inspector.</summary>
