@@ -515,27 +515,8 @@ namespace JaltaRix.ApplicationAPI
             return table;
         }
 
-        private void GetDocumentApproval(dynamic doc, string docClass, string docNo, string docRev, string docSheet)
-        {
-            var appOwner = Globals.AGlobal._gConnection.AppOwner;
-            // For example class C1, number 100, revision A and sheet 1 give
-            // "DOC_CLASS=C1^DOC_NO=100^DOC_REV=A^DOC_SHEET=1^".
-            var keyRef = string.Format("DOC_CLASS={0}^DOC_NO={1}^DOC_REV={2}^DOC_SHEET={3}^", docClass, docNo, docRev, docSheet);
-
-            if (_aData == null)
-            {
-                _aData = Globals.AGlobal._gDbAccess;
-            }
-
-            _aData.Parameters.Clear();
-            _aData.Parameters.Add(new DBSQLParameter("KEY_REF", keyRef));
-            // There is no catch here, so query errors reach the caller. The table is disposed once
-            // its rows are copied into properties.
-            using (DataTable dtName = _aData.RunSQLQuery(Resources.SelectDocumentApproval.Replace("{APPOWNER}", appOwner), true))
-            {
-                _aDoc.AddApprovalPropertyColl(ref doc, dtName, ref Globals.AGlobal._docProp);
-            }
-        }
+        private void GetDocumentApproval(dynamic doc, string docClass, string docNo, string docRev, string docSheet) =>
+            InfoLookup.GetDocumentApproval(ref _aData, _aDoc, (object)doc, docClass, docNo, docRev, docSheet);
 
         public bool IsInEditMode() { return false; }
 
