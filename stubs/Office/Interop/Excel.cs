@@ -238,7 +238,9 @@ namespace Microsoft.Office.Interop.Excel
     public interface XPath { string Value { get; } void SetValue(XmlMap Map, string XPath, object SelectionNamespace = null, object Repeating = null); }
 
     [ComImport, Guid("C41206D3-74C2-F934-6EF5-E7626CCA6CC7")]
-    public interface XmlMap { string Name { get; set; } object Parent { get; } void Delete(); XlXmlExportResult Export(string Url, object Overwrite = null); }
+    public interface XmlMap { string Name { get; set; } object Parent { get; } void Delete(); XlXmlExportResult Export(string Url, object Overwrite = null); XlXmlImportResult ImportXml(string XmlData, object Overwrite = null); }
+
+    public enum XlXmlImportResult { xlXmlImportSuccess, xlXmlImportElementsTruncated, xlXmlImportValidationFailed }
 
     public enum XlXmlExportResult { xlXmlExportSuccess, xlXmlExportValidationFailed }
 

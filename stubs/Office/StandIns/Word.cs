@@ -91,6 +91,7 @@ namespace Microsoft.Office.Interop.Word
             Application = application;
             FullName = fullName;
             FileContent = System.IO.File.Exists(fullName) ? System.IO.File.ReadAllBytes(fullName) : new byte[0];
+            ContentControls = new ContentControlsClass { Document = this };
         }
 
         /// <summary>The file's bytes as opened; SaveAs writes them under the new name.</summary>
@@ -129,7 +130,7 @@ namespace Microsoft.Office.Interop.Word
         public Window ActiveWindow { get; set; }
         public Bookmarks Bookmarks { get; set; }
         public Range Content { get; set; }
-        public ContentControls ContentControls { get; set; } = new ContentControlsClass();
+        public ContentControls ContentControls { get; set; }
         public Fields Fields { get; } = new FieldsClass();
         public InlineShapes InlineShapes { get; set; } = new InlineShapesClass();
         public MailMerge MailMerge { get; set; }
@@ -187,6 +188,7 @@ namespace Microsoft.Office.Interop.Word
     public class ContentControlsClass : ContentControls
     {
         private readonly List<ContentControlClass> _items = new List<ContentControlClass>();
+        internal Document Document;
 
         public int Count => _items.Count;
         public ContentControl this[object Index] => _items[System.Convert.ToInt32(Index) - 1];
@@ -194,6 +196,7 @@ namespace Microsoft.Office.Interop.Word
         public ContentControl Add(WdContentControlType Type, ref object Range)
         {
             var control = new ContentControlClass();
+            ((RangeClass)control.Range).Document = Document;
             _items.Add(control);
             return control;
         }
@@ -215,14 +218,16 @@ namespace Microsoft.Office.Interop.Word
         public void SetPlaceholderText(object BuildingBlock, object Range, object Text) => throw StandIn.NotModelled();
     }
 
-    /// <summary>A range: its text and the tables in it; formatting and layout are not modelled.</summary>
+    /// <summary>A range: its text, font and alignment, the tables in it and its document; layout is not modelled.</summary>
     public class RangeClass : Range
     {
+        public RangeClass() => Tables = new TablesClass(this);
+
         public string Text { get; set; } = string.Empty;
-        public Tables Tables { get; } = new TablesClass();
+        public Tables Tables { get; }
         public Application Application => throw StandIn.NotModelled();
         public bool InRange(Range Range) => throw StandIn.NotModelled();
-        public Document Document => throw StandIn.NotModelled();
+        public Document Document { get; internal set; }
         public PageSetup PageSetup => throw StandIn.NotModelled();
         public Find Find => throw StandIn.NotModelled();
         public Words Words => throw StandIn.NotModelled();
@@ -233,8 +238,8 @@ namespace Microsoft.Office.Interop.Word
         public int End { get; set; }
         public int Bold { get; set; }
         public int Italic { get; set; }
-        public Font Font { get; set; }
-        public ParagraphFormat ParagraphFormat { get; set; }
+        public Font Font { get; set; } = new FontClass();
+        public ParagraphFormat ParagraphFormat { get; set; } = new ParagraphFormatClass();
         public object Style { get; set; }
         public Cells Cells => throw StandIn.NotModelled();
         public Fields Fields => throw StandIn.NotModelled();
@@ -249,6 +254,37 @@ namespace Microsoft.Office.Interop.Word
         public void InsertAfter(string Text) => this.Text += Text;
         public void InsertBreak(ref object Type) => throw StandIn.NotModelled();
         public void Select() => throw StandIn.NotModelled();
+    }
+
+    public class FontClass : Font
+    {
+        public int AllCaps { get; set; }
+        public WdAnimation Animation { get; set; }
+        public int Bold { get; set; }
+        public WdColor Color { get; set; }
+        public int DoubleStrikeThrough { get; set; }
+        public int Emboss { get; set; }
+        public WdEmphasisMark EmphasisMark { get; set; }
+        public int Engrave { get; set; }
+        public int Hidden { get; set; }
+        public int Italic { get; set; }
+        public string Name { get; set; } = "Calibri";
+        public int Outline { get; set; }
+        public int Scaling { get; set; } = 100;
+        public int Shadow { get; set; }
+        public float Size { get; set; } = 11;
+        public int SmallCaps { get; set; }
+        public int StrikeThrough { get; set; }
+        public int Subscript { get; set; }
+        public int Superscript { get; set; }
+        public WdUnderline Underline { get; set; }
+        public WdColor UnderlineColor { get; set; }
+    }
+
+    public class ParagraphFormatClass : ParagraphFormat
+    {
+        public int PageBreakBefore { get; set; }
+        public WdParagraphAlignment Alignment { get; set; }
     }
 
     public class ShadingClass : Shading
@@ -281,17 +317,20 @@ namespace Microsoft.Office.Interop.Word
         public WdSeekView SeekView { get; set; }
     }
 
-    /// <summary>The tables of a range; Add makes a table of empty cells.</summary>
+    /// <summary>The tables of a range; Add makes a table of empty cells in the range's document.</summary>
     public class TablesClass : Tables
     {
         private readonly List<TableClass> _items = new List<TableClass>();
+        private readonly RangeClass _range;
+
+        internal TablesClass(RangeClass range) => _range = range;
 
         public int Count => _items.Count;
         public Table this[int Index] => _items[Index - 1];
 
         public Table Add(Range Range, int NumRows, int NumColumns, ref object DefaultTableBehavior, ref object AutoFitBehavior)
         {
-            var table = new TableClass(NumRows, NumColumns);
+            var table = new TableClass(NumRows, NumColumns) { Parent = _range.Document };
             _items.Add(table);
             return table;
         }
@@ -299,7 +338,7 @@ namespace Microsoft.Office.Interop.Word
         public IEnumerator GetEnumerator() => _items.ToList().GetEnumerator();
     }
 
-    /// <summary>A table of rows of cells (1-based, as Word counts).</summary>
+    /// <summary>A table of rows of cells (1-based, as Word counts); its columns are the cells at one position of each row.</summary>
     public class TableClass : Table
     {
         private readonly RowsClass _rows = new RowsClass();
@@ -318,9 +357,34 @@ namespace Microsoft.Office.Interop.Word
         public string ID { get; set; }
         public Borders Borders => throw StandIn.NotModelled();
         public void Delete() => throw StandIn.NotModelled();
-        public Columns Columns => throw StandIn.NotModelled();
+        public Columns Columns => new ColumnsClass(_rows);
         public Range Range => throw StandIn.NotModelled();
-        public object Parent => throw StandIn.NotModelled();
+        public object Parent { get; internal set; }
+    }
+
+    public class ColumnsClass : Columns
+    {
+        private readonly RowsClass _rows;
+
+        internal ColumnsClass(RowsClass rows) => _rows = rows;
+
+        public int Count => _rows.Items.Count == 0 ? 0 : _rows.Items[0].Cells.Count;
+        public Column this[int Index] => new ColumnClass(Index, _rows);
+        public IEnumerator GetEnumerator() => Enumerable.Range(1, Count).Select(i => this[i]).ToList().GetEnumerator();
+    }
+
+    public class ColumnClass : Column
+    {
+        private readonly CellsClass _cells = new CellsClass();
+
+        internal ColumnClass(int index, RowsClass rows)
+        {
+            Index = index;
+            _cells.Items.AddRange(rows.Items.Select(r => (CellClass)r.Cells[index]));
+        }
+
+        public int Index { get; }
+        public Cells Cells => _cells;
     }
 
     public class RowsClass : Rows
@@ -331,7 +395,13 @@ namespace Microsoft.Office.Interop.Word
         public Row First => Items.First();
         public Row Last => Items.Last();
         public Row this[int Index] => Items[Index - 1];
-        public Row Add(ref object BeforeRow) => throw StandIn.NotModelled();
+        /// <summary>Appends a row of empty cells as wide as the last one.</summary>
+        public Row Add(ref object BeforeRow)
+        {
+            var row = new RowClass(this, Items.Last().Cells.Count);
+            Items.Add(row);
+            return row;
+        }
         public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
     }
 
