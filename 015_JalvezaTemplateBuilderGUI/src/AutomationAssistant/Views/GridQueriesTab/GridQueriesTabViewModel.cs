@@ -1,6 +1,16 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
 using JaltaRix;
+using JaltaRix.ApplicationAPI;
+using Welralin.Fnd.Base;
+using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model;
+using Excel = Microsoft.Office.Interop.Excel;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
+using Word = Microsoft.Office.Interop.Word;
 using WelralinFndWPF.Infrastructure;
 using WelralinFndWPF.Messanger;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Messages.GridQueryMessages;
@@ -24,7 +34,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.GridQueriesTab
             _messagesService.Register<ReloadReportDataMessage>(this, m => OnReloadReportData());
             _messagesService.Register<ClearReportsMessage>(this, m => OnClearReports());
             _messagesService.Register<CleanUnmappedReports>(this, m => OnCleanUnmappedReports());
-            _messagesService.Register<ReportLoadedByExecuteReportToolMessage>(this, m => { if (m.ReportsLeft == 0) _messagesService.Send(new ReportLoadingCompletedMessage()); });
+            _messagesService.Register<ReportLoadedByExecuteReportToolMessage>(this, OnReportLoaded);
         }
 
         public bool LicenseAvailable { get; }
@@ -53,6 +63,57 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.GridQueriesTab
             {
                 _messagesService.Send(new TriggerReportLoadingMessage { Report = report, SqlEpression = report.SqlExpression, IsMapped = QuickReportServices.IsReportMappedLight(report) });
             }
+        }
+
+        /// <summary>A finished report's data goes into the document; the last one completes the reload.</summary>
+        private void OnReportLoaded(ReportLoadedByExecuteReportToolMessage message)
+        {
+            if (message.Report.ReportData != null)
+                FillDocument(message.Report, Globals.Instance.ApplicationApi);
+            else
+                WelralinDebug.Instance.WriteLine($"Report {message.Report.ReportId} brought no data: {message.Report.ExecutionData?.ErrorMessage}", WELRALINTraceStatus.Error);
+            if (message.ReportsLeft == 0) _messagesService.Send(new ReportLoadingCompletedMessage());
+        }
+
+        /// <summary>
+        /// Writes the report's data where the document holds the report: Word tables in content controls titled with its id,
+        /// PowerPoint tables titled with it, Excel tables of its XML map; its chart's source table when it has one.
+        /// </summary>
+        internal static void FillDocument(QuickReport report, IApplicationApi api)
+        {
+            string message = string.Empty;
+            if (report.ChartWorkbook != null)
+                ExcelServices.FillChartReport(report, report.ReportData, report.ChartWorkbook, ref message);
+            if (api is WordApi)
+            {
+                var wordReport = new WordReport { ReportId = report.ReportId, IsWelvoro = report.IsWelvoroReport(), ReportData = report.ReportData };
+                wordReport.Tables.AddRange(((Word.Document)api.CurrentDocument()).ContentControls.Cast<Word.ContentControl>()
+                    .Where(cc => cc.Title == report.ReportId && cc.Range.Tables.Count > 0).Select(cc => cc.Range.Tables[1]));
+                WordServices.FillWordReport(wordReport, out message);
+            }
+            else if (api is PowerPointApi)
+                PowerPointServices.FillReport(report, report.ReportData, (PowerPoint.Presentation)api.CurrentDocument());
+            else if (api is ExcelApi && report.ReportXmlMap != null)
+            {
+                foreach (Excel.Worksheet sheet in ((Excel.Workbook)api.CurrentDocument()).Worksheets)
+                    foreach (Excel.ListObject table in sheet.ListObjects)
+                        if (table.XmlMap != null && table.XmlMap.Name == report.ReportId)
+                            ExcelServices.QuickInsertRowsInTable(table, report.ReportData.Rows.Count);
+                report.ExecutionData.Xml = ReportXml(report);
+                report.ReportXmlMap.ImportXml(report.ExecutionData.Xml, true);
+            }
+            if (!string.IsNullOrEmpty(message))
+                WelralinDebug.Instance.WriteLine(message);
+        }
+
+        /// <summary>The report's rows as its XML map's schema has them: /category/report/column, by the columns' original names.</summary>
+        private static string ReportXml(QuickReport report)
+        {
+            var columns = report.ReportData.Columns.Cast<DataColumn>()
+                .Select(c => (Column: c, Name: report.ColumnsData.FirstOrDefault(n => n.OriginalName == c.ColumnName)?.Name)).Where(c => c.Name != null).ToList();
+            return new XElement(Globals.EscapeXmlKey(report.CategoryName), report.ReportData.Rows.Cast<DataRow>().Select(row =>
+                new XElement(Globals.EscapeXmlKey(report.ReportName), columns.Where(c => row[c.Column] != DBNull.Value).Select(c =>
+                    new XElement(c.Name, row[c.Column] is DateTime date ? XmlConvert.ToString(date, XmlDateTimeSerializationMode.Unspecified) : Convert.ToString(row[c.Column], System.Globalization.CultureInfo.InvariantCulture)))))).ToString();
         }
 
         private void OnClearReports()
