@@ -4,14 +4,16 @@ using Welralin.Fnd.Base;
 using WelralinFndWPF.Controls;
 using WelralinFndWPF.Messanger;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Messages.PropertiesTabMessages;
+using Jalveza.TemplateBuilder.Services;
+using Globals = JaltaRix.Globals;
 
 namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model
 {
     /// <summary>
     /// A node of the properties tree: a group (standard, regular, custom) or one document property.
-    /// Selecting a node tells the pane (media, barcode) through the messenger.
+    /// Selecting a node tells the pane (media, barcode) through the messenger; a property dragged onto the document goes in as a field.
     /// </summary>
-    public class PropertiesTreeItem : WelralinTreeViewItemBase<PropertiesTreeItem>
+    public class PropertiesTreeItem : WelralinTreeViewItemBase<PropertiesTreeItem>, IDragable
     {
         private readonly Action<PropertiesTreeItem> _onSelected;
         private readonly Action<PropertiesTreeItem> _onExpanded;
@@ -61,6 +63,29 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model
             Value = prop.Value?.ToString();
         }
 
+        public bool IsDragable
+        {
+            get { return ItemType == PropertiesTreeItemType.Property; }
+            set { }
+        }
+
+        public bool IsDragging { get; set; }
+
+        public void PreDrag()
+        {
+            Globals.Instance.ApplicationApi.CurrentDocumentInfo().DragDropFlag = true;
+        }
+
+        /// <summary>Dropped over the document window: the property goes in where the cursor is, as the host's field.</summary>
+        public void PostDrag()
+        {
+            var api = Globals.Instance.ApplicationApi;
+            api.CurrentDocumentInfo().DragDropFlag = false;
+            DocumentCoordinatesService.GetDocumentAndCursorCoordinates(out double cursorX, out double cursorY, out double top, out double left, out double height, out double width);
+            if (DocumentCoordinatesService.IsOnDocument(cursorX, cursorY, top, left, height, width))
+                api.AddField(Globals.AGlobal._docProp?.PropertyCollection.Item(Name) ?? new WelralinDocProperty(Name, Value, WELRALINDocPropType.typText));
+        }
+
         public override void OnSelectedChanged()
         {
             _onSelected?.Invoke(this);
@@ -78,6 +103,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model
     public class GridQueryTreeItem : WelralinTreeViewItemBase<GridQueryTreeItem>
     {
         public GridQueryTreeItemType ItemType { get; set; }
+        public JaltaRix.QuickReport Report { get; set; }
         public ObservableCollection<GridQueryTreeItem> Children { get; } = new ObservableCollection<GridQueryTreeItem>();
     }
 

@@ -43,6 +43,25 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
 
     private int currentRecordIndex;
 
+    /// <summary>Follows Word's selection and mail merge for the document of the context, with the mailing query's rows.</summary>
+    public LabelsAndMailingServices(AutomationAssistantContext context, DataTable reportData)
+    {
+      Context = context;
+      _reportData = reportData;
+      var events = (ApplicationEvents4_Event)_applicationObject.Application();
+      events.WindowSelectionChange += Application_WindowSelectionChange;
+      events.MailMergeBeforeRecordMerge += OnMailMergeBeforeRecordMerge;
+    }
+
+    public void Detach()
+    {
+      var events = (ApplicationEvents4_Event)_applicationObject.Application();
+      events.WindowSelectionChange -= Application_WindowSelectionChange;
+      events.MailMergeBeforeRecordMerge -= OnMailMergeBeforeRecordMerge;
+    }
+
+    private void OnMailMergeBeforeRecordMerge(Document doc, ref bool cancel) => Application_MailMergeBeforeRecordMerge(doc, ref cancel);
+
     /// <summary>
     /// When the selection changes in a merge document showing results rather than field codes, the
     /// barcodes are redrawn for the previewed record.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Data;
 using System.Linq;
 using System.Xml;
@@ -8,6 +9,7 @@ using JaltaRix;
 using JaltaRix.ApplicationAPI;
 using Welralin.Fnd.Base;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model;
+using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.GridQueriesTab.ExportXMLMap;
 using Excel = Microsoft.Office.Interop.Excel;
 using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 using Word = Microsoft.Office.Interop.Word;
@@ -20,7 +22,8 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.GridQueriesTab
 {
     /// <summary>
     /// The grid-queries tab: reloads the document's reports (each run through the pane's report queue),
-    /// clears their data and drops those no longer placed in the document, as the ribbon asks through the messenger.
+    /// clears their data and drops those no longer placed in the document, as the ribbon asks through the messenger;
+    /// it shows the document's reports by category with their columns, to edit one in the ERP or export the XML maps.
     /// </summary>
     public class GridQueriesTabViewModel : ViewModelBase
     {
@@ -35,9 +38,24 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.GridQueriesTab
             _messagesService.Register<ClearReportsMessage>(this, m => OnClearReports());
             _messagesService.Register<CleanUnmappedReports>(this, m => OnCleanUnmappedReports());
             _messagesService.Register<ReportLoadedByExecuteReportToolMessage>(this, OnReportLoaded);
+            _messagesService.Register<LoadCategoriesMessage>(this, m => OnLoadCategories());
+            _messagesService.Register<PreviewWelvoroReportsMessage>(this, m => { if (m.Generating && LicenseAvailable) RunReports(r => r.IsWelvoroReport()); });
+            _messagesService.Register<RefreshXmlMapMessage>(this, m => OnRefreshXmlMap());
+            EditReportCommand = new RelayCommand(() => _messagesService.Send(new EditSelectedReportMessage { Report = SelectedReport }), () => SelectedReport != null);
+            ExportXmlCommand = new RelayCommand(() => new ExportXmlViewModel().ShowExportXmlDialog(_quickReports.Where(r => r.ReportXmlMap != null).ToList(), _quickReports),
+                () => Globals.Instance.ApplicationApi is ExcelApi);
         }
 
         public bool LicenseAvailable { get; }
+
+        /// <summary>The document's reports under their categories, each with its columns.</summary>
+        public ObservableCollection<GridQueryTreeItem> Categories { get; } = new ObservableCollection<GridQueryTreeItem>();
+
+        public RelayCommand EditReportCommand { get; }
+
+        public RelayCommand ExportXmlCommand { get; }
+
+        private QuickReport SelectedReport => Categories.SelectMany(c => c.Children).FirstOrDefault(r => r.IsSelected)?.Report;
 
         public static GridQueriesTabViewModel Create(Messenger messenger, bool licenseAvailable)
         {
@@ -59,10 +77,46 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.GridQueriesTab
                 _messagesService.Send(new ReportLoadingCompletedMessage());
                 return;
             }
-            foreach (var report in _quickReports.ToList())
+            RunReports(r => true);
+        }
+
+        private void RunReports(Func<QuickReport, bool> which)
+        {
+            foreach (var report in _quickReports.Where(which).ToList())
             {
                 _messagesService.Send(new TriggerReportLoadingMessage { Report = report, SqlEpression = report.SqlExpression, IsMapped = QuickReportServices.IsReportMappedLight(report) });
             }
+        }
+
+        private void OnLoadCategories()
+        {
+            LoadReports();
+            Categories.Clear();
+            foreach (var category in _quickReports.GroupBy(r => r.OriginalCategoryName))
+            {
+                var node = new GridQueryTreeItem { Title = category.Key, ItemType = GridQueryTreeItemType.Category };
+                foreach (var report in category)
+                {
+                    var reportNode = new GridQueryTreeItem { Title = report.OriginalReportName, ItemType = GridQueryTreeItemType.Report, Report = report };
+                    foreach (var column in report.ColumnsData)
+                        reportNode.Children.Add(new GridQueryTreeItem { Title = column.OriginalName, ItemType = GridQueryTreeItemType.Column });
+                    node.Children.Add(reportNode);
+                }
+                Categories.Add(node);
+            }
+        }
+
+        /// <summary>Writes the document's reports and input variables back in the current form (old numeric report ids renamed).</summary>
+        private void OnRefreshXmlMap()
+        {
+            _quickReports.Clear();
+            var oldReportIds = new Dictionary<string, string>();
+            QuickReportServices.LoadReportsFromXmlInToReports(_quickReports, oldReportIds);
+            if (_quickReports.Count == 0) return;
+            var variables = new List<XmlVariable>();
+            QuickReportServices.LoadXmlVariablesTo(variables, oldReportIds, _quickReports);
+            QuickReportServices.UpdateReportQueriesXml(_quickReports);
+            QuickReportServices.UpdateInputVariablesXml(variables);
         }
 
         /// <summary>A finished report's data goes into the document; the last one completes the reload.</summary>

@@ -8,7 +8,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.PropertiesTab.Me
   public partial class MediaView : UserControl
   {
     /// <summary>
-    /// The view is empty and has no bindings.
+    /// Only loads the XAML; the view binds the media view model it is given.
     /// </summary>
     public MediaView()
     {
