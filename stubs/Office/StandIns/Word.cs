@@ -37,7 +37,9 @@ namespace Microsoft.Office.Interop.Word
         public int Width { get; set; }
         public Options Options { get; set; }
         public bool ScreenUpdating { get; set; }
-        public Selection Selection { get; set; }
+        private Selection _selection;
+        /// <summary>The selection; setting it is the user moving it, which raises WindowSelectionChange.</summary>
+        public Selection Selection { get => _selection; set { _selection = value; WindowSelectionChange?.Invoke(value); } }
         public string StatusBar { get; set; }
         public SystemObject System { get; set; }
         public string Version { get; set; } = "16.0";
@@ -244,7 +246,7 @@ namespace Microsoft.Office.Interop.Word
         public Cells Cells => throw StandIn.NotModelled();
         public Fields Fields => throw StandIn.NotModelled();
         public ContentControls ContentControls => throw StandIn.NotModelled();
-        public InlineShapes InlineShapes => throw StandIn.NotModelled();
+        public InlineShapes InlineShapes { get; } = new InlineShapesClass();
         public Shading Shading { get; } = new ShadingClass();
         public void PasteAndFormat(WdRecoveryType Type) => throw StandIn.NotModelled();
         public void Copy() => throw StandIn.NotModelled();
@@ -443,13 +445,62 @@ namespace Microsoft.Office.Interop.Word
         public Shading Shading => throw StandIn.NotModelled();
     }
 
-    /// <summary>No inline shape is modelled: a document holds none.</summary>
+    /// <summary>The pictures of a range or document: AddPicture keeps the file's bytes.</summary>
     public class InlineShapesClass : InlineShapes
     {
-        public int Count => 0;
-        public InlineShape this[int Index] => throw StandIn.NotModelled();
+        internal readonly List<InlineShapeClass> Items = new List<InlineShapeClass>();
+
+        public int Count => Items.Count;
+        public InlineShape this[int Index] => Items[Index - 1];
         public InlineShape AddOLEObject(ref object ClassType, ref object FileName, ref object LinkToFile, ref object DisplayAsIcon, ref object IconFileName, ref object IconIndex, ref object IconLabel, ref object Range) => throw StandIn.NotModelled();
-        public InlineShape AddPicture(string FileName, object LinkToFile, object SaveWithDocument, object Range) => throw StandIn.NotModelled();
-        public IEnumerator GetEnumerator() => Enumerable.Empty<InlineShape>().GetEnumerator();
+
+        public InlineShape AddPicture(string FileName, object LinkToFile, object SaveWithDocument, object Range)
+        {
+            var shape = new InlineShapeClass(this, System.IO.File.ReadAllBytes(FileName));
+            Items.Add(shape);
+            StandIn.Record("InlineShapes.AddPicture " + FileName);
+            return shape;
+        }
+
+        public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
+    }
+
+    public class InlineShapeClass : InlineShape
+    {
+        private readonly InlineShapesClass _owner;
+
+        internal InlineShapeClass(InlineShapesClass owner, byte[] content)
+        {
+            _owner = owner;
+            Content = content;
+        }
+
+        /// <summary>The picture file's bytes.</summary>
+        public byte[] Content { get; }
+        public Range Range => throw StandIn.NotModelled();
+        public OLEFormat OLEFormat => throw StandIn.NotModelled();
+        public string Title { get; set; }
+        public Chart Chart => throw StandIn.NotModelled();
+        public MsoTriState HasChart => MsoTriState.msoFalse;
+        public float Height { get; set; }
+        public float Width { get; set; }
+        public void Delete() => _owner.Items.Remove(this);
+    }
+
+    /// <summary>A mail merge: the record shown and whether field codes are shown.</summary>
+    public class MailMergeClass : MailMerge
+    {
+        public MailMergeDataSource DataSource { get; } = new MailMergeDataSourceClass();
+        public MailMergeFields Fields => throw StandIn.NotModelled();
+        public WdMailMergeMainDocType MainDocumentType { get; set; }
+        public int ViewMailMergeFieldCodes { get; set; }
+        public void OpenDataSource(string Name, ref object Format, ref object ConfirmConversions, ref object ReadOnly, ref object LinkToSource, ref object AddToRecentFiles, ref object PasswordDocument, ref object PasswordTemplate, ref object Revert, ref object WritePasswordDocument, ref object WritePasswordTemplate, ref object Connection, ref object SQLStatement, ref object SQLStatement1, ref object OpenExclusive, ref object SubType) => throw StandIn.NotModelled();
+    }
+
+    /// <summary>The data source of a mail merge; ActiveRecord is the record number shown (1 = first).</summary>
+    public class MailMergeDataSourceClass : MailMergeDataSource
+    {
+        public string QueryString { get; set; }
+        public WdMailMergeActiveRecord ActiveRecord { get; set; } = (WdMailMergeActiveRecord)1;
     }
 }
