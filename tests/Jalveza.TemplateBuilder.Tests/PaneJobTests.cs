@@ -1,19 +1,29 @@
 using System;
+using System.Drawing;
+using System.IO;
 using System.Linq;
 using JaltaRix;
+using Jalveza.TemplateBuilder.GUI;
+using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Messages;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Messages.GridQueryMessages;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Messages.PropertiesTabMessages;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.GridQueriesTab;
+using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.LabelsAndMailingsTab;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.PropertiesTab.Properties;
+using Microsoft.Office.Core;
 using Welralin.Fnd.Base;
+using Welralin.Fnd.DataAccess;
+using ZXing;
+using DataAccess = JaltaRix.DataAccess;
+using Word = Microsoft.Office.Interop.Word;
 using WelralinFndWPF.Messanger;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
 
 namespace Jalveza.TemplateBuilder.Tests
 {
-    // The pane's jobs below its views: a property dragged into the document, the grid-queries tab's messages.
+    // The pane's jobs below its views: a property dragged into the document, the grid-queries tab's messages, labels.
     public class PaneJobTests
     {
         [Fact]
@@ -58,6 +68,46 @@ namespace Jalveza.TemplateBuilder.Tests
             tab.EditReportCommand.Execute(null);
 
             Assert.Equal("Sales_Offers", edited.ReportId);
+        }
+
+        [Fact]
+        public void ALabelsBarcodeShowsTheMailingQuerysRowOfTheRecordPreviewed()
+        {
+            ErpStandIn.WriteSettings();
+            if (Globals.AGlobal._gConnection?.Connected != true)
+                Globals.AGlobal._gConnection = ErpStandIn.Connection();
+            var data = new DataAccess();
+            Assert.True(data.LogOn(false), data.GetLastError());
+            string order = "LM" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.CUSTOMER_ORDER (order_no) VALUES (:O || '-1'); INSERT INTO &AO.CUSTOMER_ORDER (order_no) VALUES (:O || '-2'); end;" };
+            cmd.Columns.Add(new DBAttribute("O", order, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
+            Assert.True(data.ExecuteDbCommand(cmd), data.GetLastError());
+            var document = PaneTests.NewDocument();
+            var api = Globals.Instance.CreateApplicationApi(PaneTests.SharedWord);
+            foreach (var (name, value) in new[] { ("WelralinIsMailMergeDoc", "True"), ("WelralinBarcodeFormat", "QR_CODE"), ("WelralinBarcodeWidth", "100"), ("WelralinBarcodeHeight", "100") })
+                ((DocumentProperties)document.CustomDocumentProperties).Add(name, false, MsoDocProperties.msoPropertyTypeString, value, null);
+            api.UpdateCustomXmlPart("Welralin_MailingsId", "<Root><QuickReport><ReportName>Labels</ReportName><CategoryName>Sales</CategoryName>" +
+                $"<SqlQuery>select order_no from ifsapp.customer_order where order_no like '{order}%' order by order_no</SqlQuery></QuickReport></Root>");
+            object missing = Type.Missing;
+            var label = document.ContentControls.Add(Word.WdContentControlType.wdContentControlPicture, ref missing);
+            label.Title = "Barcode;QR_CODE;ORDER_NO";
+            label.Tag = "«ORDER_NO»";
+            string blank = Path.ChangeExtension(Path.GetTempFileName(), "png");
+            using (var bitmap = new Bitmap(10, 10)) bitmap.Save(blank);
+            label.Range.InlineShapes.AddPicture(blank);
+            ((Word.DocumentClass)document).MailMerge = new Word.MailMergeClass();
+            document.MailMerge.DataSource.ActiveRecord = (Word.WdMailMergeActiveRecord)2;
+            TaskPaneContextService<AutomationAssistantContext>.AddContext(document.FullName);
+            var messenger = new Messenger();
+            var tab = LabelsAndMailingTabViewModel.Create(messenger, true);
+
+            messenger.Send(new LoadTaskPaneContextMessage(document.FullName));
+            Assert.Equal(2, tab.Records);
+            PaneTests.SharedWord.Selection = null; // the user moves in the previewed record
+
+            var picture = (Word.InlineShapeClass)label.Range.InlineShapes[1];
+            using (var image = new Bitmap(new MemoryStream(picture.Content)))
+                Assert.Equal(order + "-2", new BarcodeReader().Decode(image).Text);
         }
     }
 }
