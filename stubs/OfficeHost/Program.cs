@@ -86,6 +86,7 @@ namespace OfficeHost
                 case Microsoft.Office.Interop.Word.ApplicationClass word: ((Microsoft.Office.Interop.Word.DocumentsClass)word.Documents).Open(file, false); break;
                 case Microsoft.Office.Interop.Excel.ApplicationClass excel: excel.Workbooks.Open(file); break;
                 case Microsoft.Office.Interop.PowerPoint.ApplicationClass powerPoint: powerPoint.Presentations.Open(file); break;
+                case Microsoft.Office.Interop.Outlook.ApplicationClass outlook: ((Microsoft.Office.Interop.Outlook.MailItem)outlook.Session.OpenSharedItem(file)).Display(); break;
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -8,6 +9,7 @@ using Extensibility;
 using JaltaRix;
 using Microsoft.Office.Interop;
 using Microsoft.Office.Core;
+using Welralin.Fnd.Base;
 using Welralin.Fnd.Library;
 using Xunit;
 using Word = Microsoft.Office.Interop.Word;
@@ -84,6 +86,41 @@ namespace Dorvalin.DocMan.Tests
 
             Assert.Equal(new[] { "someone=True", Environment.UserName + "=True" },
                 WelralinRegistry.ReadCurrentUser("Ribbon", "WordQatInjected").Split(new[] { ", " }, StringSplitOptions.None));
+        }
+
+        [Fact]
+        public void CheckingTheUnreadMailsMarksThoseTheArchiveHoldsUnderTheirMessageId()
+        {
+            var data = Erp.LogOn();
+            var outlook = new Outlook.ApplicationClass();
+            var connect = Connected(outlook);
+            Array custom = new object[0];
+            connect.OnStartupComplete(ref custom);
+            string cls = "M" + Guid.NewGuid().ToString("N").Substring(0, 8), folder = Path.Combine(Path.GetTempPath(), cls);
+            data.Execute("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:A, 'Mails'); end;", cls);
+            Directory.CreateDirectory(folder);
+            Outlook.MailItemClass Received(string subject, bool filed)
+            {
+                var mail = new Outlook.MailItemClass { Subject = subject, SenderName = "Ann", SenderEmailAddress = "ann@example.com" };
+                outlook.Receive(mail);
+                if (filed)
+                {
+                    // Filed as 010's check-in files a mail: saved as .msg and checked in under its message id.
+                    mail.SaveAs(Path.Combine(folder, subject + ".msg"), Outlook.OlSaveAsType.olMSG);
+                    var doc = new WelralinDocumentInfo { Class = cls, Title = subject, LocalPath = folder, LocalFileName = subject + ".msg", FileExt = "MSG", Type = "ORIGINAL" };
+                    doc.SetMailId(Globals.GetMessageId(mail), string.Empty);
+                    Assert.True(data.CreateAndCheckInDocument(doc, "PRELIMINARY", string.Empty, out _), data.GetLastError());
+                }
+                return mail;
+            }
+            var filedUnread = Received("Order 7", true);
+            var filedRead = Received("Order 8", true);
+            var unfiled = Received("Order 9", false);
+            filedRead.UnRead = false;
+
+            connect.BtnCheckMailUnreadOnAction(null);
+
+            Assert.Equal(new[] { Globals.CheckedInCategory, null, null }, new[] { filedUnread, filedRead, unfiled }.Select(m => m.Categories));
         }
     }
 }

@@ -129,7 +129,7 @@ namespace Microsoft.Office.Interop.Outlook
     public interface Folder : MAPIFolder { }
 
     [ComImport, Guid("8BCCA669-C307-BB8F-4125-10FB734E1D58")]
-    public interface Folders : IEnumerable { int Count { get; } MAPIFolder this[object Index] { get; } }
+    public interface Folders : IEnumerable { int Count { get; } MAPIFolder this[object Index] { get; } MAPIFolder Add(string Name, object Type = null); }
 
     [ComImport, Guid("C7FE8239-6DBB-DD2B-362E-5C6870A8B8E4")]
     public interface Items : IEnumerable { int Count { get; } event ItemsEvents_ItemAddEventHandler ItemAdd; }
@@ -155,7 +155,7 @@ namespace Microsoft.Office.Interop.Outlook
 
     public enum OlAttachmentType { olByValue }
 
-    public enum OlDefaultFolders { olFolderInbox }
+    public enum OlDefaultFolders { olFolderDrafts = 16, olFolderInbox = 6 }
 
     public enum OlCategoryColor { olCategoryColorNone, olCategoryColorRed, olCategoryColorOrange, olCategoryColorPeach, olCategoryColorYellow, olCategoryColorGreen }
 
