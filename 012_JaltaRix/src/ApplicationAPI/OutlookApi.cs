@@ -70,7 +70,7 @@ namespace JaltaRix.ApplicationAPI
         public void CheckMailItem(string entryId, string category)
         {
             if (!(_appOutlook.Session.GetItemFromID(entryId) is Outlook.MailItem mail)) return;
-            if (new DataAccess().IsCheckedInMail(new List<string> { mail.EntryID }).Count == 0) return;
+            if (new DataAccess().IsCheckedInMail(new List<string> { Globals.GetMessageId(mail) }).Count == 0) return;
             if (string.IsNullOrEmpty(mail.Categories))
                 mail.Categories = category;
             else if (!mail.Categories.Contains(category))
