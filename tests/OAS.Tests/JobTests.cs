@@ -12,6 +12,8 @@ using Microsoft.Office.Interop;
 using Microsoft.Win32;
 using Oas.Commands;
 using Oas.Model;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
 using Welralin.Fnd.Base;
 using Welralin.Fnd.DataAccess;
 using Welralin.Fnd.Library;
@@ -57,7 +59,8 @@ namespace OAS.Tests
         {
             string cls = "T" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), folder = Folder();
             Sql("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Offers'); end;", ("C", cls));
-            File.WriteAllText(Path.Combine(folder, "offer.docx"), "template");
+            using (var word = WordprocessingDocument.Create(Path.Combine(folder, "offer.docx"), WordprocessingDocumentType.Document))
+                word.AddMainDocumentPart().Document = new DocumentFormat.OpenXml.Wordprocessing.Document(new DocumentFormat.OpenXml.Wordprocessing.Body());
             var template = new WelralinDocumentInfo { Class = cls, LocalPath = folder + "\\", LocalFileName = "offer.docx", OriginalFileName = "offer.docx", FileExt = "DOCX", Title = "Offer template", FormatSize = "A4", Language = "en" };
             Assert.True(_data.CreateAndCheckInDocument(template, "", "", out _), _data.GetLastError());
             Sql("begin INSERT INTO &AO.EDM_FILE_TEMPLATE (doc_class, doc_no, doc_sheet, doc_rev, format_size, language_code, file_extension) VALUES (:C, :N, :S, :R, 'A4', 'en', 'DOCX'); end;",
@@ -70,12 +73,13 @@ namespace OAS.Tests
             doc.LocalPath = Folder() + "\\";
             Assert.True(_data.GetDocument(ref doc), _data.GetLastError());
             Assert.Equal(template.No, doc.No);
-            Assert.Equal("template", Encoding.UTF8.GetString(doc.BinaryDataOriginal));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(folder, "offer.docx")), doc.BinaryDataOriginal);
 
             StandIn.Log.Clear();
             Call(command, "UpdateOrInsertCustomProperties", doc.FullFileName);
             Assert.Equal(new[] { "DocumentProperties.Add Project=P1", "DocumentProperty.Value Project=P2" }, StandIn.Log.Where(l => l.StartsWith("DocumentPropert")));
-            Assert.Equal("template", File.ReadAllText(doc.FullFileName));
+            using (var copy = WordprocessingDocument.Open(doc.FullFileName, false))
+                Assert.Equal(new[] { "Project=P2" }, copy.CustomFilePropertiesPart.Properties.Elements<DocumentFormat.OpenXml.CustomProperties.CustomDocumentProperty>().Select(p => p.Name + "=" + p.InnerText));
         }
 
         [Theory]

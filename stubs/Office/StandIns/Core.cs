@@ -1,9 +1,15 @@
-// Stand-ins of the shared Office objects: document properties, custom XML parts, a ribbon control, task panes and command bars (context menus).
+// Stand-ins of the shared Office objects: document properties (custom ones read from and written into Office Open XML files), custom XML parts, a ribbon control, task panes and command bars (context menus).
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.CustomProperties;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.VariantTypes;
 using Microsoft.Office.Interop;
 
 namespace Microsoft.Office.Core
@@ -39,6 +45,48 @@ namespace Microsoft.Office.Core
         public DocumentProperty Add(string Name, bool LinkToContent, object Type, object Value) => Add(Name, LinkToContent, Type, Value, null);
 
         public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
+
+        /// <summary>Takes the custom properties (docProps/custom.xml) of an Office Open XML file's bytes; other bytes hold none.</summary>
+        internal void Load(byte[] file, Func<Stream, bool, OpenXmlPackage> open)
+        {
+            if (!IsPackage(file))
+                return;
+            using (var package = open(new MemoryStream(file), false))
+                foreach (var property in package.GetPartsOfType<CustomFilePropertiesPart>().SelectMany(part => part.Properties.Elements<CustomDocumentProperty>()))
+                {
+                    string text = property.FirstChild?.InnerText;
+                    var (type, value) = property.FirstChild is VTBool ? (MsoDocProperties.msoPropertyTypeBoolean, bool.Parse(text))
+                        : property.FirstChild is VTInt32 ? (MsoDocProperties.msoPropertyTypeNumber, int.Parse(text, CultureInfo.InvariantCulture))
+                        : property.FirstChild is VTDouble ? (MsoDocProperties.msoPropertyTypeFloat, double.Parse(text, CultureInfo.InvariantCulture))
+                        : property.FirstChild is VTFileTime ? (MsoDocProperties.msoPropertyTypeDate, DateTime.Parse(text, CultureInfo.InvariantCulture))
+                        : (MsoDocProperties.msoPropertyTypeString, (object)text);
+                    Items.Add(new DocumentPropertyClass(this, property.Name, type, value));
+                }
+        }
+
+        /// <summary>The file's bytes with these properties as its custom properties, as Office writes them on saving.</summary>
+        internal byte[] SaveInto(byte[] file, Func<Stream, bool, OpenXmlPackage> open)
+        {
+            if (!IsPackage(file))
+                return file;
+            var stream = new MemoryStream();
+            stream.Write(file, 0, file.Length);
+            using (var package = open(stream, true))
+            {
+                var part = package.GetPartsOfType<CustomFilePropertiesPart>().FirstOrDefault() ?? package.AddNewPart<CustomFilePropertiesPart>();
+                int id = 2;
+                part.Properties = new Properties(Items.Select(p => new CustomDocumentProperty(
+                    p.Value is bool b ? new VTBool(b ? "true" : "false")
+                    : p.Value is int || p.Value is short || p.Value is long ? new VTInt32(Convert.ToString(p.Value, CultureInfo.InvariantCulture))
+                    : p.Value is double || p.Value is float || p.Value is decimal ? new VTDouble(Convert.ToString(p.Value, CultureInfo.InvariantCulture))
+                    : p.Value is DateTime d ? new VTFileTime(d.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"))
+                    : (OpenXmlElement)new VTLPWSTR(Convert.ToString(p.Value, CultureInfo.InvariantCulture)))
+                    { FormatId = "{D5CDD505-2E9C-101B-9397-08002B2CF9AE}", PropertyId = id++, Name = p.Name }));
+            }
+            return stream.ToArray();
+        }
+
+        private static bool IsPackage(byte[] file) => file.Length > 4 && file[0] == 'P' && file[1] == 'K';
     }
 
     public class DocumentPropertyClass : DocumentProperty

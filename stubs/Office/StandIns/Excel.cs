@@ -1,4 +1,4 @@
-// Stand-in for the Excel application: an in-memory Excel holding workbooks with sheets of cells (values, formulas as text, notes,
+// Stand-in for the Excel application: an in-memory Excel holding workbooks (saving writes an .xlsx's custom properties into its file) with sheets of cells (values, formulas as text, notes,
 // validation), defined names, tables (ListObjects), embedded files and the macros a test gives it; it raises the save and cell-change
 // events and records what the code did (StandIn.Log).
 using System;
@@ -134,6 +134,7 @@ namespace Microsoft.Office.Interop.Excel
             Application = application;
             FullName = fullName;
             FileContent = System.IO.File.Exists(fullName) ? System.IO.File.ReadAllBytes(fullName) : new byte[0];
+            ((DocumentPropertiesClass)CustomDocumentProperties).Load(FileContent, DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open);
             Names = new NamesClass { Workbook = this };
             SheetItems = new SheetsClass(this);
             SheetItems.Add(null, null, null, null);
@@ -144,7 +145,7 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>The workbook's macros (its VBA) by name, for Application.Run.</summary>
         public Dictionary<string, Delegate> Macros { get; } = new Dictionary<string, Delegate>(StringComparer.OrdinalIgnoreCase);
 
-        /// <summary>The file's bytes as opened; SaveAs writes them under the new name.</summary>
+        /// <summary>The file's bytes as opened; saving writes them with the custom properties (an .xlsx's docProps/custom.xml).</summary>
         public byte[] FileContent { get; set; }
 
         public void Activate()
@@ -164,15 +165,23 @@ namespace Microsoft.Office.Interop.Excel
         public void Save()
         {
             ((ApplicationClass)Application).OnBeforeSave(this, false);
+            if (System.IO.File.Exists(FullName))
+                Write();
             Saved = true;
             StandIn.Record("Workbook.Save " + FullName);
+        }
+
+        private void Write()
+        {
+            FileContent = ((DocumentPropertiesClass)CustomDocumentProperties).SaveInto(FileContent, DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open);
+            System.IO.File.WriteAllBytes(FullName, FileContent);
         }
 
         public void SaveAs(object Filename, object FileFormat, object Password, object WriteResPassword, object ReadOnlyRecommended, object CreateBackup, XlSaveAsAccessMode AccessMode, object ConflictResolution, object AddToMru, object TextCodepage, object TextVisualLayout, object Local)
         {
             ((ApplicationClass)Application).OnBeforeSave(this, false);
             FullName = (string)Filename;
-            System.IO.File.WriteAllBytes(FullName, FileContent);
+            Write();
             Saved = true;
             StandIn.Record("Workbook.SaveAs " + FullName);
         }

@@ -1,4 +1,4 @@
-// Stand-in for the Word application: an in-memory Word holding documents; it records what the code did (StandIn.Log).
+// Stand-in for the Word application: an in-memory Word holding documents (saving writes a .docx's custom properties into its file); it records what the code did (StandIn.Log).
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -91,9 +91,10 @@ namespace Microsoft.Office.Interop.Word
             Application = application;
             FullName = fullName;
             FileContent = System.IO.File.Exists(fullName) ? System.IO.File.ReadAllBytes(fullName) : new byte[0];
+            ((DocumentPropertiesClass)CustomDocumentProperties).Load(FileContent, DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open);
         }
 
-        /// <summary>The file's bytes as opened; SaveAs writes them under the new name.</summary>
+        /// <summary>The file's bytes as opened; saving writes them with the custom properties (a .docx's docProps/custom.xml).</summary>
         public byte[] FileContent { get; set; }
 
         public void Activate()
@@ -111,8 +112,16 @@ namespace Microsoft.Office.Interop.Word
         public Range Range(ref object Start, ref object End) => throw StandIn.NotModelled();
         public void Save()
         {
+            if (System.IO.File.Exists(FullName))
+                Write();
             Saved = true;
             StandIn.Record("Document.Save " + FullName);
+        }
+
+        private void Write()
+        {
+            FileContent = ((DocumentPropertiesClass)CustomDocumentProperties).SaveInto(FileContent, DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open);
+            System.IO.File.WriteAllBytes(FullName, FileContent);
         }
 
         public void SaveAs2(object FileName, object FileFormat, object LockComments, object Password, object AddToRecentFiles, object WritePassword, object ReadOnlyRecommended, object EmbedTrueTypeFonts, object SaveNativePictureFormat, object SaveFormsData, object SaveAsAOCELetter, object Encoding, object InsertLineBreaks, object AllowSubstitutions, object LineEnding, object AddBiDiMarks, object CompatibilityMode) => SaveAs((string)FileName);
@@ -153,7 +162,7 @@ namespace Microsoft.Office.Interop.Word
         private void SaveAs(string fileName)
         {
             FullName = fileName;
-            System.IO.File.WriteAllBytes(FullName, FileContent);
+            Write();
             Saved = true;
             StandIn.Record("Document.SaveAs " + fileName);
         }
