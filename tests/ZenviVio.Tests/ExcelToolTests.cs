@@ -99,5 +99,43 @@ namespace ZenviVio.Tests
             Assert.Equal("First", ((Range)table.Row(1).Range.Cells[1, 2]).Value);
             Assert.Equal("Second", _sheet.Range["B3"].Value);
         }
+
+        [Fact]
+        public void CommentsAreSetHiddenWithABoldFirstLineReadWithOrWithoutTheAuthorAndCleared()
+        {
+            var excel = new ExcelTools.Excel();
+            excel.SetComment("B2", Environment.UserName + ":\nCheck the rate");
+            var comment = _sheet.Range["B2"].Comment;
+            Assert.False(comment.Visible);
+            Assert.True(comment.Shape.TextFrame.Characters(1, Environment.UserName.Length + 1).Font.Bold);
+            Assert.Equal(Environment.UserName + ":\nCheck the rate", excel.GetComment("B2", false));
+            Assert.Equal("Check the rate", excel.GetComment("B2", true));
+            excel.ClearComments("B2");
+            Assert.Equal(string.Empty, excel.GetComment("B2", false));
+        }
+
+        [Fact]
+        public void LookupGivesTheValueBesideTheKeyAndFailsForAMissingKey()
+        {
+            _sheet.Range["A1:B2"].Value2 = new object[,] { { 7, "Oslo" }, { "K8", "Bergen" } };
+            var excel = new ExcelTools.Excel();
+            Assert.Equal("Oslo", excel.GetLookupValue("7", "A1:B2", 2));
+            Assert.Equal("Bergen", excel.GetLookupValue("k8", "A1:B2", 2));
+            Assert.Throws<global::Welralin.Fnd.Base.WelralinException>(() => excel.GetLookupValue("9", "A1:B2", 2));
+        }
+
+        [Fact]
+        public void HideErrorWrapsAFormulaThatGivesAnErrorAndLeavesAnyOtherAlone()
+        {
+            _sheet.Range["A1"].Value = "K8";
+            _sheet.Range["B1"].Value = "Bergen";
+            _sheet.Range["C1"].Formula = "=VLOOKUP(\"K9\",A1:B1,2,FALSE)";
+            _sheet.Range["C2"].Formula = "=VLOOKUP(\"K8\",A1:B1,2,FALSE)";
+            var excel = new ExcelTools.Excel();
+            Assert.True(excel.HideError("C1", "none"));
+            Assert.False(excel.HideError("C2", "none"));
+            Assert.Equal("=IF(ISERROR(VLOOKUP(\"K9\",A1:B1,2,FALSE)),\"none\",VLOOKUP(\"K9\",A1:B1,2,FALSE))", _sheet.Range["C1"].Formula);
+            Assert.Equal("=VLOOKUP(\"K8\",A1:B1,2,FALSE)", _sheet.Range["C2"].Formula);
+        }
     }
 }

@@ -4,7 +4,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Microsoft.Office.Core;
 
@@ -81,7 +83,7 @@ namespace Microsoft.Office.Interop.Excel
         public Range Range => ActiveWorksheet?.Range;
         public CommandBars CommandBars { get; set; } = new CommandBarsClass();
         public dynamic Selection { get => _selection ?? ActiveCell; set => _selection = value; }
-        public WorksheetFunction WorksheetFunction { get; set; }
+        public WorksheetFunction WorksheetFunction { get; } = new WorksheetFunctionClass();
         public bool Interactive { get; set; }
         public bool CellDragAndDrop { get; set; }
         public bool Visible { get; set; }
@@ -285,6 +287,7 @@ namespace Microsoft.Office.Interop.Excel
         public string Formula;
         public CommentClass Comment;
         public ValidationClass Validation;
+        public readonly Dictionary<string, object> Interior = new Dictionary<string, object>();
     }
 
     /// <summary>A workbook's sheets, indexed from 1 or by name; Add appends "SheetN" and activates it.</summary>
@@ -394,8 +397,8 @@ namespace Microsoft.Office.Interop.Excel
 
         private int RowCount => R2 - R1 + 1;
         private int ColumnCount => C2 - C1 + 1;
-        private IEnumerable<RangeClass> EachCell() { for (int r = R1; r <= R2; r++) for (int c = C1; c <= C2; c++) yield return new RangeClass(Sheet, r, c, r, c); }
-        private CellData Data(bool create = false) => Sheet.Cell(R1, C1, create);
+        internal IEnumerable<RangeClass> EachCell() { for (int r = R1; r <= R2; r++) for (int c = C1; c <= C2; c++) yield return new RangeClass(Sheet, r, c, r, c); }
+        internal CellData Data(bool create = false) => Sheet.Cell(R1, C1, create);
 
         public dynamic this[object RowIndex, object ColumnIndex]
         {
@@ -624,7 +627,7 @@ namespace Microsoft.Office.Interop.Excel
         public dynamic Width => ColumnCount * 48.0;
         public dynamic Height => RowCount * 15.0;
         public dynamic Font => throw StandIn.NotModelled();
-        public Interior Interior => throw StandIn.NotModelled();
+        public Interior Interior => new InteriorClass(this);
         public Hyperlinks Hyperlinks => throw StandIn.NotModelled();
         public object get_Value(object RangeValueDataType) => Value;
         public object Cut(object Destination) => throw StandIn.NotModelled();
@@ -644,13 +647,196 @@ namespace Microsoft.Office.Interop.Excel
     {
         private string _text;
 
-        internal CommentClass(string text) => _text = text;
+        internal CommentClass(string text)
+        {
+            _text = text;
+            Shape = new CommentShapeClass(this);
+        }
 
-        public string Text(object Text, object Start, object Overwrite) => Text == null ? _text : _text = Convert.ToString(Text);
+        /// <summary>Without a text (null or Missing) it reads the comment; with one it replaces it.</summary>
+        public string Text(object Text, object Start, object Overwrite) => Text == null || Text == Type.Missing ? _text : _text = Convert.ToString(Text);
         public object Delete() => _text = null;
         public bool Visible { get; set; }
         public string Author => Environment.UserName;
-        public Shape Shape => throw StandIn.NotModelled();
+        public Shape Shape { get; }
+        /// <summary>The positions (from 1) of the characters set bold.</summary>
+        internal readonly HashSet<int> Bold = new HashSet<int>();
+    }
+
+    /// <summary>A comment's box: its size, margins and characters.</summary>
+    public class CommentShapeClass : Shape, TextFrame
+    {
+        private readonly CommentClass _comment;
+
+        internal CommentShapeClass(CommentClass comment) => _comment = comment;
+
+        public TextFrame TextFrame => this;
+        public string Name { get; set; }
+        public string Title { get; set; }
+        public float Left { get; set; }
+        public float Top { get; set; }
+        public float Width { get; set; } = 96;
+        public float Height { get; set; } = 55.5f;
+        public float MarginLeft { get; set; } = 3.6f;
+        public float MarginTop { get; set; } = 3.6f;
+        public Characters Characters(object Start, object Length) => new CharactersClass(_comment, Start is int start ? start : 1, Length is int length ? length : int.MaxValue);
+        public void Delete() => _comment.Delete();
+    }
+
+    /// <summary>Characters of a comment; their Font.Bold reads or sets them bold.</summary>
+    public class CharactersClass : Characters
+    {
+        private readonly CommentClass _comment;
+        private readonly IEnumerable<int> _positions;
+
+        internal CharactersClass(CommentClass comment, int start, int length)
+        {
+            _comment = comment;
+            string text = comment.Text(null, null, null) ?? string.Empty;
+            _positions = Enumerable.Range(start, Math.Max(0, Math.Min(length, text.Length - start + 1)));
+            Text = text.Substring(Math.Min(start - 1, text.Length), _positions.Count());
+        }
+
+        public dynamic Font => this;
+        public string Text { get; set; }
+        public bool Bold
+        {
+            get => _positions.All(_comment.Bold.Contains);
+            set { foreach (int position in _positions) if (value) _comment.Bold.Add(position); else _comment.Bold.Remove(position); }
+        }
+    }
+
+    /// <summary>The fill of a range's cells: set on each cell, read from the first.</summary>
+    public class InteriorClass : Interior
+    {
+        private readonly RangeClass _range;
+
+        internal InteriorClass(RangeClass range) => _range = range;
+
+        private object Get([CallerMemberName] string name = null) => _range.Data()?.Interior.TryGetValue(name, out object value) == true ? value : null;
+        private void Set(object value, [CallerMemberName] string name = null) { foreach (var cell in _range.EachCell()) cell.Data(true).Interior[name] = value; }
+
+        public dynamic PatternColorIndex { get => Get(); set => Set((object)value); }
+        public dynamic ThemeColor { get => Get(); set => Set((object)value); }
+        public dynamic TintAndShade { get => Get(); set => Set((object)value); }
+        public dynamic PatternTintAndShade { get => Get(); set => Set((object)value); }
+        public dynamic Pattern { get => Get(); set => Set((object)value); }
+        public dynamic Color { get => Get(); set => Set((object)value); }
+        public dynamic ColorIndex { get => Get(); set => Set((object)value); }
+    }
+
+    /// <summary>
+    /// The worksheet functions the suite calls, on the sheets' cells. IsError takes a formula cell's value from its formula where
+    /// that is made of numbers, text, error values, references, IF, ISERROR, NA and VLOOKUP; other formulas are not modelled.
+    /// </summary>
+    public class WorksheetFunctionClass : WorksheetFunction
+    {
+        /// <summary>The values Excel gives for cells holding an error (CVErr codes), by the error's text.</summary>
+        internal static readonly Dictionary<string, int> Errors = new Dictionary<string, int>
+        {
+            ["#NULL!"] = -2146826288, ["#DIV/0!"] = -2146826281, ["#VALUE!"] = -2146826273, ["#REF!"] = -2146826265, ["#NAME?"] = -2146826259, ["#NUM!"] = -2146826252, ["#N/A"] = -2146826246
+        };
+
+        public bool IsError(object Arg1) => IsErrorValue(Arg1 is RangeClass range ? ValueOf(range) : Arg1);
+
+        /// <summary>Exact lookup (the last argument false) in the first column; Excel fails the call when the value is not there.</summary>
+        public object VLookup(object Arg1, object Arg2, object Arg3, object Arg4)
+        {
+            object found = Lookup(Arg1 is RangeClass key ? ValueOf(key) : Arg1, (RangeClass)Arg2, Convert.ToInt32(Arg3), Arg4);
+            return IsErrorValue(found) ? throw new COMException("Unable to get the VLookup property of the WorksheetFunction class", unchecked((int)0x800A03EC)) : found;
+        }
+
+        private static bool IsErrorValue(object value) => value is int code && Errors.ContainsValue(code);
+
+        private static object ValueOf(RangeClass cell)
+        {
+            var data = cell.Data();
+            return data?.Formula == null ? data?.Value : new FormulaReader(data.Formula.Substring(1), cell).Result();
+        }
+
+        private static object Lookup(object key, RangeClass table, int column, object exact)
+        {
+            if (!(exact is bool b && !b))
+                throw StandIn.NotModelled();
+            foreach (var (row, _) in table.Sheet.CellMap.Keys.Where(k => k.Column == table.C1 && table.Contains(k.Row, k.Column)).OrderBy(k => k.Row))
+                if (Same(ValueOf(new RangeClass(table.Sheet, row, table.C1, row, table.C1)), key))
+                    return ValueOf(new RangeClass(table.Sheet, row, table.C1 + column - 1, row, table.C1 + column - 1));
+            return Errors["#N/A"];
+        }
+
+        private static bool Same(object a, object b) =>
+            a is string || b is string ? string.Equals(Convert.ToString(a), Convert.ToString(b), StringComparison.OrdinalIgnoreCase)
+            : a != null && b != null && Convert.ToDouble(a) == Convert.ToDouble(b);
+
+        /// <summary>Reads and evaluates a formula's text (without its =) on the sheet of its cell.</summary>
+        private class FormulaReader
+        {
+            private readonly string _text;
+            private readonly RangeClass _cell;
+            private int _at;
+
+            public FormulaReader(string text, RangeClass cell)
+            {
+                _text = text;
+                _cell = cell;
+            }
+
+            public object Result() => Value(Next());
+
+            private static object Value(object operand) => operand is RangeClass range ? ValueOf(range) : operand;
+
+            private object Next()
+            {
+                while (_text[_at] == ' ') _at++;
+                if (_text[_at] == '"')
+                {
+                    int end = _at;
+                    do end = _text.IndexOf('"', end + 1) + 1; while (end < _text.Length && _text[end] == '"');
+                    string literal = _text.Substring(_at + 1, end - _at - 2).Replace("\"\"", "\"");
+                    _at = end;
+                    return literal;
+                }
+                string error = Errors.Keys.FirstOrDefault(e => string.Compare(_text, _at, e, 0, e.Length, StringComparison.OrdinalIgnoreCase) == 0);
+                if (error != null)
+                {
+                    _at += error.Length;
+                    return Errors[error];
+                }
+                int stop = _text.IndexOfAny(new[] { '(', ',', ')' }, _at);
+                string word = _text.Substring(_at, (stop < 0 ? _text.Length : stop) - _at).Trim();
+                _at = stop < 0 ? _text.Length : stop;
+                if (_at < _text.Length && _text[_at] == '(')
+                {
+                    var arguments = new List<object>();
+                    while (_text[_at++] != ')')
+                        if (_text[_at] != ')')
+                            arguments.Add(Next());
+                    return Call(word.ToUpperInvariant(), arguments);
+                }
+                if (double.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out double number))
+                    return number;
+                if (bool.TryParse(word, out bool truth))
+                    return truth;
+                return word.IndexOfAny("+-*/&^<>=%".ToCharArray()) < 0
+                    ? new RangeClass(_cell.Sheet, 1, 1, WorksheetClass.MaxRow, WorksheetClass.MaxColumn).Resolve(word) : throw StandIn.NotModelled(word);
+            }
+
+            private object Call(string function, List<object> arguments)
+            {
+                switch (function)
+                {
+                    case "NA": return Errors["#N/A"];
+                    case "ISERROR": return IsErrorValue(Value(arguments[0]));
+                    case "VLOOKUP": return Lookup(Value(arguments[0]), (RangeClass)arguments[1], Convert.ToInt32(Value(arguments[2])), arguments.Count > 3 ? Value(arguments[3]) : true);
+                    case "IF":
+                        object condition = Value(arguments[0]);
+                        return IsErrorValue(condition) ? condition
+                            : condition is bool b ? (b ? Value(arguments[1]) : arguments.Count > 2 ? Value(arguments[2]) : false)
+                            : Convert.ToDouble(condition) != 0 ? Value(arguments[1]) : arguments.Count > 2 ? Value(arguments[2]) : false;
+                    default: throw StandIn.NotModelled(function);
+                }
+            }
+        }
     }
 
     /// <summary>Data validation of cells; reading Type before Add throws, as Excel does.</summary>
