@@ -36,6 +36,13 @@ namespace ObveMex
             model.PersIdentity = row["PERSON_ID"].ToString();
             model.PersName = row["PERS_NAME"].ToString();
             model.PersOracleUser = row["PERS_ORACLE_USER"].ToString();
+            model.PersEmpNo = row["PERS_EMP_NO"].ToString();
+            model.PersDefaultCompanyName = row["PERS_DEFAULT_COMPANY_NAME"].ToString();
+            model.PersDefaultPhone = row["PERS_DEFAULT_PHONE"].ToString();
+            model.PersDefaultEmail = row["PERS_DEFAULT_EMAIL"].ToString();
+            model.PersDefaultMobile = row["PERS_DEFAULT_MOBILE"].ToString();
+            model.PersDefaultFax = row["PERS_DEFAULT_FAX"].ToString();
+            model.PersHomeAddress = row["PERS_HOME_ADDRESS"].ToString();
             return true;
         });
 

@@ -2,7 +2,7 @@
 -- Schema ifsapp holds the tables and views the jobs read and write; each ERP package
 -- (Doc_Issue_API, Client_SYS, ...) is a schema of the same name holding the methods the code
 -- calls; public holds the Oracle compatibility (dual, nvl, instr, trunc, wm_concat, all_tab_columns);
--- decode, sysdate, varchar2, ROWNUM and LISTAGG are rewritten by 020's data access (OracleText).
+-- decode, sysdate, varchar2, ROWNUM, LISTAGG and TABLE() are rewritten by 020's data access (OracleText).
 SET ROLE ifsapp;
 CREATE SCHEMA ifsapp;
 SET search_path = ifsapp, public;
@@ -37,7 +37,7 @@ CREATE FUNCTION public.new_objid() RETURNS text LANGUAGE sql AS $$SELECT 'AAA' |
 CREATE FUNCTION public.new_objversion() RETURNS text LANGUAGE sql AS $$SELECT to_char(clock_timestamp(), 'YYYYMMDDHH24MISSUS')$$;
 
 CREATE TABLE fnd_user (identity text PRIMARY KEY, description text, active text DEFAULT 'TRUE');
-CREATE TABLE person_info (person_id text PRIMARY KEY, name text, user_id text, objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion());
+CREATE TABLE person_info (person_id text PRIMARY KEY, name text, user_id text, phone text, mobile text, fax text, e_mail text, home_address text, objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion());
 CREATE TABLE fndrr_client_profile (profile_id text PRIMARY KEY, description text);
 CREATE TABLE fndrr_user_client_profile (identity text, profile_id text, ordinal int DEFAULT 0);
 CREATE TABLE fndrr_client_profile_value (profile_id text, profile_section text, profile_entry text, profile_value text,
@@ -127,8 +127,13 @@ BEGIN
 END $$;
 
 -- Document management ---------------------------------------------------------------------------
-CREATE TABLE doc_class (doc_class text PRIMARY KEY, doc_name text, obj_conn_req text DEFAULT 'FALSE',
-  view_file_req text DEFAULT 'FALSE');
+CREATE TABLE doc_class (doc_class text PRIMARY KEY, doc_name text, obj_conn_req_db text DEFAULT 'FALSE',
+  view_file_req text DEFAULT 'FALSE', archiving_type text);
+-- The value lists of the check-in fields (code, text).
+CREATE TABLE doc_post_type_lov (post_type_db text, description text);
+CREATE TABLE doc_archive_lov (doc_arch_no text, description text);
+CREATE TABLE doc_archive_status_lov (doc_arch_status text, description text);
+CREATE TABLE doc_security_class_lov (security_class text, description text);
 CREATE TABLE doc_format (format_size text PRIMARY KEY, description text);
 CREATE TABLE doc_class_format (doc_class text, format_size text, PRIMARY KEY (doc_class, format_size));
 CREATE TABLE document_reason_for_issue (doc_class text, reason_for_issue text, description text, PRIMARY KEY (doc_class, reason_for_issue));
@@ -136,7 +141,7 @@ CREATE VIEW doc_class_reason_for_issue_lov AS SELECT doc_class, reason_for_issue
 CREATE TABLE application_language (language_code text PRIMARY KEY, description text);
 CREATE TABLE edm_application (document_type text, file_type text, file_extension text PRIMARY KEY, description text,
   file_extention text GENERATED ALWAYS AS (upper(file_extension)) STORED);
-CREATE TABLE doc_title (doc_class text, doc_no text, title text, info text, obj_conn_req text DEFAULT 'FALSE', user_created text DEFAULT fnd_session_api.get_fnd_user(),
+CREATE TABLE doc_title (doc_class text, doc_no text, title text, info text, user_created text DEFAULT fnd_session_api.get_fnd_user(),
   objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion(), objkey text DEFAULT new_objid(), PRIMARY KEY (doc_class, doc_no));
 CREATE TABLE doc_issue (doc_class text, doc_no text, doc_sheet text, doc_rev text, title text, format_size text, language_code text,
   state text DEFAULT 'Preliminary', reason_for_issue text, rev_comment text, doc_resp_sign text, correspondent text, party_type_db text,
@@ -158,10 +163,19 @@ CREATE VIEW doc_issue_reference AS SELECT * FROM doc_issue;
 CREATE VIEW doc_issue_cfv AS SELECT * FROM doc_issue;
 CREATE TABLE document_issue_history (doc_class text, doc_no text, doc_sheet text, doc_rev text, line_no bigint GENERATED ALWAYS AS IDENTITY,
   info_category text DEFAULT 'Info', note text, created_by text DEFAULT fnd_session_api.get_fnd_user(), date_created timestamp DEFAULT clock_timestamp());
--- Who may see a revision: every person may see every revision (the stand-in has no access groups).
+-- Who may see a revision: a person, or the members of a group (person '*' stands for everyone).
+-- The person who makes a revision may see it.
 CREATE TABLE document_group_members (group_id text, person_id text, PRIMARY KEY (group_id, person_id));
-CREATE VIEW document_issue_access AS SELECT di.doc_class, di.doc_no, di.doc_sheet, di.doc_rev, p.person_id, NULL::text group_id, 1 view_access
-  FROM doc_issue di CROSS JOIN person_info p;
+CREATE TABLE document_issue_access (doc_class text, doc_no text, doc_sheet text, doc_rev text, person_id text, group_id text, view_access int DEFAULT 1);
+CREATE FUNCTION doc_issue_access_of_creator() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  INSERT INTO ifsapp.document_issue_access (doc_class, doc_no, doc_sheet, doc_rev, person_id)
+    VALUES (NEW.doc_class, NEW.doc_no, NEW.doc_sheet, NEW.doc_rev, person_info_api.get_id_for_user(NEW.user_created));
+  RETURN NULL;
+END $$;
+CREATE TRIGGER doc_issue_access_of_creator AFTER INSERT ON doc_issue FOR EACH ROW EXECUTE FUNCTION doc_issue_access_of_creator();
+-- The revisions sent to persons ("distributed to me").
+CREATE TABLE doc_dist_list (doc_class text, doc_no text, doc_sheet text, doc_rev text, receiver_person text, objstate text DEFAULT 'Pending');
 CREATE TABLE edm_file (doc_class text, doc_no text, doc_sheet text, doc_rev text, doc_type text, file_no int DEFAULT 1,
   file_name text, user_file_name text, local_path text, local_filename text, file_type text, state text DEFAULT 'Checked In',
   checked_out_sign text, checked_out_date timestamp, checked_in_sign text, checked_in_date timestamp, file_data bytea,
@@ -184,11 +198,11 @@ CREATE TABLE approval_routing (lu_name text, key_ref text, step_no int, person_i
   approval_status text DEFAULT 'Not Approved', approval_date timestamp, PRIMARY KEY (lu_name, key_ref, step_no));
 CREATE TABLE technical_object_reference (lu_name text, key_ref text, technical_class text, attribute text, attrib_desc text, rowtype text,
   value_text text, value_no double precision, lov_values text, info text);
-CREATE TABLE media_item (item_id bigserial PRIMARY KEY, name text, description text, media_object bytea, media_text text,
+CREATE TABLE media_item (item_id bigserial PRIMARY KEY, name text, description text, media_file text, media_object bytea, media_text text,
   objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion());
 CREATE TABLE media_library (library_id bigserial PRIMARY KEY, lu_name text, key_ref text);
-CREATE TABLE media_library_item (library_id bigint, item_id bigint, PRIMARY KEY (library_id, item_id));
-CREATE VIEW media_library_join AS SELECT l.library_id, l.lu_name, l.key_ref, i.item_id, i.name, i.description, i.objid, i.objversion
+CREATE TABLE media_library_item (library_id bigint, item_id bigint, default_media text DEFAULT 'FALSE', PRIMARY KEY (library_id, item_id));
+CREATE VIEW media_library_join AS SELECT l.library_id, l.lu_name, l.key_ref, i.item_id media_item_id, li.default_media, i.name, i.description, i.objid, i.objversion
   FROM media_library l JOIN media_library_item li ON li.library_id = l.library_id JOIN media_item i ON i.item_id = li.item_id;
 CREATE TABLE quick_report (quick_report_id text PRIMARY KEY, description text, sql_expression text, category_description text, comments text,
   objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion());
@@ -239,10 +253,14 @@ END $$;
 CREATE SCHEMA doc_issue_api;
 CREATE FUNCTION doc_issue_api.get_state(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text) RETURNS text LANGUAGE sql STABLE AS
   'SELECT state FROM ifsapp.doc_issue WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_';
+-- The logged-on person may see the revision when its access rows name the person or a group of the person.
 CREATE FUNCTION doc_issue_api.get_view_access_(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text) RETURNS text LANGUAGE sql STABLE AS
-  $$SELECT CASE WHEN EXISTS (SELECT 1 FROM ifsapp.doc_issue WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_) THEN 'TRUE' ELSE 'FALSE' END$$;
+  $$SELECT CASE WHEN EXISTS (SELECT 1 FROM ifsapp.document_issue_access a WHERE a.doc_class = doc_class_ AND a.doc_no = doc_no_ AND a.doc_sheet = doc_sheet_ AND a.doc_rev = doc_rev_
+       AND a.view_access = 1 AND (a.person_id = person_info_api.get_id_for_user(fnd_session_api.get_fnd_user()) OR a.group_id IN (SELECT group_id FROM ifsapp.document_group_members
+       WHERE person_id IN (person_info_api.get_id_for_user(fnd_session_api.get_fnd_user()), '*')))) THEN 'TRUE' ELSE 'FALSE' END$$;
 CREATE FUNCTION doc_issue_api.get_edit_access_(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text) RETURNS text LANGUAGE sql STABLE AS
-  $$SELECT CASE WHEN doc_issue_api.get_state(doc_class_, doc_no_, doc_sheet_, doc_rev_) IN ('Preliminary', 'Approval in Progress') THEN 'TRUE' ELSE 'FALSE' END$$;
+  $$SELECT CASE WHEN doc_issue_api.get_state(doc_class_, doc_no_, doc_sheet_, doc_rev_) IN ('Preliminary', 'Approval in Progress')
+       AND doc_issue_api.get_view_access_(doc_class_, doc_no_, doc_sheet_, doc_rev_) = 'TRUE' THEN 'TRUE' ELSE 'FALSE' END$$;
 CREATE FUNCTION doc_issue_api.get_document_access(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text) RETURNS text LANGUAGE sql STABLE AS
   $$SELECT CASE WHEN doc_issue_api.get_edit_access_(doc_class_, doc_no_, doc_sheet_, doc_rev_) = 'TRUE' THEN 'EDIT' ELSE 'VIEW' END$$;
 CREATE FUNCTION doc_issue_api.get_correspondent_name(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text) RETURNS text LANGUAGE sql STABLE AS
@@ -288,7 +306,7 @@ BEGIN
   IF EXISTS (SELECT 1 FROM ifsapp.edm_file WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_ AND state = 'Checked Out') THEN
     CALL error_sys.record_general('DocIssue', 'CHECKED_OUT: A file of the document is checked out.');
   END IF;
-  IF (SELECT obj_conn_req FROM ifsapp.doc_class WHERE doc_class = doc_class_) = 'TRUE' AND NOT EXISTS (SELECT 1 FROM ifsapp.doc_reference_object
+  IF (SELECT obj_conn_req_db FROM ifsapp.doc_class WHERE doc_class = doc_class_) = 'TRUE' AND NOT EXISTS (SELECT 1 FROM ifsapp.doc_reference_object
       WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_) THEN
     CALL error_sys.record_general('DocIssue', 'OBJCONNREQ: The document class requires an object connection.');
   END IF;
@@ -306,6 +324,9 @@ BEGIN
   IF NOT FOUND THEN CALL error_sys.record_general('DocIssue', 'NOTEXIST: The document revision does not exist.'); END IF;
   INSERT INTO ifsapp.doc_reference_object (doc_class, doc_no, doc_sheet, doc_rev, lu_name, key_ref, category, obj_type)
     SELECT doc_class, doc_no, doc_sheet, new_rev_, lu_name, key_ref, category, obj_type FROM ifsapp.doc_reference_object
+     WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = old_rev_;
+  INSERT INTO ifsapp.document_issue_access (doc_class, doc_no, doc_sheet, doc_rev, person_id, group_id, view_access)
+    SELECT doc_class, doc_no, doc_sheet, new_rev_, person_id, group_id, view_access FROM ifsapp.document_issue_access
      WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = old_rev_;
   INSERT INTO ifsapp.document_issue_history (doc_class, doc_no, doc_sheet, doc_rev, note) VALUES (doc_class_, doc_no_, doc_sheet_, new_rev_, 'New revision');
 END $$;
@@ -393,21 +414,32 @@ END $$;
 CREATE FUNCTION edm_file_storage_api.get_file_data(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text) RETURNS bytea LANGUAGE sql STABLE AS
   'SELECT file_data FROM ifsapp.edm_file WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_ AND doc_type = doc_type_ ORDER BY file_no LIMIT 1';
 
+-- The content search: the revisions whose stored files hold every word of the criteria (case aside),
+-- as "<class> - <no> - <sheet> - <rev>", ranked by how often the words occur; at most max_hits_ of them.
+CREATE SCHEMA application_search_sys;
+CREATE FUNCTION application_search_sys.get_search_result__(search_domain_ text, criteria_ text, max_hits_ text, only_titles_ text)
+  RETURNS TABLE (title text, rank int, hits int) LANGUAGE sql STABLE AS $$
+  WITH w AS (SELECT DISTINCT lower(encode(convert_to(lower(x), 'UTF8'), 'escape')) word FROM regexp_split_to_table(criteria_, '\s+') x WHERE x <> ''),
+       f AS (SELECT doc_class, doc_no, doc_sheet, doc_rev, lower(encode(file_data, 'escape')) body FROM ifsapp.edm_file WHERE file_data IS NOT NULL)
+  SELECT f.doc_class || ' - ' || f.doc_no || ' - ' || f.doc_sheet || ' - ' || f.doc_rev, sum((length(f.body) - length(replace(f.body, w.word, ''))) / length(w.word))::int, count(*)::int
+    FROM f JOIN w ON strpos(f.body, w.word) > 0
+   GROUP BY 1 HAVING count(DISTINCT w.word) = (SELECT count(*) FROM w) ORDER BY 2 DESC LIMIT max_hits_::int $$;
+
 -- A file operation (READ, ...) is written to the revision's history.
 CREATE SCHEMA edm_file_op_announce_api;
 CREATE PROCEDURE edm_file_op_announce_api.announce_file_operation(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, operation_ text) LANGUAGE plpgsql AS $$
 BEGIN
   INSERT INTO ifsapp.document_issue_history (doc_class, doc_no, doc_sheet, doc_rev, info_category, note) VALUES (doc_class_, doc_no_, doc_sheet_, doc_rev_, 'File', operation_);
 END $$;
--- Makes the revision a template of its class, format and language (the extension of its original file).
+-- Makes the revision a template of its class (TEMPLATE_CLASS), format and language (the extension of its original file).
 CREATE SCHEMA edm_file_template_api;
 CREATE PROCEDURE edm_file_template_api.create_file_template(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, language_code_ text, format_size_ text) LANGUAGE plpgsql AS $$
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM ifsapp.doc_issue WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_) THEN
     CALL error_sys.record_general('EdmFileTemplate', 'NOTEXIST: The document revision does not exist.');
   END IF;
-  INSERT INTO ifsapp.edm_file_template (doc_class, doc_no, doc_sheet, doc_rev, format_size, language_code, file_extension)
-    VALUES (doc_class_, doc_no_, doc_sheet_, doc_rev_, format_size_, language_code_,
+  INSERT INTO ifsapp.edm_file_template (doc_class, doc_no, doc_sheet, doc_rev, format_size, language_code, template_class, file_extension)
+    VALUES (doc_class_, doc_no_, doc_sheet_, doc_rev_, format_size_, language_code_, doc_class_,
             (SELECT substring(file_name FROM '\.([^.]*)$') FROM ifsapp.edm_file WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_ AND doc_type = 'ORIGINAL' LIMIT 1))
     ON CONFLICT (doc_class, doc_no, doc_sheet, doc_rev) DO UPDATE SET format_size = EXCLUDED.format_size, language_code = EXCLUDED.language_code, file_extension = EXCLUDED.file_extension;
 END $$;
@@ -432,18 +464,19 @@ CREATE FUNCTION doc_reference_object_api.exist_reference(lu_name_ text, key_ref_
   $$SELECT CASE WHEN EXISTS (SELECT 1 FROM ifsapp.doc_reference_object WHERE lu_name = lu_name_ AND key_ref = key_ref_) THEN 'TRUE' ELSE 'FALSE' END$$;
 
 CREATE SCHEMA approval_routing_api;
--- Approves the current step of the revision for the logged-on person: 1 all steps approved
--- (revision Approved), 2 the step approved and others remain, 0 nothing to approve for this person.
+-- Approves the current step of the revision for the logged-on person (its person or a member of its group):
+-- 0 the step is approved, 2 the current step is not the person's (nothing changes); persons_ and groups_
+-- name the approvers of the steps still open (both empty: every step is approved).
 CREATE PROCEDURE approval_routing_api.approve_step(lu_name_ text, key_ref_ text, INOUT result_ int, INOUT persons_ text, INOUT groups_ text) LANGUAGE plpgsql AS $$
 DECLARE me text := person_info_api.get_id_for_user(fnd_session_api.get_fnd_user()); step_ int;
 BEGIN
   SELECT min(step_no) INTO step_ FROM ifsapp.approval_routing WHERE lu_name = lu_name_ AND key_ref = key_ref_ AND approval_status <> 'Approved';
   UPDATE ifsapp.approval_routing SET approval_status = 'Approved', approval_date = localtimestamp(0)
-   WHERE lu_name = lu_name_ AND key_ref = key_ref_ AND step_no = step_ AND person_id = me;
-  IF NOT FOUND THEN result_ := 0; RETURN; END IF;
+   WHERE lu_name = lu_name_ AND key_ref = key_ref_ AND step_no = step_
+     AND (person_id = me OR group_id IN (SELECT group_id FROM ifsapp.document_group_members WHERE person_id = me));
+  result_ := CASE WHEN FOUND THEN 0 ELSE 2 END;
   SELECT string_agg(person_id, ';'), string_agg(group_id, ';') INTO persons_, groups_
     FROM ifsapp.approval_routing WHERE lu_name = lu_name_ AND key_ref = key_ref_ AND approval_status <> 'Approved';
-  result_ := CASE WHEN persons_ IS NULL AND groups_ IS NULL THEN 1 ELSE 2 END;
 END $$;
 
 CREATE SCHEMA quick_report_api;

@@ -130,19 +130,82 @@ namespace JaltaRix.Tests
             Assert.Equal(new[] { longId, shortId }, _data.IsCheckedInMail(new List<string> { shortId, "<" + cls + "other@mail>", longId }).OrderByDescending(i => i.Length));
         }
 
+        // The class list leaves out the excluded classes and, with ApplyFilter, keeps those of the user's default company.
         [Fact]
-        public void ClassListLeavesOutTheExcludedClasses()
+        public void ClassListLeavesOutTheExcludedClassesAndThoseOfOtherCompanies()
         {
-            string shown = Unique("V"), hidden = Unique("H");
-            Sql("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:V, 'Visible letters'); INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:H, 'Old letters'); end;", ("V", shown), ("H", hidden));
+            string company = Unique("CO"), shown = company + "-V", hidden = company + "-H", other = Unique("V");
+            Sql("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:V, 'Visible letters'), (:H, 'Old letters'), (:O, 'Letters'); " +
+                "DELETE FROM &AO.USER_FINANCE WHERE userid = :U; INSERT INTO &AO.USER_FINANCE (userid, company) VALUES (:U, :C); end;",
+                ("V", shown), ("H", hidden), ("O", other), ("U", AGlobal._gConnection.UserID), ("C", company));
             using (var key = Registry.LocalMachine.CreateSubKey(WelralinRegistry.Root + @"\DocMan")) key.SetValue("ExcludeFilter", "Old ");
             try
             {
-                var classes = _data.LoadDocClassList();
-                Assert.Contains(classes, c => c.Value == shown && c.Description == "Visible letters");
-                Assert.DoesNotContain(classes, c => c.Value == hidden);
+                Assert.Contains(_data.LoadDocClassList(), c => c.Value == other);
+                using (var key = Registry.LocalMachine.CreateSubKey(WelralinRegistry.Root + @"\DocMan")) key.SetValue("ApplyFilter", "True");
+                Assert.Equal(new[] { (shown, "Visible letters") }, _data.LoadDocClassList().Select(c => (c.Value, c.Description)));
             }
             finally { Registry.LocalMachine.DeleteSubKeyTree(WelralinRegistry.Root + @"\DocMan", false); }
+        }
+
+        // A class that needs an object connection: releasing a new unconnected document is refused before anything is written.
+        [Fact]
+        public void ReleaseOfAnUnconnectedDocumentIsRefusedWhereTheClassNeedsAConnection()
+        {
+            string cls = Unique("R"), folder = Path.Combine(Path.GetTempPath(), cls + "\\");
+            Sql("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name, obj_conn_req_db) VALUES (:C, 'Contracts', 'TRUE'); end;", ("C", cls));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "contract.docx"), "text");
+            var doc = new WelralinDocumentInfo { Class = cls, LocalPath = folder, LocalFileName = "contract.docx", FileExt = "DOCX", Title = "Contract", FormatSize = "A4", Language = "en" };
+
+            Assert.False(_data.CreateAndCheckInDocument(doc, "RELEASE", "", out bool canceled));
+            Assert.Equal(Properties.Resources.msgObjConnReq, _data.GetLastError());
+            Assert.Equal(0L, _data.RunSqlQuery($"SELECT count(*) FROM &AO.DOC_TITLE WHERE doc_class = '{cls}'").Rows[0][0]);
+        }
+
+        // The check-in pane's pick lists and the class's archiving type, as the ERP holds them.
+        [Fact]
+        public void CheckInPickListsAndArchivingTypeAreReadFromTheErp()
+        {
+            string code = Unique("L");
+            Sql("begin INSERT INTO &AO.DOC_POST_TYPE_LOV VALUES (:C, 'Post'); INSERT INTO &AO.DOC_ARCHIVE_LOV VALUES (:C, 'Archive'); " +
+                "INSERT INTO &AO.DOC_ARCHIVE_STATUS_LOV VALUES (:C, 'Status'); INSERT INTO &AO.DOC_SECURITY_CLASS_LOV VALUES (:C, 'Secret'); " +
+                "INSERT INTO &AO.DOC_CLASS (doc_class, doc_name, archiving_type) VALUES (:C, 'Archived', 'AUTOMATIC'); end;", ("C", code));
+
+            Assert.Equal(new[] { "Post", "Archive", "Status", "Secret" },
+                new[] { _data.LoadPostType(), _data.LoadArchiveNo(), _data.LoadArchiveStatus(), _data.LoadSecurityClasses() }.Select(list => list[code]));
+            Assert.True(SharePointApi.GetDocumentArchivingType(code));
+            Assert.False(SharePointApi.GetDocumentArchivingType(Unique("N")));
+        }
+
+        // Approve (the block that DataAccess.ApproveDocument runs; its messages are WPF): 0 when the person's step is
+        // approved, with the approvers still to come, 2 when the current step is another's; the last step approves the revision.
+        [Fact]
+        public void ApprovalTakesThePersonsStepsInTurnAndTheLastOneApprovesTheRevision()
+        {
+            string no = Unique("AP"), group = Unique("G"), key = "DOC_CLASS=AP^DOC_NO=" + no + "^DOC_REV=A1^DOC_SHEET=1^";
+            Sql("begin INSERT INTO &AO.DOC_ISSUE (doc_class, doc_no, doc_sheet, doc_rev) VALUES ('AP', :N, '1', 'A1'); " +
+                "INSERT INTO &AO.APPROVAL_ROUTING (lu_name, key_ref, step_no, person_id, group_id) VALUES ('DocIssue', :K, 1, :P, NULL), ('DocIssue', :K, 2, 'OTHER', NULL), ('DocIssue', :K, 3, NULL, :G); " +
+                "INSERT INTO &AO.DOCUMENT_GROUP_MEMBERS (group_id, person_id) VALUES (:G, :P); end;", ("N", no), ("K", key), ("P", AGlobal._gConnection.PersonID), ("G", group));
+            var doc = new WelralinDocumentInfo { Class = "AP", No = no, Sheet = "1", Rev = "A1" };
+            (int, string, string) Approve()
+            {
+                var cmd = new DBCommand { CommandString = Welralin.Fnd.Logic.Properties.Resources.ApproveDocument };
+                foreach (var (name, value) in new[] { ("DOC_CLASS", doc.Class), ("DOC_NO", doc.No), ("DOC_SHEET", doc.Sheet), ("DOC_REV", doc.Rev) })
+                    cmd.Columns.Add(new DBAttribute(name, value, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
+                cmd.Columns.Add(new DBAttribute("RESULT", 0, WELRALINAttrType.Integer, WELRALINAttrDirection.Output));
+                cmd.Columns.Add(new DBAttribute("APPROVE_PERSON", string.Empty, WELRALINAttrType.STRING, WELRALINAttrDirection.Output));
+                cmd.Columns.Add(new DBAttribute("APPROVE_GROUP", string.Empty, WELRALINAttrType.STRING, WELRALINAttrDirection.Output));
+                Assert.True(_data.ExecuteDbCommand(cmd), _data.GetLastError());
+                return (Convert.ToInt32(((DBAttribute)cmd.Columns[4]).Value), ((DBAttribute)cmd.Columns[5]).Value.ToString(), ((DBAttribute)cmd.Columns[6]).Value.ToString());
+            }
+
+            Assert.Equal((0, "OTHER", group), Approve());
+            Assert.Equal((2, "OTHER", group), Approve());
+            Sql("begin UPDATE &AO.APPROVAL_ROUTING SET approval_status = 'Approved' WHERE key_ref = :K AND step_no = 2; end;", ("K", key));
+            Assert.NotEqual("Approved", _data.GetDocumentState(doc));
+            Assert.Equal((0, "", ""), Approve());
+            Assert.Equal("Approved", _data.GetDocumentState(doc));
         }
     }
 }

@@ -1,4 +1,9 @@
+using JaltaRix.ApplicationAPI;
+using Microsoft.Office.Core;
+using Welralin.Fnd.Base;
+using Welralin.Fnd.DataAccess;
 using Xunit;
+using Word = Microsoft.Office.Interop.Word;
 
 namespace JaltaRix.Tests
 {
@@ -24,6 +29,39 @@ namespace JaltaRix.Tests
             Assert.Equal(name, item.Name);
             Assert.Equal(description, item.Description);
             Assert.Null(data.GetMediaItemInfo(user, name, "other"));
+        }
+
+        // After get info, the document's pictures take the default media item of the object the document is connected to.
+        [Fact]
+        public void TheConnectedObjectsDefaultMediaIsFoundAfterGetInfo()
+        {
+            var data = new DataAccess();
+            Erp.LogOn(data);
+            string order = DataAccessJobTests.Unique("MO");
+            var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O, 'Planned'); " +
+                "INSERT INTO &AO.DOC_TITLE (doc_class, doc_no, title) VALUES ('MD', :O, 'Offer'); INSERT INTO &AO.DOC_ISSUE (doc_class, doc_no, doc_sheet, doc_rev, title) VALUES ('MD', :O, '1', 'A1', 'Offer'); " +
+                "INSERT INTO &AO.DOC_REFERENCE_OBJECT (doc_class, doc_no, doc_sheet, doc_rev, lu_name, key_ref) VALUES ('MD', :O, '1', 'A1', 'CustomerOrder', 'ORDER_NO=' || :O || '^'); " +
+                "INSERT INTO &AO.MEDIA_LIBRARY (lu_name, key_ref) VALUES ('CustomerOrder', 'ORDER_NO=' || :O || '^'); " +
+                "INSERT INTO &AO.MEDIA_ITEM (name, media_file, media_object) VALUES (:O, 'plan.jpg', '\\x01'), (:O, 'logo.png', '\\x0203'); " +
+                "INSERT INTO &AO.MEDIA_LIBRARY_ITEM (library_id, item_id, default_media) SELECT l.library_id, i.item_id, CASE i.media_file WHEN 'logo.png' THEN 'TRUE' ELSE 'FALSE' END " +
+                "FROM &AO.MEDIA_LIBRARY l, &AO.MEDIA_ITEM i WHERE l.key_ref = 'ORDER_NO=' || :O || '^' AND i.name = :O; end;" };
+            cmd.Columns.Add(new DBAttribute("O", order, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
+            Assert.True(data.ExecuteDbCommand(cmd), data.GetLastError());
+            var word = new Word.ApplicationClass();
+            var properties = (DocumentProperties)((Word.DocumentsClass)word.Documents).Open("Offer" + order + ".docx", false).CustomDocumentProperties;
+            properties.Add("Welralin_DocCheckedOut", false, MsoDocProperties.msoPropertyTypeBoolean, true, null);
+            foreach (var (name, value) in new[] { ("Welralin_DocCheckedOutByApp", "NativeIFS"), ("Welralin_DocClass", "MD"), ("Welralin_DocNo", order), ("Welralin_DocSheet", "1"), ("Welralin_DocRevision", "A1") })
+                properties.Add(name, false, MsoDocProperties.msoPropertyTypeString, value, null);
+            var api = Globals.Instance.CreateApplicationApi(word);
+            ((WordApi)api).InitializeAllDocuments();
+            api.UpdateDocumentState();
+            Assert.Null(data.GetMediaLibraryItem("CustomerOrder", api, true));
+
+            Assert.True(api.GetDocumentInfo(true));
+            var item = data.GetMediaLibraryItem("CustomerOrder", api, true);
+            Assert.Equal("PNG", item.FileFormat);
+            Assert.Equal(new byte[] { 2, 3 }, item.ImageBytes);
+            Assert.NotNull(data.GetMediaLibraryItem(DataAccess.MediaSource.ItemID, item.ItemId.ToString()));
         }
     }
 }

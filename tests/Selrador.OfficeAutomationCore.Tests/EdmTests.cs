@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using JaltaRix;
 using Microsoft.Win32;
@@ -59,6 +60,24 @@ namespace Selrador.OfficeAutomationCore.Tests
             Assert.True(Check("A4", Language));
             Assert.False(Check("A3", Language));
             Assert.False(Check("A4", "xx"));
+        }
+
+        // A template is made from a file and downloaded again, under the class it was made in.
+        [Fact]
+        public void NewTemplateIsDownloadedWithItsFileAndName()
+        {
+            string file = Path.Combine(Path.GetTempPath(), _class + ".docx");
+            File.WriteAllBytes(file, new byte[] { 80, 75, 0, 255 });
+            var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Templates'); end;" };
+            cmd.Columns.Add(new DBAttribute("C", _class, WELRALINAttrType.String, WELRALINAttrDirection.Input));
+            Assert.True(_db.RunPLSQLCommand(cmd), _db.DataAccess._result.LastErrorMessage);
+            var doc = new WelralinDocumentInfo { Class = _class, LocalPath = file, OriginalFileName = "offer.docx", FileExt = "DOCX", Title = "Offer", FormatSize = "A4", Language = Language };
+            Assert.True(Methods.CreateAndCheckInDocument(doc, _db), _db.DataAccess._result.LastErrorMessage);
+
+            Template template = Methods.GetTemplate(_db, "ANY", doc.No);
+
+            Assert.Equal(new byte[] { 80, 75, 0, 255 }, template.FileData);
+            Assert.Equal("offer.docx", template.FileName);
         }
 
         [Fact]

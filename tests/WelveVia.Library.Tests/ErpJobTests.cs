@@ -116,14 +116,14 @@ namespace WelveVia.Library.Tests
 
         // A document checked in through 012 (the job that writes it), connected to an order, with a
         // second revision.
-        private static WelralinDocumentInfo NewDocument(string title, string order)
+        private static WelralinDocumentInfo NewDocument(string title, string order, string text = "text")
         {
             string cls = Unique("W"), folder = Path.Combine(Path.GetTempPath(), cls + "\\");
             Sql("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Letters'); INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O, 'Planned');" +
                 " INSERT INTO &AO.EDM_APPLICATION (document_type, file_type, file_extension) SELECT 'ORIGINAL', 'WORD', 'DOCX' FROM dual" +
                 " WHERE NOT EXISTS (SELECT 1 FROM &AO.EDM_APPLICATION WHERE file_extention = 'DOCX'); end;", ("C", cls), ("O", order));
             Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "letter.docx"), "text");
+            File.WriteAllText(Path.Combine(folder, "letter.docx"), text);
             var doc = new WelralinDocumentInfo { Class = cls, LocalPath = folder, LocalFileName = "letter.docx", OriginalFileName = "letter.docx", FileExt = "DOCX", Title = title, FormatSize = "A4", Language = "en" };
             Assert.True(Data.CreateAndCheckInDocument(doc, "", "", out _), Data.GetLastError());
             Sql("begin &AO.Doc_Reference_Object_API.Create_New_Reference(:C, :N, :S, :R, 'CustomerOrder', 'ORDER_NO=' || :O || '^', NULL, NULL);" +
@@ -156,6 +156,30 @@ namespace WelveVia.Library.Tests
             Assert.Empty(search.LoadDocuments(new SearchOptions { SearchKeyAttribText = title, ApplicationType = ADDOMSOType.Excel }));
             var revisions = search.GetDocumentRevisions(doc.No).Where(r => r.Class == doc.Class);
             Assert.Equal(new[] { ("B1", "second"), ("A1", "") }, revisions.Select(r => (r.Rev, r.RevisionComments)));
+        }
+
+        // The content search finds the words in the stored files; "distributed to me" the revisions sent to the person;
+        // a revision is found only where its access names the person or a group of the person.
+        [Fact]
+        public void DocumentsAreFoundByContentDistributionAndAccess()
+        {
+            string title = Unique("Note "), word = Unique("Word"), group = Unique("G");
+            var doc = NewDocument(title, Unique("CO"), "The " + word + " is here, " + word + " again.");
+            var search = new FindDocumentService.FindDocumentService();
+
+            Assert.Equal(new[] { (doc.No, "A1") }, search.LoadDocuments(new SearchOptions { SearchOraContentText = word.ToLowerInvariant() + " HERE" }).Select(d => (d.No, d.Rev)));
+            Assert.Empty(search.LoadDocuments(new SearchOptions { SearchOraContentText = word + " elsewhere" }));
+
+            Sql("begin INSERT INTO &AO.DOC_DIST_LIST (doc_class, doc_no, doc_sheet, doc_rev, receiver_person) VALUES (:C, :N, :S, 'B1', :P); end;",
+                ("C", doc.Class), ("N", doc.No), ("S", doc.Sheet), ("P", AGlobal._gConnection.PersonID));
+            Assert.Equal(new[] { "B1" }, search.LoadDocuments(new SearchOptions { SearchKeyAttribText = title, PreDefinedCondition = "Distributed" }).Select(d => d.Rev));
+
+            Sql("begin DELETE FROM &AO.DOCUMENT_ISSUE_ACCESS WHERE doc_class = :C AND doc_rev = 'A1'; end;", ("C", doc.Class));
+            Assert.Equal(new[] { "B1" }, search.LoadDocuments(new SearchOptions { SearchKeyAttribText = title }).Select(d => d.Rev));
+            Sql("begin INSERT INTO &AO.DOCUMENT_ISSUE_ACCESS (doc_class, doc_no, doc_sheet, doc_rev, group_id) VALUES (:C, :N, :S, 'A1', :G); " +
+                "INSERT INTO &AO.DOCUMENT_GROUP_MEMBERS (group_id, person_id) VALUES (:G, :P); end;",
+                ("C", doc.Class), ("N", doc.No), ("S", doc.Sheet), ("G", group), ("P", AGlobal._gConnection.PersonID));
+            Assert.Equal(new[] { "A1", "B1" }, search.LoadDocuments(new SearchOptions { SearchKeyAttribText = title }).Select(d => d.Rev).OrderBy(r => r));
         }
 
         [Fact]

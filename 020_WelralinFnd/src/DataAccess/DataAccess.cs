@@ -156,7 +156,7 @@ namespace Welralin.Fnd.DataAccess
                                 {
                                     object value = reader.GetValue(i);
                                     if (value == DBNull.Value)
-                                        value = outs[i].Type == WELRALINAttrType.Binary ? null : (object)string.Empty;
+                                        value = outs[i].Type == WELRALINAttrType.Binary || outs[i].Type == WELRALINAttrType.ATClob ? null : (object)string.Empty;
                                     outs[i].Value = value;
                                 }
                             }
@@ -181,7 +181,8 @@ namespace Welralin.Fnd.DataAccess
         {
             switch (type)
             {
-                case WELRALINAttrType.Binary: return "bytea";
+                case WELRALINAttrType.Binary:
+                case WELRALINAttrType.ATClob: return "bytea";
                 case WELRALINAttrType.Integer: return "integer";
                 case WELRALINAttrType.Number: return "numeric";
                 case WELRALINAttrType.Date:
@@ -195,7 +196,8 @@ namespace Welralin.Fnd.DataAccess
         {
             switch (type)
             {
-                case WELRALINAttrType.Binary: return NpgsqlDbType.Bytea;
+                case WELRALINAttrType.Binary:
+                case WELRALINAttrType.ATClob: return NpgsqlDbType.Bytea;
                 case WELRALINAttrType.Integer: return NpgsqlDbType.Integer;
                 case WELRALINAttrType.Number: return NpgsqlDbType.Numeric;
                 case WELRALINAttrType.Date:

@@ -9,7 +9,8 @@ namespace Welralin.Fnd.DataAccess
     // stand-in of the ERP database (stubs/erp): the owner prefix, bind variables, three-part
     // package names (owner.Package_API.Method -> package_api.method), sysdate, varchar2, ROWNUM
     // limits, unnamed sub-queries, MINUS, ROWID, DECODE, LISTAGG, DISTINCT sorted by an expression,
-    // and bare procedure calls inside blocks (CALL ...).
+    // TABLE(function), package functions called without parentheses, and bare procedure calls inside
+    // blocks (CALL ...).
     // String literals and comments are left as they stand.
     internal static class OracleText
     {
@@ -75,6 +76,8 @@ namespace Welralin.Fnd.DataAccess
             text = Regex.Replace(text, @"\bn?varchar2\b", "varchar", Opt);
             text = Regex.Replace(text, @"\bminus\b", "except", Opt);
             text = Regex.Replace(text, @"\browid\b", "objid", Opt);
+            text = Regex.Replace(text, @"\b(\w+_(?:api|sys)\s*\.\s*[A-Za-z_]\w*)\b(?!\s*[(.])", "$1()", Opt);
+            text = RewriteCalls(text, "table", (args, rest) => Tuple.Create(args[0], 0));
             text = RewriteCalls(text, "decode", (args, rest) =>
             {
                 var sb = new StringBuilder("CASE");
