@@ -15,8 +15,8 @@ namespace Dorvalin.DocMan.Tests
         {
             var data = Erp.LogOn();
             string cls = "T" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), word = "W" + cls, excel = "X" + cls;
-            data.Execute("begin INSERT INTO &AO.EDM_APPLICATION (document_type, file_extension) VALUES ('WORD', :B); " +
-                         "INSERT INTO &AO.EDM_APPLICATION (document_type, file_extension) VALUES ('EXCEL', :C); " +
+            data.Execute("begin INSERT INTO &AO.EDM_APPLICATION (document_type, file_type, file_extension) VALUES ('ORIGINAL', 'WORD', :B); " +
+                         "INSERT INTO &AO.EDM_APPLICATION (document_type, file_type, file_extension) VALUES ('ORIGINAL', 'EXCEL', :C); " +
                          "INSERT INTO &AO.DOC_TITLE (doc_class, doc_no, title) VALUES (:A, :A, 'Offer'); " +
                          "INSERT INTO &AO.DOC_ISSUE (doc_class, doc_no, doc_sheet, doc_rev, title) VALUES (:A, :A, '1', 'A1', 'Offer letter'); " +
                          "INSERT INTO &AO.DOC_ISSUE (doc_class, doc_no, doc_sheet, doc_rev, title) VALUES (:A, :A, '1', 'A2', 'Price list'); " +

@@ -57,7 +57,7 @@ namespace Dorvalin.DocMan.GUI.TemplatesList.ViewModels
         public string FormatDescription => _selectedTemplate?.FormatDescription;
         public string Language => _selectedTemplate?.LanguageCode;
 
-        /// <summary>The ERP's document type of an Office application (EDM_APPLICATION.DOCUMENT_TYPE).</summary>
+        /// <summary>The ERP's document type of an Office application (EDM_APPLICATION.FILE_TYPE).</summary>
         public static string DocumentType(ADDOMSOType type)
         {
             switch (type)
