@@ -11,6 +11,7 @@ using WelveVia.UI.SearchDialogLogic.SearchDocumentLogic;
 using WelveVia.UI.SearchDialogLogic.SearchDocumentLogic.Entities;
 using WelveVia.UI.Views.Predefined;
 using WelveVia.UI.Views.SearchByField;
+using WelveVia.UI.Views.SearchByObject;
 using WelveVia.UI.Windows.ObjectConnectionWindow;
 using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
 
@@ -76,7 +77,7 @@ namespace WelveVia.UI
             return new SearchDialogResult { SelectedConnectionObjectsResult = window.Result, DocumentSearchResult = window.DocumentResult, Query = window.Query };
         }
 
-        /// <summary>Runs a search that OAS sent through the pipes in the open window's By Field or Predefined tab.</summary>
+        /// <summary>Runs a search that OAS sent through the pipes in the open window's By Field, By Object or Predefined tab.</summary>
         public static void Apply(ObjectConnectionWindowViewModel viewModel, SearchPipeProtocol.SearchRequest request)
         {
             var pages = viewModel.TabPages.Select(p => p.ViewModel).ToList();
@@ -84,6 +85,15 @@ namespace WelveVia.UI
             {
                 var predefined = pages.OfType<PredefinedViewModel>().FirstOrDefault();
                 predefined?.RunPredefinedCommand.Execute(request.StandardQuery);
+                return;
+            }
+
+            var objectSearch = SearchPipeProtocol.ObjectSearch(request);
+            var byObject = pages.OfType<SearchByObjectViewModel>().FirstOrDefault();
+            if (objectSearch != null && byObject != null)
+            {
+                viewModel.SelectedTab = viewModel.TabPages.First(p => p.ViewModel == byObject);
+                byObject.Apply(objectSearch);
                 return;
             }
 

@@ -99,17 +99,19 @@ namespace OAS.Tests
             }
             var command = new CreatePdfCommand(new Dictionary<string, string> { { "CMD", "CREATE_PDF" }, { "LOCK", lockMode }, { "PARAM_USER", "'" + AGlobal._gConnection.UserID + "'" } }, _data, new string[0]);
 
-            // PopulateTemplate's steps (it reports its errors through WPF).
+            // PopulateTemplate's and GetCustomProperties' steps in their order (both report their errors through WPF).
             var pdf = new PdfApplication();
             var api = (PdfApi)Instance.CreateApplicationApi(pdf);
             pdf.OpenFile(template);
             api.SetDocumentInfoSequentially();
+            PdfPropertiesProvider properties = pdf.CustomProperties;
+            pdf.CloseFile();
             var reader = new PdfReader(template);
             using (var output = File.Create(result))
             using (var stamper = new PdfStamper(reader, output))
             {
                 typeof(CreatePdfCommand).GetField("_pdfStamper", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(command, stamper);
-                Call(command, "ApplyCustomProperties", pdf.CustomProperties.Properties.CustomProperties);
+                Call(command, "ApplyCustomProperties", properties.Properties.CustomProperties);
                 string query = (string)Call(typeof(CreatePdfCommand), "PopAttachment", reader, "sql.txt");
                 Call(command, "ApplyQuery", Call(command, "ReplaceQueryByParameters", query));
                 Assert.Equal("P-7", stamper.AcroFields.GetField("PROJECT"));

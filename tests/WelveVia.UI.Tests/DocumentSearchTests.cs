@@ -16,6 +16,7 @@ using WelveVia.Library.FindDocumentService;
 using WelveVia.Library.FindDocumentService.Entities;
 using WelveVia.UI.Helpers.DataVirtualization;
 using WelveVia.UI.Properties;
+using WelveVia.UI.SearchDialogLogic;
 using WelveVia.UI.SearchDialogLogic.SearchDocumentLogic;
 using WelveVia.UI.Windows.RevisionHistoryWindow;
 using Xunit;
@@ -132,6 +133,27 @@ namespace WelveVia.UI.Tests
             var quick = new QuickConnectionsViewModel(new JaltaRix.DocClassFormat(new JaltaRix.DocClass { Value = doc.Class }, new JaltaRix.DocFormat { Value = "A4" }));
             Assert.Equal(new[] { true, false }, new[] { quick.Object1.IsVisible, quick.Object2.IsVisible });
             Assert.Equal(("CustomerOrder", "CUSTOMER_ORDER"), (quick.Object1.LuName, quick.Object1.ViewName.ToUpperInvariant()));
+        }
+
+        [Fact]
+        public void AnOpenSearchWindowSearchesByTheObjectTypeAndTextThatOasSendsThroughThePipes()
+        {
+            var doc = CheckedOutDocument();
+            string order = doc.Class + "P";
+            var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O, 'Planned'); end;" };
+            cmd.Columns.Add(new DBAttribute("O", order, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
+            Assert.True(_data.ExecuteDbCommand(cmd), _data.GetLastError());
+            _data.AddObjectConnection(doc, "CustomerOrder", "ORDER_NO=" + order + "^");
+            // SearchForDocsCommand's lines (RLS_LVL, OBJ_TYPE; then ATTRIB, OBJECTS, CONTENTS, DEFAULT, KEY_ATTRIB, SEARCH, APP_TYPE, STD_QUERY),
+            // read as the open window's pipe servers read them.
+            SearchOptions Sent(string objectType, string objects) => SearchPipeProtocol.ObjectSearch(SearchPipeProtocol.ReadSearchRequest(
+                new StringReader($"False\n{objects}\nFalse\nTrue\nTrue\n{order}\nWord\n\n"),
+                SearchPipeProtocol.Validate(new StringReader($"Latest\n{objectType}\n"), new StringWriter(), t => DocsManager.Instance.ConnectedObjects.Any(o => o.ObjectNameValue == t))));
+
+            Assert.Equal(doc.No, Assert.Single(new DocumentInfoProvider(DocsManager.Instance, Sent("CustomerOrder", "True")).FetchAllItems()).No);
+            Assert.Contains(new DocumentInfoProvider(DocsManager.Instance, Sent("CustomerOrder", "False")).FetchAllItems(), d => d.No == doc.No);
+            Assert.Null(Sent("", "True"));
+            Assert.Null(Sent("NoSuchType", "True"));
         }
 
         [Fact]

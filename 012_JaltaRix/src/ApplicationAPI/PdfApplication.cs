@@ -27,7 +27,7 @@ namespace JaltaRix.ApplicationAPI
         public bool IsOpened => _content != null;
         public object Document => IsOpened ? this : null;
         public IntPtr MainWindowHandle => Process.GetCurrentProcess().MainWindowHandle;
-        public PdfPropertiesProvider CustomProperties { get; } = new PdfPropertiesProvider();
+        public PdfPropertiesProvider CustomProperties { get; private set; } = new PdfPropertiesProvider();
         public bool ShownFieldCodes { get; set; }
         public string SqlQuery { get; private set; } = string.Empty;
         public bool IsMouseOnPage { get; set; }
@@ -94,7 +94,7 @@ namespace JaltaRix.ApplicationAPI
             FileName = null;
             SqlQuery = string.Empty;
             _fieldValues.Clear();
-            CustomProperties.Properties.CustomProperties.Clear();
+            CustomProperties = new PdfPropertiesProvider(); // the closed file's properties stay with whoever took them
         }
 
         /// <summary>Removes the document properties; without all, the ones that identify the document stay.</summary>

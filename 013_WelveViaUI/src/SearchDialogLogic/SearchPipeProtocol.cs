@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using Welralin.Fnd.Base;
+using WelveVia.Library.FindDocumentService.Entities;
 
 namespace WelveVia.UI.SearchDialogLogic
 {
@@ -63,6 +65,20 @@ namespace WelveVia.UI.SearchDialogLogic
                 StandardQuery = reader.ReadLine(),
                 Validation = validation
             };
+        }
+
+        /// <summary>
+        /// The By Object tab's search that a request with a validated object type asks for: the documents connected to
+        /// objects of that type whose key reference holds the search text where OBJECTS asks for it (any key otherwise),
+        /// in the files of the application named. Null without an object type: the search goes by field.
+        /// </summary>
+        public static SearchOptions ObjectSearch(SearchRequest request)
+        {
+            if (string.IsNullOrEmpty(request.Validation?.ObjectType))
+                return null;
+            ADDOMSOType applicationType;
+            Enum.TryParse(request.ApplicationType, out applicationType);
+            return new SearchOptions { ApplicationType = applicationType, LuName = request.Validation.ObjectType, SearchKeyRef = "%" + (request.Objects ? request.Search : string.Empty) + "%", UseAnyTime = true };
         }
 
         private static bool ReadBool(TextReader reader)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Welralin.Fnd.Base;
@@ -96,6 +97,16 @@ namespace WelveVia.UI.Views.SearchByObject
                 SearchKeyRef = SearchKeyRef,
                 UseAnyTime = true
             };
+        }
+
+        /// <summary>Runs a search handed on by OAS (SearchPipeProtocol.ObjectSearch): its application, object type and key.</summary>
+        public void Apply(SearchOptions options)
+        {
+            ApplicationType = options.ApplicationType;
+            SelectedObjectType = ObjectTypes.FirstOrDefault(t => string.Equals(t.ObjectNameValue, options.LuName, StringComparison.OrdinalIgnoreCase));
+            SearchKeyRef = options.SearchKeyRef;
+            if (ButtonSearchCommand.CanExecute(null))
+                ButtonSearchCommand.Execute(null);
         }
 
         private async void Search()
