@@ -488,6 +488,13 @@ namespace ObdeTra {
                         || Globals.AGlobal.FieldVisibleLastResponseDate
                         || Globals.AGlobal.FieldVisibleResponsiblePerson;
                 viewModel.IsArchiveEnabled = Globals.AGlobal.FieldVisibleArchiveNo || Globals.AGlobal.FieldVisibleArchiveStatus;
+                // A mail in the ERP already is shown filed and may be checked in again as a new item.
+                CheckinAsNewItemAvailable = _applicationType == ADDOMSOType.aOutlook && viewModel.DocumentsList.Count > 0 && new Service.CheckInService().IsMailFiled(viewModel.DocumentsList[0]);
+                if (CheckinAsNewItemAvailable)
+                {
+                    ExecuteCheckinAsNewCommand();
+                    CheckinAsNewItemVisible = SelectedTab.ViewModel is NewDocumentViewModel;
+                }
                 UpdateButtons();
             }
             else

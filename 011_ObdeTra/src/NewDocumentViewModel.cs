@@ -148,8 +148,8 @@ namespace ObdeTra
         }
 
         /// <summary>
-        /// Gives each row the class and format it names (by description), the index of its format,
-        /// and takes the letter date from the first mail.
+        /// Gives each row the class and format it names (by description; a named format stays with the class),
+        /// the index of its format, and takes the letter date from the first mail.
         /// </summary>
         public void FillData()
         {
@@ -160,6 +160,7 @@ namespace ObdeTra
                     continue;
                 var formatItem = classItem.Children.FirstOrDefault(f => f.DocFormat.ToString() == (document.SelectedClassFormatDiscription ?? document.DocClassFormat));
                 document.UpdateDocClassFormat(formatItem ?? classItem, false);
+                document.CustomClassFormat = formatItem != null;
                 document.DocFormatSelectedIndex = formatItem == null ? -1 : classItem.Children.IndexOf(formatItem);
             }
             var mail = DocumentsList.FirstOrDefault(d => d.IsMailItem);

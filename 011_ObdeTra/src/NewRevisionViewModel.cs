@@ -18,7 +18,7 @@ namespace ObdeTra
         private bool _isIFSApplicationsTen;
         private DateTime _letterDateSelected;
         private string _message;
-        /// <summary>Text typed into the combo box that matches none of its entries.</summary>
+        /// <summary>Sender/receiver typed into the combo box that matches none of its entries.</summary>
         public string _newItem;
 
         public NewRevisionViewModel(List<DocumentViewModel> documents, ADDOMSOType applicationType)
@@ -83,7 +83,7 @@ namespace ObdeTra
             var service = new CheckInService();
             foreach (var document in pending)
             {
-                if (!service.CheckInNewRevision(document, release))
+                if (!service.CheckInNewRevision(document, release, _newItem, LetterDateSelected))
                 {
                     Message = Resources.msgCreateNewRevFailed + " " + service.LastError;
                     return;

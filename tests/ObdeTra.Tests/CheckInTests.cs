@@ -12,7 +12,9 @@ using Welralin.Fnd.Base;
 using Welralin.Fnd.DataAccess;
 using Welralin.Fnd.Library;
 using Xunit;
+using Telbera.CheckInNewRevisionWindow;
 using Text = ObdeTra.Properties.Resources;
+using DialogText = Telbera.CheckInNewRevisionWindow.Properties.Resources;
 
 namespace ObdeTra.Tests
 {
@@ -32,9 +34,23 @@ namespace ObdeTra.Tests
             }
             var da = new DataAccess();
             Assert.True(da.LogOn(false), da.GetLastError());
-            var cmd = new DBCommand { CommandString = "BEGIN INSERT INTO &AO.doc_class (doc_class, doc_name) SELECT :CLS, :CLS FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.doc_class WHERE doc_class = :CLS); END;" };
+            var cmd = new DBCommand { CommandString = "BEGIN INSERT INTO &AO.doc_class (doc_class, doc_name) SELECT :CLS, :CLS FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.doc_class WHERE doc_class = :CLS); " +
+                "INSERT INTO &AO.edm_application (document_type, file_type, file_extension, description) SELECT 'ORIGINAL', 'TXT', 'TXT', 'Text' FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.edm_application WHERE file_type = 'TXT'); END;" };
             cmd.Columns.Add(new DBAttribute("CLS", DocClass, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
             Assert.True(da.ExecuteDbCommand(cmd), da.GetLastError());
+        }
+
+        private static string Issue(DocumentViewModel doc, string rev, string columns) =>
+            string.Join("|", new DataAccess().RunSqlQuery($"SELECT {columns} FROM &AO.doc_issue WHERE doc_class = '{doc.DocClass}' AND doc_no = '{doc.ResultValue}' AND doc_rev = '{rev}'").Rows[0].ItemArray);
+
+        // A document filed by the new-document check-in.
+        private static DocumentViewModel Filed(string messageId = null)
+        {
+            LogOn();
+            var doc = NewFile("obdetra-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            doc.MessageId = messageId;
+            Assert.True(new CheckInService().CheckInNew(doc, "PRELIMINARY", null, null, DateTime.MinValue, out _));
+            return doc;
         }
 
         private static DocumentViewModel NewFile(string title)
@@ -107,6 +123,83 @@ namespace ObdeTra.Tests
         }
 
         [Fact]
+        public void TheRevisionTabChecksInANewRevisionOfTheNumberTypedInWithItsLetterDateAndSender()
+        {
+            var filed = Filed();
+            var typed = NewFile("obdetra-rev-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            typed.ResultValue = filed.ResultValue;
+            typed.DocumentNewRevision = filed.DocRevision + "9";
+            typed.RevisionText = "typed in";
+            var newRevision = new NewRevisionViewModel(new List<DocumentViewModel> { typed }, ADDOMSOType.None) { LetterDateSelected = new DateTime(2026, 5, 6), _newItem = "ACME" };
+
+            newRevision.Checkin(false, false);
+
+            Assert.Equal(Text.msgNewRevisionCreated, newRevision.Message);
+            Assert.StartsWith("2026-05-06", Issue(filed, filed.DocRevision + "9", "letter_date"));
+            Assert.Equal("ACME", Issue(filed, filed.DocRevision + "9", "correspondent"));
+        }
+
+        [Fact]
+        public void AMailFiledBeforeIsFoundFiledSoItMayBeCheckedInAgainAsNew()
+        {
+            string messageId = "<" + Guid.NewGuid().ToString("N") + "@obdetra>";
+            Filed(messageId);
+
+            // As MainViewModel.Logon sets CheckinAsNewItemAvailable.
+            Assert.True(new CheckInService().IsMailFiled(new DocumentViewModel { MessageId = messageId }));
+            Assert.False(new CheckInService().IsMailFiled(new DocumentViewModel { MessageId = messageId + "x" }));
+        }
+
+        [Fact]
+        public void NewRevisionDialogLooksUpTheNumberAndChecksInTheLatestFileAsANewReleasedRevision()
+        {
+            var filed = Filed();
+            var dialog = new NewRevisionCheckIn();
+
+            Assert.Null(dialog.LookUp(filed.ResultValue));
+            Assert.Equal((filed.DocRevision, filed.DocumentTitle), (dialog.Document.DocRevision, dialog.Title));
+            // Check in and continue would check the revision out again: DataAccess.CheckOut asks through WPF, which Mono lacks.
+            Assert.Null(dialog.CheckIn(filed.DocRevision + "2", "second", "", DateTime.MinValue, true, false, out _));
+
+            Assert.Equal("second|Released", Issue(filed, filed.DocRevision + "2", "rev_comment, state"));
+            new DataAccess().GetFileNameAndData(filed.DocClass, filed.ResultValue, filed.DocSheet, filed.DocRevision + "2", out byte[] data, out _, "ORIGINAL");
+            Assert.Equal(filed.DocumentTitle, System.Text.Encoding.UTF8.GetString(data));
+        }
+
+        [Fact]
+        public void NewRevisionDialogWantsANumberOfADocumentAndANewRevisionWithItsText()
+        {
+            var filed = Filed();
+            var dialog = new NewRevisionCheckIn();
+
+            Assert.Equal(DialogText.msgFieldNotValidated, dialog.Validate("B", "text"));
+            Assert.Equal(DialogText.msgDocNoIsMandatory, dialog.LookUp(" "));
+            Assert.Equal(DialogText.msgNoDocFound, dialog.LookUp("NO-SUCH-" + Guid.NewGuid().ToString("N")));
+            Assert.Null(dialog.LookUp(filed.ResultValue));
+            Assert.Equal(DialogText.msgNewRevisionIsMandatory, dialog.Validate("", "text"));
+            Assert.Equal(DialogText.msgRevisionAlreadyExists, dialog.Validate(filed.DocRevision, "text"));
+            Assert.Equal(DialogText.msgRevisionTextIsMandatory, dialog.CheckIn("B", "", "", DateTime.MinValue, false, false, out _));
+        }
+
+        [Fact]
+        public void CreateFromTemplateKeepsTheFormatTheTemplateNamesUntilAnotherClassIsPicked()
+        {
+            var letters = new DocClass("LTR", "Letters");
+            var doc = new DocumentViewModel { FileName = "offer.docx", SelectedDocClassText = "Letters", SelectedClassFormatDiscription = "A4 page" };
+            foreach (var docClass in new[] { letters, new DocClass("MEMO", "Memos") })
+                doc.DocClassFormatCollection.Add(new DocClassFormatTreeItem(docClass, null, null) { Children = { new DocClassFormatTreeItem(docClass, new DocFormat("A4", "A4 page", docClass.Value), null) } });
+            new NewDocumentViewModel(new List<DocumentViewModel> { doc }, ADDOMSOType.None, true, null).FillData();
+
+            // MainViewModel.LogonAsync with createFromTemplate: the class node of the row's class, then the tree's format node.
+            doc.UpdateDocClassFormat(doc.DocClassFormatCollection[0], false);
+            Assert.Equal(("LTR", "A4", "A4 page"), (doc.DocClass, doc.DocFormat, doc.DocClassFormat));
+            Assert.Contains(doc.DocClassFormatCollection[0].Children, f => f.DocFormat.ValueDescription.Equals(doc.DocClassFormat));
+
+            doc.UpdateDocClassFormat(doc.DocClassFormatCollection[1], false);
+            Assert.Equal(("MEMO", null), (doc.DocClass, doc.DocFormat));
+        }
+
+        [Fact]
         public void NothingIsFiledWithoutClassNumberNewRevisionOrRevisionText()
         {
             var service = new CheckInService();
@@ -115,14 +208,14 @@ namespace ObdeTra.Tests
             Assert.Equal(Text.msgDocumentClassMandatory, service.LastError);
 
             var filed = new DocumentViewModel { FileName = file.FileName, DocClass = "C", DocRevision = "A1" };
-            Assert.False(service.CheckInNewRevision(filed, false));
+            Assert.False(service.CheckInNewRevision(filed, false, null, DateTime.MinValue));
             Assert.Equal(Text.msgCheckInGetDocRevInfo, service.LastError);
             filed.ResultValue = "100";
             filed.DocumentNewRevision = "A1";
-            Assert.False(service.CheckInNewRevision(filed, false));
+            Assert.False(service.CheckInNewRevision(filed, false, null, DateTime.MinValue));
             Assert.Equal(Text.msgNewDocumentRevisionMustBeSet, service.LastError);
             filed.DocumentNewRevision = "A2";
-            Assert.False(service.CheckInNewRevision(filed, false));
+            Assert.False(service.CheckInNewRevision(filed, false, null, DateTime.MinValue));
             Assert.Equal(Text.msgRevisionTextIsMandatory, service.LastError);
             Assert.False(filed.IsCheckedIn);
         }

@@ -116,7 +116,7 @@ namespace ObdeTra.Controls
         public string SelectedClassFormatDiscription { get; set; }
         /// <summary>The format's description.</summary>
         public string DocClassFormat { get; set; }
-        /// <summary>The format was picked by the user, so a class picked later leaves it in place.</summary>
+        /// <summary>The row's format was given (named by the row or picked), so its class picked again leaves it in place.</summary>
         public bool CustomClassFormat { get; set; }
 
         public List<WelralinConnectionObject> ConnectionObjects { get; set; } = new List<WelralinConnectionObject>();
@@ -143,6 +143,7 @@ namespace ObdeTra.Controls
         {
             if (item?.DocClass == null)
                 return;
+            bool sameClass = DocClass == item.DocClass.Value;
             DocClass = item.DocClass.Value;
             SelectedDocClassText = item.DocClass.ToString();
             if (item.DocFormat != null)
@@ -150,7 +151,7 @@ namespace ObdeTra.Controls
                 DocFormat = item.DocFormat.Value;
                 DocClassFormat = item.DocFormat.ToString();
             }
-            else if (!CustomClassFormat)
+            else if (!CustomClassFormat || !sameClass)
             {
                 DocFormat = null;
                 DocClassFormat = null;

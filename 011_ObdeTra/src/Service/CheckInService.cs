@@ -7,6 +7,8 @@ using Microsoft.Office.Interop.Outlook;
 using ObdeTra.Controls;
 using ObdeTra.Properties;
 using Welralin.Fnd.Base;
+using WelveVia.Library.FindDocumentService;
+using WelveVia.Library.FindDocumentService.Entities;
 
 namespace ObdeTra.Service
 {
@@ -92,10 +94,35 @@ namespace ObdeTra.Service
             return true;
         }
 
-        /// <summary>Checks the row's file in as the revision DocumentNewRevision of the document it was filed as.</summary>
-        public bool CheckInNewRevision(DocumentViewModel doc, bool release)
+        /// <summary>
+        /// The revisions of the document whose number the row holds, latest first; the row takes the class, sheet
+        /// and revision of the latest. Empty when the number names no document.
+        /// </summary>
+        public IList<DocInfoRevision> LookUpRevisions(DocumentViewModel doc)
+        {
+            var revisions = new FindDocumentService().GetDocumentRevisions(doc.ResultValue) ?? new List<DocInfoRevision>();
+            var latest = revisions.FirstOrDefault();
+            if (latest != null)
+            {
+                doc.DocClass = latest.Class;
+                doc.DocSheet = latest.Sheet;
+                doc.DocRevision = latest.Rev;
+            }
+            return revisions;
+        }
+
+        /// <summary>Whether the row's mail is in the ERP already.</summary>
+        public bool IsMailFiled(DocumentViewModel doc) => _dataAccess.GetMailItems(doc.MessageId)?.Count > 0;
+
+        /// <summary>
+        /// Checks the row's file in as the revision DocumentNewRevision of the document it was filed as, or of the
+        /// document whose number was typed in, with the sender and the letter date (when set).
+        /// </summary>
+        public bool CheckInNewRevision(DocumentViewModel doc, bool release, string sender, DateTime letterDate)
         {
             LastError = string.Empty;
+            if (string.IsNullOrEmpty(doc.DocRevision) && !string.IsNullOrEmpty(doc.ResultValue))
+                LookUpRevisions(doc);
             if (string.IsNullOrEmpty(doc.ResultValue) || string.IsNullOrEmpty(doc.DocClass))
             {
                 LastError = Resources.msgCheckInGetDocRevInfo;
@@ -122,8 +149,11 @@ namespace ObdeTra.Service
                 Type = "ORIGINAL",
                 LocalPath = Path.GetDirectoryName(file),
                 LocalFileName = Path.GetFileName(file),
-                FileExt = Path.GetExtension(file).TrimStart('.')
+                FileExt = Path.GetExtension(file).TrimStart('.'),
+                Sender = sender
             };
+            if (letterDate > DateTime.MinValue)
+                info.SetLetterDate(letterDate);
             if (!_dataAccess.CheckinNewRevisionFile(ref info, doc.DocumentNewRevision, doc.RevisionText, out bool canceled, string.Empty, release))
             {
                 LastError = string.IsNullOrEmpty(_dataAccess.GetLastError()) ? Resources.msgCreateNewRevFailed : _dataAccess.GetLastError();
