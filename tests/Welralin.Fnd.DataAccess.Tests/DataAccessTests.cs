@@ -52,6 +52,22 @@ namespace Welralin.Fnd.DataAccess.Tests
             Assert.True(_db.LogOff() && !_connection.Connected);
         }
 
+        [Theory]
+        [InlineData(null, true)]
+        [InlineData("wrong", false)]
+        public void LogOnTakesTheStoredPasswordAndTheServerRefusesAWrongOne(string stored, bool loggedOn)
+        {
+            using (var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.EnvironmentRoot + @"\ErpStandIn"))
+            {
+                env.SetValue("PasswordHash", DataProtection.Protect(stored ?? Environment.GetEnvironmentVariable("ERP_PASSWORD") ?? "oasuser"));
+                var db = new WelralinDataAccess(new WelralinConnection(true, false));
+                env.DeleteValue("PasswordHash");
+                Assert.Equal(loggedOn, db.LogOn(true));
+                Assert.Contains(loggedOn ? "" : "password authentication failed", db.DataAccess._result.LastErrorMessage);
+                db.LogOff();
+            }
+        }
+
         [Fact]
         public void QueryBindsParametersByNameAndTakesEmptyAsNull()
         {

@@ -92,6 +92,8 @@ namespace Welralin.Fnd.DataAccess
                 IFSVersion = version;
             if (!string.IsNullOrEmpty(env.User))
                 UserName = env.User;
+            if (!string.IsNullOrEmpty(env.PasswordHash))
+                Password = DataProtection.Unprotect(env.PasswordHash);
             SingleSignon = string.Equals(env.SingleSignon, "True", StringComparison.OrdinalIgnoreCase);
             ForceWindowsAuthentication = string.Equals(env.ForceWindowsAuthentication, "True", StringComparison.OrdinalIgnoreCase);
             UseDocumentsStreaming = string.Equals(env.UseDocumentsStreaming, "True", StringComparison.OrdinalIgnoreCase);
