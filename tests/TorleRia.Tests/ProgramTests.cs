@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using Microsoft.Win32;
+using Welralin.Fnd.Library;
 using Xunit;
 
 namespace TorleRia.Tests
@@ -42,9 +44,14 @@ namespace TorleRia.Tests
         }
 
         [Fact]
-        public void Main_SavesTheReportWhereTheUserPicks()
+        public void Main_LogsOnWithTheStoredPasswordAndSavesTheReportWhereTheUserPicks()
         {
             string report = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".html");
+            ErpStandIn.WriteSettings();
+            var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.EnvironmentRoot + @"\ErpStandIn");
+            env.SetValue("PasswordHash", DataProtection.Protect(Environment.GetEnvironmentVariable("ERP_PASSWORD") ?? "oasuser"));
+            env.SetValue("AutomaticLogon", "True");
+            env.Flush();
             try
             {
                 string output = Run("type --delay 20 " + report, "key Return");
@@ -52,9 +59,13 @@ namespace TorleRia.Tests
                 string html = File.ReadAllText(report);
                 Assert.Contains("<td>Runtime</td><td style=\"color:green\">Passed</td>", html);
                 Assert.Contains("<td>Licence</td><td style=\"color:red\">Failed</td>", html);
+                Assert.Contains("<td>ERP session</td><td style=\"color:green\">Passed</td>", html);
             }
             finally
             {
+                env.DeleteValue("PasswordHash");
+                env.DeleteValue("AutomaticLogon");
+                env.Dispose();
                 File.Delete(report);
             }
         }

@@ -60,8 +60,10 @@ namespace Welralin.Fnd.DataAccess.Tests
             using (var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.EnvironmentRoot + @"\ErpStandIn"))
             {
                 env.SetValue("PasswordHash", DataProtection.Protect(stored ?? Environment.GetEnvironmentVariable("ERP_PASSWORD") ?? "oasuser"));
+                env.SetValue("AutomaticLogon", "True");
                 var db = new WelralinDataAccess(new WelralinConnection(true, false));
                 env.DeleteValue("PasswordHash");
+                env.DeleteValue("AutomaticLogon");
                 Assert.Equal(loggedOn, db.LogOn(true));
                 Assert.Contains(loggedOn ? "" : "password authentication failed", db.DataAccess._result.LastErrorMessage);
                 db.LogOff();

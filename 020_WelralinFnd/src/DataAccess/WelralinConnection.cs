@@ -92,7 +92,8 @@ namespace Welralin.Fnd.DataAccess
                 IFSVersion = version;
             if (!string.IsNullOrEmpty(env.User))
                 UserName = env.User;
-            if (!string.IsNullOrEmpty(env.PasswordHash))
+            // A stored password logs on by itself only with AutomaticLogon; else the logon dialog offers it.
+            if (!string.IsNullOrEmpty(env.PasswordHash) && string.Equals(env.AutomaticLogon, "True", StringComparison.OrdinalIgnoreCase))
                 Password = DataProtection.Unprotect(env.PasswordHash);
             SingleSignon = string.Equals(env.SingleSignon, "True", StringComparison.OrdinalIgnoreCase);
             ForceWindowsAuthentication = string.Equals(env.ForceWindowsAuthentication, "True", StringComparison.OrdinalIgnoreCase);
