@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Xml.Linq;
 using Extensibility;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop;
@@ -60,6 +62,9 @@ namespace ZenviVio.Tests
 
             _tools.ButtonType("Refresh", RibbonButtonType.ToggleButton);
             Assert.Equal("Refresh", _connect.Button_GetLabel(Control("toggle_btn6")));
+            // The ribbon holds the toggle button in the button's place.
+            var toggle = XDocument.Parse(_connect.GetCustomUI("Microsoft.Excel.Workbook")).Descendants().Single(e => (string)e.Attribute("id") == "toggle_btn6");
+            Assert.Equal("grp2", toggle.Parent.Attribute("id").Value);
             _tools.RemoveButton("Refresh");
             Assert.Equal(string.Empty, _connect.Button_GetLabel(Control("toggle_btn6")));
             _tools.RemoveGroup("Data");
