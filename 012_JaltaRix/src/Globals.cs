@@ -50,6 +50,8 @@ namespace JaltaRix
 
         public IApplicationApi CreateApplicationApi(object application)
         {
+            // The adapter made for this application stays, with the documents it knows.
+            if (ApplicationApi != null && application != null && ReferenceEquals(application, ApplicationObject)) return ApplicationApi;
             ApplicationObject = application;
             switch (application)
             {

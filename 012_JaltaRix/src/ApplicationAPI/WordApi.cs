@@ -621,6 +621,8 @@ namespace JaltaRix.ApplicationAPI
 
         public DocumentInfo CurrentDocumentInfo() 
         {
+            if (_infoCurrent == null)
+                AppWordDocumentChange();
             return _infoCurrent;
         }
 
