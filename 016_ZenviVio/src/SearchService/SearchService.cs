@@ -27,6 +27,13 @@ namespace ZenviVio.SearchService
         private static SearchServiceManager ActiveDialog { get; set; }
         private SearchServiceMode _mode;
 
+        public SearchService()
+        {
+            // A workbook that closes takes the search dialogs with it.
+            if (JaltaRix.Globals.ApplicationObject is AppEvents_Event excel)
+                excel.WorkbookBeforeClose += OnWorkbookBeforeClose;
+        }
+
         internal SearchServiceMode Mode
         {
             get => _mode;

@@ -21,6 +21,9 @@ namespace ZenviVio.SearchService.GUI
                 OnResult = r => { Result = r; DialogResult = true; Close(); }
             };
             DataContext = viewModel;
+            // The rows are fetched once the dialog shows; Multiple mode returns the list's selection.
+            viewModel.SelectedDataRows = RecordsListView.SelectedItems;
+            Loaded += (sender, args) => viewModel.InitializeCommand.Execute(null);
         }
     }
 }
