@@ -300,7 +300,7 @@ namespace JaltaRix.ApplicationAPI
             // is not marked checked out with server type NativeFileSystem, or a process named
             // IFSAurenaAgent is running.
             if ((!this.IsCheckedOut && this._serverType == WELRALINCheckOutApplication.NativeFileSystem.ToString() && !this.NoCheckOut)
-                || (Process.GetProcesses().Any(o => o.ProcessName == "IFSAurenaAgent") && !this.NoCheckOut))
+                || (Process.GetProcessesByName("IFSAurenaAgent").Any() && !this.NoCheckOut))
             {
                 // Read state from ifs
                 List<string> stateList = new List<string>();
