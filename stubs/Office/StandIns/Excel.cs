@@ -202,7 +202,8 @@ namespace Microsoft.Office.Interop.Excel
         public Sheets Sheets => SheetItems;
         public Sheets Worksheets => SheetItems;
         public Names Names { get; }
-        public XmlMaps XmlMaps { get; set; }
+        public XmlMaps XmlMaps => _xmlMaps ??= new XmlMapsClass(this);
+        private XmlMapsClass _xmlMaps;
         public object BuiltinDocumentProperties { get; } = new DocumentPropertiesClass("Title", "Subject", "Author", "Keywords", "Comments", "Category", "Manager", "Company", "Creation Date", "Last Save Time");
         public object CustomDocumentProperties { get; } = new DocumentPropertiesClass();
         public CustomXMLParts CustomXMLParts { get; } = new CustomXMLPartsClass();
@@ -633,7 +634,18 @@ namespace Microsoft.Office.Interop.Excel
         public object Cut(object Destination) => throw StandIn.NotModelled();
         public object AutoFilter(object Field, object Criteria1, XlAutoFilterOperator Operator, object Criteria2, object VisibleDropDown) => throw StandIn.NotModelled();
         public object Copy(object Destination) => throw StandIn.NotModelled();
-        public object Insert(object Shift, object CopyOrigin) => throw StandIn.NotModelled();
+        /// <summary>Inserting whole rows moves the rows below down; a table they fall in grows.</summary>
+        public object Insert(object Shift, object CopyOrigin)
+        {
+            if (C1 != 1 || C2 != WorksheetClass.MaxColumn) throw StandIn.NotModelled();
+            foreach (var entry in Sheet.CellMap.Where(k => k.Key.Row >= R1).OrderByDescending(k => k.Key.Row).ToList())
+            {
+                Sheet.CellMap.Remove(entry.Key);
+                Sheet.CellMap[(entry.Key.Row + RowCount, entry.Key.Column)] = entry.Value;
+            }
+            foreach (var table in ((ListObjectsClass)Sheet.ListObjects).Items.Where(t => t.Top < R1 && t.Bottom >= R1)) table.Bottom += RowCount;
+            return true;
+        }
         public object PasteSpecial(XlPasteType Paste, XlPasteSpecialOperation Operation, object SkipBlanks, object Transpose) => throw StandIn.NotModelled();
         public Range Find(object What, object After, object LookIn, object LookAt, object SearchOrder, XlSearchDirection SearchDirection, object MatchCase, object MatchByte, object SearchFormat) => throw StandIn.NotModelled();
         public Range FindNext(object After) => throw StandIn.NotModelled();
@@ -931,7 +943,9 @@ namespace Microsoft.Office.Interop.Excel
         public ListColumns ListColumns => new ListColumnsClass(this);
         public ListRows ListRows => new ListRowsClass(this);
         public AutoFilter AutoFilter => throw StandIn.NotModelled();
-        public XmlMap XmlMap => throw StandIn.NotModelled();
+        /// <summary>The XML map its columns are mapped to (ListColumn.XPath.SetValue), by column index.</summary>
+        internal readonly Dictionary<int, (XmlMapClass Map, string Path)> XPaths = new Dictionary<int, (XmlMapClass, string)>();
+        public XmlMap XmlMap => XPaths.Values.Select(x => x.Map).FirstOrDefault();
         public bool ShowTotals { get; set; }
         public object TableStyle { get; set; }
 
@@ -941,7 +955,13 @@ namespace Microsoft.Office.Interop.Excel
             Range.ClearContents();
         }
 
-        public void Resize(Range Range) => throw StandIn.NotModelled();
+        /// <summary>A table keeps its header row and columns; its last row follows the range given.</summary>
+        public void Resize(Range Range)
+        {
+            var range = (RangeClass)Range;
+            if (range.R1 != Top || range.C1 != LeftColumn || range.C2 != RightColumn) throw StandIn.NotModelled();
+            Bottom = range.R2;
+        }
     }
 
     public class ListColumnsClass : ListColumns
@@ -984,7 +1004,7 @@ namespace Microsoft.Office.Interop.Excel
         public string Name { get => Convert.ToString(_table.Sheet.Cell(_table.Top, Column, false)?.Value); set => _table.Sheet.Cell(_table.Top, Column, true).Value = value; }
         public Range Range => new RangeClass(_table.Sheet, _table.Top, Column, _table.Bottom, Column);
         public Range DataBodyRange => _table.Bottom > _table.Top ? new RangeClass(_table.Sheet, _table.Top + 1, Column, _table.Bottom, Column) : null;
-        public XPath XPath => throw StandIn.NotModelled();
+        public XPath XPath => new XPathClass(_table, Index);
         public ListDataFormat ListDataFormat => throw StandIn.NotModelled();
         public void Delete() => throw StandIn.NotModelled();
     }
@@ -1106,5 +1126,80 @@ namespace Microsoft.Office.Interop.Excel
         public string TextToDisplay { get; set; }
         public Range Range { get; }
         public void Delete() => _owner.Items.Remove(this);
+    }
+
+    /// <summary>A workbook's XML maps; Add names a map after its schema's root element, as Excel does.</summary>
+    public class XmlMapsClass : XmlMaps
+    {
+        internal readonly List<XmlMapClass> Items = new List<XmlMapClass>();
+        private readonly WorkbookClass _workbook;
+
+        internal XmlMapsClass(WorkbookClass workbook) => _workbook = workbook;
+
+        public int Count => Items.Count;
+
+        public XmlMap Add(string Schema, object RootElementName)
+        {
+            var root = System.Xml.Linq.XDocument.Parse(Schema).Root.Elements().First(e => e.Name.LocalName == "element").Attribute("name").Value;
+            var map = new XmlMapClass(_workbook) { Name = root + "_Map" };
+            Items.Add(map);
+            return map;
+        }
+
+        public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
+    }
+
+    /// <summary>An XML map: ImportXml fills the table columns mapped to it, one table row per repeating element.</summary>
+    public class XmlMapClass : XmlMap
+    {
+        private readonly WorkbookClass _workbook;
+
+        internal XmlMapClass(WorkbookClass workbook) => _workbook = workbook;
+
+        private IEnumerable<ListObjectClass> Tables => _workbook.SheetItems.Items.SelectMany(s => ((ListObjectsClass)s.ListObjects).Items).Where(t => t.XPaths.Values.Any(x => x.Map == this));
+
+        public string Name { get; set; }
+        public object Parent => _workbook;
+
+        public void Delete()
+        {
+            ((XmlMapsClass)_workbook.XmlMaps).Items.Remove(this);
+            foreach (var table in Tables.ToList()) table.XPaths.Clear();
+        }
+
+        public XlXmlExportResult Export(string Url, object Overwrite) => throw StandIn.NotModelled();
+
+        public XlXmlImportResult ImportXml(string XmlData, object Overwrite)
+        {
+            var rows = System.Xml.Linq.XDocument.Parse(XmlData).Root.Elements().ToList();
+            foreach (var table in Tables)
+            {
+                foreach (var key in table.Sheet.CellMap.Keys.Where(k => k.Row > table.Top && k.Row <= table.Bottom && k.Column >= table.LeftColumn && k.Column <= table.RightColumn).ToList())
+                    table.Sheet.CellMap.Remove(key);
+                table.Bottom = table.Top + Math.Max(1, rows.Count);
+                foreach (var column in table.XPaths)
+                    for (int i = 0; i < rows.Count; i++)
+                        table.Sheet.Cell(table.Top + 1 + i, table.LeftColumn + column.Key - 1, true).Value = rows[i].Element(column.Value.Path.Substring(column.Value.Path.LastIndexOf('/') + 1))?.Value;
+            }
+            StandIn.Record("XmlMap.ImportXml " + Name);
+            return XlXmlImportResult.xlXmlImportSuccess;
+        }
+    }
+
+    /// <summary>The XML path a table column is mapped to (null when it has none).</summary>
+    public class XPathClass : XPath
+    {
+        private readonly ListObjectClass _table;
+        private readonly int _column;
+
+        internal XPathClass(ListObjectClass table, int column)
+        {
+            _table = table;
+            _column = column;
+        }
+
+        public string Value => _table.XPaths.TryGetValue(_column, out var path) ? path.Path : null;
+
+        public void SetValue(XmlMap Map, string XPath, object SelectionNamespace, object Repeating) => _table.XPaths[_column] = ((XmlMapClass)Map, XPath);
     }
 }
