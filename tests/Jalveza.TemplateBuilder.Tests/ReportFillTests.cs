@@ -8,6 +8,7 @@ using Welralin.Fnd.DataAccess;
 using WelralinFndWPF.Messanger;
 using Xunit;
 using DataAccess = JaltaRix.DataAccess;
+using Excel = Microsoft.Office.Interop.Excel;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace Jalveza.TemplateBuilder.Tests
@@ -15,8 +16,8 @@ namespace Jalveza.TemplateBuilder.Tests
     // A grid query's data on its way from the ERP into the document's report table.
     public class ReportFillTests
     {
-        [Fact]
-        public void AReportRunOnTheErpFillsItsWordTableWhenItsThreadFinishes()
+        // Two orders in the ERP and the report on them, run as the pane's queue runs it; the tab is told it finished.
+        private static string RunOrdersReport(QuickReport report, Action<QuickReport> placeInDocument)
         {
             ErpStandIn.WriteSettings();
             if (Globals.AGlobal._gConnection?.Connected != true)
@@ -27,20 +28,13 @@ namespace Jalveza.TemplateBuilder.Tests
             var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O || '-1', 'Planned'); INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O || '-2', 'Released'); end;" };
             cmd.Columns.Add(new DBAttribute("O", order, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
             Assert.True(data.ExecuteDbCommand(cmd), data.GetLastError());
-            var document = PaneTests.NewDocument();
-            var report = new QuickReport { CategoryName = "Sales", ReportName = "Orders", SqlExpression = $"select order_no, state from ifsapp.customer_order where order_no like '{order}%' order by order_no" };
-            object missing = Type.Missing;
-            var control = document.ContentControls.Add(Word.WdContentControlType.wdContentControlRichText, ref missing);
-            control.Title = report.ReportId;
-            var table = control.Range.Tables.Add(control.Range, 2, 3, ref missing, ref missing);
-            table.Cell(1, 1).Range.Text = "STATE";
-            table.Cell(1, 2).Range.Text = "ORDER_NO";
-            table.Cell(1, 3).Range.Text = "Note";
-            Globals.Instance.CreateApplicationApi(PaneTests.SharedWord);
+            report.SqlExpression = $"select order_no, state from ifsapp.customer_order where order_no like '{order}%' order by order_no";
+            report.ExecutionData = new ReportExecutionData(report.SqlExpression, report.ReportXmlMap, System.Globalization.CultureInfo.CurrentUICulture, true);
+            placeInDocument(report);
             var messenger = new Messenger();
             GridQueriesTabViewModel.Create(messenger, true);
             bool completed = false;
-            messenger.Register<ReportLoadingCompletedMessage>(this, m => completed = true);
+            messenger.Register<ReportLoadingCompletedMessage>(messenger, m => completed = true);
 
             // What the report's run leaves (its dispatcher round trips need WPF's Dispatcher.Invoke, which Mono lacks).
             using (var access = new WelralinDataAccess(Globals.AGlobal._gConnection))
@@ -48,8 +42,50 @@ namespace Jalveza.TemplateBuilder.Tests
             messenger.Send(new ReportLoadedByExecuteReportToolMessage(report, 0));
 
             Assert.True(completed);
+            return order;
+        }
+
+        [Fact]
+        public void AFinishedReportFillsItsWordTableByColumnTitle()
+        {
+            var document = PaneTests.NewDocument();
+            Word.Table table = null;
+            string order = RunOrdersReport(new QuickReport { CategoryName = "Sales", ReportName = "Orders" }, report =>
+            {
+                object missing = Type.Missing;
+                var control = document.ContentControls.Add(Word.WdContentControlType.wdContentControlRichText, ref missing);
+                control.Title = report.ReportId;
+                table = control.Range.Tables.Add(control.Range, 2, 3, ref missing, ref missing);
+                table.Cell(1, 1).Range.Text = "STATE";
+                table.Cell(1, 2).Range.Text = "ORDER_NO";
+                table.Cell(1, 3).Range.Text = "Note";
+                Globals.Instance.CreateApplicationApi(PaneTests.SharedWord);
+            });
+
             Assert.Equal(new[] { "STATE", "ORDER_NO", "Note", "Planned", order + "-1", "", "Released", order + "-2", "" },
                 table.Rows.Cast<Word.Row>().SelectMany(r => r.Cells.Cast<Word.Cell>()).Select(c => c.Range.Text));
+        }
+
+        [Fact]
+        public void AFinishedReportFillsTheExcelTableOfItsXmlMapWithRoomForItsRows()
+        {
+            var excel = new Excel.ApplicationClass();
+            var workbook = excel.Workbooks.Add(Type.Missing);
+            Excel.Worksheet sheet = workbook.Sheets[1];
+            sheet.Cells[3, 2] = "Order";
+            sheet.Cells[3, 3] = "State";
+            sheet.Cells[5, 2] = "Total";
+            Excel.ListObject table = sheet.ListObjects.Add(Excel.XlListObjectSourceType.xlSrcRange, sheet.Range["B3", "C4"]);
+            var report = new QuickReport { CategoryName = "Sales", ReportName = "Orders" };
+            report.DeserializeColumns("ORDER_NO=string=ORDER_NO;STATE=string=STATE;");
+            report.ReportXmlMap = workbook.XmlMaps.Add("<xsd:schema xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"><xsd:element name=\"Sales\" /></xsd:schema>");
+            report.ReportXmlMap.Name = report.ReportId;
+            table.ListColumns[1].XPath.SetValue(report.ReportXmlMap, "/Sales/Orders/ORDER_NO");
+            table.ListColumns[2].XPath.SetValue(report.ReportXmlMap, "/Sales/Orders/STATE");
+            string order = RunOrdersReport(report, r => Globals.Instance.CreateApplicationApi(excel));
+
+            Assert.Equal(new object[] { "Order", "State", order + "-1", "Planned", order + "-2", "Released" }, ((Array)table.Range.Value).Cast<object>());
+            Assert.Equal("Total", sheet.Cells[6, 2].Value);
         }
     }
 }
