@@ -9,6 +9,7 @@ using WelralinFndWPF.Messanger;
 using Xunit;
 using DataAccess = JaltaRix.DataAccess;
 using Excel = Microsoft.Office.Interop.Excel;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace Jalveza.TemplateBuilder.Tests
@@ -87,5 +88,24 @@ namespace Jalveza.TemplateBuilder.Tests
             Assert.Equal(new object[] { "Order", "State", order + "-1", "Planned", order + "-2", "Released" }, ((Array)table.Range.Value).Cast<object>());
             Assert.Equal("Total", sheet.Cells[6, 2].Value);
         }
+
+        [Fact]
+        public void AFinishedReportFillsThePowerPointTableTitledWithItsId()
+        {
+            var powerPoint = new PowerPoint.ApplicationClass();
+            var presentation = (PowerPoint.PresentationClass)powerPoint.Presentations.Open("Deck" + Guid.NewGuid().ToString("N") + ".pptx", Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse);
+            var shape = ((PowerPoint.ShapesClass)((PowerPoint.SlidesClass)presentation.Slides).Add().Shapes).AddTable(2, 2);
+            shape.Name = "ADDOTABLE";
+            shape.Table.Cell(1, 1).Shape.TextFrame.TextRange.Text = "STATE";
+            shape.Table.Cell(1, 2).Shape.TextFrame.TextRange.Text = "ORDER_NO";
+            var report = new QuickReport { CategoryName = "Sales", ReportName = "Orders" };
+            report.DeserializeColumns("ORDER_NO=string=ORDER_NO;STATE=string=STATE;");
+            shape.Table.Title = report.ReportId;
+            string order = RunOrdersReport(report, r => Globals.Instance.CreateApplicationApi(powerPoint));
+
+            Assert.Equal(new[] { "STATE", "ORDER_NO", "Planned", order + "-1", "Released", order + "-2" },
+                shape.Table.Rows.Cast<PowerPoint.Row>().SelectMany(r => r.Cells.Cast<PowerPoint.Cell>()).Select(c => c.Shape.TextFrame.TextRange.Text));
+        }
     }
 }
+
