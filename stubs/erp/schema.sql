@@ -194,8 +194,11 @@ CREATE VIEW object_connection AS SELECT v.lu_name, object_connection_sys.get_log
 CREATE TABLE doc_structure_tab (doc_class text, doc_no text, doc_sheet text, doc_rev text, sub_doc_class text, sub_doc_no text, sub_doc_sheet text,
   sub_doc_rev text, PRIMARY KEY (doc_class, doc_no, doc_sheet, doc_rev, sub_doc_class, sub_doc_no, sub_doc_sheet, sub_doc_rev));
 CREATE VIEW doc_structure AS SELECT * FROM doc_structure_tab;
-CREATE TABLE approval_routing (lu_name text, key_ref text, step_no int, person_id text, group_id text,
-  approval_status text DEFAULT 'Not Approved', approval_date timestamp, PRIMARY KEY (lu_name, key_ref, step_no));
+-- A step's approval_status is null until the step is handled; current_step_no is the route's first step not approved.
+CREATE TABLE approval_routing_tab (lu_name text, key_ref text, step_no int, person_id text, group_id text,
+  approval_status text, approval_date timestamp, PRIMARY KEY (lu_name, key_ref, step_no));
+CREATE VIEW approval_routing AS SELECT r.*, (SELECT min(c.step_no) FROM approval_routing_tab c WHERE c.lu_name = r.lu_name
+  AND c.key_ref = r.key_ref AND c.approval_status IS DISTINCT FROM 'Approved') current_step_no FROM approval_routing_tab r;
 CREATE TABLE technical_object_reference (lu_name text, key_ref text, technical_class text, attribute text, attrib_desc text, rowtype text,
   value_text text, value_no double precision, lov_values text, info text);
 CREATE TABLE media_item (item_id bigserial PRIMARY KEY, name text, description text, media_file text, media_object bytea, media_text text,
@@ -470,13 +473,13 @@ CREATE SCHEMA approval_routing_api;
 CREATE PROCEDURE approval_routing_api.approve_step(lu_name_ text, key_ref_ text, INOUT result_ int, INOUT persons_ text, INOUT groups_ text) LANGUAGE plpgsql AS $$
 DECLARE me text := person_info_api.get_id_for_user(fnd_session_api.get_fnd_user()); step_ int;
 BEGIN
-  SELECT min(step_no) INTO step_ FROM ifsapp.approval_routing WHERE lu_name = lu_name_ AND key_ref = key_ref_ AND approval_status <> 'Approved';
+  SELECT min(step_no) INTO step_ FROM ifsapp.approval_routing WHERE lu_name = lu_name_ AND key_ref = key_ref_ AND approval_status IS DISTINCT FROM 'Approved';
   UPDATE ifsapp.approval_routing SET approval_status = 'Approved', approval_date = localtimestamp(0)
    WHERE lu_name = lu_name_ AND key_ref = key_ref_ AND step_no = step_
      AND (person_id = me OR group_id IN (SELECT group_id FROM ifsapp.document_group_members WHERE person_id = me));
   result_ := CASE WHEN FOUND THEN 0 ELSE 2 END;
   SELECT string_agg(person_id, ';'), string_agg(group_id, ';') INTO persons_, groups_
-    FROM ifsapp.approval_routing WHERE lu_name = lu_name_ AND key_ref = key_ref_ AND approval_status <> 'Approved';
+    FROM ifsapp.approval_routing WHERE lu_name = lu_name_ AND key_ref = key_ref_ AND approval_status IS DISTINCT FROM 'Approved';
 END $$;
 
 CREATE SCHEMA quick_report_api;

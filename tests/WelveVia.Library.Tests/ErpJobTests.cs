@@ -182,6 +182,25 @@ namespace WelveVia.Library.Tests
             Assert.Equal(new[] { "A1", "B1" }, search.LoadDocuments(new SearchOptions { SearchKeyAttribText = title }).Select(d => d.Rev).OrderBy(r => r));
         }
 
+        // "My documents for approval": the revisions whose current approval step is the person's.
+        [Fact]
+        public void DocumentsForApprovalAreTheOnesAtThePersonsStep()
+        {
+            string title = Unique("Plan ");
+            var doc = NewDocument(title, Unique("CO"));
+            string key = $"DOC_CLASS={doc.Class}^DOC_NO={doc.No}^DOC_REV=B1^DOC_SHEET={doc.Sheet}^";
+            Sql("begin INSERT INTO &AO.APPROVAL_ROUTING (lu_name, key_ref, step_no, person_id) VALUES ('DocIssue', :K, 1, 'OTHER'), ('DocIssue', :K, 2, :P); end;",
+                ("K", key), ("P", AGlobal._gConnection.PersonID));
+            var mine = new SearchOptions { SearchKeyAttribText = title, PreDefinedCondition = "Approval" };
+            var search = new FindDocumentService.FindDocumentService();
+
+            Assert.Empty(search.LoadDocuments(mine));
+            Sql("begin UPDATE &AO.APPROVAL_ROUTING SET approval_status = 'Approved' WHERE key_ref = :K AND step_no = 1; end;", ("K", key));
+            Assert.Equal(new[] { "B1" }, search.LoadDocuments(mine).Select(d => d.Rev));
+            Sql("declare r integer; p varchar2(2000); g varchar2(2000); begin &AO.Approval_Routing_API.Approve_Step('DocIssue', :K, r, p, g); end;", ("K", key));
+            Assert.Empty(search.LoadDocuments(mine));
+        }
+
         [Fact]
         public void RecentlyUsedDocumentsAreTheCheckedInOnes()
         {
