@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -98,6 +99,21 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Tests
 
             Assert.Equal("b", lov.SelectedValue);
             Assert.Equal("Kind b", lov.Text);
+        }
+
+        [Fact]
+        public void ObjectConnections_ShowTheNumberOfConnectedObjects()
+        {
+            var xml = @"<DynamicDialog><Controls><Control Key='objects' Type='object_connections_general' Label='Objects'/>
+ <Control Key='quick' Type='object_connections_quick' Label='Quick' Sequence='1'/></Controls></DynamicDialog>";
+            GeneratedUI ui = new UIGenerator().Generate(Dialog.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(xml))));
+            var objects = (Controls.ObjectConnectionsControl)ui.DynamicMappings.Single(m => m.Key == "objects").WindowsFormsControl.Control;
+            objects.ObjectsList = new List<Welralin.Fnd.Base.WelralinConnectionObject> { new Welralin.Fnd.Base.WelralinConnectionObject(), new Welralin.Fnd.Base.WelralinConnectionObject() };
+            objects.FindForm().Show();
+
+            objects.SetConnectionsNumber();
+
+            Assert.Equal("Connections: 2", objects.Text);
         }
 
         [Fact]
