@@ -10,11 +10,17 @@ namespace JaltaRix.Dialogs
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        /// <summary>Whether the node is the selected one of the tree (bound by the tree's item style).</summary>
+        /// <summary>Whether the node is the selected one of the tree (bound by the tree's item style); selecting it tells the messages service.</summary>
         public bool IsSelected
         {
             get => _isSelected;
-            set { _isSelected = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsSelected))); }
+            set
+            {
+                _isSelected = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsSelected)));
+                if (value)
+                    (MessagesService as WelralinFndWPF.Messanger.IMessenger)?.Send(new Messages.DocClassFormatSelectedMessage(this));
+            }
         }
 
         public DocClass DocClass { get; }
