@@ -49,5 +49,43 @@ namespace Dorvalin.DocMan.GUI
         public DateTime DtLetterDate = DateTime.Now;
         public string SenderReceiver = string.Empty;
         public List<MailItemProperties> MailItems = new List<MailItemProperties>();
+
+        /// <summary>Reads the document's keys and access (its properties) and its state in the archive (the ERP's row), once.</summary>
+        internal void Read(JaltaRix.ApplicationAPI.DocumentInfo info)
+        {
+            DocClass.Value = info.DocClass;
+            DocNumber = info.DocNumber;
+            DocSheet = info.DocSheet;
+            DocRevision = info.DocRevision;
+            DocCheckedOut = info.IsCheckedOut;
+            DocProtection = info.PropertiesList.PropertyCollection.Item("Welralin_DocProtection")?.Value?.ToString() ?? string.Empty;
+            var row = string.IsNullOrEmpty(info.DocNumber) ? null : new DataAccess().GetExtendedProperties(info.DocNumber, info.DocClass, info.DocRevision, info.DocSheet);
+            Connected = row != null;
+            if (row != null)
+            {
+                DocFormat.Value = row["FORMAT_SIZE"].ToString();
+                DocFormat.Description = row["FORMAT_DESCRIPTION"].ToString();
+                DocClass.Description = row["CLASS_DESCRIPTION"].ToString();
+                DocState = row["STATE"].ToString();
+                UserCheckedOut = row["CHECKED_OUT_BY"].ToString();
+                UserCheckedIn = row["CHECKED_IN_BY"].ToString();
+                DateTimeCheckedOut = row["CHECKED_OUT_DATE"] is DateTime date ? date.ToString(System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
+            }
+            Initialized = true;
+        }
+
+        /// <summary>The open (saved) document as 011's check-in window takes it: its file, selected, with the archive keys read here.</summary>
+        internal ObdeTra.Controls.DocumentViewModel NewRevisionDocument(JaltaRix.ApplicationAPI.IApplicationApi application)
+        {
+            return new ObdeTra.Controls.DocumentViewModel
+            {
+                FileName = WelralinRegistry.UriToLocalFilePath(application.FileName()),
+                Selected = true,
+                DocClass = DocClass.Value,
+                ResultValue = DocNumber,
+                DocSheet = DocSheet,
+                DocRevision = DocRevision
+            };
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
@@ -7,6 +8,7 @@ using Dorvalin.DocMan.GUI.DocManTaskPane.Messages;
 using JaltaRix;
 using JaltaRix.ApplicationAPI;
 using Microsoft.Office.Core;
+using ObdeTra.Controls;
 using WelralinFndWPF.Messanger;
 
 namespace Dorvalin.DocMan.GUI.DocManTaskPane
@@ -130,26 +132,7 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane
         {
             var context = TaskPaneContextService<DocManTaskPaneContext>.GetContext(DocumentId);
             if (context != null && !context.Initialized && _applicationObject?.CurrentDocumentInfo() is JaltaRix.ApplicationAPI.DocumentInfo info)
-            {
-                context.DocClass.Value = info.DocClass;
-                context.DocNumber = info.DocNumber;
-                context.DocSheet = info.DocSheet;
-                context.DocRevision = info.DocRevision;
-                context.DocCheckedOut = info.IsCheckedOut;
-                var row = string.IsNullOrEmpty(info.DocNumber) ? null : new DataAccess().GetExtendedProperties(info.DocNumber, info.DocClass, info.DocRevision, info.DocSheet);
-                context.Connected = row != null;
-                if (row != null)
-                {
-                    context.DocFormat.Value = row["FORMAT_SIZE"].ToString();
-                    context.DocFormat.Description = row["FORMAT_DESCRIPTION"].ToString();
-                    context.DocClass.Description = row["CLASS_DESCRIPTION"].ToString();
-                    context.DocState = row["STATE"].ToString();
-                    context.UserCheckedOut = row["CHECKED_OUT_BY"].ToString();
-                    context.UserCheckedIn = row["CHECKED_IN_BY"].ToString();
-                    context.DateTimeCheckedOut = row["CHECKED_OUT_DATE"] is System.DateTime date ? date.ToString(System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
-                }
-                context.Initialized = true;
-            }
+                context.Read(info);
             if (DocumentId != null)
                 _messagesService.Send(new LoadTaskPaneContextMessage(DocumentId));
         }
@@ -157,6 +140,16 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane
         /// <summary>Puts the mode's view in the host and has its view model load the data of that mode.</summary>
         private void ShowView()
         {
+            if (_mode == TaskPaneMode.CheckInNewRevision)
+            {
+                // The new revision is typed into 011's check-in window, on its new-revision tab (as Outlook's button
+                // opens it); the pane then shows the document's properties.
+                _applicationObject.EnsureSaved(_applicationObject.CurrentDocument(), true);
+                var document = TaskPaneContextService<DocManTaskPaneContext>.GetContext(DocumentId).NewRevisionDocument(_applicationObject);
+                new ObdeTra.MainWindow(new List<DocumentViewModel> { document }, _applicationObject.ApplicationType, true, application: _applicationObject).ShowDialog();
+                _mode = TaskPaneMode.DocumentProperties;
+                ResetContext();
+            }
             if (_mode == TaskPaneMode.CheckInNew)
             {
                 if (_checkInNewView == null)
