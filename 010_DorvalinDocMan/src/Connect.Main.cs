@@ -6,9 +6,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Resources;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows.Threading;
+using System.Xml.Linq;
 using Dorvalin.DocMan.GUI;
 using Dorvalin.DocMan.GUI.DocManTaskPane;
 using Dorvalin.DocMan.Properties;
@@ -22,6 +24,8 @@ using Welralin.Fnd.Base;
 using Welralin.Fnd.Library;
 using WelralinFndWPF.Notifications;
 using Outlook = Microsoft.Office.Interop.Outlook;
+
+[assembly: InternalsVisibleTo("Dorvalin.DocMan.Tests")]
 
 namespace Dorvalin.DocMan
 {
@@ -88,7 +92,7 @@ namespace Dorvalin.DocMan
         private static ResourceManager ResourceManager => Resources.ResourceManager;
 
         /// <summary>The id of the ribbon button that shows the document's properties pane.</summary>
-        private string BtnTaskPaneName => _appType == ADDOMSOType.acOutlook ? "btnDocumentPropertiesOutlook" : "btnDocumentInfo_Properties";
+        private string BtnTaskPaneName => "btnDocumentProperties";
 
         public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
         {
@@ -182,7 +186,11 @@ namespace Dorvalin.DocMan
         {
             try
             {
-                return Process.GetCurrentProcess().MainModule.FileVersionInfo.FileMajorPart == 12 ? Resources.Ribbon : Resources.Ribbon2010;
+                var ribbon = XDocument.Parse(Process.GetCurrentProcess().MainModule.FileVersionInfo.FileMajorPart == 12 ? Resources.Ribbon : Resources.Ribbon2010);
+                // Outlook's own controls (tagged "Outlook") and its folder menu belong to Outlook's ribbons only.
+                if (ribbonID == null || !ribbonID.StartsWith("Microsoft.Outlook."))
+                    ribbon.Descendants().Where(e => (string)e.Attribute("tag") == "Outlook" || e.Name.LocalName == "contextMenus").ToList().Remove();
+                return ribbon.ToString();
             }
             catch (Exception ex)
             {
@@ -323,6 +331,24 @@ namespace Dorvalin.DocMan
         public void BtnCheckMailUnreadOnAction(IRibbonControl control) => CheckMails(true);
 
         public void BtnCheckMailReadOnAction(IRibbonControl control) => CheckMails(false);
+
+        /// <summary>Whether each new mail is checked against the archive as it comes in (Office_NewMailEx).</summary>
+        public void BtnCheckMailIncomingOnAction(IRibbonControl control, bool pressed) => ((OutlookApi)_applicationObject).CheckAllMail = pressed;
+
+        public bool BtnCheckMailIncoming_GetPressed(IRibbonControl control) => (_applicationObject as OutlookApi)?.CheckAllMail == true;
+
+        /// <summary>Checks in the mails of the sync folder picked in the folder menu (BtnOutlookSyn_GetVisible) that are not checked in yet.</summary>
+        public void BtnOutlookSync_OnAction(IRibbonControl control)
+        {
+            if (_connectionValid = new DataAccess().LogOn())
+                CheckinExisting(_outlookItems.Where(items => items.Folder.FullFolderPath == _selectedFolderPath).ToList(), "true", false);
+        }
+
+        public void BtnSendCheckIn_OnAction(IRibbonControl control)
+        {
+            using (var window = new GUI.SendCheckinWPF.SendCheckIn_WPF(new WelralinFndWPF.Messanger.Messenger()))
+                window.ShowDialog();
+        }
 
         /// <summary>Marks the mails of the current folder that are in the archive (all, or only the unread or read ones).</summary>
         private void CheckMails(bool? unread)

@@ -37,7 +37,19 @@ namespace Dorvalin.DocMan.Tests
                 Assert.NotEmpty(callbacks);
                 Assert.Empty(callbacks.Except(methods));
             }
-            Assert.Equal(Resources.Ribbon2010, Connected(new Word.ApplicationClass()).GetCustomUI("Microsoft.Word.Document"));
+        }
+
+        [Fact]
+        public void EachHostsRibbonHoldsItsOwnControlsAndEveryLabelIsFound()
+        {
+            foreach (var (application, ribbonId) in new (object, string)[] { (new Word.ApplicationClass(), "Microsoft.Word.Document"), (new Outlook.ApplicationClass(), "Microsoft.Outlook.Explorer") })
+            {
+                var connect = Connected(application);
+                var controls = XDocument.Parse(connect.GetCustomUI(ribbonId)).Descendants().Where(e => e.Attribute("id") != null).ToList();
+
+                Assert.Equal(application is Outlook.ApplicationClass, controls.Any(e => (string)e.Attribute("id") == "btnCheckInNewMailItems"));
+                Assert.All(controls.Where(e => e.Attribute("getLabel") != null), e => Assert.NotEmpty(connect.Button_GetLabel((string)e.Attribute("id")) ?? ""));
+            }
         }
 
         [Fact]
