@@ -246,6 +246,14 @@ namespace Dorvalin.DocMan
                 WindowsInput.InputSimulator.SimulateKeyPress(WindowsInput.VirtualKeyCode.ESCAPE);
         }
 
+        /// <summary>Shows (or hides) the pane of the open mail in the given mode.</summary>
+        private async void ShowMailPane(bool visible, TaskPaneMode mode)
+        {
+            await RefreshCustomTaskPane();
+            TaskPaneControl?.SetVisible(visible, mode);
+            _ribbon?.Invalidate();
+        }
+
         private void ShowPropertiesWindow(IList<MailItemProperties> mailItems)
         {
             var window = new FrmDocumentProperties(mailItems);

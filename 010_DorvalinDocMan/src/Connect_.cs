@@ -237,6 +237,12 @@ namespace Dorvalin.DocMan
         {
             if (_appType == ADDOMSOType.Outlook)
             {
+                // In an open mail's window the button shows and hides its pane's new-revision mode (BtnCheckInNewRevOutlook_GetPressed).
+                if (control.Context is Outlook.Inspector)
+                {
+                    ShowMailPane(pressed, TaskPaneMode.MailCheckInNewRevision);
+                    return;
+                }
                 var documentsAssignedToWorkspace = new List<DocumentViewModel>();
 
                 // The ribbon context is a Selection when the button is pressed in the explorer.
