@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Dorvalin.DocMan.GUI;
+using Dorvalin.DocMan.ViewModels;
+using JaltaRix;
+using JaltaRix.ApplicationAPI;
+using Welralin.Fnd.Base;
+using WelveVia.Library.FindDocumentService.Entities;
+using Xunit;
+using Outlook = Microsoft.Office.Interop.Outlook;
+
+namespace Dorvalin.DocMan.Tests
+{
+    // Outlook's jobs of the add-in below their windows: an open mail's new-revision pane, the properties of a filed mail.
+    public class OutlookTests
+    {
+        private readonly Outlook.ApplicationClass _outlook = new Outlook.ApplicationClass();
+        private readonly DataAccess _data = Erp.LogOn();
+
+        /// <summary>A mail received and opened in its window.</summary>
+        private Outlook.MailItemClass OpenMail(string subject)
+        {
+            var mail = new Outlook.MailItemClass { Subject = subject, SenderName = "Ann", SenderEmailAddress = "ann@example.com" };
+            _outlook.Receive(mail);
+            mail.Display(false);
+            return mail;
+        }
+
+        [Fact]
+        public void TheNewRevisionGridOffersTheRevisionsOfTheNumberTypedForTheMail()
+        {
+            string cls = "R" + Guid.NewGuid().ToString("N").Substring(0, 8), folder = Path.Combine(Path.GetTempPath(), cls);
+            _data.Execute("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:A, 'Offers'); INSERT INTO &AO.EDM_APPLICATION (document_type, file_type, file_extension) " +
+                          "SELECT 'ORIGINAL', 'WORD', 'DOCX' FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.EDM_APPLICATION WHERE file_extention = 'DOCX'); end;", cls);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "offer.docx"), "offer");
+            var filed = new WelralinDocumentInfo { Class = cls, Title = "Offer", LocalPath = folder, LocalFileName = "offer.docx", FileExt = "DOCX", Type = "ORIGINAL" };
+            Assert.True(_data.CreateAndCheckInDocument(filed, "PRELIMINARY", string.Empty, out _), _data.GetLastError());
+            var mail = OpenMail("Offer, signed");
+            // The grid of the mail pane's new-revision mode (Connect.ShowMailPane) as CreateMailCheckInNewRevisionModeControls fills it.
+            var pane = new WelralinTaskPane { Dock = DockStyle.Fill };
+            new Form { Controls = { pane } }.Show();
+            var grid = (DataGridViewDocManCheckInNewRevision)typeof(WelralinTaskPane).GetField("dgvCheckinNewRevs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pane);
+            grid.Visible = true;
+            grid.CreateItemRow(mail, null);
+            var row = grid.Rows[0];
+
+            grid.CurrentCell = row.Cells[4];
+            grid.BeginEdit(false);
+            grid.EditingControl.Text = filed.No;
+            grid.EndEdit();
+
+            Assert.Equal("A1", row.Cells[6].Value);
+            Assert.All((IList<DocInfoRevision>)row.Cells[6].Tag, r => Assert.Equal((cls, filed.No), (r.Class, r.No)));
+        }
+
+        [Fact]
+        public void TheFiledMailsPropertiesWindowListsItsDocument()
+        {
+            string cls = "P" + Guid.NewGuid().ToString("N").Substring(0, 8), folder = Path.Combine(Path.GetTempPath(), cls);
+            _data.Execute("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:A, 'Mails'); end;", cls);
+            Directory.CreateDirectory(folder);
+            var mail = OpenMail("Order 12");
+            mail.SaveAs(Path.Combine(folder, "order.msg"), Outlook.OlSaveAsType.olMSG);
+            var filed = new WelralinDocumentInfo { Class = cls, Title = "Order 12", LocalPath = folder, LocalFileName = "order.msg", FileExt = "MSG", Type = "ORIGINAL" };
+            filed.SetMailId(Globals.GetMessageId(mail), string.Empty);
+            Assert.True(_data.CreateAndCheckInDocument(filed, "PRELIMINARY", string.Empty, out _), _data.GetLastError());
+
+            // What the properties button of an open mail shows (Connect.ShowTaskPaneIfClosedOrActivateIt, FrmDocumentProperties).
+            var model = new DocumentPropertiesViewModel(new DataAccess().GetMailWithAttachments((Outlook.MailItem)new OutlookApi(_outlook).GetMailItem()));
+
+            Assert.Equal((filed.No, "Order 12"), (model.MailItems.Single().DocNumber, model.MailItems.Single().Title));
+        }
+    }
+}
