@@ -171,12 +171,6 @@ namespace Dorvalin.DocMan
                     mapiNameSpace = outlook.GetNamespace("MAPI");
                     StartSyncFolders();
                 }
-                else
-                {
-                    // This add-in's adapter hears the host's windows (ThisAddIn_WindowActivate) and knows the documents open at start.
-                    _applicationObject.SubscribeApplicationEvents();
-                    _applicationObject.InitializeAllDocuments();
-                }
             }
             catch (Exception ex)
             {
