@@ -21,12 +21,12 @@ namespace Dorvalin.DocMan.Tests
         private readonly Outlook.ApplicationClass _outlook = new Outlook.ApplicationClass();
         private readonly DataAccess _data = Erp.LogOn();
 
-        /// <summary>A mail received and opened in its window.</summary>
-        private Outlook.MailItemClass OpenMail(string subject)
+        /// <summary>A mail received and selected in the main window.</summary>
+        private Outlook.MailItemClass SelectedMail(string subject)
         {
             var mail = new Outlook.MailItemClass { Subject = subject, SenderName = "Ann", SenderEmailAddress = "ann@example.com" };
             _outlook.Receive(mail);
-            mail.Display(false);
+            _outlook.Selected.Add(mail);
             return mail;
         }
 
@@ -40,7 +40,7 @@ namespace Dorvalin.DocMan.Tests
             File.WriteAllText(Path.Combine(folder, "offer.docx"), "offer");
             var filed = new WelralinDocumentInfo { Class = cls, Title = "Offer", LocalPath = folder, LocalFileName = "offer.docx", FileExt = "DOCX", Type = "ORIGINAL" };
             Assert.True(_data.CreateAndCheckInDocument(filed, "PRELIMINARY", string.Empty, out _), _data.GetLastError());
-            var mail = OpenMail("Offer, signed");
+            var mail = SelectedMail("Offer, signed");
             // The grid of the mail pane's new-revision mode (Connect.ShowMailPane) as CreateMailCheckInNewRevisionModeControls fills it.
             var pane = new WelralinTaskPane { Dock = DockStyle.Fill };
             new Form { Controls = { pane } }.Show();
@@ -64,13 +64,13 @@ namespace Dorvalin.DocMan.Tests
             string cls = "P" + Guid.NewGuid().ToString("N").Substring(0, 8), folder = Path.Combine(Path.GetTempPath(), cls);
             _data.Execute("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:A, 'Mails'); end;", cls);
             Directory.CreateDirectory(folder);
-            var mail = OpenMail("Order 12");
+            var mail = SelectedMail("Order 12");
             mail.SaveAs(Path.Combine(folder, "order.msg"), Outlook.OlSaveAsType.olMSG);
             var filed = new WelralinDocumentInfo { Class = cls, Title = "Order 12", LocalPath = folder, LocalFileName = "order.msg", FileExt = "MSG", Type = "ORIGINAL" };
             filed.SetMailId(Globals.GetMessageId(mail), string.Empty);
             Assert.True(_data.CreateAndCheckInDocument(filed, "PRELIMINARY", string.Empty, out _), _data.GetLastError());
 
-            // What the properties button of an open mail shows (Connect.ShowTaskPaneIfClosedOrActivateIt, FrmDocumentProperties).
+            // What the properties button of a mail shows (Connect.ShowTaskPaneIfClosedOrActivateIt, FrmDocumentProperties).
             var model = new DocumentPropertiesViewModel(new DataAccess().GetMailWithAttachments((Outlook.MailItem)new OutlookApi(_outlook).GetMailItem()));
 
             Assert.Equal((filed.No, "Order 12"), (model.MailItems.Single().DocNumber, model.MailItems.Single().Title));
