@@ -92,7 +92,7 @@ namespace Dorvalin.DocMan
         private static ResourceManager ResourceManager => Resources.ResourceManager;
 
         /// <summary>The id of the ribbon button that shows the document's properties pane.</summary>
-        private string BtnTaskPaneName => "btnDocumentProperties";
+        private string BtnTaskPaneName => _appType == ADDOMSOType.acOutlook ? "btnDocumentPropertiesOutlook" : "btnDocumentInfo_Properties";
 
         public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
         {
