@@ -113,6 +113,7 @@ namespace JaltaRix
             {
                 case Word.Application _: return ADDOMSOType.MSWord;
                 case Excel.Application _: return ADDOMSOType.Excel;
+                case PowerPoint.Application _: return ADDOMSOType.PowerPoint;
                 case PdfApplication _: return ADDOMSOType.PDF;
                 case Microsoft.Office.Interop.Outlook.Application _: return ADDOMSOType.Outlook;
                 default: return ApplicationApi?.ApplicationType ?? ADDOMSOType.MSWord;
@@ -254,6 +255,7 @@ namespace JaltaRix
             DocumentInfo info = Instance.ApplicationApi?.CurrentDocumentInfo();
             if (Instance.ApplicationApi?.ApplicationType == ADDOMSOType.MSWord) type |= DocType.Word;
             if (Instance.ApplicationApi?.ApplicationType == ADDOMSOType.Excel) type |= DocType.Excel;
+            if (Instance.ApplicationApi?.ApplicationType is ADDOMSOType.MSWord or ADDOMSOType.Excel or ADDOMSOType.PowerPoint) type |= DocType.ooApplication;
             if (info == null) return type;
             if (info.IsIfsDocument) type |= DocType.Ifs;
             if (info.IsSppDocument) type |= DocType.Spp;
