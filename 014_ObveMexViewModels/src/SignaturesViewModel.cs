@@ -315,6 +315,7 @@ namespace ObveMex.ViewModels
 			SigPlusControl1.SetSigCompressionMode(1);
 			SigPlusControl1.SetEncryptionMode(0);
 			SigPlusControl1.AutoKeyStart();
+			SigPlusControl1.SetSigSettings();
 			SigPlusControl1.AutoKeyFinish();
 			SigPlusControl1.SetEncryptionMode(2);
 			SigPlusControl1.SetSigString(strSig);

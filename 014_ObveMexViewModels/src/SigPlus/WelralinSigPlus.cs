@@ -5,8 +5,8 @@ using Topaz;
 namespace ObveMex.SigPlus
 {
     /// <summary>
-    /// The editor's signature pad: the Topaz control with the capture state and change flag the
-    /// editor's models read.
+    /// The editor's signature pad: the Topaz control (which answers whether its driver is installed and the pad
+    /// connected) with the capture state and change flag the editor's models read.
     /// </summary>
     public class WelralinSigPlus : SigPlusNET
     {
@@ -19,11 +19,8 @@ namespace ObveMex.SigPlus
         /// <summary>True once the string on the pad differs from the one last loaded.</summary>
         public bool SignatureChanged => GetSigString() != _captured;
 
-        public bool GetIsInstalled() => true;
-
-        public bool TabletConnectQuery() => GetIsInstalled();
-
-        public void SetSigSettings() => this.SetSigSettings(string.Empty);
+        /// <summary>The pad key that signing decodes stored signatures with (SignatureManager.CreateSignatureImage).</summary>
+        public void SetSigSettings() => this.SetSigSettings(SignatureManager.EncryptionKey);
 
         public new void SetSigString(string sig)
         {
