@@ -380,6 +380,14 @@ namespace Alnovex.SignatureManagement
 
             ew.ShowDialog();
         }
+
+        /// <summary>The signature pad's administration (capture, clear, save and reload), owned by the Office window.</summary>
+        public void BtnSignatureAdmin_OnAction(IRibbonControl control)
+        {
+            using (var form = new GUI.frmSignatureAdmin())
+            using (var owner = new JaltaRix.GUI.Win32Window(_applicationObject.GetWindowHandle()))
+                form.ShowDialog(owner);
+        }
         #endregion
 
         public void SetVersion()
