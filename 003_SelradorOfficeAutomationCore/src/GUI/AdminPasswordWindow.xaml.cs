@@ -1,13 +1,9 @@
-using System;
-using System.Security.Cryptography;
-using System.Text;
 using System.Windows;
-using Welralin.Fnd.Library;
 using WelralinFndWPF.Controls;
 
 namespace Selrador.OfficeAutomationCore.GUI
 {
-    /// <summary>Resets the OAS admin password: stored as a SHA-256 hash under Configuration\AdminPassword.</summary>
+    /// <summary>Resets the OAS admin password, which authorizes the administrative tasks (OptionsPageViewModel.Authorize).</summary>
     public partial class AdminPasswordWindow : WelralinWindow
     {
         public AdminPasswordWindow()
@@ -25,8 +21,7 @@ namespace Selrador.OfficeAutomationCore.GUI
                 txtResult.Text = Properties.Resources.text_PasswordsMustMatch;
                 return;
             }
-            using (var sha = SHA256.Create())
-                WelralinRegistry.WriteCurrentUser("Configuration", "AdminPassword", Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(pwdNew.Password))), false, "");
+            OptionsPageViewModel.SetAdminPassword(pwdNew.Password);
             WelralinDialog.ShowMessage(Properties.Resources.text_PasswordChangeSuccess);
             DialogResult = true;
         }

@@ -1,3 +1,7 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+using Welralin.Fnd.Library;
 using WelralinFndWPF.Infrastructure;
 
 namespace Selrador.OfficeAutomationCore.GUI
@@ -27,6 +31,25 @@ namespace Selrador.OfficeAutomationCore.GUI
         {
             get { return _isLoggedInToEnvironment; }
             set { _isLoggedInToEnvironment = value; RaisePropertyChanged(() => IsLoggedInToEnvironment); }
+        }
+
+        /// <summary>The OAS admin password, kept as a SHA-256 hash under Configuration\AdminPassword (AdminPasswordWindow resets it).</summary>
+        public static void SetAdminPassword(string password) =>
+            WelralinRegistry.WriteCurrentUser("Configuration", "AdminPassword", Hash(password), false, "");
+
+        /// <summary>Authorizes the page when the password is the admin password; none is set until one is reset.</summary>
+        public bool Authorize(string password)
+        {
+            string stored = WelralinRegistry.ReadCurrentUser("Configuration", "AdminPassword");
+            IsAuthorized = !string.IsNullOrEmpty(stored) && stored == Hash(password ?? string.Empty);
+            RaisePropertyChanged(() => IsNotAuthorized);
+            return IsAuthorized;
+        }
+
+        private static string Hash(string password)
+        {
+            using (var sha = SHA256.Create())
+                return Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(password)));
         }
 
         public abstract void Initialize();

@@ -32,6 +32,14 @@ namespace Selrador.OfficeAutomationCore.GUI
             (tabPages.SelectedItem as OptionsPageViewModel)?.Initialize();
         }
 
+        /// <summary>The administrative tasks' password box: a wrong admin password leaves the tasks locked.</summary>
+        private void Authorize_Click(object sender, RoutedEventArgs e)
+        {
+            var button = (Button)sender;
+            if (!((OptionsPageViewModel)button.DataContext).Authorize(((PasswordBox)button.Tag).Password))
+                WelralinDialog.ShowMessage(Properties.Resources.text_WrongPassword);
+        }
+
         private void Ok_Click(object sender, RoutedEventArgs e)
         {
             foreach (var page in Pages)
