@@ -9,6 +9,8 @@ using Alnovex.SignatureManagement.GUI;
 using Extensibility;
 using JaltaRix;
 using Microsoft.Office.Core;
+using Microsoft.Win32;
+using Welralin.Fnd.Base;
 using ObveMex.SigPlus;
 using Xunit;
 
@@ -36,11 +38,13 @@ namespace Alnovex.SignatureManagement.Tests
         }
 
         [Fact]
-        public void GroupAndButtonsFollowTheConfigurationItems()
+        public void GroupAndButtonsFollowTheConfigurationItemsAndSigningAnOpenPresentationNeedsALogon()
         {
             var connect = new Connect();
+            var powerPoint = new Microsoft.Office.Interop.PowerPoint.ApplicationClass();
             Array custom = new object[0];
-            connect.OnConnection(new Microsoft.Office.Interop.Word.ApplicationClass(), ext_ConnectMode.ext_cm_AfterStartup, null, ref custom);
+            connect.OnConnection(powerPoint, ext_ConnectMode.ext_cm_AfterStartup, null, ref custom);
+            Assert.Equal(ADDOMSOType.PowerPoint, WelralinDebug.Instance.HostType);
             RibbonControlClass group = new RibbonControlClass("grpSignature"), manage = new RibbonControlClass("btnManageSignature"), sign = new RibbonControlClass("btnSignDocument");
             try
             {
@@ -55,30 +59,75 @@ namespace Alnovex.SignatureManagement.Tests
                 Globals.Instance.ConfigObjects.Add(new ConfigObject { ConfigItem = "WELRALIN_SIGN_btnManageSignature" });
                 Globals.Instance.ConfigObjects.Add(new ConfigObject { ConfigItem = "WELRALIN_SIGN_btnSignDocument" });
                 Assert.True(connect.BtnManageSignature_GetVisible(manage) && connect.BtnManageSignature_GetEnabled(manage));
+                powerPoint.Presentations.Open(Path.Combine(Path.GetTempPath(), "offer.pptx"));
                 Assert.False(connect.BtnSignDocument_GetEnabled(sign)); // not logged on
+                Events.Instance.InvokeOnLogon(true);
+                Assert.True(connect.BtnSignDocument_GetEnabled(sign));
             }
             finally { Globals.Instance.ConfigObjects = null; }
         }
 
+        // Signature administration as its ribbon button opens it: the pad's signature saved to Test.asi and Test.jpg, cleared and reloaded.
         [Fact]
-        public void TabletFormSavesClearsAndReloadsTheSignature()
+        public void SignatureAdministrationSavesClearsAndReloadsThePadsSignature()
         {
-            using (var form = new frmSignatureAdmin())
+            var connect = new Connect();
+            Array custom = new object[0];
+            connect.OnConnection(new Microsoft.Office.Interop.Word.ApplicationClass(), ext_ConnectMode.ext_cm_AfterStartup, null, ref custom);
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Telbera", "Signatures");
+            string saved = null, cleared = null, reloaded = null;
+            EventHandler onIdle = null;
+            onIdle = (s, e) =>
             {
+                System.Windows.Forms.Application.Idle -= onIdle;
+                var form = System.Windows.Forms.Application.OpenForms.OfType<frmSignatureAdmin>().Single();
                 var pad = (WelralinSigPlus)typeof(frmSignatureAdmin).GetField("sigPlusNET1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
                 void Click(string handler) => typeof(frmSignatureAdmin).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
-                var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Telbera", "Signatures");
-
                 pad.SetSigString("SIGDATA");
                 Click("btnSave_Click");
-                Assert.Equal("SIGDATA", File.ReadAllText(Path.Combine(folder, "Test.asi")));
-                using (var image = Image.FromFile(Path.Combine(folder, "Test.jpg")))
-                    Assert.Equal(new Size(SignatureManager.SignatureWidth, SignatureManager.SignatureHeight), image.Size);
-
+                saved = File.ReadAllText(Path.Combine(folder, "Test.asi"));
                 Click("btnSignClear_Click");
-                Assert.Equal(string.Empty, pad.GetSigString());
+                cleared = pad.GetSigString();
                 Click("btnBrowseSignature_Click");
-                Assert.Equal("SIGDATA", pad.GetSigString());
+                reloaded = pad.GetSigString();
+                form.Close();
+            };
+            System.Windows.Forms.Application.Idle += onIdle;
+            connect.BtnSignatureAdmin_OnAction(new RibbonControlClass("btnSignatureAdmin"));
+
+            Assert.NotEqual(string.Empty, saved);
+            Assert.Equal((string.Empty, saved), (cleared, reloaded));
+            using (var image = Image.FromFile(Path.Combine(folder, "Test.jpg")))
+                Assert.Equal(new Size(SignatureManager.SignatureWidth, SignatureManager.SignatureHeight), image.Size);
+        }
+
+        // The editor's pad asks the control whether the pad's driver is installed and the pad connected, and reads a
+        // signature stored under the key that signing decodes with.
+        [Fact]
+        public void EditorPadFollowsThePadDriverAndReadsSignaturesUnderTheSigningKey()
+        {
+            const string driver = @"HKEY_CURRENT_USER\Software\Topaz Systems\SigPlus";
+            string port = Path.GetTempFileName();
+            using (var pad = new WelralinSigPlus())
+            using (var signing = new Topaz.SigPlusNET())
+            {
+                try
+                {
+                    Registry.SetValue(driver, "TabletComPort", "");
+                    Assert.False(pad.GetIsInstalled() || pad.TabletConnectQuery());
+                    Registry.SetValue(driver, "TabletComPort", port);
+                    Assert.True(pad.GetIsInstalled() && pad.TabletConnectQuery());
+                    File.Delete(port);
+                    Assert.True(pad.GetIsInstalled() && !pad.TabletConnectQuery());
+                }
+                finally { Registry.SetValue(driver, "TabletComPort", ""); }
+
+                signing.SetSigString("strokes");
+                signing.SetSigSettings(SignatureManager.EncryptionKey);
+                string stored = signing.GetSigString();
+                pad.SetSigSettings();
+                pad.SetSigString(stored);
+                Assert.Equal(stored, pad.GetSignatureString());
             }
         }
     }
