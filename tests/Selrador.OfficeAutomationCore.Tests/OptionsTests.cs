@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using Microsoft.Office.Core;
 using Selrador.OfficeAutomationCore.GUI;
 using Welralin.Fnd.Library;
 using Xunit;
@@ -48,6 +51,30 @@ namespace Selrador.OfficeAutomationCore.Tests
             Assert.Equal("Acme", records[0]["2:NAME"]);
             Assert.Equal("C1\tAcme\r\nC2\tBolt".Replace("\r\n", System.Environment.NewLine), FrmPasteSpecial.ToText(records, new List<string> { "1:CUSTOMER_ID", "2:NAME" }));
             Assert.Empty(FrmPasteSpecial.ParseRecords("plain text"));
+        }
+
+        // The OAS admin password that a Windows administrator resets authorizes an Options page (the administrative tasks,
+        // whose type doesn't load under Mono, have it from the base page); none set and a wrong one don't.
+        [Fact]
+        public void TheAdminPasswordAuthorizesAPage()
+        {
+            var page = new VersionInfoViewModel();
+            WelralinRegistry.WriteCurrentUser("Configuration", "AdminPassword", "", false, "");
+            Assert.False(page.Authorize(string.Empty));
+            OptionsPageViewModel.SetAdminPassword("s3cret");
+            Assert.False(page.Authorize("wrong"));
+            Assert.True(page.Authorize("s3cret") && !page.IsNotAuthorized);
+        }
+
+        // The shared tab's ribbon XML names exactly the callbacks Connect has.
+        [Fact]
+        public void RibbonXmlNamesExactlyConnectsCallbacks()
+        {
+            var callbacks = typeof(Connect).GetMethods().Where(m => m.GetParameters().FirstOrDefault()?.ParameterType == typeof(IRibbonControl)
+                || m.GetParameters().FirstOrDefault()?.ParameterType == typeof(IRibbonUI)).Select(m => m.Name).Distinct().OrderBy(n => n);
+            foreach (string ribbon in new[] { Properties.Resources.Ribbon, Properties.Resources.Ribbon2010 })
+                Assert.Equal(callbacks, XDocument.Parse(ribbon).Descendants().Attributes().Where(a => a.Name.LocalName.StartsWith("on") || a.Name.LocalName.StartsWith("get"))
+                    .Select(a => a.Value).Distinct().OrderBy(n => n));
         }
     }
 }
