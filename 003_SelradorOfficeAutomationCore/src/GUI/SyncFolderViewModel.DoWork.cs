@@ -26,12 +26,11 @@ namespace Selrador.OfficeAutomationCore.GUI
 			db.Parameters.Clear();
 			db.Parameters.Add(new DBSQLParameter("KEY_REF", ObjectName));
 			db.Parameters.Add(new DBSQLParameter("DT_CRE", DatePicked));
-			db.Parameters.Add(new DBSQLParameter("LIMIT", int.TryParse(LimitNumber, out int limit) ? limit : 25));
 			string sql = "SELECT DISTINCT docissue.DOC_CLASS, docissue.DOC_NO, docissue.DOC_SHEET, docissue.DOC_REV FROM " + owner + ".DOC_REFERENCE_OBJECT objectref " +
 						 "JOIN " + owner + ".DOC_ISSUE_REFERENCE docissue ON objectref.DOC_NO = docissue.DOC_NO " +
 						 "WHERE objectref.KEY_REF = :KEY_REF AND (docissue.FILE_TYPE = 'EMAIL' OR docissue.FILE_TYPE = 'OUTLOOK') " +
 						 "AND docissue.REV_NO = (SELECT MAX(REV_NO) FROM " + owner + ".Doc_Issue docissue2 WHERE docissue2.Doc_Class = docissue.Doc_Class AND docissue2.Doc_No = docissue.Doc_No AND docissue2.Doc_Sheet = docissue.Doc_Sheet) " +
-						 "AND DT_CRE >= :DT_CRE AND ROWNUM <= :LIMIT";
+						 "AND DT_CRE >= :DT_CRE";
 			if (!IgnoreCandF)
 			{
 				db.Parameters.Add(new DBSQLParameter("DOC_CLASS", DocClass));
@@ -44,7 +43,7 @@ namespace Selrador.OfficeAutomationCore.GUI
 			var outlook = new Outlook.ApplicationClass();
 			string target = Path.Combine(Path.GetTempPath(), "IfsSyncFolder");
 			Directory.CreateDirectory(target);
-			int count = documents?.Rows.Count ?? 0;
+			int count = Math.Min(documents?.Rows.Count ?? 0, int.TryParse(LimitNumber, out int limit) ? limit : 25);
 			for (int i = 0; i < count && folder != null; i++)
 			{
 				if (worker.CancellationPending)
