@@ -1,4 +1,4 @@
-// Stand-in for the Word application: an in-memory Word holding documents; it records what the code did (StandIn.Log).
+// Stand-in for the Word application: an in-memory Word holding documents (saving writes a .docx's custom properties into its file); it records what the code did (StandIn.Log).
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,7 +37,9 @@ namespace Microsoft.Office.Interop.Word
         public int Width { get; set; }
         public Options Options { get; set; }
         public bool ScreenUpdating { get; set; }
-        public Selection Selection { get; set; }
+        private Selection _selection;
+        /// <summary>The selection; setting it is the user moving it, which raises WindowSelectionChange.</summary>
+        public Selection Selection { get => _selection; set { _selection = value; WindowSelectionChange?.Invoke(value); } }
         public string StatusBar { get; set; }
         public SystemObject System { get; set; }
         public string Version { get; set; } = "16.0";
@@ -91,9 +93,11 @@ namespace Microsoft.Office.Interop.Word
             Application = application;
             FullName = fullName;
             FileContent = System.IO.File.Exists(fullName) ? System.IO.File.ReadAllBytes(fullName) : new byte[0];
+            ((DocumentPropertiesClass)CustomDocumentProperties).Load(FileContent, DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open);
+            ContentControls = new ContentControlsClass { Document = this };
         }
 
-        /// <summary>The file's bytes as opened; SaveAs writes them under the new name.</summary>
+        /// <summary>The file's bytes as opened; saving writes them with the custom properties (a .docx's docProps/custom.xml).</summary>
         public byte[] FileContent { get; set; }
 
         public void Activate()
@@ -111,8 +115,16 @@ namespace Microsoft.Office.Interop.Word
         public Range Range(ref object Start, ref object End) => throw StandIn.NotModelled();
         public void Save()
         {
+            if (System.IO.File.Exists(FullName))
+                Write();
             Saved = true;
             StandIn.Record("Document.Save " + FullName);
+        }
+
+        private void Write()
+        {
+            FileContent = ((DocumentPropertiesClass)CustomDocumentProperties).SaveInto(FileContent, DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open);
+            System.IO.File.WriteAllBytes(FullName, FileContent);
         }
 
         public void SaveAs2(object FileName, object FileFormat, object LockComments, object Password, object AddToRecentFiles, object WritePassword, object ReadOnlyRecommended, object EmbedTrueTypeFonts, object SaveNativePictureFormat, object SaveFormsData, object SaveAsAOCELetter, object Encoding, object InsertLineBreaks, object AllowSubstitutions, object LineEnding, object AddBiDiMarks, object CompatibilityMode) => SaveAs((string)FileName);
@@ -129,7 +141,7 @@ namespace Microsoft.Office.Interop.Word
         public Window ActiveWindow { get; set; }
         public Bookmarks Bookmarks { get; set; }
         public Range Content { get; set; }
-        public ContentControls ContentControls { get; set; } = new ContentControlsClass();
+        public ContentControls ContentControls { get; set; }
         public Fields Fields { get; } = new FieldsClass();
         public InlineShapes InlineShapes { get; set; } = new InlineShapesClass();
         public MailMerge MailMerge { get; set; }
@@ -153,7 +165,7 @@ namespace Microsoft.Office.Interop.Word
         private void SaveAs(string fileName)
         {
             FullName = fileName;
-            System.IO.File.WriteAllBytes(FullName, FileContent);
+            Write();
             Saved = true;
             StandIn.Record("Document.SaveAs " + fileName);
         }
@@ -187,6 +199,7 @@ namespace Microsoft.Office.Interop.Word
     public class ContentControlsClass : ContentControls
     {
         private readonly List<ContentControlClass> _items = new List<ContentControlClass>();
+        internal Document Document;
 
         public int Count => _items.Count;
         public ContentControl this[object Index] => _items[System.Convert.ToInt32(Index) - 1];
@@ -194,6 +207,7 @@ namespace Microsoft.Office.Interop.Word
         public ContentControl Add(WdContentControlType Type, ref object Range)
         {
             var control = new ContentControlClass();
+            ((RangeClass)control.Range).Document = Document;
             _items.Add(control);
             return control;
         }
@@ -215,14 +229,16 @@ namespace Microsoft.Office.Interop.Word
         public void SetPlaceholderText(object BuildingBlock, object Range, object Text) => throw StandIn.NotModelled();
     }
 
-    /// <summary>A range: its text and the tables in it; formatting and layout are not modelled.</summary>
+    /// <summary>A range: its text, font and alignment, the tables in it and its document; layout is not modelled.</summary>
     public class RangeClass : Range
     {
+        public RangeClass() => Tables = new TablesClass(this);
+
         public string Text { get; set; } = string.Empty;
-        public Tables Tables { get; } = new TablesClass();
+        public Tables Tables { get; }
         public Application Application => throw StandIn.NotModelled();
         public bool InRange(Range Range) => throw StandIn.NotModelled();
-        public Document Document => throw StandIn.NotModelled();
+        public Document Document { get; internal set; }
         public PageSetup PageSetup => throw StandIn.NotModelled();
         public Find Find => throw StandIn.NotModelled();
         public Words Words => throw StandIn.NotModelled();
@@ -233,13 +249,13 @@ namespace Microsoft.Office.Interop.Word
         public int End { get; set; }
         public int Bold { get; set; }
         public int Italic { get; set; }
-        public Font Font { get; set; }
-        public ParagraphFormat ParagraphFormat { get; set; }
+        public Font Font { get; set; } = new FontClass();
+        public ParagraphFormat ParagraphFormat { get; set; } = new ParagraphFormatClass();
         public object Style { get; set; }
         public Cells Cells => throw StandIn.NotModelled();
         public Fields Fields => throw StandIn.NotModelled();
         public ContentControls ContentControls => throw StandIn.NotModelled();
-        public InlineShapes InlineShapes => throw StandIn.NotModelled();
+        public InlineShapes InlineShapes { get; } = new InlineShapesClass();
         public Shading Shading { get; } = new ShadingClass();
         public void PasteAndFormat(WdRecoveryType Type) => throw StandIn.NotModelled();
         public void Copy() => throw StandIn.NotModelled();
@@ -249,6 +265,37 @@ namespace Microsoft.Office.Interop.Word
         public void InsertAfter(string Text) => this.Text += Text;
         public void InsertBreak(ref object Type) => throw StandIn.NotModelled();
         public void Select() => throw StandIn.NotModelled();
+    }
+
+    public class FontClass : Font
+    {
+        public int AllCaps { get; set; }
+        public WdAnimation Animation { get; set; }
+        public int Bold { get; set; }
+        public WdColor Color { get; set; }
+        public int DoubleStrikeThrough { get; set; }
+        public int Emboss { get; set; }
+        public WdEmphasisMark EmphasisMark { get; set; }
+        public int Engrave { get; set; }
+        public int Hidden { get; set; }
+        public int Italic { get; set; }
+        public string Name { get; set; } = "Calibri";
+        public int Outline { get; set; }
+        public int Scaling { get; set; } = 100;
+        public int Shadow { get; set; }
+        public float Size { get; set; } = 11;
+        public int SmallCaps { get; set; }
+        public int StrikeThrough { get; set; }
+        public int Subscript { get; set; }
+        public int Superscript { get; set; }
+        public WdUnderline Underline { get; set; }
+        public WdColor UnderlineColor { get; set; }
+    }
+
+    public class ParagraphFormatClass : ParagraphFormat
+    {
+        public int PageBreakBefore { get; set; }
+        public WdParagraphAlignment Alignment { get; set; }
     }
 
     public class ShadingClass : Shading
@@ -281,17 +328,20 @@ namespace Microsoft.Office.Interop.Word
         public WdSeekView SeekView { get; set; }
     }
 
-    /// <summary>The tables of a range; Add makes a table of empty cells.</summary>
+    /// <summary>The tables of a range; Add makes a table of empty cells in the range's document.</summary>
     public class TablesClass : Tables
     {
         private readonly List<TableClass> _items = new List<TableClass>();
+        private readonly RangeClass _range;
+
+        internal TablesClass(RangeClass range) => _range = range;
 
         public int Count => _items.Count;
         public Table this[int Index] => _items[Index - 1];
 
         public Table Add(Range Range, int NumRows, int NumColumns, ref object DefaultTableBehavior, ref object AutoFitBehavior)
         {
-            var table = new TableClass(NumRows, NumColumns);
+            var table = new TableClass(NumRows, NumColumns) { Parent = _range.Document };
             _items.Add(table);
             return table;
         }
@@ -299,7 +349,7 @@ namespace Microsoft.Office.Interop.Word
         public IEnumerator GetEnumerator() => _items.ToList().GetEnumerator();
     }
 
-    /// <summary>A table of rows of cells (1-based, as Word counts).</summary>
+    /// <summary>A table of rows of cells (1-based, as Word counts); its columns are the cells at one position of each row.</summary>
     public class TableClass : Table
     {
         private readonly RowsClass _rows = new RowsClass();
@@ -318,9 +368,34 @@ namespace Microsoft.Office.Interop.Word
         public string ID { get; set; }
         public Borders Borders => throw StandIn.NotModelled();
         public void Delete() => throw StandIn.NotModelled();
-        public Columns Columns => throw StandIn.NotModelled();
+        public Columns Columns => new ColumnsClass(_rows);
         public Range Range => throw StandIn.NotModelled();
-        public object Parent => throw StandIn.NotModelled();
+        public object Parent { get; internal set; }
+    }
+
+    public class ColumnsClass : Columns
+    {
+        private readonly RowsClass _rows;
+
+        internal ColumnsClass(RowsClass rows) => _rows = rows;
+
+        public int Count => _rows.Items.Count == 0 ? 0 : _rows.Items[0].Cells.Count;
+        public Column this[int Index] => new ColumnClass(Index, _rows);
+        public IEnumerator GetEnumerator() => Enumerable.Range(1, Count).Select(i => this[i]).ToList().GetEnumerator();
+    }
+
+    public class ColumnClass : Column
+    {
+        private readonly CellsClass _cells = new CellsClass();
+
+        internal ColumnClass(int index, RowsClass rows)
+        {
+            Index = index;
+            _cells.Items.AddRange(rows.Items.Select(r => (CellClass)r.Cells[index]));
+        }
+
+        public int Index { get; }
+        public Cells Cells => _cells;
     }
 
     public class RowsClass : Rows
@@ -331,7 +406,13 @@ namespace Microsoft.Office.Interop.Word
         public Row First => Items.First();
         public Row Last => Items.Last();
         public Row this[int Index] => Items[Index - 1];
-        public Row Add(ref object BeforeRow) => throw StandIn.NotModelled();
+        /// <summary>Appends a row of empty cells as wide as the last one.</summary>
+        public Row Add(ref object BeforeRow)
+        {
+            var row = new RowClass(this, Items.Last().Cells.Count);
+            Items.Add(row);
+            return row;
+        }
         public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
     }
 
@@ -373,13 +454,62 @@ namespace Microsoft.Office.Interop.Word
         public Shading Shading => throw StandIn.NotModelled();
     }
 
-    /// <summary>No inline shape is modelled: a document holds none.</summary>
+    /// <summary>The pictures of a range or document: AddPicture keeps the file's bytes.</summary>
     public class InlineShapesClass : InlineShapes
     {
-        public int Count => 0;
-        public InlineShape this[int Index] => throw StandIn.NotModelled();
+        internal readonly List<InlineShapeClass> Items = new List<InlineShapeClass>();
+
+        public int Count => Items.Count;
+        public InlineShape this[int Index] => Items[Index - 1];
         public InlineShape AddOLEObject(ref object ClassType, ref object FileName, ref object LinkToFile, ref object DisplayAsIcon, ref object IconFileName, ref object IconIndex, ref object IconLabel, ref object Range) => throw StandIn.NotModelled();
-        public InlineShape AddPicture(string FileName, object LinkToFile, object SaveWithDocument, object Range) => throw StandIn.NotModelled();
-        public IEnumerator GetEnumerator() => Enumerable.Empty<InlineShape>().GetEnumerator();
+
+        public InlineShape AddPicture(string FileName, object LinkToFile, object SaveWithDocument, object Range)
+        {
+            var shape = new InlineShapeClass(this, System.IO.File.ReadAllBytes(FileName));
+            Items.Add(shape);
+            StandIn.Record("InlineShapes.AddPicture " + FileName);
+            return shape;
+        }
+
+        public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
+    }
+
+    public class InlineShapeClass : InlineShape
+    {
+        private readonly InlineShapesClass _owner;
+
+        internal InlineShapeClass(InlineShapesClass owner, byte[] content)
+        {
+            _owner = owner;
+            Content = content;
+        }
+
+        /// <summary>The picture file's bytes.</summary>
+        public byte[] Content { get; }
+        public Range Range => throw StandIn.NotModelled();
+        public OLEFormat OLEFormat => throw StandIn.NotModelled();
+        public string Title { get; set; }
+        public Chart Chart => throw StandIn.NotModelled();
+        public MsoTriState HasChart => MsoTriState.msoFalse;
+        public float Height { get; set; }
+        public float Width { get; set; }
+        public void Delete() => _owner.Items.Remove(this);
+    }
+
+    /// <summary>A mail merge: the record shown and whether field codes are shown.</summary>
+    public class MailMergeClass : MailMerge
+    {
+        public MailMergeDataSource DataSource { get; } = new MailMergeDataSourceClass();
+        public MailMergeFields Fields => throw StandIn.NotModelled();
+        public WdMailMergeMainDocType MainDocumentType { get; set; }
+        public int ViewMailMergeFieldCodes { get; set; }
+        public void OpenDataSource(string Name, ref object Format, ref object ConfirmConversions, ref object ReadOnly, ref object LinkToSource, ref object AddToRecentFiles, ref object PasswordDocument, ref object PasswordTemplate, ref object Revert, ref object WritePasswordDocument, ref object WritePasswordTemplate, ref object Connection, ref object SQLStatement, ref object SQLStatement1, ref object OpenExclusive, ref object SubType) => throw StandIn.NotModelled();
+    }
+
+    /// <summary>The data source of a mail merge; ActiveRecord is the record number shown (1 = first).</summary>
+    public class MailMergeDataSourceClass : MailMergeDataSource
+    {
+        public string QueryString { get; set; }
+        public WdMailMergeActiveRecord ActiveRecord { get; set; } = (WdMailMergeActiveRecord)1;
     }
 }
