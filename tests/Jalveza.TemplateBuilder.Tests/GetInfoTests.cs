@@ -14,11 +14,7 @@ namespace Jalveza.TemplateBuilder.Tests
         [Fact]
         public void GetInfoWritesTheErpValuesOfTheConnectedCustomerOrderIntoTheDocument()
         {
-            ErpStandIn.WriteSettings();
-            if (Globals.AGlobal._gConnection?.Connected != true) // a session another test opened stays the one in use
-                Globals.AGlobal._gConnection = ErpStandIn.Connection();
-            var data = new DataAccess();
-            Assert.True(data.LogOn(false), data.GetLastError());
+            var data = PaneTests.LogOn();
             string order = "GI" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.CUSTOMER_ORDER (order_no, customer_po_no, state) VALUES (:O, 'PO-7', 'Released'); " +
                 "INSERT INTO &AO.DOC_TITLE (doc_class, doc_no, title) VALUES ('GI', :O, 'Offer'); INSERT INTO &AO.DOC_ISSUE (doc_class, doc_no, doc_sheet, doc_rev, title) VALUES ('GI', :O, '1', 'A1', 'Offer'); " +

@@ -73,11 +73,7 @@ namespace Jalveza.TemplateBuilder.Tests
         [Fact]
         public void ALabelsBarcodeShowsTheMailingQuerysRowOfTheRecordPreviewed()
         {
-            ErpStandIn.WriteSettings();
-            if (Globals.AGlobal._gConnection?.Connected != true)
-                Globals.AGlobal._gConnection = ErpStandIn.Connection();
-            var data = new DataAccess();
-            Assert.True(data.LogOn(false), data.GetLastError());
+            var data = PaneTests.LogOn();
             string order = "LM" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.CUSTOMER_ORDER (order_no) VALUES (:O || '-1'); INSERT INTO &AO.CUSTOMER_ORDER (order_no) VALUES (:O || '-2'); end;" };
             cmd.Columns.Add(new DBAttribute("O", order, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));

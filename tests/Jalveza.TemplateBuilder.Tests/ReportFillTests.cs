@@ -20,11 +20,7 @@ namespace Jalveza.TemplateBuilder.Tests
         // Two orders in the ERP and the report on them, run as the pane's queue runs it; the tab is told it finished.
         private static string RunOrdersReport(QuickReport report, Action<QuickReport> placeInDocument)
         {
-            ErpStandIn.WriteSettings();
-            if (Globals.AGlobal._gConnection?.Connected != true)
-                Globals.AGlobal._gConnection = ErpStandIn.Connection();
-            var data = new DataAccess();
-            Assert.True(data.LogOn(false), data.GetLastError());
+            var data = PaneTests.LogOn();
             string order = "RF" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O || '-1', 'Planned'); INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O || '-2', 'Released'); end;" };
             cmd.Columns.Add(new DBAttribute("O", order, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
