@@ -1,4 +1,5 @@
 using System;
+using Dorvalin.DocMan.Tests;
 using JaltaRix;
 using Microsoft.Office.Core;
 using Welralin.Fnd.Base;
@@ -14,7 +15,7 @@ namespace Jalveza.TemplateBuilder.Tests
         [Fact]
         public void GetInfoWritesTheErpValuesOfTheConnectedCustomerOrderIntoTheDocument()
         {
-            var data = PaneTests.LogOn();
+            var data = Erp.LogOn();
             string order = "GI" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.CUSTOMER_ORDER (order_no, customer_po_no, state) VALUES (:O, 'PO-7', 'Released'); " +
                 "INSERT INTO &AO.DOC_TITLE (doc_class, doc_no, title) VALUES ('GI', :O, 'Offer'); INSERT INTO &AO.DOC_ISSUE (doc_class, doc_no, doc_sheet, doc_rev, title) VALUES ('GI', :O, '1', 'A1', 'Offer'); " +

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using Dorvalin.DocMan.Tests;
 using JaltaRix;
 using Jalveza.TemplateBuilder.GUI;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Messages;
@@ -73,7 +74,7 @@ namespace Jalveza.TemplateBuilder.Tests
         [Fact]
         public void ALabelsBarcodeShowsTheMailingQuerysRowOfTheRecordPreviewed()
         {
-            var data = PaneTests.LogOn();
+            var data = Erp.LogOn();
             string order = "LM" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.CUSTOMER_ORDER (order_no) VALUES (:O || '-1'); INSERT INTO &AO.CUSTOMER_ORDER (order_no) VALUES (:O || '-2'); end;" };
             cmd.Columns.Add(new DBAttribute("O", order, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Dorvalin.DocMan.Tests;
 using JaltaRix;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Messages.GridQueryMessages;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Messages.PropertiesTabMessages;
@@ -34,20 +35,6 @@ namespace Jalveza.TemplateBuilder.Tests
         // One Word for all: the report services keep the first host adapter they see.
         internal static readonly Word.ApplicationClass SharedWord = new Word.ApplicationClass();
 
-        // The session on the ERP stand-in; one that another test opened stays in use, and a new connection gets its own data access.
-        internal static DataAccess LogOn()
-        {
-            ErpStandIn.WriteSettings();
-            if (Globals.AGlobal._gConnection?.Connected != true)
-            {
-                Globals.AGlobal._gConnection = ErpStandIn.Connection();
-                Globals.AGlobal._gDbAccess = null;
-            }
-            var data = new DataAccess();
-            Assert.True(data.LogOn(false), data.GetLastError());
-            return data;
-        }
-
         internal static Word.Document NewDocument() => ((Word.DocumentsClass)SharedWord.Documents).Open("Offer" + Guid.NewGuid().ToString("N") + ".docx", false);
 
         [Fact]
@@ -66,7 +53,7 @@ namespace Jalveza.TemplateBuilder.Tests
         [Fact]
         public void ACustomQueryIsTriedOnTheErpStoredInTheDocumentReadBackAndDeletedFromTheTree()
         {
-            var data = LogOn();
+            var data = Erp.LogOn();
             NewDocument();
             var api = Globals.Instance.CreateApplicationApi(SharedWord);
             const string query = "select t.state Custom_CustomerOrder_STATE from {APPOWNER}.customer_order t where t.order_no = :ORDER_NO";

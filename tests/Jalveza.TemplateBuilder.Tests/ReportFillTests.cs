@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Dorvalin.DocMan.Tests;
 using JaltaRix;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Messages.GridQueryMessages;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.GridQueriesTab;
@@ -20,7 +21,7 @@ namespace Jalveza.TemplateBuilder.Tests
         // Two orders in the ERP and the report on them, run as the pane's queue runs it; the tab is told it finished.
         private static string RunOrdersReport(QuickReport report, Action<QuickReport> placeInDocument)
         {
-            var data = PaneTests.LogOn();
+            var data = Erp.LogOn();
             string order = "RF" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O || '-1', 'Planned'); INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O || '-2', 'Released'); end;" };
             cmd.Columns.Add(new DBAttribute("O", order, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
