@@ -139,7 +139,7 @@ CREATE TABLE doc_class_format (doc_class text, format_size text, PRIMARY KEY (do
 CREATE TABLE document_reason_for_issue (doc_class text, reason_for_issue text, description text, PRIMARY KEY (doc_class, reason_for_issue));
 CREATE VIEW doc_class_reason_for_issue_lov AS SELECT doc_class, reason_for_issue, description FROM document_reason_for_issue;
 CREATE TABLE application_language (language_code text PRIMARY KEY, description text);
-CREATE TABLE edm_application (document_type text, file_type text, file_extension text PRIMARY KEY, description text,
+CREATE TABLE edm_application (document_type text, file_type text PRIMARY KEY, file_extension text UNIQUE, description text,
   file_extention text GENERATED ALWAYS AS (upper(file_extension)) STORED);
 CREATE TABLE doc_title (doc_class text, doc_no text, title text, info text, user_created text DEFAULT fnd_session_api.get_fnd_user(),
   objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion(), objkey text DEFAULT new_objid(), PRIMARY KEY (doc_class, doc_no));
