@@ -22,6 +22,8 @@ using WelveVia.UI.Windows.RevisionHistoryWindow;
 using Xunit;
 using static JaltaRix.Globals;
 using WelveVia.UI.Windows.QuickConnectionsWindow;
+using WelveVia.UI.Helpers;
+using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
 
 namespace WelveVia.UI.Tests
 {
@@ -110,17 +112,23 @@ namespace WelveVia.UI.Tests
             Assert.Empty(new DocumentInfoProvider(DocsManager.Instance, options).FetchAllItems());
         }
 
+        // A new customer order, connected to the document as FrmObjectConnectionMaintenance connects the object picked
+        // in the object-connection window.
+        private string ConnectedOrder(WelralinDocumentInfo doc, string suffix)
+        {
+            string order = doc.Class + suffix;
+            var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O, 'Planned'); end;" };
+            cmd.Columns.Add(new DBAttribute("O", order, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
+            Assert.True(_data.ExecuteDbCommand(cmd), _data.GetLastError());
+            _data.AddObjectConnection(doc, "CustomerOrder", "ORDER_NO=" + order + "^");
+            return order;
+        }
+
         [Fact]
         public void ObjectsConnectedToADocumentFindItBySearchByObjectAndAreQuickConnectionsOfItsClass()
         {
             var doc = CheckedOutDocument();
-            string order = doc.Class + "O";
-            var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O, 'Planned'); end;" };
-            cmd.Columns.Add(new DBAttribute("O", order, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
-            Assert.True(_data.ExecuteDbCommand(cmd), _data.GetLastError());
-
-            // As FrmObjectConnectionMaintenance connects the object picked in the object-connection window.
-            _data.AddObjectConnection(doc, "CustomerOrder", "ORDER_NO=" + order + "^");
+            string order = ConnectedOrder(doc, "O");
             Assert.Contains(_data.GetObjectConnections(doc).Rows.Cast<DataRow>(), r => r["KEY_REF"].ToString() == "ORDER_NO=" + order + "^");
 
             // As SearchByObjectViewModel.BuildSearchOptions sets it up.
@@ -136,14 +144,30 @@ namespace WelveVia.UI.Tests
         }
 
         [Fact]
+        public async Task AQuickConnectionSlotOfTheCheckInPanePicksTheObjectOfTheKeyTypedAndNothingForAnUnknownKey()
+        {
+            var doc = CheckedOutDocument();
+            string order = ConnectedOrder(doc, "Q");
+
+            // The slot as CheckInNewViewModel.LoadQuickConnectedObjects makes it for the class and format.
+            var row = _data.GetFastConnections(doc.Class, "A4", "").Rows[0];
+            var type = new ConnectedObject(row["LU_NAME"].ToString(), row["LU_NAME_TRANS"].ToString(), row["view_name"].ToString());
+            var info = await new ConnectedObjectsAsyncService().GetInformationAboutAsync(type);
+            type.Columns.AddRange(info.Columns);
+            (type.KeyNames, type.ViewName, type.BaseViewName, type.MruViewName) = (info.KeyNames, info.ViewName, info.BaseViewName, info.MruViewName);
+            var slot = new QuickConnectedObjectViewModel(type);
+
+            slot.SearchText = order; // the key typed, then Tab
+            Assert.Equal(("CustomerOrder", "ORDER_NO=" + order + "^"), (slot.SelectedConnectedObject.ObjectNameValue, slot.SelectedConnectedObject.ObjectKeyValue));
+            slot.SearchText = order + "X";
+            Assert.Null(slot.SelectedConnectedObject);
+        }
+
+        [Fact]
         public void AnOpenSearchWindowSearchesByTheObjectTypeAndTextThatOasSendsThroughThePipes()
         {
             var doc = CheckedOutDocument();
-            string order = doc.Class + "P";
-            var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O, 'Planned'); end;" };
-            cmd.Columns.Add(new DBAttribute("O", order, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
-            Assert.True(_data.ExecuteDbCommand(cmd), _data.GetLastError());
-            _data.AddObjectConnection(doc, "CustomerOrder", "ORDER_NO=" + order + "^");
+            string order = ConnectedOrder(doc, "P");
             // SearchForDocsCommand's lines (RLS_LVL, OBJ_TYPE; then ATTRIB, OBJECTS, CONTENTS, DEFAULT, KEY_ATTRIB, SEARCH, APP_TYPE, STD_QUERY),
             // read as the open window's pipe servers read them.
             SearchOptions Sent(string objectType, string objects) => SearchPipeProtocol.ObjectSearch(SearchPipeProtocol.ReadSearchRequest(
