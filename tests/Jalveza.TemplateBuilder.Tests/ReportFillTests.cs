@@ -18,14 +18,29 @@ namespace Jalveza.TemplateBuilder.Tests
     // A grid query's data on its way from the ERP into the document's report table.
     public class ReportFillTests
     {
-        // Two orders in the ERP and the report on them, run as the pane's queue runs it; the tab is told it finished.
-        private static string RunOrdersReport(QuickReport report, Action<QuickReport> placeInDocument)
+        // Two orders in the ERP, keyed by the returned prefix.
+        private static string TwoOrders()
         {
             var data = Erp.LogOn();
             string order = "RF" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O || '-1', 'Planned'); INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O || '-2', 'Released'); end;" };
             cmd.Columns.Add(new DBAttribute("O", order, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
             Assert.True(data.ExecuteDbCommand(cmd), data.GetLastError());
+            return order;
+        }
+
+        // What the report's run leaves (its dispatcher round trips need WPF's Dispatcher.Invoke, which Mono lacks); the tab is told it finished.
+        private static void RunAsThePaneQueues(Messenger messenger, QuickReport report, string query)
+        {
+            using (var access = new WelralinDataAccess(Globals.AGlobal._gConnection))
+                typeof(QuickReport).GetProperty(nameof(QuickReport.ReportData)).SetValue(report, access.RunSQLQuery(query));
+            messenger.Send(new ReportLoadedByExecuteReportToolMessage(report, 0));
+        }
+
+        // The report on two orders, run as the pane's queue runs it.
+        private static string RunOrdersReport(QuickReport report, Action<QuickReport> placeInDocument)
+        {
+            string order = TwoOrders();
             report.SqlExpression = $"select order_no, state from ifsapp.customer_order where order_no like '{order}%' order by order_no";
             report.ExecutionData = new ReportExecutionData(report.SqlExpression, report.ReportXmlMap, System.Globalization.CultureInfo.CurrentUICulture, true);
             placeInDocument(report);
@@ -34,10 +49,7 @@ namespace Jalveza.TemplateBuilder.Tests
             bool completed = false;
             messenger.Register<ReportLoadingCompletedMessage>(messenger, m => completed = true);
 
-            // What the report's run leaves (its dispatcher round trips need WPF's Dispatcher.Invoke, which Mono lacks).
-            using (var access = new WelralinDataAccess(Globals.AGlobal._gConnection))
-                typeof(QuickReport).GetProperty(nameof(QuickReport.ReportData)).SetValue(report, access.RunSQLQuery(report.SqlExpression));
-            messenger.Send(new ReportLoadedByExecuteReportToolMessage(report, 0));
+            RunAsThePaneQueues(messenger, report, report.SqlExpression);
 
             Assert.True(completed);
             return order;
@@ -62,6 +74,34 @@ namespace Jalveza.TemplateBuilder.Tests
 
             Assert.Equal(new[] { "STATE", "ORDER_NO", "Note", "Planned", order + "-1", "", "Released", order + "-2", "" },
                 table.Rows.Cast<Word.Row>().SelectMany(r => r.Cells.Cast<Word.Cell>()).Select(c => c.Range.Text));
+        }
+
+        // Get info on a report whose query takes the order from a document property through an input variable.
+        [Fact]
+        public void GetInfoListsTheReportsAndRunsEachWithItsInputVariablesValues()
+        {
+            string order = TwoOrders();
+            var document = PaneTests.NewDocument();
+            var api = Globals.Instance.CreateApplicationApi(PaneTests.SharedWord);
+            api.UpdateCustomXmlPart("Welralin_ReportsId", "<Root><QuickReport><ReportId>Sales_Orders</ReportId><ReportName>Orders</ReportName><CategoryName>Sales</CategoryName>" +
+                "<SqlQuery>select state from &amp;AO.customer_order where order_no like '&amp;ORDER%' order by order_no</SqlQuery></QuickReport></Root>");
+            api.UpdateCustomXmlPart("Welralin_InputVariablesId", "<Root><ReportVariable><ReportID>Sales_Orders</ReportID><ReportName>Orders</ReportName>" +
+                "<VarName>order</VarName><VarType>STRING</VarType><VarValue>=ORDER_REF</VarValue></ReportVariable></Root>");
+            Globals.AGlobal._docProp = new WelralinDocumentProperties();
+            Globals.AGlobal._docProp.PropertyCollection.Add(new WelralinDocProperty("ORDER_REF", order, WELRALINDocPropType.typText));
+            object missing = Type.Missing;
+            var control = document.ContentControls.Add(Word.WdContentControlType.wdContentControlRichText, ref missing);
+            control.Title = "Sales_Orders";
+            var table = control.Range.Tables.Add(control.Range, 2, 1, ref missing, ref missing);
+            table.Cell(1, 1).Range.Text = "STATE";
+            var messenger = new Messenger();
+            var tab = GridQueriesTabViewModel.Create(messenger, true);
+            messenger.Register<TriggerReportLoadingMessage>(messenger, m => RunAsThePaneQueues(messenger, m.Report, m.SqlEpression));
+
+            messenger.Send(new ReloadReportDataMessage());
+
+            Assert.Equal("Sales: Orders", string.Join("; ", tab.Categories.Select(c => c.Title + ": " + string.Join(", ", c.Children.Select(r => r.Title)))));
+            Assert.Equal(new[] { "STATE", "Planned", "Released" }, table.Rows.Cast<Word.Row>().Select(r => r.Cells[1].Range.Text));
         }
 
         [Fact]

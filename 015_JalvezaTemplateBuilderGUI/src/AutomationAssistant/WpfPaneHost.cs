@@ -407,6 +407,8 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant
 
         public void ShowPanel()
         {
+            // The grid-queries tab lists the document's reports as the pane shows.
+            LoadCategories();
             // Waits 500 ms, then shows the panel on the caller's synchronization context. This
             // means ShowPanel must be called from the UI thread.
             Task.Delay(500).ContinueWith(t =>

@@ -716,6 +716,13 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
             propertyBuilder.SetSetMethod(setPropMthdBldr);
         }
 
+        /// <summary>The report's query with each of its input variables (&amp;NAME) replaced by its value; &amp;AO is left to the data access.</summary>
+        internal static string QueryWithInputValues(QuickReport report, List<XmlVariable> xmlVariables)
+        {
+            return Regex.Replace(report.SqlExpression, @"&[\w]+", m => xmlVariables.FirstOrDefault(v => v.VarName.ToUpper() == m.Value.Substring(1).ToUpper() && v.ReportID == report.ReportId) is XmlVariable variable
+                ? GetInputValue(variable) : m.Value);
+        }
+
         internal static string GetInputValue(XmlVariable xmlvar)
         {
             if (xmlvar.VarValue.StartsWith("="))

@@ -70,7 +70,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.GridQueriesTab
 
         private void OnReloadReportData()
         {
-            if (LicenseAvailable) LoadReports();
+            OnLoadCategories();
             // With nothing to run the reload is complete at once; else the last finished report completes it.
             if (!LicenseAvailable || _quickReports.Count == 0)
             {
@@ -80,11 +80,14 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.GridQueriesTab
             RunReports(r => true);
         }
 
+        /// <summary>Each report runs with the current values of the document's input variables in its query.</summary>
         private void RunReports(Func<QuickReport, bool> which)
         {
+            var variables = new List<XmlVariable>();
+            QuickReportServices.LoadXmlVariablesTo(variables, new Dictionary<string, string>(), _quickReports);
             foreach (var report in _quickReports.Where(which).ToList())
             {
-                _messagesService.Send(new TriggerReportLoadingMessage { Report = report, SqlEpression = report.SqlExpression, IsMapped = QuickReportServices.IsReportMappedLight(report) });
+                _messagesService.Send(new TriggerReportLoadingMessage { Report = report, SqlEpression = QuickReportServices.QueryWithInputValues(report, variables), IsMapped = QuickReportServices.IsReportMappedLight(report) });
             }
         }
 
