@@ -53,8 +53,8 @@ namespace Selrador.OfficeAutomationCore.Tests
             Assert.Empty(FrmPasteSpecial.ParseRecords("plain text"));
         }
 
-        // The OAS admin password that a Windows administrator resets authorizes an Options page (the administrative tasks,
-        // whose type doesn't load under Mono, have it from the base page); none set and a wrong one don't.
+        // The OAS admin password that a Windows administrator resets authorizes an Options page (the administrative tasks
+        // have it from the base page); none set and a wrong one don't.
         [Fact]
         public void TheAdminPasswordAuthorizesAPage()
         {

@@ -6,9 +6,10 @@ namespace Selrador.OfficeAutomationCore.GUI
     public partial class AdministrativeTasksViewModel
     {
         /// <summary>
-        /// Refreshes the prepared documents one at a time: the document is opened in Word (the template builder refreshes
-        /// its XML map on activation while RefreshXmlMode is on), saved and closed; its Close event starts the next one.
-        /// A document that fails is copied to RefreshXmlFailed. After the last one the refresh mode is switched off.
+        /// Refreshes the prepared documents one at a time: the document is opened in Word and left to the template builder,
+        /// which, once the document's state has been read and while RefreshXmlMode is on, refreshes its XML map, saves and
+        /// closes it; its Close event starts the next one. A document that fails to open is copied to RefreshXmlFailed.
+        /// After the last one the refresh mode is switched off.
         /// </summary>
         private void RefreshDocument(int index)
         {
@@ -28,8 +29,6 @@ namespace Selrador.OfficeAutomationCore.GUI
             {
                 var document = _app.Documents.Open(path);
                 ((Microsoft.Office.Interop.Word.DocumentEvents2_Event)document).Close += WordDocument_Close;
-                document.Save();
-                document.Close();
             }
             catch (Exception ex)
             {

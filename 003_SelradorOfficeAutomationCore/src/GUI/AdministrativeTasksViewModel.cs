@@ -13,7 +13,6 @@ namespace Selrador.OfficeAutomationCore.GUI
     {
         private WelralinFndWPF.Messanger.IMessenger _messagesService = WelralinFndWPF.Messanger.Messenger.Instance;
         private bool _elevatedPrivileges;
-        private ReportEDM _reportEDMView;
         private WelralinFndWPF.Notifications.Notification _notification;
         private string dirLocation = string.Empty;
         private string failedFolder = string.Empty;
@@ -879,7 +878,7 @@ namespace Selrador.OfficeAutomationCore.GUI
             ReportEDMViewModel ctx = new ReportEDMViewModel();
 
             ctx.ReportDetails = strRep.ToString();
-            _reportEDMView = new ReportEDM(ctx);
+            var _reportEDMView = new ReportEDM(ctx);
             ctx.ReportEDMView = _reportEDMView;
             _reportEDMView.ShowDialog();
         }
@@ -956,7 +955,7 @@ namespace Selrador.OfficeAutomationCore.GUI
             ReportEDMViewModel ctx = new ReportEDMViewModel();
 
             ctx.ReportDetails = strRep.ToString();
-            _reportEDMView = new ReportEDM(ctx);
+            var _reportEDMView = new ReportEDM(ctx);
             ctx.ReportEDMView = _reportEDMView;
             _reportEDMView.ShowDialog();
         }
@@ -1048,8 +1047,6 @@ namespace Selrador.OfficeAutomationCore.GUI
         private void RefreshXmlForDocuments()
         {
             _count = 0;
-            // The global refresh flag is switched on before the document chain starts.
-            JaltaRix.Globals.AGlobal.RefreshXmlMode = true;
             int durationProgress = 2000;
             _notification = new WelralinFndWPF.Notifications.Notification("EDM Refresh XML Progress", "", "");
             _notification.Show(-1);
@@ -1099,6 +1096,9 @@ namespace Selrador.OfficeAutomationCore.GUI
                     Welralin.Fnd.Base.WelralinDebug.Instance.WriteLine(ex.Message, Welralin.Fnd.Base.WELRALINTraceStatus.Error);
                 }
 
+                // The global refresh flag is switched on just before the document chain starts: while it is on, the
+                // template builder saves and closes each document it activates.
+                JaltaRix.Globals.AGlobal.RefreshXmlMode = true;
                 RefreshDocument(0);
             }
         }

@@ -1215,8 +1215,15 @@ namespace Jalveza.TemplateBuilder
                 if (reloadData)
                     TaskPaneControl.FillTreeControl(true);
 
+                // In refresh mode (003's administrative Refresh XML) the document was opened only to have its XML map
+                // refreshed: it is saved and closed once refreshed, and its Close event opens the next one.
                 if (AGlobal.RefreshXmlMode)
+                {
                     TaskPaneControl.RefreshXmlMap();
+                    var document = (Document)_applicationObject.CurrentDocument();
+                    document.Save();
+                    document.Close();
+                }
                 _ribbon?.Invalidate();
             }
             catch (Exception ex)
