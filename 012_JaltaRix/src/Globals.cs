@@ -43,7 +43,7 @@ namespace JaltaRix
         public static Notification GetInfoNotification => (Notification)(_getInfoNotification ??= new Notification(string.Empty, string.Empty, string.Empty));
 
         private object _checkinNotification;
-        public Notification CheckinNotification { get => (Notification)_checkinNotification; set => _checkinNotification = value; }
+        public Notification CheckinNotification { get => (Notification)(_checkinNotification ??= new Notification(string.Empty, string.Empty, string.Empty)); set => _checkinNotification = value; }
 
         public IApplicationApi ApplicationApi { get; set; }
         public List<DocumentInfo> DocumentInfoList { get; } = new List<DocumentInfo>();

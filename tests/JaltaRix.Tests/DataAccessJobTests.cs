@@ -130,6 +130,23 @@ namespace JaltaRix.Tests
             Assert.Equal(new[] { longId, shortId }, _data.IsCheckedInMail(new List<string> { shortId, "<" + cls + "other@mail>", longId }).OrderByDescending(i => i.Length));
         }
 
+        // A check-in as the panes send it (CheckInService), with streaming: the file is uploaded after the record and the check-in notification shows its progress.
+        [Fact]
+        public void AStreamedCheckInStoresTheFileAndShowsItsProgress()
+        {
+            string cls = Unique("S"), folder = Path.Combine(Path.GetTempPath(), cls + "\\");
+            Sql("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Letters'); end;", ("C", cls));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "letter.docx"), "streamed");
+            var doc = new WelralinDocumentInfo { Class = cls, LocalPath = folder, LocalFileName = "letter.docx", FileExt = "DOCX", Title = "Letter", Type = "ORIGINAL", LuName = "DocTitle" };
+            bool canceled = false;
+
+            Assert.True(_data.CreateAndCheckInDocument(doc, "PRELIMINARY", string.Empty, ref canceled, true), _data.GetLastError());
+            Assert.True(_data.GetFileNameAndData(doc.Class, doc.No, doc.Sheet, doc.Rev, out byte[] data, out _, "ORIGINAL"));
+            Assert.Equal("streamed", System.Text.Encoding.UTF8.GetString(data));
+            Assert.Equal("100%", Instance.CheckinNotification.Message);
+        }
+
         // The class list leaves out the excluded classes and, with ApplyFilter, keeps those of the user's default company.
         [Fact]
         public void ClassListLeavesOutTheExcludedClassesAndThoseOfOtherCompanies()
