@@ -319,6 +319,8 @@ namespace Dorvalin.DocMan
             await _taskPanesDocMan.CreateCtp(_applicationObject);
             var ctpInst = _taskPanesDocMan.Ctp;
             ctpInst.VisibleStateChange += CtpVisibleStateChange;
+            // The pane knows its document before it first shows it.
+            _taskPanesDocMan.TaskPaneControl.SetContextId(_applicationObject.DocumentId());
                 // In Outlook the pane starts hidden. In the other hosts it opens as soon as it is
                 // created.
                 ctpInst.Visible = !(_applicationObject.ApplicationType == ADDOMSOType.acOutlook);

@@ -159,7 +159,12 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane
             else
             {
                 if (_documentInfoView == null)
-                    _documentInfoView = new DocumentInfoView { DataContext = DocumentInfoViewModel.Create(_messagesService) };
+                {
+                    // The view's update button asks its view model about the document as soon as it binds: the context goes first.
+                    var documentInfo = DocumentInfoViewModel.Create(_messagesService);
+                    SendContext();
+                    _documentInfoView = new DocumentInfoView { DataContext = documentInfo };
+                }
                 _host.Child = _documentInfoView;
             }
             if (DocumentId != null)

@@ -311,7 +311,7 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane.DocumentInfo
         /// </summary>
         private bool UdaExists()
         {
-            // Can be called before any context has loaded, when _context is still null.
+            // The pane sends the context before its view binds the update button.
             if (_context.DocCheckedOut || !string.IsNullOrEmpty(_context.UserCheckedIn))
             {
                 // Known documents ask the application for their characteristics; new documents
