@@ -326,6 +326,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant
             // Falls back to 0 when no application object is given.
             LocalizationResourcesProvider.Instance.OfficeVersion = _applicationObject?.OfficeVersion() ?? 0;
 
+            WelralinFndWPF.Helpers.WpfHelper.HookCommandRequery();
             _taskPaneView = new AutomationAssistantPane();
 
             _taskPaneViewModel = new AutomationAssistantViewModel(_messagesService);

@@ -32,6 +32,8 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane
         public DocManTaskPane()
         {
             Controls.Add(_host);
+            // The views' commands are asked again whenever WPF suggests it, as in the suite's windows.
+            WelralinFndWPF.Helpers.WpfHelper.HookCommandRequery();
             // A logon is announced on the shared messenger; the pane's views hear it on their own.
             Messenger.Instance.Register<Welralin.GUI.WPF.Messages.LogOnMessage>(this, _messagesService.Send);
         }
