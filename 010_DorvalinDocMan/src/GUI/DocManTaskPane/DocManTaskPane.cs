@@ -32,6 +32,8 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane
         public DocManTaskPane()
         {
             Controls.Add(_host);
+            // The views' commands are asked again whenever WPF suggests it, as in the suite's windows.
+            WelralinFndWPF.Helpers.WpfHelper.HookCommandRequery();
             // A logon is announced on the shared messenger; the pane's views hear it on their own.
             Messenger.Instance.Register<Welralin.GUI.WPF.Messages.LogOnMessage>(this, _messagesService.Send);
         }
@@ -159,7 +161,12 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane
             else
             {
                 if (_documentInfoView == null)
-                    _documentInfoView = new DocumentInfoView { DataContext = DocumentInfoViewModel.Create(_messagesService) };
+                {
+                    // The view's update button asks its view model about the document as soon as it binds: the context goes first.
+                    var documentInfo = DocumentInfoViewModel.Create(_messagesService);
+                    SendContext();
+                    _documentInfoView = new DocumentInfoView { DataContext = documentInfo };
+                }
                 _host.Child = _documentInfoView;
             }
             if (DocumentId != null)
