@@ -350,6 +350,7 @@ namespace ObdeTra {
             }
             
             var newDocumentViewModel = new NewDocumentViewModel(documents, applicationType,LoadByDefault ,application);
+            newDocumentViewModel.CheckInFailed = failed => CheckinAsNewItemError = failed;
             var newDocument = new WelralinTabPage(Properties.Resources.expCheckInNew, newDocumentViewModel, typeof(NewDocumentTab));            
             var newRevisionViewModel = new NewRevisionViewModel(documents, applicationType);
             var newRevision = new WelralinTabPage(Properties.Resources.expCheckAsNewRevision, newRevisionViewModel, typeof(NewRevisionTab), _createFromTemplate);            

@@ -91,6 +91,8 @@ namespace ObdeTra
 
         public List<WelralinConnectionObject> ObjectConnections { get; private set; } = new List<WelralinConnectionObject>();
         public string ObjectConnectionsDescription { get; private set; }
+        /// <summary>Told after each check-in pass whether a check-in of it failed (MainViewModel then keeps "check in as new item" on).</summary>
+        public Action<bool> CheckInFailed { get; set; }
 
         public string Message
         {
@@ -240,6 +242,8 @@ namespace ObdeTra
                     document.DocClass = parent.DocClass;
                     document.DocFormat = parent.DocFormat;
                 }
+                if (parent != null && parent != document && document.ConnectionObjects.Count == 0)
+                    document.ConnectionObjects = parent.ConnectionObjects;
                 if (!service.CheckInNew(document, state, ObjectConnections, SenderText(), LetterDate(document), out var info))
                     error = service.LastError;
                 else if (structured && parent != null && parent != document && parent.IsCheckedIn && !service.CheckInSub(parent, info))
@@ -247,6 +251,7 @@ namespace ObdeTra
                 else
                     checkedIn++;
             }
+            CheckInFailed?.Invoke(error != null);
             Message = error == null
                 ? (structured ? string.Format(Resources.msgStructuredCheckInSub, checkedIn, pending.Count) : done)
                 : failed + " " + error;

@@ -12,6 +12,7 @@ using Welralin.Fnd.Base;
 using Welralin.Fnd.DataAccess;
 using Welralin.Fnd.Library;
 using Xunit;
+using Outlook = Microsoft.Office.Interop.Outlook;
 using Telbera.CheckInNewRevisionWindow;
 using Text = ObdeTra.Properties.Resources;
 using DialogText = Telbera.CheckInNewRevisionWindow.Properties.Resources;
@@ -120,6 +121,48 @@ namespace ObdeTra.Tests
             Assert.Equal(string.Format(Text.msgStructuredCheckInSub, 2, 2), newDocument.Message);
             var structure = new DataAccess().RunSqlQuery($"SELECT sub_doc_no FROM &AO.doc_structure WHERE doc_class = '{DocClass}' AND doc_no = '{mail.ResultValue}'");
             Assert.Equal(attachment.ResultValue, structure.Rows[0]["SUB_DOC_NO"]);
+        }
+
+        [Fact]
+        public void AnAttachmentOfTheSyncFoldersReviewIsFiledWithItsMailsConnections()
+        {
+            LogOn();
+            string order = "CO" + DocClass + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var cmd = new DBCommand { CommandString = "INSERT INTO &AO.customer_order (order_no, state) VALUES (:O, 'Planned')" };
+            cmd.Columns.Add(new DBAttribute("O", order, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
+            Assert.True(new DataAccess().ExecuteDbCommand(cmd));
+            var mi = (Outlook.MailItem)new Outlook.ApplicationClass().CreateItem(Outlook.OlItemType.olMailItem);
+            mi.Subject = "Order " + order;
+            mi.Attachments.Add(NewFile("obdetra-att-" + order).FileName, null, null, null);
+            // Connect.MailCheckinOnAction's review model: the mail row holds the sync folder's connections.
+            var mail = new DocumentViewModel { ConnectionObjects = new List<WelralinConnectionObject> { new WelralinConnectionObject { ObjectNameValue = "CustomerOrder", ObjectKeyValue = "ORDER_NO=" + order + "^" } } };
+            mail.SetMailItem(mi, true, mail);
+            mail.UpdateDocClassFormat(new DocClassFormatTreeItem(new DocClass(DocClass, DocClass), null, null), false);
+            var attachment = mail.AttachmentsList[0];
+            attachment.Selected = true;
+
+            new NewDocumentViewModel(new List<DocumentViewModel> { mail }, ADDOMSOType.Outlook, false, null).Checkin(false, false);
+
+            Assert.True(attachment.IsCheckedIn);
+            Assert.Equal("ORDER_NO=" + order + "^", new DataAccess().RunSqlQuery($"SELECT key_ref FROM &AO.doc_reference_object WHERE doc_class = '{DocClass}' AND doc_no = '{attachment.ResultValue}'").Rows[0][0]);
+        }
+
+        [Fact]
+        public void APassWithAFailedCheckInTellsTheWindowSoCheckInAsNewStaysOn()
+        {
+            LogOn();
+            var doc = NewFile("obdetra-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            var noClass = new DocumentViewModel { FileName = doc.FileName, Selected = true };
+            bool? failed = null;
+            // As MainViewModel's constructor joins it; the window resets "as new" only while CheckinAsNewItemError is false.
+            var newDocument = new NewDocumentViewModel(new List<DocumentViewModel> { doc, noClass }, ADDOMSOType.Outlook, false, null) { CheckInFailed = f => failed = f };
+
+            newDocument.Checkin(false, false);
+            Assert.Equal((true, true, false), (failed, doc.IsCheckedIn, noClass.IsCheckedIn));
+
+            noClass.DocClass = DocClass;
+            newDocument.Checkin(false, false);
+            Assert.Equal((false, true), (failed, noClass.IsCheckedIn));
         }
 
         [Fact]
