@@ -23,7 +23,7 @@ namespace WelveVia.UI
         public List<WelralinConnectionObject> SelectedConnectionObjectsResult { get; set; }
         public SelectedDocumentResult DocumentSearchResult { get; set; }
         public string Query { get; set; }
-        public bool HasResults => SelectedConnectionObjectsResult?.Count > 0 || DocumentSearchResult != null || !string.IsNullOrEmpty(Query);
+        public bool HasResults => SelectedConnectionObjectsResult != null || DocumentSearchResult != null || !string.IsNullOrEmpty(Query);
     }
 
     /// <summary>

@@ -8,6 +8,8 @@ using JaltaRix;
 using JaltaRix.ApplicationAPI;
 using JaltaRix.GUI;
 using Microsoft.Office.Core;
+using Welralin.Fnd.Base;
+using WelveVia.UI;
 using Xunit;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
@@ -57,6 +59,25 @@ namespace Dorvalin.DocMan.Tests
             Assert.Equal("DocTitle", Control<Label>("lblFastConnection1").Tag);
             Assert.NotNull(Control<TextButton>("txtFastConnection1").Tag);
             Assert.False(Control<Label>("lblFastConnection2").Visible);
+        }
+
+        // The connections box (TxtObjectConnectionClick): its window (WPF) starts from the pane's objects, so a pick adds to them, and
+        // returns its Selected tab's list on Select, null when closed otherwise (SearchDialog.Show); the box's lines after the window.
+        [Fact]
+        public void TheConnectionsBoxAddsThePickToThePanesObjectsAndAConfirmedEmptyListClearsThem()
+        {
+            _pane.SetContextId("box");
+            var context = Control<DocManTaskPaneContext>("_thisContext");
+            context.ObjectsList = new List<WelralinConnectionObject> { new WelralinConnectionObject { ObjectNameValue = "CustomerOrder", ObjectKeyValue = "ORDER_NO=1^" } };
+            var pick = new WelralinConnectionObject { ObjectNameValue = "CustomerOrder", ObjectKeyValue = "ORDER_NO=2^" };
+
+            foreach (var (selected, count) in new[] { (null, 1), (context.ObjectsList.Append(pick).ToList(), 2), (new List<WelralinConnectionObject>(), 0) })
+            {
+                var result = new SearchDialogResult { SelectedConnectionObjectsResult = selected };
+                if (result.HasResults)
+                    context.ObjectsList = result.SelectedConnectionObjectsResult.ToList();
+                Assert.Equal(count, context.ObjectsList.Count);
+            }
         }
     }
 }

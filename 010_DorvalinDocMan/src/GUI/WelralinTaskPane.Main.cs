@@ -211,7 +211,7 @@ namespace Dorvalin.DocMan.GUI
 
         private void TxtObjectConnectionClick(object sender, EventArgs e)
         {
-            var result = WelveVia.UI.SearchDialog.ShowDialog(null, false, true);
+            var result = WelveVia.UI.SearchDialog.ShowDialog(null, false, true, _thisContext.ObjectsList);
             if (result == null || !result.HasResults)
                 return;
             _thisContext.ObjectsList = result.SelectedConnectionObjectsResult.ToList();

@@ -28,7 +28,11 @@ namespace WelveVia.UI.Views.MostRecentlyUsed
             _mainWindowViewModel = mainWindowViewModel;
             _fileSelecting = fileSelecting;
             _selectMRUDocument = selectMRUDocument;
-            mainWindowViewModel.MessengerInstance.Register<ConnectedObjectWasInitializedMessage>(this, m => _connectedObject = m.ConnectedObject);
+            mainWindowViewModel.MessengerInstance.Register<ConnectedObjectWasInitializedMessage>(this, m =>
+            {
+                _connectedObject = m.ConnectedObject;
+                Panel();
+            });
             mainWindowViewModel.MessengerInstance.Register<SelectedTabWasChangedMessage>(this, async m =>
             {
                 if (m.SelectedTab == TabPageBoundedToThisViewModel)
@@ -46,8 +50,22 @@ namespace WelveVia.UI.Views.MostRecentlyUsed
             }
         }
 
-        /// <summary>Picks the panel for the chosen object type (each type keeps its panel) and loads its list.</summary>
+        /// <summary>Picks the panel for the chosen object type and loads its list.</summary>
         public async Task ShowRecentlyUsed()
+        {
+            var panel = Panel();
+            CurrentViewModel = panel;
+            if (panel.SelectedConnectedObject != null)
+                await panel.LoadRecentObjects();
+            else
+                await panel.LoadAllMruItems();
+        }
+
+        /// <summary>
+        /// The panel for the chosen object type (each type keeps its panel), made when the type is chosen: it records the
+        /// picks of every tab and closes a single-selection window on them, whether the tab is opened or not.
+        /// </summary>
+        private MRUBaseViewModel Panel()
         {
             bool documents = _connectedObject != null && _connectedObject.MatchesToFindDocumentMode();
             MRUBaseViewModel panel = documents
@@ -65,11 +83,7 @@ namespace WelveVia.UI.Views.MostRecentlyUsed
                 panel.SelectedConnectedObject = _connectedObject;
             }
 
-            CurrentViewModel = panel;
-            if (panel.SelectedConnectedObject != null)
-                await panel.LoadRecentObjects();
-            else
-                await panel.LoadAllMruItems();
+            return panel;
         }
 
         public override async Task CleanUp()
