@@ -516,6 +516,8 @@ CREATE TABLE customer_order (order_no text PRIMARY KEY, customer_no text, custom
 CREATE TABLE customer_order_line (order_no text, line_no text, rel_no text, line_item_no text, catalog_no text, catalog_desc text, buy_qty_due numeric, state text, PRIMARY KEY (order_no, line_no, rel_no, line_item_no));
 CREATE TABLE customer_info (customer_id text PRIMARY KEY, name text, address1 text, zip_code text, city text, country text, e_mail text, phone text);
 CREATE TABLE supplier_info (supplier_id text PRIMARY KEY, name text, address1 text, zip_code text, city text, country text, e_mail text, phone text);
+-- SupplierInfoGeneral: the supplier unit that documents are connected to from IFS 10 on.
+CREATE TABLE supplier_info_general (supplier_id text PRIMARY KEY, name text);
 CREATE TABLE company_person (company_id text, emp_no text, person_id text, job_title text, e_mail text, phone text, PRIMARY KEY (company_id, emp_no));
 CREATE TABLE shop_ord (order_no text, release_no text, sequence_no text, part_no text, contract text, revised_qty_due numeric, need_date timestamp, state text, PRIMARY KEY (order_no, release_no, sequence_no));
 CREATE TABLE active_separate (wo_no text PRIMARY KEY, contract text, mch_code text, err_descr text, customer_no text, reg_date timestamp, state text);
@@ -526,6 +528,7 @@ CREATE TABLE budget_version (company text, budget_version text, budget_year text
 CREATE TABLE tender_submission (contract_no text, customer_line_no text, sequence_no text, description text, submission_date timestamp, state text, PRIMARY KEY (contract_no, customer_line_no, sequence_no));
 CREATE TABLE equipment_object (contract text, mch_code text, mch_name text, obj_level text, location_id text, state text, sup_mch_code text, operational_status_db text DEFAULT 'IN_OPERATION', PRIMARY KEY (contract, mch_code));
 CREATE TABLE pm_action (pm_no text, pm_revision text, description text, contract text, mch_code text, state text, PRIMARY KEY (pm_no, pm_revision));
+CREATE TABLE project (project_id text PRIMARY KEY, name text, description text, manager text, state text);
 CREATE TABLE sub_project (project_id text, sub_project_id text, description text, manager text, PRIMARY KEY (project_id, sub_project_id));
 CREATE TABLE activity (activity_seq text PRIMARY KEY, project_id text, sub_project_id text, activity_no text, description text, early_start timestamp, early_finish timestamp, total_work numeric);
 CREATE TABLE cc_case (case_id text PRIMARY KEY, title text, customer_id text, description text, state text);

@@ -24,8 +24,9 @@ namespace Welralin.Fnd.Office
         private static readonly Dictionary<string, string[]> Queries = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
         {
             { "Person", new[] { nameof(Resources.SelectPersIdentity), nameof(Resources.SelectPersIdentityInfo9), nameof(Resources.SelectPersIdentityInfoIfs10) } },
-            { "Employee", new[] { nameof(Resources.SelectEmployeeInfo), nameof(Resources.SelectEmployeeInfoIfs9), nameof(Resources.SelectEmployeeInfoIFS10) } },
-            { "Supplier", new[] { nameof(Resources.SelectSupplierInfoForLabelsAndMailing), nameof(Resources.SelectSupplierInfoForLabelsAndMailing), nameof(Resources.SelectSupplierInfoForLabelsAndMailingIFS10) } },
+            { "Employee", new[] { nameof(Resources.SelectEmployeeInfoOfUser), nameof(Resources.SelectEmployeeInfoOfUser), nameof(Resources.SelectEmployeeInfoOfUser) } },
+            { "Project", new[] { nameof(Resources.SelectProject), nameof(Resources.SelectProject), nameof(Resources.SelectProject) } },
+            { "Supplier", new[] { nameof(Resources.SelectSupplierInfo), nameof(Resources.SelectSupplierInfo), nameof(Resources.SelectSupplierInfo) } },
         };
 
         private readonly WelralinDocument _document;
@@ -36,8 +37,8 @@ namespace Welralin.Fnd.Office
         public ApiResult Result { get; private set; } = new ApiResult();
 
         /// <summary>
-        /// Reads the logical unit's row (parameters replace their placeholders, such as "{PROJECT_ID}",
-        /// in the query) and writes its columns into the document's custom properties.
+        /// Reads the logical unit's row (parameters, such as "{PROJECT_ID}", bind the query's variables
+        /// of their names, :PROJECT_ID) and writes its columns into the document's custom properties.
         /// </summary>
         public void GetLUInformation(string luName, Dictionary<string, string> parameters, object doc)
         {
@@ -57,12 +58,12 @@ namespace Welralin.Fnd.Office
             string sql = Resources.ResourceManager.GetString(keys[version >= ADDOIFSVersion.IFS10 ? 2 : version == ADDOIFSVersion.IFS9 ? 1 : 0])
                 .Replace("{APPOWNER}", globals._gConnection.AppOwner)
                 .Replace("{IFSAPP}", globals._gConnection.AppOwner)
-                .Replace("{USERID}", Escape(globals._gConnection.UserName))
+                .Replace("{USERID}", Escape(globals._gConnection.UserID))
                 .Replace("{ROWNUMBER}", "1");
-            foreach (KeyValuePair<string, string> parameter in parameters ?? new Dictionary<string, string>())
-                sql = sql.Replace(parameter.Key, Escape(parameter.Value));
-
             globals._gDbAccess.Parameters.Clear();
+            foreach (KeyValuePair<string, string> parameter in parameters ?? new Dictionary<string, string>())
+                globals._gDbAccess.Parameters.Add(new DBSQLParameter(parameter.Key.Trim('{', '}'), parameter.Value));
+
             using (DataTable table = globals._gDbAccess.RunSQLQuery(sql))
             {
                 DBResult status = globals._gDbAccess.DataAccess._result;

@@ -768,6 +768,15 @@ namespace Welralin.Fnd.Logic.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to SELECT cp.COMPANY_ID, cp.EMP_NO, cp.PERSON_ID, {APPOWNER}.Person_Info_API.Get_Name(cp.PERSON_ID) EMPLOYEE_NAME, cp.JOB_TITLE, cp.E_MAI....
+        /// </summary>
+        public static string SelectEmployeeInfoOfUser {
+            get {
+                return ResourceManager.GetString("SelectEmployeeInfoOfUser", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to SELECT ep.PART_NO, ep.PART_REV, ep.DESCRIPTION PART_DESCRIPTION, ep.STATE PART_R....
         /// </summary>
         public static string SelectEngPartRevision {
@@ -930,6 +939,15 @@ namespace Welralin.Fnd.Logic.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to SELECT pr.PROJECT_ID, pr.NAME PROJECT_NAME, pr.DESCRIPTION PROJECT_DESCRIPTION, pr.MANAGER PROJECT_MANAGER, {APPOWNER}.Person_I....
+        /// </summary>
+        public static string SelectProject {
+            get {
+                return ResourceManager.GetString("SelectProject", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to SELECT po.ORDER_NO, po.VENDOR_NO, {APPOWNER}.Supplier_Info_API.Get_Name(po.VENDO....
         /// </summary>
         public static string SelectPurchaseOrderInfoIFS10 {
@@ -1070,6 +1088,15 @@ namespace Welralin.Fnd.Logic.Properties {
         public static string SelectSupplierInfoForLabelsAndMailingIFS10 {
             get {
                 return ResourceManager.GetString("SelectSupplierInfoForLabelsAndMailingIFS10", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to SELECT si.SUPPLIER_ID, si.NAME SUPPLIER_NAME, si.ADDRESS1 SUPPLIER_ADDRESS1, si......
+        /// </summary>
+        public static string SelectSupplierInfo {
+            get {
+                return ResourceManager.GetString("SelectSupplierInfo", resourceCulture);
             }
         }
 
