@@ -40,6 +40,7 @@ namespace Dorvalin.DocMan.Tests
             File.WriteAllText(Path.Combine(folder, "offer.docx"), "offer");
             var filed = new WelralinDocumentInfo { Class = cls, Title = "Offer", LocalPath = folder, LocalFileName = "offer.docx", FileExt = "DOCX", Type = "ORIGINAL" };
             Assert.True(_data.CreateAndCheckInDocument(filed, "PRELIMINARY", string.Empty, out _), _data.GetLastError());
+            Assert.True(_data.CheckinNewRevisionFile(ref filed, "A2", "signed", out _), _data.GetLastError());
             var mail = SelectedMail("Offer, signed");
             // The grid of the mail pane's new-revision mode (Connect.ShowMailPane) as CreateMailCheckInNewRevisionModeControls fills it.
             var pane = new WelralinTaskPane { Dock = DockStyle.Fill };
@@ -54,7 +55,8 @@ namespace Dorvalin.DocMan.Tests
             grid.EditingControl.Text = filed.No;
             grid.EndEdit();
 
-            Assert.Equal("A1", row.Cells[6].Value);
+            // GetDocumentRevisions lists the newest first: the grid takes A2.
+            Assert.Equal("A2", row.Cells[6].Value);
             Assert.All((IList<DocInfoRevision>)row.Cells[6].Tag, r => Assert.Equal((cls, filed.No), (r.Class, r.No)));
         }
 

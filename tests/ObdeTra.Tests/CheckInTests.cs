@@ -35,7 +35,8 @@ namespace ObdeTra.Tests
             var da = new DataAccess();
             Assert.True(da.LogOn(false), da.GetLastError());
             var cmd = new DBCommand { CommandString = "BEGIN INSERT INTO &AO.doc_class (doc_class, doc_name) SELECT :CLS, :CLS FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.doc_class WHERE doc_class = :CLS); " +
-                "INSERT INTO &AO.edm_application (document_type, file_type, file_extension, description) SELECT 'ORIGINAL', 'TXT', 'TXT', 'Text' FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.edm_application WHERE file_type = 'TXT'); END;" };
+                "INSERT INTO &AO.edm_application (document_type, file_type, file_extension, description) SELECT 'ORIGINAL', 'TXT', 'TXT', 'Text' FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.edm_application WHERE file_type = 'TXT'); " +
+                "INSERT INTO &AO.edm_application (document_type, file_type, file_extension) SELECT 'ORIGINAL', 'OUTLOOK', 'MSG' FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.edm_application WHERE file_type = 'OUTLOOK'); END;" };
             cmd.Columns.Add(new DBAttribute("CLS", DocClass, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
             Assert.True(da.ExecuteDbCommand(cmd), da.GetLastError());
         }
@@ -148,6 +149,39 @@ namespace ObdeTra.Tests
             // As MainViewModel.Logon sets CheckinAsNewItemAvailable.
             Assert.True(new CheckInService().IsMailFiled(new DocumentViewModel { MessageId = messageId }));
             Assert.False(new CheckInService().IsMailFiled(new DocumentViewModel { MessageId = messageId + "x" }));
+        }
+
+        [Fact]
+        public void AMailIsFiledUnderTheTitleTypedAsNewAndAsANewRevisionAndThenShowsFiled()
+        {
+            LogOn();
+            var service = new CheckInService();
+            DocumentViewModel Mail()
+            {
+                var mail = new Microsoft.Office.Interop.Outlook.MailItemClass { Subject = "RE: \"Q3\" <offer>" };
+                new Microsoft.Office.Interop.Outlook.ApplicationClass().Receive(mail);
+                var doc = new DocumentViewModel { Selected = true };
+                doc.SetMailItem(mail, false);
+                // The title typed holds characters no file name takes ('/' one also on Mono).
+                doc.DocumentTitle = mail.Subject + " 1/2";
+                doc.UpdateDocClassFormat(new DocClassFormatTreeItem(new DocClass(DocClass, DocClass), null, null), false);
+                return doc;
+            }
+            var filed = Mail();
+
+            new NewDocumentViewModel(new List<DocumentViewModel> { filed }, ADDOMSOType.aOutlook, false, null).Checkin(false, false);
+
+            Assert.True(service.IsMailFiled(filed));
+            var item = new DataAccess().GetMailItem(filed.MessageId);
+            Assert.Equal((filed.DocumentTitle, JaltaRix.Globals.MakeValidFileName(filed.DocumentTitle) + ".msg"), (item.Title, item.UserFileName));
+
+            var reply = Mail();
+            reply.ResultValue = filed.ResultValue;
+            reply.DocumentNewRevision = filed.DocRevision + "2";
+            reply.RevisionText = "reply";
+            new NewRevisionViewModel(new List<DocumentViewModel> { reply }, ADDOMSOType.aOutlook).Checkin(false, false);
+
+            Assert.True(service.IsMailFiled(reply));
         }
 
         [Fact]

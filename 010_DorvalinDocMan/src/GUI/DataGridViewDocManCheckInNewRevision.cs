@@ -84,7 +84,7 @@ namespace Dorvalin.DocMan.GUI
             var revisionCell = (DataGridViewComboBoxCell)row.Cells[ColRevision];
             revisionCell.Tag = revisions;
             revisionCell.DataSource = revisions.Select(r => r.Rev).ToList();
-            var latest = revisions.LastOrDefault();
+            var latest = revisions.FirstOrDefault();
             if (latest == null)
                 return;
             revisionCell.Value = latest.Rev;

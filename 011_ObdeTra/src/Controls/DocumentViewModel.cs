@@ -175,7 +175,7 @@ namespace ObdeTra.Controls
             ParentMailModel = parentMailModel ?? this;
             var subject = string.IsNullOrWhiteSpace(mail.Subject) ? "Mail" : mail.Subject;
             DocumentTitle = string.Concat(subject.Split(Path.GetInvalidFileNameChars()));
-            FileName = subject + ".msg";
+            FileName = JaltaRix.Globals.MakeValidFileName(subject) + ".msg";
             MessageId = JaltaRix.Globals.GetMessageId(mail);
             EmailDate = mail.ReceivedTime;
             if (!withAttachments || mail.Attachments == null)

@@ -40,7 +40,7 @@ namespace ObdeTra.Service
                 doc.MailAttachment.SaveAsFile(path);
                 return path;
             }
-            var mailPath = Path.Combine(folder, doc.DocumentTitle + ".msg");
+            var mailPath = Path.Combine(folder, Globals.MakeValidFileName(doc.DocumentTitle) + ".msg");
             doc.MailItem.SaveAs(mailPath, OlSaveAsType.olMSG);
             return mailPath;
         }
@@ -154,6 +154,8 @@ namespace ObdeTra.Service
             };
             if (letterDate > DateTime.MinValue)
                 info.SetLetterDate(letterDate);
+            if (!string.IsNullOrEmpty(doc.MessageId))
+                info.SetMailId(doc.MessageId, doc.MailAttachment?.FileName ?? string.Empty);
             if (!_dataAccess.CheckinNewRevisionFile(ref info, doc.DocumentNewRevision, doc.RevisionText, out bool canceled, string.Empty, release))
             {
                 LastError = string.IsNullOrEmpty(_dataAccess.GetLastError()) ? Resources.msgCreateNewRevFailed : _dataAccess.GetLastError();
