@@ -70,10 +70,13 @@ namespace JaltaRix
         private DataTable Query(string sql, params (string Name, string Value)[] parameters)
         {
             if (!LogOn(false)) return null;
-            Ada.Parameters.Clear();
-            foreach (var parameter in parameters)
-                Ada.Parameters.Add(new DBSQLParameter(parameter.Name, parameter.Value));
-            return RunSqlQuery(sql);
+            lock (Ada.Parameters)
+            {
+                Ada.Parameters.Clear();
+                foreach (var parameter in parameters)
+                    Ada.Parameters.Add(new DBSQLParameter(parameter.Name, parameter.Value));
+                return RunSqlQuery(sql);
+            }
         }
 
         private bool Execute(string plsql, params DBAttribute[] attributes)
@@ -100,9 +103,9 @@ namespace JaltaRix
             return true;
         }
 
-        /// <summary>The original file of a document revision, as the export writes it to disk.</summary>
+        /// <summary>The original file of a document revision, as the export writes it to disk; false when it has no content.</summary>
         public bool ExportDocuments(string docClass, string docNo, string docSheet, string docRev, out byte[] data, out string fileName, string docType) =>
-            GetFileNameAndData(docClass, docNo, docSheet, docRev, out data, out fileName, docType);
+            GetFileNameAndData(docClass, docNo, docSheet, docRev, out data, out fileName, docType) && data != null;
 
         public bool SetDocumentSentToPrinter(string massComId, string lineNo)
         {

@@ -151,6 +151,7 @@ namespace JaltaRix
         public bool GetDocument(ref WelralinDocumentInfo doc)
         {
             if (!GetDocument(ref doc, out byte[] data)) return false;
+            if (data == null) { _errorMessage = "No file in document " + doc.No + " revision " + doc.Rev; return false; }
             if (string.IsNullOrEmpty(doc.LocalPath)) doc.LocalPath = System.IO.Path.GetTempPath();
             System.IO.Directory.CreateDirectory(doc.LocalPath);
             System.IO.File.WriteAllBytes(doc.FullFileName, data);
@@ -200,8 +201,8 @@ namespace JaltaRix
                 .Select(r => new DocFormat(r["FORMAT_SIZE"].ToString(), r["DESCRIPTION"].ToString(), r["DOC_CLASS"].ToString())).ToList();
         }
 
-        /// <summary>The documents checked in from a mail (its Message-ID), one a row: the mail itself and its attachments.</summary>
-        public List<MailItemProperties> GetMailItems(string messageId) => ReadMailItems(messageId, null);
+        /// <summary>The documents checked in from a mail (its Message-ID), one a row: the mail itself and its attachments; empty when none is.</summary>
+        public List<MailItemProperties> GetMailItems(string messageId) => ReadMailItems(messageId, null) ?? new List<MailItemProperties>();
 
         /// <summary>The document checked in from a mail (attachment empty) or from one of its attachments; null when there is none.</summary>
         public MailItemProperties GetMailItem(string messageId, string attachment = "") => ReadMailItems(messageId, attachment ?? string.Empty)?.FirstOrDefault();
@@ -270,7 +271,7 @@ namespace JaltaRix
 
         /// <summary>The documents checked in from the mail and its attachments.</summary>
         public IList<MailItemProperties> GetMailWithAttachments(Microsoft.Office.Interop.Outlook.MailItem mail) =>
-            GetMailItems(Globals.GetMessageId(mail)) ?? new List<MailItemProperties>();
+            GetMailItems(Globals.GetMessageId(mail));
 
         /// <summary>Puts the document of a mail's attachment under the mail's document in the document structure.</summary>
         public bool CheckInSub(WelralinDocumentInfo parent, WelralinDocumentInfo child)

@@ -89,6 +89,24 @@ namespace Dorvalin.DocMan.Tests
             }
         }
 
+        // The check-in dialog kept in the user's profile (section User/Telbera/DynamicDialog) is what new documents and check-ins get.
+        [Fact]
+        public void TheDialogStoredInTheUsersProfileIsTheOneLoaded()
+        {
+            var data = Erp.LogOn();
+            string profile = "P" + Guid.NewGuid().ToString("N");
+            data.Execute("begin INSERT INTO &AO.FNDRR_USER_CLIENT_PROFILE (identity, profile_id) VALUES (:A, :B); INSERT INTO &AO.FNDRR_CLIENT_PROFILE_VALUE " +
+                         "(profile_id, profile_section, profile_entry, profile_value) VALUES (:B, 'User/Telbera/DynamicDialog', 'DYNAMIC_DIALOG_XML', '<DynamicDialog/>'); end;",
+                         Globals.AGlobal._gConnection.UserID, profile);
+            try
+            {
+                var conditions = (DynamicDialogStartupConditions)typeof(Connect).GetMethod("GetDynamicDialogStartupConditions", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(new Connect(), new object[] { data });
+                Assert.Equal("<DynamicDialog/>", conditions.DYNAMIC_DIALOG_XML);
+            }
+            finally { data.Execute("begin DELETE FROM &AO.FNDRR_USER_CLIENT_PROFILE WHERE profile_id = :A; end;", profile); }
+        }
+
         [Fact]
         public void QuickAccessToolbarIsMergedOncePerUserAndKeepsTheOtherUsersMarks()
         {

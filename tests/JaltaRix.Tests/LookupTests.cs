@@ -77,6 +77,7 @@ namespace JaltaRix.Tests
             Assert.Equal("mail.msg", _data.GetMailItem(id).Title);
             Assert.Equal("offer.pdf", _data.GetMailItem(id, "offer.pdf").Title);
             Assert.Null(_data.GetMailItem(id.Substring(0, 100)));
+            Assert.Empty(_data.GetMailItems(id.Substring(0, 100)));
         }
     }
 

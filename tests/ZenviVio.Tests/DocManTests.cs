@@ -73,6 +73,38 @@ namespace ZenviVio.Tests
         }
 
         [Fact]
+        public void ACopyOfARevisionWithoutAFileIsRefusedWithTheReason()
+        {
+            var data = Erp.LogOn();
+            string no = Erp.Unique("N");
+            Erp.Run(data, "begin INSERT INTO &AO.DOC_ISSUE (doc_class, doc_no, doc_sheet, doc_rev) VALUES ('K', :N, '1', 'A1'); end;", ("N", no));
+            var docMan = new DocMan.DocMan();
+            Assert.False(docMan.ViewDocument(no, "K", ViewCommand.GetCopy, Path.GetTempPath()));
+            Assert.Equal("No file in document " + no + " revision A1", docMan.Result.Message);
+        }
+
+        // The Exporter's loop (its window is WPF): up to ten exports at once through its one DataAccess; a file without content is not exported.
+        [Fact]
+        public void ParallelExportsWriteEachDocumentOnceWithItsOwnBytes()
+        {
+            var data = Erp.LogOn();
+            string cls = Erp.Unique("X"), folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), cls)).FullName;
+            Erp.Run(data, "begin INSERT INTO &AO.EDM_FILE (doc_class, doc_no, doc_sheet, doc_rev, doc_type, file_name, file_data) SELECT :C, 'D' || n, '1', 'A1', 'ORIGINAL', " +
+                          "'D' || n || '.docx', convert_to('file ' || n, 'UTF8') FROM generate_series(1, 21) n; UPDATE &AO.EDM_FILE SET file_data = NULL WHERE doc_class = :C AND doc_no = 'D21'; end;", ("C", cls));
+            var written = new System.Collections.Concurrent.ConcurrentBag<string>();
+            System.Threading.Tasks.Parallel.ForEach(Enumerable.Range(1, 21), new System.Threading.Tasks.ParallelOptions { MaxDegreeOfParallelism = 10 }, n =>
+            {
+                if (data.ExportDocuments(cls, "D" + n, "1", "A1", out byte[] bytes, out string fName, "ORIGINAL"))
+                {
+                    File.WriteAllBytes(Path.Combine(folder, JaltaRix.Globals.MakeValidFileName(fName)), bytes);
+                    written.Add(fName);
+                }
+            });
+            Assert.Equal(Enumerable.Range(1, 20).Select(n => "D" + n + ".docx").OrderBy(f => f), written.OrderBy(f => f));
+            Assert.All(Enumerable.Range(1, 20), n => Assert.Equal("file " + n, File.ReadAllText(Path.Combine(folder, "D" + n + ".docx"))));
+        }
+
+        [Fact]
         public void PresentationObjectExistsOnlyWhereARoleOfTheUserIsGrantedIt()
         {
             var data = Erp.LogOn();
