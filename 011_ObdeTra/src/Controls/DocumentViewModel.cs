@@ -36,7 +36,7 @@ namespace ObdeTra.Controls
             set
             {
                 _fileName = value;
-                FileExtension = Path.GetExtension(value ?? string.Empty).TrimStart('.').ToUpperInvariant();
+                FileExtension = Path.GetExtension(JaltaRix.Globals.MakeValidFileName(value)).TrimStart('.').ToUpperInvariant();
                 if (string.IsNullOrEmpty(DocumentTitle))
                     DocumentTitle = Path.GetFileNameWithoutExtension(value ?? string.Empty);
                 RaisePropertyChanged(() => FileName);
@@ -175,7 +175,7 @@ namespace ObdeTra.Controls
             ParentMailModel = parentMailModel ?? this;
             var subject = string.IsNullOrWhiteSpace(mail.Subject) ? "Mail" : mail.Subject;
             DocumentTitle = string.Concat(subject.Split(Path.GetInvalidFileNameChars()));
-            FileName = JaltaRix.Globals.MakeValidFileName(subject) + ".msg";
+            FileName = subject + ".msg";
             MessageId = JaltaRix.Globals.GetMessageId(mail);
             EmailDate = mail.ReceivedTime;
             if (!withAttachments || mail.Attachments == null)
