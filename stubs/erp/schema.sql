@@ -141,6 +141,9 @@ CREATE VIEW doc_class_reason_for_issue_lov AS SELECT doc_class, reason_for_issue
 CREATE TABLE application_language (language_code text PRIMARY KEY, description text);
 CREATE TABLE edm_application (document_type text, file_type text PRIMARY KEY, file_extension text UNIQUE, description text,
   file_extention text GENERATED ALWAYS AS (upper(file_extension)) STORED);
+-- The file types the suite's hosts check in: Word, Excel, PowerPoint, Outlook's mails and PDF.
+INSERT INTO edm_application (document_type, file_type, file_extension, description) VALUES ('ORIGINAL', 'WORD', 'DOCX', 'Word'),
+  ('ORIGINAL', 'EXCEL', 'XLSX', 'Excel'), ('ORIGINAL', 'POWERPOINT', 'PPTX', 'PowerPoint'), ('ORIGINAL', 'OUTLOOK', 'MSG', 'Outlook mail'), ('ORIGINAL', 'PDF', 'PDF', 'PDF');
 CREATE TABLE doc_title (doc_class text, doc_no text, title text, info text, user_created text DEFAULT fnd_session_api.get_fnd_user(),
   objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion(), objkey text DEFAULT new_objid(), PRIMARY KEY (doc_class, doc_no));
 CREATE TABLE doc_issue (doc_class text, doc_no text, doc_sheet text, doc_rev text, title text, format_size text, language_code text,
@@ -354,9 +357,13 @@ CREATE FUNCTION edm_file_util_api.generate_docman_file_name_(doc_class_ text, do
        || coalesce(substring(edm_file_api.get_file_name(doc_class_, doc_no_, doc_sheet_, doc_rev_, doc_type_) FROM '\.[^.]*$'), '')
      FROM ifsapp.doc_issue di WHERE di.doc_class = doc_class_ AND di.doc_no = doc_no_ AND di.doc_sheet = doc_sheet_ AND di.doc_rev = doc_rev_
        AND edm_file_api.get_file_name(doc_class_, doc_no_, doc_sheet_, doc_rev_, doc_type_) IS NOT NULL$$;
--- The file type of an extension (WORD, EXCEL, ...) as the applications list it; else the extension.
-CREATE FUNCTION edm_file_api.file_type_of(file_ext_ text) RETURNS text LANGUAGE sql STABLE AS
-  'SELECT coalesce((SELECT file_type FROM ifsapp.edm_application WHERE file_extention = upper(file_ext_)), upper(file_ext_))';
+-- The file type of an extension (WORD, EXCEL, ...; with or without its dot) as the applications list it; an extension none lists is refused.
+CREATE FUNCTION edm_file_api.file_type_of(file_ext_ text) RETURNS text LANGUAGE plpgsql AS $$
+DECLARE type_ text := (SELECT file_type FROM ifsapp.edm_application WHERE file_extention = upper(ltrim(file_ext_, '.')));
+BEGIN
+  IF type_ IS NULL THEN CALL error_sys.record_general('EdmApplication', 'NOFILETYPE: No file type is defined for the extension ' || coalesce(file_ext_, '') || '.'); END IF;
+  RETURN type_;
+END $$;
 -- Adds or replaces a file of the revision; a file that is checked out by another user is refused.
 CREATE PROCEDURE edm_file_api.check_in_file(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text, file_ext_ text,
   user_file_name_ text, local_path_ text, file_data_ bytea) LANGUAGE plpgsql AS $$
@@ -381,12 +388,20 @@ BEGIN
   END IF;
   INSERT INTO ifsapp.document_issue_history (doc_class, doc_no, doc_sheet, doc_rev, note) VALUES (doc_class_, doc_no_, doc_sheet_, doc_rev_, 'Checked in ' || doc_type_);
 END $$;
+-- A revision's file is refused to a user who may not view the revision.
+CREATE PROCEDURE edm_file_api.check_view_access(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text) LANGUAGE plpgsql AS $$
+BEGIN
+  IF doc_issue_api.get_view_access_(doc_class_, doc_no_, doc_sheet_, doc_rev_) = 'FALSE' THEN
+    CALL error_sys.record_general('EdmFile', 'NO_VIEW_ACCESS: You may not view the document revision.');
+  END IF;
+END $$;
 -- Check-out: only a revision that may be edited, and only one user at a time.
 CREATE PROCEDURE edm_file_api.check_out(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text, local_path_ text) LANGUAGE plpgsql AS $$
 DECLARE me text := fnd_session_api.get_fnd_user(); r record;
 BEGIN
   SELECT * INTO r FROM ifsapp.edm_file WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_ AND doc_type = doc_type_ AND file_no = 1;
   IF NOT FOUND THEN CALL error_sys.record_general('EdmFile', 'NOFILE: The document has no ' || doc_type_ || ' file.'); END IF;
+  CALL edm_file_api.check_view_access(doc_class_, doc_no_, doc_sheet_, doc_rev_);
   IF r.state = 'Checked Out' AND r.checked_out_sign = me THEN
     CALL error_sys.record_general('EdmFile', 'ALREADY_CHECKED_OUT_BY_YOU: The file is already checked out by you.');
   ELSIF r.state = 'Checked Out' THEN
@@ -414,8 +429,12 @@ BEGIN
    WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_ AND doc_type = doc_type_ AND file_no = 1;
   IF NOT FOUND THEN CALL error_sys.record_general('EdmFileStorage', 'NOFILE: The document has no ' || doc_type_ || ' file.'); END IF;
 END $$;
-CREATE FUNCTION edm_file_storage_api.get_file_data(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text) RETURNS bytea LANGUAGE sql STABLE AS
-  'SELECT file_data FROM ifsapp.edm_file WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_ AND doc_type = doc_type_ ORDER BY file_no LIMIT 1';
+-- The file of a revision the user may view.
+CREATE FUNCTION edm_file_storage_api.get_file_data(doc_class_ text, doc_no_ text, doc_sheet_ text, doc_rev_ text, doc_type_ text) RETURNS bytea LANGUAGE plpgsql AS $$
+BEGIN
+  CALL edm_file_api.check_view_access(doc_class_, doc_no_, doc_sheet_, doc_rev_);
+  RETURN (SELECT file_data FROM ifsapp.edm_file WHERE doc_class = doc_class_ AND doc_no = doc_no_ AND doc_sheet = doc_sheet_ AND doc_rev = doc_rev_ AND doc_type = doc_type_ ORDER BY file_no LIMIT 1);
+END $$;
 
 -- The content search: the revisions whose stored files hold every word of the criteria (case aside),
 -- as "<class> - <no> - <sheet> - <rev>", ranked by how often the words occur; at most max_hits_ of them.

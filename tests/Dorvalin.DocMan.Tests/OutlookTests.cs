@@ -34,8 +34,7 @@ namespace Dorvalin.DocMan.Tests
         public void TheNewRevisionGridOffersTheRevisionsOfTheNumberTypedForTheMail()
         {
             string cls = "R" + Guid.NewGuid().ToString("N").Substring(0, 8), folder = Path.Combine(Path.GetTempPath(), cls);
-            _data.Execute("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:A, 'Offers'); INSERT INTO &AO.EDM_APPLICATION (document_type, file_type, file_extension) " +
-                          "SELECT 'ORIGINAL', 'WORD', 'DOCX' FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.EDM_APPLICATION WHERE file_type = 'WORD'); end;", cls);
+            _data.Execute("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:A, 'Offers'); end;", cls);
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "offer.docx"), "offer");
             var filed = new WelralinDocumentInfo { Class = cls, Title = "Offer", LocalPath = folder, LocalFileName = "offer.docx", FileExt = "DOCX", Type = "ORIGINAL" };

@@ -14,11 +14,8 @@ namespace Dorvalin.DocMan.Tests
         public void TheHostsTemplatesAreListedAndThePickedOneIsHandedOn()
         {
             var data = Erp.LogOn();
-            // The file types' own rows, added when missing: the ERP holds one per file type.
             string cls = "T" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), word = "DOCX", excel = "XLSX";
-            data.Execute("begin INSERT INTO &AO.EDM_APPLICATION (document_type, file_type, file_extension) SELECT 'ORIGINAL', 'WORD', :B FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.EDM_APPLICATION WHERE file_type = 'WORD'); " +
-                         "INSERT INTO &AO.EDM_APPLICATION (document_type, file_type, file_extension) SELECT 'ORIGINAL', 'EXCEL', :C FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.EDM_APPLICATION WHERE file_type = 'EXCEL'); " +
-                         "INSERT INTO &AO.DOC_TITLE (doc_class, doc_no, title) VALUES (:A, :A, 'Offer'); " +
+            data.Execute("begin INSERT INTO &AO.DOC_TITLE (doc_class, doc_no, title) VALUES (:A, :A, 'Offer'); " +
                          "INSERT INTO &AO.DOC_ISSUE (doc_class, doc_no, doc_sheet, doc_rev, title) VALUES (:A, :A, '1', 'A1', 'Offer letter'); " +
                          "INSERT INTO &AO.DOC_ISSUE (doc_class, doc_no, doc_sheet, doc_rev, title) VALUES (:A, :A, '1', 'A2', 'Price list'); " +
                          "INSERT INTO &AO.EDM_FILE_TEMPLATE (doc_class, doc_no, doc_sheet, doc_rev, format_size, language_code, file_extension) VALUES (:A, :A, '1', 'A1', 'A4', 'en', :B); " +

@@ -96,6 +96,49 @@ namespace JaltaRix.Tests
             Assert.Equal("Released", _data.GetDocumentState(doc));
         }
 
+        // A check-in the ERP refuses (a file of no file type) with a work order to connect: the retry with the two-argument
+        // object check (its work-order cursor) gives the server's reason again, and the pane's extension check says why.
+        [Fact]
+        public void ARefusedCheckInConnectedToAWorkOrderGivesTheServersReason()
+        {
+            string cls = Unique("X"), wo = Unique("WO"), folder = Path.Combine(Path.GetTempPath(), cls + "\\");
+            Sql("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Reports'); INSERT INTO &AO.ACTIVE_SEPARATE (wo_no) VALUES (:W); end;", ("C", cls), ("W", wo));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "report.xyz"), "text");
+            var doc = new WelralinDocumentInfo { Class = cls, LocalPath = folder, LocalFileName = "report.xyz", FileExt = "XYZ", Title = "Report" };
+            doc.ObjectConnections.Add(new WelralinConnectionObject { ObjectNameValue = "ActiveSeparate", ObjectKeyValue = "WO_NO=" + wo + "^" });
+
+            Assert.False(_data.CreateAndCheckInDocument(doc, "", "", out _));
+            Assert.StartsWith("NOFILETYPE: No file type is defined for the extension XYZ", _data.GetLastError());
+            Assert.False(_data.IsValidExtension(Path.GetExtension(doc.LocalFileName)));
+        }
+
+        // Check in and continue: the name asked for first is the file the check-out writes into the check-out folder;
+        // a revision the user may not view is neither copied nor checked out.
+        [Fact]
+        public void TheCheckOutWritesTheNamedFileAndNotARevisionTheUserMayNotView()
+        {
+            string cls = Unique("K"), folder = Path.Combine(Path.GetTempPath(), cls + "\\");
+            Sql("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Letters'); end;", ("C", cls));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "letter.docx"), "kept");
+            var doc = new WelralinDocumentInfo { Class = cls, LocalPath = folder, LocalFileName = "letter.docx", FileExt = "DOCX", Title = "Letter" };
+            Assert.True(_data.CreateAndCheckInDocument(doc, "", "", out _), _data.GetLastError());
+
+            string name = _data.GetCheckOutFileName(doc);
+            doc.LocalFileName = name;
+            // CheckOut's server step (its file writing asks WPF questions, which Mono lacks): the file it writes is LocalFileName.
+            Assert.True(_data.CheckInAndOutDocument(doc, "CHECK_OUT", string.Empty), _data.GetLastError());
+            Assert.Equal(name, doc.LocalFileName);
+
+            Assert.True(_data.UndoCheckOut(ref doc), _data.GetLastError());
+            Sql("begin DELETE FROM &AO.DOCUMENT_ISSUE_ACCESS WHERE doc_class = :C; end;", ("C", cls));
+            Assert.False(_data.GetDocument(ref doc));
+            Assert.Equal(Properties.Resources.msgNoViewAccess, _data.GetLastErrorAsInfoMessage());
+            Assert.False(_data.CheckInAndOutDocument(doc, "CHECK_OUT", string.Empty));
+            Assert.Equal(Properties.Resources.msgNoViewAccess, _data.GetLastErrorAsInfoMessage());
+        }
+
         [Fact]
         public void QuickReportSqlIsWrittenAndTheNewVersionKept()
         {

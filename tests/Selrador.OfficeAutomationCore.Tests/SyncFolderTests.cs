@@ -25,8 +25,7 @@ namespace Selrador.OfficeAutomationCore.Tests
             var data = new JaltaRix.DataAccess();
             Assert.True(data.LogOn(false), data.GetLastError());
             string cls = "S" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), order = "CO" + cls, folder = Path.Combine(Path.GetTempPath(), cls + "\\");
-            var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Mails'); INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O, 'Planned'); " +
-                "INSERT INTO &AO.EDM_APPLICATION (document_type, file_type, file_extension) SELECT 'ORIGINAL', 'OUTLOOK', 'MSG' FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.EDM_APPLICATION WHERE file_type = 'OUTLOOK'); end;" };
+            var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Mails'); INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O, 'Planned'); end;" };
             cmd.Columns.Add(new DBAttribute("C", cls, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
             cmd.Columns.Add(new DBAttribute("O", order, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
             Assert.True(data.ExecuteDbCommand(cmd), data.GetLastError());

@@ -119,9 +119,7 @@ namespace WelveVia.Library.Tests
         private static WelralinDocumentInfo NewDocument(string title, string order, string text = "text")
         {
             string cls = Unique("W"), folder = Path.Combine(Path.GetTempPath(), cls + "\\");
-            Sql("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Letters'); INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O, 'Planned');" +
-                " INSERT INTO &AO.EDM_APPLICATION (document_type, file_type, file_extension) SELECT 'ORIGINAL', 'WORD', 'DOCX' FROM dual" +
-                " WHERE NOT EXISTS (SELECT 1 FROM &AO.EDM_APPLICATION WHERE file_type = 'WORD'); end;", ("C", cls), ("O", order));
+            Sql("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Letters'); INSERT INTO &AO.CUSTOMER_ORDER (order_no, state) VALUES (:O, 'Planned'); end;", ("C", cls), ("O", order));
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "letter.docx"), text);
             var doc = new WelralinDocumentInfo { Class = cls, LocalPath = folder, LocalFileName = "letter.docx", OriginalFileName = "letter.docx", FileExt = "DOCX", Title = title, FormatSize = "A4", Language = "en" };

@@ -53,8 +53,7 @@ namespace WelveVia.UI.Tests
         private WelralinDocumentInfo CheckedOutDocument()
         {
             string cls = "WV" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), folder = Path.Combine(Path.GetTempPath(), cls + "\\");
-            var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Search'); " +
-                "INSERT INTO &AO.EDM_APPLICATION (document_type, file_type, file_extension, description) SELECT 'ORIGINAL', 'WORD', 'DOCX', 'Word' FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.EDM_APPLICATION WHERE file_type = 'WORD'); end;" };
+            var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Search'); end;" };
             cmd.Columns.Add(new DBAttribute("C", cls, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
             Assert.True(_data.ExecuteDbCommand(cmd), _data.GetLastError());
             Directory.CreateDirectory(folder);

@@ -9,8 +9,8 @@ namespace Welralin.Fnd.DataAccess
     // stand-in of the ERP database (stubs/erp): the owner prefix, bind variables, three-part
     // package names (owner.Package_API.Method -> package_api.method), sysdate, varchar2, ROWNUM
     // limits, unnamed sub-queries, MINUS, ROWID, DECODE, LISTAGG, DISTINCT sorted by an expression,
-    // TABLE(function), package functions called without parentheses, and bare procedure calls inside
-    // blocks (CALL ...).
+    // TABLE(function), package functions called without parentheses, bare procedure calls inside
+    // blocks (CALL ...), and cursors declared with arguments and tested with cursor%FOUND.
     // String literals and comments are left as they stand.
     internal static class OracleText
     {
@@ -56,6 +56,8 @@ namespace Welralin.Fnd.DataAccess
             text = Regex.Replace(text, @"\bn?varchar2?\s*\(\s*\d+\s*(byte|char)?\s*\)", "text", Opt);
             text = Regex.Replace(text, @"\bnumber\b", "numeric", Opt);
             text = Regex.Replace(text, @"\bcommit\s*;", "", Opt);
+            text = Regex.Replace(text, @"\bcursor\s+([A-Za-z_]\w*)\s*(\([^()]*\))?\s*is\b", "$1 CURSOR $2 FOR", Opt);
+            text = Regex.Replace(text, @"\b[A-Za-z_]\w*%found\b", "FOUND", Opt);
             text = text.TrimEnd('/', ' ', '\r', '\n', '\t');
             if (!Regex.IsMatch(text, @"^(declare|begin)\b", Opt))
                 text = "begin " + text + (text.EndsWith(";") ? "" : ";") + " end;";

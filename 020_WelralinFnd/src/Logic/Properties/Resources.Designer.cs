@@ -273,7 +273,7 @@ namespace Welralin.Fnd.Logic.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to declare name_ varchar2(2000);....
+        ///   Looks up a localized string similar to begin....
         /// </summary>
         public static string GetCheckOutFileName {
             get {
