@@ -141,9 +141,12 @@ CREATE VIEW doc_class_reason_for_issue_lov AS SELECT doc_class, reason_for_issue
 CREATE TABLE application_language (language_code text PRIMARY KEY, description text);
 CREATE TABLE edm_application (document_type text, file_type text PRIMARY KEY, file_extension text UNIQUE, description text,
   file_extention text GENERATED ALWAYS AS (upper(file_extension)) STORED);
--- The file types the suite's hosts check in: Word, Excel, PowerPoint, Outlook's mails and PDF.
+-- The file types the suite's hosts check in: Word, Excel, PowerPoint, Outlook's mails and PDF, one for each extension the code names.
 INSERT INTO edm_application (document_type, file_type, file_extension, description) VALUES ('ORIGINAL', 'WORD', 'DOCX', 'Word'),
-  ('ORIGINAL', 'EXCEL', 'XLSX', 'Excel'), ('ORIGINAL', 'POWERPOINT', 'PPTX', 'PowerPoint'), ('ORIGINAL', 'OUTLOOK', 'MSG', 'Outlook mail'), ('ORIGINAL', 'PDF', 'PDF', 'PDF');
+  ('ORIGINAL', 'EXCEL', 'XLSX', 'Excel'), ('ORIGINAL', 'POWERPOINT', 'PPTX', 'PowerPoint'), ('ORIGINAL', 'OUTLOOK', 'MSG', 'Outlook mail'), ('ORIGINAL', 'PDF', 'PDF', 'PDF'),
+  ('ORIGINAL', 'DOC', 'DOC', 'Word'), ('ORIGINAL', 'DOCM', 'DOCM', 'Word'), ('ORIGINAL', 'DOTX', 'DOTX', 'Word'), ('ORIGINAL', 'DOTM', 'DOTM', 'Word'),
+  ('ORIGINAL', 'XLS', 'XLS', 'Excel'), ('ORIGINAL', 'XLSM', 'XLSM', 'Excel'), ('ORIGINAL', 'XLTX', 'XLTX', 'Excel'), ('ORIGINAL', 'XLSB', 'XLSB', 'Excel'),
+  ('ORIGINAL', 'XLTM', 'XLTM', 'Excel'), ('ORIGINAL', 'PPT', 'PPT', 'PowerPoint'), ('ORIGINAL', 'PPTM', 'PPTM', 'PowerPoint'), ('ORIGINAL', 'POTX', 'POTX', 'PowerPoint');
 CREATE TABLE doc_title (doc_class text, doc_no text, title text, info text, user_created text DEFAULT fnd_session_api.get_fnd_user(),
   objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion(), objkey text DEFAULT new_objid(), PRIMARY KEY (doc_class, doc_no));
 CREATE TABLE doc_issue (doc_class text, doc_no text, doc_sheet text, doc_rev text, title text, format_size text, language_code text,

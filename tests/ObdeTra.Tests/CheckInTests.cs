@@ -36,8 +36,7 @@ namespace ObdeTra.Tests
             var da = new DataAccess();
             Assert.True(da.LogOn(false), da.GetLastError());
             var cmd = new DBCommand { CommandString = "BEGIN INSERT INTO &AO.doc_class (doc_class, doc_name) SELECT :CLS, :CLS FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.doc_class WHERE doc_class = :CLS); " +
-                "INSERT INTO &AO.edm_application (document_type, file_type, file_extension, description) SELECT 'ORIGINAL', 'TXT', 'TXT', 'Text' FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.edm_application WHERE file_type = 'TXT'); " +
-                "INSERT INTO &AO.edm_application (document_type, file_type, file_extension) SELECT 'ORIGINAL', 'OUTLOOK', 'MSG' FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.edm_application WHERE file_type = 'OUTLOOK'); END;" };
+                "INSERT INTO &AO.edm_application (document_type, file_type, file_extension, description) SELECT 'ORIGINAL', 'TXT', 'TXT', 'Text' FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.edm_application WHERE file_type = 'TXT'); END;" };
             cmd.Columns.Add(new DBAttribute("CLS", DocClass, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
             Assert.True(da.ExecuteDbCommand(cmd), da.GetLastError());
         }
