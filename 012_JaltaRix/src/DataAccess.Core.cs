@@ -129,28 +129,34 @@ namespace JaltaRix
             return table?.Rows[0]["VIEW_NAME"].ToString();
         }
 
-        /// <summary>The default media item of the object that the current document is connected to under luName.</summary>
-        public MediaLibraryItem GetMediaLibraryItem(string luName, IApplicationApi api, bool defaultOnly)
+        /// <summary>The default media item, full size or thumbnail, of the object that the current document is connected to under luName,
+        /// of the user's default company for Pers_Default_Company_Media_Id, or the item of the id in Media_Item_&lt;id&gt;.</summary>
+        public MediaLibraryItem GetMediaLibraryItem(string luName, IApplicationApi api, bool fullSize)
         {
-            string keyRef = api?.GetConnectedObjectValue(luName);
+            if (luName.StartsWith("Media_Item_"))
+                return GetMediaLibraryItem(MediaSource.ItemID, luName.Substring("Media_Item_".Length), fullSize);
+            bool company = luName.Equals("Pers_Default_Company_Media_Id", StringComparison.OrdinalIgnoreCase);
+            string keyRef = company ? "COMPANY=" + GetDefaultCompanyFromUser() + "^" : api?.GetConnectedObjectValue(luName);
             if (string.IsNullOrEmpty(keyRef)) return null;
-            var table = Query($"select i.item_id, i.name, i.media_file, i.media_object from {AppOwner}.media_library_join j, {AppOwner}.media_item i " +
-                              "where j.lu_name = :LU_NAME and j.key_ref = :KEY_REF and i.item_id = j.media_item_id" + (defaultOnly ? " and j.default_media = 'TRUE'" : ""),
-                              ("LU_NAME", luName), ("KEY_REF", keyRef));
-            return table == null ? null : ToMediaLibraryItem(table.Rows[0]);
+            var table = Query($"select i.item_id, i.name, i.media_file, {MediaColumn(fullSize)} from {AppOwner}.media_library_join j, {AppOwner}.media_item i " +
+                              "where j.lu_name = :LU_NAME and j.key_ref = :KEY_REF and i.item_id = j.media_item_id and j.default_media = 'TRUE'",
+                              ("LU_NAME", company ? "Company" : luName), ("KEY_REF", keyRef));
+            return table == null ? null : ToMediaLibraryItem(table.Rows[0], fullSize);
         }
 
         public enum MediaSource { ItemID }
 
         /// <summary>The media item found by id, where source says what the id is.</summary>
-        public MediaLibraryItem GetMediaLibraryItem(MediaSource source, string id)
+        public MediaLibraryItem GetMediaLibraryItem(MediaSource source, string id, bool fullSize = true)
         {
-            var table = Query($"select i.item_id, i.name, i.media_file, i.media_object from {AppOwner}.media_item i where i.item_id = :ITEM_ID",
+            var table = Query($"select i.item_id, i.name, i.media_file, {MediaColumn(fullSize)} from {AppOwner}.media_item i where i.item_id = :ITEM_ID",
                               ("ITEM_ID", id));
-            return table == null ? null : ToMediaLibraryItem(table.Rows[0]);
+            return table == null ? null : ToMediaLibraryItem(table.Rows[0], fullSize);
         }
 
-        private static MediaLibraryItem ToMediaLibraryItem(DataRow row)
+        private static string MediaColumn(bool fullSize) => fullSize ? "i.media_object" : "i.media_thumb media_object";
+
+        private static MediaLibraryItem ToMediaLibraryItem(DataRow row, bool fullSize)
         {
             var bytes = row["MEDIA_OBJECT"] as byte[];
             return new MediaLibraryItem
@@ -159,7 +165,8 @@ namespace JaltaRix
                 DisplayText = row["NAME"].ToString(),
                 FileFormat = Path.GetExtension(row["MEDIA_FILE"].ToString()).TrimStart('.').ToUpperInvariant(),
                 ImageBytes = bytes,
-                BlobSize = bytes?.Length ?? 0
+                BlobSize = bytes?.Length ?? 0,
+                IsThumbnail = !fullSize
             };
         }
 

@@ -95,8 +95,8 @@ CREATE SCHEMA reference_sys;
 CREATE PROCEDURE reference_sys.get_lov_properties_(view_name_ text, INOUT key_names_ text, INOUT col_names_ text, INOUT col_prompts_ text,
   INOUT col_types_ text, INOUT col_refs_ text, INOUT col_db_names_ text, INOUT sort_info_ text, INOUT validity_mode_ text DEFAULT NULL) LANGUAGE plpgsql AS $$
 BEGIN
-  SELECT string_agg(upper(k) || '^', '') INTO key_names_ FROM dictionary_sys.key_columns(dictionary_sys.get_logical_unit(view_name_)) k;
-  SELECT string_agg(upper(column_name) || '^', '' ORDER BY ordinal_position),
+  SELECT string_agg(upper(k), ',') INTO key_names_ FROM dictionary_sys.key_columns(dictionary_sys.get_logical_unit(view_name_)) k;
+  SELECT string_agg(upper(column_name), ',' ORDER BY ordinal_position),
          string_agg(initcap(replace(column_name, '_', ' ')) || '^', '' ORDER BY ordinal_position),
          string_agg(upper(data_type) || '^', '' ORDER BY ordinal_position),
          string_agg(CASE WHEN column_name LIKE '%\_db' THEN upper(column_name) || '^' END, '' ORDER BY ordinal_position)
@@ -201,7 +201,7 @@ CREATE VIEW approval_routing AS SELECT r.*, (SELECT min(c.step_no) FROM approval
   AND c.key_ref = r.key_ref AND c.approval_status IS DISTINCT FROM 'Approved') current_step_no FROM approval_routing_tab r;
 CREATE TABLE technical_object_reference (lu_name text, key_ref text, technical_class text, attribute text, attrib_desc text, rowtype text,
   value_text text, value_no double precision, lov_values text, info text);
-CREATE TABLE media_item (item_id bigserial PRIMARY KEY, name text, description text, media_file text, media_object bytea, media_text text,
+CREATE TABLE media_item (item_id bigserial PRIMARY KEY, name text, description text, media_file text, media_object bytea, media_thumb bytea, media_text text,
   objid text DEFAULT new_objid(), objversion text DEFAULT new_objversion());
 CREATE TABLE media_library (library_id bigserial PRIMARY KEY, lu_name text, key_ref text);
 CREATE TABLE media_library_item (library_id bigint, item_id bigint, default_media text DEFAULT 'FALSE', PRIMARY KEY (library_id, item_id));

@@ -39,6 +39,20 @@ namespace ZenviVio.Tests
                 Assert.True(AGlobal._gDbAccess.RunPLSQLCommand(cmd.WelralinDBCommand), data.GetLastError());
                 Assert.Equal("Drawings", cmd.BindVariables.Attributes("NAME").Value);
             }
+
+            // What DB.GetSavedQueries and GetSavedQueriesByLu read behind the licence check: a macro's saved query searches the view of the unit ending its profile section.
+            [Fact]
+            public void SavedQueryKnowsItsViewFromItsSectionAndItsSqlRuns()
+            {
+                var data = Erp.LogOn();
+                string cls = Erp.Unique("Q"), profile = Erp.Unique("P");
+                Erp.Run(data, "begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Queries'); INSERT INTO &AO.FNDRR_CLIENT_PROFILE_VALUE (profile_id, profile_section, profile_entry, profile_value) " +
+                    "VALUES (:P, 'User/Telbera/SavedQueries/DocClass', 'Mine', 'doc_class = ''' || :C || ''''); end;", ("C", cls), ("P", profile));
+
+                var query = AGlobal._gDbAccess.DataAccess.GetSavedQueryManager(profile).GetSavedQueries().Single();
+                Assert.Equal("DOC_CLASS", query.Entity);
+                Assert.Equal("Queries", AGlobal._gDbAccess.RunSQLQuery(query.GenerateSqlStatement(AGlobal.Connection.AppOwner)).Rows.Cast<System.Data.DataRow>().Single()["DOC_NAME"]);
+            }
         }
     }
 }

@@ -83,7 +83,7 @@ namespace JaltaRix.ApplicationAPI
             string keyRef = _api.GetConnectedObjectValue(luName);
             if (co == null || string.IsNullOrEmpty(co.ViewName) || string.IsNullOrEmpty(keyRef) || co.Keys.Length == 0) return;
             string sql = $"select * from {Globals.AGlobal._gConnection.AppOwner}.{co.ViewName} where " + string.Join(" and ", co.Keys.Select(k => $"{k} = :{k}"));
-            AddProperties(sql, co, keyRef, doc, aDoc);
+            AddProperties(sql, $"DocConn_{luName}_", co, keyRef, doc, aDoc);
         }
 
         private void AddCustomProperties(string luName, object doc, WelralinDocument aDoc)
@@ -93,10 +93,11 @@ namespace JaltaRix.ApplicationAPI
             string keyRef = _api.GetConnectedObjectValue(luName);
             if (part == null || string.IsNullOrEmpty(keyRef)) return;
             string sql = XElement.Parse(part.XML).Value.Replace("{APPOWNER}", Globals.AGlobal._gConnection.AppOwner);
-            AddProperties(sql, ConnectedObjectCollection.GetOrAddConnectedObjectByName(luName), keyRef, doc, aDoc);
+            AddProperties(sql, $"Custom_{luName}_", ConnectedObjectCollection.GetOrAddConnectedObjectByName(luName), keyRef, doc, aDoc);
         }
 
-        private static void AddProperties(string sql, ConnectedObject co, string keyRef, object doc, WelralinDocument aDoc)
+        /// <summary>Writes the first row under prefix + column; a query's own aliases of that form come back upper-cased and get the prefix's case.</summary>
+        private static void AddProperties(string sql, string prefix, ConnectedObject co, string keyRef, object doc, WelralinDocument aDoc)
         {
             WelralinDataAccess data = Globals.AGlobal._gDbAccess;
             if (data == null) return;
@@ -108,7 +109,11 @@ namespace JaltaRix.ApplicationAPI
                 using (DataTable table = data.RunSQLQuery(sql))
                 {
                     if (table != null && table.Rows.Count > 0)
+                    {
+                        foreach (DataColumn column in table.Columns)
+                            column.ColumnName = prefix + (column.ColumnName.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) ? column.ColumnName.Substring(prefix.Length) : column.ColumnName);
                         aDoc.AddCustomPropertyColl(ref doc, table, ref Globals.AGlobal._docProp);
+                    }
                 }
             }
             catch (Exception ex)

@@ -58,8 +58,9 @@ namespace Welralin.Fnd.DataAccess.SavedQueryManager
                 new DBSQLParameter("PROFILE_ID", _profileId),
                 new DBSQLParameter("SECTION", "User/Telbera/SavedQueries/" + (subItem ?? "%")),
             };
-            var table = _dataAccess.Query("SELECT profile_section, profile_entry, profile_value FROM &AO.FNDRR_CLIENT_PROFILE_VALUE " +
-                                          "WHERE profile_id = :PROFILE_ID AND profile_section LIKE :SECTION ORDER BY profile_entry", parameters);
+            // Without a view name, the entity is the view of the unit whose name ends the section.
+            var table = _dataAccess.Query("SELECT profile_section, profile_entry, profile_value, (SELECT min(d.view_name) FROM &AO.DICTIONARY_SYS_VIEW_TAB d " +
+                                          "WHERE profile_section LIKE '%/' || d.lu_name) FROM &AO.FNDRR_CLIENT_PROFILE_VALUE WHERE profile_id = :PROFILE_ID AND profile_section LIKE :SECTION ORDER BY profile_entry", parameters);
             if (table == null)
                 return null;
             return table.Rows.Cast<System.Data.DataRow>().Select(row => new SavedQuery
@@ -67,7 +68,7 @@ namespace Welralin.Fnd.DataAccess.SavedQueryManager
                 Name = row[1].ToString(),
                 Key = row[1].ToString(),
                 ProfileSection = row[0].ToString(),
-                Entity = baseViewName,
+                Entity = baseViewName ?? row[3].ToString(),
                 GeneratedWhereSql = row[2].ToString(),
             }).ToList();
         }
