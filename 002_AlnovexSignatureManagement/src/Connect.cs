@@ -282,7 +282,7 @@ namespace Alnovex.SignatureManagement
         public stdole.IPictureDisp Button_GetImage(IRibbonControl control)
         {
             stdole.IPictureDisp p = null;
-            var appVersion = _applicationObject.OfficeVersion();
+            var appVersion = _applicationObject?.OfficeVersion() ?? _appVersion;
 
             if (control.Id == "btnManageSignature")
             {
