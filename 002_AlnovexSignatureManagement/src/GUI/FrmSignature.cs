@@ -102,7 +102,7 @@ namespace Alnovex.SignatureManagement.GUI
                     // ticked. With either ticked, the final image goes in and the state property
                     // is set before the PDF is made, so the PDF carries the final state.
                     Step1(!chkStep6.Checked && !chkStep5.Checked);
-                    if (chkStep6.Checked || chkStep5.Checked)
+                    if (!_bProcessFailed && (chkStep6.Checked || chkStep5.Checked))
                     {
                         _applicationObject.SetStateProperty(chkStep6.Checked ? "Released" : "Approved");
                     }
