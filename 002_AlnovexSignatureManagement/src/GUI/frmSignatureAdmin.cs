@@ -174,6 +174,7 @@ namespace Alnovex.SignatureManagement.GUI
         {
             // Settings are applied before GetSigString so the string is produced with the current
             // encryption string.
+            _encryptionString = txtEncryptionKey.Text;
             SignatureManager.SetSigSettings(sigPlusNET1, _encryptionString);
 
             _signature = sigPlusNET1.GetSigString();
