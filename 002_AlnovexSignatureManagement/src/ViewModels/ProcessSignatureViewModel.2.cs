@@ -571,8 +571,8 @@ namespace Alnovex.SignatureManagement.ViewModels {
             }
 
             using (DataTable personalData = _aData.RunSQLQuery(sqlTemplate)) {
-                // A successful query must return at least one row. Only the first row is read.
-                if (_aData.DataAccess._result.Success) {
+                // A successful query with no row counts as a failure. Only the first row is read.
+                if (_aData.DataAccess._result.Success && personalData.Rows.Count > 0) {
                     _userName = personalData.Rows[0]["PERS_NAME"].ToString();
                     _userIdentity = personalData.Rows[0]["PERS_ORACLE_USER"].ToString();
                 }
@@ -775,6 +775,10 @@ namespace Alnovex.SignatureManagement.ViewModels {
                 if(!success && !preset) {
                     SetAsPreliminary();
                 }
+                DoEvents();
+            }
+            else if(Step1Checked && !preset) {
+                SetAsPreliminary();
                 DoEvents();
             }
 
