@@ -1394,7 +1394,7 @@ namespace Selrador.OfficeAutomationCore
             {
                 // The path is hard-wired to the 16.0 Common key, so changes under other Office
                 // version keys raise no event.
-                string wowQuery = @"Software\\Microsoft\\Office\\16.0\\Common";
+                string wowQuery = @"Software\Microsoft\Office\16.0\Common";
                 string valueNameQuery = "UI Theme";
 
                 System.Security.Principal.WindowsIdentity identity = System.Security.Principal.WindowsIdentity.GetCurrent();
