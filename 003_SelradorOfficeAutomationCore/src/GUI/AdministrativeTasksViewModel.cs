@@ -1137,17 +1137,18 @@ namespace Selrador.OfficeAutomationCore.GUI
 
         private void OpenAndCloseDocuments()
         {
-            // CreateDirectory does nothing if the folder already exists. validatedFolder is empty
-            // unless a refresh has set it.
+            // CreateDirectory does nothing if the folder already exists. When no refresh has set
+            // validatedFolder, it is derived from dirLocation.
+            if (string.IsNullOrEmpty(validatedFolder))
+                validatedFolder = System.IO.Path.Combine(dirLocation, "ValidatedAfterRefresh");
             System.IO.Directory.CreateDirectory(validatedFolder);
             var refreshedDocumentList = GetDocumentList(dirLocation);
             string sourcePath = string.Empty;
             foreach (var doc in refreshedDocumentList)
             {
                 sourcePath = System.IO.Path.Combine(validatedFolder, doc.FileName);
-                // File.Copy without overwrite throws if the file is already in the validated
-                // folder.
-                System.IO.File.Copy(doc.FullName, sourcePath);
+                // File.Copy overwrites a file that is already in the validated folder.
+                System.IO.File.Copy(doc.FullName, sourcePath, true);
             }
 
             // GetDocumentList measures the prefix length from the folder string, so the trailing
