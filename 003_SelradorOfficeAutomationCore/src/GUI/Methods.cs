@@ -99,6 +99,7 @@ namespace Selrador.OfficeAutomationCore.GUI
                 if (templateData == null || templateData.Rows.Count == 0)
                 {
                     Console.WriteLine(string.Format("Template {0}-{1} not found", edmDocClass, edmDocNo));
+                    return template;
                 }
 
                 StringBuilder sqlCommand = new StringBuilder();
@@ -258,6 +259,8 @@ namespace Selrador.OfficeAutomationCore.GUI
                 // arguments.
                 newDocCmd.Replace("{Check_Object_Exists}", " IF lu_name_ = 'ActiveSeparate' THEN OPEN wo_exists_(replace(replace(key_ref_, 'WO_NO=', ''), '^', '')); FETCH wo_exists_ INTO temp_; IF (wo_exists_%FOUND) THEN CLOSE wo_exists_; object_exists_ := 'TRUE'; ELSE CLOSE wo_exists_; object_exists_ := 'FALSE'; END IF; ELSE object_exists_ := {APPOWNER}.Object_Connection_Sys.Check_Object_Exists(Lu_Name_, Key_Ref_); END IF; ");
                 newDocCmd.Replace("{APPOWNER}", owner);
+                newDocCmd.Replace("Client_Sys.Get_Key_Reference(Key_Ref_Temp_, Lu_Name_);", "{APPOWNER}.Client_Sys.Get_Key_Reference(Key_Ref_Temp_, Lu_Name_); ").Replace("{APPOWNER}", owner);
+                newDocCmd.Replace("{PRESENTATION_OBJECTS_CHECK}", "");
                 // Only the command text changes. The same bound columns and values are reused for
                 // the second run.
                 docCreateCmd.CommandString = newDocCmd.ToString();
@@ -437,9 +440,9 @@ namespace Selrador.OfficeAutomationCore.GUI
             commandString.AppendFormat(@" Info_ varchar2(200) := '{0}';", string.Empty);
             commandString.AppendFormat(@" ObjId_ varchar2(200) := '{0}';", EscapeSqlLiteral(objId));
             commandString.AppendFormat(@" ObjVersion_ varchar2(200) := '{0}';", EscapeSqlLiteral(objVersion));
-            // The attribute is sent as the literal "DOC_REV" followed directly by the new
-            // revision, with no separator added here.
-            commandString.AppendFormat(@" DocRev_ varchar2(200) := '{0}';", EscapeSqlLiteral("DOC_REV" + newDocRev));
+            // The attribute is built as a standard attribute string holding DOC_REV and the new
+            // revision.
+            commandString.AppendFormat(@" DocRev_ varchar2(200) := '{0}';", EscapeSqlLiteral(WelralinClientSys.AddToAttr(string.Empty, "DOC_REV", newDocRev)));
             commandString.AppendFormat(@" Action_ varchar2(200) := '{0}';", "DO");
             commandString.Append(@"BEGIN ");
             commandString.Append(@"&AO.EDM_FILE_TEMPLATE_API.MODIFY__( Info_, ObjId_ , ObjVersion_ , DocRev_ , Action_); ");
