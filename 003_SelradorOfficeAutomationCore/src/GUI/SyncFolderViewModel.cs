@@ -310,7 +310,6 @@ namespace Selrador.OfficeAutomationCore.GUI
             FileInfo fileInfo = GetDocument(doc);
             doc.DataStreamed = fileInfo.FileStreamed;
 
-            string filePath = doc.FullFileName;
             doc.LocalFileName = fileInfo.LocalFileName;
             // A trailing backslash is added because the target path below is built by plain
             // concatenation.
@@ -320,12 +319,15 @@ namespace Selrador.OfficeAutomationCore.GUI
             }
             if (fileInfo.FileBytes != null)
 				{
-                    // The existence check uses FullFileName, but the write goes to LocalPath plus
-                    // LocalFileName. For example, A.MSG becomes A(1).MSG. Only an upper-case
-                    // ".MSG" is renamed, and a second clash overwrites the (1) file.
-                    if (System.IO.File.Exists(filePath))
+                    // The existence check uses the write target, LocalPath plus LocalFileName.
+                    // For example, A.MSG becomes A(1).MSG, then A(2).MSG, until the name is free.
+                    string baseName = System.IO.Path.GetFileNameWithoutExtension(doc.LocalFileName);
+                    string extension = System.IO.Path.GetExtension(doc.LocalFileName);
+                    int copyNo = 1;
+                    while (System.IO.File.Exists(doc.LocalPath + doc.LocalFileName))
                     {
-                        doc.LocalFileName = doc.LocalFileName.Replace(".MSG", "(1).MSG");
+                        doc.LocalFileName = baseName + "(" + copyNo + ")" + extension;
+                        copyNo++;
 					}
                     System.IO.File.WriteAllBytes(doc.LocalPath + doc.LocalFileName, fileInfo.FileBytes);
 				}
