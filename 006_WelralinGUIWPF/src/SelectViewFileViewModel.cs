@@ -59,12 +59,8 @@ namespace Welralin.GUI.WPF
             {
                 _selectedItem = value;
                 RaisePropertyChanged(() => SelectedItem);
-                // Clearing the selection never disables OK again. The flag only moves from false
-                // to true here.
-                if (_selectedItem != null)
-                {
-                    IsOkButtonEnabled = true;
-                }
+                // OK is enabled only while an item is selected.
+                IsOkButtonEnabled = _selectedItem != null;
             }
         }
 
