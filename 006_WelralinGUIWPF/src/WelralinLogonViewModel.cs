@@ -912,11 +912,11 @@ namespace Welralin.GUI.WPF
                 {
                     _aGlobal._gConnection.Password = Password;
                 }
-                _aGlobal._gConnection.AppOwner = SelectedEnvironment.AppOwner;
+                _aGlobal._gConnection.AppOwner = Appowner;
                 // Enum.Parse throws when IFSVersion is empty or not an ADDOIFSVersion name. The
                 // catch below reports this as a dialog instead.
                 _aGlobal._gConnection.IFSVersion = (ADDOIFSVersion)Enum.Parse(typeof(ADDOIFSVersion), SelectedEnvironment.IFSVersion);
-                _aGlobal._gConnection.ConnectionString = SelectedEnvironment.DatabaseURL;
+                _aGlobal._gConnection.ConnectionString = DatabaseUrl;
                 _aGlobal._gConnection.ConnectionMethod = ADDODBAccessMethod.METHOD_REST;
                 // Matches "true" in any casing, while the rest of the class writes "True"/"False".
                 // A null value throws here and is caught below.
