@@ -213,7 +213,7 @@ namespace Telbera.DynamicDialog.Models
         /// </summary>
         public static DynamicDialog Deserialize(string fileName)
         {
-            using (Stream stream = new FileStream(fileName, FileMode.Open))
+            using (Stream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 return Deserialize(stream);
             }
