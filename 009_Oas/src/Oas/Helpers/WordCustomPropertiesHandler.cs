@@ -19,9 +19,12 @@ namespace Oas.Helpers
             Object oMissing = Missing.Value;
             object file = Path.GetFullPath(fileName);
 
-            // A missing file is skipped silently, but the Word instance created above is not quit.
+            // A missing file is skipped silently, after the Word instance created above is quit.
             if (!File.Exists((string)file))
+            {
+                ((Word._Application)wordApp).Quit();
                 return;
+            }
             
             wordApp.Visible = false;
             wordDoc = wordApp.Documents.Open(ref file, ref oMissing, ref oMissing, ref oMissing, ref oMissing,
