@@ -157,9 +157,11 @@ namespace Dorvalin.DocMan
                 {
                     foreach (var item in controlContexts)
                     {
+                        // Selected items that are not a MailItem are skipped.
+                        if (!(item is Outlook.MailItem selectedMail))
+                            continue;
                         DocumentViewModel viewModel = new DocumentViewModel();
-                        // The direct cast requires every selected item to be a MailItem.
-                        viewModel.SetMailItem((Outlook.MailItem)item);
+                        viewModel.SetMailItem(selectedMail);
                         mailitems.Add(viewModel);
                     }
                 }
