@@ -114,8 +114,7 @@ namespace Dorvalin.DocMan
 
                 string filePath = _applicationObject.FileName();
                 // GetExtension returns an empty string for a path without an extension, and
-                // Substring(1) below then throws. The outer catch reports that error, so the
-                // approval never starts for such a file.
+                // FileExt below is then left empty until the save-as flow sets it.
                 string extension = Path.GetExtension(filePath) ?? string.Empty;
 
                 // The four Welralin_Doc* custom properties are the document keys. If any of them is
@@ -129,7 +128,7 @@ namespace Dorvalin.DocMan
                     Rev = Globals.AGlobal._docProp.PropertyCollection.Item("Welralin_DocRevision").Value.ToString(),
                     LocalFileName = Path.GetFileName(filePath),
                     LocalPath = Path.GetDirectoryName(filePath),
-                    FileExt = extension.Substring(1).ToUpper(),
+                    FileExt = extension.Length > 0 ? extension.Substring(1).ToUpper() : string.Empty,
                     Type = "ORIGINAL"
                 };
 
@@ -519,7 +518,11 @@ namespace Dorvalin.DocMan
                         // The document is checked in before the release and closed after it. An
                         // exception from either call is shown as not released, and the document
                         // then stays open.
-                        EnsureDocumentCheckedIn(ref doc);
+                        var releaseDocType = Globals.GetDocumentType();
+                        if (!EnsureDocumentCheckedIn(ref doc)
+                            && (releaseDocType & DocType.Save_As) == DocType.Save_As
+                            && (releaseDocType & DocType.Check_IN) == DocType.Check_IN)
+                            throw new Exception("Check-in failed");
                         SharePointApi.ReleaseDocument(doc);
                         _applicationObject.Close(null);
                         OfficeDialog.ShowInfo(String.Format(Resources.msgDocReleased, doc.No, doc.Rev));
