@@ -30,6 +30,8 @@ namespace Dorvalin.DocMan
         {
             // This is passed by ref to CheckInExisting and is not read again in this method.
             bool isStatusMatched = false;
+            bool stateReleased = false;
+            string closedFilePath = null;
             try
             {
                 JaltaRix.DataAccess dataAccess = new JaltaRix.DataAccess();
@@ -45,6 +47,7 @@ namespace Dorvalin.DocMan
                 // The state property is set to Released before saving, so the saved file carries
                 // the new state. Every path that cancels or fails sets it back to Preliminary.
                 _applicationObject.SetStateProperty("Released");
+                stateReleased = true;
 
                 // The file must be saved before its name and path are read and before it is closed
                 // later.
@@ -115,6 +118,7 @@ namespace Dorvalin.DocMan
                 // The document is closed before the server call. Every failure path further down
                 // reopens it from filePath.
                 _applicationObject.Close();
+                closedFilePath = filePath;
                 
 
                 //Check in, release or approve and release depending on the document state
@@ -144,6 +148,8 @@ namespace Dorvalin.DocMan
 
                 if (success)
                 {
+                    stateReleased = false;
+                    closedFilePath = null;
                     Notification notification = new Notification(Resources.grpDocumentManagement_Label, Resources.msgCheckIn_Text, Resources.CheckInCompleted);
                     notification.Show(_navShortFadeout);
                 }
@@ -170,6 +176,7 @@ namespace Dorvalin.DocMan
                     // The document is reopened from the local path saved before closing, so the
                     // user gets it back after any failed release.
                     _applicationObject.OpenDocument(filePath);
+                    closedFilePath = null;
 
                     WelralinDebug.Instance.WriteLine(
                        string.Format("Release failed. Reason: {0}", dataAccess.GetLastError()),
@@ -195,6 +202,10 @@ namespace Dorvalin.DocMan
                 string logMsg = string.Format("Exception (ZenviVio)'{0}' {1}", ex.Message, ex.StackTrace);
                 WelralinDebug.Instance.WriteLine(logMsg, WELRALINTraceStatus.Error);
                 OfficeDialog.ShowMessage(string.Format(Resources.msgErrorThrown, logMsg), null, MessageBoxButton.OK, null, null, WelralinDialog.MessageBoxIcon.Error);
+                if (closedFilePath != null)
+                    _applicationObject.OpenDocument(closedFilePath);
+                if (stateReleased)
+                    _applicationObject.SetStateProperty("Preliminary");
             }
         }
 
