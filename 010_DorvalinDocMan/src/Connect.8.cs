@@ -232,7 +232,7 @@ namespace Dorvalin.DocMan
                                     // folder's pending mail count down to zero, so every mail of
                                     // the folder collected so far in CheckinMailDocsList is shown
                                     // together in one window, ordered by e-mail date.
-                                    if (doc?.CheckInMailCount == 0 && outMailDocs.Any())
+                                    if (doc?.CheckInMailCount == 0 && CheckinMailDocsList.Any(x => x.DocFolderPath == folderPath))
                                     {
 
                                         ShowMainWindowForAttachmentsCaller showMain = new ShowMainWindowForAttachmentsCaller(ShowMainWindowAttachments);
