@@ -41,7 +41,7 @@ namespace Dorvalin.DocMan
                 attachment.SaveAsFile(tempFile);
                 // FileExt is stored without the dot and in upper case, so a temp file "tmp1A2.pdf"
                 // gives "PDF".
-                ai.FileExt = (Path.GetExtension(tempFile) ?? ".").Substring(1).ToUpper();
+                ai.FileExt = (Path.GetExtension(tempFile) ?? ".").TrimStart('.').ToUpper();
                 // The local name is the temp name, while OriginalFileName keeps the attachment's
                 // own name for the stored document.
                 ai.LocalFileName = System.IO.Path.GetFileName(tempFile);
@@ -108,7 +108,7 @@ namespace Dorvalin.DocMan
                     {
                         if(mi != null)
                         {
-                            mi.Categories = mi?.Categories?.Remove(mi.Categories.IndexOf(JaltaRix.Globals.CheckedInAttachmentCategory));
+                            mi.Categories = RemoveCategory(mi?.Categories, JaltaRix.Globals.CheckedInAttachmentCategory);
                             mi.Save();
                         }
                         _error = da.GetLastError();
@@ -257,7 +257,7 @@ namespace Dorvalin.DocMan
             {
                 // On any exception the mail is saved again after the checked-in category is taken
                 // off, so the mark is not left on a mail that was not filed.
-                mi.Categories = mi?.Categories?.Remove(mi.Categories.IndexOf(JaltaRix.Globals.CheckedInCategory));
+                mi.Categories = RemoveCategory(mi?.Categories, JaltaRix.Globals.CheckedInCategory);
                 mi.Save();
                 string msg = string.Format("Exception (DocMan) - '{0}' {1}", ex.Message, ex.StackTrace);
                 WelralinDebug.Instance.WriteLine(msg, WELRALINTraceStatus.WELRALIN_TR_ERROR);
@@ -271,11 +271,29 @@ namespace Dorvalin.DocMan
             const string PR_TRANSPORT_MESSAGE_HEADERS = "http://schemas.microsoft.com/mapi/proptag/0x007D001E";
 
             Outlook.PropertyAccessor pa = mail.PropertyAccessor;
-            if (!string.IsNullOrEmpty((string)pa.GetProperty(PR_TRANSPORT_MESSAGE_HEADERS)))
+            string headers = null;
+            try
+            {
+                headers = (string)pa.GetProperty(PR_TRANSPORT_MESSAGE_HEADERS);
+            }
+            catch (System.Runtime.InteropServices.COMException)
+            {
+                headers = null;
+            }
+            if (!string.IsNullOrEmpty(headers))
             {
                 return "IN";
             }
             return "OUT";
+        }
+
+        private static string RemoveCategory(string categories, string category)
+        {
+            if (string.IsNullOrEmpty(categories))
+            {
+                return categories;
+            }
+            return string.Join(",", categories.Split(',').Where(c => c.Trim() != category));
         }
 
         private string GetSenderSMTPAddress(Outlook.MailItem mail)
