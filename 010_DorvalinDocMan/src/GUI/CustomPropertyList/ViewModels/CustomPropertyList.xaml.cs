@@ -111,7 +111,7 @@ namespace Dorvalin.DocMan.GUI.CustomPropertyList.ViewModels
             var api = JaltaRix.Globals.Instance.CreateApplicationApi(app);
             _applicationObject = api;
             // This also stores the API wrapper in _applicationObject as a side effect.
-            return _applicationObject.CurrentDocumentInfo().DocNumber;          
+            return _applicationObject.CurrentDocumentInfo()?.DocNumber;          
         }
         public List<GridDataModel> GridData = new List<GridDataModel>();
         public PropListViewModel(object app)
@@ -126,9 +126,12 @@ namespace Dorvalin.DocMan.GUI.CustomPropertyList.ViewModels
             // "Unknown" is used when the SetupVersion registry value cannot be read.
             BuildNumber = WelralinRegistry.ReadLocalMachine("Configuration", "SetupVersion", "Unknown", false, false);
    
-            // The return value is discarded here. The call only writes the trace line when no
-            // active document is available.
-            CurrentDocument();
+            // When no active document is available the call writes a trace line and the list is
+            // left empty.
+            if (CurrentDocument() == null)
+            {
+                return;
+            }
 
             DocumentProperties props = null; ;
 
