@@ -60,15 +60,16 @@ namespace Dorvalin.DocMan.GUI
           // Any header growth above the 21-pixel baseline is stored in _delta so the same amount
           // can be taken back when the header shrinks again; for example, a 35-pixel header stores
           // 14 and grows both the grid and the task pane by 14.
+          int growth = this.ColumnHeadersHeight - 21 - _delta;
           _delta = this.ColumnHeadersHeight - 21;
           // Growing the grid by the header growth keeps the row area the same size.
-          this.Height = this.Height + _delta;
+          this.Height = this.Height + growth;
 
           if (ParentTaskPane != null)
           {
-            // The hosting task pane grows by the same delta so the taller grid still fits without
+            // The hosting task pane grows by the same amount so the taller grid still fits without
             // clipping.
-            ParentTaskPane.Height = this.ParentTaskPane.Height + _delta;
+            ParentTaskPane.Height = this.ParentTaskPane.Height + growth;
           }
 
         }
