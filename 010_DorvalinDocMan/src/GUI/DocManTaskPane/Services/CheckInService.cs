@@ -283,6 +283,11 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane.Services
                     }
                 }
             }
+            catch (Exception ex)
+            {
+                lastErrorMessage = ex.ToString();
+                throw;
+            }
             finally
             {
                 // Temp copies are removed on every path, including cancel and exceptions.
