@@ -126,6 +126,14 @@ namespace Dorvalin.DocMan.GUI
                         if (revisions != null)
                             revision = revisions.FirstOrDefault(d => d.Rev == forRevision);
                     }
+                    if (revision == null)
+                    {
+                        JaltaRix.OfficeDialog.ShowMessage(Properties.Resources.msgChooseRevision);
+                        notification.SetCompleted(WelralinFndWPF.Notifications.NotificationProgressState.Failed, Properties.Resources.msgChooseRevision);
+                        notification.Timeout = 1000;
+
+                        return;
+                    }
 
                     var revisionValueCell = row.Cells[colNewRevNewValue.Name];
                     if (revisionValueCell.Value == null || string.IsNullOrEmpty(revisionValueCell.Value.ToString()))
@@ -216,13 +224,13 @@ namespace Dorvalin.DocMan.GUI
                     else if (rowItem is Attachment)
                     {
                         var viewAttachment = ((Attachment)rowItem);
-                        // Substring(1) drops the leading dot of the extension, so "report.pdf"
+                        // TrimStart('.') drops the leading dot of the extension, so "report.pdf"
                         // gives "pdf".
-                        var itemExt = System.IO.Path.GetExtension(viewAttachment.FileName).Substring(1);
+                        var itemExt = System.IO.Path.GetExtension(viewAttachment.FileName).TrimStart('.');
 
                         docInfo.FileExt = itemExt;
 
-                        tempFileName = Path.ChangeExtension(tempFileName, docInfo.FileExt);
+                        tempFileName = Path.ChangeExtension(tempFileName, docInfo.FileExt.Length > 0 ? docInfo.FileExt : null);
 
                         // The attachment file name together with the message id identifies an
                         // attachment already filed; such a row is skipped.
