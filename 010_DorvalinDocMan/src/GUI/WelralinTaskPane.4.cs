@@ -142,6 +142,7 @@ namespace Dorvalin.DocMan.GUI
             Globals.Instance.CheckinNotification.Subheading = Resources.CreatingDocumentTitle;
 
             var showUrlInfo = false;
+            _error = Resources.msgFailed_Text;
             try
             {
                 // display the checkin notification
@@ -326,7 +327,7 @@ namespace Dorvalin.DocMan.GUI
                 }
 
                 // _error is cleared only after a successful create, so a failure before that point
-                // can leave an earlier error and show a failed state. A success shows for 2
+                // shows a failed state. A success shows for 2
                 // seconds and a failure for 7.
                 if (string.IsNullOrEmpty(_error))
                 {
@@ -620,7 +621,7 @@ namespace Dorvalin.DocMan.GUI
                 _thisContext.DocFormat.Description = (string)dataRow["FORMAT_DESCRIPTION"];
                 _thisContext.DocClass.Description = (string)dataRow["CLASS_DESCRIPTION"];
                 _thisContext.DocState = (string)dataRow["STATE"];
-                _thisContext.UserCheckedOut = (string)dataRow["CHECKED_OUT_BY"];
+                _thisContext.UserCheckedOut = dataRow["CHECKED_OUT_BY"].ToString();
                 _thisContext.UserCheckedIn = (string)dataRow["CHECKED_IN_BY"];
 
                 // A DBNull date gives an empty ToString and so an empty string. Otherwise the date
