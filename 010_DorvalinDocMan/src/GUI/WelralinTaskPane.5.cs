@@ -341,6 +341,19 @@ namespace Dorvalin.DocMan.GUI
         }
 
         /// <summary>
+        /// Removes all child controls of the panel and disposes them, together with any font
+        /// that a child set for itself.
+        /// </summary>
+        private static void ClearAndDisposeControls(System.Windows.Forms.Control parent)
+        {
+            System.Windows.Forms.Control[] children = parent.Controls.Cast<System.Windows.Forms.Control>().ToArray();
+            Font[] fonts = children.Select(ch => ch.Font).Where(f => !ReferenceEquals(f, parent.Font)).Distinct().ToArray();
+            parent.Controls.Clear();
+            foreach (System.Windows.Forms.Control child in children) { child.Dispose(); }
+            foreach (Font font in fonts) { font.Dispose(); }
+        }
+
+        /// <summary>
         /// Rebuilds both panels and the grid for the open message. Row 0 is always the message, and
         /// rows 1 to n are its attachments in Outlook order.
         /// </summary>
@@ -404,10 +417,10 @@ namespace Dorvalin.DocMan.GUI
                 Int32 c = 0;
 
                 // Clear MailMode Pane
-                pnlMailMode.Controls.Clear();
+                ClearAndDisposeControls(pnlMailMode);
 
                 // Clear MailChecked Pane
-                pnlMailChecked.Controls.Clear();
+                ClearAndDisposeControls(pnlMailChecked);
 
                 // Clear DataGridView and add new Row for E-Mail
                 dgvOutlookItems1.Rows.Clear();
