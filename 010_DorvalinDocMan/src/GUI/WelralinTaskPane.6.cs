@@ -244,11 +244,12 @@ namespace Dorvalin.DocMan.GUI
                 File.Delete(tempName);
                 // The temp file takes the attachment's extension, so FileExt below follows the
                 // attachment's type.
-                tempName = Path.ChangeExtension(tempName, Path.GetExtension(item.FileName));
+                string attExt = Path.GetExtension(item.FileName);
+                tempName = Path.ChangeExtension(tempName, string.IsNullOrEmpty(attExt) ? null : attExt);
                 // This sits outside any try, so a save failure reaches the caller.
                 item.SaveAsFile(tempName);
 
-                doc.FileExt = (Path.GetExtension(tempName) ?? ".").Substring(1).ToUpper();
+                doc.FileExt = (Path.GetExtension(tempName) ?? ".").TrimStart('.').ToUpper();
                 doc.LocalFileName = Path.GetFileName(tempName);
                 doc.OriginalFileName = Path.GetFileName(item.FileName);
                 doc.LocalPath = Path.GetDirectoryName(tempName);
