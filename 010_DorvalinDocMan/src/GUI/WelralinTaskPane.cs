@@ -217,8 +217,11 @@ namespace Dorvalin.DocMan.GUI
             JaltaRix.Events.Instance.OnLogon += Instance_OnLogon;
 
             // hide ComboTree when focus is lost
-            ComboTree.frmDeactivate += () =>
-            {
+            ComboTree.frmDeactivate += ComboTreeFrmDeactivate;
+        }
+
+        private void ComboTreeFrmDeactivate()
+        {
                 if (cboClassFormat != null)
                 {
                     // Closing the popup is delayed on a worker thread and then marshalled back
@@ -233,7 +236,6 @@ namespace Dorvalin.DocMan.GUI
                     });
                     th.Start();
                 }
-            };
         }
 
         private void Instance_OnLogon(bool success)
@@ -450,6 +452,8 @@ namespace Dorvalin.DocMan.GUI
                 _ttDocId.RemoveAll();
                 _ttDocId.Dispose();
             }
+
+            ComboTree.frmDeactivate -= ComboTreeFrmDeactivate;
 
             if (cboClassFormat != null)
                 cboClassFormat.ClosePopupForm();
