@@ -189,7 +189,8 @@ namespace Dorvalin.DocMan.Helpers
 
                 // Queued as a factory, so the check-in starts only when a ProcessNewItems loop
                 // takes it, one at a time per loop.
-                _newItemsCollection.Add(() => MailCheckinOnAction(outlookSyncCheckinProperties, Item, folderPath));
+                var checkinProperties = outlookSyncCheckinProperties;
+                _newItemsCollection.Add(() => MailCheckinOnAction(checkinProperties, Item, folderPath));
             }
             else
             {
@@ -214,8 +215,15 @@ namespace Dorvalin.DocMan.Helpers
             {
                 // Task.Run unwraps the returned Task, so the await lasts until the check-in ends
                 // before the next Take.
-                var th = Task.Run(_newItemsCollection.Take());
-                await th;
+                try
+                {
+                    var th = Task.Run(_newItemsCollection.Take());
+                    await th;
+                }
+                catch (System.Exception ex)
+                {
+                    WelralinDebug.Instance.WriteLine(ex.Message, WELRALINTraceStatus.ATS_ERROR);
+                }
             }
 
         }
@@ -252,9 +260,8 @@ namespace Dorvalin.DocMan.Helpers
 
                     List<MailItem> _notcheckedinMailItems = new List<MailItem>();
 
-                    // Every item in the folder must be a MailItem; the foreach cast throws
-                    // otherwise.
-                    foreach (MailItem mail in items)
+                    // Only MailItems of the folder are scanned; other item types are skipped.
+                    foreach (MailItem mail in items.OfType<MailItem>())
                     {
 
                         if (mail.Sent == false)
