@@ -209,7 +209,7 @@ namespace JaltaRix.ApplicationAPI
             property = props.FirstOrDefault(prop => prop.Name == "Welralin_DocNo");
             if (property != null)
             {
-                this.DocNumber = property.Value.ToString();
+                this.DocNumber = property.Value != null ? property.Value.ToString() : string.Empty;
             }
 
             if (string.IsNullOrEmpty(this.DocNumber))
@@ -338,7 +338,7 @@ namespace JaltaRix.ApplicationAPI
                         customPropColl.Item("Welralin_DocCheckedOut").Value = true;
                         IsCheckedOut = true;
                         customPropColl.Item("Welralin_DocCheckedOutByApp").Value = "NativeIFS";
-                        var checkedOutByApp = props.FirstOrDefault(prop => prop.Name == "Welralin_DocCheckedOutByApp");
+                        var checkedOutByApp = customPropColl.Item("Welralin_DocCheckedOutByApp");
                         if (checkedOutByApp != null)
                         {
                             this._serverType = checkedOutByApp.Value.ToString();
