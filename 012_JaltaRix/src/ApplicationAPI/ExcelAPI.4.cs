@@ -263,7 +263,7 @@ namespace JaltaRix.ApplicationAPI
                 try
                 {
                     // iterate image controls
-                    foreach (var shape in currentWoksheet.Shapes.Cast<Shape>().Where(c => c.Name.Contains(";ADDOMEDIA")))
+                    foreach (var shape in currentWoksheet.Shapes.Cast<Shape>().Where(c => c.Name.Contains(";ADDOMEDIA")).ToList())
                     {
                         this.FillShapeControl(shape, currentWoksheet);
                     }
@@ -474,7 +474,7 @@ namespace JaltaRix.ApplicationAPI
             if (currentWoksheet != null)
             {
                 // iterate image controls
-                var shapes = currentWoksheet.Shapes.Cast<Shape>().Where(c => c.Name.Contains(";ADDOMEDIA"));
+                var shapes = currentWoksheet.Shapes.Cast<Shape>().Where(c => c.Name.Contains(";ADDOMEDIA")).ToList();
                 foreach (var shape in shapes)
                 {
                     ClearShapeControl(shape, currentWoksheet);
@@ -960,7 +960,7 @@ namespace JaltaRix.ApplicationAPI
                 var c = tbl.Columns.Cast<DataColumn>().SingleOrDefault(col => col.ColumnName == DocTitleInfoName);
                 // Values longer than 255 characters only produce a log note here; the value is
                 // passed on unchanged.
-                if (c != null && tbl.Rows[0][c].ToString().Length > 255)
+                if (c != null && tbl.Rows.Count > 0 && tbl.Rows[0][c].ToString().Length > 255)
                 {
                     WelralinDebug.Instance.WriteLine("Property " + DocTitleInfoName + " was truncated. Length: " + tbl.Rows[0][c].ToString().Length + " characters");
                 }
