@@ -166,6 +166,8 @@ namespace JaltaRix.ApplicationAPI
                             Type.Missing,
                             Type.Missing);
                     }
+
+                    successfullySaved = true;
                 }
                 else if (!(awb).Saved)
                 {
@@ -208,17 +210,15 @@ namespace JaltaRix.ApplicationAPI
                                         Type.Missing,
                                         Type.Missing,
                                         Type.Missing);
+                                    successfullySaved = true;
                                 }
                             }
                         }
                         else
                         {
                             (awb).Save();
+                            successfullySaved = true;
                         }
-
-                        // This line is also reached when the user declines the question or cancels
-                        // the file dialog.
-                        successfullySaved = true;
                     }
                     catch (Exception ex)
                     {
