@@ -1575,8 +1575,8 @@ namespace JaltaRix.ApplicationAPI
               
                 _aData.Parameters.Clear();
                 _aData.Parameters.Add(new DBSQLParameter("docclass", docClass));
-                if (!string.IsNullOrEmpty(docClass) && docClassAndUdaCache.ContainsKey(docClass))
-                    return docClassAndUdaCache[docClass];
+                if (!string.IsNullOrEmpty(docClass) && docClassAndUdaCache.ContainsKey(docClass + "|" + formatSize))
+                    return docClassAndUdaCache[docClass + "|" + formatSize];
                 _aData.Parameters.Add(new DBSQLParameter("docformat", formatSize));
 
                 tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTechnicalCharacteristics.Replace("{APPOWNER}", appOwner), true);
@@ -1587,7 +1587,7 @@ namespace JaltaRix.ApplicationAPI
                         tbl.Rows.Remove(remove);
                     }
                 }
-                docClassAndUdaCache[docClass] = tbl;
+                docClassAndUdaCache[docClass + "|" + formatSize] = tbl;
             }
             catch (Exception ex)
             {
@@ -1810,7 +1810,7 @@ namespace JaltaRix.ApplicationAPI
                 string appOwner = Globals.AGlobal._gConnection.AppOwner;
 
                 using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCompanyPerson.Replace("{APPOWNER}", appOwner).
-                    Replace("{COMP_ID}", companyId).Replace("{EMP_NO}", empNo)))
+                    Replace("{COMP_ID}", companyId.Replace("'", "''")).Replace("{EMP_NO}", empNo.Replace("'", "''"))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -1837,14 +1837,14 @@ namespace JaltaRix.ApplicationAPI
             if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs7)
             {
                 strSql = Welralin.Fnd.Logic.Properties.Resources.SelectDocumentIssueIfs7.Replace("{IFSAPP}", appOwner)
-                    .Replace("{DOC_CLASS}", docClass).Replace("{DOC_NUMBER}", docNumber)
-                    .Replace("{DOC_REVISION}", docRev).Replace("{DOC_SHEET}", docSheet);
+                    .Replace("{DOC_CLASS}", docClass.Replace("'", "''")).Replace("{DOC_NUMBER}", docNumber.Replace("'", "''"))
+                    .Replace("{DOC_REVISION}", docRev.Replace("'", "''")).Replace("{DOC_SHEET}", docSheet.Replace("'", "''"));
             }
             else
             {
                 strSql = Welralin.Fnd.Logic.Properties.Resources.SelectDocumentIssue.Replace("{IFSAPP}", appOwner)
-                    .Replace("{DOC_CLASS}", docClass).Replace("{DOC_NUMBER}", docNumber)
-                    .Replace("{DOC_REVISION}", docRev).Replace("{DOC_SHEET}", docSheet);
+                    .Replace("{DOC_CLASS}", docClass.Replace("'", "''")).Replace("{DOC_NUMBER}", docNumber.Replace("'", "''"))
+                    .Replace("{DOC_REVISION}", docRev.Replace("'", "''")).Replace("{DOC_SHEET}", docSheet.Replace("'", "''"));
             }
 
             using (DataTable tbl = _aData.RunSQLQuery(strSql))
@@ -2576,7 +2576,12 @@ namespace JaltaRix.ApplicationAPI
                     Globals.RunDocumentState(ado.FileName, docDir,false, null);
                     e.Result = ado;
                     loaded = true;
-                } catch { }
+                }
+                catch (Exception ex)
+                {
+                    WelralinDebug.Instance.WriteLine("[DocumentState_DoWork] exception: " + ex, WELRALINTraceStatus.Error);
+                    loaded = true;
+                }
             }
         }
 
