@@ -69,9 +69,10 @@ namespace JaltaRix.ApplicationAPI
 
             try
             {
-                Image image = Image.FromFile(picPath);
-                Bitmap btm = (Bitmap)Image.FromFile(picPath);
-                using (Graphics imgGraphics = Graphics.FromImage(new Bitmap(btm.Width, btm.Height)))
+                using (Image image = Image.FromFile(picPath))
+                using (Bitmap btm = (Bitmap)image)
+                using (Bitmap scratch = new Bitmap(btm.Width, btm.Height))
+                using (Graphics imgGraphics = Graphics.FromImage(scratch))
                 {
                     foreach (Shape shape in _appPowerPoint.ActiveWindow.Selection.SlideRange.Shapes)
                     {
@@ -86,8 +87,8 @@ namespace JaltaRix.ApplicationAPI
                     }
                     Microsoft.Office.Interop.PowerPoint.Shape pic = _appPowerPoint.ActiveWindow.Selection.SlideRange.Shapes.
                        AddPicture(picPath, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, (float)(Left),
-                        (float)(Top), (float)(image.Width / (pointsToScreenFactorY)),
-                        (float)(image.Height / (pointsToScreenFactorY)));
+                        (float)(Top), (float)(image.Width * (pointsToScreenFactorX)),
+                        (float)(image.Height * (pointsToScreenFactorY)));
                     string pictureName;
                     {
                         // The name and alternative text both carry the record name plus the
