@@ -45,7 +45,7 @@ namespace JaltaRix.ApplicationAPI
 
             try
             {
-                using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectIncidentCase.Replace("{APPOWNER}", strIfsApp).Replace("{INCIDENT_REFERENCE_NO}", id)))
+                using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectIncidentCase.Replace("{APPOWNER}", strIfsApp).Replace("{INCIDENT_REFERENCE_NO}", id.Replace("'", "''"))))
                 {
                     _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
                     CheckResult(dt);
@@ -137,13 +137,13 @@ namespace JaltaRix.ApplicationAPI
             DataTable dt = null;
             try
             {
-                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Complex.Replace("{IFSAPP}", strIfsApp).Replace("{ID}", id));
+                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Complex.Replace("{IFSAPP}", strIfsApp).Replace("{ID}", id.Replace("'", "''")));
             }
             catch { }
             
             if (dt == null)
             {
-                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Simple.Replace("{IFSAPP}", strIfsApp).Replace("{ID}", id));
+                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Simple.Replace("{IFSAPP}", strIfsApp).Replace("{ID}", id.Replace("'", "''")));
             }
             
             _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
@@ -385,13 +385,13 @@ namespace JaltaRix.ApplicationAPI
             {
                 string query = string.Empty;
                 if (Globals.AGlobal._gConnection.IFSVersion == ADDOIFSVersion.VersionIFS7)
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfo70.Replace("{APPOWNER}", strIfsApp).Replace("{CUSTOMER_ID}", customerId);
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfo70.Replace("{APPOWNER}", strIfsApp).Replace("{CUSTOMER_ID}", customerId.Replace("'", "''"));
                 else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS8)
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfo.Replace("{APPOWNER}", strIfsApp).Replace("{CUSTOMER_ID}", customerId);
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfo.Replace("{APPOWNER}", strIfsApp).Replace("{CUSTOMER_ID}", customerId.Replace("'", "''"));
                 else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS9)
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfoIfs9.Replace("{APPOWNER}", strIfsApp).Replace("{CUSTOMER_ID}", customerId);
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfoIfs9.Replace("{APPOWNER}", strIfsApp).Replace("{CUSTOMER_ID}", customerId.Replace("'", "''"));
                 else
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfoIfs10.Replace("{APPOWNER}", strIfsApp).Replace("{CUSTOMER_ID}", customerId);
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfoIfs10.Replace("{APPOWNER}", strIfsApp).Replace("{CUSTOMER_ID}", customerId.Replace("'", "''"));
                 
                 using (DataTable dt = _aData.RunSQLQuery(query))
                 {
@@ -470,9 +470,9 @@ namespace JaltaRix.ApplicationAPI
             string query = string.Empty;
 
             if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS7)
-                query = Welralin.Fnd.Logic.Properties.Resources.SelectDocumentIssueIfs7.Replace("{IFSAPP}", strIfsApp).Replace("{DOC_CLASS}", strDocumentClass).Replace("{DOC_NUMBER}", strDocumentNo).Replace("{DOC_REVISION}", strDocumentRevision).Replace("{DOC_SHEET}", strDocumentSheet);
+                query = Welralin.Fnd.Logic.Properties.Resources.SelectDocumentIssueIfs7.Replace("{IFSAPP}", strIfsApp).Replace("{DOC_CLASS}", strDocumentClass.Replace("'", "''")).Replace("{DOC_NUMBER}", strDocumentNo.Replace("'", "''")).Replace("{DOC_REVISION}", strDocumentRevision.Replace("'", "''")).Replace("{DOC_SHEET}", strDocumentSheet.Replace("'", "''"));
             else
-                query = Welralin.Fnd.Logic.Properties.Resources.SelectDocumentIssue.Replace("{IFSAPP}", strIfsApp).Replace("{DOC_CLASS}", strDocumentClass).Replace("{DOC_NUMBER}", strDocumentNo).Replace("{DOC_REVISION}", strDocumentRevision).Replace("{DOC_SHEET}", strDocumentSheet);
+                query = Welralin.Fnd.Logic.Properties.Resources.SelectDocumentIssue.Replace("{IFSAPP}", strIfsApp).Replace("{DOC_CLASS}", strDocumentClass.Replace("'", "''")).Replace("{DOC_NUMBER}", strDocumentNo.Replace("'", "''")).Replace("{DOC_REVISION}", strDocumentRevision.Replace("'", "''")).Replace("{DOC_SHEET}", strDocumentSheet.Replace("'", "''"));
            
             using (DataTable dt = _aData.RunSQLQuery(query))
 
