@@ -249,7 +249,7 @@ namespace JaltaRix.ApplicationAPI
             {
                 var activePresentation = _appPowerPoint.ActivePresentation;
                 string excludeList = Globals.PropertiesExcludeList;
-                foreach (DocumentProperty oProperty in activePresentation.CustomDocumentProperties)
+                foreach (DocumentProperty oProperty in ((System.Collections.IEnumerable)activePresentation.CustomDocumentProperties).Cast<DocumentProperty>().ToList())
                 {
                     if (excludeList.IndexOf(oProperty.Name, StringComparison.InvariantCultureIgnoreCase) < 0)
                     {
@@ -489,11 +489,11 @@ namespace JaltaRix.ApplicationAPI
                 _aData.Parameters.Add(new DBSQLParameter("docclass", docClass));
 
                 // The cache is only consulted for a non-empty class, so an empty class always
-                // queries the database. A cached table keeps the FORMAT_SIZE filtering of
-                // whichever document first filled it.
-                if (!String.IsNullOrEmpty(docClass) && docClassAndUdaCache.ContainsKey(docClass))
+                // queries the database. Cached tables are kept per class and FORMAT_SIZE.
+                string cacheKey = docClass + "^" + docFormatSize;
+                if (!String.IsNullOrEmpty(docClass) && docClassAndUdaCache.ContainsKey(cacheKey))
                 {
-                    return docClassAndUdaCache[docClass];
+                    return docClassAndUdaCache[cacheKey];
                 }
 
                 table = _aData.RunSQLQuery(Resources.SelectTechnicalCharacteristics.Replace("{APPOWNER}", appOwner), true);
@@ -506,7 +506,7 @@ namespace JaltaRix.ApplicationAPI
                         table.Rows.Remove(r);
                     }
                 }
-                docClassAndUdaCache[docClass] = table;
+                docClassAndUdaCache[cacheKey] = table;
             }
             catch (Exception ex)
             {
