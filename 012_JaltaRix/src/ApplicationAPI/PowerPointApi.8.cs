@@ -109,8 +109,8 @@ namespace JaltaRix.ApplicationAPI
                 for (var iExcl = 0; iExcl < Globals.AGlobal._docProp.PropertyCollection.Count; iExcl++)
                 {
                     var adoProp = (WelralinDocProperty)Globals.AGlobal._docProp.PropertyCollection[iExcl];
-                    // Contains matches either prefix anywhere in the name, not only at its start.
-                    if (adoProp.Name.Contains(customChkbxGuidPrefix) || adoProp.Name.Contains(linkGuidPrefix))
+                    // A name matches when it equals either prefix or starts with it followed by an underscore.
+                    if (adoProp.Name == customChkbxGuidPrefix || adoProp.Name.StartsWith($"{customChkbxGuidPrefix}_", StringComparison.Ordinal) || adoProp.Name == linkGuidPrefix || adoProp.Name.StartsWith($"{linkGuidPrefix}_", StringComparison.Ordinal))
                     {
                         docProp[adoProp.Name]?.Delete();
                     }
