@@ -99,11 +99,13 @@ namespace JaltaRix.ApplicationAPI
                         if (!string.IsNullOrWhiteSpace(OriginalFileName))
                         {
                             // On this path OriginalFileName still goes through MakeValidFileName
-                            // and still gets ".PPTX" appended.
-                            originalTitle = OriginalFileName;
+                            // and keeps its own extension; ".PPTX" is appended only when it has none.
+                            saveFilename = Path.Combine(ifsDocsTempPP, Globals.MakeValidFileName(OriginalFileName)) + (Path.HasExtension(OriginalFileName) ? string.Empty : ".PPTX");
                         }
-
-                        saveFilename = Path.Combine(ifsDocsTempPP, Globals.MakeValidFileName(originalTitle)) + ".PPTX";
+                        else
+                        {
+                            saveFilename = Path.Combine(ifsDocsTempPP, Globals.MakeValidFileName(originalTitle)) + ".PPTX";
+                        }
                     }
                     else
                     {
