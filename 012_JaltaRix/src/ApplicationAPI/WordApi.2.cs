@@ -29,7 +29,7 @@ namespace JaltaRix.ApplicationAPI {
 
 
         /// <summary>
-        /// Ensure that the Word file is saved.  If the file is new, save it in the temporary folder as a DOCX.
+        /// Ensure that the Word file is saved.  If the file is new, save it in the temporary folder as a DOCX, or as a DOCM when it has macros.
         /// </summary>
         /// <param name="active">Process only the active document.</param>
         public bool EnsureSaved(object active, bool saveReadonly = true) {
@@ -78,7 +78,7 @@ namespace JaltaRix.ApplicationAPI {
                     fileNameFromDoc = OriginalFileName;
                 }
 
-                fileName = Path.Combine(fxDir, Globals.MakeValidFileName(fileNameFromDoc)) + ".DOCX";
+                fileName = Path.Combine(fxDir, Globals.MakeValidFileName(fileNameFromDoc)) + (cDoc.HasVBProject ? ".DOCM" : ".DOCX");
             }
             else if(cDoc.ReadOnly && saveReadonly){
                 // A read-only document is copied into the temporary folder under its own name.
@@ -96,8 +96,8 @@ namespace JaltaRix.ApplicationAPI {
             }
 
             // A case-insensitive match with the current path sends the document to the plain Save
-            // branch instead of SaveAs. The SaveAs path leaves bret false, so the method returns
-            // true only after Save, after the read-only prompt, or when nothing needed saving.
+            // branch instead of SaveAs. The method returns true after SaveAs, after Save, after
+            // the read-only prompt, or when nothing needed saving.
             if (fileName != null && !cDoc.FullName.Equals((string)fileName, StringComparison.InvariantCultureIgnoreCase)) {
                 // Any file already at the target path is deleted first, so each save replaces it.
                 if (File.Exists((string)fileName)) File.Delete((string)fileName);
@@ -105,6 +105,7 @@ namespace JaltaRix.ApplicationAPI {
                 // other documents use Word's default format.
                 object iformat = cDoc.HasVBProject ? WdSaveFormat.wdFormatXMLDocumentMacroEnabled : WdSaveFormat.wdFormatDocumentDefault;
                 cDoc.SaveAs(ref fileName, ref iformat, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing);
+                bret = true;
             }
             else if (!cDoc.Saved) {
                 try {
