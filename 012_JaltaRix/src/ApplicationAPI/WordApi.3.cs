@@ -59,7 +59,7 @@ namespace JaltaRix.ApplicationAPI
                         // those cells stay empty.
                         try
                         {
-                            object pptx = string.Format("DOCPROPERTY {0}", fields[row][col].Name);
+                            object pptx = string.Format("DOCPROPERTY \"{0}\"", fields[row][col].Name);
                             // Word's Rows and Cells collections are 1-based, so the loop indexes
                             // are offset by one.
                             var rng = tbl.Rows[row + 1].Cells[col + 1].Range;
@@ -170,6 +170,7 @@ namespace JaltaRix.ApplicationAPI
                         OfficeDialog.ShowMessage(string.Format(Resources.msgAddContentControlError, ex.Message), null,
                             MessageBoxButton.OK, null, null, WelralinDialog.MessageBoxIcon.Error);
                     }
+                    EnableEvents = true;
                     return;
                 }
 
@@ -193,7 +194,9 @@ namespace JaltaRix.ApplicationAPI
                         : _infoCurrent?.DocTitleInfo;
                     if (String.IsNullOrEmpty(txt))
                     {
-                        txt = ((object)((WelralinDocProperty)field).Value).ToString();
+                        txt = ((WelralinDocProperty)field).IsNull
+                            ? String.Empty
+                            : ((object)((WelralinDocProperty)field).Value).ToString();
                     }
                     control.Range.Text = txt;
                 }
