@@ -29,7 +29,13 @@ namespace JaltaRix.ApplicationAPI
 
             try
             {
-                foreach (DocumentProperty pItem in ((Document)doc).CustomDocumentProperties)
+                var customProps = new List<DocumentProperty>();
+                foreach (DocumentProperty item in ((Document)doc).CustomDocumentProperties)
+                {
+                    customProps.Add(item);
+                }
+
+                foreach (DocumentProperty pItem in customProps)
                 {
                     // This searches for the name inside the whole exclude list, ignoring case, so
                     // a name that is only part of a listed entry also counts as excluded and is
