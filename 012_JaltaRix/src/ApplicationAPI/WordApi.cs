@@ -138,6 +138,9 @@ namespace JaltaRix.ApplicationAPI
                                 excelApp = System.Runtime.InteropServices.Marshal.GetActiveObject("Excel.Application")
                                     as Microsoft.Office.Interop.Excel.Application;
                             }
+                            catch (COMException)
+                            {
+                            }
                             finally
                             {
                                 // The finally block sets the flag even when GetActiveObject
@@ -173,7 +176,7 @@ namespace JaltaRix.ApplicationAPI
 
             // The drag-drop flag cancels Word's default double-click action. Subscribers called
             // next can still change cancel.
-            if(CurrentDocumentInfo().DragDropFlag == true)
+            if(CurrentDocumentInfo()?.DragDropFlag == true)
                 cancel = true;
             Events.Instance.InvokeOnWindowBeforeDoubleClick(sel, ref cancel);
         }
