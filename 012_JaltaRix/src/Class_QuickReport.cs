@@ -411,24 +411,26 @@ namespace JaltaRix
             {
                 if (list[0].Length > 0)
                 {
-                    var values = list[0].Split(new[] { ';' }, StringSplitOptions.None);
-                    if (values.Length == 1)
+                    var isArray = list[0].EndsWith(";");
+                    var values = (isArray ? list[0].Substring(0, list[0].Length - 1) : list[0]).Split(new[] { ';' }, StringSplitOptions.None);
+                    if (values.Length == 1 && !isArray)
                     {
                         Criteria1 = values[0];
                     }
-                    else if (values.Length > 1)
+                    else if (values.Length > 1 || isArray)
                     {
                         Criteria1 = values;
                     }
                 }
                 if (list[1].Length > 0)
                 {
-                    var values = list[1].Split(new[] { ';' }, StringSplitOptions.None);
-                    if (values.Length == 1)
+                    var isArray = list[1].EndsWith(";");
+                    var values = (isArray ? list[1].Substring(0, list[1].Length - 1) : list[1]).Split(new[] { ';' }, StringSplitOptions.None);
+                    if (values.Length == 1 && !isArray)
                     {
                         Criteria2 = values[0];
                     }
-                    else if (values.Length > 1)
+                    else if (values.Length > 1 || isArray)
                     {
                         Criteria2 = values;
                     }
