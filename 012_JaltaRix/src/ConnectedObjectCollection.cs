@@ -68,9 +68,12 @@ namespace JaltaRix
         {
             // Matches the whole prefix, ignoring case. "co" finds only CustomerOrder, not COL or
             // COMP. Entries with no prefix never match.
-            return SupportedConnectedObjects.FirstOrDefault(lu =>
+            lock (_lockObject)
+            {
+                return SupportedConnectedObjects.FirstOrDefault(lu =>
                                                         !string.IsNullOrEmpty(lu.AttributePrefix) &&
                                                         lu.AttributePrefix.Equals(prefix, StringComparison.InvariantCultureIgnoreCase));
+            }
         }
 
         /// <summary>
@@ -84,8 +87,12 @@ namespace JaltaRix
         {
             // Case-insensitive match on the view name. Entries with an empty ViewName are skipped,
             // so they can't be found this way.
-            var co = SupportedConnectedObjects.FirstOrDefault(lu =>
-                !string.IsNullOrEmpty(lu.ViewName) && lu.ViewName.Equals(viewname, StringComparison.InvariantCultureIgnoreCase));
+            ConnectedObject co;
+            lock (_lockObject)
+            {
+                co = SupportedConnectedObjects.FirstOrDefault(lu =>
+                    !string.IsNullOrEmpty(lu.ViewName) && lu.ViewName.Equals(viewname, StringComparison.InvariantCultureIgnoreCase));
+            }
             if (co == null)
             {
                 var da = new DataAccess();
@@ -107,7 +114,13 @@ namespace JaltaRix
                     co.Keys = lov.KeyNames;
                     // Added without a prefix, so later view or name lookups find it without a
                     // query but prefix lookups never do.
-                    SupportedConnectedObjects.Add(co);
+                    lock (_lockObject)
+                    {
+                        var existing = SupportedConnectedObjects.FirstOrDefault(lu =>
+                            !string.IsNullOrEmpty(lu.ViewName) && lu.ViewName.Equals(viewname, StringComparison.InvariantCultureIgnoreCase));
+                        if (existing != null) co = existing;
+                        else SupportedConnectedObjects.Add(co);
+                    }
                 }
             }
 
@@ -118,8 +131,12 @@ namespace JaltaRix
         /// </summary>
         public static ConnectedObject GetOrAddConnectedObjectByName(string luName)
         {
-            var co = SupportedConnectedObjects.FirstOrDefault(lu =>
-                !string.IsNullOrEmpty(lu.Lu_Name) && lu.Lu_Name.Equals(luName, StringComparison.InvariantCultureIgnoreCase));
+            ConnectedObject co;
+            lock (_lockObject)
+            {
+                co = SupportedConnectedObjects.FirstOrDefault(lu =>
+                    !string.IsNullOrEmpty(lu.Lu_Name) && lu.Lu_Name.Equals(luName, StringComparison.InvariantCultureIgnoreCase));
+            }
             if (co == null)
             {
                 var da = new DataAccess();
@@ -137,7 +154,13 @@ namespace JaltaRix
                     co.DisplayText = luName;
                     co.ViewName = lov.ViewName;
                     co.Keys = lov.KeyNames;
-                    SupportedConnectedObjects.Add(co);
+                    lock (_lockObject)
+                    {
+                        var existing = SupportedConnectedObjects.FirstOrDefault(lu =>
+                            !string.IsNullOrEmpty(lu.Lu_Name) && lu.Lu_Name.Equals(luName, StringComparison.InvariantCultureIgnoreCase));
+                        if (existing != null) co = existing;
+                        else SupportedConnectedObjects.Add(co);
+                    }
                 }
             }
 
