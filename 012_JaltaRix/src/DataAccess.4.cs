@@ -284,8 +284,7 @@ namespace JaltaRix
                             {
                                 bool accessible = true;
                                 // Up to 20 further attempts, about 10 seconds, to open the PDF. If
-                                // the open itself throws, the check-in ends through the outer
-                                // catch.
+                                // the open itself throws an IO error, it waits and tries again.
                                 iter = 20;
                                 while (accessible)
                                 {
@@ -295,16 +294,23 @@ namespace JaltaRix
                                         break;
                                     }
                                     iter--;
-                                    using (System.IO.FileStream fs = new System.IO.FileStream(viewFilePath, System.IO.FileMode.Open))
+                                    try
                                     {
-                                        if (fs.CanRead)
+                                        using (System.IO.FileStream fs = new System.IO.FileStream(viewFilePath, System.IO.FileMode.Open))
                                         {
-                                            accessible = false;
+                                            if (fs.CanRead)
+                                            {
+                                                accessible = false;
+                                            }
+                                            else
+                                            {
+                                                System.Threading.Thread.Sleep(500);
+                                            }
                                         }
-                                        else
-                                        {
-                                            System.Threading.Thread.Sleep(500);
-                                        }
+                                    }
+                                    catch (System.IO.IOException)
+                                    {
+                                        System.Threading.Thread.Sleep(500);
                                     }
                                 }
                             }
@@ -436,7 +442,19 @@ namespace JaltaRix
                                         {
                                             // Declining the replace undoes the server check-out,
                                             // but the method still returns true.
+                                            byte[] keptData = null;
+                                            try
+                                            {
+                                                keptData = System.IO.File.ReadAllBytes(filePath);
+                                            }
+                                            catch (System.IO.IOException)
+                                            {
+                                            }
                                             this.UndoCheckOut(ref doc);
+                                            if ((keptData != null) && !System.IO.File.Exists(filePath))
+                                            {
+                                                System.IO.File.WriteAllBytes(filePath, keptData);
+                                            }
                                         }
                                     }
                                     else
