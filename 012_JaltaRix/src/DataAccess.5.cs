@@ -282,6 +282,12 @@ namespace JaltaRix
                         throw new Exception("Cannot obtain OBJID and OBJVERSION to update document.");
                     }
 
+                    if (dataTable.Rows.Count == 0)
+                    {
+                        _errorMessage = "Cannot obtain OBJID and OBJVERSION to update document.";
+                        return false;
+                    }
+
                     // Only the first row is used, and the cast expects OBJID and OBJVERSION to
                     // come back as strings.
                     var objid = (string)dataTable.Rows[0]["OBJID"];
