@@ -162,7 +162,7 @@ namespace JaltaRix
 
                 // doClose stays true only when the document being checked in is the one loaded in
                 // the app. A different file that was found must not be closed under the user.
-                if ( application != null && !string.Equals(doc.FullFileName, application.FileName(inApp,true),
+                if ( application != null && !string.Equals(originalFile, application.FileName(inApp,true),
                          StringComparison.InvariantCultureIgnoreCase))
                 {
                     // The found document is not the same as the loaded document.
@@ -365,6 +365,11 @@ namespace JaltaRix
                         MessageBoxButton.OK, null,
                         null, MessageBoxIcon.Error);
                 }
+            }
+            catch (Exception ex)
+            {
+                lastError = ex.Message;
+                throw;
             }
             finally
             {
