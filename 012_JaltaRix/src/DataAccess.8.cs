@@ -244,7 +244,7 @@ namespace JaltaRix
                                         var tempFileName = Path.GetTempFileName();
                                         File.Delete(tempFileName);
                                         viewFileName = Path.Combine(Path.ChangeExtension(tempFileName, doc.ViewExt));
-                                        File.Copy(doc.FullFileName, viewFileName);
+                                        File.Copy(Path.ChangeExtension(doc.FullFileName, doc.ViewExt), viewFileName);
                                     }
                                 }
                                 var docType = GetDocTypeFromExt(doc.FullFileName);
@@ -307,7 +307,7 @@ namespace JaltaRix
                                         WELRALINAttrDirection.DBATTR_WRITE));
                                     cmd.Columns.Add(new DBAttribute("DOC_REV", doc.Rev, WELRALINAttrType.DBATTR_STRING,
                                         WELRALINAttrDirection.DBATTR_WRITE));
-                                    cmd.Columns.Add(new DBAttribute("SET_DOC_STATE", "RELEASE", WELRALINAttrType.DBATTR_STRING,
+                                    cmd.Columns.Add(new DBAttribute("SET_DOC_STATE", setState, WELRALINAttrType.DBATTR_STRING,
                                         WELRALINAttrDirection.DBATTR_WRITE));
                                     var release = ExecuteDbCommand(cmd);
                                     if (!release)
@@ -545,7 +545,7 @@ namespace JaltaRix
                                         var tempFileName = Path.GetTempFileName();
                                         File.Delete(tempFileName);
                                         viewFileName = Path.Combine(Path.ChangeExtension(tempFileName, doc.ViewExt));
-                                        File.Copy(doc.FullFileName, viewFileName);
+                                        File.Copy(Path.ChangeExtension(doc.FullFileName, doc.ViewExt), viewFileName);
                                     }
                                 }
 
