@@ -397,11 +397,15 @@ namespace JaltaRix
                     if (!string.IsNullOrEmpty(Ada.DataAccess._result.LastMessage) && Ada.DataAccess._result.LastMessage.Contains("ORA-01410: invalid ROWID"))
                     {
                         // An invalid ROWID means a stored id no longer exists. The profile is
-                        // rewritten from the list, and the query is retried with the list the
+                        // rewritten from the list, and the query is retried once with the list the
                         // server sends back. The retry happens only when the rewrite succeeds.
                         if (UpdateMostRecentlyUsedFor(luName, ref recentlyObjectsIds))
                         {
-                            result = GetRecentlyUsedDataTableFor(luName, viewName, columns, recentlyObjectsIds);
+                            result = Ada.RunSQLQuery(BuildSelectForRecentlyUsed(recentlyObjectsIds, viewName, columns));
+                            if (!Ada.DataAccess._result.Success)
+                            {
+                                _errorMessage = Ada.DataAccess._result.LastMessage;
+                            }
                         }
                     }
                     else
@@ -419,7 +423,7 @@ namespace JaltaRix
         /// <summary>
         /// Before building the query this clears the caller's list and refills it with the ids from
         /// every non-DocIssue RecentlyUsed profile entry, so the ids passed in are used only when
-        /// the profile has no such rows. Entries have the form "id|keyref;", and only entries with
+        /// the profile yields no usable id. Entries have the form "id|keyref;", and only entries with
         /// at least two non-empty parts are kept.
         /// </summary>
         private string BuildSelectForRecentlyUsed(List<string> recentlyObjectsIds,
@@ -432,7 +436,7 @@ namespace JaltaRix
 
             if (result != null && result.Rows.Count > 0)
             {
-                recentlyObjectsIds.Clear();
+                var profileIds = new List<string>();
                 foreach (DataRow row in result.Rows)
                 {
                     var profileRowValues = row.ItemArray[1].ToString().Split(new char[] {';'},
@@ -443,8 +447,14 @@ namespace JaltaRix
 
                     if (profileRowValues.Count > 0)
                     {
-                        recentlyObjectsIds.AddRange(profileRowValues);
+                        profileIds.AddRange(profileRowValues);
                     }
+                }
+
+                if (profileIds.Count > 0)
+                {
+                    recentlyObjectsIds.Clear();
+                    recentlyObjectsIds.AddRange(profileIds);
                 }
             }
 
@@ -673,7 +683,7 @@ namespace JaltaRix
                 var appOwner = Globals.AGlobal._gConnection.AppOwner;
                 // versionSelect must return the rowid in column 0 and the objversion in column 1.
                 var data = Globals.AGlobal._gDbAccess.RunSQLQuery(versionSelect);
-                result = Globals.AGlobal._gDbAccess.DataAccess.QueryStatus.Success;
+                result = Globals.AGlobal._gDbAccess.DataAccess.QueryStatus.Success && data != null && data.Rows.Count > 0;
 
                 if (data != null & result && data.Rows.Count > 0)
                 {
