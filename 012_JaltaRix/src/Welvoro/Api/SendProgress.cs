@@ -73,7 +73,7 @@ namespace JaltaRix.Welvoro.Api
             AssertionHelper.AssertTrue(Status <= SendStatus.InProgress);
 
             // The document counts as processed and failed, so Processed 3 and Failed 1 become 4
-            // and 2. The stage still advances by one.
+            // and 2. The stage stays at the one where the document failed.
             var progress = new SendProgress(this)
             {
                 Processed = Processed + 1,
@@ -81,7 +81,7 @@ namespace JaltaRix.Welvoro.Api
                 Failed = Failed + 1,
                 Total = Total,
                 Document = Document,
-                DocumentStatus = DocumentStatus + 1
+                DocumentStatus = DocumentStatus
             };
 
             AssertionHelper.AssertTrue(progress.DocumentStatus <= SendDocumentStatus.Succeeded);
