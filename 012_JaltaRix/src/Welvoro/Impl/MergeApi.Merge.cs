@@ -590,6 +590,7 @@ namespace JaltaRix.Welvoro.Impl
             // Prints the stored copy of each notice instead of generating it again, so no Word
             // navigation is involved.
             PrintProgress p = new PrintProgress(notices.Count);
+            int iAttach = 0;
             for (int i = 0; i < notices.Count; i++)
                 {
                     try
@@ -621,7 +622,6 @@ namespace JaltaRix.Welvoro.Impl
 
                         p = p.NextStatus();
                         if (!progress_callback(p)) throw new JobCancelledException(p);
-                        int iAttach = 0;
                         DataAccess da = new DataAccess();
                         foreach (var attach in attachments)
                         {
@@ -885,8 +885,14 @@ namespace JaltaRix.Welvoro.Impl
                 }
                 this.IsPreviewingResults = true;
 
-                this.ad.PrintOutDocument(printer);
-                undo();
+                try
+                {
+                    this.ad.PrintOutDocument(printer);
+                }
+                finally
+                {
+                    undo();
+                }
             }
             catch (Exception ex)
             {
