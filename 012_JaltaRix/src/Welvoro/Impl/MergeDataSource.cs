@@ -219,12 +219,12 @@ namespace JaltaRix.Welvoro.Impl
                         return string.Format("[{0}]", criteria.StringJoin(", "));
                     };
 
-                    var id2obj = _raw.Cast<object>().ToDictionary(obj => obj.MergeId(),  obj => obj);
+                    var id2obj = _raw_backup.Cast<object>().ToDictionary(obj => obj.MergeId(),  obj => obj);
                     // Rows arrive in the order and subset of Word's current query, so Raw and
                     // Records follow the document's filter and sort.
                     _raw = table.Rows.Cast<DataRow>().Select(row => id2obj[id(row)]).ToReadOnly();
                     
-                    var id2rec = _records.ToDictionary(rec => rec.MergeId(), rec => rec);
+                    var id2rec = _records_backup.ToDictionary(rec => rec.MergeId(), rec => rec);
                     _records = table.Rows.Cast<DataRow>().Select(row => id2rec[id(row)]).ToReadOnly();
                 }
                 // Table fields are re-rendered from the reordered records.
@@ -239,7 +239,7 @@ namespace JaltaRix.Welvoro.Impl
 
             // A document opened over HTTP has a URL for FullName, so its database goes in the
             // check-out folder instead.
-            var path = ad.FullName.Contains("HTTP") ? Path.Combine(WelralinRegistry.IFSCheckOutFolder(false), ad.Name) : Path.GetFullPath(ad.FullName);
+            var path = ad.FullName.ToUpperInvariant().Contains("HTTP") ? Path.Combine(WelralinRegistry.IFSCheckOutFolder(false), ad.Name) : Path.GetFullPath(ad.FullName);
             var root_of_db_path = path.Slice(0, path.LastIndexOf("."));
             var possibilities = 1.UpTo(99).Select(i => root_of_db_path + "_datasource_v" + i.ToString("00") + ".mdb").ToReadOnly();
             // Takes the first of v01..v99 that is absent or can be deleted. A file locked by
