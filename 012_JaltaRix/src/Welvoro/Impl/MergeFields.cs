@@ -83,9 +83,9 @@ namespace JaltaRix.Welvoro.Impl
                 {
                     object _unit = WdGoToItem.wdGoToField; object _direction = WdGoToDirection.wdGoToFirst; object _count = 1;
                     object _name = "MERGEFIELD " + MergeMetadataRegistry.MergeDisplayName(p).Replace(" ", "_");
-                    // Selects the first MERGEFIELD of this name; the bookmark below is placed on
-                    // that selection.
-                    ad.GoTo(ref _unit, ref _direction, ref _count, ref _name);
+                    // Finds the first MERGEFIELD of this name; the bookmark below is placed on
+                    // that range.
+                    var fieldRange = ad.GoTo(ref _unit, ref _direction, ref _count, ref _name);
                     // Example: property "Items" with suffix "3f2a" gives "mf_Items_tbl_3f2a".
                     // Hyphens are swapped because Word bookmark names allow only letters, digits
                     // and underscores. The random suffix keeps names apart when the same property
@@ -93,7 +93,7 @@ namespace JaltaRix.Welvoro.Impl
                     var f_id = Guid.NewGuid().ToString().Slice(0, 4);
                     var tbl_name = string.Format("mf-{0}-tbl-{1}", MergeMetadataRegistry.MergeFieldName(p), f_id);
                     tbl_name = tbl_name.Replace("-", "_");
-                    object _selection = app.Selection;
+                    object _selection = fieldRange;
                     var bml = ad.Bookmarks.Add(tbl_name, ref _selection);
                     table_fields[i].Delete();
                     var nested_schema = MergeMetadataRegistry.MergeSchema(p.PropertyType.GetEnumerableElement());
@@ -202,7 +202,8 @@ namespace JaltaRix.Welvoro.Impl
                                     var lastRow = wdTbl.Rows.Count - 1;
                                     var tgt = tbl.Count();
                                     lastRow.UpTo(tgt - 1).ForEach(_ => wdTbl.Rows.Add(ref _missing));
-                                    lastRow.DownTo(tgt + 1).ForEach(_ => wdTbl.Rows.Last.Delete());
+                                    lastRow.DownTo(Math.Max(tgt, 1) + 1).ForEach(_ => wdTbl.Rows.Last.Delete());
+                                    if (tgt == 0) { wdTbl.Columns.Cast<Column>().ForEach((col, j) => { wdTbl.Cell(2, j + 1).Range.Text = string.Empty; }); }
                                     tbl.ForEach((r, i) =>
                                     {
                                         wdTbl.Columns.Cast<Column>().ForEach((col, j) =>
