@@ -62,12 +62,12 @@ namespace WelveVia.UI.Helpers.AttachedProperties
         }
 
         /// <summary>
-        /// Expanded bubbles, and there is no source check. An ancestor item that carries the
-        /// command also runs it, with its own parameter, when a descendant expands.
+        /// Expanded bubbles, so only the item that raised it runs its command. An ancestor item
+        /// that carries the command does not run it when a descendant expands.
         /// </summary>
         static void OnExpanded(object sender, RoutedEventArgs e)
         {
-            if (sender is TreeViewItem)
+            if (sender is TreeViewItem && ReferenceEquals(e.OriginalSource, sender))
             {
                 var control = sender as TreeViewItem;
                 // A handler exists only while Command is non-null, so this cast yields a command.
