@@ -223,6 +223,7 @@ namespace WelveVia.UI.Helpers.AttachedProperties
                                         var isMatch = false;
                                         for (int i = 0; i < pi.Length; i++)
                                         {
+                                            if (pi[i].GetIndexParameters().Length > 0) continue;
                                             var val = pi[i].GetValue(obj, null);
                                             if (val is string)
                                             {
