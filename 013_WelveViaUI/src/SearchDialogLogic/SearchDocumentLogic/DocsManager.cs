@@ -518,8 +518,8 @@ namespace WelveVia.UI.SearchDialogLogic.SearchDocumentLogic
             else
             {
                 doc.Type = "VIEW";
-                // Substring(1) strips the leading dot, and throws if ViewFile has no extension.
-                doc.ViewExt = viewExt.Substring(1);
+                // Substring(1) strips the leading dot; a ViewFile with no extension gives an empty ViewExt.
+                doc.ViewExt = string.IsNullOrEmpty(viewExt) ? string.Empty : viewExt.Substring(1);
             }
 
             //Determines the file name..
