@@ -466,6 +466,8 @@ namespace WelveVia.UI.Views.MostRecentlyUsed.Documents
             if (document == null)
                 return;
 
+            try
+            {
             if (SelectMRUDocument)
             {
                 var documentObject = SelectedConnectedObject;
@@ -497,6 +499,12 @@ namespace WelveVia.UI.Views.MostRecentlyUsed.Documents
                     selectedDocumentArgs.DocumentRevisions = documentRevisions;
                     MainWindowViewModel.MessengerInstance.Send(new DocumentWasSelectedMessage(selectedDocumentArgs));
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                WelralinDebug.Instance.WriteLine(ex.Message, WELRALINTraceStatus.Error);
+                ShowError(ex.Message);
             }
         }
 
