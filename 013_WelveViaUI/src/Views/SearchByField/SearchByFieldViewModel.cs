@@ -429,8 +429,10 @@ namespace WelveVia.UI.Views.SearchByField
                             UseTimeSpan = !IsAnyDate,
                             UseAnyTime = IsAnyDate,
                             UserInvolved = IsUserInvolved,
-                            DateRefer = Convert.ToBoolean(WelralinRegistry.ReadCurrentUser("Configuration", "UseCreationSearch", "False")),
                         };
+
+                        string dateRef = WelralinRegistry.ReadCurrentUser("Configuration", "UseCreationSearch", "False");
+                        option.DateRefer = Convert.ToBoolean(dateRef);
 
                         return DocsManager.Instance.GetSelectRecordsCount(option);
                     });
