@@ -302,10 +302,8 @@ using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
                     col.FilterValue = string.Empty;
                 }
 
-                // When first loading the control set up the fitlers. Event handlers are used to subsequently reload the connected objects if the calculated filters have changed.
-                InitialLoadEquipmentObject();
                 // A filter can only be turned on when the user has a matching company or site.
-                // Each change that actually flips a value triggers another reload.
+                // The values are set here without a reload; the tree is loaded once below.
                 if (!string.IsNullOrEmpty(ConnectedObjectsService.userCompany))
                 {
 
@@ -314,7 +312,8 @@ using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
                 }
                 else
                 {
-                    FilterCompany = false;
+                    _filterCompany = false;
+                    RaisePropertyChanged(() => FilterCompany);
                     FilterCompanyIsEnabled = false;
                 }
 
@@ -326,11 +325,15 @@ using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
                 }
                 else
                 {
-                    FilterContract = false;
+                    _filterContract = false;
+                    RaisePropertyChanged(() => FilterContract);
                     FilterContractIsEnabled = false;
                     DefaultSiteToolTipVisibility = Visibility.Visible;
 
                 }
+
+                // When first loading the control set up the fitlers. Event handlers are used to subsequently reload the connected objects if the calculated filters have changed.
+                InitialLoadEquipmentObject();
             }
             catch (Exception ex)
             {
