@@ -265,9 +265,9 @@ namespace WelveVia.UI.Windows.ObjectConnectionWindow
 
             //subtraction for aligning the window in the middle of different resolution screens both vertically and horizontally 
             this.LocationLeft = _globals.SearchWindowLocation.Item1 != 0 ? _globals.SearchWindowLocation.Item1 :
-                 (screen.Bounds.Width - WindowWidth) / 2;
+                 screen.Bounds.Left + (screen.Bounds.Width - WindowWidth) / 2;
             this.LocationTop = _globals.SearchWindowLocation.Item2 != 0 ? _globals.SearchWindowLocation.Item2 :
-                 (screen.Bounds.Height - WindowHeight) / 2;
+                 screen.Bounds.Top + (screen.Bounds.Height - WindowHeight) / 2;
 
             // If the window would start before the virtual screen or run past its width, it is
             // re-centred across the whole virtual screen instead.
@@ -722,6 +722,7 @@ namespace WelveVia.UI.Windows.ObjectConnectionWindow
 
                     // Apply Predefined object view model with several tabs
                     this.RemoveFindDocumentTabs();
+                    this.RemoveEquipmentObjectTabs();
                     // A check-in window gets no find-document tabs. It only gets the hidden
                     // check-in result model.
                     if(!_isCheckInWindowisCheckInDocumentObjectWindow)
@@ -732,11 +733,13 @@ namespace WelveVia.UI.Windows.ObjectConnectionWindow
                     
                 else if (selectedConnectedObject.MatchesToEquipmentObjectMode())
                 {
+                    this.RemoveFindDocumentTabs();
                     this.RemoveEquipmentObjectTabs();
                     this.AddEquipmentObjectTabs();
                 }
                 else if (selectedConnectedObject.MatchesToDocumentFolderMode()) /* Add for Document Folder related */
                 {
+                    this.RemoveFindDocumentTabs();
                     this.RemoveDocumentFolderTabs();
                     this.AddDocumentFolderTabs();
                 }
