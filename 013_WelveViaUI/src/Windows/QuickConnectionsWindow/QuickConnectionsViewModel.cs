@@ -65,9 +65,9 @@ namespace WelveVia.UI.Windows.QuickConnectionsWindow
                 var connectedObjectsCount = (connectedObjectsDataTable != null) ? connectedObjectsDataTable.Rows.Count : 0;
 
 
-                // Rows fill slots in table order; more than six rows would index past the array
-                // and throw.
-                for (int i = 0; i < connectedObjectsCount; i++)
+                // Rows fill slots in table order; rows past the sixth have no slot and are not
+                // shown.
+                for (int i = 0; i < connectedObjectsCount && i < 6; i++)
                 {
                     this.ObjectsData[i].IsVisible = true;
                     this.ObjectsData[i].LuName = connectedObjectsDataTable.Rows[i]["LU_NAME"].ToString();
