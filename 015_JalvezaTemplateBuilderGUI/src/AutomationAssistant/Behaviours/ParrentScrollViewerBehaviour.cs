@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Interactivity;
 
 namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Behaviours
@@ -26,7 +27,8 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Behaviours
             {
                 RoutedEvent = UIElement.MouseWheelEvent
             };
-            AssociatedObject.RaiseEvent(e2);
+            var target = VisualTreeHelper.GetParent(AssociatedObject) as UIElement ?? AssociatedObject;
+            target.RaiseEvent(e2);
         }
 
         protected override void OnDetaching()
