@@ -200,6 +200,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model.DocumentBlocks
             if (!Documents.OfType<EmptyDocument>().Any()) return;
 
             // Clear one and only  'Empty' element.
+            var placeholders = Documents.ToList();
             Documents.Clear();
 
             // connection data for current Welralin Appowner
@@ -215,10 +216,27 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model.DocumentBlocks
             var da = new DataAccess();
 
             IsBusy = true;
-            // The query runs off the UI thread; IsBusy stays true if it throws, because no finally
-            // resets it.
-            var dt = await Task.Run(() => da.RunSqlQuery(query));
-            IsBusy = false;
+            // The query runs off the UI thread; on failure the placeholder is restored and IsBusy
+            // is reset in finally.
+            var queryTask = Task.Run(() => da.RunSqlQuery(query));
+            try
+            {
+                await queryTask;
+            }
+            catch (System.Exception ex)
+            {
+                WelralinDebug.Instance.WriteLine("Building block query exception: " + ex);
+                foreach (var placeholder in placeholders)
+                {
+                    Documents.Add(placeholder);
+                }
+                return;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+            var dt = queryTask.Result;
 
             // On no rows the list stays empty, since the placeholder was already cleared.
             if (dt == null || dt.Rows.Count <= 0)
@@ -228,8 +246,8 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model.DocumentBlocks
 
             #region Insert Documents to current building block
 
-            // Affects only the node name; the variables below read all four columns regardless and
-            // need them present.
+            // Affects only the node name; the variables below read each column that is present and
+            // use an empty value otherwise.
             var numberingColumns = dt.Columns.Contains("DOC_CLASS")
                                    && dt.Columns.Contains("DOC_NO")
                                    && dt.Columns.Contains("DOC_REV")
@@ -248,10 +266,10 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model.DocumentBlocks
 
                 var docVariables = new System.Collections.Hashtable
                                    {
-                                       {"Welralin_DocClass", row["DOC_CLASS"].ToString()},
-                                       {"Welralin_DocNo", row["DOC_NO"].ToString()},
-                                       {"Welralin_DocRevision", row["DOC_REV"].ToString()},
-                                       {"Welralin_DocSheet", row["DOC_SHEET"].ToString()}
+                                       {"Welralin_DocClass", dt.Columns.Contains("DOC_CLASS") ? row["DOC_CLASS"].ToString() : string.Empty},
+                                       {"Welralin_DocNo", dt.Columns.Contains("DOC_NO") ? row["DOC_NO"].ToString() : string.Empty},
+                                       {"Welralin_DocRevision", dt.Columns.Contains("DOC_REV") ? row["DOC_REV"].ToString() : string.Empty},
+                                       {"Welralin_DocSheet", dt.Columns.Contains("DOC_SHEET") ? row["DOC_SHEET"].ToString() : string.Empty}
                                    };
 
                 var document = Document.Create(nodeName, docVariables);
