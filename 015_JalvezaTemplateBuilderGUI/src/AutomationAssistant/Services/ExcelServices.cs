@@ -261,6 +261,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
             }
             catch (Exception ex)
             {
+                table.Application.ScreenUpdating = true;
                 OfficeDialog.ShowMessage(ex.Message, null, System.Windows.MessageBoxButton.OK, null, null, WelralinFndWPF.Controls.WelralinDialog.MessageBoxIcon.Error, null, false);
             }
         }
@@ -295,7 +296,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
         /// <param name="workbook">The workbook.</param>
         /// <param name="resultMessage">The result message.</param>
         /// <returns>A <see cref="bool"/> value indicating whether chart report has been filled.</returns>
-        internal static bool FillChartReport(QuickReport report, DataTable dataTable, Workbook workbook, ref string resultMessage)
+        internal static bool FillChartReport(QuickReport report, System.Data.DataTable dataTable, Workbook workbook, ref string resultMessage)
         {
             bool fillResult = true;
 
