@@ -340,7 +340,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.PropertiesTab.Do
             else if (_hypelinkRevision == "LatestReleased")
             {
                 // Find the revision meeting criteria.
-                var revision1 = SelectedDocRevisions.FirstOrDefault(rev => rev.DocumentState == "Released");
+                var revision1 = SelectedDocRevisions?.FirstOrDefault(rev => rev.DocumentState == "Released");
 
                 if (revision1 != null)
                 {
