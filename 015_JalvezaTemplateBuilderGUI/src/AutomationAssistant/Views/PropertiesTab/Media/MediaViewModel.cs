@@ -162,14 +162,18 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.PropertiesTab.Me
             var mli = _applicationObject.CurrentDocumentInfo().GetMediaFromConnectedObjectMediaLibList(_connectedObject);
             if (mli != null && mli.IsThumbnail) // If small icon then get large image.
             {
-                GetMediaItemFullSize();
+                var full = new DataAccess().GetMediaLibraryItem(_connectedObject.Lu_Name, _applicationObject, true);
+                if (full != null)
+                {
+                    _applicationObject.CurrentDocumentInfo().AddImageToConnectedObjectMediaLibList(_connectedObject, full);
+                }
+                AddFullSizeMediaImageToDoc(full);
             }
             else
             {
                 AddFullSizeMediaImageToDoc(mli);
             }
-            // The simulated click runs right after the fetch is started, so on the thumbnail path
-            // it can happen before the full-size image has been inserted.
+            // The simulated click runs after the image has been inserted on both paths.
             SendInputSimulator.MouseLeftClick();
         }
 
@@ -252,13 +256,19 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.PropertiesTab.Me
             if (_applicationObject != null && _applicationObject.CurrentDocumentInfo() != null)
             {
                 var da = new DataAccess();
+                var connectedObject = _connectedObject;
                 Task.Factory.StartNew(() =>
                 {
                     IsBusy = true;
-                    return da.GetMediaLibraryItem(_connectedObject.Lu_Name, _applicationObject, false);
+                    return da.GetMediaLibraryItem(connectedObject.Lu_Name, _applicationObject, false);
                 }).ContinueWith(t =>
                 {
                     var mli = t.Result;
+                    if (connectedObject != _connectedObject)
+                    {
+                        IsBusy = false;
+                        return;
+                    }
                     if (mli != null && mli.ImageBytes != null)
                     {
                         MediaImage = GetBitMapImageFrom(mli.ImageBytes);
@@ -279,36 +289,6 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.PropertiesTab.Me
                 }, TaskScheduler.FromCurrentSynchronizationContext());
             }
 
-        }
-
-        /// <summary>
-        /// Fetches the full-size image and inserts it once it arrives. This only works if the
-        /// cursor is still over the document at that time.
-        /// </summary>
-        private void GetMediaItemFullSize()
-        {
-            if (_applicationObject != null && _applicationObject.CurrentDocumentInfo() != null)
-            {
-                var da = new DataAccess();
-                Task.Factory.StartNew(() =>
-                {
-                    IsBusy = true;
-                    return da.GetMediaLibraryItem(_connectedObject.Lu_Name, _applicationObject, true);
-                }).ContinueWith(t =>
-                {
-                    var mli = t.Result;
-                    if (mli != null)
-                    {
-                        _applicationObject.CurrentDocumentInfo().AddImageToConnectedObjectMediaLibList(_connectedObject, mli);
-                        AddFullSizeMediaImageToDoc(mli);
-                    }
-                    else
-                    {
-                        da.GetLastError();
-                    }
-                    IsBusy = false;
-                }, TaskScheduler.FromCurrentSynchronizationContext());
-            }
         }
 
         /// <summary>
