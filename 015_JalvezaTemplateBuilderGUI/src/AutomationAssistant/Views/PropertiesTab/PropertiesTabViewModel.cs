@@ -244,6 +244,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.PropertiesTab
         /// </summary>
         private void OnPropertySelected(DocumentPropertySelectedMessage message)
         {
+            if (BarcodesVm == null) return;
             if (message.SelectionItem.ItemType == PropertiesTreeItemType.Property)
             {
                 BarcodesVm.InitBarcodeFor(message.SelectionItem.Title, message.SelectionItem.Value);
