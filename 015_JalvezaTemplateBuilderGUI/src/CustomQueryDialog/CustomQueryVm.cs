@@ -198,7 +198,7 @@ namespace Jalveza.TemplateBuilder.GUI.CustomQueryDialog
                 // For an existing block, generating a default query is offered only while the
                 // query is empty. New blocks keep the value set in the constructor, and property
                 // queries keep the value set in theirs.
-                if (!IsNewBlock)
+                if (DocBlock != null && !IsNewBlock)
                 {
                     IsGeneratingDefaultQueryAvaible = string.IsNullOrEmpty(_query);
                 }
@@ -359,6 +359,10 @@ namespace Jalveza.TemplateBuilder.GUI.CustomQueryDialog
                 // only by class.
                 if (DocBlock != null)
                 {
+                    if (SelectedTreeViewItem == null)
+                    {
+                        return;
+                    }
                     Description = IsNewBlock ? GenerateBuildingBlockDesctiption() : Description;
 
                     Query = "SELECT di.Doc_Class, di.Doc_No, di.Doc_Rev, di.Doc_Sheet, di.Doc_Sheet Bb_Sort_Order, di.Doc_Sheet Bb_Description FROM {APPOWNER}.doc_issue di\r\n                            WHERE di.doc_class = '" + SelectedTreeViewItem.DocClass.Value + "'";
@@ -617,6 +621,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant {
         public void HidePanel()
         {
             // Hides by opacity only. The control keeps its layout space and can still take input.
+            this.BeginAnimation(OpacityProperty, null);
             this.SetValue(OpacityProperty, 0.0);
         }
         
