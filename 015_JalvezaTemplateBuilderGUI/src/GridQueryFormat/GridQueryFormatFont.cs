@@ -28,7 +28,7 @@ namespace Jalveza.TemplateBuilder.GUI.GridQueryFormat
                 range.End = range.Start + (end - start) + 7;
                 range.Text = range.Text.Substring(endAction - start + 1, end - endAction - 1); //Remove the tags
                 // Splitting on spaces and '=' turns "color=red" into the pair "color", "red";
-                // quoted values keep their quotes.
+                // quotes around a value are trimmed before the colour lookup.
                 var parts = uFormatTag.Split(new[] {' ', '='}, System.StringSplitOptions.RemoveEmptyEntries);
                 for (var i = 0; i < parts.Length; i++)
                 {
@@ -37,7 +37,7 @@ namespace Jalveza.TemplateBuilder.GUI.GridQueryFormat
                         i++;
                         if (i < parts.Length)
                         {
-                            range.Font.Color = ConvertToWordColor(parts[i]);
+                            range.Font.Color = ConvertToWordColor(parts[i].Trim('"', '\''));
                         }
                     }
                 }
