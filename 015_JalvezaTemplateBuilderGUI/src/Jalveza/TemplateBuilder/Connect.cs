@@ -1179,6 +1179,7 @@ namespace Jalveza.TemplateBuilder
                     // follows the connection state.
                     if (!_loginStatus)//Office 365 Task Pane and Logon Issue
                     {
+                        pane?.ReleaseTaskPaneObject();
                         _taskPanes.Remove(pane);
                         pane = _taskPanes.FirstOrDefault(pane1 => pane1.DocumentId == docId);
 
