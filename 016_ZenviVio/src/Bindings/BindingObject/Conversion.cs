@@ -177,8 +177,8 @@ namespace ZenviVio.Bindings.BindingObject
                         }
                     }
 
-                    // The first row is always dropped, even when firstRowIsHeading is false.
-                    if (count > 0)
+                    // The first row is dropped only when it holds the headings.
+                    if (!firstRowIsHeading || count > 0)
                     {
                         output.Rows.Add(dr);
                     }
@@ -298,13 +298,13 @@ namespace ZenviVio.Bindings.BindingObject
                         if (owner.HasMetadata)
                         {
                            
-                            // Looks up metadata by the header text with a case-sensitive match.
-                            // When a display name differs from ColumnName, nothing is found and
-                            // the default stays an empty string.
+                            // Looks up metadata by the header text with a case-sensitive match,
+                            // using the display name, or ColumnName when that is empty. When
+                            // nothing is found the default stays an empty string.
                             var metadata =
                                 owner.Metadata.ToArray()
                                     .Cast<ColumnMetadata>()
-                                    .SingleOrDefault(m => m.ColumnName == columns[colIndex].ToString());
+                                    .SingleOrDefault(m => (string.IsNullOrEmpty(m.DisplayColumnName) ? m.ColumnName : m.DisplayColumnName) == columns[colIndex].ToString());
                             object defaultValue = string.Empty;
                             if (metadata != null)
                             {
