@@ -34,7 +34,7 @@ namespace ZenviVio.Bindings.BindingObject
                     // one-based Cells indices.
                     var index = Owner.CurrentSession.SessionMetadata.Where(meta => meta.VisibleInExcel).ToList()
                         .IndexOf(Owner.CurrentSession.SessionMetadata[ColReference]);
-                    return (Range) Owner.TargetTableRange.Cells[RowReference + 1, index + 1];
+                    return index == -1 ? null : (Range) Owner.TargetTableRange.Cells[RowReference + 1, index + 1];
                 }
             }
         }
@@ -130,7 +130,7 @@ namespace ZenviVio.Bindings.BindingObject
                     {
                         // A formula is mirrored as the value Excel calculated, not as the formula
                         // text.
-                        if (excelCell != null && Owner.CurrentSession.MirrorDataTable.Rows[refRow].RowState !=
+                        if (excelCell != null && ColumnMetadata.VisibleInExcel && Owner.CurrentSession.MirrorDataTable.Rows[refRow].RowState !=
                             DataRowState.Deleted)
                             Owner.CurrentSession.MirrorDataTable.Rows[refRow][ColReference] =
                                 excelCell.Value;
