@@ -151,9 +151,10 @@ namespace ZenviVio.Bindings.BindingObject
             var custxml =
                 CustomXMLPartsHelper.Retrieve(Globals.Instance.ApplicationApi, $"WorkingSession[{key}]");
 
-            // The parameterless constructor runs here, so _owner is null and the dirty callback
-            // never fires for a resumed session.
-            var result = JsonConvert.DeserializeObject<WorkingSession>(custxml.InnerText);
+            // The session is created with its owner first, so the dirty callback also fires for a
+            // resumed session.
+            var result = new WorkingSession(owner);
+            JsonConvert.PopulateObject(custxml.InnerText, result);
 
             return result;
         }
