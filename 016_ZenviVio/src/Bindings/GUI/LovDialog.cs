@@ -638,7 +638,7 @@ namespace ZenviVio.Bindings.GUI
 
                     Close();
                 }
-                else if (e.Control)
+                else if (e.Control && e.KeyCode != Keys.ControlKey)
                 {
                     buttonDropDrown.KeyPress -= buttonDropDrown_KeyPress;
                     Close();
