@@ -611,8 +611,16 @@ namespace ZenviVio
                 SendKeys.Send("{ESC}");
                 Thread x = new Thread(()=>{
                     Thread.Sleep(100);
-                    ToggleButton_Action(control, pressed);
+                    try
+                    {
+                        ToggleButton_Action(control, pressed);
+                    }
+                    catch (Exception ex)
+                    {
+                        WelralinDebug.Instance.WriteLine(ex.Message, WELRALINTraceStatus.Error);
+                    }
                 });
+                x.SetApartmentState(ApartmentState.STA);
                 x.Start();
                 return;
             }
@@ -687,8 +695,16 @@ namespace ZenviVio
                 SendKeys.Send("{ESC}");
                 Thread x = new Thread(() =>{
                     Thread.Sleep(100);
-                    Button_Action(control);
+                    try
+                    {
+                        Button_Action(control);
+                    }
+                    catch (Exception ex)
+                    {
+                        WelralinDebug.Instance.WriteLine(ex.Message, WELRALINTraceStatus.Error);
+                    }
                 });
+                x.SetApartmentState(ApartmentState.STA);
                 x.Start();
                 return;
             }
