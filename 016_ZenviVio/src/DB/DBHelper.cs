@@ -438,10 +438,10 @@ namespace ZenviVio.DB
                 {
                     s = "'" + s;
                 }
-                // The keys are fixed, so a second link in the input throws on Add; only inputs
-                // with at most one link succeed.
-                links.Add("url", Globals.EscapeUrlValue(m.Groups["url"].Value));
-                links.Add("keywords", s);
+                // The keys are fixed, so a later link in the input overwrites an earlier one; only
+                // the last link is kept.
+                links["url"] = Globals.EscapeUrlValue(m.Groups["url"].Value);
+                links["keywords"] = s;
             }
             return links;
         }
