@@ -142,12 +142,12 @@ namespace ZenviVio.ExcelTools
                                     ext.StartsWith(".doc", StringComparison.InvariantCultureIgnoreCase))
                                 {
                                     //We cannot save it as .gz, .gz is odd to Word2003, so we create a .zip, anyway it is not zip
-                                    compressedFileName = Path.ChangeExtension(dialog.FileName, "zip");
+                                    compressedFileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), Path.ChangeExtension(Path.GetFileName(dialog.FileName), "zip"));
+                                    Directory.CreateDirectory(Path.GetDirectoryName(compressedFileName));
 
                                     // Despite the .zip extension the file holds a single GZip
-                                    // stream, not a zip archive. It is written next to the source
-                                    // file, so the source folder must be writable and an existing
-                                    // file of that name is overwritten.
+                                    // stream, not a zip archive. It is written to a new folder under
+                                    // the temp path, so no file beside the source is touched.
                                     using (FileStream infileToStream = File.OpenRead(dialog.FileName), outfileStream = File.Create(compressedFileName))
                                     using (var gzipStream = new GZipStream(outfileStream, CompressionMode.Compress))
                                     {
@@ -187,6 +187,7 @@ namespace ZenviVio.ExcelTools
                                 if (compressedSize > 0 && File.Exists(compressedFileName))
                                 {
                                     File.Delete(compressedFileName);
+                                    Directory.Delete(Path.GetDirectoryName(compressedFileName));
                                 }
                                 watch.Stop();
                                 var elapsedMs = watch.Elapsed.ToString();
