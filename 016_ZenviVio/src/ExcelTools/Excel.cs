@@ -1646,7 +1646,7 @@ namespace ZenviVio.ExcelTools
                     }
                     try
                     {
-                        rng.Formula = formula.Contains("=") ? formula.Replace(";", ",").Replace("'", "\"") : "=" + formula.Replace(";", ",").Replace("'", "\"");
+                        rng.Formula = formula.TrimStart().StartsWith("=") ? formula.Replace(";", ",").Replace("'", "\"") : "=" + formula.Replace(";", ",").Replace("'", "\"");
                         Result.Success = true;
                     }
                     catch (Exception e)
