@@ -391,7 +391,7 @@ namespace ZenviVio.ExcelTools
                                 // row is read with that same count.
                                 var rows = ds.DataRows().ToList();
                                 var rCount = rows.Count();
-                                var colCountDs = rows[0].Fields.Count();
+                                var colCountDs = rCount > 0 ? rows[0].Fields.Count() : 0;
                                 var arr = new object[rCount, colCountDs];
                                 for (var i = 0; i < rCount; i++)
                                 {
@@ -402,7 +402,8 @@ namespace ZenviVio.ExcelTools
                                 }
                                 // Assigning the whole 2-D array writes every cell in one COM call
                                 // instead of one call per cell.
-                                listObject.DataBodyRange.Value2 = arr;
+                                if (rCount > 0)
+                                    listObject.DataBodyRange.Value2 = arr;
 
                                 if (flag) //delete empty row if any
                                 {
@@ -968,7 +969,7 @@ namespace ZenviVio.ExcelTools
                                         lstCriteria.Add(crit.Value.ToString());
                                 }
 
-                                _table.Range.AutoFilter(colIndex, lstCriteria.ToArray(), XlAutoFilterOperator.xlAnd, Type.Missing, Type.Missing);
+                                _table.Range.AutoFilter(colIndex, lstCriteria.ToArray(), XlAutoFilterOperator.xlFilterValues, Type.Missing, Type.Missing);
                                 _table.DataBodyRange.Select();
                                 ((Microsoft.Office.Interop.Excel.Range)_table.Range.Application.Selection).Copy(targetRange);
                                 selection.Select();
@@ -1410,10 +1411,11 @@ namespace ZenviVio.ExcelTools
                         var xtoMove = columnToMove.get_Address(Type.Missing, Type.Missing);
                         // Adding a column at beforeColumnIndex shifts that column and every later
                         // one right by one. When the column to move sat at or after that position,
-                        // it now sits at columnIndex + 1, which is why the next line adds one.
+                        // it now sits at columnIndex + 1, which is why the next line adds one in
+                        // that case.
                         columnToMove.ListObject.ListColumns.Add(beforeColumnIndex);
 
-                        var columnToDelete = _table.ListColumns[columnIndex + 1].Range;
+                        var columnToDelete = _table.ListColumns[columnIndex >= beforeColumnIndex ? columnIndex + 1 : columnIndex].Range;
                         // The source address is kept as text before the Cut. Once the paste has
                         // emptied it, that address is the column removed at the end.
                         var xAddresColumnToDelete = columnToDelete.get_Address(Type.Missing, Type.Missing);
