@@ -53,6 +53,7 @@ namespace ZenviVio.GUI
         /// </summary>
         private void ExportBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (worker.IsBusy) return;
             worker.RunWorkerAsync();
             ExportBtn.Content = "Cancel";
             ExportBtn.Click -= ExportBtn_Click;
