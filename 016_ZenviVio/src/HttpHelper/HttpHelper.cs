@@ -221,7 +221,8 @@ namespace ZenviVio.HttpHelper
 				}
 
 				// Add_to_list takes revision before sheet, hence the index order 0, 2, 1.
-				ex.Add_to_list(mergeClass, strArray2[0], strArray2[2], strArray2[1]);
+				if (strArray2.Length >= 3)
+					ex.Add_to_list(mergeClass, strArray2[0], strArray2[2], strArray2[1]);
 			}
 
 			ex.Get_Values(mergeClass, dir);
