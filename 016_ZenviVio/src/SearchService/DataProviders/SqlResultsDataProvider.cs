@@ -1,5 +1,6 @@
 namespace ZenviVio.SearchService.DataProviders
 {
+    using System;
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;
@@ -54,12 +55,12 @@ namespace ZenviVio.SearchService.DataProviders
         {
             if (_currentSortType == SortType.None || _currentSortType == SortType.Descending)
             {
-                list = list.OrderBy(row => row[byProp]).ToList();
+                list = list.OrderBy(row => row[byProp] == DBNull.Value ? 0 : 1).ThenBy(row => row[byProp]).ToList();
                 _currentSortType = SortType.Ascending;
             }
             else
             {
-                list = list.OrderByDescending(row => row[byProp]).ToList();
+                list = list.OrderByDescending(row => row[byProp] == DBNull.Value ? 0 : 1).ThenByDescending(row => row[byProp]).ToList();
                 _currentSortType = SortType.Descending;
             }
 
