@@ -106,9 +106,9 @@ namespace ZenviVio.SearchService
         {
             var dialog = new SearchServiceManager(mode, this);
 
-            // On close, the result callback is detached and the static reference cleared, so a
-            // late result never reaches the cell.
-            dialog.Closing += (sender, args) => { (sender as SearchServiceManager).OnResult = null; ActiveDialog = null; };
+            // On close, the result callback is detached, the static reference cleared and the cached
+            // dialog dropped, so a late result never reaches the cell and the next Search builds a new one.
+            dialog.Closing += (sender, args) => { (sender as SearchServiceManager).OnResult = null; ActiveDialog = null; if (_searchDialogStarter == sender) _searchDialogStarter = null; };
             dialog.OnResult = r => targetCellRange.Value = r;
             SetUpWindowLocation(dialog, targetCellRange);
             
