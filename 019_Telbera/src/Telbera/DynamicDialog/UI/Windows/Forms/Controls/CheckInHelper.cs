@@ -67,11 +67,11 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 					var tmpFile = Path.GetTempFileName();
 					File.Delete(tmpFile);
 					// The attachment's own extension is kept so FileExt matches the content, e.g.
-					// "report.pdf" gives "PDF". An attachment name without an extension would make
-					// Substring(1) below throw.
+					// "report.pdf" gives "PDF". An attachment name without an extension gives an
+					// empty FileExt.
 					tmpFile = Path.ChangeExtension(tmpFile, Path.GetExtension(mi.FileName));
 					mi.SaveAsFile(tmpFile);
-					doc.FileExt = Path.GetExtension(tmpFile).Substring(1).ToUpper();
+					doc.FileExt = Path.GetExtension(tmpFile).TrimStart('.').ToUpper();
 					doc.LocalFileName = Path.GetFileName(tmpFile);
 					doc.OriginalFileName = Path.GetFileName(mi.FileName);
 					doc.LocalPath = Path.GetDirectoryName(tmpFile);
@@ -154,7 +154,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 			File.Delete(tmpFile);
 			tmpFile = Path.ChangeExtension(tmpFile, Path.GetExtension(item.FileName));
 			item.SaveAsFile(tmpFile);
-			doc.FileExt = Path.GetExtension(tmpFile).Substring(1).ToUpper();
+			doc.FileExt = Path.GetExtension(tmpFile).TrimStart('.').ToUpper();
 			doc.LocalFileName = Path.GetFileName(tmpFile);
 			doc.OriginalFileName = Path.GetFileName(item.FileName);
 			doc.LocalPath = Path.GetDirectoryName(tmpFile);
