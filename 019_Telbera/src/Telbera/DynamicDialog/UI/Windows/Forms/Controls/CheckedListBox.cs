@@ -14,8 +14,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
         public GeneratedUI GeneratedUI { get; set; }
 
         /// <summary>
-        /// SelectedIndexChanged reacts to selecting a row, not to checking a box, so a check alone
-        /// may not raise OnChange.
+        /// OnChange is raised when a row is selected and after a box is checked or unchecked.
         /// </summary>
         public void OnUIReady(DynamicMapping dynamicMapping, GeneratedUI ui)
         {
@@ -23,6 +22,15 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
             {
                 if (OnChange != null)
                     OnChange(dynamicMapping);
+            };
+            this.ItemCheck += (sender, args) =>
+            {
+                if (IsHandleCreated)
+                    BeginInvoke(new Action(() =>
+                    {
+                        if (OnChange != null)
+                            OnChange(dynamicMapping);
+                    }));
             };
 
             this.Dock = DockStyle.Fill;
