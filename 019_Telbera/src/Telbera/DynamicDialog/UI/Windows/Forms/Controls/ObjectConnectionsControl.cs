@@ -80,8 +80,8 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
             // Publishes the links to the shared compiler parameters, where other code reads them.
             CompilerBase.CommonParams["object_connections"] = this.ObjectsList;
 
-            // The count text updates only when a QuickConnectionsControl exists; otherwise the
-            // label keeps its old text.
+            // The count text includes quick links when a QuickConnectionsControl exists; otherwise
+            // only the linked objects are counted.
             this.SetConnectionsNumber();
 
             if (this.Mode == TaskPaneMode.Mail)
@@ -124,6 +124,10 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
                 int quickConnections = quickConnectionsControl.GetNumberOfConnections();
 
                 SetConnectionsNumber(quickConnections);
+            }
+            else
+            {
+                SetConnectionsNumber(0);
             }
         }
 
