@@ -229,6 +229,8 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 
             SetConnectionsNumber(0);
 
+            UpdateCommonParams();
+
             dt?.Dispose();
         }
 
