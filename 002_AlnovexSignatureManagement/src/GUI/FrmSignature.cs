@@ -147,6 +147,12 @@ namespace Alnovex.SignatureManagement.GUI
                         _applicationObject.EnsureSaved(null, true);
                     }
                 }
+                else if (chkStep1.Checked && (chkStep6.Checked || chkStep5.Checked))
+                {
+                    InsertSignature(false, true);
+                    _applicationObject.SetStateProperty("Preliminary");
+                    _applicationObject.EnsureSaved(null, true);
+                }
                 // Update repaints the status marks before the two-second pause. The form then
                 // closes whether or not a step failed.
                 Update();
