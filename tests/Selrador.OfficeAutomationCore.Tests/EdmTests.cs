@@ -80,6 +80,16 @@ namespace Selrador.OfficeAutomationCore.Tests
             Assert.Equal("offer.docx", template.FileName);
         }
 
+        // A number with no template row gives back the template without a file instead of throwing.
+        [Fact]
+        public void UnknownTemplateNumberGivesATemplateWithoutAFile()
+        {
+            Template template = Methods.GetTemplate(_db, _class, "NONE" + _class);
+
+            Assert.Equal((_class, "NONE" + _class), (template.DocClass, template.DocNumber));
+            Assert.Null(template.FileData);
+        }
+
         [Fact]
         public void NextRevisionRaisesTheFirstNumber()
         {
