@@ -47,5 +47,14 @@ namespace Welralin.GUI.WPF.Tests
             Assert.Null(cancelled.DialogResult);
             Assert.Equal(2, closes);
         }
+
+        [Fact]
+        public void View_file_picker_disables_OK_again_when_the_selection_is_cleared()
+        {
+            var vm = new SelectViewFileViewModel(new List<ViewFileData> { new ViewFileData { FileName = "/tmp/a1.pdf", DisplayFileName = "Report.pdf", FileType = "PDF" } });
+            vm.SelectedItem = vm.ViewFileList[0];
+            vm.SelectedItem = null;
+            Assert.False(vm.IsOkButtonEnabled);
+        }
     }
 }
