@@ -1052,7 +1052,7 @@ namespace Selrador.OfficeAutomationCore
             stdole.IPictureDisp image = null;
             // This is the Office major version, not an application object; it is read again from
             // the API on every image request.
-            int application = _applicationObject.OfficeVersion();
+            int application = _applicationObject?.OfficeVersion() ?? appVersion;
 
             switch (control.Id)
             {
