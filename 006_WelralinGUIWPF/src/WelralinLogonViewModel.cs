@@ -775,7 +775,7 @@ namespace Welralin.GUI.WPF
         {
             try
             {
-                System.Diagnostics.Process.Start(SelectedEnvironment.ServerURL);
+                System.Diagnostics.Process.Start(ServerUrl);
             }
             catch ( Exception ex)
             {
