@@ -251,7 +251,7 @@ namespace Dorvalin.DocMan
                     Rev = Globals.AGlobal._docProp.PropertyCollection.Item("Welralin_DocRevision").Value.ToString(),
                     LocalFileName = Path.GetFileName(filePath),
                     LocalPath = Path.GetDirectoryName(filePath),
-                    FileExt = extension.Substring(1).ToUpper(),
+                    FileExt = extension.Length > 0 ? extension.Substring(1).ToUpper() : string.Empty,
                     Type = "ORIGINAL"
                 };
 
