@@ -487,9 +487,8 @@ namespace Dorvalin.DocMan
                                         matchedEnvironmentAndFolder = true;
                                         var syncProps = outlookSyncFolder.GetSyncProperties();
                                         List<MailItem> mailItemsTobOAS = new List<MailItem>();
-                                        // Each selected item is cast to MailItem by the foreach,
-                                        // so the selection is expected to hold only mails.
-                                        foreach (MailItem selectedMailItem in mailItems)
+                                        // Selected items that are not a MailItem are skipped.
+                                        foreach (MailItem selectedMailItem in mailItems.OfType<MailItem>())
                                         {
                                             mailItemsTobOAS.Add(selectedMailItem);
                                         }
@@ -511,7 +510,7 @@ namespace Dorvalin.DocMan
                             //if has selected email items not in an Welralin OAS folder 
                             if (!matchedEnvironmentAndFolder)
                             {
-                                foreach (MailItem mailItem in mailItems)
+                                foreach (MailItem mailItem in mailItems.OfType<MailItem>())
                                 {
                                     var docView = new DocumentViewModel();
                                     docView.SetMailItem(mailItem);
@@ -532,7 +531,7 @@ namespace Dorvalin.DocMan
                         }
                         else
                         {
-                            foreach (MailItem mailItem in mailItems)
+                            foreach (MailItem mailItem in mailItems.OfType<MailItem>())
                             {
                                 var docView = new DocumentViewModel();
                                 docView.SetMailItem(mailItem);
