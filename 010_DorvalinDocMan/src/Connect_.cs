@@ -251,9 +251,8 @@ namespace Dorvalin.DocMan
 
                 if (mailSelection != null)
                 {
-                    // The foreach casts every selected item to MailItem, so a selection holding
-                    // another item type throws here.
-                    foreach (MailItem itm in mailSelection)
+                    // Selected items that are not a MailItem are skipped.
+                    foreach (MailItem itm in mailSelection.OfType<MailItem>())
                     {
                         var doc = new DocumentViewModel();
                         doc.SetMailItem(itm, false);
