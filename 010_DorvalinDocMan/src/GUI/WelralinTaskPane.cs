@@ -454,6 +454,7 @@ namespace Dorvalin.DocMan.GUI
             }
 
             ComboTree.frmDeactivate -= ComboTreeFrmDeactivate;
+            JaltaRix.Events.Instance.OnLogon -= Instance_OnLogon;
 
             if (cboClassFormat != null)
                 cboClassFormat.ClosePopupForm();
