@@ -25,5 +25,13 @@ namespace Dorvalin.DocMan.Tests
             Assert.Equal(new[] { "Welralin_DocNo 1001", "Customer Acme", "Total 42" },
                 model.GridData.Where(g => g.Name != "Welralin_DocID").Select(g => $"{g.Name} {g.Val}")); // the document's id is given when it is first read
         }
+
+        [Fact]
+        public void WithNoWorkbookOpenTheListIsEmpty()
+        {
+            var model = new PropListViewModel(new Excel.ApplicationClass());
+
+            Assert.Empty(model.GridData);
+        }
     }
 }
