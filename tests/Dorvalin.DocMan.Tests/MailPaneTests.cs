@@ -61,6 +61,17 @@ namespace Dorvalin.DocMan.Tests
             Assert.False(Control<Label>("lblFastConnection2").Visible);
         }
 
+        [Fact]
+        public void TheGridTakesBackAllItGrewForItsHeadersWhenTheyShrink()
+        {
+            var grid = new DataGridViewDocMan { Height = 200, ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.EnableResizing, ColumnHeadersHeight = 21 };
+
+            foreach (int height in new[] { 35, 49, 21 })
+                grid.ColumnHeadersHeight = height;
+
+            Assert.Equal(200, grid.Height);
+        }
+
         // The connections box (TxtObjectConnectionClick): its window (WPF) starts from the pane's objects, so a pick adds to them, and
         // returns its Selected tab's list on Select, null when closed otherwise (SearchDialog.Show); the box's lines after the window.
         [Fact]
