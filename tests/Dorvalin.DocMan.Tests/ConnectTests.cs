@@ -152,5 +152,22 @@ namespace Dorvalin.DocMan.Tests
 
             Assert.Equal(new[] { Globals.CheckedInCategory, null, null }, new[] { filedUnread, filedRead, unfiled }.Select(m => m.Categories));
         }
+
+        // A sync folder's attachment that the archive refuses takes the attachment mark off its mail, and only that mark.
+        [Fact]
+        public void ARefusedAttachmentTakesOnlyItsMarkOffTheMail()
+        {
+            Erp.LogOn();
+            string file = Path.Combine(Path.GetTempPath(), "notes" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".xyz");
+            File.WriteAllText(file, "notes");
+            var mail = new Outlook.MailItemClass { Subject = "Notes", Categories = Globals.CheckedInAttachmentCategory + ", Urgent" };
+            var attachment = mail.Attachments.Add(file, null, null, null);
+            var info = new WelralinDocumentInfo { Class = "TP", Title = Path.GetFileNameWithoutExtension(file), FileExt = ".xyz" };
+
+            typeof(Connect).GetMethod("CheckInSyncFolderAttachments", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new Connect(), new object[]
+                { new System.Collections.Generic.List<Outlook.Attachment> { attachment }, new System.Collections.Generic.List<WelralinDocumentInfo> { info }, "<notes@example.com>", false, true, mail, null });
+
+            Assert.Equal(new[] { "Urgent" }, mail.Categories.Split(',').Select(c => c.Trim()));
+        }
     }
 }
