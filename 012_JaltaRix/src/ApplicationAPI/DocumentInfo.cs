@@ -220,7 +220,7 @@ namespace JaltaRix.ApplicationAPI
             property = props.FirstOrDefault(prop => prop.Name == "Welralin_DocSheet");
             if (property != null)
             {
-                this.DocSheet = property.Value.ToString();
+                this.DocSheet = property.Value != null ? property.Value.ToString() : string.Empty;
             }
 
             if (string.IsNullOrEmpty(this.DocSheet))
@@ -231,7 +231,7 @@ namespace JaltaRix.ApplicationAPI
             property = props.FirstOrDefault(prop => prop.Name == "Welralin_DocRevision");
             if (property != null)
             {
-                this.DocRevision = property.Value.ToString();
+                this.DocRevision = property.Value != null ? property.Value.ToString() : string.Empty;
             }
 
             if (string.IsNullOrEmpty(this.DocRevision))
