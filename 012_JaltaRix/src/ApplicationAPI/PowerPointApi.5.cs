@@ -123,7 +123,7 @@ namespace JaltaRix.ApplicationAPI
             _aData.Parameters.Clear();
             string strIfsApp = Globals.AGlobal._gConnection.AppOwner;
             
-            using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocFolder.Replace("{APPOWNER}", strIfsApp).Replace("{FOLDER_SEQUENCE}", folderSequence)))
+            using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocFolder.Replace("{APPOWNER}", strIfsApp).Replace("{FOLDER_SEQUENCE}", folderSequence.Replace("'", "''"))))
             {
                 _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
                 CheckResult(dt);
@@ -159,7 +159,7 @@ namespace JaltaRix.ApplicationAPI
         {
             _aData.Parameters.Clear();
             string strIfsApp = Globals.AGlobal._gConnection.AppOwner;
-            using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPartCatalog.Replace("{IFSAPP}", strIfsApp).Replace("{ID}", id)))
+            using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPartCatalog.Replace("{IFSAPP}", strIfsApp).Replace("{ID}", id.Replace("'", "''"))))
             {
                 _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
                 CheckResult(dt);
@@ -177,11 +177,11 @@ namespace JaltaRix.ApplicationAPI
                 
                 if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS7 || 
                     Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS8)
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterial.Replace("{APPOWNER}", strIfsApp).Replace("{RMA_NO}", rmaId);
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterial.Replace("{APPOWNER}", strIfsApp).Replace("{RMA_NO}", rmaId.Replace("'", "''"));
                 else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS9)
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterialIFS9.Replace("{APPOWNER}", strIfsApp).Replace("{RMA_NO}", rmaId);
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterialIFS9.Replace("{APPOWNER}", strIfsApp).Replace("{RMA_NO}", rmaId.Replace("'", "''"));
                 else
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterialIFS10.Replace("{APPOWNER}", strIfsApp).Replace("{RMA_NO}", rmaId);
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterialIFS10.Replace("{APPOWNER}", strIfsApp).Replace("{RMA_NO}", rmaId.Replace("'", "''"));
                 
                 using (DataTable dt = _aData.RunSQLQuery(query))
                 {
@@ -202,13 +202,13 @@ namespace JaltaRix.ApplicationAPI
             DataTable dt = null;
             try
             {
-                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs8.Replace("{IFSAPP}", strIfsApp).Replace("{TASK_NO}", id));
+                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs8.Replace("{IFSAPP}", strIfsApp).Replace("{TASK_NO}", id.Replace("'", "''")));
             }
             catch { }
 
             if (dt == null)
             {
-                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs7.Replace("{IFSAPP}", strIfsApp).Replace("{TASK_NO}", id));
+                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs7.Replace("{IFSAPP}", strIfsApp).Replace("{TASK_NO}", id.Replace("'", "''")));
             }
 
             _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
@@ -229,11 +229,11 @@ namespace JaltaRix.ApplicationAPI
             {
                 if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS10)
                 {
-                    dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTenderSubmissionIFS10.Replace("{IFSAPP}", strIfsApp).Replace("{CONTRACT_NO}", contractNo).Replace("{CUSTOMER_LINE_NO}", lineNo).Replace("{SEQUENCE_NO}", sequenceNo));
+                    dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTenderSubmissionIFS10.Replace("{IFSAPP}", strIfsApp).Replace("{CONTRACT_NO}", contractNo.Replace("'", "''")).Replace("{CUSTOMER_LINE_NO}", lineNo.Replace("'", "''")).Replace("{SEQUENCE_NO}", sequenceNo.Replace("'", "''")));
                 }
                 else
                 {
-                    dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTenderSubmissionIfs8.Replace("{IFSAPP}", strIfsApp).Replace("{CONTRACT_NO}", contractNo).Replace("{CUSTOMER_LINE_NO}", lineNo).Replace("{SEQUENCE_NO}", sequenceNo));
+                    dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTenderSubmissionIfs8.Replace("{IFSAPP}", strIfsApp).Replace("{CONTRACT_NO}", contractNo.Replace("'", "''")).Replace("{CUSTOMER_LINE_NO}", lineNo.Replace("'", "''")).Replace("{SEQUENCE_NO}", sequenceNo.Replace("'", "''")));
                 }
             }
             catch { }
@@ -254,7 +254,7 @@ namespace JaltaRix.ApplicationAPI
             DataTable dt = null;
             try
             {
-                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSalesContractIfs8.Replace("{IFSAPP}", strIfsApp).Replace("{CONTRACT_NO}", contractNo));
+                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSalesContractIfs8.Replace("{IFSAPP}", strIfsApp).Replace("{CONTRACT_NO}", contractNo.Replace("'", "''")));
             }
             catch { }
          
@@ -273,11 +273,11 @@ namespace JaltaRix.ApplicationAPI
             string strIfsApp = Globals.AGlobal._gConnection.AppOwner;
             string selcomp = string.Empty;
             if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS7 || Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS8)
-                selcomp = Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs8.Replace("{IFSAPP}", strIfsApp).Replace("{COMPANY}", companyId);
+                selcomp = Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs8.Replace("{IFSAPP}", strIfsApp).Replace("{COMPANY}", companyId.Replace("'", "''"));
             else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS9)
-                selcomp = Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs9.Replace("{IFSAPP}", strIfsApp).Replace("{COMPANY}", companyId);
+                selcomp = Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs9.Replace("{IFSAPP}", strIfsApp).Replace("{COMPANY}", companyId.Replace("'", "''"));
             else
-                selcomp = Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs10.Replace("{IFSAPP}", strIfsApp).Replace("{COMPANY}", companyId);
+                selcomp = Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs10.Replace("{IFSAPP}", strIfsApp).Replace("{COMPANY}", companyId.Replace("'", "''"));
 
             using (DataTable dt =_aData.RunSQLQuery(selcomp))
             { 
@@ -293,7 +293,7 @@ namespace JaltaRix.ApplicationAPI
             DataTable dt = null;
             try
             {
-                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPackage.Replace("{IFSAPP}", strIfsApp).Replace("{PACKAGE}", packageId));
+                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPackage.Replace("{IFSAPP}", strIfsApp).Replace("{PACKAGE}", packageId.Replace("'", "''")));
             }
             catch { }
 
@@ -313,7 +313,7 @@ namespace JaltaRix.ApplicationAPI
             
             try
             {
-                using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSubProject.Replace("{APPOWNER}", strIfsApp).Replace("{PROJECT_ID}", projectId).Replace("{SUB_PROJECT_ID}", subProjectId)))
+                using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSubProject.Replace("{APPOWNER}", strIfsApp).Replace("{PROJECT_ID}", projectId.Replace("'", "''")).Replace("{SUB_PROJECT_ID}", subProjectId.Replace("'", "''"))))
                 {
                     _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
                     CheckResult(dt);
@@ -335,11 +335,11 @@ namespace JaltaRix.ApplicationAPI
                 string query = string.Empty;
                 if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS7 ||
                         Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS8)
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectPMAction.Replace("{APPOWNER}", strIfsApp).Replace("{PM_NO}", pmNumber).Replace("{PM_REVISION}", pmRevision);
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectPMAction.Replace("{APPOWNER}", strIfsApp).Replace("{PM_NO}", pmNumber.Replace("'", "''")).Replace("{PM_REVISION}", pmRevision.Replace("'", "''"));
                 else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS9)
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectPMActionIfs9.Replace("{APPOWNER}", strIfsApp).Replace("{PM_NO}", pmNumber).Replace("{PM_REVISION}", pmRevision);
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectPMActionIfs9.Replace("{APPOWNER}", strIfsApp).Replace("{PM_NO}", pmNumber.Replace("'", "''")).Replace("{PM_REVISION}", pmRevision.Replace("'", "''"));
                 else
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectPMActionIfs10.Replace("{APPOWNER}", strIfsApp).Replace("{PM_NO}", pmNumber).Replace("{PM_REVISION}", pmRevision);
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectPMActionIfs10.Replace("{APPOWNER}", strIfsApp).Replace("{PM_NO}", pmNumber.Replace("'", "''")).Replace("{PM_REVISION}", pmRevision.Replace("'", "''"));
 
                 using (DataTable dt = _aData.RunSQLQuery(query))
                 {
@@ -362,8 +362,8 @@ namespace JaltaRix.ApplicationAPI
             {
                 var query = (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS9 ||
                              Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS10)
-                    ? Welralin.Fnd.Logic.Properties.Resources.SelectEquipmentIfs9New.Replace("{APPOWNER}", strIfsApp).Replace("{MCH_CODE}", mchCode).Replace("{CONTRACT}", contract)
-                    : Welralin.Fnd.Logic.Properties.Resources.SelectEquipment.Replace("{APPOWNER}", strIfsApp).Replace("{MCH_CODE}", mchCode).Replace("{CONTRACT}", contract);
+                    ? Welralin.Fnd.Logic.Properties.Resources.SelectEquipmentIfs9New.Replace("{APPOWNER}", strIfsApp).Replace("{MCH_CODE}", mchCode.Replace("'", "''")).Replace("{CONTRACT}", contract.Replace("'", "''"))
+                    : Welralin.Fnd.Logic.Properties.Resources.SelectEquipment.Replace("{APPOWNER}", strIfsApp).Replace("{MCH_CODE}", mchCode.Replace("'", "''")).Replace("{CONTRACT}", contract.Replace("'", "''"));
                 using (DataTable dt = _aData.RunSQLQuery(query))
                 {
                     _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
@@ -496,7 +496,7 @@ namespace JaltaRix.ApplicationAPI
                     }
                 }
             }
-            query = Welralin.Fnd.Logic.Properties.Resources.SelectLetterDataCommon.Replace("{IFSAPP}", strIfsApp).Replace("{DOC_CLASS}", strDocumentClass).Replace("{DOC_NUMBER}", strDocumentNo).Replace("{DOC_REVISION}", strDocumentRevision).Replace("{DOC_SHEET}", strDocumentSheet);
+            query = Welralin.Fnd.Logic.Properties.Resources.SelectLetterDataCommon.Replace("{IFSAPP}", strIfsApp).Replace("{DOC_CLASS}", strDocumentClass.Replace("'", "''")).Replace("{DOC_NUMBER}", strDocumentNo.Replace("'", "''")).Replace("{DOC_REVISION}", strDocumentRevision.Replace("'", "''")).Replace("{DOC_SHEET}", strDocumentSheet.Replace("'", "''"));
             using (DataTable dt = _aData.RunSQLQuery(query))
             {
                 if (dt != null && dt.Rows.Count > 0)
