@@ -17,7 +17,7 @@ namespace JaltaRix.ApplicationAPI
         private void GetAnalysisResult(object doc, string id) => Lookup.GetAnalysisResult(doc, EscapeSqlValue(id));
 
         private void GetDocFolder(object doc, string folderSequence) =>
-            Lookup.AddQueryResult(doc, false, owner => Resources.SelectDocFolder.Replace("{APPOWNER}", owner).Replace("{FOLDER_SEQUENCE}", folderSequence));
+            Lookup.AddQueryResult(doc, false, owner => Resources.SelectDocFolder.Replace("{APPOWNER}", owner).Replace("{FOLDER_SEQUENCE}", EscapeSqlValue(folderSequence)));
 
         private void GetDocSubject(object doc, string subjectNo, string subjectRev, string subjectVer) =>
             Lookup.AddQueryResult(doc, false, owner => Resources.SelectDocSubject.Replace("{APPOWNER}", owner),
@@ -86,14 +86,14 @@ namespace JaltaRix.ApplicationAPI
                 .Replace("{APPOWNER}", owner).Replace("{ID}", escapedId));
 
         public void GetIncidentCase(object doc, string id) =>
-            AddQueryResult(doc, true, owner => Resources.SelectIncidentCase.Replace("{APPOWNER}", owner).Replace("{INCIDENT_REFERENCE_NO}", id));
+            AddQueryResult(doc, true, owner => Resources.SelectIncidentCase.Replace("{APPOWNER}", owner).Replace("{INCIDENT_REFERENCE_NO}", id.Replace("'", "''")));
 
         public void GetReturnMaterial(object doc, string rmaId) => AddQueryResult(doc, true, owner =>
         {
             var version = Globals.AGlobal.Connection.IFSVersion;
             string query = version == ADDOIFSVersion.VersionIFS7 || version == ADDOIFSVersion.VersionIFS8 ? Resources.SelectReturnMaterial
                 : version == ADDOIFSVersion.VersionIFS9 ? Resources.SelectReturnMaterialIFS9 : Resources.SelectReturnMaterialIFS10;
-            return query.Replace("{APPOWNER}", owner).Replace("{RMA_NO}", rmaId);
+            return query.Replace("{APPOWNER}", owner).Replace("{RMA_NO}", rmaId.Replace("'", "''"));
         });
 
         public void GetEngPartRevision(object doc, string partNo, string partRev) =>
