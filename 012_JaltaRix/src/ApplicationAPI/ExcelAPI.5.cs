@@ -575,7 +575,7 @@ namespace JaltaRix.ApplicationAPI
             folderSequence = EscapeSqlLiteral(folderSequence);
             this._aData.Parameters.Clear();
             string appOwner = Globals.AGlobal._gConnection.AppOwner;
-            using (DataTable table = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocFolder.Replace("{APPOWNER}", appOwner).Replace("{FOLDER_SEQUENCE}", folderSequence)))
+            using (DataTable table = this._aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocFolder.Replace("{APPOWNER}", appOwner).Replace("{FOLDER_SEQUENCE}", EscapeSqlLiteral(folderSequence))))
             {
                 this._aDoc.AddCustomPropertyColl(ref wb, table, ref Globals.AGlobal._docProp);
                 CheckResult(table);
