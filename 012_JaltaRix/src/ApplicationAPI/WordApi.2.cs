@@ -97,7 +97,7 @@ namespace JaltaRix.ApplicationAPI {
 
             // A case-insensitive match with the current path sends the document to the plain Save
             // branch instead of SaveAs. The method returns true after SaveAs, after Save, after
-            // the read-only prompt, or when nothing needed saving.
+            // the read-only prompt's save, or when nothing needed saving.
             if (fileName != null && !cDoc.FullName.Equals((string)fileName, StringComparison.InvariantCultureIgnoreCase)) {
                 // Any file already at the target path is deleted first, so each save replaces it.
                 if (File.Exists((string)fileName)) File.Delete((string)fileName);
@@ -109,8 +109,6 @@ namespace JaltaRix.ApplicationAPI {
             }
             else if (!cDoc.Saved) {
                 try {
-                    // bret becomes true even when the user declines the prompt or cancels the
-                    // dialog, so the document can stay unsaved.
                     if (cDoc.ReadOnly) { //This happens when prompting the user to save a protected document.
                         if (MessageBoxResult.Yes == OfficeDialog.ShowMessage(Resources.msgSaveAs, null, MessageBoxButton.YesNo, null, null, MessageBoxIcon.Question)) {
                             var ext = Path.GetExtension(cDoc.FullName) ?? string.Empty;
@@ -118,14 +116,14 @@ namespace JaltaRix.ApplicationAPI {
                             var sfd = new System.Windows.Forms.SaveFileDialog { InitialDirectory = Path.GetDirectoryName(cDoc.FullName) ?? string.Empty, Filter = @"Word document|*" + ext };
                             if (sfd.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
                                 cDoc.SaveAs2(sfd.FileName);
+                                bret = true;
                             }
                         }
                     }
                     else {
                         cDoc.Save();
+                        bret = true;
                     }
-
-                    bret = true;
                 }
                 catch (Exception ex) {
                     // A failed save is logged and shown to the user, and the method returns false.
