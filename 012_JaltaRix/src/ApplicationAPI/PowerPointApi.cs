@@ -198,8 +198,6 @@ namespace JaltaRix.ApplicationAPI
                 {
                     if (activeDoc.ReadOnly == MsoTriState.msoTrue)
                     {
-                        // Declining the prompt or cancelling the dialog still ends with retval
-                        // true. Only an exception leaves it false.
                         if (MessageBoxResult.Yes == OfficeDialog.ShowMessage(Resources.msgSaveAs, null,
                                 MessageBoxButton.YesNo, null, null, MessageBoxIcon.Question))
                         {
@@ -216,15 +214,15 @@ namespace JaltaRix.ApplicationAPI
                                 // The file is written as an Open XML presentation whatever
                                 // extension the user types.
                                 activeDoc.SaveAs(dialog.FileName, PpSaveAsFileType.ppSaveAsOpenXMLPresentation);
+                                retval = true;
                             }
                         }
                     }
                     else
                     {
                         activeDoc.Save();
+                        retval = true;
                     }
-
-                    retval = true;
                 }
                 catch (Exception ex)
                 {
