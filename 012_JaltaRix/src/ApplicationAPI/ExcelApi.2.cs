@@ -729,7 +729,7 @@ namespace JaltaRix.ApplicationAPI
         {
             try
             {
-                foreach (CustomXMLPart part in _appExcel.ActiveWorkbook.CustomXMLParts)
+                foreach (CustomXMLPart part in _appExcel.ActiveWorkbook.CustomXMLParts.Cast<CustomXMLPart>().ToList())
                 {
                     try
                     {
