@@ -522,7 +522,7 @@ namespace JaltaRix.ApplicationAPI
         {
             try
             {
-                foreach (CustomXMLPart customXmlPart in _appPowerPoint.ActivePresentation.CustomXMLParts)
+                foreach (CustomXMLPart customXmlPart in _appPowerPoint.ActivePresentation.CustomXMLParts.Cast<CustomXMLPart>().ToList())
                 {
                     // Each part has its own try, so one failed delete does not stop the others.
                     try
