@@ -395,7 +395,7 @@ namespace JaltaRix.ApplicationAPI {
 
         public void ClearAllCustomXmlParts() {
             try {
-                foreach (CustomXMLPart part in _appWord.ActiveDocument.CustomXMLParts) {
+                foreach (CustomXMLPart part in _appWord.ActiveDocument.CustomXMLParts.Cast<CustomXMLPart>().ToList()) {
                     try {
                         // Only parts whose namespace ends with "metadata/properties" are deleted.
                         // Each one is in its own try, so a part Word refuses to delete does not
