@@ -1,0 +1,70 @@
+using System;
+using System.Linq;
+using JaltaRix.ApplicationAPI;
+using Microsoft.Office.Core;
+using Microsoft.Office.Interop.Excel;
+using Welralin.Fnd.Base;
+using Xunit;
+using Word = Microsoft.Office.Interop.Word;
+
+namespace JaltaRix.Tests
+{
+    // 012's host adapters (ApplicationAPI), the document info they keep and the quick reports' filters.
+    [Collection("ERP")]
+    public class ApplicationApiTests
+    {
+        // A quick report's AutoFilter is stored as text and read back; array criteria keep their items.
+        [Fact]
+        public void FilterArraysComeBackAsTheyWereStored()
+        {
+            var filter = new ExcelFilter { Criteria1 = new[] { "Open", "Planned" }, Criteria2 = new[] { "North" }, Operator = XlAutoFilterOperator.xlFilterValues };
+
+            var read = new ExcelFilter(filter.ToString());
+
+            Assert.Equal(new[] { "Open", "Planned" }, read.Criteria1);
+            Assert.Equal(new[] { "North" }, read.Criteria2);
+            Assert.Equal(filter.ToString(), read.ToString());
+        }
+
+        // A document whose number property has no value is read as one without a number.
+        [Fact]
+        public void DocumentNumberWithoutValueIsReadAsEmpty()
+        {
+            var info = new DocumentInfo(Guid.NewGuid().ToString(), "letter.docx");
+            info.PropertiesList.PropertyCollection.Add(new WelralinDocProperty("Welralin_DocClass", "LETTER", WELRALINDocPropType.Text));
+            info.PropertiesList.PropertyCollection.Add(new WelralinDocProperty("Welralin_DocNo", null, WELRALINDocPropType.Text));
+
+            info.SetProperties();
+
+            Assert.Equal(string.Empty, info.DocNumber);
+        }
+
+        // Removing a connected object's properties leaves those of an object whose name starts with the same text.
+        [Fact]
+        public void RemovingAnObjectsPropertiesKeepsThoseOfALongerNamedObject()
+        {
+            var word = new Word.ApplicationClass();
+            var properties = (DocumentProperties)((Word.DocumentsClass)word.Documents).Open("Offer.docx", false).CustomDocumentProperties;
+            var kept = Globals.AGlobal._docProp;
+            Globals.AGlobal._docProp = new WelralinDocumentProperties();
+            try
+            {
+                foreach (var name in new[] { "DocConn_Customer_NAME", "DocConn_CustomerOrder_ORDER_NO", "Custom_CustomerOrder_STATE" })
+                {
+                    properties.Add(name, false, MsoDocProperties.msoPropertyTypeString, "x", null);
+                    Globals.AGlobal._docProp.PropertyCollection.Add(new WelralinDocProperty(name, "x", WELRALINDocPropType.Text));
+                }
+
+                new WordApi(word).DeleteCustomPropertiesByLuName("Customer");
+
+                Assert.Equal(new[] { "DocConn_CustomerOrder_ORDER_NO", "Custom_CustomerOrder_STATE" }, properties.Cast<DocumentProperty>().Select(p => p.Name));
+                Assert.Equal(new[] { "DocConn_CustomerOrder_ORDER_NO", "Custom_CustomerOrder_STATE" },
+                    Globals.AGlobal._docProp.PropertyCollection.Cast<WelralinDocProperty>().Select(p => p.Name));
+            }
+            finally
+            {
+                Globals.AGlobal._docProp = kept;
+            }
+        }
+    }
+}
