@@ -1559,7 +1559,7 @@ namespace JaltaRix.ApplicationAPI
 
         public DataTable GetTechnicalCharacteristics()
         {
-            if (CurrentDocumentInfo().DocClass == null)
+            if (CurrentDocumentInfo()?.DocClass == null)
             {
                 return null;
             }
