@@ -463,7 +463,7 @@ namespace JaltaRix.ApplicationAPI
         public DataTable GetTechnicalCharacteristics()
         {
             // if DocClass equals null the revision wasn't retrieved.
-            if (CurrentDocumentInfo().DocClass == null)
+            if (CurrentDocumentInfo()?.DocClass == null)
                 return null;
 
             var docClass = Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocClass") ?? string.Empty;
