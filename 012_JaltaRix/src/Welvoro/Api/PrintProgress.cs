@@ -63,7 +63,7 @@ namespace JaltaRix.Welvoro.Api
 
         /// <summary>
         /// Counts the current document as processed and failed, for example Processed 3 and Failed
-        /// 0 become 4 and 1. DocumentStatus still advances by one step.
+        /// 0 become 4 and 1. DocumentStatus stays at the step where the document failed.
         /// </summary>
         public PrintProgress FailDocument()
         {
@@ -75,7 +75,7 @@ namespace JaltaRix.Welvoro.Api
                 Failed = Failed + 1,
                 Total = Total,
                 Document = Document,
-                DocumentStatus = DocumentStatus + 1,
+                DocumentStatus = DocumentStatus,
             };
             AssertionHelper.AssertTrue(result.DocumentStatus <= PrintDocumentStatus.Succeeded);
             result.Status = PrintStatus.InProgress;
