@@ -70,7 +70,7 @@ namespace JaltaRix.Welvoro.Api {
                 Failed = this.Failed + 1,
                 Total = this.Total,
                 Document = this.Document,
-                DocumentStatus = this.DocumentStatus + 1
+                DocumentStatus = this.DocumentStatus
             };
             AssertionHelper.AssertTrue(result.DocumentStatus <= GenerateAndPrintDocumentStatus.Succeeded);
             result.Status = GenerateAndPrintStatus.InProgress;
