@@ -190,6 +190,28 @@ namespace JaltaRix.Tests
             Assert.Equal("100%", Instance.CheckinNotification.Message);
         }
 
+        // A streamed check-in from temporary copies: the view file goes up as the view, not the original again.
+        [Fact]
+        public void AStreamedCheckInFromTemporaryCopiesUploadsTheViewFile()
+        {
+            string cls = Unique("V"), folder = Path.Combine(Path.GetTempPath(), cls + "\\");
+            Sql("begin INSERT INTO &AO.DOC_CLASS (doc_class, doc_name) VALUES (:C, 'Letters'); end;", ("C", cls));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "letter.docx"), "first version");
+            var doc = new WelralinDocumentInfo { Class = cls, LocalPath = folder, LocalFileName = "letter.docx", FileExt = "DOCX", Title = "Letter", Type = "ORIGINAL" };
+            Assert.True(_data.CreateAndCheckInDocument(doc, "", "", out _), _data.GetLastError());
+            Sql("begin INSERT INTO &AO.EDM_FILE (doc_class, doc_no, doc_sheet, doc_rev, doc_type, file_name) VALUES (:C, :N, :S, :R, 'VIEW', 'letter.pdf'); end;",
+                ("C", doc.Class), ("N", doc.No), ("S", doc.Sheet), ("R", doc.Rev));
+            doc.ViewExt = "PDF";
+            Assert.True(_data.CheckInAndOutDocument(doc, "CHECK_OUT", string.Empty), _data.GetLastError());
+            File.WriteAllText(doc.FullFileName, "second version");
+            File.WriteAllText(Path.ChangeExtension(doc.FullFileName, doc.ViewExt), "the view");
+
+            Assert.True(_data.CheckInAndOutDocument(doc, "CHECK_IN_EXISTING", string.Empty, true, true), _data.GetLastError());
+            Assert.True(_data.GetFileNameAndData(doc.Class, doc.No, doc.Sheet, doc.Rev, out byte[] view, out _, "VIEW"));
+            Assert.Equal("the view", System.Text.Encoding.UTF8.GetString(view));
+        }
+
         // The class list leaves out the excluded classes and, with ApplyFilter, keeps those of the user's default company.
         [Fact]
         public void ClassListLeavesOutTheExcludedClassesAndThoseOfOtherCompanies()
