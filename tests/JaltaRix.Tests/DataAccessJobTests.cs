@@ -212,6 +212,16 @@ namespace JaltaRix.Tests
             Assert.Equal("the view", System.Text.Encoding.UTF8.GetString(view));
         }
 
+        // A field of a document the ERP has no title for: the update fails with the reason instead of throwing.
+        [Fact]
+        public void UpdatingAFieldOfAnUnknownDocumentFailsWithTheReason()
+        {
+            var doc = new WelralinDocumentInfo { Class = Unique("U"), No = Unique("N"), Sheet = "1", Rev = "A1" };
+
+            Assert.False(_data.UpdateDocField(doc, "TITLE", "A letter"));
+            Assert.Equal("Cannot obtain OBJID and OBJVERSION to update document.", _data.GetLastError());
+        }
+
         // The class list leaves out the excluded classes and, with ApplyFilter, keeps those of the user's default company.
         [Fact]
         public void ClassListLeavesOutTheExcludedClassesAndThoseOfOtherCompanies()
