@@ -222,6 +222,15 @@ namespace JaltaRix.Tests
             Assert.Equal("Cannot obtain OBJID and OBJVERSION to update document.", _data.GetLastError());
         }
 
+        // A quick report the version query does not find: nothing is written, so the write fails.
+        [Fact]
+        public void WritingAQuickReportThatIsNotFoundFails()
+        {
+            string versionSelect = $"SELECT objid, objversion FROM &AO.QUICK_REPORT WHERE quick_report_id = '{Unique("QR")}'";
+
+            Assert.False(_data.WriteQuickReport(new QuickReport(), versionSelect, "SELECT order_no FROM customer_order"));
+        }
+
         // The class list leaves out the excluded classes and, with ApplyFilter, keeps those of the user's default company.
         [Fact]
         public void ClassListLeavesOutTheExcludedClassesAndThoseOfOtherCompanies()
