@@ -40,4 +40,17 @@ namespace JaltaRix.Tests
             Assert.Throws<JaltaRix.Helpers.Assertions.AssertionException>(() => new Order { Lines = new List<Line> { null } }.ToMergeRecord());
         }
     }
+
+    // The merge's send progress: a document that fails while it is sent is counted failed at the stage it reached.
+    public class SendProgressTests
+    {
+        [Fact]
+        public void ADocumentThatFailsWhileSendingIsNotShownAsSucceeded()
+        {
+            var progress = new JaltaRix.Welvoro.Api.SendProgress(1).NextDocument("letter").NextStatus().FailDocument();
+
+            Assert.Equal(JaltaRix.Welvoro.Api.SendDocumentStatus.Sending, progress.DocumentStatus);
+            Assert.Equal((1, 0, 1), (progress.Processed, progress.Successful, progress.Failed));
+        }
+    }
 }
