@@ -143,6 +143,24 @@ namespace WelveVia.UI.Tests
         }
 
         [Fact]
+        public void QuickConnectionsOfAClassConnectedToMoreThanSixObjectTypesFillTheSixSlots()
+        {
+            var doc = CheckedOutDocument();
+            foreach (var lu in new[] { "Company", "CustomerInfo", "CustomerOrder", "DocClass", "DocFormat", "FndUser", "PersonInfo" })
+            {
+                var cmd = new DBCommand { CommandString = "begin INSERT INTO &AO.DOC_REFERENCE_OBJECT (doc_class, doc_no, doc_sheet, doc_rev, lu_name, key_ref) VALUES (:C, :N, :S, :R, :L, 'KEY=1^'); end;" };
+                foreach (var (name, value) in new[] { ("C", doc.Class), ("N", doc.No), ("S", doc.Sheet), ("R", doc.Rev), ("L", lu) })
+                    cmd.Columns.Add(new DBAttribute(name, value, WELRALINAttrType.STRING, WELRALINAttrDirection.Input));
+                Assert.True(_data.ExecuteDbCommand(cmd), _data.GetLastError());
+            }
+
+            var quick = new QuickConnectionsViewModel(new JaltaRix.DocClassFormat(new JaltaRix.DocClass { Value = doc.Class }, new JaltaRix.DocFormat { Value = "A4" }));
+
+            Assert.All(quick.ObjectsData, slot => Assert.True(slot.IsVisible));
+            Assert.Equal(6, quick.ObjectsData.Select(slot => slot.LuName).Distinct().Count());
+        }
+
+        [Fact]
         public async Task AQuickConnectionSlotOfTheCheckInPanePicksTheObjectOfTheKeyTypedAndNothingForAnUnknownKey()
         {
             var doc = CheckedOutDocument();
