@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Dorvalin.DocMan.Tests;
 using JaltaRix;
+using Jalveza.TemplateBuilder.GUI;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Messages.GridQueryMessages;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Messages.PropertiesTabMessages;
 using Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model;
@@ -64,6 +66,18 @@ namespace Jalveza.TemplateBuilder.Tests
             var tree = TreeOf("Custom_CustomerOrder_STATE", "Planned");
             tree.DeleteCustomQueryForSelectedItem.Execute(tree.PropertiesTreeViewCollection.Single(g => g.ItemType == PropertiesTreeItemType.RegularGroup).Children.Single());
             Assert.Equal(string.Empty, new CustomQueryVm("CustomerOrder", PropertiesTreeItemType.CustomGroup, api).Query);
+        }
+
+        // The block dialog builds its default query from the chosen class; with none chosen yet the query stays as it was.
+        [Fact]
+        public void ABlocksDefaultQueryBeforeAClassIsChosenLeavesTheQuery()
+        {
+            Erp.LogOn();
+            var dialog = new CustomQueryVm(new DocumentBlock { BlockName = "Offers", BlockQuery = "select 1 from dual" }, new List<string>());
+
+            dialog.GetDefaultQuery.Execute(null);
+
+            Assert.Equal("select 1 from dual", dialog.Query);
         }
 
         [Fact]
