@@ -137,5 +137,13 @@ namespace ZenviVio.Tests
             Assert.Equal("=IF(ISERROR(VLOOKUP(\"K9\",A1:B1,2,FALSE)),\"none\",VLOOKUP(\"K9\",A1:B1,2,FALSE))", _sheet.Range["C1"].Formula);
             Assert.Equal("=VLOOKUP(\"K8\",A1:B1,2,FALSE)", _sheet.Range["C2"].Formula);
         }
+
+        [Fact]
+        public void FormulaWithAComparisonButNoEqualsSignGetsOne()
+        {
+            var excel = new ExcelTools.Excel();
+            excel.SetCellFormula("C1", "IF(A1>=2;'big';'small')");
+            Assert.Equal("=IF(A1>=2,\"big\",\"small\")", _sheet.Range["C1"].Formula);
+        }
     }
 }
