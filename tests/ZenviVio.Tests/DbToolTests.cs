@@ -22,6 +22,13 @@ namespace ZenviVio.Tests
             Assert.Throws<WelralinException>(() => cmd.BindVariables.Add("", "x"));
         }
 
+        [Fact]
+        public void TextWithTwoLinksGivesTheLastLink()
+        {
+            var links = DBHelper.ExtractLinks("<a href=\"http://host/one\">One</a> and <a href=\"http://host/two\">Two</a>");
+            Assert.Equal("Two", links["keywords"]);
+        }
+
         // What DB.ExecuteCommand does behind its licence check: the command's own attributes run through the framework's data access.
         [Collection("ERP")]
         public class Commands
