@@ -24,5 +24,18 @@ namespace ZenviVio.Tests
             Assert.Equal("Offers", rows.Single().Row["DOC_NAME"]);
             Assert.Equal(new[] { "DOC_CLASS", "DOC_NAME" }, provider.Columns.Select(c => c.ToUpperInvariant()));
         }
+
+        [Fact]
+        public void AColumnWithEmptyValuesSortsWithThemFirst()
+        {
+            var table = new DataTable();
+            table.Columns.Add("DOC_NAME");
+            table.Rows.Add("Offers");
+            table.Rows.Add(System.DBNull.Value);
+            table.Rows.Add("Letters");
+            var provider = new SqlResultsDataProvider("select doc_name from &AO.doc_class");
+            var sorted = provider.Sort(table.DefaultView.Cast<DataRowView>().ToList(), "DOC_NAME");
+            Assert.Equal(new object[] { System.DBNull.Value, "Letters", "Offers" }, sorted.Select(r => r["DOC_NAME"]));
+        }
     }
 }
