@@ -151,5 +151,22 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Tests
             Assert.False(new BasicStringValidator().Validates(null, null, condition, new string[0]));
             Assert.True(new BasicStringValidator().Validates(null, null, new Condition("other", OperatorEnum.Equals, "a,b"), new[] { "a", "b" }));
         }
+
+        [Fact]
+        public void CheckBoxList_TellsItsDependentsWhenTheSelectedRowsBoxIsChecked()
+        {
+            var xml = @"<DynamicDialog><Controls><Control Key='list' Type='checkboxlist' Label='List'><Parameters><Parameter Key='items' Value='a,b'/></Parameters></Control>
+ <Control Key='note' Type='string' Label='Note' Sequence='1'><Conditions><Condition DependentOf='list' Operator='Equals' Value='b'/></Conditions></Control></Controls></DynamicDialog>";
+            GeneratedUI ui = new UIGenerator().Generate(Dialog.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(xml))));
+            CheckedListBox list = Get<CheckedListBox>(ui, "list");
+            list.FindForm().Show();
+            list.SelectedIndex = 1;
+            Assert.False(Get<TextBox>(ui, "note").Enabled);
+
+            list.SetItemChecked(1, true);
+            Application.DoEvents();
+
+            Assert.True(Get<TextBox>(ui, "note").Enabled);
+        }
     }
 }
