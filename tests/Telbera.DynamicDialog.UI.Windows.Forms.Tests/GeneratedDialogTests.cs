@@ -168,5 +168,31 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Tests
 
             Assert.True(Get<TextBox>(ui, "note").Enabled);
         }
+
+        [Fact]
+        public void QuickConnections_DropTheEarlierPicksWhenTheFormatChanges()
+        {
+            ErpStandIn.WriteSettings();
+            JaltaRix.Globals.AGlobal._gConnection = ErpStandIn.Connection();
+            var xml = @"<DynamicDialog><Controls><Control Key='format' Type='doc_format' Label='Format'/>
+ <Control Key='quick' Type='object_connections_quick' Label='Quick' Sequence='1'/></Controls></DynamicDialog>";
+            GeneratedUI ui = new UIGenerator().Generate(Dialog.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(xml))));
+            var format = Get<Controls.DocumentFormatControl>(ui, "format");
+            var quick = Get<Controls.QuickConnectionsControl>(ui, "quick");
+            format.FindForm().Show();
+            // A pick made for the earlier format, as the connection window leaves it.
+            var picked = new WelveVia.Library.Entities.ConnectedObject { ObjectKeyValue = "ORDER_NO=1^" };
+            quick.Controls["txtFastConnection1"].Tag = picked;
+            CompilerContext.CompilerBase.CommonParams["quick_object_connections"] = new List<Welralin.Fnd.Base.WelralinConnectionObject> { picked };
+            var formats = new System.Data.DataTable();
+            formats.Columns.Add("FORMAT");
+            formats.Columns.Add("DESCRIPTION");
+            formats.Rows.Add("A4", "A4 sheet");
+            format.Items.Add(formats.DefaultView[0], true);
+
+            quick.ValidateControl(ui.DynamicMappings.Single(m => m.Key == "quick"), "format");
+
+            Assert.Empty((List<Welralin.Fnd.Base.WelralinConnectionObject>)CompilerContext.CompilerBase.CommonParams["quick_object_connections"]);
+        }
     }
 }
