@@ -194,5 +194,26 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Tests
 
             Assert.Empty((List<Welralin.Fnd.Base.WelralinConnectionObject>)CompilerContext.CompilerBase.CommonParams["quick_object_connections"]);
         }
+
+        [Fact]
+        public void PreviewNumber_OfAnAttachmentWithoutExtensionEndsWithTheServersRefusal()
+        {
+            ErpStandIn.WriteSettings();
+            JaltaRix.Globals.AGlobal._gConnection = ErpStandIn.Connection();
+            var da = new JaltaRix.DataAccess();
+            Assert.True(da.LogOn(false), da.GetLastError());
+            var cmd = new DBCommand { CommandString = "INSERT INTO &AO.doc_class (doc_class, doc_name) SELECT 'TDD', 'TDD' FROM dual WHERE NOT EXISTS (SELECT 1 FROM &AO.doc_class WHERE doc_class = 'TDD')" };
+            Assert.True(da.ExecuteDbCommand(cmd), da.GetLastError());
+            string file = Path.Combine(Path.GetTempPath(), "notes" + Guid.NewGuid().ToString("N"));
+            File.WriteAllText(file, "notes");
+            var mi = (Microsoft.Office.Interop.Outlook.MailItem)new Microsoft.Office.Interop.Outlook.ApplicationClass().CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
+            var attachment = mi.Attachments.Add(file, null, null, null);
+
+            string number = Controls.CheckInHelper.GeneratePreviewNumber(new MailObject { Content = attachment, DocClass = "TDD", DocFormat = "A4", Title = "notes" });
+
+            // The server refuses a file without a type, so no number comes back.
+            Assert.Null(number);
+            Assert.StartsWith("NOFILETYPE", ((WelralinDataAccessBase)JaltaRix.Globals.AGlobal._gDbAccess).DataAccess._result.LastErrorMessage);
+        }
     }
 }
