@@ -447,7 +447,7 @@ namespace Dorvalin.DocMan.GUI.DocManTaskPane.Services
             }
 
             // FileExt is the upper-case extension without its dot, e.g. ".docx" gives "DOCX".
-            docInfo.FileExt = (Path.GetExtension(localFile) ?? ".").Substring(1).ToUpper();
+            docInfo.FileExt = Path.GetExtension(localFile).TrimStart('.').ToUpper();
             docInfo.LocalFileName = Path.GetFileName(localFile);
             docInfo.OriginalFileName = Path.GetFileName(docFileName);
             docInfo.LocalPath = Path.GetDirectoryName(localFile);
