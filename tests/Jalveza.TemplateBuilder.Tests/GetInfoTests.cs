@@ -29,7 +29,7 @@ namespace Jalveza.TemplateBuilder.Tests
         [Fact]
         public void GetInfoWritesTheUsersPersonAndEmployeeAndTheConnectedProjectAndSupplier()
         {
-            string key = "GP" + Guid.NewGuid().ToString("N").Substring(0, 8), user = Globals.AGlobal._gConnection.UserID;
+            string key = "GP" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var api = CheckedOut("INSERT INTO &AO.PROJECT (project_id, name) VALUES (:O, 'Bridge'); INSERT INTO &AO.SUPPLIER_INFO (supplier_id, name) VALUES (:O, 'Acme'); " +
                 "INSERT INTO &AO.SUPPLIER_INFO_GENERAL (supplier_id, name) VALUES (:O, 'Acme'); INSERT INTO &AO.COMPANY (company, name) VALUES (:O, 'Co'); " +
                 "DELETE FROM &AO.USER_FINANCE WHERE userid = &AO.Fnd_Session_API.Get_Fnd_User(); INSERT INTO &AO.USER_FINANCE (userid, company) VALUES (&AO.Fnd_Session_API.Get_Fnd_User(), :O); " +
@@ -38,7 +38,7 @@ namespace Jalveza.TemplateBuilder.Tests
             Erp.LogOn().AddObjectConnection(new WelralinDocumentInfo { Class = "GI", No = key, Sheet = "1", Rev = "A1" }, "SupplierInfoGeneral", "SUPPLIER_ID=" + key + "^");
 
             Assert.True(api.GetDocumentInfo(true));
-            Assert.Equal(new object[] { user, "E1", "Bridge", "Acme" }, new[] { properties["PERS_ORACLE_USER"].Value, properties["EMP_NO"].Value, properties["PROJECT_NAME"].Value, properties["SUPPLIER_NAME"].Value });
+            Assert.Equal(new object[] { Globals.AGlobal._gConnection.UserID, "E1", "Bridge", "Acme" }, new[] { properties["PERS_ORACLE_USER"].Value, properties["EMP_NO"].Value, properties["PROJECT_NAME"].Value, properties["SUPPLIER_NAME"].Value });
         }
 
         // A document connected to the object (:O) that objectSql writes, as a check-out leaves it, the active one of the shared Word.
