@@ -1,7 +1,7 @@
 namespace Alnovex.SignatureManagement.ViewModels
 {
     /// <summary>
-    /// The rest of the signing dialog's view model is in ProcessSignatureViewModel.2.cs.
+    /// The rest of the signing dialog's view model is in ProcessSignatureViewModel.Steps.cs.
     /// </summary>
     public partial class ProcessSignatureViewModel
     {
