@@ -821,10 +821,10 @@ namespace Alnovex.SignatureManagement.ViewModels {
         /// an extension, because FileExt drops its first character: ".docx" becomes "DOCX".
         /// </summary>
         bool CheckInDocument(DocState state) {
-            string dmrdoc = Path.GetFileName(Globals.Instance.ApplicationApi.OriginalFileName);
-            string dmrpath = Path.GetDirectoryName(Globals.Instance.ApplicationApi.OriginalFileName);
-            string fileExt = Path.GetExtension(dmrdoc) ?? string.Empty;
-            string fileName = Path.Combine(dmrpath, dmrdoc);
+            string docName = Path.GetFileName(Globals.Instance.ApplicationApi.OriginalFileName);
+            string docFolder = Path.GetDirectoryName(Globals.Instance.ApplicationApi.OriginalFileName);
+            string fileExt = Path.GetExtension(docName) ?? string.Empty;
+            string fileName = Path.Combine(docFolder, docName);
 
             WelralinDocumentInfo documentInfo = new WelralinDocumentInfo {
                 Class = Globals.AGlobal._docProp.PropertyCollection.Item("Welralin_DocClass").Value.ToString(),
