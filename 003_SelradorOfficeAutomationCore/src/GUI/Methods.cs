@@ -507,15 +507,15 @@ namespace Selrador.OfficeAutomationCore.GUI
                 //  We know the file length and don't expect it to change.  You might
                 //  instead consider a loop with a Read() to determine the length,
                 //  if you can't make that assumption.
-                long l1 = file.Length;
-                if (l1 > int.MaxValue)
+                long length = file.Length;
+                if (length > int.MaxValue)
                 {
                     throw new IOException("File too long");
                 }
 
                 //  note that you could theoretically rewrite this to allocate blocks
                 //  of memory and read in the file in chunks if it is too big.
-                int count = (int)l1;
+                int count = (int)length;
                 buffer = new byte[count];
 
                 //  A Read() call is not guaranteed to read all the data you want.

@@ -43,8 +43,8 @@ namespace Selrador.OfficeAutomationCore.GUI
         private string ComposeVersion()
         {
             // Falls back to "Unknown" when the registry value is missing.
-            string Version1 = WelralinRegistry.ReadLocalMachine("Configuration", "SetupVersion", "Unknown", false, false);
-            string Version = string.Format("Assembly version {0}", Version1);
+            string setupVersion = WelralinRegistry.ReadLocalMachine("Configuration", "SetupVersion", "Unknown", false, false);
+            string Version = string.Format("Assembly version {0}", setupVersion);
             // Globals.AGlobal.Versions is appended directly with no separator.
             return Version + Globals.AGlobal.Versions;
         }
