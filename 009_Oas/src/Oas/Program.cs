@@ -177,8 +177,8 @@ namespace Oas
                 {
                     // Positional order shared with the direct path: order number, template, target
                     // environment, profile, subject, update history, BCC.
-                    CreateOutlookMail wnd1 = new CreateOutlookMail(new String[] { orderNumber, templateName, targetEnv, profileName, subject, updateHistory, bcc});
-                    wnd1.ShowDialog();
+                    CreateOutlookMail mailForm = new CreateOutlookMail(new String[] { orderNumber, templateName, targetEnv, profileName, subject, updateHistory, bcc});
+                    mailForm.ShowDialog();
                 }
                 else
                 {                    
