@@ -81,7 +81,7 @@ namespace Alnovex.SignatureManagement.GUI
             lblLine5.Visible = false;
             lblLine6.Visible = false;
             // This blank bitmap is a placeholder until a signature image is loaded.
-            picSignature.BackgroundImage = new Bitmap(HeightMinimum, 150);
+            picSignature.BackgroundImage = new Bitmap(SignatureManager.SignatureWidth, SignatureManager.SignatureHeight);
 
             LoadSettings();
             Height = HeightMinimum;

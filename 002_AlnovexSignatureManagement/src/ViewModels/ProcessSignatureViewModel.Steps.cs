@@ -62,7 +62,7 @@ namespace Alnovex.SignatureManagement.ViewModels {
         private string _filepathPdf = string.Empty, _userName = string.Empty, _userIdentity = string.Empty;
 
 #pragma warning disable CA2000 // Dispose objects before losing scope
-        private Bitmap _picture = new Bitmap(500, 150);
+        private Bitmap _picture = new Bitmap(SignatureManager.SignatureWidth, SignatureManager.SignatureHeight);
 #pragma warning restore CA2000 // Dispose objects before losing scope
 
         private bool _processSucceeded, _publishPartPdf = true;
