@@ -53,14 +53,14 @@ namespace Alnovex.SignatureManagement.GUI
         private TextBox txtName;
         private TabPage tabSignatures;
         private GroupBox grpInitSignatureImage;
-        private TextBox textBox12;
+        private TextBox txtInitialsInPrintedLetters;
         private Button btnCaptureInitials;
         private Label lblInitialsInPrintedLetters;
         private Button btnBrowseInitials;
         private PictureBox pictureBox3;
         private Label lblInitialsSignatureImageDescription;
         private GroupBox grpSignatureImage;
-        private TextBox textBox11;
+        private TextBox txtSignatureInPrintedLetters;
         private Button btnCaptureSignature;
         private Label lblSignatureInPrintedLetters;
         private Label lblSignatureImageDescription;
@@ -319,7 +319,7 @@ namespace Alnovex.SignatureManagement.GUI
             this.tabSignatures = new System.Windows.Forms.TabPage();
             this.grpInitSignatureImage = new System.Windows.Forms.GroupBox();
             this.btnInitClear = new System.Windows.Forms.Button();
-            this.textBox12 = new System.Windows.Forms.TextBox();
+            this.txtInitialsInPrintedLetters = new System.Windows.Forms.TextBox();
             this.btnCaptureInitials = new System.Windows.Forms.Button();
             this.lblInitialsInPrintedLetters = new System.Windows.Forms.Label();
             this.btnBrowseInitials = new System.Windows.Forms.Button();
@@ -330,7 +330,7 @@ namespace Alnovex.SignatureManagement.GUI
             this.chkUseEncyption = new System.Windows.Forms.CheckBox();
             this.btnSignClear = new System.Windows.Forms.Button();
             this.txtEncryptionKey = new System.Windows.Forms.TextBox();
-            this.textBox11 = new System.Windows.Forms.TextBox();
+            this.txtSignatureInPrintedLetters = new System.Windows.Forms.TextBox();
             this.lblEncryptionKey = new System.Windows.Forms.Label();
             this.btnCaptureSignature = new System.Windows.Forms.Button();
             this.lblSignatureInPrintedLetters = new System.Windows.Forms.Label();
@@ -706,7 +706,7 @@ namespace Alnovex.SignatureManagement.GUI
             // grpInitSignatureImage
             // 
             this.grpInitSignatureImage.Controls.Add(this.btnInitClear);
-            this.grpInitSignatureImage.Controls.Add(this.textBox12);
+            this.grpInitSignatureImage.Controls.Add(this.txtInitialsInPrintedLetters);
             this.grpInitSignatureImage.Controls.Add(this.btnCaptureInitials);
             this.grpInitSignatureImage.Controls.Add(this.lblInitialsInPrintedLetters);
             this.grpInitSignatureImage.Controls.Add(this.btnBrowseInitials);
@@ -732,13 +732,13 @@ namespace Alnovex.SignatureManagement.GUI
             this.btnInitClear.Text = "Clear";
             this.btnInitClear.UseVisualStyleBackColor = true;
             // 
-            // textBox12
+            // txtInitialsInPrintedLetters
             // 
-            this.textBox12.Location = new System.Drawing.Point(350, 87);
-            this.textBox12.Margin = new System.Windows.Forms.Padding(2);
-            this.textBox12.Name = "textBox12";
-            this.textBox12.Size = new System.Drawing.Size(53, 21);
-            this.textBox12.TabIndex = 7;
+            this.txtInitialsInPrintedLetters.Location = new System.Drawing.Point(350, 87);
+            this.txtInitialsInPrintedLetters.Margin = new System.Windows.Forms.Padding(2);
+            this.txtInitialsInPrintedLetters.Name = "txtInitialsInPrintedLetters";
+            this.txtInitialsInPrintedLetters.Size = new System.Drawing.Size(53, 21);
+            this.txtInitialsInPrintedLetters.TabIndex = 7;
             // 
             // btnCaptureInitials
             // 
@@ -801,7 +801,7 @@ namespace Alnovex.SignatureManagement.GUI
             this.grpSignatureImage.Controls.Add(this.chkUseEncyption);
             this.grpSignatureImage.Controls.Add(this.btnSignClear);
             this.grpSignatureImage.Controls.Add(this.txtEncryptionKey);
-            this.grpSignatureImage.Controls.Add(this.textBox11);
+            this.grpSignatureImage.Controls.Add(this.txtSignatureInPrintedLetters);
             this.grpSignatureImage.Controls.Add(this.lblEncryptionKey);
             this.grpSignatureImage.Controls.Add(this.btnCaptureSignature);
             this.grpSignatureImage.Controls.Add(this.lblSignatureInPrintedLetters);
@@ -861,13 +861,13 @@ namespace Alnovex.SignatureManagement.GUI
             this.txtEncryptionKey.Size = new System.Drawing.Size(315, 21);
             this.txtEncryptionKey.TabIndex = 7;
             // 
-            // textBox11
+            // txtSignatureInPrintedLetters
             // 
-            this.textBox11.Location = new System.Drawing.Point(187, 114);
-            this.textBox11.Margin = new System.Windows.Forms.Padding(2);
-            this.textBox11.Name = "textBox11";
-            this.textBox11.Size = new System.Drawing.Size(315, 21);
-            this.textBox11.TabIndex = 7;
+            this.txtSignatureInPrintedLetters.Location = new System.Drawing.Point(187, 114);
+            this.txtSignatureInPrintedLetters.Margin = new System.Windows.Forms.Padding(2);
+            this.txtSignatureInPrintedLetters.Name = "txtSignatureInPrintedLetters";
+            this.txtSignatureInPrintedLetters.Size = new System.Drawing.Size(315, 21);
+            this.txtSignatureInPrintedLetters.TabIndex = 7;
             // 
             // lblEncryptionKey
             // 
