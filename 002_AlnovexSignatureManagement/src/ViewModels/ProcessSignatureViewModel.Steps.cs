@@ -586,11 +586,11 @@ namespace Alnovex.SignatureManagement.ViewModels {
             // A stored text of 80 characters or fewer counts as no signature, so an image is
             // generated from the user name instead.
             string imageBit = LoadSignatureFromDb();
-            bool existingSingature = !string.IsNullOrEmpty(imageBit);
+            bool existingSignature = !string.IsNullOrEmpty(imageBit);
 
             WelralinFile.CreateFolder(Path.GetDirectoryName(original));
 
-            if (existingSingature) {
+            if (existingSignature) {
                 // The clean image is saved first, then reopened from file and stamped. _picture
                 // itself stays unstamped in this branch.
                 _picture = new Bitmap(SignatureManager.GetSignatureImage(imageBit));
@@ -624,7 +624,7 @@ namespace Alnovex.SignatureManagement.ViewModels {
                         }
                     }
                     _picture.Save(preliminary);
-                    existingSingature = true;
+                    existingSignature = true;
                 }
                 catch (Exception ex) {
                     string exError = ex.Message;
@@ -632,11 +632,11 @@ namespace Alnovex.SignatureManagement.ViewModels {
                         exError += "\nInner exception: " + ex.InnerException.Message;
                     }
                     WelralinDebug.Instance.WriteLine(string.Format("Create signature error. Exception thrown: {0}", exError), WELRALINTraceStatus.Warning);
-                    existingSingature = false;
+                    existingSignature = false;
                 }
             }
 
-            return existingSingature;
+            return existingSignature;
         }
 
         private string LoadSignatureFromDb() {
