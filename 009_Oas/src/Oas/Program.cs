@@ -101,7 +101,7 @@ namespace Oas
         static void SendEmailCommandParser(string[] args)
         {
             bool isFormView = true;
-            bool isOderNoProvided = true;
+            bool isOrderAndBodyProvided = true;
             string orderNumber = String.Empty;
             string templateName = String.Empty;
             string profileName = String.Empty;
@@ -120,7 +120,7 @@ namespace Oas
             }
             catch
             {
-                isOderNoProvided = false;
+                isOrderAndBodyProvided = false;
             }
 
             try
@@ -171,7 +171,7 @@ namespace Oas
             {
             }
 
-            if (isOderNoProvided)
+            if (isOrderAndBodyProvided)
             {
                 if (isFormView)
                 {
