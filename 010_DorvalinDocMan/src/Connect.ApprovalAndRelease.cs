@@ -457,11 +457,11 @@ namespace Dorvalin.DocMan
 
                 // The confirmation question is asked only when the archive config item is absent.
                 // When the item is present, the user is never asked before the release.
-                bool isIFSAppDownloadRequired = true;
+                bool askReleaseQuestion = true;
 
                 if (Globals.Instance.ConfigObjects.Any(co => co.ConfigItem == "WELRALIN_DOCMAN_btnReleaseArchive"))
                 {
-                    isIFSAppDownloadRequired = false;
+                    askReleaseQuestion = false;
 
                     // When the archive config item exists and GetDocumentArchivingType returns
                     // false for the class, release is handed to the archive page and the key-based
@@ -487,31 +487,31 @@ namespace Dorvalin.DocMan
                     }
                 }
 
-                var devisionStatus = SharePointApi.IsReleasePossibleUsingKeys(doc);
+                var releaseStatus = SharePointApi.IsReleasePossibleUsingKeys(doc);
 
                 // Status "6" means the document is already released, and the method returns before
                 // any question is asked or any check-in is made.
-                if (devisionStatus == "6")
+                if (releaseStatus == "6")
                 {
                     OfficeDialog.ShowInfo(Resources.errorDocumentReleased);
                     return;
                 }
 
-                if (isIFSAppDownloadRequired)
+                if (askReleaseQuestion)
                 {
                     var isApproved = _applicationObject.CurrentDocumentInfo().IsApproved;
-                    var claus = String.Empty;
+                    var notClause = String.Empty;
                     if (!isApproved)
-                        claus = Resources.txtNot;
+                        notClause = Resources.txtNot;
                     var result = OfficeDialog.ShowMessage(
-                            String.Format(Resources.msgReleaseQuestion, _applicationObject.FileName(null, false), claus),
+                            String.Format(Resources.msgReleaseQuestion, _applicationObject.FileName(null, false), notClause),
                             null, MessageBoxButton.YesNo, null, null, MessageBoxIcon.Question, null, false, null);
                     if (result != MessageBoxResult.Yes) return;
                 }
 
                 // Only the statuses "TRUE", "3" and "31" allow a release; any other value shows
                 // the cannot-release message.
-                if (devisionStatus == "TRUE" || devisionStatus == "3" || devisionStatus == "31")
+                if (releaseStatus == "TRUE" || releaseStatus == "3" || releaseStatus == "31")
                 {
                     try
                     {

@@ -225,8 +225,8 @@ namespace Dorvalin.DocMan
 
                         if (!string.IsNullOrEmpty(openDesigner) && openDesigner.ToLower().Equals("true"))
                         {
-                            var ssss = new Designer();
-                            ssss.ShowDialog();
+                            var designer = new Designer();
+                            designer.ShowDialog();
                             _ribbon.Invalidate();
                             return;
                         }

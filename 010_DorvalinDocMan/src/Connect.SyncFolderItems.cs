@@ -341,13 +341,13 @@ namespace Dorvalin.DocMan
         {
             // Each call reloads the folder list from storage and replaces the whole collection.
             OutlookSyncFolders = new ObservableCollection<WelralinOutlookSync>(JaltaRix.OutlookSyncFolders.LoadOutlookSyncFolders());
-            foreach (var ou in OutlookSyncFolders)
+            foreach (var syncFolder in OutlookSyncFolders)
             {
                 // Paths are compared exactly and case-sensitively. If no folder matches, the
                 // method returns null.
-                if(ou.FolderPath == folderPath)
+                if(syncFolder.FolderPath == folderPath)
                 {
-                    return ou;
+                    return syncFolder;
                 }
             }
             return null;

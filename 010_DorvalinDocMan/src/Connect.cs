@@ -749,14 +749,14 @@ namespace Dorvalin.DocMan
                 // GetDocumentType is called even when no document is open. Unlike the methods
                 // above, this one has no document-count guard.
                 var docType = Globals.GetDocumentType();
-                bool sssUrl = ((docType & DocType.Spp) == DocType.Spp);
-                bool ifsUrl = (((docType & DocType.Ifs) != DocType.Ifs) && (Globals.IsSppUrlGroup()));
+                bool sppDocument = ((docType & DocType.Spp) == DocType.Spp);
+                bool sppUrlGroupDocument = (((docType & DocType.Ifs) != DocType.Ifs) && (Globals.IsSppUrlGroup()));
                 // Shown when search is configured but the executable is missing, or when the
                 // document is SPP or falls under the SPP URL group. This is the complement of
                 // ButtonSearch_GetVisible for the executable case.
                 retVal = ((Globals.Instance.ConfigObjects != null && Globals.Instance.ConfigObjects.Any(co => co.ConfigItem == ConfigItems.ButtonSearch) &&
                                     !File.Exists(srgExeLocation))
-                           || (sssUrl || ifsUrl));
+                           || (sppDocument || sppUrlGroupDocument));
             }
             catch (Exception ex)
             {

@@ -380,10 +380,10 @@ namespace Dorvalin.DocMan
 
                 if (!da.IsValidExtension(extNoDot))
                 {
-                    var aboveExtesions = da.GetValidExtensions();
+                    var validExtensions = da.GetValidExtensions();
                     OfficeDialog.ShowMessage(string.Format(Dorvalin.DocMan.Properties.Resources.msgInvalidExtension,
                             extNoDot,
-                            string.Join(", ", aboveExtesions.ToArray())), icon: WelralinFndWPF.Controls.WelralinDialog.MessageBoxIcon.Warning);
+                            string.Join(", ", validExtensions.ToArray())), icon: WelralinFndWPF.Controls.WelralinDialog.MessageBoxIcon.Warning);
                     return;
                 }
 
@@ -502,10 +502,10 @@ namespace Dorvalin.DocMan
             {
                 if (dialogHashTable.ContainsKey("FLEXIBLE_NUMBERING"))
                 {
-                    string flxNum = dialogHashTable["FLEXIBLE_NUMBERING"];
+                    string flexibleNumbering = dialogHashTable["FLEXIBLE_NUMBERING"];
                     // Flexible numbering is on only for the value "ON", compared without regard to
                     // case; a missing or empty value leaves it off.
-                    if (!string.IsNullOrEmpty(flxNum) && flxNum.ToUpper().Equals("ON"))
+                    if (!string.IsNullOrEmpty(flexibleNumbering) && flexibleNumbering.ToUpper().Equals("ON"))
                     {
                         dynDialogStartupCond.FLEXIBLE_NUMBERING = true;
                     }

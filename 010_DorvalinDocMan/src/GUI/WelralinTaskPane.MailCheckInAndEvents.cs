@@ -320,13 +320,13 @@ namespace Dorvalin.DocMan.GUI
             var connectionEntity = new WelveVia.Library.Entities.ConnectedObject("NAME", "Supplier Customers",
                                                                                           "SUPPLIER_CUSTOMER_LOV");
 
-            var ows = new WelveVia.UI.Windows.ObjectConnectionWindow.ObjectConnectionWindow(connectionEntity);
-            ows.ShowDialog();
+            var connectionWindow = new WelveVia.UI.Windows.ObjectConnectionWindow.ObjectConnectionWindow(connectionEntity);
+            connectionWindow.ShowDialog();
             
-            if (ows.Result != null && ows.Result.Count > 0)
+            if (connectionWindow.Result != null && connectionWindow.Result.Count > 0)
             {
                 // Only the first selected result is used.
-                txtSenderReceiver.Text = ows.Result[0].ObjectKeyDescription;
+                txtSenderReceiver.Text = connectionWindow.Result[0].ObjectKeyDescription;
             }
         }
 
@@ -404,17 +404,17 @@ namespace Dorvalin.DocMan.GUI
 
             using (new WelralinSwitchCursor<WelralinTaskPane>(this))
             {
-                var ows = new ObjectConnectionWindow(connectionEntity);
-                var owswih = new System.Windows.Interop.WindowInteropHelper(ows);
+                var connectionWindow = new ObjectConnectionWindow(connectionEntity);
+                var connectionWindowHelper = new System.Windows.Interop.WindowInteropHelper(connectionWindow);
                 // Giving the WPF dialog the host window as owner keeps it tied to the host window.
-                owswih.Owner = _applicationObject.GetWindowHandle();
-                ows.ShowDialog();
-                if (ows.Result != null && ows.Result.Count > 0)
+                connectionWindowHelper.Owner = _applicationObject.GetWindowHandle();
+                connectionWindow.ShowDialog();
+                if (connectionWindow.Result != null && connectionWindow.Result.Count > 0)
                 {
                     // The Tag is replaced by the picked connection; clearing restores the label's
                     // Tag.
-                    ctrl.Tag = ows.Result[0];
-                    ctrl.Text = ows.Result[0].ObjectKeyDescription;
+                    ctrl.Tag = connectionWindow.Result[0];
+                    ctrl.Text = connectionWindow.Result[0].ObjectKeyDescription;
                     SetConnectionsNumber();
                 }
             }

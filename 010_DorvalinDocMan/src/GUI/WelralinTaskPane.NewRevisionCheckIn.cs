@@ -164,11 +164,11 @@ namespace Dorvalin.DocMan.GUI
                     // the list kept in the Tag, and no attribute is added when there is no match.
                     if (reasonCell.Tag != null && reasonCell.Value != null)
                     {
-                        var reasonDesciption = reasonCell.Value.ToString();
+                        var reasonDescription = reasonCell.Value.ToString();
 
                         var reasons = reasonCell.Tag as IList<JaltaRix.ReasonForIssue>;
                         if (reasons != null)
-                            reason = reasons.FirstOrDefault(r => r.ReasonDescription == reasonDesciption);
+                            reason = reasons.FirstOrDefault(r => r.ReasonDescription == reasonDescription);
                     }
                     
 

@@ -72,15 +72,15 @@ namespace Dorvalin.DocMan.GUI.CustomPropertyList.ViewModels
 
         public void CopyListView(ListView list)
         {
-            var builer = new StringBuilder();
+            var builder = new StringBuilder();
             foreach (PropListViewModel.GridDataModel item in list.SelectedItems)
             {
                 // Each row becomes one tab-separated "Name<TAB>Value" line, which pastes into two
                 // spreadsheet columns.
-                builer.AppendLine(item.Name + "\t" + item.Val);
+                builder.AppendLine(item.Name + "\t" + item.Val);
             }
 
-            Clipboard.SetText(builer.ToString());
+            Clipboard.SetText(builder.ToString());
         }
     }
 
