@@ -50,8 +50,7 @@ namespace Dorvalin.DocMan
 
                     if (da.LogOn())
                     {
-                        MailItem mi = null;
-                        mi = (MailItem)item;
+                        MailItem mi = (MailItem)item;
                         #region if clause for mail attachments and classes etc
                         msgId = Globals.GetMessageId(mi);
 
@@ -199,9 +198,8 @@ namespace Dorvalin.DocMan
                                             attachmentModel.MessageId = messageId;
                                             attachmentModel.MailItemofAttachment = mi;
                                             attachmentModel.DocFolderPath = folderPath;
-                                            var docControl = attachmentModel;
-                                            docControl.ParentMailModel = docControl;
-                                            docControl.SetMailProperties(mips?.FirstOrDefault(
+                                            attachmentModel.ParentMailModel = attachmentModel;
+                                            attachmentModel.SetMailProperties(mips?.FirstOrDefault(
                                                 mip =>
                                                 (mi.Attachments[j].FileName.Length <= 100
                                                     ? mip.FileName
@@ -209,7 +207,7 @@ namespace Dorvalin.DocMan
                                                 mi.Attachments[j].FileName));
                                             // Items already checked in are listed but start
                                             // unselected.
-                                            docControl.Selected = !docControl.IsCheckedIn; outMailDocs.Add(docControl);
+                                            attachmentModel.Selected = !attachmentModel.IsCheckedIn; outMailDocs.Add(attachmentModel);
                                         }
                                     }
                                 }
