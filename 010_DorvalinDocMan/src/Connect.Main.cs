@@ -71,7 +71,7 @@ namespace Dorvalin.DocMan
         private string _docClass;
         private ObservableCollection<DocFormat> _docFormatsCollection;
         private int _docFormatSelectedIndex;
-        private string _selectedClassFormatDiscription;
+        private string _selectedClassFormatDescription;
         private string _objectKeyDescription;
         private bool objectMissing;
         private string _selectedFolderPath;

@@ -165,7 +165,7 @@ namespace Dorvalin.DocMan
                         {
                             // The mail item's own details are assigned first; AssignDocDetails
                             // also fills the shared fields such as _objConnectionsList and
-                            // _selectedClassFormatDiscription that the review models below copy.
+                            // _selectedClassFormatDescription that the review models below copy.
                             _doc = new WelralinDocumentInfo { Title = mi?.Subject };
                             AssignDocDetails(outlookSyncCheckinProperties, da, df, _doc, mi, null);
                             #region if ForceDefault and CheckAttachmentsUnselected
@@ -193,7 +193,7 @@ namespace Dorvalin.DocMan
                                             attachmentModel.FileName = mi.Attachments[j].FileName;
                                             attachmentModel.SelectedDocClassText = _docClass;
                                             attachmentModel.SelectedConnectedObjectsDescription = _objectKeyDescription;
-                                            attachmentModel.SelectedClassFormatDiscription = _selectedClassFormatDiscription;
+                                            attachmentModel.SelectedClassFormatDiscription = _selectedClassFormatDescription;
                                             attachmentModel.ConnectionObjects = _objConnectionsList;
                                             attachmentModel.MessageId = messageId;
                                             attachmentModel.MailItemofAttachment = mi;
@@ -263,7 +263,7 @@ namespace Dorvalin.DocMan
                                 DocumentViewModel mailModel = new DocumentViewModel
                                 {
                                     SelectedDocClassText = _docClass,
-                                    SelectedClassFormatDiscription = _selectedClassFormatDiscription,
+                                    SelectedClassFormatDiscription = _selectedClassFormatDescription,
                                     SelectedConnectedObjectsDescription = _objectKeyDescription,
                                     ConnectionObjects = _objConnectionsList,
                                     DocFolderPath = folderPath
@@ -445,7 +445,7 @@ namespace Dorvalin.DocMan
             _doc.LocalPath = WelralinRegistry.IFSCheckOutFolder(false);
             _doc.FormatSize = outlookSyncCheckinProperties?.ClassFormat != null ? outlookSyncCheckinProperties?.ClassFormat : string.Empty;
             _docFormatSelectedIndex = formats.IndexOf(formats.Where(X => X.ValueDescription == outlookSyncCheckinProperties?.DocFormat).FirstOrDefault());
-            _selectedClassFormatDiscription = outlookSyncCheckinProperties?.DocFormat;
+            _selectedClassFormatDescription = outlookSyncCheckinProperties?.DocFormat;
             if (!string.IsNullOrEmpty(outlookSyncCheckinProperties?.ObjectList))
             {
                 // The object list is ';'-separated entries of five '|'-separated parts: row id,
