@@ -57,7 +57,7 @@ namespace JaltaRix.ApplicationAPI
             // presentations never take the temp-folder naming branch or the read-only
             // keep-in-place branch below.
             var replacedFilename = activeDoc.FullName.Contains("https:");
-            // TFS 238783: Modified ValidRoot, to Globals.IfsDocsTemp + "\\Powerpoint
+            // The temporary folder is Globals.IfsDocsTemp + "\\Powerpoint".
             var ifsDocsTempPP = Path.Combine(Globals.IfsDocsTemp, "Powerpoint");
             // Every branch that builds a temp path puts it under this folder, so it must exist
             // before SaveAs is called.
@@ -73,7 +73,6 @@ namespace JaltaRix.ApplicationAPI
                 !_infoCurrent.IsSppDocument)
             {
                 // Fix for Powerpoint to save properly
-                // TFS Import Request: #220805
                 try
                 {
                     // Slides and Shapes are 1-based COM collections, so index 1 is the first slide
@@ -91,11 +90,11 @@ namespace JaltaRix.ApplicationAPI
                         // on one.
                         if (originalTitle.Length > 120)
                         {
-                            // TFS 112973: Using MaxPath in shell prevents file save.
+                            // Using MaxPath in shell prevents file save.
                             originalTitle = originalTitle.Substring(0, 120).TrimEnd('.');
                         }
 
-                        // TFS 200327: The Welralin_OriginalFile (including extension) overrides the titlename
+                        // The Welralin_OriginalFile (including extension) overrides the titlename
                         if (!string.IsNullOrWhiteSpace(OriginalFileName))
                         {
                             // On this path OriginalFileName still goes through MakeValidFileName
