@@ -960,7 +960,7 @@ namespace JaltaRix.ApplicationAPI
                 var c = tbl.Columns.Cast<DataColumn>().SingleOrDefault(col => col.ColumnName == DocTitleInfoName);
                 // Values longer than 255 characters only produce a log note here; the value is
                 // passed on unchanged.
-                if (c != null && tbl.Rows.Count > 0 && tbl.Rows[0][c].ToString().Length > 255)
+                if (c != null && tbl.Rows.Count > 0 && tbl.Rows[0][c].ToString().Length > WelralinDocProperty.MaxLength)
                 {
                     WelralinDebug.Instance.WriteLine("Property " + DocTitleInfoName + " was truncated. Length: " + tbl.Rows[0][c].ToString().Length + " characters");
                 }

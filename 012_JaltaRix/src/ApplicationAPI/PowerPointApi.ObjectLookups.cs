@@ -479,7 +479,7 @@ namespace JaltaRix.ApplicationAPI
             {
                 _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
                 var infoTool = dt.Columns.Cast<DataColumn>().SingleOrDefault(c => c.ColumnName == "DOC_TITLE_INFO");
-                if (infoTool != null && dt.Rows.Count > 0 && dt.Rows[0][infoTool].ToString().Length > 255)
+                if (infoTool != null && dt.Rows.Count > 0 && dt.Rows[0][infoTool].ToString().Length > WelralinDocProperty.MaxLength)
                     WelralinDebug.Instance.WriteLine("Property DOC_TITLE_INFO was truncated. Length: " + dt.Rows[0][infoTool].ToString().Length + " characters");
                 CheckResult(dt);
             }
