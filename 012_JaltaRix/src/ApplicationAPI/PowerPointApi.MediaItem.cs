@@ -86,9 +86,9 @@ namespace JaltaRix.ApplicationAPI
                         }
                     }
                     Microsoft.Office.Interop.PowerPoint.Shape pic = _appPowerPoint.ActiveWindow.Selection.SlideRange.Shapes.
-                       AddPicture(picPath, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, (float)(Left),
-                        (float)(Top), (float)(image.Width * (pointsToScreenFactorX)),
-                        (float)(image.Height * (pointsToScreenFactorY)));
+                       AddPicture(picPath, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, Left,
+                        Top, image.Width * pointsToScreenFactorX,
+                        image.Height * pointsToScreenFactorY);
                     string pictureName;
                     {
                         // The name and alternative text both carry the record name plus the

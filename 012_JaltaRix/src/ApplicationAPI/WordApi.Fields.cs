@@ -144,7 +144,7 @@ namespace JaltaRix.ApplicationAPI
                                         Type.Missing);
                                 if (!((WelralinDocProperty)field).IsNull)
                                 {
-                                    if (String.IsNullOrEmpty(((object)((WelralinDocProperty)field).Value).ToString())
+                                    if (String.IsNullOrEmpty(((WelralinDocProperty)field).Value.ToString())
                                         && !_appWord.ActiveWindow.View
                                             .ShowFieldCodes)
                                     {
@@ -181,7 +181,7 @@ namespace JaltaRix.ApplicationAPI
                 {
                     var txt = ((WelralinDocProperty)field).IsNull
                         ? String.Empty
-                        : ((object)((WelralinDocProperty)field).Value).ToString();
+                        : ((WelralinDocProperty)field).Value.ToString();
                     control.Range.Text = txt;
                 }
                 else
@@ -196,7 +196,7 @@ namespace JaltaRix.ApplicationAPI
                     {
                         txt = ((WelralinDocProperty)field).IsNull
                             ? String.Empty
-                            : ((object)((WelralinDocProperty)field).Value).ToString();
+                            : ((WelralinDocProperty)field).Value.ToString();
                     }
                     control.Range.Text = txt;
                 }
@@ -227,7 +227,7 @@ namespace JaltaRix.ApplicationAPI
                         // The EXCEEDLENGTH tag marks the control as holding an over-long value
                         // rather than an editable property.
                         control.Tag = "EXCEEDLENGTH";
-                        control.Range.Text = ((object)((WelralinDocProperty)field).Value).ToString();
+                        control.Range.Text = ((WelralinDocProperty)field).Value.ToString();
 
                     }
                     else
@@ -238,7 +238,7 @@ namespace JaltaRix.ApplicationAPI
 
                         if (!((WelralinDocProperty)field).IsNull)
                         {
-                            if (String.IsNullOrEmpty(((object)((WelralinDocProperty)field).Value).ToString())
+                            if (String.IsNullOrEmpty(((WelralinDocProperty)field).Value.ToString())
                                 && !_appWord.ActiveWindow.View.ShowFieldCodes)
                             {
                                 myField.ShowCodes = false;
@@ -264,7 +264,7 @@ namespace JaltaRix.ApplicationAPI
 
                     if (!((WelralinDocProperty)field).IsNull)
                     {
-                        if (String.IsNullOrEmpty(((object)((WelralinDocProperty)field).Value).ToString()) &&
+                        if (String.IsNullOrEmpty(((WelralinDocProperty)field).Value.ToString()) &&
                             !_appWord.ActiveWindow.View.ShowFieldCodes)
                         {
                             myField.ShowCodes = false;
