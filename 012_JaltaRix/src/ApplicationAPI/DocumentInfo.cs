@@ -307,12 +307,12 @@ namespace JaltaRix.ApplicationAPI
                 var customPropColl = AGlobal._docProp.PropertyCollection;
 
                 DataAccess da1 = new DataAccess();
-                string iFSApplicationV = Globals.AGlobal._gConnection.AppOwner;
+                string appOwner = Globals.AGlobal._gConnection.AppOwner;
                 // Single quotes in the key values are doubled so each value stays inside its
                 // string literal. The owner name is inserted as it is.
                 string sql = string.Format(
                     "SELECT STATE FROM {0}.EDM_FILE WHERE Doc_Class = '{1}' AND Doc_No = '{2}' AND Doc_Sheet = '{3}' AND Doc_Rev = '{4}'",
-                    iFSApplicationV,
+                    appOwner,
                     this.DocClass.Replace("'", "''"),
                     this.DocNumber.Replace("'", "''"),
                     this.DocSheet.Replace("'", "''"),

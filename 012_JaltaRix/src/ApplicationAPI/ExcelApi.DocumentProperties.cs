@@ -247,8 +247,8 @@ namespace JaltaRix.ApplicationAPI
 
             foreach (var item in this._appExcel.Sheets)
             {
-                var currentWoksheet = item as Worksheet;
-                if (currentWoksheet == null)
+                var currentWorksheet = item as Worksheet;
+                if (currentWorksheet == null)
                 {
                     continue;
                 }
@@ -263,9 +263,9 @@ namespace JaltaRix.ApplicationAPI
                 try
                 {
                     // iterate image controls
-                    foreach (var shape in currentWoksheet.Shapes.Cast<Shape>().Where(c => c.Name.Contains(";ADDOMEDIA")).ToList())
+                    foreach (var shape in currentWorksheet.Shapes.Cast<Shape>().Where(c => c.Name.Contains(";ADDOMEDIA")).ToList())
                     {
-                        this.FillShapeControl(shape, currentWoksheet);
+                        this.FillShapeControl(shape, currentWorksheet);
                     }
                 }
                 catch (Exception ex)
@@ -285,15 +285,15 @@ namespace JaltaRix.ApplicationAPI
 
             foreach (var item in this._appExcel.Sheets)
             {
-                Worksheet currentWoksheet = item as Worksheet;
-                if (currentWoksheet == null)
+                Worksheet currentWorksheet = item as Worksheet;
+                if (currentWorksheet == null)
                 {
                     continue;
                 }
 
                 try
                 {
-                    hasControls = hasControls || currentWoksheet.Shapes.Cast<Shape>().Any(c => c.Name.Contains(";ADDOMEDIA"));
+                    hasControls = hasControls || currentWorksheet.Shapes.Cast<Shape>().Any(c => c.Name.Contains(";ADDOMEDIA"));
                 }
                 catch (Exception ex)
                 {
@@ -470,14 +470,14 @@ namespace JaltaRix.ApplicationAPI
         {
             // Only the active sheet's media shapes are reset here, while filling walks every
             // worksheet.
-            var currentWoksheet = ((Workbook)this.CurrentDocument()).ActiveSheet as Worksheet;
-            if (currentWoksheet != null)
+            var currentWorksheet = ((Workbook)this.CurrentDocument()).ActiveSheet as Worksheet;
+            if (currentWorksheet != null)
             {
                 // iterate image controls
-                var shapes = currentWoksheet.Shapes.Cast<Shape>().Where(c => c.Name.Contains(";ADDOMEDIA")).ToList();
+                var shapes = currentWorksheet.Shapes.Cast<Shape>().Where(c => c.Name.Contains(";ADDOMEDIA")).ToList();
                 foreach (var shape in shapes)
                 {
-                    ClearShapeControl(shape, currentWoksheet);
+                    ClearShapeControl(shape, currentWorksheet);
                 }
             }
 
@@ -561,8 +561,8 @@ namespace JaltaRix.ApplicationAPI
                     // on with the rest.
                     try
                     {
-                        var currentNamn = currentWorkBook.Names.Item(name);
-                        currentName = currentNamn.Name;
+                        var nameItem = currentWorkBook.Names.Item(name);
+                        currentName = nameItem.Name;
                         // The format placeholder is cut off, so this tests for the plain suffix
                         // "_XML_GUID"; names containing it are kept in both the clear and the
                         // delete path.
@@ -582,10 +582,10 @@ namespace JaltaRix.ApplicationAPI
                                 excludeCell.IndexOf(currentName, StringComparison.InvariantCultureIgnoreCase) < 0 &&
                                 !currentName.StartsWith("_xlfn") &&
                                 !currentName.Contains("{0}_XML_GUID".Remove(0, "{0}".Length))
-                                 && currentNamn.Comment == "WelralinOAS"
+                                 && nameItem.Comment == "WelralinOAS"
                                 )
                             {
-                                currentNamn.Delete();
+                                nameItem.Delete();
                             }
                         }
                         else
@@ -606,7 +606,7 @@ namespace JaltaRix.ApplicationAPI
                             // whatever their tag.
                             if (
                                 prop != null &&
-                                !currentNamn.IsNamedRange() &
+                                !nameItem.IsNamedRange() &
                                 updated &&
                                 excludeCell.IndexOf(currentName, StringComparison.InvariantCultureIgnoreCase) < 0 &&
                                 !currentName.StartsWith("_xlfn") &&
@@ -616,16 +616,16 @@ namespace JaltaRix.ApplicationAPI
                                 // A delete still requires the "WelralinOAS" tag; a clear does not.
                                 if (delete)
                                 {
-                                    if (currentNamn.Comment == "WelralinOAS")
+                                    if (nameItem.Comment == "WelralinOAS")
                                     {
-                                        currentNamn.Delete();
+                                        nameItem.Delete();
                                     }
                                 }
                                 else
                                 {
                                     // Clearing keeps the name and sets its value to a single space
                                     // instead of removing it.
-                                    currentNamn.Value = " ";
+                                    nameItem.Value = " ";
                                 }
                             }
                         }

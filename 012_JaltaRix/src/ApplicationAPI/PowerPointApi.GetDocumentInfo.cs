@@ -144,7 +144,7 @@ namespace JaltaRix.ApplicationAPI
                 string docId;
                 string appName = (string)Globals.AGlobal._docProp.PropertyCollection.Value("Welralin_DocCheckedOutByApp");
                 string nativeDocNo;
-                string connectedOjectValue;
+                string connectedObjectValue;
 
                 // Only documents checked out through NativeIFS or SharePoint get the full pass
                 // with approval, issue and connected objects. Any other state takes the short path
@@ -198,7 +198,7 @@ namespace JaltaRix.ApplicationAPI
                 // The issue lookup runs after approval and before any connected object.
                 GetDocumentIssue(doc);
                 _infoText = _infoText + string.Format("   {0} {1}\n", JaltaRix.Properties.Resources.msgDocument, docId);
-                connectedOjectValue = string.Empty;
+                connectedObjectValue = string.Empty;
                 // Technical characteristics are gathered when UpdateUDA is present in the property
                 // collection or Welralin_DocUpdated reads "0". Either condition alone is enough.
                 if (Globals.AGlobal.DocProperties.PropertyCollection.Item("UpdateUDA") != null || _aDoc.GetCustomProperty(_appPowerPoint.ActivePresentation, "Welralin_DocUpdated") == "0")
@@ -211,7 +211,7 @@ namespace JaltaRix.ApplicationAPI
                         // false. This keeps UDA values already present from being replaced.
                         if (!HasAnyUdaPropertyWithValue(characteristicsTable))
                         {
-                            propertyValue = (_rowCount > 0) ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("TECHNICAL_CHARACTERISTICS", connectedOjectValue) : JaltaRix.Properties.Resources.msgNoInfoFound;
+                            propertyValue = (_rowCount > 0) ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("TECHNICAL_CHARACTERISTICS", connectedObjectValue) : JaltaRix.Properties.Resources.msgNoInfoFound;
                             if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                             {
                                 propertyValue = JaltaRix.Properties.Resources.msgAccessDenied;
@@ -250,16 +250,16 @@ namespace JaltaRix.ApplicationAPI
                 #region Employee Person
                 // An empty key string means the object is not linked. The block is skipped, but
                 // the progress step still advances.
-                connectedOjectValue = GetConnectedObjectValue("CompanyPerson");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("CompanyPerson");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetEmployeePerson(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("COMPANY_ID", connectedOjectValue),
-                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("EMP_NO", connectedOjectValue));
+                    GetEmployeePerson(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("COMPANY_ID", connectedObjectValue),
+                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("EMP_NO", connectedObjectValue));
                     // This block reads _rowCount and _displayErrorMessage as they stand after
                     // GetEmployeePerson. This method does not reset them itself, so the outcome
                     // comes from the last step that set them.
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("EMP_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("EMP_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -276,16 +276,16 @@ namespace JaltaRix.ApplicationAPI
                 // A customer order line takes precedence. When one is linked, its parent order is
                 // fetched from the line's ORDER_NO, and a separately linked CustomerOrder is not
                 // looked up.
-                connectedOjectValue = GetConnectedObjectValue("CustomerOrderLine");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("CustomerOrderLine");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetCustomerOrderLineInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedOjectValue),
-                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("LINE_NO", connectedOjectValue), Fnd.Library.WelralinClientSys.GetKeyReferenceValue("LINE_ITEM_NO", connectedOjectValue),
-                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("REL_NO", connectedOjectValue));
+                    GetCustomerOrderLineInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedObjectValue),
+                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("LINE_NO", connectedObjectValue), Fnd.Library.WelralinClientSys.GetKeyReferenceValue("LINE_ITEM_NO", connectedObjectValue),
+                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("REL_NO", connectedObjectValue));
 
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedOjectValue) + " - " +
-                          Fnd.Library.WelralinClientSys.GetKeyReferenceValue("LINE_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedObjectValue) + " - " +
+                          Fnd.Library.WelralinClientSys.GetKeyReferenceValue("LINE_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -296,9 +296,9 @@ namespace JaltaRix.ApplicationAPI
 
                     // This second lookup replaces the state left by the line lookup. The
                     // related-order text below reflects this call only.
-                    GetCustomerOrderInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedOjectValue));
+                    GetCustomerOrderInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -311,14 +311,14 @@ namespace JaltaRix.ApplicationAPI
                 else
                 {
                     // Reached only when no CustomerOrderLine is linked.
-                    connectedOjectValue = GetConnectedObjectValue("CustomerOrder");
+                    connectedObjectValue = GetConnectedObjectValue("CustomerOrder");
 
-                    if (!string.IsNullOrEmpty(connectedOjectValue))
+                    if (!string.IsNullOrEmpty(connectedObjectValue))
                     {
                         GetCustomerOrderInfo(doc,
-                            Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedOjectValue));
+                            Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedObjectValue));
                         propertyValue = _rowCount > 0
-                            ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedOjectValue)
+                            ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedObjectValue)
                             : JaltaRix.Properties.Resources.msgNoInfoFound;
                         if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                         {
@@ -333,13 +333,13 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Shop Order
-                connectedOjectValue = GetConnectedObjectValue("ShopOrd");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("ShopOrd");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetShopOrderInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedOjectValue),
-                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("RELEASE_NO", connectedOjectValue), Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SEQUENCE_NO", connectedOjectValue));
+                    GetShopOrderInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedObjectValue),
+                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("RELEASE_NO", connectedObjectValue), Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SEQUENCE_NO", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -357,7 +357,7 @@ namespace JaltaRix.ApplicationAPI
                         {
                             GetAnalysisResult(doc, _analysisNo);
                             propertyValue = _rowCount > 0
-                                ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ANALYSIS_NO", connectedOjectValue)
+                                ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ANALYSIS_NO", connectedObjectValue)
                                 : JaltaRix.Properties.Resources.msgNoInfoFound;
                             if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                             {
@@ -374,12 +374,12 @@ namespace JaltaRix.ApplicationAPI
 
                 #region Work Order
                 // Work Order, Active Separate and Active Round all take their key from WO_NO.
-                connectedOjectValue = GetConnectedObjectValue("WorkOrder");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("WorkOrder");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetWorkOrderInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("WO_NO", connectedOjectValue));
+                    GetWorkOrderInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("WO_NO", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("WO_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("WO_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -392,12 +392,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Active Separate
-                connectedOjectValue = GetConnectedObjectValue("ActiveSeparate");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("ActiveSeparate");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetActiveSeparateInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("WO_NO", connectedOjectValue));
+                    GetActiveSeparateInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("WO_NO", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("WO_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("WO_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -410,19 +410,19 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Project
-                connectedOjectValue = GetConnectedObjectValue("Project");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("Project");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
                     // The key keeps its braces, which is the form GetLUInformation receives for
                     // its parameters. The Person and Employee lookups pass null because they need
                     // no key.
                     Dictionary<string, string> ht = new Dictionary<string, string>();
-                    ht.Add("{PROJECT_ID}", Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PROJECT_ID", connectedOjectValue));
+                    ht.Add("{PROJECT_ID}", Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PROJECT_ID", connectedObjectValue));
                     utility.GetLUInformation("Project", ht, doc);
                     _rowCount = utility.Result.RowCount;
                     _displayErrorMessage = utility.Result.DisplayErrorMessage;
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PROJECT_ID", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PROJECT_ID", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -437,18 +437,18 @@ namespace JaltaRix.ApplicationAPI
                 #region Supplier
                 // IFS_10 stores the supplier link under SupplierInfoGeneral. Every other version
                 // uses SupplierInfo. Both carry SUPPLIER_ID.
-                connectedOjectValue = Globals.AGlobal.Connection.IFSVersion == Welralin.Fnd.Base.ADDOIFSVersion.IFS_10
+                connectedObjectValue = Globals.AGlobal.Connection.IFSVersion == Welralin.Fnd.Base.ADDOIFSVersion.IFS_10
                     ? GetConnectedObjectValue("SupplierInfoGeneral")
                     : GetConnectedObjectValue("SupplierInfo");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
                     Dictionary<string, string> ht = new Dictionary<string, string>();
-                    ht.Add("{SUPPLIER_ID}", Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUPPLIER_ID", connectedOjectValue));
+                    ht.Add("{SUPPLIER_ID}", Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUPPLIER_ID", connectedObjectValue));
                     utility.GetLUInformation("Supplier", ht, doc);
                     _rowCount = utility.Result.RowCount;
                     _displayErrorMessage = utility.Result.DisplayErrorMessage;
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUPPLIER_ID", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUPPLIER_ID", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -461,12 +461,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Sales Quotation
-                connectedOjectValue = GetConnectedObjectValue("OrderQuotation");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("OrderQuotation");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetSalesQuotationInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("QUOTATION_NO", connectedOjectValue));
+                    GetSalesQuotationInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("QUOTATION_NO", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("QUOTATION_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("QUOTATION_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -480,12 +480,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Purchase Order
-                connectedOjectValue = GetConnectedObjectValue("PurchaseOrder");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("PurchaseOrder");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetPurchaseOrderInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedOjectValue));
+                    GetPurchaseOrderInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -498,12 +498,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Material Requisition
-                connectedOjectValue = GetConnectedObjectValue("MaterialRequisition");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("MaterialRequisition");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetMaterialRequisitionInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedOjectValue));
+                    GetMaterialRequisitionInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ORDER_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -516,12 +516,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Mass communication
-                connectedOjectValue = GetConnectedObjectValue("CCcMassComObjectHead");
-                if (connectedOjectValue != "")
+                connectedObjectValue = GetConnectedObjectValue("CCcMassComObjectHead");
+                if (connectedObjectValue != "")
                 {
-                    GetMassCommunicationHead(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("MASS_COM_ID", connectedOjectValue));
+                    GetMassCommunicationHead(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("MASS_COM_ID", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("MASS_COM_ID", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("MASS_COM_ID", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -542,16 +542,16 @@ namespace JaltaRix.ApplicationAPI
                 #endregion Extended Metadata
 
                 #region Budget Version
-                connectedOjectValue = GetConnectedObjectValue("BudgetVersion");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("BudgetVersion");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
                     // The budget version lookup takes four key parts in this order: version, year,
                     // ledger and company.
-                    GetBudgetVersion(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("BUDGET_VERSION", connectedOjectValue),
-                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("BUDGET_YEAR", connectedOjectValue), Fnd.Library.WelralinClientSys.GetKeyReferenceValue("LEDGER_ID", connectedOjectValue),
-                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("COMPANY", connectedOjectValue));
+                    GetBudgetVersion(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("BUDGET_VERSION", connectedObjectValue),
+                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("BUDGET_YEAR", connectedObjectValue), Fnd.Library.WelralinClientSys.GetKeyReferenceValue("LEDGER_ID", connectedObjectValue),
+                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("COMPANY", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("BUDGET_VERSION", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("BUDGET_VERSION", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -565,12 +565,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Support Variance
-                connectedOjectValue = GetConnectedObjectValue("SupportVariance");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("SupportVariance");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetSupportVariance(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ISSUE_ID", connectedOjectValue));
+                    GetSupportVariance(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ISSUE_ID", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ISSUE_ID", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ISSUE_ID", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -584,12 +584,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Active Round
-                connectedOjectValue = GetConnectedObjectValue("ActiveRound");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("ActiveRound");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetActiveRound(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("WO_NO", connectedOjectValue));
+                    GetActiveRound(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("WO_NO", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("WO_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("WO_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -603,20 +603,20 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Document Subject
-                connectedOjectValue = GetConnectedObjectValue("DocSubject");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("DocSubject");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
                     // The three subject key parts are logged before the lookup so they can be
                     // compared with what GetDocSubject receives.
-                    WelralinDebug.Instance.WriteLine("SUBJECT_NO: " + Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUBJECT_NO", connectedOjectValue));
-                    WelralinDebug.Instance.WriteLine("SUBJECT_REV: " + Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUBJECT_REV", connectedOjectValue));
-                    WelralinDebug.Instance.WriteLine("SUBJECT_VER: " + Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUBJECT_VER", connectedOjectValue));
+                    WelralinDebug.Instance.WriteLine("SUBJECT_NO: " + Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUBJECT_NO", connectedObjectValue));
+                    WelralinDebug.Instance.WriteLine("SUBJECT_REV: " + Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUBJECT_REV", connectedObjectValue));
+                    WelralinDebug.Instance.WriteLine("SUBJECT_VER: " + Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUBJECT_VER", connectedObjectValue));
                     // Subject and folder are the only linked-object blocks here that report no
                     // progress step of their own.
-                    GetDocSubject(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUBJECT_NO", connectedOjectValue),
-                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUBJECT_REV", connectedOjectValue), Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUBJECT_VER", connectedOjectValue));
+                    GetDocSubject(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUBJECT_NO", connectedObjectValue),
+                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUBJECT_REV", connectedObjectValue), Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUBJECT_VER", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUBJECT_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUBJECT_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -629,15 +629,15 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Document Folder
-                connectedOjectValue = GetConnectedObjectValue("DocFolder");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("DocFolder");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
                     // The folder sequence is logged before the lookup for the same reason as the
                     // subject keys.
-                    WelralinDebug.Instance.WriteLine("FOLDER_SEQUENCE: " + Fnd.Library.WelralinClientSys.GetKeyReferenceValue("FOLDER_SEQUENCE", connectedOjectValue));
-                    GetDocFolder(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("FOLDER_SEQUENCE", connectedOjectValue));
+                    WelralinDebug.Instance.WriteLine("FOLDER_SEQUENCE: " + Fnd.Library.WelralinClientSys.GetKeyReferenceValue("FOLDER_SEQUENCE", connectedObjectValue));
+                    GetDocFolder(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("FOLDER_SEQUENCE", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("FOLDER_SEQUENCE", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("FOLDER_SEQUENCE", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -650,12 +650,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region CC Case
-                connectedOjectValue = GetConnectedObjectValue("CcCase");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("CcCase");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetCcCase(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CASE_ID", connectedOjectValue));
+                    GetCcCase(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CASE_ID", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CASE_ID", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CASE_ID", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -668,12 +668,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Part Catalog
-                connectedOjectValue = GetConnectedObjectValue("PartCatalog");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("PartCatalog");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetPartCatalog(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PART_NO", connectedOjectValue));
+                    GetPartCatalog(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PART_NO", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PART_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PART_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -687,12 +687,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Return Material
-                connectedOjectValue = GetConnectedObjectValue("ReturnMaterial");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("ReturnMaterial");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetReturnMaterial(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("RMA_NO", connectedOjectValue));
+                    GetReturnMaterial(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("RMA_NO", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("RMA_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("RMA_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -706,12 +706,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Analysis Result
-                connectedOjectValue = GetConnectedObjectValue("Analysis");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("Analysis");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetAnalysisResult(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ANALYSIS_NO", connectedOjectValue));
+                    GetAnalysisResult(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ANALYSIS_NO", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ANALYSIS_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ANALYSIS_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -725,12 +725,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Maint Task
-                connectedOjectValue = GetConnectedObjectValue("MaintTask");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("MaintTask");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetMaintTask(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("TASK_NO", connectedOjectValue));
+                    GetMaintTask(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("TASK_NO", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("TASK_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("TASK_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -743,14 +743,14 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region TenderSubmission
-                connectedOjectValue = GetConnectedObjectValue("ConCustomerTender");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("ConCustomerTender");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
                     // The tender key has three parts. Only CONTRACT_NO is shown in the text.
-                    GetTenderSubmission(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CONTRACT_NO", connectedOjectValue),
-                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CUSTOMER_LINE_NO", connectedOjectValue), Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SEQUENCE_NO", connectedOjectValue));
+                    GetTenderSubmission(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CONTRACT_NO", connectedObjectValue),
+                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CUSTOMER_LINE_NO", connectedObjectValue), Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SEQUENCE_NO", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CONTRACT_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CONTRACT_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -764,15 +764,15 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region SubProject
-                connectedOjectValue = GetConnectedObjectValue("SubProject");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("SubProject");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
                     // The sub-project is looked up with both project and sub-project IDs. Only
                     // PROJECT_ID is shown.
-                    GetSubProject(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PROJECT_ID", connectedOjectValue),
-                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUB_PROJECT_ID", connectedOjectValue));
+                    GetSubProject(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PROJECT_ID", connectedObjectValue),
+                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("SUB_PROJECT_ID", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PROJECT_ID", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PROJECT_ID", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -785,14 +785,14 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Pm Action
-                connectedOjectValue = GetConnectedObjectValue("PmAction");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("PmAction");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
                     // The PM action is keyed by number and revision. Only PM_NO is shown.
-                    GetPmAction(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PM_NO", connectedOjectValue),
-                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PM_REVISION", connectedOjectValue));
+                    GetPmAction(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PM_NO", connectedObjectValue),
+                        Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PM_REVISION", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PM_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PM_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -805,14 +805,14 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Equipment
-                connectedOjectValue = GetConnectedObjectValue("EquipmentObject");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("EquipmentObject");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
                     // Equipment needs the site CONTRACT as well as MCH_CODE. The text shows
                     // MCH_CODE.
-                    GetEquipment(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CONTRACT", connectedOjectValue), Fnd.Library.WelralinClientSys.GetKeyReferenceValue("MCH_CODE", connectedOjectValue));
+                    GetEquipment(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CONTRACT", connectedObjectValue), Fnd.Library.WelralinClientSys.GetKeyReferenceValue("MCH_CODE", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("MCH_CODE", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("MCH_CODE", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -825,12 +825,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Customer Info
-                connectedOjectValue = GetConnectedObjectValue("CustomerInfo");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("CustomerInfo");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetCustomerInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CUSTOMER_ID", connectedOjectValue));
+                    GetCustomerInfo(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CUSTOMER_ID", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CUSTOMER_ID", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CUSTOMER_ID", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -844,12 +844,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Activity
-                connectedOjectValue = GetConnectedObjectValue("Activity");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("Activity");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetActivity(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ACTIVITY_SEQ", connectedOjectValue));
+                    GetActivity(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ACTIVITY_SEQ", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ACTIVITY_SEQ", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("ACTIVITY_SEQ", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -862,12 +862,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Sales Contract
-                connectedOjectValue = GetConnectedObjectValue("SalesContract");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("SalesContract");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetSalesContract(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CONTRACT_NO", connectedOjectValue));
+                    GetSalesContract(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CONTRACT_NO", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CONTRACT_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("CONTRACT_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -881,12 +881,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Company Object
-                connectedOjectValue = GetConnectedObjectValue("Company");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("Company");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetCompanyObject(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("COMPANY", connectedOjectValue));
+                    GetCompanyObject(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("COMPANY", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("COMPANY", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("COMPANY", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -900,12 +900,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Package Object
-                connectedOjectValue = GetConnectedObjectValue("DocPackageId");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("DocPackageId");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetPackageObject(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PACKAGE_NO", connectedOjectValue));
+                    GetPackageObject(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PACKAGE_NO", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PACKAGE_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PACKAGE_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -919,12 +919,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Work Order Quotation
-                connectedOjectValue = GetConnectedObjectValue("WorkOrderQuotation");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("WorkOrderQuotation");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetWorkOrderQuotation(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("QUOTATION_ID", connectedOjectValue));
+                    GetWorkOrderQuotation(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("QUOTATION_ID", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("QUOTATION_ID", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("QUOTATION_ID", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -938,12 +938,12 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Incident Case
-                connectedOjectValue = GetConnectedObjectValue("CIncidentCase");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("CIncidentCase");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
-                    GetIncidentCase(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("INCIDENT_REFERENCE_NO", connectedOjectValue));
+                    GetIncidentCase(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("INCIDENT_REFERENCE_NO", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("INCIDENT_REFERENCE_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("INCIDENT_REFERENCE_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {
@@ -957,13 +957,13 @@ namespace JaltaRix.ApplicationAPI
                 #endregion
 
                 #region Engineering Part Revision
-                connectedOjectValue = GetConnectedObjectValue("EngPartRevision");
-                if (!string.IsNullOrEmpty(connectedOjectValue))
+                connectedObjectValue = GetConnectedObjectValue("EngPartRevision");
+                if (!string.IsNullOrEmpty(connectedObjectValue))
                 {
                     // The engineering part is keyed by number and revision. Only PART_NO is shown.
-                    GetEngPartRevision(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PART_NO", connectedOjectValue), Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PART_REV", connectedOjectValue));
+                    GetEngPartRevision(doc, Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PART_NO", connectedObjectValue), Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PART_REV", connectedObjectValue));
                     propertyValue = _rowCount > 0
-                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PART_NO", connectedOjectValue)
+                        ? Fnd.Library.WelralinClientSys.GetKeyReferenceValue("PART_NO", connectedObjectValue)
                         : JaltaRix.Properties.Resources.msgNoInfoFound;
                     if (_displayErrorMessage.IndexOf(_errorFraction) > 0)
                     {

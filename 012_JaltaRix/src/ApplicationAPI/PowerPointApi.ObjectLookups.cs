@@ -478,9 +478,9 @@ namespace JaltaRix.ApplicationAPI
 
             {
                 _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
-                var infoTool = dt.Columns.Cast<DataColumn>().SingleOrDefault(c => c.ColumnName == "DOC_TITLE_INFO");
-                if (infoTool != null && dt.Rows.Count > 0 && dt.Rows[0][infoTool].ToString().Length > WelralinDocProperty.MaxLength)
-                    WelralinDebug.Instance.WriteLine("Property DOC_TITLE_INFO was truncated. Length: " + dt.Rows[0][infoTool].ToString().Length + " characters");
+                var titleInfoColumn = dt.Columns.Cast<DataColumn>().SingleOrDefault(c => c.ColumnName == "DOC_TITLE_INFO");
+                if (titleInfoColumn != null && dt.Rows.Count > 0 && dt.Rows[0][titleInfoColumn].ToString().Length > WelralinDocProperty.MaxLength)
+                    WelralinDebug.Instance.WriteLine("Property DOC_TITLE_INFO was truncated. Length: " + dt.Rows[0][titleInfoColumn].ToString().Length + " characters");
                 CheckResult(dt);
             }
 

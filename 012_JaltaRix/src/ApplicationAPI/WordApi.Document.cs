@@ -50,8 +50,8 @@ namespace JaltaRix.ApplicationAPI {
             }
             object oMissing = Type.Missing;
             object fileName = null;
-            var fxDir = Path.Combine(Globals.IfsDocsTemp, "Word");
-            if (!Directory.Exists(fxDir))  Directory.CreateDirectory(fxDir);
+            var tempDirectory = Path.Combine(Globals.IfsDocsTemp, "Word");
+            if (!Directory.Exists(tempDirectory))  Directory.CreateDirectory(tempDirectory);
             // This branch handles a new, never-saved document, whose FullName is not a rooted
             // path. Documents with "https:" in the name, and documents the current info marks as
             // Spp, keep their own location.
@@ -78,12 +78,12 @@ namespace JaltaRix.ApplicationAPI {
                     fileNameFromDoc = OriginalFileName;
                 }
 
-                fileName = Path.Combine(fxDir, Globals.MakeValidFileName(fileNameFromDoc)) + (cDoc.HasVBProject ? ".DOCM" : ".DOCX");
+                fileName = Path.Combine(tempDirectory, Globals.MakeValidFileName(fileNameFromDoc)) + (cDoc.HasVBProject ? ".DOCM" : ".DOCX");
             }
             else if(cDoc.ReadOnly && saveReadonly){
                 // A read-only document is copied into the temporary folder under its own name.
                 // With saveReadonly false it falls through to the Save or prompt branches.
-                fileName = Path.Combine(fxDir, cDoc.Name);
+                fileName = Path.Combine(tempDirectory, cDoc.Name);
             }
 
             var doc = cDoc;

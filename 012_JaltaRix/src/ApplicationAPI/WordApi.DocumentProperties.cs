@@ -281,7 +281,7 @@ namespace JaltaRix.ApplicationAPI
             string docClass = EscapeSqlValue((Globals.AGlobal._docProp.PropertyCollection.Value("DOC_CLASS")).ToString());
             string docNumber = EscapeSqlValue((Globals.AGlobal._docProp.PropertyCollection.Value("DOC_NUMBER")).ToString());
             string docRev = EscapeSqlValue((Globals.AGlobal._docProp.PropertyCollection.Value("DOC_REVISION")).ToString());
-            string docshetet = EscapeSqlValue((Globals.AGlobal._docProp.PropertyCollection.Value("DOC_SHEET")).ToString());
+            string docSheet = EscapeSqlValue((Globals.AGlobal._docProp.PropertyCollection.Value("DOC_SHEET")).ToString());
 
             string sql = string.Empty;
             // Only Ifs7 has its own template; all other versions share SelectDocumentIssue.
@@ -292,7 +292,7 @@ namespace JaltaRix.ApplicationAPI
                     Replace("{DOC_CLASS}", docClass).
                     Replace("{DOC_NUMBER}", docNumber).
                     Replace("{DOC_REVISION}", docRev).
-                    Replace("{DOC_SHEET}", docshetet);
+                    Replace("{DOC_SHEET}", docSheet);
             }
             else
             {
@@ -301,7 +301,7 @@ namespace JaltaRix.ApplicationAPI
                     Replace("{DOC_CLASS}", docClass).
                     Replace("{DOC_NUMBER}", docNumber).
                     Replace("{DOC_REVISION}", docRev).
-                    Replace("{DOC_SHEET}", docshetet);
+                    Replace("{DOC_SHEET}", docSheet);
             }
 
             using (DataTable tbl = _aData.RunSQLQuery(sql))
@@ -403,7 +403,7 @@ namespace JaltaRix.ApplicationAPI
                 Replace("{DOC_CLASS}", docClass).
                 Replace("{DOC_NUMBER}", docNumber).
                 Replace("{DOC_REVISION}", docRev).
-                Replace("{DOC_SHEET}", docshetet);
+                Replace("{DOC_SHEET}", docSheet);
 
             using (DataTable tbl = _aData.RunSQLQuery(sql))
             {

@@ -653,9 +653,9 @@ namespace JaltaRix.ApplicationAPI
             var prop = properties?.Cast<DocumentProperty>().FirstOrDefault(p => p.Name == "DOC_REVISION");
             if (prop != null && !string.IsNullOrEmpty(wordRevision))
             {
-                var abaRevision = prop.Value.ToString();
+                var fileRevision = prop.Value.ToString();
 
-                if (!string.IsNullOrEmpty(abaRevision) && abaRevision != wordRevision)
+                if (!string.IsNullOrEmpty(fileRevision) && fileRevision != wordRevision)
                 {
                     // The existing file is another revision than we opened the dialog with.  Abort to avaid corruption...
                     if (_infoCurrent.IsReadOnly)
@@ -714,13 +714,13 @@ namespace JaltaRix.ApplicationAPI
                             if (found)
                             {
                                 OfficeDialog.ShowMessage(string.Format(JaltaRix.Properties.Resources.warningNewRevision,
-                                    abaRevision, wordRevision), null, MessageBoxButton.OK, null, null, WelralinFndWPF.Controls.WelralinDialog.MessageBoxIcon.Information, null, false, null);
+                                    fileRevision, wordRevision), null, MessageBoxButton.OK, null, null, WelralinFndWPF.Controls.WelralinDialog.MessageBoxIcon.Information, null, false, null);
                             }
                         }
                         catch
                         {
                             WelralinDebug.Instance.WriteLine(string.Format(JaltaRix.Properties.Resources.warningNewRevision,
-                                abaRevision, wordRevision), WELRALINTraceStatus.Information);
+                                fileRevision, wordRevision), WELRALINTraceStatus.Information);
                         }
 
                         _infoCurrent.UpdateRevision = false;
