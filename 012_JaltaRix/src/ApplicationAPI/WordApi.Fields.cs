@@ -59,7 +59,7 @@ namespace JaltaRix.ApplicationAPI
                         // those cells stay empty.
                         try
                         {
-                            object pptx = string.Format("DOCPROPERTY \"{0}\"", fields[row][col].Name);
+                            object cellFieldCode = string.Format("DOCPROPERTY \"{0}\"", fields[row][col].Name);
                             // Word's Rows and Cells collections are 1-based, so the loop indexes
                             // are offset by one.
                             var rng = tbl.Rows[row + 1].Cells[col + 1].Range;
@@ -67,7 +67,7 @@ namespace JaltaRix.ApplicationAPI
                             // at that point and does not replace the whole cell range.
                             rng.End = rng.Start;
                             var myField = _appWord.Selection.Fields
-                                    .Add(rng, Type.Missing, ref pptx, Type.Missing);
+                                    .Add(rng, Type.Missing, ref cellFieldCode, Type.Missing);
 
                             // The new field follows the window's current field-code display.
                             myField.ShowCodes =
@@ -84,8 +84,7 @@ namespace JaltaRix.ApplicationAPI
 
             // The name is quoted so that a property name with spaces stays one DOCPROPERTY
             // argument.
-            var odd = "DOCPROPERTY \"" + (((WelralinDocProperty)field).Name) + "\"";
-            object fld = $"{odd}";
+            object fieldCode = "DOCPROPERTY \"" + ((WelralinDocProperty)field).Name + "\"";
 
             // Editable properties get a content control instead of a field, so their text can be
             // typed over in the document.
@@ -140,7 +139,7 @@ namespace JaltaRix.ApplicationAPI
                             try
                             {
                                 var myField = _appWord.Selection.Fields
-                                    .Add(_appWord.Selection.Range, Type.Missing, ref fld,
+                                    .Add(_appWord.Selection.Range, Type.Missing, ref fieldCode,
                                         Type.Missing);
                                 if (!((WelralinDocProperty)field).IsNull)
                                 {
@@ -233,7 +232,7 @@ namespace JaltaRix.ApplicationAPI
                     else
                     {
                         var myField = _appWord.Selection.Fields
-                            .Add(_appWord.Selection.Range, Type.Missing, ref fld,
+                            .Add(_appWord.Selection.Range, Type.Missing, ref fieldCode,
                                 Type.Missing);
 
                         if (!((WelralinDocProperty)field).IsNull)
@@ -259,7 +258,7 @@ namespace JaltaRix.ApplicationAPI
                 else
                 {
                     var myField = _appWord.Selection.Fields
-                        .Add(_appWord.Selection.Range, Type.Missing, ref fld, Type.Missing);
+                        .Add(_appWord.Selection.Range, Type.Missing, ref fieldCode, Type.Missing);
 
 
                     if (!((WelralinDocProperty)field).IsNull)
