@@ -176,10 +176,10 @@ namespace JaltaRix
             // Every lookup returns the first match, so prefixes, names and non-empty view names
             // must stay unique here. Keys lists all key columns of the view, in order. For
             // example, COMPANY_PERSON needs both COMPANY_ID and EMP_NO.
-            var lus = new List<ConnectedObject>();
+            var logicalUnits = new List<ConnectedObject>();
 
             #region meta-attributes in general things
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "DocFolder",
                 DisplayText = "Document folder",
@@ -188,7 +188,7 @@ namespace JaltaRix
                 Keys = new string[] { "FOLDER_SEQUENCE" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "PersonInfo",
                 DisplayText = "Personal info",
@@ -196,7 +196,7 @@ namespace JaltaRix
                 ViewName = "PERSON_INFO",
                 Keys = new string[] { "PERSON_ID" }
             });
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "CompanyPerson",
                 DisplayText = "Employee",
@@ -205,7 +205,7 @@ namespace JaltaRix
                 Keys = new string[] { "COMPANY_ID", "EMP_NO" }
             });
             
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "SalesContract",
                 DisplayText = "Sales contract",
@@ -214,7 +214,7 @@ namespace JaltaRix
                 Keys = new string[] { "CONTRACT_NO" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "CustomerInfo",
                 DisplayText = "Customer Info",
@@ -222,7 +222,7 @@ namespace JaltaRix
                 ViewName = "CUSTOMER_INFO",
                 Keys = new string[] { "CUSTOMER_ID" }
             });
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "Company",
                 DisplayText = "Company",
@@ -230,7 +230,7 @@ namespace JaltaRix
                 ViewName = "COMPANY",
                 Keys = new string[] { "COMPANY" }
             });
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "DocPackageId",
                 DisplayText = "Package Id",
@@ -241,7 +241,7 @@ namespace JaltaRix
           
             // Empty name and view, so only the EMP prefix reaches this entry. Keys holds one empty
             // string, not an empty array.
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "",
                 DisplayText = "Personal employee information",
@@ -251,7 +251,7 @@ namespace JaltaRix
             });
 
             // Keys holds one empty string rather than a key column.
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "DocumentInfo",
                 DisplayText = "Document",
@@ -262,7 +262,7 @@ namespace JaltaRix
             #endregion
 
             #region add meta-attributes for prefinput variables
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "SubProject",
                 DisplayText = "Sub project",
@@ -271,7 +271,7 @@ namespace JaltaRix
                 Keys = new string[] { "PROJECT_ID", "SUB_PROJECT_ID" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "CustomerOrderLine",
                 DisplayText = "Customer Order Line",
@@ -280,7 +280,7 @@ namespace JaltaRix
                 Keys = new string[] { "ORDER_NO", "LINE_NO", "REL_NO", "LINE_ITEM_NO" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "Project",
                 DisplayText = "Project",
@@ -291,7 +291,7 @@ namespace JaltaRix
 
             // No view, so view lookups never return this entry. It is reached by prefix or name
             // only.
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "CCcMassComObjectHead",
                 DisplayText = "Mass Communication Head",
@@ -300,7 +300,7 @@ namespace JaltaRix
                 Keys = new string[] { "MASS_COM_ID" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "SupplierInfo",
                 DisplayText = "Supplier info",
@@ -309,7 +309,7 @@ namespace JaltaRix
                 Keys = new string[] { "SUPPLIER_ID" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "ReturnMaterial",
                 DisplayText = "Return material",
@@ -319,7 +319,7 @@ namespace JaltaRix
             });
 
             // Four-part key; all four values are needed to identify one row.
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "BudgetVersion",
                 DisplayText = "BudgetVersion",
@@ -328,7 +328,7 @@ namespace JaltaRix
                 Keys = new string[] { "COMPANY", "LEDGER_ID", "BUDGET_YEAR", "BUDGET_VERSION" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "PartCatalog",
                 DisplayText = "Part Catalog",
@@ -337,7 +337,7 @@ namespace JaltaRix
                 Keys = new string[] { "PART_NO" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "EquipmentObject",
                 DisplayText = "EquipmentObject",
@@ -346,7 +346,7 @@ namespace JaltaRix
                 Keys = new string[] { "CONTRACT", "MCH_CODE" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "Activity",
                 DisplayText = "Activity",
@@ -355,7 +355,7 @@ namespace JaltaRix
                 Keys = new string[] { "ACTIVITY_SEQ" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "ConCustomerTender",
                 DisplayText = "Con Customer Tender",
@@ -364,7 +364,7 @@ namespace JaltaRix
                 Keys = new string[] { "CONTRACT_NO", "CUSTOMER_LINE_NO", "SEQUENCE_NO" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "EngPartRevision",
                 DisplayText = "Engineering Part Revision",
@@ -373,7 +373,7 @@ namespace JaltaRix
                 Keys = new string[] { "PART_NO", "PART_REV" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "WorkOrder",
                 DisplayText = "Work order",
@@ -383,7 +383,7 @@ namespace JaltaRix
             });
 
             // Shares WO_NO with WorkOrder and ActiveRound. The view decides which object is meant.
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "ActiveSeparate",
                 DisplayText = "Active Separate",
@@ -392,7 +392,7 @@ namespace JaltaRix
                 Keys = new string[] { "WO_NO" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "CustomerOrder",
                 DisplayText = "Customer order",
@@ -401,7 +401,7 @@ namespace JaltaRix
                 Keys = new string[] { "ORDER_NO" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "ShopOrd",
                 DisplayText = "Shop order",
@@ -410,7 +410,7 @@ namespace JaltaRix
                 Keys = new string[] { "ORDER_NO", "RELEASE_NO", "SEQUENCE_NO" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "PurchaseOrder",
                 DisplayText = "Purchase Order",
@@ -419,7 +419,7 @@ namespace JaltaRix
                 Keys = new string[] { "ORDER_NO" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "OrderQuotation",
                 DisplayText = "Sales Quotation",
@@ -429,7 +429,7 @@ namespace JaltaRix
             });
 
             // No view; it is reached by prefix or name only.
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "SupportVariance",
                 DisplayText = "Support Variance",
@@ -438,7 +438,7 @@ namespace JaltaRix
                 Keys = new string[] { "ISSUE_ID" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "MaterialRequisition",
                 DisplayText = "Material Requisition",
@@ -447,7 +447,7 @@ namespace JaltaRix
                 Keys = new string[] { "ORDER_CLASS", "ORDER_NO" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "ActiveRound",
                 DisplayText = "Active round",
@@ -456,7 +456,7 @@ namespace JaltaRix
                 Keys = new string[] { "WO_NO" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "CcCase",
                 DisplayText = "Cc Case",
@@ -465,7 +465,7 @@ namespace JaltaRix
                 Keys = new string[] { "CASE_ID" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "Analysis",
                 DisplayText = "Analysis",
@@ -474,7 +474,7 @@ namespace JaltaRix
                 Keys = new string[] { "ANALYSIS_NO" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "PmAction",
                 DisplayText = "PmAction",
@@ -483,7 +483,7 @@ namespace JaltaRix
                 Keys = new string[] { "PM_NO", "PM_REVISION" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "MaintTask",
                 DisplayText = "Maintenance Order Task",
@@ -493,7 +493,7 @@ namespace JaltaRix
             });
 
             // No view and no key column; it is reached by prefix or name only.
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "CIncidentCase",
                 DisplayText = "Incident Case",
@@ -502,7 +502,7 @@ namespace JaltaRix
                 Keys = new string[] { "" }
             });
 
-            lus.Add(new ConnectedObject()
+            logicalUnits.Add(new ConnectedObject()
             {
                 Lu_Name = "WorkOrderQuotation",
                 DisplayText = "Work Order Quotation",
@@ -511,7 +511,7 @@ namespace JaltaRix
                 Keys = new string[] { "QUOTATION_NO" }
             });
             #endregion
-            return lus;
+            return logicalUnits;
         }
     }
 }

@@ -70,8 +70,8 @@ namespace JaltaRix.ApplicationAPI
             try
             {
                 using (Image image = Image.FromFile(picPath))
-                using (Bitmap btm = (Bitmap)image)
-                using (Bitmap scratch = new Bitmap(btm.Width, btm.Height))
+                using (Bitmap bitmap = (Bitmap)image)
+                using (Bitmap scratch = new Bitmap(bitmap.Width, bitmap.Height))
                 using (Graphics imgGraphics = Graphics.FromImage(scratch))
                 {
                     foreach (Shape shape in _appPowerPoint.ActiveWindow.Selection.SlideRange.Shapes)
