@@ -45,9 +45,9 @@ namespace JaltaRix.Welvoro.Impl
 
         internal void HookUpEvents()
         {
-            ((Word.ApplicationEvents4_Event)app).WindowSelectionChange += vr;
-            Merge.IsPreviewingResultsChanged += vs;
-            Merge.Navigator.CurrentChanged += vt;
+            ((Word.ApplicationEvents4_Event)app).WindowSelectionChange += ExpandTableFieldsOnSelectionChange;
+            Merge.IsPreviewingResultsChanged += RenderTableFieldsOnPreviewChange;
+            Merge.Navigator.CurrentChanged += RenderTableFieldsOnRecordChange;
         }
     }
 }

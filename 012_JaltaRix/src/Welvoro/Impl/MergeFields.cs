@@ -123,7 +123,7 @@ namespace JaltaRix.Welvoro.Impl
             finally { _expandingTableFields = false; }
         }
 
-        private void vr(Selection sel)
+        private void ExpandTableFieldsOnSelectionChange(Selection sel)
         {
             this.ExpandTableFields();
         }
@@ -241,12 +241,12 @@ namespace JaltaRix.Welvoro.Impl
             }
         }
 
-        private void vs(bool old, bool @new)
+        private void RenderTableFieldsOnPreviewChange(bool old, bool @new)
         {
             RenderTableFields();
         }
 
-        private void vt(int old, int @new)
+        private void RenderTableFieldsOnRecordChange(int old, int @new)
         {
             RenderTableFields();
         }
