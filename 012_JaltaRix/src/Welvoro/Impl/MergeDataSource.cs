@@ -278,8 +278,8 @@ namespace JaltaRix.Welvoro.Impl
                 // Records[i]. SelectedRecordsImpl relies on this.
                 this.ForEach((rec, i) =>
                 {
-                    var cmd2 = conn.CreateCommand();
-                    cmd2.CommandText = string.Format("INSERT INTO foo ({0}) VALUES ({1})",
+                    var insertCommand = conn.CreateCommand();
+                    insertCommand.CommandText = string.Format("INSERT INTO foo ({0}) VALUES ({1})",
                         _schema.Select(pi => string.Format("[{0}]", pi.MergeDisplayName().Replace(" ", "_"))).StringJoin(),
                         _schema.Select(pi => "?").StringJoin());
                     foreach (var field in _schema)
@@ -290,9 +290,9 @@ namespace JaltaRix.Welvoro.Impl
                             ? rec.Fields[field]
                             : string.Format(Resources.dataSource_X_Records, rec.Tables[field].Count());
                         // A null value is written as an empty string.
-                        cmd2.Parameters.AddWithValue("?", fieldValue ?? string.Empty);
+                        insertCommand.Parameters.AddWithValue("?", fieldValue ?? string.Empty);
                     }
-                    cmd2.ExecuteNonQuery();
+                    insertCommand.ExecuteNonQuery();
                 });
                 File.SetAttributes(_dbpath, FileAttributes.Hidden|FileAttributes.System);
             }
