@@ -610,9 +610,9 @@ namespace JaltaRix.Welvoro.Impl
                                 // Printing runs on a background worker, so this loop does not wait
                                 // for the printer. The receiver is passed so the worker records
                                 // its lines as sent.
-                                var bwSlipPrint0 = new BackgroundWorker();
-                                bwSlipPrint0.DoWork += PdfPrinter_DoWork;
-                                bwSlipPrint0.RunWorkerAsync(new WelralinPrintInfo { Fi = fi, Printer = printer, Receiver = obj });
+                                var bwSlipPrint = new BackgroundWorker();
+                                bwSlipPrint.DoWork += PdfPrinter_DoWork;
+                                bwSlipPrint.RunWorkerAsync(new WelralinPrintInfo { Fi = fi, Printer = printer, Receiver = obj });
                             }
                         }
                         catch (Exception ex)
