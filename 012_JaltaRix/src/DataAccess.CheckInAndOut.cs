@@ -232,7 +232,7 @@ namespace JaltaRix
                                 {
                                     var tempFileName = Path.GetTempFileName();
                                     File.Delete(tempFileName);
-                                    fileName = Path.Combine(Path.ChangeExtension(tempFileName, Path.GetExtension(doc.FullFileName)));
+                                    fileName = Path.ChangeExtension(tempFileName, Path.GetExtension(doc.FullFileName));
                                     File.Copy(doc.FullFileName, fileName);
                                 }
                                 var viewFileName = string.Empty;
@@ -243,7 +243,7 @@ namespace JaltaRix
                                     {
                                         var tempFileName = Path.GetTempFileName();
                                         File.Delete(tempFileName);
-                                        viewFileName = Path.Combine(Path.ChangeExtension(tempFileName, doc.ViewExt));
+                                        viewFileName = Path.ChangeExtension(tempFileName, doc.ViewExt);
                                         File.Copy(Path.ChangeExtension(doc.FullFileName, doc.ViewExt), viewFileName);
                                     }
                                 }
@@ -533,7 +533,7 @@ namespace JaltaRix
                                 {
                                     var tempFileName = Path.GetTempFileName();
                                     File.Delete(tempFileName);
-                                    fileName = Path.Combine(Path.ChangeExtension(tempFileName, Path.GetExtension(doc.FullFileName)));
+                                    fileName = Path.ChangeExtension(tempFileName, Path.GetExtension(doc.FullFileName));
                                     File.Copy(doc.FullFileName, fileName);
                                 }
                                 var viewFileName = string.Empty;
@@ -544,7 +544,7 @@ namespace JaltaRix
                                     {
                                         var tempFileName = Path.GetTempFileName();
                                         File.Delete(tempFileName);
-                                        viewFileName = Path.Combine(Path.ChangeExtension(tempFileName, doc.ViewExt));
+                                        viewFileName = Path.ChangeExtension(tempFileName, doc.ViewExt);
                                         File.Copy(Path.ChangeExtension(doc.FullFileName, doc.ViewExt), viewFileName);
                                     }
                                 }
