@@ -70,7 +70,7 @@ namespace JaltaRix
 
                     var profileValues = profileValue.Split(new string[] {
                     ";"
-                }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.ToString()).ToList();
+                }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                     // Any earlier entry for this id is removed, so the document appears once and
                     // is placed last as the newest. Entries are stored as "id||".
