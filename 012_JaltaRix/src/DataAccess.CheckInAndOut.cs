@@ -23,7 +23,7 @@ namespace JaltaRix
         /// upper case, because every comparison below is exact.
         /// </summary>
         public bool CheckInAndOutDocument(WelralinDocumentInfo doc, string operation, string setState, bool useStreaming = false,
-            bool useTempFileToStreamDataFrom = false, bool useTemplete = false)
+            bool useTempFileToStreamDataFrom = false, bool useTemplate = false)
         {
             // The stored setting can only switch streaming on, never off. On IFS7 it is forced off
             // further down whatever the caller or setting asked for.
@@ -211,7 +211,7 @@ namespace JaltaRix
                             {
                                 // A VIEW document is opened through the view stream and is not
                                 // added to the recently used list.
-                                bool result = doUpdateRecentlyUsed ? Globals.AGlobal._gDbAccess.CheckOutDocumentStream(ref doc, true, useTemplete)
+                                bool result = doUpdateRecentlyUsed ? Globals.AGlobal._gDbAccess.CheckOutDocumentStream(ref doc, true, useTemplate)
                                     : Globals.AGlobal._gDbAccess.OpenViewDocumentStream(ref doc);
 
                                 if (doUpdateRecentlyUsed & result)
