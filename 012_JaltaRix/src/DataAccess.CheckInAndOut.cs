@@ -45,14 +45,14 @@ namespace JaltaRix
             }
             if (LogOn())
             {
-                var templete = false;
+                var connectionRequired = false;
                 // The object connection check applies only when streaming was set up before the
                 // command and the target state is RELEASE. It fails before any command is sent.
                 if ((Stream) && (setState == "RELEASE"))
                 {
-                    if (ObjectConnectionRequired(doc.Class, ref templete))
+                    if (ObjectConnectionRequired(doc.Class, ref connectionRequired))
                     {
-                        if (templete)
+                        if (connectionRequired)
                         {
                             var dt = GetObjectConnections((doc));
                             if ((dt == null) || (dt.Rows.Count < 1))
