@@ -349,7 +349,6 @@ namespace JaltaRix
         {
             if (LogOn())
             {
-                string appOwner = Globals.AGlobal._gConnection.AppOwner;
                 MessageBox.Show(Ada.GetDynamicDialogXML(string.Empty, string.Empty, string.Empty, string.Empty));
             }
         }
