@@ -675,7 +675,7 @@ namespace JaltaRix
             return false;
         }
 
-        public bool ApproveDocument_(WelralinDocumentInfo doc)
+        public bool ApproveDocumentWithoutRelease(WelralinDocumentInfo doc)
         {
             if (this.LogOn())
             {
