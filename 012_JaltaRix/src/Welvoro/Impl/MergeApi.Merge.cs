@@ -137,27 +137,27 @@ namespace JaltaRix.Welvoro.Impl
             }
 
             // Sjekker at ingen avsendere av meldinger mangler
-            var new_list = DataSource.Select(rec => rec.Raw.AssertCast<Notice>()).ToList();
-            // new_list ends up holding the unselected notices. Remove takes out one equal element
+            var unselectedNotices = DataSource.Select(rec => rec.Raw.AssertCast<Notice>()).ToList();
+            // The list ends up holding the unselected notices. Remove takes out one equal element
             // per selected notice.
             foreach (var r in records)
-                new_list.Remove(r);
+                unselectedNotices.Remove(r);
 
-            var rud = new List<string>();
+            var partlySelectedOwners = new List<string>();
             // An unselected notice that shares an owner with a selected one means that owner's
             // notices are only partly selected. Each such owner is listed once.
             foreach (var r in records)
-                if (new_list.Exists(n => n.OwnerName == r.OwnerName))
+                if (unselectedNotices.Exists(n => n.OwnerName == r.OwnerName))
                 {
-                    var smRecipient = new_list.FirstOrDefault(n => n.OwnerName == r.OwnerName).OwnerName;
-                    if (!rud.Contains(smRecipient))
-                        rud.Add(smRecipient);
+                    var smRecipient = unselectedNotices.FirstOrDefault(n => n.OwnerName == r.OwnerName).OwnerName;
+                    if (!partlySelectedOwners.Contains(smRecipient))
+                        partlySelectedOwners.Add(smRecipient);
                 }
 
-            if (rud.Count > 0)
+            if (partlySelectedOwners.Count > 0)
             {
                 var msg = string.Empty;
-                foreach (var sm in rud)
+                foreach (var sm in partlySelectedOwners)
                 {
                     msg += Environment.NewLine + sm;
                 }
