@@ -1330,7 +1330,7 @@ namespace JaltaRix.Welvoro.Impl
                     // Fallback for a code that holds a display name. A property matches when
                     // exactly one of the known languages gives that name with spaces as
                     // underscores, and at most one property may match.
-                    Func<string, PropertyInfo> try_unlocalize = actual_text => this.DataSource.Schema.AssertSingleOrDefault(p => locales.Count(locale => (p.MergeDisplayName(locale) as string).Replace(" ", "_") == actual_text) == 1);
+                    Func<string, PropertyInfo> try_unlocalize = actual_text => this.DataSource.Schema.AssertSingleOrDefault(p => locales.Count(locale => p.MergeDisplayName(locale).Replace(" ", "_") == actual_text) == 1);
                     var actual = this.DataSource.Schema.AssertSingleOrDefault(p => p.MergeFieldName() == field_name);
                     actual = actual ?? try_unlocalize(field_name);
                     if (actual != null)
