@@ -551,12 +551,9 @@ namespace ObdeTra {
                 if (_createFromTemplate) 
                 {
 
-                    //Bug 78255, Start
                     DocClassFormatTreeItem df = viewModel.DocumentsList[0].DocClassFormatCollection.FirstOrDefault(d => d.DocClass.ToString().Equals(viewModel.DocumentsList[0].SelectedDocClassText));
                     viewModel.DocumentsList[0].UpdateDocClassFormat(df, false);
                     viewModel.DocumentsList[0].DocFormatSelectedIndex = viewModel.DocFormatSelectedIndex;
-                    //Bug 78255, End
-                    //Bug 74420, Start
                     foreach (DocClassFormatTreeItem docclassformat in viewModel.DocumentsList[0].DocClassFormatCollection)
                     {
                         // The break leaves only the inner loop. The outer loop keeps going, so
@@ -570,7 +567,6 @@ namespace ObdeTra {
                             }
                         } 
                     }
-                    //Bug 74420, End
                 }
                 else
                 {

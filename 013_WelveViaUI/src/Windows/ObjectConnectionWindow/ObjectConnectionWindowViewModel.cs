@@ -258,7 +258,7 @@ namespace WelveVia.UI.Windows.ObjectConnectionWindow
         /// </summary>
         public void SetWindowLocation()
         {
-            //OAS-334 Placing window based on mouse cursor position
+            //Placing window based on mouse cursor position
             var screen = Forms.Screen.FromPoint(Forms.Cursor.Position);
             int currentScreen = GetScreenIndex(Forms.Cursor.Position);
             double fixWindowWidth = SystemParameters.VirtualScreenWidth / Forms.Screen.AllScreens.Count();
@@ -314,7 +314,6 @@ namespace WelveVia.UI.Windows.ObjectConnectionWindow
                     this._selectedTab = value;
                     RaisePropertyChanged(() => SelectedTab);
 
-                    // #2153
                     // Delegate Update selection functionality to its VM
                     // so it would perform proper actions which required to reflect
                     // changes in the UI.
@@ -778,7 +777,7 @@ namespace WelveVia.UI.Windows.ObjectConnectionWindow
         {
             if (countFields <= 12)
             {
-                //OAS-681 Crush when you select no in 'Are you sure you want to unassign..' dialog or Yes if attachment was deleted before
+                //Avoids a crash when you select no in 'Are you sure you want to unassign..' dialog or Yes if attachment was deleted before
                 _windowSizeToContent = SizeToContent.Height;
                 this.RaisePropertyChanged(() => this.WindowSizeToContent);
             }
@@ -816,7 +815,7 @@ namespace WelveVia.UI.Windows.ObjectConnectionWindow
             if (selectedConnectedObjectName == "DocIssue")
             {
                 // This operation is performed by tab page view model so we leave here getting
-                // search doc context pending #2153 task implementation.
+                // search doc context pending.
                 var vm = this.SelectedTab.ViewModel
                     as SearchDocumentBaseViewModel;
                 if (vm != null)
