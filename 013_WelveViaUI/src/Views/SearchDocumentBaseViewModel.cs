@@ -496,7 +496,7 @@ namespace WelveVia.UI.Views
                 string saveQueryOrderBy = message.CurrentSavedQuery.GeneratedOrderBySql;
                 using (MainWindowViewModel.GetBusyContext())
                 {
-                    ConnectedObject connectedObject = BuildConnectectObjectFromQueryViewModelData();
+                    ConnectedObject connectedObject = BuildConnectedObjectFromQueryViewModelData();
                     // The stored query string carries a leading " AND " so it can be compared with
                     // the previous search, which was saved in the same form. A saved search whose
                     // clause is "X" is stored as " AND X".
@@ -562,7 +562,7 @@ namespace WelveVia.UI.Views
             {
                 using (MainWindowViewModel.GetBusyContext())
                 {
-                    ConnectedObject connectedObject = BuildConnectectObjectFromQueryViewModelData();
+                    ConnectedObject connectedObject = BuildConnectedObjectFromQueryViewModelData();
                     // When Count has already built the conditions they are reused, so the search
                     // runs the same filter that was counted.
                     var extraWhereConditionsList = conditions ??
@@ -683,7 +683,7 @@ namespace WelveVia.UI.Views
         {
             try
             {
-                ConnectedObject connectedObject = BuildConnectectObjectFromQueryViewModelData();
+                ConnectedObject connectedObject = BuildConnectedObjectFromQueryViewModelData();
                 var extraWhereConditionsList = ConnObjServiceAsync.GetColumnConditions(connectedObject,
                     QueryViewModel.MatchCase);
                 if (extraWhereConditionsList == null)
@@ -728,7 +728,7 @@ namespace WelveVia.UI.Views
             }
         }
 
-        protected ConnectedObject BuildConnectectObjectFromQueryViewModelData()
+        protected ConnectedObject BuildConnectedObjectFromQueryViewModelData()
         {
             ConnectedObject result = new ConnectedObject();
             result.Columns = new ObservableCollection<ConnectedObjectColumn>();

@@ -112,7 +112,7 @@ namespace WelveVia.UI.Helpers.AttachedProperties
             var lv = d as ListView;
             var tb = e.NewValue as TextBox;
 
-            List<string> properityNameList = new List<string>();
+            List<string> propertyNameList = new List<string>();
 
             // gather the columns
             if (lv != null && tb != null)
@@ -131,7 +131,7 @@ namespace WelveVia.UI.Helpers.AttachedProperties
                             // string, because the cast fails otherwise. The value names an item
                             // property to search.
                             string val = (string)GetPropertyValue(o, displayMemberMemberPath);
-                            properityNameList.Add(val);
+                            propertyNameList.Add(val);
                         }
                     }
                 }
@@ -182,7 +182,7 @@ namespace WelveVia.UI.Helpers.AttachedProperties
                             else
                             {
                                 // else use the property list to filter it manually
-                                if (properityNameList.Count > 0)
+                                if (propertyNameList.Count > 0)
                                 {
                                     view.Filter = (obj) =>
                                         {
@@ -191,13 +191,13 @@ namespace WelveVia.UI.Helpers.AttachedProperties
                                                 return true;
 
                                             bool isMatch = false;
-                                            foreach (var propetyName in properityNameList)
+                                            foreach (var propertyName in propertyNameList)
                                             {
                                                 // Each name must be a public property of the item.
                                                 // Matching is by case-insensitive substring, so
                                                 // "ann" matches "Joanna". A null value becomes an
                                                 // empty string, which matches nothing.
-                                                var propertyValue = obj.GetType().GetProperty(propetyName).GetValue(obj, null);
+                                                var propertyValue = obj.GetType().GetProperty(propertyName).GetValue(obj, null);
                                                 var msg = propertyValue != null ? propertyValue.ToString() : string.Empty;
                                                 // The loop visits every column even after a match.
                                                 // The item is kept if any column contains the text.

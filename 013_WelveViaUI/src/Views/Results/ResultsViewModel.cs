@@ -349,7 +349,7 @@ namespace WelveVia.UI.Views.Results
                     // visibility back to the list.
                     if (this._showAsStructure)
                     {
-                        ShowEquimpmentObjectAsTree();
+                        ShowEquipmentObjectAsTree();
                     }
 
                     base.RaisePropertyChanged(() => ShowEquipmentObjectAsStructure);
@@ -744,7 +744,7 @@ namespace WelveVia.UI.Views.Results
                         return;
                     }
 
-                    string keys = ConnectedObjectHelpers.GetParemetersStringForUrl(ConnectionViewItem.ObjectKeyValue,
+                    string keys = ConnectedObjectHelpers.GetParametersStringForUrl(ConnectionViewItem.ObjectKeyValue,
                         ConnectionViewItem.KeyNames);
                     // Removes a trailing "_CFV" from the view name. For example, "PART_CFV"
                     // becomes "PART".
@@ -818,7 +818,7 @@ namespace WelveVia.UI.Views.Results
             return res;
         }
 
-        private async void ShowEquimpmentObjectAsTree()
+        private async void ShowEquipmentObjectAsTree()
         {
             try
             {

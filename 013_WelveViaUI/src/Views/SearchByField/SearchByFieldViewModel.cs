@@ -335,7 +335,7 @@ namespace WelveVia.UI.Views.SearchByField
                 }));
         }
 
-        public delegate void SerarchCaller();
+        public delegate void SearchCaller();
         /// <summary>
         /// async void, so every failure must be caught here. Unhandled ones would reach the
         /// dispatcher.
@@ -346,7 +346,7 @@ namespace WelveVia.UI.Views.SearchByField
             {
                 using (MainWindowViewModel.GetBusyContext())
                 { 
-                    BuildConnectectObjectFromQueryViewModelData();
+                    BuildConnectedObjectFromQueryViewModelData();
 
                     SearchOptions option = new SearchOptions
                     {
@@ -410,7 +410,7 @@ namespace WelveVia.UI.Views.SearchByField
         {
             try
             {
-                BuildConnectectObjectFromQueryViewModelData();
+                BuildConnectedObjectFromQueryViewModelData();
                 int iCount;
                 using (MainWindowViewModel.GetBusyContext())
                 {

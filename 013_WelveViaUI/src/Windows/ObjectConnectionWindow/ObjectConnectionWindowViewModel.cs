@@ -58,7 +58,7 @@ namespace WelveVia.UI.Windows.ObjectConnectionWindow
 
         private ADDOMSOType _applicationType;
         private bool _enableWindowOpen; 
-        private bool _isCheckInWindowisCheckInDocumentObjectWindow; 
+        private bool _isCheckInWindow; 
         private SearchByFieldViewModel ResultWindowForCheckIn;
         private readonly List<SearchDialogBaseViewModel>
             _viewModelsToCleanUpCollection =
@@ -93,7 +93,7 @@ namespace WelveVia.UI.Windows.ObjectConnectionWindow
             bool singleSelection = false, 
             bool fileSelecting = false, 
             List<WelralinConnectionObject> selectedObjects = null, string builtinQuery = null, string cmdParameters = null, bool executeSearch = false, bool enableWindowOpen = true, 
-            bool isCheckInWindowisCheckInDocumentObjectWindow = false, 
+            bool isCheckInWindow = false, 
             bool selectMRUDocument = false)
         {
             // Any failure here is logged and shown to the user, and the constructor does not
@@ -111,7 +111,7 @@ namespace WelveVia.UI.Windows.ObjectConnectionWindow
                 this.CommandLineParameters = cmdParameters;
                 this._isFileSelecting = fileSelecting;
                 this._selectMRUDocument = selectMRUDocument;
-                this._isCheckInWindowisCheckInDocumentObjectWindow = isCheckInWindowisCheckInDocumentObjectWindow; 
+                this._isCheckInWindow = isCheckInWindow; 
                 this._enableWindowOpen = enableWindowOpen; 
                 this._applicationType = applicationType; 
                 // When the target is null both sides of the test are null, so SelectedObject
@@ -536,7 +536,7 @@ namespace WelveVia.UI.Windows.ObjectConnectionWindow
                 ResultWindowForCheckIn =
                     new SearchByFieldViewModel(
                         this, queryViewModel, true, 
-                        _applicationType, _enableWindowOpen, _isCheckInWindowisCheckInDocumentObjectWindow);
+                        _applicationType, _enableWindowOpen, _isCheckInWindow);
                 _viewModelsToCleanUpCollection.Add(ResultWindowForCheckIn);
             }
         }
@@ -724,7 +724,7 @@ namespace WelveVia.UI.Windows.ObjectConnectionWindow
                     this.RemoveEquipmentObjectTabs();
                     // A check-in window gets no find-document tabs. It only gets the hidden
                     // check-in result model.
-                    if(!_isCheckInWindowisCheckInDocumentObjectWindow)
+                    if(!_isCheckInWindow)
                         this.AddFindDocumentTabs(queryViewModel);
                     else
                         this.AddDocumentResultWindowForCheckIn(queryViewModel);

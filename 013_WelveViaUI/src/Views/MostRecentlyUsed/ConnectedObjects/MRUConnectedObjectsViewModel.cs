@@ -36,7 +36,7 @@ namespace WelveVia.UI.Views.MostRecentlyUsed.ConnectedObjects
         /// Keyed by ObjectNameValue. Entries are only ever added, so a type loaded once keeps the
         /// same RecentlyUsedObjects instance until the panel closes.
         /// </summary>
-        private readonly Dictionary<string, RecentlyUsedObjects> _recentyUsedObjectsCache = new Dictionary<string, RecentlyUsedObjects>();
+        private readonly Dictionary<string, RecentlyUsedObjects> _recentlyUsedObjectsCache = new Dictionary<string, RecentlyUsedObjects>();
         private ObservableCollection<ConnectedObjectColumn> _mruColumns = new ObservableCollection<ConnectedObjectColumn>();
         private ObservableCollection<DataRowView> _objectList = new ObservableCollection<DataRowView>();
         private ObservableCollection<WelralinConnectionObject> _objectCommonList = new ObservableCollection<WelralinConnectionObject>();
@@ -159,7 +159,7 @@ namespace WelveVia.UI.Views.MostRecentlyUsed.ConnectedObjects
             {
                 using (MainWindowViewModel.GetBusyContext())
                 {
-                    foreach (var e in _recentyUsedObjectsCache)
+                    foreach (var e in _recentlyUsedObjectsCache)
                     {
                         if (e.Value.ObjectsIdsList != null && e.Value.ObjectsIdsList.Count > 0)
                         {
@@ -200,13 +200,13 @@ namespace WelveVia.UI.Views.MostRecentlyUsed.ConnectedObjects
                     var recentlyUsedObject = objects;
 
                     //if does not contatin key - adds reference
-                    if (!_recentyUsedObjectsCache.ContainsKey(SelectedConnectedObject.ObjectNameValue))
+                    if (!_recentlyUsedObjectsCache.ContainsKey(SelectedConnectedObject.ObjectNameValue))
                     {
-                        _recentyUsedObjectsCache.Add(SelectedConnectedObject.ObjectNameValue, recentlyUsedObject);
+                        _recentlyUsedObjectsCache.Add(SelectedConnectedObject.ObjectNameValue, recentlyUsedObject);
                     }
 
                     //original reference to cache
-                    var recentlyUsedObject1 = _recentyUsedObjectsCache[SelectedConnectedObject.ObjectNameValue];
+                    var recentlyUsedObject1 = _recentlyUsedObjectsCache[SelectedConnectedObject.ObjectNameValue];
                     // A cached entry with no data table shows no columns and no rows; its id list
                     // can still be updated and saved.
                     if (recentlyUsedObject1.ObjectsDataTable != null)
@@ -296,7 +296,7 @@ namespace WelveVia.UI.Views.MostRecentlyUsed.ConnectedObjects
                 }
                 // Loading first makes sure the type is in the cache, so ModifyMruCollection takes
                 // the branch that updates the list in place.
-                if (!_recentyUsedObjectsCache.ContainsKey(SelectedConnectedObject.ObjectNameValue))
+                if (!_recentlyUsedObjectsCache.ContainsKey(SelectedConnectedObject.ObjectNameValue))
                 {
                     await LoadRecentObjects();
                 }
@@ -321,11 +321,11 @@ namespace WelveVia.UI.Views.MostRecentlyUsed.ConnectedObjects
             var selectedObjectId = AGlobal._gConnection.IsIFSVersion7or8 ? connection.SelectedRowObjId : connection.SelectedRowObjKey;
             var selectedObjectColumn = AGlobal._gConnection.IsIFSVersion7or8 ? "OBJID" : "OBJKEY";
 
-            if (_recentyUsedObjectsCache.ContainsKey(connection.ObjectNameValue)) //if there is some in cache 
+            if (_recentlyUsedObjectsCache.ContainsKey(connection.ObjectNameValue)) //if there is some in cache 
                                                                                   //just adds new value
             {
 
-                var objectMRU = _recentyUsedObjectsCache[connection.ObjectNameValue];
+                var objectMRU = _recentlyUsedObjectsCache[connection.ObjectNameValue];
                 // Removes an existing entry for the same object before inserting it again at the
                 // top, so the id appears only once. The break leaves the loop right after the list
                 // is changed, before enumeration goes on.
@@ -390,7 +390,7 @@ namespace WelveVia.UI.Views.MostRecentlyUsed.ConnectedObjects
             }
             else {
 
-                _recentyUsedObjectsCache.Add(
+                _recentlyUsedObjectsCache.Add(
                     connection.ObjectNameValue
                     , new RecentlyUsedObjects()
                     {
@@ -459,7 +459,7 @@ namespace WelveVia.UI.Views.MostRecentlyUsed.ConnectedObjects
                 {
                     // The link is only opened when the key values could be resolved for the row.
                     if (await SetKeyValueDescriptionFor(SelectedConnectedObject, selectedRow)) {
-                        var objectKeyValue = ConnectedObjectHelpers.GetParemetersStringForUrl(SelectedConnectedObject.ObjectKeyValue, SelectedConnectedObject.KeyNames);
+                        var objectKeyValue = ConnectedObjectHelpers.GetParametersStringForUrl(SelectedConnectedObject.ObjectKeyValue, SelectedConnectedObject.KeyNames);
                         var url = UrlConfig.DocumentInfoUrlForViewWithData(TrimEnd(SelectedConnectedObject.ViewName, "_CFV"), SelectedConnectedObject.ObjectNameValue, objectKeyValue);
                         if (!string.IsNullOrEmpty(url))
                         {
@@ -498,7 +498,7 @@ namespace WelveVia.UI.Views.MostRecentlyUsed.ConnectedObjects
                     // Takes the key names from "A=1^B=2", giving {"A","B"}; parts without exactly
                     // one '=' are skipped.
                     var keys = selectedObject.ObjectKeyValue.Split(new char[] { '^' }, StringSplitOptions.RemoveEmptyEntries).Select(key => key.Split(new[] { '=' }, StringSplitOptions.RemoveEmptyEntries)).Where(pair => pair.Length == 2).Select(pair => pair[0]).ToArray();
-                    var objectKeyValue = ConnectedObjectHelpers.GetParemetersStringForUrl(selectedObject.ObjectKeyValue, keys);
+                    var objectKeyValue = ConnectedObjectHelpers.GetParametersStringForUrl(selectedObject.ObjectKeyValue, keys);
                     var url = UrlConfig.DocumentInfoUrlForViewWithData(TrimEnd(selectedObject.ViewName, "_CFV"), selectedObject.ObjectNameValue, objectKeyValue);
                     if (!string.IsNullOrEmpty(url))
                     {

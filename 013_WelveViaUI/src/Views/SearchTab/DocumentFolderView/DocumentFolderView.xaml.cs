@@ -291,7 +291,7 @@ namespace WelveVia.UI.Views.SearchTab.DocumentFolderView
                         return;
 
                     // Get Parameters String.
-                    var parametersForUrl = ConnectedObjectHelpers.GetParemetersStringForUrl(_documentFolderObject.ObjectKeyValue, _documentFolderObject.KeyNames);
+                    var parametersForUrl = ConnectedObjectHelpers.GetParametersStringForUrl(_documentFolderObject.ObjectKeyValue, _documentFolderObject.KeyNames);
 
                     // Get Url by module, view, keys
                     var url = UrlConfig.DocumentInfoUrlForViewWithData(_documentFolderObject.ViewName, _documentFolderObject.ObjectNameValue, parametersForUrl);

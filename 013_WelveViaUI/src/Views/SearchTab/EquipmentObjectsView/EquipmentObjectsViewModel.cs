@@ -417,7 +417,7 @@ using ConnectedObject = WelveVia.Library.Entities.ConnectedObject;
                         return;
                     }
 
-                    var parameterString = ConnectedObjectHelpers.GetParemetersStringForUrl(_equipmentObject.ObjectKeyValue, _equipmentObject.KeyNames);
+                    var parameterString = ConnectedObjectHelpers.GetParametersStringForUrl(_equipmentObject.ObjectKeyValue, _equipmentObject.KeyNames);
 
                     // An empty URL, which can come from missing configuration, simply means
                     // nothing is launched.
