@@ -122,8 +122,7 @@ namespace WelveVia.UI.Views.Query
         {
             using (this._mainWindowViewModel.GetBusyContext())
             {
-                TotalResultCount result = await ConnObjServiceAsync.GetResultCountAsync(SelectedSavedQuery, connectedObject ?? SelectedConnectionView, _folderFilter, MatchCase, FilterCompany && EquipmentObjectVisibility == Visibility.Visible, FilterContract && EquipmentObjectVisibility == Visibility.Visible);
-                return result;
+                return await ConnObjServiceAsync.GetResultCountAsync(SelectedSavedQuery, connectedObject ?? SelectedConnectionView, _folderFilter, MatchCase, FilterCompany && EquipmentObjectVisibility == Visibility.Visible, FilterContract && EquipmentObjectVisibility == Visibility.Visible);
             }
         }
 

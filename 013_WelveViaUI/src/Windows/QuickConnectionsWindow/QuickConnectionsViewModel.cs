@@ -53,7 +53,7 @@ namespace WelveVia.UI.Windows.QuickConnectionsWindow
             var DocFormat = string.Empty;
             if (classFormat.DocFormat != null)
             {
-                DocFormat = (string)classFormat.DocFormat.Value;
+                DocFormat = classFormat.DocFormat.Value;
             }
 
             var lookups = new JaltaRix.DataAccess();
