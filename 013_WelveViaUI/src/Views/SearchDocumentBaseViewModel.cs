@@ -524,7 +524,7 @@ namespace WelveVia.UI.Views
                     // Results are loaded in pages of 500 as the list is scrolled. Assigning the
                     // collection also clears the selection and preview through the SearchResults
                     // setter.
-                    SearchResults = new AsyncVirtualObservableCollection<DocInfo>(dataItemsProvider, 500);
+                    SearchResults = new AsyncVirtualObservableCollection<DocInfo>(dataItemsProvider, SearchDialogLogic.SearchDialogConstants.AsyncCollectionPageSize);
                     // The handler is attached to the new collection so the row-count text and busy
                     // flag follow its loading state.
                     SearchResults.PropertyChanged += (o, args) =>
@@ -593,7 +593,7 @@ namespace WelveVia.UI.Views
                         ApplicationType = ApplicationType
                     };
                     IDataItemsProvider<DocInfo> dataItemsProvider = new DocumentInfoProvider(_docsManager, searchProps);
-                    SearchResults = new AsyncVirtualObservableCollection<DocInfo>(dataItemsProvider, 500);
+                    SearchResults = new AsyncVirtualObservableCollection<DocInfo>(dataItemsProvider, SearchDialogLogic.SearchDialogConstants.AsyncCollectionPageSize);
                     SearchResults.PropertyChanged += (o, args) =>
                     {
                         if (args.PropertyName == "Status")

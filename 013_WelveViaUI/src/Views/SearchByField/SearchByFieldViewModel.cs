@@ -368,7 +368,7 @@ namespace WelveVia.UI.Views.SearchByField
 
                     IDataItemsProvider<DocInfo> itemsProvider = new DocumentInfoProvider(DocsManager.Instance, option);
                     // Results load in pages of 500 rows.
-                    SearchResults = new AsyncVirtualObservableCollection<DocInfo>(itemsProvider, 500);
+                    SearchResults = new AsyncVirtualObservableCollection<DocInfo>(itemsProvider, SearchDialogLogic.SearchDialogConstants.AsyncCollectionPageSize);
                     // Mirrors the collection's Status and IsLoading into this view model while
                     // later pages load.
                     SearchResults.PropertyChanged += (o, args) =>
