@@ -13,11 +13,11 @@ namespace Jalveza.TemplateBuilder.GUI
         void ClearBuildingBlocks();
         bool ReportsReloading { get; set; }
 
-        void FocusPictureControl(string p1, bool p2);
-        void FillTreeControl(bool p = true);
+        void FocusPictureControl(string title, bool focus);
+        void FillTreeControl(bool clear = true);
         void ClearMediaTab();
         void ClearHyperlinks();
-        void DeletePictureControl(string p);
+        void DeletePictureControl(string title);
         void PreviewWelvoroReports(bool generating);
         void RunAction(Action action);
         bool MultiSelect { get; set; }

@@ -380,7 +380,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant
             // called by automation assistant
         }
 
-        public void DeletePictureControl(string p)
+        public void DeletePictureControl(string title)
         {
             // called by automation assistant
         }
