@@ -289,19 +289,19 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
         {
             Dictionary<int, int> result = new Dictionary<int, int>();
 
-            for (int ddb = 0; ddb < cols.Count; ddb++)
+            for (int colIndex = 0; colIndex < cols.Count; colIndex++)
             {
                 int searchedIndex = -1;
                 for (int i = 0; i < dataTable.Columns.Count; i++)
                 {
                     // The escaped key is compared with surrounding single quotes trimmed.
-                    if (Globals.EscapeXmlKey(dataTable.Columns[i].ColumnName.ToUpper()).Trim('\'') == cols[ddb].Title.ToUpper())
+                    if (Globals.EscapeXmlKey(dataTable.Columns[i].ColumnName.ToUpper()).Trim('\'') == cols[colIndex].Title.ToUpper())
                     {
                         searchedIndex = i;
                         break;
                     }
                 }
-                result.Add(ddb, searchedIndex);
+                result.Add(colIndex, searchedIndex);
             }
             return result;
         }
@@ -450,18 +450,18 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
         {
             Dictionary<int, int> result = new Dictionary<int, int>();
 
-            for (int ddb = 0; ddb < cols.Count; ddb++)
+            for (int colIndex = 0; colIndex < cols.Count; colIndex++)
             {
                 int searchedIndex = -1;
                 for (int i = 0; i < dataTable.Columns.Count; i++)
                 {
-                    if (Globals.EscapeXmlKey(dataTable.Columns[i].ColumnName.ToUpper()).Trim('\'') == cols[ddb].Title)
+                    if (Globals.EscapeXmlKey(dataTable.Columns[i].ColumnName.ToUpper()).Trim('\'') == cols[colIndex].Title)
                     {
                         searchedIndex = i;
                         break;
                     }
                 }
-                result.Add(ddb, searchedIndex);
+                result.Add(colIndex, searchedIndex);
             }
             return result;
         }
