@@ -552,8 +552,7 @@ namespace Jalveza.TemplateBuilder.GUI.CustomQueryDialog
                 Query = Query + " :" + result;
                 return;
             }
-            string txtgbType = ":" +  result;
-            SelectedText = txtgbType;
+            SelectedText = ":" +  result;
 
         }
         #endregion
