@@ -111,10 +111,10 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.GridQueriesTab.E
             // Clearing first keeps items from an earlier call from piling up when the dialog is
             // shown again.
             ExportXmlListItems.Clear();
-            foreach (var des in ExportXmlList)
+            foreach (var report in ExportXmlList)
             {
                 // Every report starts checked, so by default all of them are exported.
-                var listItem = new ListItems { ReportName = des.OriginalReportName, IsChecked = true };
+                var listItem = new ListItems { ReportName = report.OriginalReportName, IsChecked = true };
 
                 ExportXmlListItems.Add(listItem);
             }
