@@ -429,13 +429,13 @@ namespace Jalveza.TemplateBuilder
 
                     var propertyClass = properties.Cast<WelralinDocProperty>()
                         .FirstOrDefault(prop => prop.Name == "DOC_CLASS" && !string.IsNullOrEmpty((string)prop.Value));
-                    var class1 = (propertyClass != null) ? propertyClass.Value.ToString() : string.Empty;
+                    var docClass = (propertyClass != null) ? propertyClass.Value.ToString() : string.Empty;
                     var propertyRevision = properties.Cast<WelralinDocProperty>()
                         .FirstOrDefault(prop => prop.Name == "DOC_REVISION" && !string.IsNullOrEmpty((string)prop.Value));
                     var rev = (propertyRevision != null) ? propertyRevision.Value.ToString() : string.Empty;
                     var propertySheet = properties.Cast<WelralinDocProperty>()
                         .FirstOrDefault(prop => prop.Name == "DOC_SHEET" && !string.IsNullOrEmpty((string)prop.Value));
-                    var sheet1 = (propertySheet != null) ? propertySheet.Value.ToString() : string.Empty;
+                    var docSheet = (propertySheet != null) ? propertySheet.Value.ToString() : string.Empty;
                     string fieldName = string.Empty;
 
                     switch (contentControl.Title)
@@ -453,9 +453,9 @@ namespace Jalveza.TemplateBuilder
 
                     var docInfo = new WelralinDocumentInfo
                     {
-                        Class = class1,
+                        Class = docClass,
                         Rev = rev,
-                        Sheet = sheet1,
+                        Sheet = docSheet,
                         No = no
                     };
                     
@@ -678,7 +678,7 @@ namespace Jalveza.TemplateBuilder
                             // First() throws if DOC_CLASS, DOC_REVISION or DOC_SHEET is missing or
                             // empty. The outer catch then logs the error, and the cell keeps the
                             // typed value.
-                            var class1 = (properties.Cast<WelralinDocProperty>()
+                            var docClass = (properties.Cast<WelralinDocProperty>()
                                 .First(
                                     prop =>
                                         prop.Name == "DOC_CLASS" &&
@@ -690,7 +690,7 @@ namespace Jalveza.TemplateBuilder
                                         prop.Name == "DOC_REVISION" &&
                                         prop.Value.ToString() != string.Empty)).Value
                                 .ToString();
-                            var sheet1 = (properties.Cast<WelralinDocProperty>()
+                            var docSheet = (properties.Cast<WelralinDocProperty>()
                                 .First(
                                     prop =>
                                         prop.Name == "DOC_SHEET" &&
@@ -711,9 +711,9 @@ namespace Jalveza.TemplateBuilder
                             }
                             var docInfo = new WelralinDocumentInfo
                             {
-                                Class = class1,
+                                Class = docClass,
                                 Rev = rev,
-                                Sheet = sheet1,
+                                Sheet = docSheet,
                                 No = no
                             };
 
