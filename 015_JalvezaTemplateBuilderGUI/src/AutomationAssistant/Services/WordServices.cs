@@ -778,7 +778,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
         private static void MapMediaBinaryElements(WordReport wordReport, Table sourceTable, List<int> listIndexCoulumns)
         {
             Cells cellsCollection = sourceTable.Range.Cells;
-            int bia2MediaElementPosition = 0;
+            int mediaElementPosition = 0;
             int columnsCount = sourceTable.Columns.Count;
             foreach (DataRow row in wordReport.ReportData.Rows)
             {
@@ -787,12 +787,12 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
                     // Only the items of the listed columns are counted.
                     if (listIndexCoulumns.Contains(column))
                     {
-                        bia2MediaElementPosition++;
+                        mediaElementPosition++;
                         if (item.GetType().Name == "Byte[]")
                         {
                             // For example, with 3 columns, the first counted item lands in cell 4,
                             // the first cell of row 2.
-                            int position = bia2MediaElementPosition + columnsCount;
+                            int position = mediaElementPosition + columnsCount;
                             byte[] binaryData = (byte[])item;
 
                             int index = 0;
