@@ -142,21 +142,21 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Model.DocumentBlocks
                 var doc = (Microsoft.Office.Interop.Word.Document)_applicationObject.CurrentDocument();
                 // Uses the range of the first control that contains the selection, otherwise the
                 // selection itself.
-                var rng2 = doc.ContentControls.Cast<ContentControl>().Any(c => ((Microsoft.Office.Interop.Word.Application)_applicationObject.Application()).Selection.Range.InRange(c.Range))
+                var targetRange = doc.ContentControls.Cast<ContentControl>().Any(c => ((Microsoft.Office.Interop.Word.Application)_applicationObject.Application()).Selection.Range.InRange(c.Range))
                            ? doc.ContentControls.Cast<ContentControl>().First(c => ((Microsoft.Office.Interop.Word.Application)_applicationObject.Application()).Selection.Range.InRange(c.Range)).Range
                            : doc.Application.Selection.Range;
 
-                ContentControl codeBlockcContentControl = null;
+                ContentControl blockContentControl = null;
 
                 try
                 {
-                    codeBlockcContentControl = rng2.ContentControls.Add(WdContentControlType.wdContentControlRichText);
-                    codeBlockcContentControl.Tag = "ADDOBUILDINGBLOCK";
-                    codeBlockcContentControl.Title = DocumentBlock.BlockName;
+                    blockContentControl = targetRange.ContentControls.Add(WdContentControlType.wdContentControlRichText);
+                    blockContentControl.Tag = "ADDOBUILDINGBLOCK";
+                    blockContentControl.Title = DocumentBlock.BlockName;
                 }
                 catch (System.Exception)
                 {
-                    Clean(codeBlockcContentControl);
+                    Clean(blockContentControl);
                     OfficeDialog.ShowMessage(Properties.Resources.msgSelectRightPlacementForReport, null, MessageBoxButton.OK, null, null, WelralinDialog.MessageBoxIcon.Error);
                 }
             }
