@@ -114,9 +114,9 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
         if (Context.ImageControls != null)
         {
           WelralinDocument document = new WelralinDocument(_applicationObject.Application());
-          object doc1 = this._applicationObject.CurrentDocument();
+          object currentDocument = this._applicationObject.CurrentDocument();
           _applicationObject.ScreenUpdating = false;
-          string barcodeFormat = document.GetCustomProperty(doc1, "WelralinBarcodeFormat");
+          string barcodeFormat = document.GetCustomProperty(currentDocument, "WelralinBarcodeFormat");
 
           Renderer = typeof(BitmapRenderer);
           BarcodeWriter writer = new BarcodeWriter()
@@ -124,8 +124,8 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
             Format = (ZXing.BarcodeFormat)Enum.Parse(typeof(ZXing.BarcodeFormat), barcodeFormat),
             Options = new EncodingOptions
             {
-              Height = Convert.ToInt32(document.GetCustomProperty(doc1, "WelralinBarcodeHeight")),
-              Width = Convert.ToInt32(document.GetCustomProperty(doc1, "WelralinBarcodeWidth")),
+              Height = Convert.ToInt32(document.GetCustomProperty(currentDocument, "WelralinBarcodeHeight")),
+              Width = Convert.ToInt32(document.GetCustomProperty(currentDocument, "WelralinBarcodeWidth")),
               PureBarcode = true,
             },
             Renderer = (IBarcodeRenderer<Bitmap>)Activator.CreateInstance(Renderer)
