@@ -313,7 +313,7 @@ namespace Jalveza.TemplateBuilder.GUI.CustomQueryDialog
 
         public ICommand ShowObjectList => _showObjectList ?? (_showObjectList = new RelayCommand(AttachObjectList));
 
-        public ICommand MouseDoubleClick => _mouseDoubleClick ?? (_mouseDoubleClick = new RelayCommand(GetOblect));
+        public ICommand MouseDoubleClick => _mouseDoubleClick ?? (_mouseDoubleClick = new RelayCommand(InsertSelectedItem));
         #endregion
 
         #region внутренние методы
@@ -543,7 +543,7 @@ namespace Jalveza.TemplateBuilder.GUI.CustomQueryDialog
         /// If the query is empty, the reference is written straight into it as " :name". Otherwise
         /// only SelectedText is set to ":name", for the view to place at the cursor.
         /// </summary>
-        private void GetOblect()
+        private void InsertSelectedItem()
         {
             string result = SelectedItem;
 
