@@ -43,12 +43,12 @@ namespace ZenviVio.HttpHelper
 		{
 			if (Globals.Instance.ApplicationApi == null)
 			{
-				if (!(Globals.Instance.CreateApplicationApi((object) MsExcelApplication) is ExcelApi))
+				if (!(Globals.Instance.CreateApplicationApi(MsExcelApplication) is ExcelApi))
 					throw new WelralinException("PowerTools can be used in Excel only.");
 			}
 			else
 			{
-				if (!(Globals.Instance.CreateApplicationApi((object) MsExcelApplication) is ExcelApi))
+				if (!(Globals.Instance.CreateApplicationApi(MsExcelApplication) is ExcelApi))
 					throw new WelralinException("PowerTools can be used in Excel only.");
 				MsExcelDocument = (Microsoft.Office.Interop.Excel.Workbook) Globals.Instance.ApplicationApi.CurrentDocument();
 			}
@@ -72,8 +72,7 @@ namespace ZenviVio.HttpHelper
 				dictionary.Add("DOC_LANGUAGE", docLanguage);
 				dictionary.Add("DATA", data);
 				dictionary.Add("FOLDER_SEQUENCE", sequence);
-				Dictionary<string, string> obj = dictionary;
-				str = Post(url, Serialize(obj));
+				str = Post(url, Serialize(dictionary));
 			}
 			catch (Exception ex)
 			{
@@ -93,7 +92,7 @@ namespace ZenviVio.HttpHelper
 			}
 			catch (Exception ex)
 			{
-				throw new Exception(string.Format("Http request failed!{0}{1}", (object) Environment.NewLine, ex.Message));
+				throw new Exception(string.Format("Http request failed!{0}{1}", Environment.NewLine, ex.Message));
 			}
 			return str;
 		}
@@ -205,28 +204,28 @@ namespace ZenviVio.HttpHelper
 		public int BatchGetDocumentCopy(string mergeClass, string dir, string data)
 		{
 			var response = RESPONSE.SUCCESS;
-			var ex = new Exporter();
-			var strArray = data.Split(new[] {"@@DOC"}, StringSplitOptions.RemoveEmptyEntries);
+			var exporter = new Exporter();
+			var segments = data.Split(new[] {"@@DOC"}, StringSplitOptions.RemoveEmptyEntries);
 			var documentList = new List<Document>();
-			foreach (var str in strArray)
+			foreach (var segment in segments)
 			{
-				var strArray2 = str.Split(new[] {"-"}, StringSplitOptions.None);
-				if (strArray2.Length == 3)
+				var fields = segment.Split(new[] {"-"}, StringSplitOptions.None);
+				if (fields.Length == 3)
 				{
 					var document = new Document();
-					document.DocNo = strArray2[0];
-					document.DocSheet = strArray2[1];
-					document.DocRev = strArray2[2];
+					document.DocNo = fields[0];
+					document.DocSheet = fields[1];
+					document.DocRev = fields[2];
 					documentList.Add(document);
 				}
 
 				// Add_to_list takes revision before sheet, hence the index order 0, 2, 1.
-				if (strArray2.Length >= 3)
-					ex.Add_to_list(mergeClass, strArray2[0], strArray2[2], strArray2[1]);
+				if (fields.Length >= 3)
+					exporter.Add_to_list(mergeClass, fields[0], fields[2], fields[1]);
 			}
 
-			ex.Get_Values(mergeClass, dir);
-			ex.Show();
+			exporter.Get_Values(mergeClass, dir);
+			exporter.Show();
 			return (int) response;
 		}
 
@@ -247,13 +246,12 @@ namespace ZenviVio.HttpHelper
 
 		private static string HttpGet(string url)
 		{
-			string str1;
+			string text;
 			var request = WebRequest.Create(url) as HttpWebRequest;
 			using (var response = request.GetResponse() as HttpWebResponse)
-			    str1 = new StreamReader(response.GetResponseStream()).ReadToEnd();
-			string str2 = str1;
-			Console.WriteLine(str2);
-			return str2;
+			    text = new StreamReader(response.GetResponseStream()).ReadToEnd();
+			Console.WriteLine(text);
+			return text;
 		}
 
 		private static string Post(string url, string data)
@@ -266,8 +264,7 @@ namespace ZenviVio.HttpHelper
 			httpWebRequest.Method = "POST";
 			httpWebRequest.ContentLength = bytes.Length;
 			httpWebRequest.GetRequestStream().Write(bytes, 0, bytes.Length);
-			string str = new StreamReader(httpWebRequest.GetResponse().GetResponseStream()).ReadToEnd();
-			return str;
+			return new StreamReader(httpWebRequest.GetResponse().GetResponseStream()).ReadToEnd();
 		}
 
 		private static HttpWebRequest CreateWebRequest(string url)
