@@ -144,7 +144,6 @@ namespace ZenviVio.GUI
                 progressnotification.Show(-1);
                 progressnotification.Heading = "Start";
                 progressnotification.Message = "0 %";
-                int Counter = 0;
                 var Process_No = 1;
                 var List_No = docList.Count();
                 var Connection = Globals.AGlobal._gConnection.AppOwner;
@@ -152,7 +151,7 @@ namespace ZenviVio.GUI
                 // Up to 10 documents export at once.
                 var loadOptions = new ParallelOptions() { MaxDegreeOfParallelism = 10 };
 
-                Parallel.ForEach(docList, loadOptions, docx =>
+                Parallel.ForEach(docList, loadOptions, document =>
                 {
                     if (worker.CancellationPending)
                     {
@@ -163,17 +162,13 @@ namespace ZenviVio.GUI
                     string fName = string.Empty;
                     byte[] wordDoc;
                     var Merge_C = this.Merge_C;
-                    var Counter1 = Counter++;
                     // Progress comes from Process_No / List_No, e.g. 3 of 12 gives 25. It is
                     // computed before the export runs.
                     var percentWorkDone = 100 * ((double)Process_No / (double)List_No);
                     var intPercentWorkDone = (int)percentWorkDone;
-                    if (da.ExportDocuments(Merge_C, docx.DocNo, docx.DocSheet, docx.DocRev, out wordDoc, out fName, "ORIGINAL"))
+                    if (da.ExportDocuments(Merge_C, document.DocNo, document.DocSheet, document.DocRev, out wordDoc, out fName, "ORIGINAL"))
                     {
-                        Counter1 = Counter++;
-                        var percentageCounter = (double)Counter / (double)List_No;
-                        var counterPercentage = (int)percentWorkDone;
-                        worker.ReportProgress(counterPercentage);
+                        worker.ReportProgress(intPercentWorkDone);
 
                         fName = Globals.MakeValidFileName(fName);
                         File.WriteAllBytes(Path.Combine(directory, fName), wordDoc);
@@ -184,7 +179,7 @@ namespace ZenviVio.GUI
                         // docs feeds the list box, so it must be changed on the UI thread.
                         Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, new System.Action(() =>
                         {
-                            docs.Remove(Merge_C + " " + docx.DocNo + " " + docx.DocSheet);
+                            docs.Remove(Merge_C + " " + document.DocNo + " " + document.DocSheet);
                         }));
                     }
                     else
@@ -198,8 +193,7 @@ namespace ZenviVio.GUI
                     Collect_Garbage();
 
                     WelralinDebug.Instance.ClearItems();
-                    var Process_No1 = Process_No;
-                    Process_No = Process_No1 + 1;
+                    Process_No++;
                 });
             }
             catch (Exception ev)
