@@ -492,101 +492,101 @@ namespace ZenviVio
             // Any other id keeps its whole text and gets no prefix. This mapping is repeated in
             // every Button_* callback and must stay identical in all of them.
             int startIdx = 0;
-            string PRM = string.Empty;
+            string paramPrefix = string.Empty;
             if (control.Id.StartsWith("btn"))
             {
                 startIdx = 3;
-                PRM = "Button";
+                paramPrefix = "Button";
             }
             else if (control.Id.StartsWith("toggle_btn"))
             {
                 startIdx = "toggle_btn".Length;
-                PRM = "ToggleButton";
+                paramPrefix = "ToggleButton";
             }
             // This control is always visible and ignores the workbook config.
             if (control.Id == "btnCheckInNewMailItem")
                 return true;
 
-            string paramName = String.Format(PRM + "{0}_Visible", control.Id.Substring(startIdx));
+            string paramName = String.Format(paramPrefix + "{0}_Visible", control.Id.Substring(startIdx));
             return string.Compare(((ExcelApi)_applicationObject).GetPowerToolsConfigParam(paramName), "true", true) == 0;
         }
 
         public bool Button_GetEnabled(IRibbonControl control)
         {
             int startIdx = 0;
-            string PRM = string.Empty;
+            string paramPrefix = string.Empty;
             if (control.Id.StartsWith("btn"))
             {
                 startIdx = 3;
-                PRM = "Button";
+                paramPrefix = "Button";
             }
             else if (control.Id.StartsWith("toggle_btn"))
             {
                 startIdx = "toggle_btn".Length;
-                PRM = "ToggleButton";
+                paramPrefix = "ToggleButton";
             }
 
-            string paramName = String.Format(PRM + "{0}_Enabled", control.Id.Substring(startIdx));
+            string paramName = String.Format(paramPrefix + "{0}_Enabled", control.Id.Substring(startIdx));
             return string.Compare(((ExcelApi)_applicationObject).GetPowerToolsConfigParam(paramName), "true", true) == 0;
         }
 
         public string Button_GetLabel(IRibbonControl control)
         {
             int startIdx = 0;
-            string PRM = string.Empty;
+            string paramPrefix = string.Empty;
             if (control.Id.StartsWith("btn"))
             {
                 startIdx = 3;
-                PRM = "Button";
+                paramPrefix = "Button";
             }
             else if (control.Id.StartsWith("toggle_btn"))
             {
                 startIdx = "toggle_btn".Length;
-                PRM = "ToggleButton";
+                paramPrefix = "ToggleButton";
             }
             // This control's label is fixed and never read from config.
             if (control.Id == "btnCheckInNewMailItem")
                 return "Power Tools";
 
-            string paramName = String.Format(PRM+"{0}_Label", control.Id.Substring(startIdx));
+            string paramName = String.Format(paramPrefix+"{0}_Label", control.Id.Substring(startIdx));
             return ((ExcelApi)_applicationObject).GetPowerToolsConfigParam(paramName);
         }
 
         public string Button_GetImage(IRibbonControl control)
         {
             int startIdx = 0;
-            string PRM = string.Empty;
+            string paramPrefix = string.Empty;
             if (control.Id.StartsWith("btn"))
             {
                 startIdx = 3;
-                PRM = "Button";
+                paramPrefix = "Button";
             }
             else if (control.Id.StartsWith("toggle_btn"))
             {
                 startIdx = "toggle_btn".Length;
-                PRM = "ToggleButton";
+                paramPrefix = "ToggleButton";
             }
 
-            string paramName = String.Format(PRM + "{0}_Image", control.Id.Substring(startIdx));
+            string paramName = String.Format(paramPrefix + "{0}_Image", control.Id.Substring(startIdx));
             return ((ExcelApi)_applicationObject).GetPowerToolsConfigParam(paramName);
         }
 
         public RibbonControlSize Button_GetSize(IRibbonControl control)
         {
             int startIdx = 0;
-            string PRM = string.Empty;
+            string paramPrefix = string.Empty;
             if (control.Id.StartsWith("btn"))
             {
                 startIdx = 3;
-                PRM = "Button";
+                paramPrefix = "Button";
             }
             else if (control.Id.StartsWith("toggle_btn"))
             {
                 startIdx = "toggle_btn".Length;
-                PRM = "ToggleButton";
+                paramPrefix = "ToggleButton";
             }
 
-            string paramName = String.Format(PRM + "{0}_Size", control.Id.Substring(startIdx));
+            string paramName = String.Format(paramPrefix + "{0}_Size", control.Id.Substring(startIdx));
             // Only the value "normal", compared case-insensitively, gives a regular size. Any
             // other value, including an empty one, gives a large button.
             return string.Compare(((ExcelApi)_applicationObject).GetPowerToolsConfigParam(paramName), "normal", true) == 0
@@ -609,7 +609,7 @@ namespace ZenviVio
             if(IsInEditMode())
             {
                 SendKeys.Send("{ESC}");
-                Thread x = new Thread(()=>{
+                Thread retry = new Thread(()=>{
                     Thread.Sleep(100);
                     try
                     {
@@ -620,25 +620,25 @@ namespace ZenviVio
                         WelralinDebug.Instance.WriteLine(ex.Message, WELRALINTraceStatus.Error);
                     }
                 });
-                x.SetApartmentState(ApartmentState.STA);
-                x.Start();
+                retry.SetApartmentState(ApartmentState.STA);
+                retry.Start();
                 return;
             }
 
             int startIdx = 0;
-            string PRM = string.Empty;
+            string paramPrefix = string.Empty;
             if (control.Id.StartsWith("btn"))
             {
                 startIdx = 3;
-                PRM = "Button";
+                paramPrefix = "Button";
             }
             else if (control.Id.StartsWith("toggle_btn"))
             {
                 startIdx = "toggle_btn".Length;
-                PRM = "ToggleButton";
+                paramPrefix = "ToggleButton";
             }
 
-            string paramName = String.Format(PRM + "{0}_Action", control.Id.Substring(startIdx));
+            string paramName = String.Format(paramPrefix + "{0}_Action", control.Id.Substring(startIdx));
             string paramValue = ((ExcelApi)_applicationObject).GetPowerToolsConfigParam(paramName);
             // If the value neither starts with "ZenviVio" nor splits into exactly three
             // dot-separated parts, it is treated as a macro name. Otherwise it is resolved by
@@ -693,7 +693,7 @@ namespace ZenviVio
             if (IsInEditMode())
             {
                 SendKeys.Send("{ESC}");
-                Thread x = new Thread(() =>{
+                Thread retry = new Thread(() =>{
                     Thread.Sleep(100);
                     try
                     {
@@ -704,29 +704,29 @@ namespace ZenviVio
                         WelralinDebug.Instance.WriteLine(ex.Message, WELRALINTraceStatus.Error);
                     }
                 });
-                x.SetApartmentState(ApartmentState.STA);
-                x.Start();
+                retry.SetApartmentState(ApartmentState.STA);
+                retry.Start();
                 return;
             }
 
             int startIdx = 0;
-            string PRM = string.Empty;
+            string paramPrefix = string.Empty;
             if (control.Id.StartsWith("btn"))
             {
                 startIdx = 3;
-                PRM = "Button";
+                paramPrefix = "Button";
             }
             else if (control.Id.StartsWith("toggle_btn"))
             {
                 startIdx = "toggle_btn".Length;
-                PRM = "ToggleButton";
+                paramPrefix = "ToggleButton";
             }
 
-            string paramName = String.Format(PRM + "{0}_Action", control.Id.Substring(startIdx));
+            string paramName = String.Format(paramPrefix + "{0}_Action", control.Id.Substring(startIdx));
             string paramValue = ((ExcelApi)_applicationObject).GetPowerToolsConfigParam(paramName);
 
-            string _supressErrorName = String.Format(PRM + "{0}_SupressError", control.Id.Substring(startIdx));
-            string _supressErrorValue = ((ExcelApi)_applicationObject).GetPowerToolsConfigParam(_supressErrorName);
+            string suppressErrorName = String.Format(paramPrefix + "{0}_SupressError", control.Id.Substring(startIdx));
+            string suppressErrorValue = ((ExcelApi)_applicationObject).GetPowerToolsConfigParam(suppressErrorName);
 
             // This is the same routing rule as in ToggleButton_Action: the value runs as a macro
             // unless it names a ZenviVio class and method.
@@ -734,7 +734,7 @@ namespace ZenviVio
             {
                 if (!string.IsNullOrEmpty(paramValue))
                 {
-                    if(string.IsNullOrEmpty(_supressErrorValue) || _supressErrorValue == "true")
+                    if(string.IsNullOrEmpty(suppressErrorValue) || suppressErrorValue == "true")
                         _applicationObject.RunMacro(paramValue, silent: false);
                     else
                         _applicationObject.RunMacro(paramValue);
@@ -767,7 +767,7 @@ namespace ZenviVio
                 }
                 catch (Exception e)
                 {
-                    if(_supressErrorValue == "false")
+                    if(suppressErrorValue == "false")
                         JaltaRix.OfficeDialog.ShowMessage(e.Message);
                     WelralinDebug.Instance.WriteLine(e.Message, WELRALINTraceStatus.Error);
                 }
@@ -777,38 +777,38 @@ namespace ZenviVio
         public string Button_GetSupertip(IRibbonControl control)
         {
             int startIdx = 0;
-            string PRM = string.Empty;
+            string paramPrefix = string.Empty;
             if (control.Id.StartsWith("btn"))
             {
                 startIdx = 3;
-                PRM = "Button";
+                paramPrefix = "Button";
             }
             else if (control.Id.StartsWith("toggle_btn"))
             {
                 startIdx = "toggle_btn".Length;
-                PRM = "ToggleButton";
+                paramPrefix = "ToggleButton";
             }
 
-            string paramName = String.Format(PRM + "{0}_Supertip", control.Id.Substring(startIdx));
+            string paramName = String.Format(paramPrefix + "{0}_Supertip", control.Id.Substring(startIdx));
             return ((ExcelApi)_applicationObject).GetPowerToolsConfigParam(paramName);
         }
 
         public string Button_GetScreentip(IRibbonControl control)
         {
             int startIdx = 0;
-            string PRM = string.Empty;
+            string paramPrefix = string.Empty;
             if (control.Id.StartsWith("btn"))
             {
                 startIdx = 3;
-                PRM = "Button";
+                paramPrefix = "Button";
             }
             else if (control.Id.StartsWith("toggle_btn"))
             {
                 startIdx = "toggle_btn".Length;
-                PRM = "ToggleButton";
+                paramPrefix = "ToggleButton";
             }
 
-            string paramName = String.Format(PRM + "{0}_Screentip", control.Id.Substring(startIdx));
+            string paramName = String.Format(paramPrefix + "{0}_Screentip", control.Id.Substring(startIdx));
             return ((ExcelApi)_applicationObject).GetPowerToolsConfigParam(paramName);
         }
 
