@@ -197,16 +197,16 @@ namespace ZenviVio.Bindings.BindingObject
         public static UpdatedDataRow ItemArrayToListOfUpdatedRecords(this Range excelRow, DataRow item, RowState state, int rowNumber, BindingObject owner)
         {
             var etDataRow = new  UpdatedDataRow {ReferenceRow = item, ExcelRow = excelRow, RowState = state};
-            for (int count2 = 0; count2 < item.ItemArray.Length; count2++)
+            for (int colIndex = 0; colIndex < item.ItemArray.Length; colIndex++)
             {
                 var updatedField = new UpdatedDataField
                 {
-                    ColumnMetadata = owner.CurrentSession.SessionMetadata[count2],
-                    FndType = ConvertToFndDataType(item.ItemArray[count2]),
+                    ColumnMetadata = owner.CurrentSession.SessionMetadata[colIndex],
+                    FndType = ConvertToFndDataType(item.ItemArray[colIndex]),
                     RowState = state,
-                    Value = item.ItemArray[count2],
+                    Value = item.ItemArray[colIndex],
                     RowReference = rowNumber,
-                    ColReference = count2,
+                    ColReference = colIndex,
                     Owner = owner
                 };
                 etDataRow.Add(updatedField);
@@ -217,16 +217,16 @@ namespace ZenviVio.Bindings.BindingObject
         public static UpdatedDataRow ItemArrayToListOfUpdatedRecords(this object[] customItemArray, DataRow item, RowState state, int rowNumber, BindingObject owner)
         {
             var etDataRow = new UpdatedDataRow { ReferenceRow = item, RowState = state };
-            for (int count2 = 0; count2 < customItemArray.Length; count2++)
+            for (int colIndex = 0; colIndex < customItemArray.Length; colIndex++)
             {
                 var updatedField = new UpdatedDataField
                 {
-                    ColumnMetadata = owner.CurrentSession.SessionMetadata[count2],
-                    FndType = ConvertToFndDataType(customItemArray[count2]),
+                    ColumnMetadata = owner.CurrentSession.SessionMetadata[colIndex],
+                    FndType = ConvertToFndDataType(customItemArray[colIndex]),
                     RowState = state,
-                    Value = customItemArray[count2],
+                    Value = customItemArray[colIndex],
                     RowReference = rowNumber,
-                    ColReference = count2,
+                    ColReference = colIndex,
                     Owner = owner
                 };
                 etDataRow.Add(updatedField);
@@ -376,9 +376,9 @@ namespace ZenviVio.Bindings.BindingObject
             {
                 
                 returnVal[0, count] = columns[count];
-                for (int count2 = 0; count2 < tempArray.Length / columns.Length; count2++)
+                for (int rowIndex = 0; rowIndex < tempArray.Length / columns.Length; rowIndex++)
                 {
-                    returnVal[count2 + 1, count] = tempArray[count2 * columns.Length + count];
+                    returnVal[rowIndex + 1, count] = tempArray[rowIndex * columns.Length + count];
                 }
             }
 

@@ -93,8 +93,8 @@ namespace ZenviVio.DB.DataSet
                             {
                                 // Cells is one based and relative to the row range, so [1,
                                 // colIndex] is the cell in this row under column colIndex.
-                                var range1 = (Range) range.Cells[1, colIndex];
-                                fields.Add(range1.Value2);
+                                var cell = (Range) range.Cells[1, colIndex];
+                                fields.Add(cell.Value2);
                             }
 
                             // Values go in by position. A cell value that cannot convert to the
