@@ -1404,27 +1404,27 @@ namespace ZenviVio.ExcelTools
                 {
                     try
                     {
-                        var columnToMove = _table.ListColumns[beforeColumnIndex].Range;
+                        var beforeColumnRange = _table.ListColumns[beforeColumnIndex].Range;
                         // The address is taken before the insert. Afterwards the same address
                         // points at the new blank column, and that blank column is the paste
                         // target.
-                        var xtoMove = columnToMove.get_Address(Type.Missing, Type.Missing);
+                        var pasteAddress = beforeColumnRange.get_Address(Type.Missing, Type.Missing);
                         // Adding a column at beforeColumnIndex shifts that column and every later
                         // one right by one. When the column to move sat at or after that position,
                         // it now sits at columnIndex + 1, which is why the next line adds one in
                         // that case.
-                        columnToMove.ListObject.ListColumns.Add(beforeColumnIndex);
+                        beforeColumnRange.ListObject.ListColumns.Add(beforeColumnIndex);
 
                         var columnToDelete = _table.ListColumns[columnIndex >= beforeColumnIndex ? columnIndex + 1 : columnIndex].Range;
                         // The source address is kept as text before the Cut. Once the paste has
                         // emptied it, that address is the column removed at the end.
-                        var xAddresColumnToDelete = columnToDelete.get_Address(Type.Missing, Type.Missing);
+                        var deleteAddress = columnToDelete.get_Address(Type.Missing, Type.Missing);
                         columnToDelete.Cut();
 
-                        var columnRange = _table.Range.Worksheet.get_Range(xtoMove);
+                        var columnRange = _table.Range.Worksheet.get_Range(pasteAddress);
                         _table.Range.Worksheet.Paste(columnRange);
 
-                        columnRange = _table.Range.Worksheet.get_Range(xAddresColumnToDelete);
+                        columnRange = _table.Range.Worksheet.get_Range(deleteAddress);
                         columnRange.Delete();
                         Result.Success = true;
 
