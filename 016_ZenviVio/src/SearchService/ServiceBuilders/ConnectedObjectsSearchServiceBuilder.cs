@@ -14,13 +14,13 @@ namespace ZenviVio.SearchService.ServiceBuilders
     /// <summary>
     /// One instance per builder: repeated Build calls return the same service.
     /// </summary>
-    readonly SearchService _searchSeviceInstance = new SearchService();
+    readonly SearchService _searchServiceInstance = new SearchService();
     public ISearchService Build()
     {
       // Build only sets the mode; other settings already on the instance are kept.
-      _searchSeviceInstance.Mode = SearchServiceMode.ConnectedObjects;
+      _searchServiceInstance.Mode = SearchServiceMode.ConnectedObjects;
 
-      return _searchSeviceInstance;
+      return _searchServiceInstance;
     }
   }
 }

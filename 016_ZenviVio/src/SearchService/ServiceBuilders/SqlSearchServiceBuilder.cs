@@ -17,15 +17,15 @@ namespace ZenviVio.SearchService.ServiceBuilders
     /// All fluent calls and Build share this one instance, so Build returns the same object each
     /// time and later calls still change it.
     /// </summary>
-    readonly SearchService _searchSeviceInstance = new SearchService();
+    readonly SearchService _searchServiceInstance = new SearchService();
 
     #region Implementation of ISearchServiceBuilder
 
     public ISearchService Build()
     {
-      _searchSeviceInstance.Mode = SearchServiceMode.Sql;
+      _searchServiceInstance.Mode = SearchServiceMode.Sql;
 
-      return _searchSeviceInstance;
+      return _searchServiceInstance;
     }
 
     #endregion
@@ -38,28 +38,28 @@ namespace ZenviVio.SearchService.ServiceBuilders
     /// </summary>
     public SqlSearchServiceBuilder Select(string selectColumns)
     {
-      _searchSeviceInstance.Columns = selectColumns;
+      _searchServiceInstance.Columns = selectColumns;
 
       return this;
     }
 
     public SqlSearchServiceBuilder From(string selectFrom)
     {
-      _searchSeviceInstance.From = selectFrom;
+      _searchServiceInstance.From = selectFrom;
 
       return this;
     }
 
     public SqlSearchServiceBuilder Where(string selectWhere)
     {
-      _searchSeviceInstance.Where = selectWhere;
+      _searchServiceInstance.Where = selectWhere;
 
       return this;
     }
 
     public SqlSearchServiceBuilder OrderBy(string selectOrderBy)
     {
-      _searchSeviceInstance.OrderBy = selectOrderBy;
+      _searchServiceInstance.OrderBy = selectOrderBy;
 
       return this;
     }
@@ -69,7 +69,7 @@ namespace ZenviVio.SearchService.ServiceBuilders
     /// </summary>
     public SqlSearchServiceBuilder Return(string returnColumn)
     {
-      _searchSeviceInstance.ResultColumn = returnColumn;
+      _searchServiceInstance.ResultColumn = returnColumn;
 
       return this;
     }
@@ -79,14 +79,14 @@ namespace ZenviVio.SearchService.ServiceBuilders
     /// </summary>
     public SqlSearchServiceBuilder Single()
     {
-      _searchSeviceInstance.SelectionMode = SelectionMode.Single;
+      _searchServiceInstance.SelectionMode = SelectionMode.Single;
 
       return this;
     }
 
     public SqlSearchServiceBuilder Multiple()
     {
-      _searchSeviceInstance.SelectionMode = SelectionMode.Multiple;
+      _searchServiceInstance.SelectionMode = SelectionMode.Multiple;
 
       return this;
     }
