@@ -644,7 +644,7 @@ namespace ZenviVio.Bindings.GUI
                     Close();
                 }
 
-                if (e.Alt && e.KeyValue == 40)
+                if (e.Alt && e.KeyCode == Keys.Down)
                 {
                     IgnoreInitialValue = true;
                     buttonDropDrown.Checked = true;
@@ -652,7 +652,7 @@ namespace ZenviVio.Bindings.GUI
                     return;
                 }
 
-                if (e.KeyValue == 46)
+                if (e.KeyCode == Keys.Delete)
                 {
                     TargetRange.Value = null;
                     InitialValue = string.Empty;
@@ -667,7 +667,7 @@ namespace ZenviVio.Bindings.GUI
 
         private void buttonDropDrown_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
         {
-            if (((e.Modifiers == 0 && (e.KeyValue == 9 || e.KeyValue == 33 || e.KeyValue == 34 || e.KeyValue == 36 || e.KeyValue == 37 || e.KeyValue == 38 || e.KeyValue == 39 || e.KeyValue == 40)) || (e.KeyValue == 27 || e.KeyValue == 13 || (e.Modifiers == Keys.Shift && e.KeyValue == 9))))
+            if (((e.Modifiers == 0 && (e.KeyCode == Keys.Tab || e.KeyCode == Keys.PageUp || e.KeyCode == Keys.PageDown || e.KeyCode == Keys.Home || e.KeyCode == Keys.Left || e.KeyCode == Keys.Up || e.KeyCode == Keys.Right || e.KeyCode == Keys.Down)) || (e.KeyCode == Keys.Escape || e.KeyCode == Keys.Enter || (e.Modifiers == Keys.Shift && e.KeyCode == Keys.Tab))))
             {
                 using (new WelralinSwitchCulture())
                 {
