@@ -1708,8 +1708,8 @@ namespace ZenviVio.Bindings.BindingObject
                                         else
                                             CurrentSession.PreviousRowCount = 0;
 
-                                        CurrentSession.SourceDataTable.TableName = "SourceDataTable";
-                                        CurrentSession.MirrorDataTable.TableName = "MirrorDataTable";
+                                        CurrentSession.SourceDataTable.TableName = Constants.SOURCEDATATABLENAME;
+                                        CurrentSession.MirrorDataTable.TableName = Constants.MIRRORDATATABLENAME;
                                         break;
 
                                     }
