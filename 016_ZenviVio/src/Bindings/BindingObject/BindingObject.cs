@@ -1670,7 +1670,7 @@ namespace ZenviVio.Bindings.BindingObject
                         }
                         if (!CurrentSession.Initialized)
                         {
-                            throw new ArgumentException("The BindingObject must be initialized before it can be filled with data.");
+                            throw new ArgumentException(Constants.BINDINGOBJECTMUSTBEINITIALIZED_EX);
                         }
 
                         CurrentDocument.Application.EnableEvents = false;

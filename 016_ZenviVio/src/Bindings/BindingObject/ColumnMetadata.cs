@@ -45,7 +45,7 @@ namespace ZenviVio.Bindings.BindingObject
 
             if (string.IsNullOrEmpty(originalColumnName))
             {
-                throw new ArgumentException("A column Name is required!");
+                throw new ArgumentException(Constants.COLUMNNAMEREQUIRED_EX);
             }
         }
 
