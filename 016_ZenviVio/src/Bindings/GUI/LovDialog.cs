@@ -59,7 +59,7 @@ namespace ZenviVio.Bindings.GUI
         private System.Windows.Forms.Button buttonSearch;
         private System.Windows.Forms.Panel panelSearch;
         private System.Windows.Forms.Label labelSearchDescription;
-        private System.Windows.Forms.CheckBox buttonDropDrown;
+        private System.Windows.Forms.CheckBox buttonDropDown;
         private SearchableDataPresenter searchableDataPresenter;
 
         public LovDialog(Range target, Range dataRange, BindingObject.BindingObject bObject,
@@ -217,8 +217,8 @@ namespace ZenviVio.Bindings.GUI
         {
             SetSize();
             SetDesktopLocation(TargetRangeCoordinates.X + Width + 1, TargetRangeCoordinates.Y);
-            Height = buttonDropDrown.Height;
-            Width = buttonDropDrown.Width;
+            Height = buttonDropDown.Height;
+            Width = buttonDropDown.Width;
 
 
             InitializeData(false);
@@ -247,13 +247,13 @@ namespace ZenviVio.Bindings.GUI
             }
         }
 
-        private void ButtonDropDrownClick(object sender, EventArgs e)
+        private void ButtonDropDownClick(object sender, EventArgs e)
         {
-            buttonDropDrown.PreviewKeyDown -= buttonDropDrown_PreviewKeyDown;
-            OnDropDownStateChanged(buttonDropDrown.Checked ? DropDownState.Expanded : DropDownState.Collapsed);
+            buttonDropDown.PreviewKeyDown -= buttonDropDown_PreviewKeyDown;
+            OnDropDownStateChanged(buttonDropDown.Checked ? DropDownState.Expanded : DropDownState.Collapsed);
         }
 
-        private void buttonDropDrown_MouseDown(object sender, MouseEventArgs e)
+        private void buttonDropDown_MouseDown(object sender, MouseEventArgs e)
         {
             IgnoreInitialValue = true;
         }
@@ -322,7 +322,7 @@ namespace ZenviVio.Bindings.GUI
                 Invoke((MethodInvoker)
                     (() =>
                      {
-                         buttonDropDrown.Image = Resources.expandup;
+                         buttonDropDown.Image = Resources.expandup;
 
                          if (State == DialogState.RedefineSearch)
                          {
@@ -380,9 +380,9 @@ namespace ZenviVio.Bindings.GUI
 
         private void OnCollapsed()
         {
-            buttonDropDrown.Image = Resources.dropdown;
-            Height = buttonDropDrown.Height;
-            Width = buttonDropDrown.Width;
+            buttonDropDown.Image = Resources.dropdown;
+            Height = buttonDropDown.Height;
+            Width = buttonDropDown.Width;
             searchableDataPresenter.Visible = false;
         }
 
@@ -615,7 +615,7 @@ namespace ZenviVio.Bindings.GUI
         public Workbook CurrentDocument { get; set; }
         public bool IgnoreInitialValue { get; set; }
 
-        private void buttonDropDrown_KeyDown(object sender, KeyEventArgs e)
+        private void buttonDropDown_KeyDown(object sender, KeyEventArgs e)
         {
             using (new WelralinSwitchCulture())
             {
@@ -631,7 +631,7 @@ namespace ZenviVio.Bindings.GUI
                         TargetRange.Copy(Type.Missing);
                     else
                     {
-                        buttonDropDrown.KeyPress -= buttonDropDrown_KeyPress;
+                        buttonDropDown.KeyPress -= buttonDropDown_KeyPress;
 
                         TargetRange.PasteSpecial(XlPasteType.xlPasteAll, XlPasteSpecialOperation.xlPasteSpecialOperationNone);
                     }
@@ -640,15 +640,15 @@ namespace ZenviVio.Bindings.GUI
                 }
                 else if (e.Control && e.KeyCode != Keys.ControlKey)
                 {
-                    buttonDropDrown.KeyPress -= buttonDropDrown_KeyPress;
+                    buttonDropDown.KeyPress -= buttonDropDown_KeyPress;
                     Close();
                 }
 
                 if (e.Alt && e.KeyCode == Keys.Down)
                 {
                     IgnoreInitialValue = true;
-                    buttonDropDrown.Checked = true;
-                    ButtonDropDrownClick(null, null);
+                    buttonDropDown.Checked = true;
+                    ButtonDropDownClick(null, null);
                     return;
                 }
 
@@ -665,7 +665,7 @@ namespace ZenviVio.Bindings.GUI
             }
         }
 
-        private void buttonDropDrown_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
+        private void buttonDropDown_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
         {
             if (((e.Modifiers == 0 && (e.KeyCode == Keys.Tab || e.KeyCode == Keys.PageUp || e.KeyCode == Keys.PageDown || e.KeyCode == Keys.Home || e.KeyCode == Keys.Left || e.KeyCode == Keys.Up || e.KeyCode == Keys.Right || e.KeyCode == Keys.Down)) || (e.KeyCode == Keys.Escape || e.KeyCode == Keys.Enter || (e.Modifiers == Keys.Shift && e.KeyCode == Keys.Tab))))
             {
@@ -686,7 +686,7 @@ namespace ZenviVio.Bindings.GUI
             }
         }
 
-        private void buttonDropDrown_KeyPress(object sender, KeyPressEventArgs e)
+        private void buttonDropDown_KeyPress(object sender, KeyPressEventArgs e)
         {
             using (new WelralinSwitchCulture())
             {
@@ -770,7 +770,7 @@ namespace ZenviVio.Bindings.GUI
             buttonSearch = new System.Windows.Forms.Button();
             panelSearch = new System.Windows.Forms.Panel();
             labelSearchDescription = new System.Windows.Forms.Label();
-            buttonDropDrown = new System.Windows.Forms.CheckBox();
+            buttonDropDown = new System.Windows.Forms.CheckBox();
             searchableDataPresenter = new SearchableDataPresenter();
             panelSearch.SuspendLayout();
             SuspendLayout();
@@ -819,24 +819,24 @@ namespace ZenviVio.Bindings.GUI
             labelSearchDescription.TabIndex = 3;
             labelSearchDescription.Text = "label1";
 
-            // buttonDropDrown
-            buttonDropDrown.Appearance = System.Windows.Forms.Appearance.Button;
-            buttonDropDrown.AutoSize = true;
-            buttonDropDrown.Dock = DockStyle.Top;
-            buttonDropDrown.FlatStyle = FlatStyle.Popup;
-            buttonDropDrown.Image = Resources.dropdown;
-            buttonDropDrown.Location = new Point(0, 0);
-            buttonDropDrown.MaximumSize = new Size(17, 17);
-            buttonDropDrown.MinimumSize = new Size(17, 17);
-            buttonDropDrown.Name = "buttonDropDrown";
-            buttonDropDrown.Size = new Size(17, 17);
-            buttonDropDrown.TabIndex = 5;
-            buttonDropDrown.UseVisualStyleBackColor = true;
-            buttonDropDrown.Click += ButtonDropDrownClick;
-            buttonDropDrown.KeyDown += buttonDropDrown_KeyDown;
-            buttonDropDrown.KeyPress += buttonDropDrown_KeyPress;
-            buttonDropDrown.MouseDown += buttonDropDrown_MouseDown;
-            buttonDropDrown.PreviewKeyDown += buttonDropDrown_PreviewKeyDown;
+            // buttonDropDown
+            buttonDropDown.Appearance = System.Windows.Forms.Appearance.Button;
+            buttonDropDown.AutoSize = true;
+            buttonDropDown.Dock = DockStyle.Top;
+            buttonDropDown.FlatStyle = FlatStyle.Popup;
+            buttonDropDown.Image = Resources.dropdown;
+            buttonDropDown.Location = new Point(0, 0);
+            buttonDropDown.MaximumSize = new Size(17, 17);
+            buttonDropDown.MinimumSize = new Size(17, 17);
+            buttonDropDown.Name = "buttonDropDown";
+            buttonDropDown.Size = new Size(17, 17);
+            buttonDropDown.TabIndex = 5;
+            buttonDropDown.UseVisualStyleBackColor = true;
+            buttonDropDown.Click += ButtonDropDownClick;
+            buttonDropDown.KeyDown += buttonDropDown_KeyDown;
+            buttonDropDown.KeyPress += buttonDropDown_KeyPress;
+            buttonDropDown.MouseDown += buttonDropDown_MouseDown;
+            buttonDropDown.PreviewKeyDown += buttonDropDown_PreviewKeyDown;
 
             // searchableDataPresenter
             searchableDataPresenter.Dock = DockStyle.Fill;
@@ -856,7 +856,7 @@ namespace ZenviVio.Bindings.GUI
             ClientSize = new Size(320, 253);
             Controls.Add(searchableDataPresenter);
             Controls.Add(panelSearch);
-            Controls.Add(buttonDropDrown);
+            Controls.Add(buttonDropDown);
             FormBorderStyle = FormBorderStyle.None;
             KeyPreview = true;
             Name = "LovDialog";
