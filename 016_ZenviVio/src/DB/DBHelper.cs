@@ -429,19 +429,19 @@ namespace ZenviVio.DB
             // double quote is cut short.
             var regex = new Regex("<a.*?href=[\"'](?<url>[^\"]+[.]*?)[\"'].*?>(?<keywords>[^<]+[.]*?)</a>",
                     RegexOptions.IgnoreCase | RegexOptions.Compiled);
-            foreach (Match m in regex.Matches(ahref))
+            foreach (Match match in regex.Matches(ahref))
             {
-                var s = m.Groups["keywords"].Value;
+                var keywords = match.Groups["keywords"].Value;
                 // A link text starting with "=" gets a leading apostrophe so a spreadsheet stores
                 // it as text instead of a formula.
-                if (!string.IsNullOrEmpty(m.Groups["keywords"].Value) && m.Groups["keywords"].Value.StartsWith("="))
+                if (!string.IsNullOrEmpty(match.Groups["keywords"].Value) && match.Groups["keywords"].Value.StartsWith("="))
                 {
-                    s = "'" + s;
+                    keywords = "'" + keywords;
                 }
                 // The keys are fixed, so a later link in the input overwrites an earlier one; only
                 // the last link is kept.
-                links["url"] = Globals.EscapeUrlValue(m.Groups["url"].Value);
-                links["keywords"] = s;
+                links["url"] = Globals.EscapeUrlValue(match.Groups["url"].Value);
+                links["keywords"] = keywords;
             }
             return links;
         }

@@ -258,8 +258,8 @@ namespace ZenviVio.HttpHelper
 		{
 			// The body is the Base64 text of the UTF-8 JSON, sent as UTF-8 bytes. Content length
 			// is set before the stream is written.
-			string s = Convert.ToBase64String(Encoding.UTF8.GetBytes(data));
-			byte[] bytes = Encoding.UTF8.GetBytes(s);
+			string base64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(data));
+			byte[] bytes = Encoding.UTF8.GetBytes(base64);
 			var httpWebRequest = WebRequest.Create(url) as HttpWebRequest;
 			httpWebRequest.Method = "POST";
 			httpWebRequest.ContentLength = bytes.Length;
