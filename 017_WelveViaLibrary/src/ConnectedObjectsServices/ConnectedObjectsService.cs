@@ -667,13 +667,13 @@ namespace WelveVia.Library.ConnectedObjectsServices
             // OBJID exists only on version 7 and 8 views, so it is added just there.
             if (JaltaRix.Globals.AGlobal._gConnection.IsIFSVersion7or8)
                 columns.Add("OBJID");
-            var t = DataAccessSingelton.Instance.GetRecentlyUsedDataTableFor(connectedObject.ObjectNameValue, connectedObject.MruViewName, columns, objectsIds);
-            if (t == null && !string.IsNullOrEmpty(DataAccessSingelton.Instance.GetLastError()))
+            var objectsTable = DataAccessSingelton.Instance.GetRecentlyUsedDataTableFor(connectedObject.ObjectNameValue, connectedObject.MruViewName, columns, objectsIds);
+            if (objectsTable == null && !string.IsNullOrEmpty(DataAccessSingelton.Instance.GetLastError()))
                 throw new Exception(DataAccessSingelton.Instance.GetLastError());
             var recentlyUsedObjects = new RecentlyUsedObjects
             {
                 ObjectsIdsList = connectedObject.MruUsedIds,
-                ObjectsDataTable = t
+                ObjectsDataTable = objectsTable
             };
             return recentlyUsedObjects;
         }
@@ -704,16 +704,16 @@ namespace WelveVia.Library.ConnectedObjectsServices
         /// </summary>
         public string UpdateMostRecentlyUsedFor(string luName, List<RecentlyUsedProfileValue> savedObjectsIds)
         {
-            var pvss = savedObjectsIds.Select(profileValue => profileValue.ToString()).ToList();
-            DataAccessSingelton.Instance.UpdateMostRecentlyUsedFor(luName, ref pvss);
+            var profileValues = savedObjectsIds.Select(profileValue => profileValue.ToString()).ToList();
+            DataAccessSingelton.Instance.UpdateMostRecentlyUsedFor(luName, ref profileValues);
             if (!string.IsNullOrEmpty(DataAccessSingelton.Instance.GetLastError()))
                 return null;
-            var pvs = string.Join(";", savedObjectsIds);
+            var mruObjIds = string.Join(";", savedObjectsIds);
             // The cached MRU ids are updated so a later GetInformationAbout returns the new list
             // without reloading.
             if (ConnectedObjectInformationsCache.ContainsKey(luName))
-                ConnectedObjectInformationsCache[luName].MruObjIds = pvs;
-            return pvs;
+                ConnectedObjectInformationsCache[luName].MruObjIds = mruObjIds;
+            return mruObjIds;
         }
 
         public List<string> GetColumnConditions(ConnectedObject connectedObject, bool isMatchCase)
@@ -760,12 +760,12 @@ namespace WelveVia.Library.ConnectedObjectsServices
             // if there are parameters, show parameter window and parse parameter filters
             if (parameters.Count > 0)
             {
-                var uc = new InputParametersViewModel(parameters);
+                var viewModel = new InputParametersViewModel(parameters);
                 // Closing or cancelling the dialog returns null, which stops the whole query
                 // composition.
-                if (ShowParametersDialog(uc) != true)
+                if (ShowParametersDialog(viewModel) != true)
                     return null;
-                foreach (var parameter in uc.ParametersList)
+                foreach (var parameter in viewModel.ParametersList)
                 {
                     WelveVia.Library.Entities.ConnectedObjectColumnMetadata.MetadataRestrictions.CasingEnum casing = ConnectedObjectColumnMetadata.MetadataRestrictions.CasingEnum.Normal;
                     WelveVia.Library.Entities.ConnectedObjectColumnMetadata.MetadataRestrictions.DataTypeEnum dataType = ConnectedObjectColumnMetadata.MetadataRestrictions.DataTypeEnum.Alphanumeric;
@@ -786,8 +786,8 @@ namespace WelveVia.Library.ConnectedObjectsServices
             { 
                 return conditions;
             }
-            var companyCondition = (string)null;
-            var contractCondition = (string)null;
+            string companyCondition = null;
+            string contractCondition = null;
             // The default company and site are written to the public static fields as a side
             // effect.
             DataAccessSingelton.Instance.GetDefaultCompanyAndSite(out userCompany, out userSite);
