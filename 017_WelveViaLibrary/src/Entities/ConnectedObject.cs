@@ -90,8 +90,7 @@ namespace WelveVia.Library.Entities
         static string GetPropertyName<T>(Expression<Func<T>> action)
         {
             var expression = (MemberExpression)action.Body;
-            string propertyName = expression.Member.Name;
-            return propertyName;
+            return expression.Member.Name;
         }
         
         void RaiseProperty(string propertyName)

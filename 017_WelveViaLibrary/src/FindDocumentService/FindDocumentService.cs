@@ -1241,12 +1241,9 @@ Dir.objid,
                     query.Append("(");
                     var conditionsWithCorrespondent = searchOptions.ExtraWhereConditions.Find((line) => line.Contains("Dir.CORRESPONDENT"));
                     query.Append(conditionsWithCorrespondent);
-                    var tmp = conditionsWithCorrespondent.Replace("Dir.CORRESPONDENT", "Dir.REFERENCE");
-                    query.Append(" OR " + tmp);
-                    tmp = conditionsWithCorrespondent.Replace("Dir.CORRESPONDENT", "IFSAPP.Doc_Issue_Api.Get_Correspondent_Name(Dir.CORRESPONDENT,'CUSTOMER')");
-                    query.Append(" OR " + tmp);
-                    tmp = conditionsWithCorrespondent.Replace("Dir.CORRESPONDENT", "IFSAPP.Doc_Issue_Api.Get_Correspondent_Name(Dir.CORRESPONDENT,'SUPPLIER')");
-                    query.Append(" OR " + tmp);
+                    query.Append(" OR " + conditionsWithCorrespondent.Replace("Dir.CORRESPONDENT", "Dir.REFERENCE"));
+                    query.Append(" OR " + conditionsWithCorrespondent.Replace("Dir.CORRESPONDENT", "IFSAPP.Doc_Issue_Api.Get_Correspondent_Name(Dir.CORRESPONDENT,'CUSTOMER')"));
+                    query.Append(" OR " + conditionsWithCorrespondent.Replace("Dir.CORRESPONDENT", "IFSAPP.Doc_Issue_Api.Get_Correspondent_Name(Dir.CORRESPONDENT,'SUPPLIER')"));
                     query.Append(")");
                 }
             }
