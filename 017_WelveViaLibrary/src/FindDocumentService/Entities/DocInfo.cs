@@ -50,14 +50,14 @@ namespace WelveVia.Library.FindDocumentService.Entities
 
             //syntax connected_user ^ crated_on ^ user_groups ^ note_text\x0d
 
-            var temp = CreatedBy.Split('^');
+            var fields = CreatedBy.Split('^');
 
-            if (temp.Length == 4)
+            if (fields.Length == 4)
             {
-                var user = temp[0];
-                var crated_on = temp[1];
-                var user_groups = temp[2];
-                var note_text = temp[3];
+                var user = fields[0];
+                var crated_on = fields[1];
+                var user_groups = fields[2];
+                var note_text = fields[3];
 
                 result = $"{crated_on} - {user_groups} by {user} (note: {note_text})";
             }
