@@ -63,17 +63,17 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
 				}
 				else if (mo.Content is Attachment)
 				{
-					var mi = mo.Content as Attachment;
+					var attachment = mo.Content as Attachment;
 					var tmpFile = Path.GetTempFileName();
 					File.Delete(tmpFile);
 					// The attachment's own extension is kept so FileExt matches the content, e.g.
 					// "report.pdf" gives "PDF". An attachment name without an extension gives an
 					// empty FileExt.
-					tmpFile = Path.ChangeExtension(tmpFile, Path.GetExtension(mi.FileName));
-					mi.SaveAsFile(tmpFile);
+					tmpFile = Path.ChangeExtension(tmpFile, Path.GetExtension(attachment.FileName));
+					attachment.SaveAsFile(tmpFile);
 					doc.FileExt = Path.GetExtension(tmpFile).TrimStart('.').ToUpper();
 					doc.LocalFileName = Path.GetFileName(tmpFile);
-					doc.OriginalFileName = Path.GetFileName(mi.FileName);
+					doc.OriginalFileName = Path.GetFileName(attachment.FileName);
 					doc.LocalPath = Path.GetDirectoryName(tmpFile);
 				}
 

@@ -155,11 +155,11 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
         /// </summary>
         void UpdateCommonParams()
         {
-            List<WelralinConnectionObject> prevFastConnectionValues = new List<WelralinConnectionObject>();
+            List<WelralinConnectionObject> fastConnectionValues = new List<WelralinConnectionObject>();
 
             // The list is stored before it is filled; later Adds still reach the shared entry
             // because the same list instance is stored.
-            CompilerContext.CompilerBase.CommonParams["quick_object_connections"] = prevFastConnectionValues;
+            CompilerContext.CompilerBase.CommonParams["quick_object_connections"] = fastConnectionValues;
 
             for (int i = 0; i < 6; i++)
             {
@@ -168,7 +168,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
                 if (string.IsNullOrEmpty(activeConnection?.ObjectKeyValue))
                     continue;
 
-                prevFastConnectionValues.Add(activeConnection);
+                fastConnectionValues.Add(activeConnection);
             }
         }
 
