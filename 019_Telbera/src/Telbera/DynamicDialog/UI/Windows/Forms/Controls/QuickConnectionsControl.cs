@@ -76,9 +76,9 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
                 if (foundCalledControlMapping != null && foundCalledControlMapping.WindowsFormsControl.Control is DocumentFormatControl)
                 {
                     object val = ((DocumentFormatControl)foundCalledControlMapping.WindowsFormsControl.Control).GetValue("doc_format_object");
-                    if (val != null && val is DocFormat)
+                    if (val is DocFormat docFormat)
                     {
-                        OnDocumentFormatChanged(val as DocFormat);
+                        OnDocumentFormatChanged(docFormat);
                     }
                 }
             }
