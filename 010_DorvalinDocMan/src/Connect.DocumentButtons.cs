@@ -546,7 +546,7 @@ namespace Dorvalin.DocMan
 
 							doc.FileName = docDescription.FullFileName;
 							doc.SelectedDocClassText = templatesListViewModel.ClassDescription;
-							doc.SelectedClassFormatDiscription =
+							doc.SelectedClassFormatDescription =
 								templatesListViewModel.FormatDescription;
 							doc.Selected = true;
 

@@ -193,7 +193,7 @@ namespace Dorvalin.DocMan
                                             attachmentModel.FileName = mi.Attachments[j].FileName;
                                             attachmentModel.SelectedDocClassText = _docClass;
                                             attachmentModel.SelectedConnectedObjectsDescription = _objectKeyDescription;
-                                            attachmentModel.SelectedClassFormatDiscription = _selectedClassFormatDescription;
+                                            attachmentModel.SelectedClassFormatDescription = _selectedClassFormatDescription;
                                             attachmentModel.ConnectionObjects = _objConnectionsList;
                                             attachmentModel.MessageId = messageId;
                                             attachmentModel.MailItemofAttachment = mi;
@@ -263,7 +263,7 @@ namespace Dorvalin.DocMan
                                 DocumentViewModel mailModel = new DocumentViewModel
                                 {
                                     SelectedDocClassText = _docClass,
-                                    SelectedClassFormatDiscription = _selectedClassFormatDescription,
+                                    SelectedClassFormatDescription = _selectedClassFormatDescription,
                                     SelectedConnectedObjectsDescription = _objectKeyDescription,
                                     ConnectionObjects = _objConnectionsList,
                                     DocFolderPath = folderPath

@@ -160,7 +160,7 @@ namespace ObdeTra
                 var classItem = document.DocClassFormatCollection.FirstOrDefault(d => d.DocClass.ToString() == document.SelectedDocClassText);
                 if (classItem == null)
                     continue;
-                var formatItem = classItem.Children.FirstOrDefault(f => f.DocFormat.ToString() == (document.SelectedClassFormatDiscription ?? document.DocClassFormat));
+                var formatItem = classItem.Children.FirstOrDefault(f => f.DocFormat.ToString() == (document.SelectedClassFormatDescription ?? document.DocClassFormat));
                 document.UpdateDocClassFormat(formatItem ?? classItem, false);
                 document.CustomClassFormat = formatItem != null;
                 document.DocFormatSelectedIndex = formatItem == null ? -1 : classItem.Children.IndexOf(formatItem);

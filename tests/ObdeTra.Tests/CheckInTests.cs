@@ -261,7 +261,7 @@ namespace ObdeTra.Tests
         public void CreateFromTemplateKeepsTheFormatTheTemplateNamesUntilAnotherClassIsPicked()
         {
             var letters = new DocClass("LTR", "Letters");
-            var doc = new DocumentViewModel { FileName = "offer.docx", SelectedDocClassText = "Letters", SelectedClassFormatDiscription = "A4 page" };
+            var doc = new DocumentViewModel { FileName = "offer.docx", SelectedDocClassText = "Letters", SelectedClassFormatDescription = "A4 page" };
             foreach (var docClass in new[] { letters, new DocClass("MEMO", "Memos") })
                 doc.DocClassFormatCollection.Add(new DocClassFormatTreeItem(docClass, null, null) { Children = { new DocClassFormatTreeItem(docClass, new DocFormat("A4", "A4 page", docClass.Value), null) } });
             new NewDocumentViewModel(new List<DocumentViewModel> { doc }, ADDOMSOType.None, true, null).FillData();
@@ -321,7 +321,7 @@ namespace ObdeTra.Tests
             var tree = new DocClassFormatTreeItem(docClass, null, null);
             tree.Children.Add(new DocClassFormatTreeItem(docClass, new DocFormat("A4", "A4 page", "LTR"), null));
             tree.Children.Add(new DocClassFormatTreeItem(docClass, new DocFormat("A3", "A3 page", "LTR"), null));
-            var named = new DocumentViewModel { FileName = "a.docx", SelectedDocClassText = "Letters", SelectedClassFormatDiscription = "A3 page" };
+            var named = new DocumentViewModel { FileName = "a.docx", SelectedDocClassText = "Letters", SelectedClassFormatDescription = "A3 page" };
             var classOnly = new DocumentViewModel { FileName = "b.docx", SelectedDocClassText = "Letters" };
             foreach (var doc in new[] { named, classOnly })
                 doc.DocClassFormatCollection.Add(tree);

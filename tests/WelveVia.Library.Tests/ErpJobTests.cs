@@ -226,7 +226,7 @@ namespace WelveVia.Library.Tests
 
             service.Query = service.ComposeSelectQuery(null, folders, false, false, false, string.Format(def.FilterDescription, ""), def, true, string.Empty, true, true);
             var root = Assert.Single(service.GetFirstLevelFolders(def, true));
-            var children = service.GetFolderChildern(root.Row[def.FolderId].ToString(), def, true);
+            var children = service.GetFolderChildren(root.Row[def.FolderId].ToString(), def, true);
 
             Assert.Equal("Top", root.Description);
             Assert.Equal(new[] { (top + " a", false), ("Locked", true) }, children.Select(c => (c.Description, c.IsLocked)));
@@ -236,7 +236,7 @@ namespace WelveVia.Library.Tests
             equipment.Columns.First(c => c.Name == "MCH_CODE").FilterValue = top + "%";
             service.Query = service.ComposeSelectQuery(null, equipment, false, false, false, null, tree, true, string.Empty, true, true);
             var plant = Assert.Single(service.GetFirstLevelFolders(tree, true));
-            Assert.Equal(new[] { "Pump", "Valve" }, service.GetFolderChildern(top, tree, true, true).Select(c => c.Description).OrderBy(l => l));
+            Assert.Equal(new[] { "Pump", "Valve" }, service.GetFolderChildren(top, tree, true, true).Select(c => c.Description).OrderBy(l => l));
             Assert.Equal("Plant", plant.Description);
         }
     }

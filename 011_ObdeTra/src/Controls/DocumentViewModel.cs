@@ -113,7 +113,7 @@ namespace ObdeTra.Controls
         public ObservableCollection<DocClassFormatTreeItem> DocClassFormatCollection { get; set; } = new ObservableCollection<DocClassFormatTreeItem>();
         public int DocFormatSelectedIndex { get; set; } = -1;
         public string SelectedDocClassText { get; set; }
-        public string SelectedClassFormatDiscription { get; set; }
+        public string SelectedClassFormatDescription { get; set; }
         /// <summary>The format's description.</summary>
         public string DocClassFormat { get; set; }
         /// <summary>The row's format was given (named by the row or picked), so its class picked again leaves it in place.</summary>
@@ -156,7 +156,7 @@ namespace ObdeTra.Controls
                 DocFormat = null;
                 DocClassFormat = null;
             }
-            SelectedClassFormatDiscription = DocClassFormat;
+            SelectedClassFormatDescription = DocClassFormat;
             RaisePropertyChanged(() => SelectedDocClassText);
             RaisePropertyChanged(() => DocClassFormat);
             if (select)
@@ -228,7 +228,7 @@ namespace ObdeTra.Controls
             DocSheet = item.DocSheet;
             SelectedDocClassText = item.ClassDescription;
             DocClassFormat = item.FormatDescription;
-            SelectedClassFormatDiscription = item.FormatDescription;
+            SelectedClassFormatDescription = item.FormatDescription;
             if (!string.IsNullOrEmpty(item.Title))
                 DocumentTitle = item.Title;
             RaisePropertyChanged(() => DocumentTitle);

@@ -480,10 +480,10 @@ namespace JaltaRix.ApplicationAPI {
             if (_appWord.Documents.Count == 0) return;
             var doc = (Document)_appWord.ActiveDocument;
             doc.ActiveWindow.View.ShowFieldCodes = pressed;
-            // Content controls titled in EditablePropeties or tagged EXCEEDLENGTH get gray shading
+            // Content controls titled in EditableProperties or tagged EXCEEDLENGTH get gray shading
             // while codes are shown and white while they are hidden. The shading is recolored
             // rather than removed.
-            foreach (ContentControl cc in doc.ContentControls.Cast<ContentControl>().Where(c => EditablePropeties.Contains(c.Title) || c.Tag == "EXCEEDLENGTH")) {
+            foreach (ContentControl cc in doc.ContentControls.Cast<ContentControl>().Where(c => EditableProperties.Contains(c.Title) || c.Tag == "EXCEEDLENGTH")) {
                 cc.Range.Shading.BackgroundPatternColor =
                     pressed ? WdColor.wdColorGray20 : WdColor.wdColorWhite;
             }
@@ -491,12 +491,12 @@ namespace JaltaRix.ApplicationAPI {
             // Only the primary header and footer of each section are covered. First-page and
             // even-page headers keep their shading.
             foreach (Section section in doc.Sections) {
-                foreach (ContentControl cc in section.Headers[WdHeaderFooterIndex.wdHeaderFooterPrimary].Range.ContentControls.Cast<ContentControl>().Where(c => EditablePropeties.Contains(c.Title) || c.Tag == "EXCEEDLENGTH")) {
+                foreach (ContentControl cc in section.Headers[WdHeaderFooterIndex.wdHeaderFooterPrimary].Range.ContentControls.Cast<ContentControl>().Where(c => EditableProperties.Contains(c.Title) || c.Tag == "EXCEEDLENGTH")) {
                     cc.Range.Shading.BackgroundPatternColor =
                         pressed ? WdColor.wdColorGray20 : WdColor.wdColorWhite;
                 }
 
-                foreach (ContentControl cc in section.Footers[WdHeaderFooterIndex.wdHeaderFooterPrimary].Range.ContentControls.Cast<ContentControl>().Where(c => EditablePropeties.Contains(c.Title) || c.Tag == "EXCEEDLENGTH")) {
+                foreach (ContentControl cc in section.Footers[WdHeaderFooterIndex.wdHeaderFooterPrimary].Range.ContentControls.Cast<ContentControl>().Where(c => EditableProperties.Contains(c.Title) || c.Tag == "EXCEEDLENGTH")) {
                     cc.Range.Shading.BackgroundPatternColor =
                         pressed ? WdColor.wdColorGray20 : WdColor.wdColorWhite;
                 }

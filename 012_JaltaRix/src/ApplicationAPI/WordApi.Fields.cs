@@ -88,7 +88,7 @@ namespace JaltaRix.ApplicationAPI
 
             // Editable properties get a content control instead of a field, so their text can be
             // typed over in the document.
-            if (EditablePropeties.Contains(((WelralinDocProperty)field).Name))
+            if (EditableProperties.Contains(((WelralinDocProperty)field).Name))
             {
                 // Events are turned off while the control is built and filled. They are turned
                 // back on at the end of each successful path.

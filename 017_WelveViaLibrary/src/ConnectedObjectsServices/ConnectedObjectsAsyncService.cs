@@ -81,7 +81,7 @@ namespace WelveVia.Library.ConnectedObjectsServices
             bool displayFolderDescription,
             bool useTemplateOfSelectForEquipmentObject = false)
         {
-            return Task.Run(() => GetFolderChildern(folderId, treeFolderDefinition, displayFolderDescription,
+            return Task.Run(() => GetFolderChildren(folderId, treeFolderDefinition, displayFolderDescription,
                 useTemplateOfSelectForEquipmentObject));
         }
 

@@ -274,7 +274,7 @@ namespace WelveVia.Library.ConnectedObjectsServices
                 if (topNodesOnly)
                 {
                     // The parent condition is left as a placeholder; GetFirstLevelFolders puts "is
-                    // NULL" in its place and GetFolderChildern puts "= 'id'".
+                    // NULL" in its place and GetFolderChildren puts "= 'id'".
                     selectQuery.AppendFormat(" WHERE {0} {1}", treeFolder.ParentFolderId, "{PARENT_NODE_CONDITION}");
                     hasAndCondition = true;
                 }
@@ -321,7 +321,7 @@ namespace WelveVia.Library.ConnectedObjectsServices
             {
                 selectQuery.AppendFormat(" ORDER BY CASE_ID");
             }
-            // The equipment template is kept on the instance so GetFolderChildern can use it when
+            // The equipment template is kept on the instance so GetFolderChildren can use it when
             // asked for the template.
             if (treeFolder != null && treeFolder.ViewName == "EQUIPMENT_OBJECT")
             {
@@ -581,7 +581,7 @@ namespace WelveVia.Library.ConnectedObjectsServices
             return roots;
         }
 
-        public List<TreeViewFolderItem> GetFolderChildern(string folderId, TreeFolderDefinition treeFolderDefinition, bool displayFolderDescription, bool useTemplateOfSelectForEquipmentObject = false)
+        public List<TreeViewFolderItem> GetFolderChildren(string folderId, TreeFolderDefinition treeFolderDefinition, bool displayFolderDescription, bool useTemplateOfSelectForEquipmentObject = false)
         {
             if (string.IsNullOrEmpty(folderId))
                 throw new NoNullAllowedException("Folder is not assigned");
@@ -689,7 +689,7 @@ namespace WelveVia.Library.ConnectedObjectsServices
                 return null;
             var objectsIds = connectedObject.MruUsedIds.Select(pv => pv.ObjectId).ToList();
             var docService = new FindDocumentService();
-            var result = docService.LoadRecenlyUsedDocumentFor(objectsIds);
+            var result = docService.LoadRecentlyUsedDocumentFor(objectsIds);
             var docs = new RecentlyUsedDocuments()
             {
                 DocumentsIdsList = connectedObject.MruUsedIds,

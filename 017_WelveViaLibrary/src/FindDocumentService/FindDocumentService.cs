@@ -416,7 +416,7 @@ select Dir.Doc_Class,
             return null;
         }
 
-        public List<DocInfo> LoadRecenlyUsedDocumentFor(List<string> recentlyDocumentsIds)
+        public List<DocInfo> LoadRecentlyUsedDocumentFor(List<string> recentlyDocumentsIds)
         {
             if (recentlyDocumentsIds == null)
             {

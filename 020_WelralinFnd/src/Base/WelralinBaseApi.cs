@@ -21,7 +21,7 @@ namespace Welralin.Fnd.Base
         /// <summary>
         /// These are the content-control titles that ToggleFieldCodes shades.
         /// </summary>
-        public static readonly System.Collections.Generic.List<string> EditablePropeties = new System.Collections.Generic.List<string> { "WelralinPersonLookup" };
+        public static readonly System.Collections.Generic.List<string> EditableProperties = new System.Collections.Generic.List<string> { "WelralinPersonLookup" };
 
         public void GetSupportedIFSObjects()
         {

@@ -287,7 +287,7 @@ namespace Jalveza.TemplateBuilder
                     return;
                 }
 
-                if (!WordApi.EditablePropeties.Contains(contentControl.Title)) return;
+                if (!WordApi.EditableProperties.Contains(contentControl.Title)) return;
 
                 var key = _applicationObject.DocumentId() + "|" + contentControl.Title;
                 var ccContent = (contentControl.Range.Text == WordApi.GetDefaultTextForContentControl())
@@ -367,7 +367,7 @@ namespace Jalveza.TemplateBuilder
                     return;
                 }
 
-                if (!WordApi.EditablePropeties.Contains(contentControl.Title))
+                if (!WordApi.EditableProperties.Contains(contentControl.Title))
                     return;
 
                 var key = _applicationObject.DocumentId() + "|" + contentControl.Title;
@@ -796,7 +796,7 @@ namespace Jalveza.TemplateBuilder
             {
                 if (TaskPaneControl != null && TaskPaneControl.Visible) DisableTaskPane();
                 if (string.IsNullOrEmpty(target.FormulaLocal.ToString()) ||
-                    !ExcelApi.EditablePropeties.Contains(target.FormulaLocal.ToString().Substring(1))) return;
+                    !ExcelApi.EditableProperties.Contains(target.FormulaLocal.ToString().Substring(1))) return;
                 using (new WelralinSwitchCulture())
                 {
                     var docProperty =
