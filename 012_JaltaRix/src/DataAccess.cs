@@ -279,8 +279,8 @@ namespace JaltaRix
                 {
                     string key_names_ = ((DBAttribute)cmd.Columns[1]).Value.ToString();
                     string col_names_ = ((DBAttribute)cmd.Columns[2]).Value.ToString();
-                    string col_types_ = ((DBAttribute)cmd.Columns[3]).Value.ToString();
-                    string sortInfo = ((DBAttribute)cmd.Columns[8]).Value.ToString();
+                    string col_prompts_ = ((DBAttribute)cmd.Columns[3]).Value.ToString();
+                    string keyRef = ((DBAttribute)cmd.Columns[8]).Value.ToString();
 
                     string colDbNames = ((DBAttribute)cmd.Columns[6]).Value.ToString();
                     if (!string.IsNullOrEmpty(colDbNames))
@@ -293,15 +293,15 @@ namespace JaltaRix
                             key_names_ = key_names_.Replace(colDBName.Substring(0, colDBName.Length - "_DB".Length), colDBName);
                         }
                     }
-                    // If key names, column names or types come back empty, the columns are cleared
-                    // but the sort info is still applied.
-                    if (!string.IsNullOrEmpty(key_names_) && !string.IsNullOrEmpty(col_names_) && !string.IsNullOrEmpty(col_types_))
+                    // If key names, column names or prompts come back empty, the columns are cleared
+                    // but the key reference is still applied.
+                    if (!string.IsNullOrEmpty(key_names_) && !string.IsNullOrEmpty(col_names_) && !string.IsNullOrEmpty(col_prompts_))
                     {
-                        lov.SetColumns(key_names_, col_names_, col_types_, sortInfo);
+                        lov.SetColumns(key_names_, col_names_, col_prompts_, keyRef);
                     }
                     else
                     {
-                        lov.SetColumns(string.Empty, string.Empty, string.Empty, sortInfo);
+                        lov.SetColumns(string.Empty, string.Empty, string.Empty, keyRef);
                     }
 
                     // True means the command ran, even when the columns were cleared. False means
