@@ -19,7 +19,7 @@ namespace WelralinFndWPF.Tests
             var root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Enterprise.sln"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
             // Each part's project directory by its assembly name.
-            var parts = Directory.GetDirectories(root, "0??_*").ToDictionary(d => Regex.Match(
+            var parts = Directory.GetDirectories(root).Where(d => Directory.Exists(Path.Combine(d, "src"))).ToDictionary(d => Regex.Match(
                 File.ReadAllText(Directory.GetFiles(d, "*.csproj")[0]), "<AssemblyName>(.+)</AssemblyName>").Groups[1].Value);
             var wanted = parts.SelectMany(p => Directory.GetFiles(Path.Combine(p.Value, "src"), "*.*", SearchOption.AllDirectories)
                     .Where(f => f.EndsWith(".cs") || f.EndsWith(".xaml")).SelectMany(f =>
