@@ -130,9 +130,8 @@ namespace Dorvalin.DocMan.GUI
             // document is never handed over.
             file = Path.ChangeExtension(file, Path.GetExtension(originalFilename));
             System.IO.File.Copy(originalFilename, file);
-            // Substring(1) drops the leading dot. This assumes the original has an extension,
-            // because an empty extension would throw here.
-            aDocCreateInfo.FileExt = Path.GetExtension(file)?.Substring(1).ToUpper();
+            // The leading dot is dropped; an original without extension gives an empty FileExt.
+            aDocCreateInfo.FileExt = Path.GetExtension(file).TrimStart('.').ToUpper();
             aDocCreateInfo.LocalFileName = Path.GetFileName(file);
             aDocCreateInfo.OriginalFileName = Path.GetFileName(originalFilename);
             aDocCreateInfo.LocalPath = Path.GetDirectoryName(file);
