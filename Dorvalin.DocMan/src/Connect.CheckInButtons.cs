@@ -184,7 +184,7 @@ namespace Dorvalin.DocMan
                         System.Windows.Application.Current.Dispatcher.Invoke(() =>
 
                         {
-                                                 mi.Categories = string.Join(", ", (mi.Categories ?? string.Empty).Split(',').Select(c => c.Trim()).Where(c => c.Length > 0 && c != JaltaRix.Globals.CheckedInCategory));
+                                                 mi.Categories = RemoveCategory(mi.Categories, JaltaRix.Globals.CheckedInCategory);
                                                          mi.Save();  MessageBox.ShowError(string.Format(Properties.Resources.errorMailCheckInFailed, _error)); });
                     }
 
