@@ -1456,7 +1456,7 @@ namespace JaltaRix.ApplicationAPI
 
             try
             {
-                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectAnalysisResult.Replace("{APPOWNER}", appOwner).Replace("{ID}", id.Replace("'", "''"))))
+                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectAnalysisResult.Replace("{APPOWNER}", appOwner).Replace("{ID}", id?.Replace("'", "''"))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -1621,7 +1621,7 @@ namespace JaltaRix.ApplicationAPI
             _aData.Parameters.Clear();
             string appOwner = Globals.AGlobal._gConnection.AppOwner;
 
-            using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocFolder.Replace("{APPOWNER}", appOwner).Replace("{FOLDER_SEQUENCE}", folderSequence.Replace("'", "''"))))
+            using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocFolder.Replace("{APPOWNER}", appOwner).Replace("{FOLDER_SEQUENCE}", folderSequence?.Replace("'", "''"))))
             {
                 _appType.CustomProperties.Properties.Set(tbl);
                 CheckResult(tbl);
@@ -1635,7 +1635,7 @@ namespace JaltaRix.ApplicationAPI
 
             try
             {
-                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSupportVariance.Replace("{APPOWNER}", appOwner).Replace("{ISSUE_ID}", issueId.Replace("'", "''"))))
+                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSupportVariance.Replace("{APPOWNER}", appOwner).Replace("{ISSUE_ID}", issueId?.Replace("'", "''"))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -1674,7 +1674,7 @@ namespace JaltaRix.ApplicationAPI
 
             try
             {
-                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectIncidentCase.Replace("{APPOWNER}", appOwner).Replace("{INCIDENT_REFERENCE_NO}", id.Replace("'", "''"))))
+                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectIncidentCase.Replace("{APPOWNER}", appOwner).Replace("{INCIDENT_REFERENCE_NO}", id?.Replace("'", "''"))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -1698,17 +1698,17 @@ namespace JaltaRix.ApplicationAPI
                     Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs8)
                 {
                     strSql = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterial.Replace("{APPOWNER}", appOwner)
-                     .Replace("{RMA_NO}", rmaId.Replace("'", "''"));
+                     .Replace("{RMA_NO}", rmaId?.Replace("'", "''"));
                 }
                 else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs9)
                 {
                     strSql = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterialIFS9.Replace("{APPOWNER}", appOwner)
-                   .Replace("{RMA_NO}", rmaId.Replace("'", "''"));
+                   .Replace("{RMA_NO}", rmaId?.Replace("'", "''"));
                 }
                 else
                 {
                     strSql = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterialIFS10.Replace("{APPOWNER}", appOwner)
-                  .Replace("{RMA_NO}", rmaId.Replace("'", "''"));
+                  .Replace("{RMA_NO}", rmaId?.Replace("'", "''"));
                 }
 
                 using (DataTable tbl = _aData.RunSQLQuery(strSql))
@@ -1810,7 +1810,7 @@ namespace JaltaRix.ApplicationAPI
                 string appOwner = Globals.AGlobal._gConnection.AppOwner;
 
                 using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCompanyPerson.Replace("{APPOWNER}", appOwner).
-                    Replace("{COMP_ID}", companyId.Replace("'", "''")).Replace("{EMP_NO}", empNo.Replace("'", "''"))))
+                    Replace("{COMP_ID}", companyId?.Replace("'", "''")).Replace("{EMP_NO}", empNo?.Replace("'", "''"))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -1837,14 +1837,14 @@ namespace JaltaRix.ApplicationAPI
             if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs7)
             {
                 strSql = Welralin.Fnd.Logic.Properties.Resources.SelectDocumentIssueIfs7.Replace("{IFSAPP}", appOwner)
-                    .Replace("{DOC_CLASS}", docClass.Replace("'", "''")).Replace("{DOC_NUMBER}", docNumber.Replace("'", "''"))
-                    .Replace("{DOC_REVISION}", docRev.Replace("'", "''")).Replace("{DOC_SHEET}", docSheet.Replace("'", "''"));
+                    .Replace("{DOC_CLASS}", docClass?.Replace("'", "''")).Replace("{DOC_NUMBER}", docNumber?.Replace("'", "''"))
+                    .Replace("{DOC_REVISION}", docRev?.Replace("'", "''")).Replace("{DOC_SHEET}", docSheet?.Replace("'", "''"));
             }
             else
             {
                 strSql = Welralin.Fnd.Logic.Properties.Resources.SelectDocumentIssue.Replace("{IFSAPP}", appOwner)
-                    .Replace("{DOC_CLASS}", docClass.Replace("'", "''")).Replace("{DOC_NUMBER}", docNumber.Replace("'", "''"))
-                    .Replace("{DOC_REVISION}", docRev.Replace("'", "''")).Replace("{DOC_SHEET}", docSheet.Replace("'", "''"));
+                    .Replace("{DOC_CLASS}", docClass?.Replace("'", "''")).Replace("{DOC_NUMBER}", docNumber?.Replace("'", "''"))
+                    .Replace("{DOC_REVISION}", docRev?.Replace("'", "''")).Replace("{DOC_SHEET}", docSheet?.Replace("'", "''"));
             }
 
             using (DataTable tbl = _aData.RunSQLQuery(strSql))
@@ -1874,8 +1874,8 @@ namespace JaltaRix.ApplicationAPI
             }
 
             strSql = Welralin.Fnd.Logic.Properties.Resources.SelectLetterDataCommon.Replace("{IFSAPP}", appOwner)
-                .Replace("{DOC_CLASS}", docClass.Replace("'", "''")).Replace("{DOC_NUMBER}", docNumber.Replace("'", "''"))
-                .Replace("{DOC_REVISION}", docRev.Replace("'", "''")).Replace("{DOC_SHEET}", docSheet.Replace("'", "''"));
+                .Replace("{DOC_CLASS}", docClass?.Replace("'", "''")).Replace("{DOC_NUMBER}", docNumber?.Replace("'", "''"))
+                .Replace("{DOC_REVISION}", docRev?.Replace("'", "''")).Replace("{DOC_SHEET}", docSheet?.Replace("'", "''"));
 
             using (DataTable tblCommon = _aData.RunSQLQuery(strSql))
             {
@@ -1897,8 +1897,8 @@ namespace JaltaRix.ApplicationAPI
             string appOwner = Globals.AGlobal._gConnection.AppOwner;
 
             using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCustomerOrderLine.Replace("{IFSAPP}", appOwner)
-                .Replace("{ORDER_NO}", orderNo.Replace("'", "''")).Replace("{REL_NO}", relNo.Replace("'", "''")).
-                Replace("{LINE_NO}", lineNo.Replace("'", "''")).Replace("{LINE_ITEM_NO}", lineItemNo.Replace("'", "''"))))
+                .Replace("{ORDER_NO}", orderNo?.Replace("'", "''")).Replace("{REL_NO}", relNo?.Replace("'", "''")).
+                Replace("{LINE_NO}", lineNo?.Replace("'", "''")).Replace("{LINE_ITEM_NO}", lineItemNo?.Replace("'", "''"))))
             {
                 _appType.CustomProperties.Properties.Set(tbl);
                 CheckResult(tbl);
@@ -1913,8 +1913,8 @@ namespace JaltaRix.ApplicationAPI
                 string appOwner = Globals.AGlobal._gConnection.AppOwner;
 
                 using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectBudgetVersion.Replace("{APPOWNER}", appOwner)
-                   .Replace("{BUDGET_VERSION}", budgetVersion.Replace("'", "''")).Replace("{BUDGET_YEAR}", budgetYear.Replace("'", "''")).
-                   Replace("{LEDGER_ID}", ledgerId.Replace("'", "''")).Replace("{COMPANY}", company.Replace("'", "''"))))
+                   .Replace("{BUDGET_VERSION}", budgetVersion?.Replace("'", "''")).Replace("{BUDGET_YEAR}", budgetYear?.Replace("'", "''")).
+                   Replace("{LEDGER_ID}", ledgerId?.Replace("'", "''")).Replace("{COMPANY}", company?.Replace("'", "''"))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -1939,7 +1939,7 @@ namespace JaltaRix.ApplicationAPI
                 {
                     try
                     {
-                        tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCustomerOrderInfoIFS7.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo.Replace("'", "''")));
+                        tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCustomerOrderInfoIFS7.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo?.Replace("'", "''")));
                     } catch
                     {
                     }//ignore not needed in IFS7
@@ -1948,7 +1948,7 @@ namespace JaltaRix.ApplicationAPI
                 {
                     try
                     {
-                        tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCustomerOrderInfoIFS8.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo.Replace("'", "''")));
+                        tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCustomerOrderInfoIFS8.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo?.Replace("'", "''")));
                     }
                     catch
                     {
@@ -1958,7 +1958,7 @@ namespace JaltaRix.ApplicationAPI
                 {
                     try
                     {
-                        tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCustomerOrderInfoIFS8.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo.Replace("'", "''")));
+                        tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCustomerOrderInfoIFS8.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo?.Replace("'", "''")));
                     }
                     catch
                     {
@@ -1982,11 +1982,11 @@ namespace JaltaRix.ApplicationAPI
             DataTable tbl = null;
             try
             {
-                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Complex.Replace("{IFSAPP}", appOwner).Replace("{ID}", id.Replace("'", "''")));
+                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Complex.Replace("{IFSAPP}", appOwner).Replace("{ID}", id?.Replace("'", "''")));
             }
             catch { }
             if(tbl == null)
-                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Simple.Replace("{IFSAPP}", appOwner).Replace("{ID}", id.Replace("'", "''")));
+                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Simple.Replace("{IFSAPP}", appOwner).Replace("{ID}", id?.Replace("'", "''")));
 
 
             _appType.CustomProperties.Properties.Set(tbl);
@@ -2004,7 +2004,7 @@ namespace JaltaRix.ApplicationAPI
             _aData.Parameters.Clear();
             string appOwner = Globals.AGlobal._gConnection.AppOwner;
 
-            using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPartCatalog.Replace("{IFSAPP}", appOwner).Replace("{ID}", id.Replace("'", "''"))))
+            using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPartCatalog.Replace("{IFSAPP}", appOwner).Replace("{ID}", id?.Replace("'", "''"))))
             {
                 _appType.CustomProperties.Properties.Set(tbl);
                 CheckResult(tbl);
@@ -2019,7 +2019,7 @@ namespace JaltaRix.ApplicationAPI
             try
             {
                 using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectShopOrderInfo.Replace("{APPOWNER}", appOwner)
-                    .Replace("{ORDER_NO}", orderNo.Replace("'", "''")).Replace("{RELEASE_NO}", releaseNo.Replace("'", "''")).Replace("{SEQUENCE_NO}", sequenceNo.Replace("'", "''"))))
+                    .Replace("{ORDER_NO}", orderNo?.Replace("'", "''")).Replace("{RELEASE_NO}", releaseNo?.Replace("'", "''")).Replace("{SEQUENCE_NO}", sequenceNo?.Replace("'", "''"))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -2038,10 +2038,10 @@ namespace JaltaRix.ApplicationAPI
             DataTable tbl = null;
             try
             {
-                string sqlToSelect = Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs8.Replace("{IFSAPP}", appOwner).Replace("{TASK_NO}", id.Replace("'", "''"));
+                string sqlToSelect = Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs8.Replace("{IFSAPP}", appOwner).Replace("{TASK_NO}", id?.Replace("'", "''"));
                           
                 sqlToSelect = sqlToSelect.Replace(Environment.NewLine, " ").Replace(@"\t", string.Empty);
-                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs8.Replace("{IFSAPP}", appOwner).Replace("{TASK_NO}", id.Replace("'", "''")));
+                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs8.Replace("{IFSAPP}", appOwner).Replace("{TASK_NO}", id?.Replace("'", "''")));
             } catch { }
 
           
@@ -2065,13 +2065,13 @@ namespace JaltaRix.ApplicationAPI
             {
                 if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs10)
                 {
-                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTenderSubmissionIFS10.Replace("{IFSAPP}", appOwner).Replace("{CONTRACT_NO}", contractNo.Replace("'", "''")).
-                    Replace("{CUSTOMER_LINE_NO}", lineNo.Replace("'", "''")).Replace("{SEQUENCE_NO}", sequenceNo.Replace("'", "''")));
+                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTenderSubmissionIFS10.Replace("{IFSAPP}", appOwner).Replace("{CONTRACT_NO}", contractNo?.Replace("'", "''")).
+                    Replace("{CUSTOMER_LINE_NO}", lineNo?.Replace("'", "''")).Replace("{SEQUENCE_NO}", sequenceNo?.Replace("'", "''")));
                 }
                 else
                 {
-                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTenderSubmissionIfs8.Replace("{IFSAPP}", appOwner).Replace("{CONTRACT_NO}", contractNo.Replace("'", "''")).
-                    Replace("{CUSTOMER_LINE_NO}", lineNo.Replace("'", "''")).Replace("{SEQUENCE_NO}", sequenceNo.Replace("'", "''")));
+                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTenderSubmissionIfs8.Replace("{IFSAPP}", appOwner).Replace("{CONTRACT_NO}", contractNo?.Replace("'", "''")).
+                    Replace("{CUSTOMER_LINE_NO}", lineNo?.Replace("'", "''")).Replace("{SEQUENCE_NO}", sequenceNo?.Replace("'", "''")));
                 }
             }
             catch { }
@@ -2092,7 +2092,7 @@ namespace JaltaRix.ApplicationAPI
             DataTable tbl = null;
             try
             {
-                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSalesContractIfs8.Replace("{IFSAPP}", appOwner).Replace("{CONTRACT_NO}", contractNo.Replace("'", "''")));
+                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSalesContractIfs8.Replace("{IFSAPP}", appOwner).Replace("{CONTRACT_NO}", contractNo?.Replace("'", "''")));
             }
             catch { }
 
@@ -2112,7 +2112,7 @@ namespace JaltaRix.ApplicationAPI
             DataTable tbl = null;
             try
             {
-                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs8.Replace("{IFSAPP}", appOwner).Replace("{COMPANY}", companyId.Replace("'", "''")));
+                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs8.Replace("{IFSAPP}", appOwner).Replace("{COMPANY}", companyId?.Replace("'", "''")));
             }
             catch { }
 
@@ -2132,7 +2132,7 @@ namespace JaltaRix.ApplicationAPI
             try
             {
                 using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSubProject.Replace("{APPOWNER}", appOwner)
-                    .Replace("{PROJECT_ID}", projectId.Replace("'", "''")).Replace("{SUB_PROJECT_ID}", subProjectId.Replace("'", "''"))))
+                    .Replace("{PROJECT_ID}", projectId?.Replace("'", "''")).Replace("{SUB_PROJECT_ID}", subProjectId?.Replace("'", "''"))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -2152,7 +2152,7 @@ namespace JaltaRix.ApplicationAPI
             try
             {
                 using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPMAction.Replace("{APPOWNER}", appOwner).
-                    Replace("{PM_NO}", pmNumber.Replace("'", "''")).Replace("{PM_REVISION}", pmRevision.Replace("'", "''"))))
+                    Replace("{PM_NO}", pmNumber?.Replace("'", "''")).Replace("{PM_REVISION}", pmRevision?.Replace("'", "''"))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -2172,7 +2172,7 @@ namespace JaltaRix.ApplicationAPI
             try
             {
                 using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectEquipment.Replace("{APPOWNER}", appOwner)
-                    .Replace("{MCH_CODE}", mchCode.Replace("'", "''")).Replace("{CONTRACT}", contract.Replace("'", "''"))))
+                    .Replace("{MCH_CODE}", mchCode?.Replace("'", "''")).Replace("{CONTRACT}", contract?.Replace("'", "''"))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -2195,12 +2195,12 @@ namespace JaltaRix.ApplicationAPI
                 if (Globals.AGlobal._gConnection.IFSVersion == ADDOIFSVersion.Ifs7)
                 {
                     strSql = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfo70.Replace("{APPOWNER}", appOwner)
-                    .Replace("{CUSTOMER_ID}", customerId.Replace("'", "''"));
+                    .Replace("{CUSTOMER_ID}", customerId?.Replace("'", "''"));
                 }
                 else
                 {
                     strSql = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfo.Replace("{APPOWNER}", appOwner)
-                    .Replace("{CUSTOMER_ID}", customerId.Replace("'", "''"));
+                    .Replace("{CUSTOMER_ID}", customerId?.Replace("'", "''"));
                 }
 
                 using (DataTable tbl = _aData.RunSQLQuery(strSql))
@@ -2277,17 +2277,17 @@ namespace JaltaRix.ApplicationAPI
                     Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs8)
                 {
                     strSql = Welralin.Fnd.Logic.Properties.Resources.SelectWorkOrder.Replace("{APPOWNER}", appOwner)
-                    .Replace("{WO_NO}", woNo.Replace("'", "''"));
+                    .Replace("{WO_NO}", woNo?.Replace("'", "''"));
                 }
                 else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs9)
                 {
                     strSql = Welralin.Fnd.Logic.Properties.Resources.SelectWorkOrderIFS9.Replace("{APPOWNER}", appOwner)
-                  .Replace("{WO_NO}", woNo.Replace("'", "''"));
+                  .Replace("{WO_NO}", woNo?.Replace("'", "''"));
                 }
                 else
                 {
                     strSql = Welralin.Fnd.Logic.Properties.Resources.SelectWorkOrderIFS10.Replace("{APPOWNER}", appOwner)
-                 .Replace("{WO_NO}", woNo.Replace("'", "''"));
+                 .Replace("{WO_NO}", woNo?.Replace("'", "''"));
                 }
                 
                 using (DataTable tbl = _aData.RunSQLQuery(strSql))
@@ -2314,7 +2314,7 @@ namespace JaltaRix.ApplicationAPI
 
             try
             {
-                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSalesQuotation.Replace("{APPOWNER}", appOwner).Replace("{QUOTATION_NO}", quotationNo.Replace("'", "''"))))
+                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSalesQuotation.Replace("{APPOWNER}", appOwner).Replace("{QUOTATION_NO}", quotationNo?.Replace("'", "''"))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -2336,15 +2336,15 @@ namespace JaltaRix.ApplicationAPI
             {
                 if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs7)
                 {
-                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPurchaseOrderInfoIFS7.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo.Replace("'", "''")));
+                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPurchaseOrderInfoIFS7.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo?.Replace("'", "''")));
                 }
                 else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs8)
                 {
-                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPurchaseOrderInfoIFS8.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo.Replace("'", "''")));
+                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPurchaseOrderInfoIFS8.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo?.Replace("'", "''")));
                 }
                 else
                 {
-                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPurchaseOrderInfoIFS8.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo.Replace("'", "''")));
+                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPurchaseOrderInfoIFS8.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo?.Replace("'", "''")));
                 }
                
 
@@ -2365,7 +2365,7 @@ namespace JaltaRix.ApplicationAPI
             try
             {
 
-                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaterialRequisition.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo.Replace("'", "''"))))
+                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaterialRequisition.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo?.Replace("'", "''"))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -2384,7 +2384,7 @@ namespace JaltaRix.ApplicationAPI
 
             try
             {
-                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMassCommunicationHead.Replace("{APPOWNER}", appOwner).Replace("{MASSCOM_ID}", masscomId.Replace("'", "''"))))
+                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMassCommunicationHead.Replace("{APPOWNER}", appOwner).Replace("{MASSCOM_ID}", masscomId?.Replace("'", "''"))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);

@@ -45,7 +45,7 @@ namespace JaltaRix.ApplicationAPI
 
             try
             {
-                using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectIncidentCase.Replace("{APPOWNER}", strIfsApp).Replace("{INCIDENT_REFERENCE_NO}", id.Replace("'", "''"))))
+                using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectIncidentCase.Replace("{APPOWNER}", strIfsApp).Replace("{INCIDENT_REFERENCE_NO}", EscapeSqlLiteral(id))))
                 {
                     _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
                     CheckResult(dt);
@@ -123,7 +123,7 @@ namespace JaltaRix.ApplicationAPI
             _aData.Parameters.Clear();
             string strIfsApp = Globals.AGlobal._gConnection.AppOwner;
             
-            using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocFolder.Replace("{APPOWNER}", strIfsApp).Replace("{FOLDER_SEQUENCE}", folderSequence.Replace("'", "''"))))
+            using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocFolder.Replace("{APPOWNER}", strIfsApp).Replace("{FOLDER_SEQUENCE}", EscapeSqlLiteral(folderSequence))))
             {
                 _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
                 CheckResult(dt);
@@ -137,13 +137,13 @@ namespace JaltaRix.ApplicationAPI
             DataTable dt = null;
             try
             {
-                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Complex.Replace("{IFSAPP}", strIfsApp).Replace("{ID}", id.Replace("'", "''")));
+                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Complex.Replace("{IFSAPP}", strIfsApp).Replace("{ID}", EscapeSqlLiteral(id)));
             }
             catch { }
             
             if (dt == null)
             {
-                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Simple.Replace("{IFSAPP}", strIfsApp).Replace("{ID}", id.Replace("'", "''")));
+                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Simple.Replace("{IFSAPP}", strIfsApp).Replace("{ID}", EscapeSqlLiteral(id)));
             }
             
             _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
@@ -159,7 +159,7 @@ namespace JaltaRix.ApplicationAPI
         {
             _aData.Parameters.Clear();
             string strIfsApp = Globals.AGlobal._gConnection.AppOwner;
-            using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPartCatalog.Replace("{IFSAPP}", strIfsApp).Replace("{ID}", id.Replace("'", "''"))))
+            using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPartCatalog.Replace("{IFSAPP}", strIfsApp).Replace("{ID}", EscapeSqlLiteral(id))))
             {
                 _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
                 CheckResult(dt);
@@ -177,11 +177,11 @@ namespace JaltaRix.ApplicationAPI
                 
                 if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS7 || 
                     Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS8)
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterial.Replace("{APPOWNER}", strIfsApp).Replace("{RMA_NO}", rmaId.Replace("'", "''"));
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterial.Replace("{APPOWNER}", strIfsApp).Replace("{RMA_NO}", EscapeSqlLiteral(rmaId));
                 else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS9)
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterialIFS9.Replace("{APPOWNER}", strIfsApp).Replace("{RMA_NO}", rmaId.Replace("'", "''"));
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterialIFS9.Replace("{APPOWNER}", strIfsApp).Replace("{RMA_NO}", EscapeSqlLiteral(rmaId));
                 else
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterialIFS10.Replace("{APPOWNER}", strIfsApp).Replace("{RMA_NO}", rmaId.Replace("'", "''"));
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterialIFS10.Replace("{APPOWNER}", strIfsApp).Replace("{RMA_NO}", EscapeSqlLiteral(rmaId));
                 
                 using (DataTable dt = _aData.RunSQLQuery(query))
                 {
@@ -202,13 +202,13 @@ namespace JaltaRix.ApplicationAPI
             DataTable dt = null;
             try
             {
-                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs8.Replace("{IFSAPP}", strIfsApp).Replace("{TASK_NO}", id.Replace("'", "''")));
+                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs8.Replace("{IFSAPP}", strIfsApp).Replace("{TASK_NO}", EscapeSqlLiteral(id)));
             }
             catch { }
 
             if (dt == null)
             {
-                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs7.Replace("{IFSAPP}", strIfsApp).Replace("{TASK_NO}", id.Replace("'", "''")));
+                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs7.Replace("{IFSAPP}", strIfsApp).Replace("{TASK_NO}", EscapeSqlLiteral(id)));
             }
 
             _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
@@ -229,11 +229,11 @@ namespace JaltaRix.ApplicationAPI
             {
                 if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS10)
                 {
-                    dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTenderSubmissionIFS10.Replace("{IFSAPP}", strIfsApp).Replace("{CONTRACT_NO}", contractNo.Replace("'", "''")).Replace("{CUSTOMER_LINE_NO}", lineNo.Replace("'", "''")).Replace("{SEQUENCE_NO}", sequenceNo.Replace("'", "''")));
+                    dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTenderSubmissionIFS10.Replace("{IFSAPP}", strIfsApp).Replace("{CONTRACT_NO}", EscapeSqlLiteral(contractNo)).Replace("{CUSTOMER_LINE_NO}", EscapeSqlLiteral(lineNo)).Replace("{SEQUENCE_NO}", EscapeSqlLiteral(sequenceNo)));
                 }
                 else
                 {
-                    dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTenderSubmissionIfs8.Replace("{IFSAPP}", strIfsApp).Replace("{CONTRACT_NO}", contractNo.Replace("'", "''")).Replace("{CUSTOMER_LINE_NO}", lineNo.Replace("'", "''")).Replace("{SEQUENCE_NO}", sequenceNo.Replace("'", "''")));
+                    dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTenderSubmissionIfs8.Replace("{IFSAPP}", strIfsApp).Replace("{CONTRACT_NO}", EscapeSqlLiteral(contractNo)).Replace("{CUSTOMER_LINE_NO}", EscapeSqlLiteral(lineNo)).Replace("{SEQUENCE_NO}", EscapeSqlLiteral(sequenceNo)));
                 }
             }
             catch { }
@@ -254,7 +254,7 @@ namespace JaltaRix.ApplicationAPI
             DataTable dt = null;
             try
             {
-                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSalesContractIfs8.Replace("{IFSAPP}", strIfsApp).Replace("{CONTRACT_NO}", contractNo.Replace("'", "''")));
+                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSalesContractIfs8.Replace("{IFSAPP}", strIfsApp).Replace("{CONTRACT_NO}", EscapeSqlLiteral(contractNo)));
             }
             catch { }
          
@@ -273,11 +273,11 @@ namespace JaltaRix.ApplicationAPI
             string strIfsApp = Globals.AGlobal._gConnection.AppOwner;
             string selcomp = string.Empty;
             if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS7 || Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS8)
-                selcomp = Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs8.Replace("{IFSAPP}", strIfsApp).Replace("{COMPANY}", companyId.Replace("'", "''"));
+                selcomp = Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs8.Replace("{IFSAPP}", strIfsApp).Replace("{COMPANY}", EscapeSqlLiteral(companyId));
             else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS9)
-                selcomp = Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs9.Replace("{IFSAPP}", strIfsApp).Replace("{COMPANY}", companyId.Replace("'", "''"));
+                selcomp = Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs9.Replace("{IFSAPP}", strIfsApp).Replace("{COMPANY}", EscapeSqlLiteral(companyId));
             else
-                selcomp = Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs10.Replace("{IFSAPP}", strIfsApp).Replace("{COMPANY}", companyId.Replace("'", "''"));
+                selcomp = Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs10.Replace("{IFSAPP}", strIfsApp).Replace("{COMPANY}", EscapeSqlLiteral(companyId));
 
             using (DataTable dt =_aData.RunSQLQuery(selcomp))
             { 
@@ -293,7 +293,7 @@ namespace JaltaRix.ApplicationAPI
             DataTable dt = null;
             try
             {
-                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPackage.Replace("{IFSAPP}", strIfsApp).Replace("{PACKAGE}", packageId.Replace("'", "''")));
+                dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPackage.Replace("{IFSAPP}", strIfsApp).Replace("{PACKAGE}", EscapeSqlLiteral(packageId)));
             }
             catch { }
 
@@ -313,7 +313,7 @@ namespace JaltaRix.ApplicationAPI
             
             try
             {
-                using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSubProject.Replace("{APPOWNER}", strIfsApp).Replace("{PROJECT_ID}", projectId.Replace("'", "''")).Replace("{SUB_PROJECT_ID}", subProjectId.Replace("'", "''"))))
+                using (DataTable dt = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSubProject.Replace("{APPOWNER}", strIfsApp).Replace("{PROJECT_ID}", EscapeSqlLiteral(projectId)).Replace("{SUB_PROJECT_ID}", EscapeSqlLiteral(subProjectId))))
                 {
                     _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
                     CheckResult(dt);
@@ -335,11 +335,11 @@ namespace JaltaRix.ApplicationAPI
                 string query = string.Empty;
                 if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS7 ||
                         Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS8)
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectPMAction.Replace("{APPOWNER}", strIfsApp).Replace("{PM_NO}", pmNumber.Replace("'", "''")).Replace("{PM_REVISION}", pmRevision.Replace("'", "''"));
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectPMAction.Replace("{APPOWNER}", strIfsApp).Replace("{PM_NO}", EscapeSqlLiteral(pmNumber)).Replace("{PM_REVISION}", EscapeSqlLiteral(pmRevision));
                 else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS9)
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectPMActionIfs9.Replace("{APPOWNER}", strIfsApp).Replace("{PM_NO}", pmNumber.Replace("'", "''")).Replace("{PM_REVISION}", pmRevision.Replace("'", "''"));
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectPMActionIfs9.Replace("{APPOWNER}", strIfsApp).Replace("{PM_NO}", EscapeSqlLiteral(pmNumber)).Replace("{PM_REVISION}", EscapeSqlLiteral(pmRevision));
                 else
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectPMActionIfs10.Replace("{APPOWNER}", strIfsApp).Replace("{PM_NO}", pmNumber.Replace("'", "''")).Replace("{PM_REVISION}", pmRevision.Replace("'", "''"));
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectPMActionIfs10.Replace("{APPOWNER}", strIfsApp).Replace("{PM_NO}", EscapeSqlLiteral(pmNumber)).Replace("{PM_REVISION}", EscapeSqlLiteral(pmRevision));
 
                 using (DataTable dt = _aData.RunSQLQuery(query))
                 {
@@ -362,8 +362,8 @@ namespace JaltaRix.ApplicationAPI
             {
                 var query = (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS9 ||
                              Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS10)
-                    ? Welralin.Fnd.Logic.Properties.Resources.SelectEquipmentIfs9New.Replace("{APPOWNER}", strIfsApp).Replace("{MCH_CODE}", mchCode.Replace("'", "''")).Replace("{CONTRACT}", contract.Replace("'", "''"))
-                    : Welralin.Fnd.Logic.Properties.Resources.SelectEquipment.Replace("{APPOWNER}", strIfsApp).Replace("{MCH_CODE}", mchCode.Replace("'", "''")).Replace("{CONTRACT}", contract.Replace("'", "''"));
+                    ? Welralin.Fnd.Logic.Properties.Resources.SelectEquipmentIfs9New.Replace("{APPOWNER}", strIfsApp).Replace("{MCH_CODE}", EscapeSqlLiteral(mchCode)).Replace("{CONTRACT}", EscapeSqlLiteral(contract))
+                    : Welralin.Fnd.Logic.Properties.Resources.SelectEquipment.Replace("{APPOWNER}", strIfsApp).Replace("{MCH_CODE}", EscapeSqlLiteral(mchCode)).Replace("{CONTRACT}", EscapeSqlLiteral(contract));
                 using (DataTable dt = _aData.RunSQLQuery(query))
                 {
                     _aDoc.AddCustomPropertyColl(ref doc, dt, ref Globals.AGlobal._docProp);
@@ -385,13 +385,13 @@ namespace JaltaRix.ApplicationAPI
             {
                 string query = string.Empty;
                 if (Globals.AGlobal._gConnection.IFSVersion == ADDOIFSVersion.VersionIFS7)
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfo70.Replace("{APPOWNER}", strIfsApp).Replace("{CUSTOMER_ID}", customerId.Replace("'", "''"));
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfo70.Replace("{APPOWNER}", strIfsApp).Replace("{CUSTOMER_ID}", EscapeSqlLiteral(customerId));
                 else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS8)
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfo.Replace("{APPOWNER}", strIfsApp).Replace("{CUSTOMER_ID}", customerId.Replace("'", "''"));
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfo.Replace("{APPOWNER}", strIfsApp).Replace("{CUSTOMER_ID}", EscapeSqlLiteral(customerId));
                 else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS9)
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfoIfs9.Replace("{APPOWNER}", strIfsApp).Replace("{CUSTOMER_ID}", customerId.Replace("'", "''"));
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfoIfs9.Replace("{APPOWNER}", strIfsApp).Replace("{CUSTOMER_ID}", EscapeSqlLiteral(customerId));
                 else
-                    query = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfoIfs10.Replace("{APPOWNER}", strIfsApp).Replace("{CUSTOMER_ID}", customerId.Replace("'", "''"));
+                    query = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfoIfs10.Replace("{APPOWNER}", strIfsApp).Replace("{CUSTOMER_ID}", EscapeSqlLiteral(customerId));
                 
                 using (DataTable dt = _aData.RunSQLQuery(query))
                 {
@@ -470,9 +470,9 @@ namespace JaltaRix.ApplicationAPI
             string query = string.Empty;
 
             if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.VersionIFS7)
-                query = Welralin.Fnd.Logic.Properties.Resources.SelectDocumentIssueIfs7.Replace("{IFSAPP}", strIfsApp).Replace("{DOC_CLASS}", strDocumentClass.Replace("'", "''")).Replace("{DOC_NUMBER}", strDocumentNo.Replace("'", "''")).Replace("{DOC_REVISION}", strDocumentRevision.Replace("'", "''")).Replace("{DOC_SHEET}", strDocumentSheet.Replace("'", "''"));
+                query = Welralin.Fnd.Logic.Properties.Resources.SelectDocumentIssueIfs7.Replace("{IFSAPP}", strIfsApp).Replace("{DOC_CLASS}", EscapeSqlLiteral(strDocumentClass)).Replace("{DOC_NUMBER}", EscapeSqlLiteral(strDocumentNo)).Replace("{DOC_REVISION}", EscapeSqlLiteral(strDocumentRevision)).Replace("{DOC_SHEET}", EscapeSqlLiteral(strDocumentSheet));
             else
-                query = Welralin.Fnd.Logic.Properties.Resources.SelectDocumentIssue.Replace("{IFSAPP}", strIfsApp).Replace("{DOC_CLASS}", strDocumentClass.Replace("'", "''")).Replace("{DOC_NUMBER}", strDocumentNo.Replace("'", "''")).Replace("{DOC_REVISION}", strDocumentRevision.Replace("'", "''")).Replace("{DOC_SHEET}", strDocumentSheet.Replace("'", "''"));
+                query = Welralin.Fnd.Logic.Properties.Resources.SelectDocumentIssue.Replace("{IFSAPP}", strIfsApp).Replace("{DOC_CLASS}", EscapeSqlLiteral(strDocumentClass)).Replace("{DOC_NUMBER}", EscapeSqlLiteral(strDocumentNo)).Replace("{DOC_REVISION}", EscapeSqlLiteral(strDocumentRevision)).Replace("{DOC_SHEET}", EscapeSqlLiteral(strDocumentSheet));
            
             using (DataTable dt = _aData.RunSQLQuery(query))
 
@@ -496,7 +496,7 @@ namespace JaltaRix.ApplicationAPI
                     }
                 }
             }
-            query = Welralin.Fnd.Logic.Properties.Resources.SelectLetterDataCommon.Replace("{IFSAPP}", strIfsApp).Replace("{DOC_CLASS}", strDocumentClass.Replace("'", "''")).Replace("{DOC_NUMBER}", strDocumentNo.Replace("'", "''")).Replace("{DOC_REVISION}", strDocumentRevision.Replace("'", "''")).Replace("{DOC_SHEET}", strDocumentSheet.Replace("'", "''"));
+            query = Welralin.Fnd.Logic.Properties.Resources.SelectLetterDataCommon.Replace("{IFSAPP}", strIfsApp).Replace("{DOC_CLASS}", EscapeSqlLiteral(strDocumentClass)).Replace("{DOC_NUMBER}", EscapeSqlLiteral(strDocumentNo)).Replace("{DOC_REVISION}", EscapeSqlLiteral(strDocumentRevision)).Replace("{DOC_SHEET}", EscapeSqlLiteral(strDocumentSheet));
             using (DataTable dt = _aData.RunSQLQuery(query))
             {
                 if (dt != null && dt.Rows.Count > 0)

@@ -86,14 +86,14 @@ namespace JaltaRix.ApplicationAPI
                 .Replace("{APPOWNER}", owner).Replace("{ID}", escapedId));
 
         public void GetIncidentCase(object doc, string id) =>
-            AddQueryResult(doc, true, owner => Resources.SelectIncidentCase.Replace("{APPOWNER}", owner).Replace("{INCIDENT_REFERENCE_NO}", id.Replace("'", "''")));
+            AddQueryResult(doc, true, owner => Resources.SelectIncidentCase.Replace("{APPOWNER}", owner).Replace("{INCIDENT_REFERENCE_NO}", id?.Replace("'", "''")));
 
         public void GetReturnMaterial(object doc, string rmaId) => AddQueryResult(doc, true, owner =>
         {
             var version = Globals.AGlobal.Connection.IFSVersion;
             string query = version == ADDOIFSVersion.VersionIFS7 || version == ADDOIFSVersion.VersionIFS8 ? Resources.SelectReturnMaterial
                 : version == ADDOIFSVersion.VersionIFS9 ? Resources.SelectReturnMaterialIFS9 : Resources.SelectReturnMaterialIFS10;
-            return query.Replace("{APPOWNER}", owner).Replace("{RMA_NO}", rmaId.Replace("'", "''"));
+            return query.Replace("{APPOWNER}", owner).Replace("{RMA_NO}", rmaId?.Replace("'", "''"));
         });
 
         public void GetEngPartRevision(object doc, string partNo, string partRev) =>
