@@ -1379,10 +1379,10 @@ namespace JaltaRix.ApplicationAPI
                     }
                 }
 
-                using (DataTable tableApp = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocExtentionFields.Replace("{DOC_CLASS}", Globals.AGlobal._docProp.PropertyCollection.Value("DOC_CLASS").ToString().Replace("'", "''")).
-                                                                                                                     Replace("{DOC_NUMBER}", Globals.AGlobal._docProp.PropertyCollection.Value("DOC_NUMBER").ToString().Replace("'", "''")).
-                                                                                                                     Replace("{DOC_SHEET}", Globals.AGlobal._docProp.PropertyCollection.Value("DOC_SHEET").ToString().Replace("'", "''")).
-                                                                                                                     Replace("{DOC_REVISION}", Globals.AGlobal._docProp.PropertyCollection.Value("DOC_REVISION").ToString().Replace("'", "''"))))
+                using (DataTable tableApp = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocExtentionFields.Replace("{DOC_CLASS}", EscapeSqlLiteral(Globals.AGlobal._docProp.PropertyCollection.Value("DOC_CLASS").ToString())).
+                                                                                                                     Replace("{DOC_NUMBER}", EscapeSqlLiteral(Globals.AGlobal._docProp.PropertyCollection.Value("DOC_NUMBER").ToString())).
+                                                                                                                     Replace("{DOC_SHEET}", EscapeSqlLiteral(Globals.AGlobal._docProp.PropertyCollection.Value("DOC_SHEET").ToString())).
+                                                                                                                     Replace("{DOC_REVISION}", EscapeSqlLiteral(Globals.AGlobal._docProp.PropertyCollection.Value("DOC_REVISION").ToString()))))
                 {
                     _appType.CustomProperties.Properties.Set(tableApp);
                     CheckResult(tableApp);
@@ -1456,7 +1456,7 @@ namespace JaltaRix.ApplicationAPI
 
             try
             {
-                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectAnalysisResult.Replace("{APPOWNER}", appOwner).Replace("{ID}", id?.Replace("'", "''"))))
+                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectAnalysisResult.Replace("{APPOWNER}", appOwner).Replace("{ID}", EscapeSqlLiteral(id))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -1621,7 +1621,7 @@ namespace JaltaRix.ApplicationAPI
             _aData.Parameters.Clear();
             string appOwner = Globals.AGlobal._gConnection.AppOwner;
 
-            using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocFolder.Replace("{APPOWNER}", appOwner).Replace("{FOLDER_SEQUENCE}", folderSequence?.Replace("'", "''"))))
+            using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectDocFolder.Replace("{APPOWNER}", appOwner).Replace("{FOLDER_SEQUENCE}", EscapeSqlLiteral(folderSequence))))
             {
                 _appType.CustomProperties.Properties.Set(tbl);
                 CheckResult(tbl);
@@ -1635,7 +1635,7 @@ namespace JaltaRix.ApplicationAPI
 
             try
             {
-                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSupportVariance.Replace("{APPOWNER}", appOwner).Replace("{ISSUE_ID}", issueId?.Replace("'", "''"))))
+                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSupportVariance.Replace("{APPOWNER}", appOwner).Replace("{ISSUE_ID}", EscapeSqlLiteral(issueId))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -1674,7 +1674,7 @@ namespace JaltaRix.ApplicationAPI
 
             try
             {
-                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectIncidentCase.Replace("{APPOWNER}", appOwner).Replace("{INCIDENT_REFERENCE_NO}", id?.Replace("'", "''"))))
+                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectIncidentCase.Replace("{APPOWNER}", appOwner).Replace("{INCIDENT_REFERENCE_NO}", EscapeSqlLiteral(id))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -1698,17 +1698,17 @@ namespace JaltaRix.ApplicationAPI
                     Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs8)
                 {
                     strSql = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterial.Replace("{APPOWNER}", appOwner)
-                     .Replace("{RMA_NO}", rmaId?.Replace("'", "''"));
+                     .Replace("{RMA_NO}", EscapeSqlLiteral(rmaId));
                 }
                 else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs9)
                 {
                     strSql = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterialIFS9.Replace("{APPOWNER}", appOwner)
-                   .Replace("{RMA_NO}", rmaId?.Replace("'", "''"));
+                   .Replace("{RMA_NO}", EscapeSqlLiteral(rmaId));
                 }
                 else
                 {
                     strSql = Welralin.Fnd.Logic.Properties.Resources.SelectReturnMaterialIFS10.Replace("{APPOWNER}", appOwner)
-                  .Replace("{RMA_NO}", rmaId?.Replace("'", "''"));
+                  .Replace("{RMA_NO}", EscapeSqlLiteral(rmaId));
                 }
 
                 using (DataTable tbl = _aData.RunSQLQuery(strSql))
@@ -1810,7 +1810,7 @@ namespace JaltaRix.ApplicationAPI
                 string appOwner = Globals.AGlobal._gConnection.AppOwner;
 
                 using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCompanyPerson.Replace("{APPOWNER}", appOwner).
-                    Replace("{COMP_ID}", companyId?.Replace("'", "''")).Replace("{EMP_NO}", empNo?.Replace("'", "''"))))
+                    Replace("{COMP_ID}", EscapeSqlLiteral(companyId)).Replace("{EMP_NO}", EscapeSqlLiteral(empNo))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -1837,14 +1837,14 @@ namespace JaltaRix.ApplicationAPI
             if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs7)
             {
                 strSql = Welralin.Fnd.Logic.Properties.Resources.SelectDocumentIssueIfs7.Replace("{IFSAPP}", appOwner)
-                    .Replace("{DOC_CLASS}", docClass?.Replace("'", "''")).Replace("{DOC_NUMBER}", docNumber?.Replace("'", "''"))
-                    .Replace("{DOC_REVISION}", docRev?.Replace("'", "''")).Replace("{DOC_SHEET}", docSheet?.Replace("'", "''"));
+                    .Replace("{DOC_CLASS}", EscapeSqlLiteral(docClass)).Replace("{DOC_NUMBER}", EscapeSqlLiteral(docNumber))
+                    .Replace("{DOC_REVISION}", EscapeSqlLiteral(docRev)).Replace("{DOC_SHEET}", EscapeSqlLiteral(docSheet));
             }
             else
             {
                 strSql = Welralin.Fnd.Logic.Properties.Resources.SelectDocumentIssue.Replace("{IFSAPP}", appOwner)
-                    .Replace("{DOC_CLASS}", docClass?.Replace("'", "''")).Replace("{DOC_NUMBER}", docNumber?.Replace("'", "''"))
-                    .Replace("{DOC_REVISION}", docRev?.Replace("'", "''")).Replace("{DOC_SHEET}", docSheet?.Replace("'", "''"));
+                    .Replace("{DOC_CLASS}", EscapeSqlLiteral(docClass)).Replace("{DOC_NUMBER}", EscapeSqlLiteral(docNumber))
+                    .Replace("{DOC_REVISION}", EscapeSqlLiteral(docRev)).Replace("{DOC_SHEET}", EscapeSqlLiteral(docSheet));
             }
 
             using (DataTable tbl = _aData.RunSQLQuery(strSql))
@@ -1874,8 +1874,8 @@ namespace JaltaRix.ApplicationAPI
             }
 
             strSql = Welralin.Fnd.Logic.Properties.Resources.SelectLetterDataCommon.Replace("{IFSAPP}", appOwner)
-                .Replace("{DOC_CLASS}", docClass?.Replace("'", "''")).Replace("{DOC_NUMBER}", docNumber?.Replace("'", "''"))
-                .Replace("{DOC_REVISION}", docRev?.Replace("'", "''")).Replace("{DOC_SHEET}", docSheet?.Replace("'", "''"));
+                .Replace("{DOC_CLASS}", EscapeSqlLiteral(docClass)).Replace("{DOC_NUMBER}", EscapeSqlLiteral(docNumber))
+                .Replace("{DOC_REVISION}", EscapeSqlLiteral(docRev)).Replace("{DOC_SHEET}", EscapeSqlLiteral(docSheet));
 
             using (DataTable tblCommon = _aData.RunSQLQuery(strSql))
             {
@@ -1897,8 +1897,8 @@ namespace JaltaRix.ApplicationAPI
             string appOwner = Globals.AGlobal._gConnection.AppOwner;
 
             using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCustomerOrderLine.Replace("{IFSAPP}", appOwner)
-                .Replace("{ORDER_NO}", orderNo?.Replace("'", "''")).Replace("{REL_NO}", relNo?.Replace("'", "''")).
-                Replace("{LINE_NO}", lineNo?.Replace("'", "''")).Replace("{LINE_ITEM_NO}", lineItemNo?.Replace("'", "''"))))
+                .Replace("{ORDER_NO}", EscapeSqlLiteral(orderNo)).Replace("{REL_NO}", EscapeSqlLiteral(relNo)).
+                Replace("{LINE_NO}", EscapeSqlLiteral(lineNo)).Replace("{LINE_ITEM_NO}", EscapeSqlLiteral(lineItemNo))))
             {
                 _appType.CustomProperties.Properties.Set(tbl);
                 CheckResult(tbl);
@@ -1913,8 +1913,8 @@ namespace JaltaRix.ApplicationAPI
                 string appOwner = Globals.AGlobal._gConnection.AppOwner;
 
                 using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectBudgetVersion.Replace("{APPOWNER}", appOwner)
-                   .Replace("{BUDGET_VERSION}", budgetVersion?.Replace("'", "''")).Replace("{BUDGET_YEAR}", budgetYear?.Replace("'", "''")).
-                   Replace("{LEDGER_ID}", ledgerId?.Replace("'", "''")).Replace("{COMPANY}", company?.Replace("'", "''"))))
+                   .Replace("{BUDGET_VERSION}", EscapeSqlLiteral(budgetVersion)).Replace("{BUDGET_YEAR}", EscapeSqlLiteral(budgetYear)).
+                   Replace("{LEDGER_ID}", EscapeSqlLiteral(ledgerId)).Replace("{COMPANY}", EscapeSqlLiteral(company))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -1939,7 +1939,7 @@ namespace JaltaRix.ApplicationAPI
                 {
                     try
                     {
-                        tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCustomerOrderInfoIFS7.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo?.Replace("'", "''")));
+                        tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCustomerOrderInfoIFS7.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", EscapeSqlLiteral(orderNo)));
                     } catch
                     {
                     }//ignore not needed in IFS7
@@ -1948,7 +1948,7 @@ namespace JaltaRix.ApplicationAPI
                 {
                     try
                     {
-                        tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCustomerOrderInfoIFS8.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo?.Replace("'", "''")));
+                        tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCustomerOrderInfoIFS8.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", EscapeSqlLiteral(orderNo)));
                     }
                     catch
                     {
@@ -1958,7 +1958,7 @@ namespace JaltaRix.ApplicationAPI
                 {
                     try
                     {
-                        tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCustomerOrderInfoIFS8.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo?.Replace("'", "''")));
+                        tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCustomerOrderInfoIFS8.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", EscapeSqlLiteral(orderNo)));
                     }
                     catch
                     {
@@ -1982,11 +1982,11 @@ namespace JaltaRix.ApplicationAPI
             DataTable tbl = null;
             try
             {
-                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Complex.Replace("{IFSAPP}", appOwner).Replace("{ID}", id?.Replace("'", "''")));
+                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Complex.Replace("{IFSAPP}", appOwner).Replace("{ID}", EscapeSqlLiteral(id)));
             }
             catch { }
             if(tbl == null)
-                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Simple.Replace("{IFSAPP}", appOwner).Replace("{ID}", id?.Replace("'", "''")));
+                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCcCase_Simple.Replace("{IFSAPP}", appOwner).Replace("{ID}", EscapeSqlLiteral(id)));
 
 
             _appType.CustomProperties.Properties.Set(tbl);
@@ -2004,7 +2004,7 @@ namespace JaltaRix.ApplicationAPI
             _aData.Parameters.Clear();
             string appOwner = Globals.AGlobal._gConnection.AppOwner;
 
-            using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPartCatalog.Replace("{IFSAPP}", appOwner).Replace("{ID}", id?.Replace("'", "''"))))
+            using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPartCatalog.Replace("{IFSAPP}", appOwner).Replace("{ID}", EscapeSqlLiteral(id))))
             {
                 _appType.CustomProperties.Properties.Set(tbl);
                 CheckResult(tbl);
@@ -2019,7 +2019,7 @@ namespace JaltaRix.ApplicationAPI
             try
             {
                 using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectShopOrderInfo.Replace("{APPOWNER}", appOwner)
-                    .Replace("{ORDER_NO}", orderNo?.Replace("'", "''")).Replace("{RELEASE_NO}", releaseNo?.Replace("'", "''")).Replace("{SEQUENCE_NO}", sequenceNo?.Replace("'", "''"))))
+                    .Replace("{ORDER_NO}", EscapeSqlLiteral(orderNo)).Replace("{RELEASE_NO}", EscapeSqlLiteral(releaseNo)).Replace("{SEQUENCE_NO}", EscapeSqlLiteral(sequenceNo))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -2038,10 +2038,10 @@ namespace JaltaRix.ApplicationAPI
             DataTable tbl = null;
             try
             {
-                string sqlToSelect = Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs8.Replace("{IFSAPP}", appOwner).Replace("{TASK_NO}", id?.Replace("'", "''"));
+                string sqlToSelect = Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs8.Replace("{IFSAPP}", appOwner).Replace("{TASK_NO}", EscapeSqlLiteral(id));
                           
                 sqlToSelect = sqlToSelect.Replace(Environment.NewLine, " ").Replace(@"\t", string.Empty);
-                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs8.Replace("{IFSAPP}", appOwner).Replace("{TASK_NO}", id?.Replace("'", "''")));
+                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaintTaskIfs8.Replace("{IFSAPP}", appOwner).Replace("{TASK_NO}", EscapeSqlLiteral(id)));
             } catch { }
 
           
@@ -2065,13 +2065,13 @@ namespace JaltaRix.ApplicationAPI
             {
                 if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs10)
                 {
-                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTenderSubmissionIFS10.Replace("{IFSAPP}", appOwner).Replace("{CONTRACT_NO}", contractNo?.Replace("'", "''")).
-                    Replace("{CUSTOMER_LINE_NO}", lineNo?.Replace("'", "''")).Replace("{SEQUENCE_NO}", sequenceNo?.Replace("'", "''")));
+                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTenderSubmissionIFS10.Replace("{IFSAPP}", appOwner).Replace("{CONTRACT_NO}", EscapeSqlLiteral(contractNo)).
+                    Replace("{CUSTOMER_LINE_NO}", EscapeSqlLiteral(lineNo)).Replace("{SEQUENCE_NO}", EscapeSqlLiteral(sequenceNo)));
                 }
                 else
                 {
-                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTenderSubmissionIfs8.Replace("{IFSAPP}", appOwner).Replace("{CONTRACT_NO}", contractNo?.Replace("'", "''")).
-                    Replace("{CUSTOMER_LINE_NO}", lineNo?.Replace("'", "''")).Replace("{SEQUENCE_NO}", sequenceNo?.Replace("'", "''")));
+                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectTenderSubmissionIfs8.Replace("{IFSAPP}", appOwner).Replace("{CONTRACT_NO}", EscapeSqlLiteral(contractNo)).
+                    Replace("{CUSTOMER_LINE_NO}", EscapeSqlLiteral(lineNo)).Replace("{SEQUENCE_NO}", EscapeSqlLiteral(sequenceNo)));
                 }
             }
             catch { }
@@ -2092,7 +2092,7 @@ namespace JaltaRix.ApplicationAPI
             DataTable tbl = null;
             try
             {
-                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSalesContractIfs8.Replace("{IFSAPP}", appOwner).Replace("{CONTRACT_NO}", contractNo?.Replace("'", "''")));
+                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSalesContractIfs8.Replace("{IFSAPP}", appOwner).Replace("{CONTRACT_NO}", EscapeSqlLiteral(contractNo)));
             }
             catch { }
 
@@ -2112,7 +2112,7 @@ namespace JaltaRix.ApplicationAPI
             DataTable tbl = null;
             try
             {
-                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs8.Replace("{IFSAPP}", appOwner).Replace("{COMPANY}", companyId?.Replace("'", "''")));
+                tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectCompanyIfs8.Replace("{IFSAPP}", appOwner).Replace("{COMPANY}", EscapeSqlLiteral(companyId)));
             }
             catch { }
 
@@ -2132,7 +2132,7 @@ namespace JaltaRix.ApplicationAPI
             try
             {
                 using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSubProject.Replace("{APPOWNER}", appOwner)
-                    .Replace("{PROJECT_ID}", projectId?.Replace("'", "''")).Replace("{SUB_PROJECT_ID}", subProjectId?.Replace("'", "''"))))
+                    .Replace("{PROJECT_ID}", EscapeSqlLiteral(projectId)).Replace("{SUB_PROJECT_ID}", EscapeSqlLiteral(subProjectId))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -2152,7 +2152,7 @@ namespace JaltaRix.ApplicationAPI
             try
             {
                 using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPMAction.Replace("{APPOWNER}", appOwner).
-                    Replace("{PM_NO}", pmNumber?.Replace("'", "''")).Replace("{PM_REVISION}", pmRevision?.Replace("'", "''"))))
+                    Replace("{PM_NO}", EscapeSqlLiteral(pmNumber)).Replace("{PM_REVISION}", EscapeSqlLiteral(pmRevision))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -2172,7 +2172,7 @@ namespace JaltaRix.ApplicationAPI
             try
             {
                 using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectEquipment.Replace("{APPOWNER}", appOwner)
-                    .Replace("{MCH_CODE}", mchCode?.Replace("'", "''")).Replace("{CONTRACT}", contract?.Replace("'", "''"))))
+                    .Replace("{MCH_CODE}", EscapeSqlLiteral(mchCode)).Replace("{CONTRACT}", EscapeSqlLiteral(contract))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -2195,12 +2195,12 @@ namespace JaltaRix.ApplicationAPI
                 if (Globals.AGlobal._gConnection.IFSVersion == ADDOIFSVersion.Ifs7)
                 {
                     strSql = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfo70.Replace("{APPOWNER}", appOwner)
-                    .Replace("{CUSTOMER_ID}", customerId?.Replace("'", "''"));
+                    .Replace("{CUSTOMER_ID}", EscapeSqlLiteral(customerId));
                 }
                 else
                 {
                     strSql = Welralin.Fnd.Logic.Properties.Resources.SelectCustomerInfo.Replace("{APPOWNER}", appOwner)
-                    .Replace("{CUSTOMER_ID}", customerId?.Replace("'", "''"));
+                    .Replace("{CUSTOMER_ID}", EscapeSqlLiteral(customerId));
                 }
 
                 using (DataTable tbl = _aData.RunSQLQuery(strSql))
@@ -2277,17 +2277,17 @@ namespace JaltaRix.ApplicationAPI
                     Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs8)
                 {
                     strSql = Welralin.Fnd.Logic.Properties.Resources.SelectWorkOrder.Replace("{APPOWNER}", appOwner)
-                    .Replace("{WO_NO}", woNo?.Replace("'", "''"));
+                    .Replace("{WO_NO}", EscapeSqlLiteral(woNo));
                 }
                 else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs9)
                 {
                     strSql = Welralin.Fnd.Logic.Properties.Resources.SelectWorkOrderIFS9.Replace("{APPOWNER}", appOwner)
-                  .Replace("{WO_NO}", woNo?.Replace("'", "''"));
+                  .Replace("{WO_NO}", EscapeSqlLiteral(woNo));
                 }
                 else
                 {
                     strSql = Welralin.Fnd.Logic.Properties.Resources.SelectWorkOrderIFS10.Replace("{APPOWNER}", appOwner)
-                 .Replace("{WO_NO}", woNo?.Replace("'", "''"));
+                 .Replace("{WO_NO}", EscapeSqlLiteral(woNo));
                 }
                 
                 using (DataTable tbl = _aData.RunSQLQuery(strSql))
@@ -2314,7 +2314,7 @@ namespace JaltaRix.ApplicationAPI
 
             try
             {
-                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSalesQuotation.Replace("{APPOWNER}", appOwner).Replace("{QUOTATION_NO}", quotationNo?.Replace("'", "''"))))
+                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectSalesQuotation.Replace("{APPOWNER}", appOwner).Replace("{QUOTATION_NO}", EscapeSqlLiteral(quotationNo))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -2336,15 +2336,15 @@ namespace JaltaRix.ApplicationAPI
             {
                 if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs7)
                 {
-                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPurchaseOrderInfoIFS7.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo?.Replace("'", "''")));
+                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPurchaseOrderInfoIFS7.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", EscapeSqlLiteral(orderNo)));
                 }
                 else if (Globals.AGlobal.Connection.IFSVersion == ADDOIFSVersion.Ifs8)
                 {
-                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPurchaseOrderInfoIFS8.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo?.Replace("'", "''")));
+                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPurchaseOrderInfoIFS8.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", EscapeSqlLiteral(orderNo)));
                 }
                 else
                 {
-                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPurchaseOrderInfoIFS8.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo?.Replace("'", "''")));
+                    tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectPurchaseOrderInfoIFS8.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", EscapeSqlLiteral(orderNo)));
                 }
                
 
@@ -2365,7 +2365,7 @@ namespace JaltaRix.ApplicationAPI
             try
             {
 
-                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaterialRequisition.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", orderNo?.Replace("'", "''"))))
+                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMaterialRequisition.Replace("{APPOWNER}", appOwner).Replace("{ORDER_NO}", EscapeSqlLiteral(orderNo))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -2384,7 +2384,7 @@ namespace JaltaRix.ApplicationAPI
 
             try
             {
-                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMassCommunicationHead.Replace("{APPOWNER}", appOwner).Replace("{MASSCOM_ID}", masscomId?.Replace("'", "''"))))
+                using (DataTable tbl = _aData.RunSQLQuery(Welralin.Fnd.Logic.Properties.Resources.SelectMassCommunicationHead.Replace("{APPOWNER}", appOwner).Replace("{MASSCOM_ID}", EscapeSqlLiteral(masscomId))))
                 {
                     _appType.CustomProperties.Properties.Set(tbl);
                     CheckResult(tbl);
@@ -2754,6 +2754,15 @@ namespace JaltaRix.ApplicationAPI
         }
         public void DeleteCustomPropertiesByLuName(string connectedObjectName)
         {
+        }
+
+        /// <summary>
+        /// Doubles each single quote so the value stays inside a quoted SQL literal, e.g. O'Neil
+        /// becomes O''Neil. A null value stays null.
+        /// </summary>
+        private static string EscapeSqlLiteral(string value)
+        {
+            return value?.Replace("'", "''");
         }
     }
     #endregion
