@@ -46,7 +46,7 @@ namespace Welralin.GUI.WPF
             this.BtnCancel.TabIndex = 6;
             this.AdvOptExpander.TabIndex = 7;
 
-            this.DataContext = new WelralinLogonViewModel { CloseAction = ok => { this.DialogResult = ok; this.Close(); }, Application = application };
+            this.DataContext = new WelralinLogonViewModel(application) { CloseAction = ok => { this.DialogResult = ok; this.Close(); } };
         }
 
         private void Expander_OnCollapsed(object sender, RoutedEventArgs e)

@@ -21,8 +21,10 @@ namespace Welralin.GUI.WPF
 {
     public class WelralinLogonViewModel : ViewModelBase
     {
-        public WelralinLogonViewModel()
+        public WelralinLogonViewModel(string application = null)
         {
+            // Set first: the settings below are loaded from the Automation Server's root for it.
+            Application = application;
             IfsVersions = new List<string>();
             foreach (ADDOIFSVersion addoifsVersion in Enum.GetValues(typeof(ADDOIFSVersion)))
             {
@@ -39,12 +41,12 @@ namespace Welralin.GUI.WPF
             // list shared.
             if (_aGlobal._gConnection == null)
             {
-                _aGlobal._gConnection = new WelralinConnection(true, Application == Properties.Resources.msgAutomationServer_Text ? true : false);
+                _aGlobal._gConnection = new WelralinConnection(true, AutomationServer);
                 _aGlobal._gConnection.DBLocale = _aGlobal._gConnection.MatchDBLocale(System.Threading.Thread.CurrentThread.CurrentUICulture.ToString());
             }
             else
             {
-                _aGlobal._gConnection.LoadSettings(Application == Properties.Resources.msgAutomationServer_Text ? true : false);
+                _aGlobal._gConnection.LoadSettings(AutomationServer);
             }
 
             Environments = new ObservableCollection<WelralinEnvironment>(_aGlobal._gConnection.Environments);
@@ -541,6 +543,9 @@ namespace Welralin.GUI.WPF
         public bool IsPasswordFocused { get; set; }
 
         public string Application { get; set; }
+
+        // The same test as WelralinRegistry.WriteCurrentUserEnvironmentValue, so settings are read and written under one root.
+        bool AutomationServer => (Application ?? string.Empty).IndexOf("Automation Server", StringComparison.OrdinalIgnoreCase) >= 0;
 
         public WelralinMetadata UsernameMetadata
         {
@@ -1048,7 +1053,7 @@ namespace Welralin.GUI.WPF
 
                 // The Automation Server keeps its environments under a separate registry root.
                 // Both layouts store "Custom" as a subkey named after the environment.
-                var configKey = Application == Properties.Resources.msgAutomationServer_Text ? AISEnvRoot + @"\" + CustomEnvironmentName : EnvRoot + @"\" + CustomEnvironmentName;
+                var configKey = AutomationServer ? AISEnvRoot + @"\" + CustomEnvironmentName : EnvRoot + @"\" + CustomEnvironmentName;
                 var key = Registry.CurrentUser.CreateSubKey(configKey);
                 if (key != null)
                 {

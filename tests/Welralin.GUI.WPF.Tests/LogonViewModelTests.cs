@@ -20,6 +20,7 @@ namespace Welralin.GUI.WPF.Tests
         public void Dispose()
         {
             Registry.CurrentUser.DeleteSubKeyTree(WelralinRegistry.EnvironmentRoot + @"\GuiTest", false);
+            Registry.CurrentUser.DeleteSubKeyTree(WelralinRegistry.AutomationServerEnvironmentRoot + @"\GuiTestAis", false);
             WelralinRegistry.WriteCurrentUser("LogonInfo", "Environment", _lastUsed ?? string.Empty);
         }
 
@@ -52,6 +53,24 @@ namespace Welralin.GUI.WPF.Tests
             Assert.True(vm.AutomaticLogon);
             Assert.Equal(Url, vm.DatabaseUrl);
             Assert.Equal(Res.lblStatusNotConnected_Text, vm.ConnectionStatus);
+        }
+
+        [Fact]
+        public void The_Automation_Server_logon_opens_on_its_own_environments_first_and_on_reopening()
+        {
+            using (var env = Registry.CurrentUser.CreateSubKey(WelralinRegistry.AutomationServerEnvironmentRoot + @"\GuiTestAis"))
+            {
+                env.SetValue("DatabaseURL", Url);
+                env.SetValue("User", "aisuser");
+            }
+            WelralinRegistry.WriteCurrentUser("LogonInfo", "Environment", "guitestais");
+            WelralinGlobals.Instance()._gConnection = null;
+
+            foreach (var vm in new[] { new WelralinLogonViewModel("Telbera Automation Server"), new WelralinLogonViewModel("Telbera Automation Server") })
+            {
+                Assert.Equal("guitestais", vm.SelectedEnvironment.Name, StringComparer.OrdinalIgnoreCase);
+                Assert.Equal("aisuser", vm.Username);
+            }
         }
 
         [Fact]
