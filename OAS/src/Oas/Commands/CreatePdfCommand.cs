@@ -66,8 +66,16 @@ namespace Oas.Commands
                     }
                     if (doc.FullFileName != docName)
                     {
-                        DeleteFile(docName);
-                        File.Move(doc.FullFileName, docName);
+                        // Only a populated output replaces the checked-out file; a failed or missing one is removed and the original kept.
+                        if (result)
+                        {
+                            DeleteFile(docName);
+                            File.Move(doc.FullFileName, docName);
+                        }
+                        else
+                        {
+                            DeleteFile(doc.FullFileName);
+                        }
                         doc.LocalFileName = prevFileName;
                     }
                 }
