@@ -135,6 +135,7 @@ namespace Dorvalin.DocMan
                 {
                     WelralinDebug.Instance.WriteLine(string.Format("[Dorvalin.DocMan] LoadEdmInformation exception: '{0}'", e.Message), WELRALINTraceStatus.Error);
                     OfficeDialog.ShowMessage(string.Format(Properties.Resources.msgErrorThrown, e.Message));
+                    return;
                 }
             }
 
