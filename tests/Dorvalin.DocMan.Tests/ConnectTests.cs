@@ -118,6 +118,29 @@ namespace Dorvalin.DocMan.Tests
                 WelralinRegistry.ReadCurrentUser("Ribbon", "WordQatInjected").Split(new[] { ", " }, StringSplitOptions.None));
         }
 
+        // Each of our toolbar's controls joins the user's toolbar beside the user's own control (if any), and merging again adds none twice.
+        [Fact]
+        public void MergingTheToolbarKeepsTheUsersControlsAndAddsEachOfOursOnce()
+        {
+            XDocument Ours() => (XDocument)typeof(BaseQat).GetMethod("OurQat", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { "Qat" });
+            var merge = typeof(BaseQat).GetMethod("Merge", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(XDocument), typeof(XDocument) }, null);
+            string[] Controls(XDocument qat) => qat.Descendants().Where(e => e.Name.LocalName == "control").Select(e => (string)e.Attribute("idQ")).ToArray();
+            foreach (var users in new[] { new string[0], new[] { "mso:FileSave" } })
+            {
+                var theirs = Ours();
+                var shared = theirs.Descendants().Single(e => e.Name.LocalName == "sharedControls");
+                var name = shared.Elements().First().Name;
+                shared.RemoveNodes();
+                foreach (var id in users)
+                    shared.Add(new XElement(name, new XAttribute("idQ", id), new XAttribute("visible", "true")));
+
+                merge.Invoke(null, new object[] { theirs, Ours() });
+                merge.Invoke(null, new object[] { theirs, Ours() });
+
+                Assert.Equal(users.Concat(Controls(Ours())), Controls(theirs));
+            }
+        }
+
         [Fact]
         public void CheckingTheUnreadMailsMarksThoseTheArchiveHoldsUnderTheirMessageId()
         {

@@ -211,8 +211,9 @@ namespace Dorvalin.DocMan.Qat
         }
         /// <summary>
         /// Copies diff into base. Attributes are added or overwritten. A child element is added
-        /// when base has no element of that name, merged when it has exactly one, and added when it
-        /// has several and none is textually identical. Repeated runs therefore add no duplicates.
+        /// when base has no element of that name, merged when base and diff each have exactly one,
+        /// and otherwise added when none in base is textually identical. Repeated runs therefore
+        /// add no duplicates.
         /// </summary>
         private static void Merge(XElement @base, XElement diff)
         {
@@ -247,7 +248,7 @@ namespace Dorvalin.DocMan.Qat
                 {
                     @base.Add(diffElement);
                 }
-                else if (safe.Length == 1)
+                else if (safe.Length == 1 && diff.Elements(diffName).Count() == 1)
                 {
                     Merge(safe[0], diffElement);
                 }
