@@ -33,8 +33,12 @@ namespace JaltaRix.Helpers
                     var doc = (Workbook)api.CurrentDocument();
                     try
                     {
+                        // Add throws on content that is not well-formed XML. That failure is only
+                        // logged, and the method returns false.
+                        var part = doc.CustomXMLParts.Add(content, Type.Missing);
+
                         // If no property has been stored for this name, no part matches and
-                        // nothing is deleted before the add.
+                        // nothing is deleted after the add.
                         string guid = ((ExcelApi)api).GetCustomXmlPartProperty(name);
 
                         var existing =
@@ -42,9 +46,6 @@ namespace JaltaRix.Helpers
                         if (existing != null)
                             existing.Delete();
 
-                        // Add throws on content that is not well-formed XML. That failure is only
-                        // logged, and the method returns false.
-                        var part = doc.CustomXMLParts.Add(content, Type.Missing);
                         ((ExcelApi)api).SetCustomXmlPartProperty(name, part.Id);
                         doc = null;
                         return true;
@@ -59,6 +60,8 @@ namespace JaltaRix.Helpers
                     var doc = (Document)api.CurrentDocument();
                     try
                     {
+                        var part = doc.CustomXMLParts.Add(content, Type.Missing);
+
                         string guid = ((WordApi)api).GetCustomXmlPartProperty(name);
 
                         var existing =
@@ -66,7 +69,6 @@ namespace JaltaRix.Helpers
                         if (existing != null)
                             existing.Delete();
 
-                        var part = doc.CustomXMLParts.Add(content, Type.Missing);
                         ((WordApi)api).SetCustomXmlPartProperty(name, part.Id);
                         doc = null;
                         return true;
