@@ -281,12 +281,12 @@ namespace WelveVia.UI.Views.MostRecentlyUsed.ConnectedObjects
 	    /// </summary>
 	    private async void OnSelectConnectionObject(ConnectedObjectWasSelectedMessage message)
         {
+            SelectedConnectedObject = message.ConnectedObject;
             if (message.Row == null)
             {
                 return;
             }
 
-            SelectedConnectedObject = message.ConnectedObject;
             try
             {
                 //ignore cfld objects no need to works with this
