@@ -180,6 +180,25 @@ namespace WelveVia.Library.Tests
             Assert.Equal(new[] { "A1", "B1" }, search.LoadDocuments(new SearchOptions { SearchKeyAttribText = title }).Select(d => d.Rev).OrderBy(r => r));
         }
 
+        // IFS 7 has no content search: its from list and conditions leave the contents out, so the select and order do too.
+        [Fact]
+        public void AContentSearchOnIfs7FindsTheDocumentsByTheOtherCriteria()
+        {
+            string title = Unique("Memo ");
+            var doc = NewDocument(title, Unique("CO"));
+            var version = AGlobal._gConnection.IFSVersion;
+            AGlobal._gConnection.IFSVersion = ADDOIFSVersion.IFS7;
+            try
+            {
+                var found = new FindDocumentService.FindDocumentService().LoadDocuments(new SearchOptions { SearchKeyAttribText = title, SearchOraContentText = "text" });
+                Assert.Contains((doc.No, "A1"), found.Select(d => (d.No, d.Rev)));
+            }
+            finally
+            {
+                AGlobal._gConnection.IFSVersion = version;
+            }
+        }
+
         // "My documents for approval": the revisions whose current approval step is the person's.
         [Fact]
         public void DocumentsForApprovalAreTheOnesAtThePersonsStep()

@@ -684,7 +684,7 @@ Dir.objid,
           'UNDEFINED'
        end Doc_Action_Status");
 
-            if (useSearchForContent)
+            if (useSearchForContent && AGlobal.Connection.IFSVersion != ADDOIFSVersion.IFS7)
             {
                 query.Append($@"
         /* CONTENTS query 1 Start */
@@ -1262,7 +1262,7 @@ Dir.objid,
             bool useAnytime = searchOptions.UseAnyTime;
             bool dateRefer = searchOptions.DateRefer;
 
-            if (useSearchForContent)
+            if (useSearchForContent && AGlobal.Connection.IFSVersion != ADDOIFSVersion.IFS7)
             {
                 query.Append($@"
         /* If CONTENTS query                                */
