@@ -199,6 +199,25 @@ namespace WelveVia.Library.Tests
             }
         }
 
+        // A hit's last handling is its last history line's date, read alike in every UI culture (a Thai one counts years from 543 BC).
+        [Fact]
+        public void AHitIsLastHandledAtItsLastHistoryLineInAThaiUiCultureToo()
+        {
+            string title = Unique("Deed ");
+            NewDocument(title, Unique("CO"));
+            var culture = System.Threading.Thread.CurrentThread.CurrentUICulture;
+            System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("th-TH");
+            try
+            {
+                var found = new FindDocumentService.FindDocumentService().LoadDocuments(new SearchOptions { SearchKeyAttribText = title });
+                Assert.All(found, d => Assert.InRange(d.LastHandled, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1)));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentUICulture = culture;
+            }
+        }
+
         // "My documents for approval": the revisions whose current approval step is the person's.
         [Fact]
         public void DocumentsForApprovalAreTheOnesAtThePersonsStep()

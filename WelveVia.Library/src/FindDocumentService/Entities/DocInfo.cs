@@ -3,8 +3,8 @@ using System;
 namespace WelveVia.Library.FindDocumentService.Entities
 {
     /// <summary>
-    /// A search hit. LastHandled and the last-action text both come from the '^'-separated
-    /// CreatedBy value.
+    /// A search hit. LastHandled is the date of the last history line; the last-action text comes
+    /// from the '^'-separated CreatedBy value.
     /// </summary>
     public class DocInfo : DocInfoBase
     {

@@ -217,7 +217,7 @@ namespace WelveVia.Library.FindDocumentService.Helpers
                         CreatedBy = row["HI_CREATED_BY"].ToString(),
                         FileName = row["FILE_NAME"].ToString(),
                         ViewFile = row["VIEW_FILE"].ToString(),
-                        LastHandled = ParseLastHandled(row["HI_CREATED_BY"].ToString()),
+                        LastHandled = row["LAST_CHANGE"] as DateTime? ?? DateTime.MinValue,
                         ObjectConnections = row["OBJECT_CONNECTIONS"] == null ? string.Empty : row["OBJECT_CONNECTIONS"].ToString(),
                         ActionStatus = JaltaRix.Globals.DocAccessFromActionStatus(row["DOC_ACTION_STATUS"].ToString()),
                         HitRate = result.Columns.Contains("HIT_RATE") ? row["HIT_RATE"].ToString() : null
