@@ -741,8 +741,8 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
 
         /// <summary>
         /// Has a side effect: it reloads the static HeightValue from Welralin_Height on every call.
-        /// It returns false only when conversion throws, for example on non-numeric text. A missing
-        /// property converts to 0 and returns true.
+        /// It returns false when conversion throws, for example on non-numeric or missing (empty)
+        /// text, and when the height is not above 0, so no picture is sized to a zero height.
         /// </summary>
         private static bool AdjustHeight()
         {
@@ -750,7 +750,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
             {
                 _applicationObject = Globals.Instance.ApplicationApi;
                 HeightValue = Convert.ToInt32(new WelralinDocument(_applicationObject.Application()).GetCustomProperty(_applicationObject.CurrentDocument(), "Welralin_Height"));
-                return true;
+                return HeightValue > 0;
             }
             catch
             {
