@@ -598,7 +598,7 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Services
                             continue;
                         }
 
-                        string key = excelColuumn.XPath.Value.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Last();
+                        string key = excelColuumn.XPath.Value.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).LastOrDefault();
 
                         if (!string.IsNullOrEmpty(excelColuumn.XPath.Value) && report.ColumnsData.Any(c => c.Name == key))
                             newReportColumns.Remove(report.ColumnsData.Single(c => c.Name == key));
