@@ -117,6 +117,22 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Tests
         }
 
         [Fact]
+        public void ButtonAndLabel_KeepsItsValueWhenTheDialogIsValidated()
+        {
+            var xml = @"<DynamicDialog><Controls><Control Key='preview' Type='button_and_label' Label='Number'><Parameters><Parameter Key='OnButtonClick' Value='&quot;DOC-[@note.value]&quot;'/></Parameters></Control>
+ <Control Key='note' Type='int' Label='Note' Sequence='1'/></Controls></DynamicDialog>";
+            GeneratedUI ui = new UIGenerator().Generate(Dialog.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(xml))));
+            var preview = Get<Controls.ButtonAndLabelControl>(ui, "preview");
+            preview.FindForm().Show();
+            Get<TextBox>(ui, "note").Text = "7";
+
+            ((Button)preview.Controls.Find("btnButton", true).Single()).PerformClick();
+            Get<TextBox>(ui, "note").Text = "8";
+
+            Assert.Equal("DOC-7", preview.GetValue());
+        }
+
+        [Fact]
         public void Tokens_FailWhenAKeyIsUnknownEvenAfterOthersWereReplaced()
         {
             GeneratedUI ui = Show();

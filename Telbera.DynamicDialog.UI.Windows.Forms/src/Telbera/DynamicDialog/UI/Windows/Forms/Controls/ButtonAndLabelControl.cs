@@ -90,15 +90,10 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
         }
 
         /// <summary>
-        /// The text is cleared before the basic validation runs, so it checks an empty value.
+        /// The text stays as it is while the basic validation runs.
         /// </summary>
         public bool ValidateControl(DynamicMapping dynamicMapping, string callingControl)
         {
-            if (textBoxValue != null)
-            {
-                textBoxValue.Text = string.Empty;
-            }
-
             // check basic validation
             return ValidationHelper.ValidateControl(this, callingControl);
         }
