@@ -73,9 +73,11 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
             var objectConnectionWindow = new ObjectConnectionWindow(null, false, false, ObjectsList);
             objectConnectionWindow.ShowDialog();
 
-            // Cancelling the window can replace the list with whatever Result holds, including
-            // null.
-            this.ObjectsList = objectConnectionWindow.Result;
+            // Cancelling the window leaves Result null, and the links stay as they were.
+            if (objectConnectionWindow.Result != null)
+            {
+                this.ObjectsList = objectConnectionWindow.Result;
+            }
 
             // Publishes the links to the shared compiler parameters, where other code reads them.
             CompilerBase.CommonParams["object_connections"] = this.ObjectsList;
