@@ -69,8 +69,12 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Controls
                     // The row is flagged as updated even if the user closed the picker without
                     // changes.
                     IsRowUpdated = true;
-                    ObjectsList = objectConnectionWindow.Result;
-                    // A null result from the window is shown as "0 connected objects".
+                    // Cancelling the picker leaves Result null, and the links stay as they were.
+                    if (objectConnectionWindow.Result != null)
+                    {
+                        ObjectsList = objectConnectionWindow.Result;
+                    }
+                    // A cell without links is shown as "0 connected objects".
                     Value = $"{(ObjectsList != null ? ObjectsList.Count : 0)} connected objects";
                 }
             }
