@@ -1,5 +1,9 @@
 using System;
+using System.ComponentModel;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using JaltaRix.ApplicationAPI;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
@@ -64,6 +68,48 @@ namespace JaltaRix.Tests
             finally
             {
                 Globals.AGlobal._docProp = kept;
+            }
+        }
+
+        // An adapter's background worker (a private DoWork handler) run as BackgroundWorker runs it; the task gives its result.
+        private static Task<object> RunWorker(object api, string worker, object argument)
+        {
+            var method = api.GetType().GetMethod(worker, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
+            return Task.Run(() =>
+            {
+                var e = new DoWorkEventArgs(argument);
+                method.Invoke(api, new object[] { null, e });
+                return e.Result;
+            });
+        }
+
+        // The watch after a Save As on a workbook ends when the workbook is closed, and still sees a Save As the user completes.
+        [Fact]
+        public void ExcelSaveAsWatchEndsWhenTheWorkbookClosesAndSeesACompletedSaveAs()
+        {
+            var excel = new ApplicationClass();
+            var api = new ExcelApi(excel);
+            var docFullName = typeof(ExcelApi).GetField("_docFullName", BindingFlags.NonPublic | BindingFlags.Instance);
+            string target = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            try
+            {
+                var closed = excel.Workbooks.Add();
+                docFullName.SetValue(api, closed.FullName);
+                var watch = RunWorker(api, "CheckSavedState", closed);
+                closed.Close();
+                Assert.True(watch.Wait(TimeSpan.FromSeconds(10)));
+                Assert.Equal(docFullName.GetValue(api), watch.Result);
+
+                var renamed = excel.Workbooks.Add();
+                docFullName.SetValue(api, renamed.FullName);
+                watch = RunWorker(api, "CheckSavedState", renamed);
+                renamed.SaveAs(target, null, null, null, null, null, XlSaveAsAccessMode.xlNoChange, null, null, null, null, null);
+                Assert.True(watch.Wait(TimeSpan.FromSeconds(10)));
+                Assert.Equal(target, watch.Result);
+            }
+            finally
+            {
+                File.Delete(target);
             }
         }
     }

@@ -171,26 +171,38 @@ namespace JaltaRix.ApplicationAPI
 
         /// <summary>
         /// Polls every 400 ms until the workbook reports Saved and its FullName differs from the
-        /// name captured before Save As. Exceptions thrown while Excel is busy are swallowed and
-        /// the poll simply retries, so the loop ends only on that exit condition.
+        /// name captured before Save As, or until the workbook is closed. Exceptions thrown while
+        /// Excel is busy are swallowed and the poll simply retries.
         /// </summary>
         private void CheckSavedState(object sender, DoWorkEventArgs e)
         {
             using (new WelralinSwitchCulture())
             {
                 Workbook wb = (Workbook)e.Argument;
+                e.Result = _docFullName;
                 bool saved = false;
                 while (!saved)
                 {
                     Thread.Sleep(400);
+                    List<string> open = null;
                     try
                     {
+                        // The open workbooks' names are read first. A workbook that then has none of
+                        // them as its name, or fails while they were read and its last name is no
+                        // longer among them, has been closed, and the poll ends with its last name.
+                        open = _appExcel.Workbooks.Cast<Workbook>().Select(w => w.FullName).ToList();
                         e.Result = wb.FullName;
                         saved = wb.Saved;
                         if ((string)e.Result == _docFullName)
                         {
                             saved = false;
                         }
+                        if (!saved && !open.Contains((string)e.Result))
+                            break;
+                    }
+                    catch when (open != null && !open.Contains((string)e.Result))
+                    {
+                        break;
                     }
                     catch { }
                 }
