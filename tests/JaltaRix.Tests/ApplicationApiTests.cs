@@ -112,5 +112,18 @@ namespace JaltaRix.Tests
                 File.Delete(target);
             }
         }
+
+        // Reading a presentation's document state that keeps failing ends after its attempts, with no presentation for the completion.
+        [Fact]
+        public void PowerPointDocumentStateWorkerEndsWhenItKeepsFailing()
+        {
+            var api = new PowerPointApi(new Microsoft.Office.Interop.PowerPoint.ApplicationClass());
+            var gone = new DocumentInfo(Guid.NewGuid().ToString(), "Deck.pptx");
+
+            var worker = RunWorker(api, "DocumentState_DoWork", gone);
+
+            Assert.True(worker.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Null(worker.Result);
+        }
     }
 }

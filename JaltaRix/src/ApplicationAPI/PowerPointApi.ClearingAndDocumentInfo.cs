@@ -656,10 +656,12 @@ namespace JaltaRix.ApplicationAPI
             if (mainThreadCulture != null)
                 Thread.CurrentThread.CurrentUICulture = mainThreadCulture;
 
+            int numOfTries = 0;
             bool doLoop = false;
-            // Retries without limit and without delay until RunDocumentState succeeds. Every
-            // failed attempt is logged.
-            while (!doLoop)
+            // Up to 100 attempts with a 100 ms pause after each failure, as in Word, so a closed
+            // presentation or a lasting failure ends the worker after about ten seconds with no
+            // result. Every failed attempt is logged.
+            while (!doLoop && numOfTries++ < 100)
             {
                 try
                 {
@@ -681,9 +683,10 @@ namespace JaltaRix.ApplicationAPI
                 catch (Exception ex)
                 {
                     /* Note: PowerPoint is sometimes not available for gathering document props on opening of a new document
-                     * so we retry until it succeeds
+                     * so we retry until it succeeds or the attempts run out
                      * */
                     WelralinDebug.Instance.WriteLine("PowerPoint DocumentState_DoWork exception!  Reason: " + ex, WELRALINTraceStatus.Exception);
+                    Thread.Sleep(100);
                 }
             }
         }

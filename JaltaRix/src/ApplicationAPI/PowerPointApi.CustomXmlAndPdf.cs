@@ -46,6 +46,9 @@ namespace JaltaRix.ApplicationAPI
         private void DocumentState_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             var pres = (Microsoft.Office.Interop.PowerPoint.Presentation)e.Result;
+            // A worker that ran out of attempts passes no presentation, and nothing is read then.
+            if (pres == null)
+                return;
 
             if (_templateInfo != null)
             {
