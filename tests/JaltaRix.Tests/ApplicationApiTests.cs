@@ -113,6 +113,36 @@ namespace JaltaRix.Tests
             }
         }
 
+        // The watch after a Save As on an edited document ends when the document is closed unsaved, and still sees a Save As the user completes.
+        [Fact]
+        public void WordSaveAsWatchEndsWhenTheDocumentClosesAndSeesACompletedSaveAs()
+        {
+            var word = new Word.ApplicationClass();
+            var api = new WordApi(word);
+            string target = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".docx");
+            object none = null;
+            try
+            {
+                var closed = ((Word.DocumentsClass)word.Documents).Open("Minutes.docx", false);
+                closed.Saved = false;
+                var watch = RunWorker(api, "CheckSavedState", closed);
+                closed.Close(ref none, ref none, ref none);
+                Assert.True(watch.Wait(TimeSpan.FromSeconds(10)));
+                Assert.Equal("Minutes.docx", watch.Result);
+
+                var renamed = ((Word.DocumentsClass)word.Documents).Open("Agenda.docx", false);
+                renamed.Saved = false;
+                watch = RunWorker(api, "CheckSavedState", renamed);
+                renamed.SaveAs2(target, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null);
+                Assert.True(watch.Wait(TimeSpan.FromSeconds(10)));
+                Assert.Equal(target, watch.Result);
+            }
+            finally
+            {
+                File.Delete(target);
+            }
+        }
+
         // Reading a presentation's document state that keeps failing ends after its attempts, with no presentation for the completion.
         [Fact]
         public void PowerPointDocumentStateWorkerEndsWhenItKeepsFailing()

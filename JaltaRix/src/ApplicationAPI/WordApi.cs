@@ -222,8 +222,8 @@ namespace JaltaRix.ApplicationAPI
 
         /// <summary>
         /// This runs on a worker thread and polls every 400 ms until Word reports the document as
-        /// saved. COM calls that fail while Word is busy are swallowed and retried on the next
-        /// poll.
+        /// saved or the document is closed. COM calls that fail while Word is busy are swallowed
+        /// and retried on the next poll.
         /// </summary>
         private static void CheckSavedState(object sender, DoWorkEventArgs e)
         {
@@ -234,14 +234,19 @@ namespace JaltaRix.ApplicationAPI
                 Thread.Sleep(400);
                 try
                 {
+                    // The open documents' names are read first: a document whose name is then none
+                    // of them has been closed, and the poll ends with its last name.
+                    var open = doc.Application.Documents.Cast<Document>().Select(d => d.FullName).ToList();
                     // Result is written before Saved is read, so the name returned is the one from
                     // the poll that saw the document saved.
                     e.Result = doc.FullName;
-                    saved = doc.Saved;
+                    saved = doc.Saved || !open.Contains((string)e.Result);
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    // As in CheckSppState_DoWork, this HRESULT means the document has been deleted
+                    // (closed), which also ends the poll.
+                    saved = ex.ToString().Contains("0x800A16C1");
                 }
             }
         }
