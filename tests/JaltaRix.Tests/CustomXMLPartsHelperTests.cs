@@ -10,7 +10,7 @@ namespace JaltaRix.Tests
     [Collection("ERP")]
     public class CustomXMLPartsHelperTests
     {
-        // Storing content that is not well-formed under a name in use fails and keeps what was stored before.
+        // Storing or replacing content with content that is not well-formed fails and keeps what was stored before.
         [Theory]
         [InlineData("word")]
         [InlineData("excel")]
@@ -38,6 +38,11 @@ namespace JaltaRix.Tests
                 Assert.False(api.Store("WorkingSession[1]", "<session>"));
 
                 Assert.Equal("<session>1</session>", api.Retrieve("WorkingSession[1]").OuterXml);
+
+                // The same for a part replaced by name, as the quick reports' input variables are.
+                api.UpdateCustomXmlPart("Welralin_InputVariablesId", "<Root>1</Root>");
+                Assert.ThrowsAny<System.Exception>(() => api.UpdateCustomXmlPart("Welralin_InputVariablesId", "<Root>"));
+                Assert.Equal("<Root>1</Root>", api.GetCustomXmlPart(api.GetCustomXmlPartProperty("Welralin_InputVariablesId"))?.XML);
             }
             finally
             {

@@ -199,11 +199,12 @@ namespace JaltaRix.ApplicationAPI
             }
         }
 
-        /// <summary>Replaces the part stored under name with a new part holding xml.</summary>
+        /// <summary>Replaces the part stored under name with a new part holding xml; the old part is deleted only after the add.</summary>
         public static void UpdateCustomXmlPart(IApplicationApi api, Func<CustomXMLParts> parts, string name, string xml)
         {
-            api.GetCustomXmlPart(api.GetCustomXmlPartProperty(name))?.Delete();
+            CustomXMLPart old = api.GetCustomXmlPart(api.GetCustomXmlPartProperty(name));
             CustomXMLPart part = parts().Add(xml, Type.Missing);
+            old?.Delete();
             api.SetCustomXmlPartProperty(name, part.Id);
         }
 
