@@ -578,8 +578,9 @@ namespace Dorvalin.DocMan.GUI
         connectionWindow.ShowDialog();
 
         this.IsRowUpdated = true;
-        // Result is taken even if the dialog was cancelled; a null result shows a count of 0.
-        this.ObjectsList = connectionWindow.Result;
+        // Cancelling the dialog leaves Result null, and the links stay as they were.
+        if (connectionWindow.Result != null)
+          this.ObjectsList = connectionWindow.Result;
         this.Value = string.Format(Properties.Resources.txtConnectionsNumber, this.ObjectsList != null ? this.ObjectsList.Count : 0);
       }
       else if (this.OwningColumn.Name == "colQuickConnections")
