@@ -118,5 +118,26 @@ namespace ZenviVio.Tests
             Assert.True(resumed.HasPendingChanges());
             Assert.Equal("Drawings", sheet.Range["B2"].Value);
         }
+
+        // A row the user deleted below the edited one holds a slot in the mirror; a value a macro sets reaches the edited row's mirror row.
+        [Fact]
+        public void ValueSetAboveADeletedRowReachesItsOwnMirrorRow()
+        {
+            Erp.LogOn();
+            var sheet = (Worksheet)(object)_book.ActiveSheet;
+            sheet.Range["A1:B4"].Value2 = new object[,] { { "DOC_CLASS", "DOC_NAME" }, { "K1", "One" }, { "K2", "Two" }, { "K3", "Three" } };
+            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B4"], null, XlYesNoGuess.xlYes);
+            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var binding = new Bindings.BindingObject.BindingObject();
+            Assert.True(binding.InitializeFromLocal("select doc_class, doc_name from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("D") + "'", table, "SaveClasses"));
+
+            table.Resize(sheet.Range["A1:B3"]);
+            sheet.Range["A4:B4"].Value = null;
+            Assert.Equal(1, binding.RowCountDeleted);
+
+            binding.GetRow(2)["DOC_NAME"].SetValue("Second");
+            Assert.Equal("Second", binding.CurrentSession.MirrorDataTable.Rows[1]["DOC_NAME"]);
+            Assert.Equal(1, binding.RowCountModified);
+        }
     }
 }

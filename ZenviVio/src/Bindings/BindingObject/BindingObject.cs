@@ -362,11 +362,11 @@ namespace ZenviVio.Bindings.BindingObject
             // slot in the Rows collection. This method converts a visible Excel row index into a
             // raw Rows index by counting those hidden slots. Each Deleted row adds one, and so
             // does each position before excelTableIndex. Example: rows [Unchanged, Deleted,
-            // Unchanged] with excelTableIndex 1 give 1 for the Deleted row, plus 1 for i=0 and 1
-            // for i=1 below the bound, for a result of 3. The count walks the whole table, not
-            // only up to the target, so a Deleted row anywhere shifts the result.
+            // Unchanged] with excelTableIndex 1 give 1 for i=0 below the bound, plus 1 for the
+            // Deleted row, for a result of 2. The count stops once i passes the index reached, so
+            // only Deleted rows before the target row shift the result.
             int mirrorIndex = 0;
-            for (int i = 0; i < CurrentSession.MirrorDataTable.Rows.Count; i++)
+            for (int i = 0; i < CurrentSession.MirrorDataTable.Rows.Count && i <= mirrorIndex; i++)
             {
                 if (CurrentSession.MirrorDataTable.Rows[i].RowState == DataRowState.Deleted)
                 {
