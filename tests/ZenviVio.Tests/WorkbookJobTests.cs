@@ -139,5 +139,29 @@ namespace ZenviVio.Tests
             Assert.Equal("Second", binding.CurrentSession.MirrorDataTable.Rows[1]["DOC_NAME"]);
             Assert.Equal(1, binding.RowCountModified);
         }
+
+        // Text pasted into a number column of a table bound online is put back to the mirror's numbers; pasted past the mirror's last row, it is added as a row.
+        [Fact]
+        public void TextPastedIntoANumberColumnIsPutBackAndPastTheLastRowIsAdded()
+        {
+            Erp.LogOn();
+            var sheet = (Worksheet)(object)_book.ActiveSheet;
+            sheet.Range["A1:B1"].Value2 = new[] { "DOC_CLASS", "AMOUNT" };
+            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B1"], null, XlYesNoGuess.xlYes);
+            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var binding = new Bindings.BindingObject.BindingObject();
+            Assert.True(binding.Initialize("select doc_class, cast(length(doc_name) as double precision) amount from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("N") + "'", table, "SaveClasses"));
+            table.Resize(sheet.Range["A1:B3"]);
+            sheet.Range["A2:B3"].Value2 = new object[,] { { "K1", 1.5 }, { "K2", 2.5 } };
+            Assert.Equal(2, binding.RowCount);
+
+            sheet.Range["B2:B3"].Value2 = new object[,] { { "x" }, { "y" } };
+            Assert.Equal(new object[] { 1.5, 2.5 }, new[] { "B2", "B3" }.Select(a => (object)sheet.Range[a].Value));
+
+            table.Resize(sheet.Range["A1:B5"]);
+            sheet.Range["A5:B5"].Value2 = new object[,] { { "K4", "z" } };
+            Assert.Equal(3, binding.RowCount);
+            Assert.Equal("K4", binding.CurrentSession.MirrorDataTable.Rows[2]["DOC_CLASS"]);
+        }
     }
 }

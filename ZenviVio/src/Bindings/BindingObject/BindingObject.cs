@@ -463,10 +463,10 @@ namespace ZenviVio.Bindings.BindingObject
                 // cell.Column is a sheet column number, so it is only comparable to mirror column
                 // indexes when the table starts in column A.
                 if (cell.Column - 1 >= CurrentSession.MirrorDataTable.Columns.Count) break;
-                // Type checks only run when the change reaches past the last mirror row, for
-                // example on a paste that extends the table. An invalid cell is reset to the
-                // mirror value at the matching offset.
-                if (mirrorTableRows.Length < rowReference)
+                // Type checks only run on cells of rows the mirror holds, for example on a paste
+                // over existing rows. An invalid cell is reset to the mirror value at the matching
+                // offset; a row past the last mirror row has no such value and is not checked.
+                if (rowReference + Math.Abs(y - cell.Row) < mirrorTableRows.Length)
                 {
                     Type columnDataType = CurrentSession.MirrorDataTable.Columns[cell.Column - 1].DataType;
                     colReferenceTemp = Math.Abs(x - cell.Column);
