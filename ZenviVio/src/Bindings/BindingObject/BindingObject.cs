@@ -1680,7 +1680,7 @@ namespace ZenviVio.Bindings.BindingObject
                         {
                             VerificationResult result = BindingObjectHelper.VerifyMetadata(onlineMetadata, this);
                             WelralinDebug.Instance.WriteLine("BindingObject: The online metadata is {0} to current metadata.",
-                                           result);
+                                           result.ToString());
                             switch (result)
                             {
                                 case VerificationResult.Identical:
