@@ -163,5 +163,28 @@ namespace ZenviVio.Tests
             Assert.Equal(3, binding.RowCount);
             Assert.Equal("K4", binding.CurrentSession.MirrorDataTable.Rows[2]["DOC_CLASS"]);
         }
+
+        // A row the macro marks new ("Add Row Manually") leaves the user's pending deletion of another row to be saved.
+        [Fact]
+        public void RowMarkedNewKeepsTheDeletionOfAnotherRow()
+        {
+            Erp.LogOn();
+            var sheet = (Worksheet)(object)_book.ActiveSheet;
+            sheet.Range["A1:B1"].Value2 = new[] { "DOC_CLASS", "DOC_NAME" };
+            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B1"], null, XlYesNoGuess.xlYes);
+            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var binding = new Bindings.BindingObject.BindingObject();
+            Assert.True(binding.Initialize("select doc_class objid, doc_class objversion, doc_class, doc_name from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("R") + "'", table, "SaveClasses"));
+            table.Resize(sheet.Range["A1:B4"]);
+            sheet.Range["A2:B4"].Value2 = new object[,] { { "K1", "One" }, { "K2", "Two" }, { "K3", "Three" } };
+            binding.AcceptChanges();
+            table.Resize(sheet.Range["A1:B3"]);
+            sheet.Range["A4:B4"].Value = null;
+            Assert.Equal(1, binding.RowCountDeleted);
+
+            Assert.True(binding.SetRowNew(2));
+            Assert.Equal(1, binding.RowCountNew);
+            Assert.Equal(1, binding.RowCountDeleted);
+        }
     }
 }

@@ -406,9 +406,9 @@ namespace ZenviVio.Bindings.BindingObject
                         CurrentSession.MirrorDataTable.Rows[i]["OBJID"] = DBNull.Value;
                         CurrentSession.MirrorDataTable.Rows[i]["OBJVERSION"] = DBNull.Value;
                         // SetAdded is only valid on an Unchanged row, so pending state has to be
-                        // committed first. This AcceptChanges commits the whole table, not just
-                        // this row, which also drops the pending changes of every other row.
-                        CurrentSession.MirrorDataTable.AcceptChanges();
+                        // committed first. Only this row is committed, so the pending changes of
+                        // every other row stay to be saved.
+                        CurrentSession.MirrorDataTable.Rows[i].AcceptChanges();
                         CurrentSession.MirrorDataTable.Rows[i].SetAdded();
                         result = true;
                         break;
