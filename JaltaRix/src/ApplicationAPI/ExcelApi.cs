@@ -187,9 +187,7 @@ namespace JaltaRix.ApplicationAPI
                     List<string> open = null;
                     try
                     {
-                        // The open workbooks' names are read first. A workbook that then has none of
-                        // them as its name, or fails while they were read and its last name is no
-                        // longer among them, has been closed, and the poll ends with its last name.
+                        // The open workbooks' names are read first.
                         open = _appExcel.Workbooks.Cast<Workbook>().Select(w => w.FullName).ToList();
                         e.Result = wb.FullName;
                         saved = wb.Saved;
@@ -197,14 +195,12 @@ namespace JaltaRix.ApplicationAPI
                         {
                             saved = false;
                         }
-                        if (!saved && !open.Contains((string)e.Result))
-                            break;
-                    }
-                    catch when (open != null && !open.Contains((string)e.Result))
-                    {
-                        break;
                     }
                     catch { }
+                    // A workbook whose last name read is none of them, whether or not it could be
+                    // read itself, has been closed, and the poll ends with that name.
+                    if (!saved && open != null && !open.Contains((string)e.Result))
+                        break;
                 }
             }
         }
