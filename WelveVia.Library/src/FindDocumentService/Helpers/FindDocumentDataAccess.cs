@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using JaltaRix;
 using WelveVia.Library.FindDocumentService.Entities;
 using WelveVia.Library.Properties;
@@ -272,27 +270,6 @@ namespace WelveVia.Library.FindDocumentService.Helpers
                 throw new Exception(ex.Message);
             }
         }
-        /// <summary>
-        /// Takes the second '^'-separated field and parses it with the current UI culture. "a^b^c"
-        /// parses "b". Fewer than two fields, or a field that does not parse, gives
-        /// DateTime.MinValue. The input must not be null.
-        /// </summary>
-        private static DateTime ParseLastHandled(string lasthandled)
-        {
-            DateTime dt;
-
-            var parts = lasthandled.Split('^');
-            if (parts.Length < 2)
-                return DateTime.MinValue;
-
-            var lat = parts[1];
-
-            if (DateTime.TryParse(lat, Thread.CurrentThread.CurrentUICulture, DateTimeStyles.None, out dt))
-                return dt;
-
-            return DateTime.MinValue;
-        }
-
         private static void InvokeOnDatabaseOwnerChanged()
         {
             // With no subscribers the event is null, so invoking it without this check would
