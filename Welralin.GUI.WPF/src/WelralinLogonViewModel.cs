@@ -544,8 +544,8 @@ namespace Welralin.GUI.WPF
 
         public string Application { get; set; }
 
-        // The same test as WelralinRegistry.WriteCurrentUserEnvironmentValue, so settings are read and written under one root.
-        bool AutomationServer => (Application ?? string.Empty).IndexOf("Automation Server", StringComparison.OrdinalIgnoreCase) >= 0;
+        // WelralinRegistry's test, so settings are read under the root they are written to.
+        bool AutomationServer => WelralinRegistry.IsAutomationServer(Application);
 
         public WelralinMetadata UsernameMetadata
         {

@@ -84,11 +84,14 @@ namespace Welralin.Fnd.Library
             }
         }
 
+        /// <summary>Whether the application named is the Automation Server, whose environments are under their own root.</summary>
+        public static bool IsAutomationServer(string application) =>
+            (application ?? string.Empty).IndexOf("Automation Server", StringComparison.OrdinalIgnoreCase) >= 0;
+
         /// <summary>A value of a logon environment; the Automation Server keeps its environments under its own root.</summary>
         public static void WriteCurrentUserEnvironmentValue(string environment, string name, object value, string application)
         {
-            string root = (application ?? string.Empty).IndexOf("Automation Server", StringComparison.OrdinalIgnoreCase) >= 0
-                ? AutomationServerEnvironmentRoot : EnvironmentRoot;
+            string root = IsAutomationServer(application) ? AutomationServerEnvironmentRoot : EnvironmentRoot;
             using (var key = Registry.CurrentUser.CreateSubKey(root + @"\" + environment))
                 key.SetValue(name, value is bool b ? Base.WelralinString.BoolToString(b) : (value ?? string.Empty).ToString());
         }
