@@ -113,6 +113,18 @@ namespace JaltaRix.Tests
             }
         }
 
+        // A Save As that can't write the file asked for tells the caller, instead of leaving it to find no file there.
+        [Fact]
+        public void ExcelSaveAsThatCantWriteTheFileThrows()
+        {
+            var excel = new ApplicationClass();
+            var workbook = excel.Workbooks.Add();
+            string target = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "Book.xlsx");
+
+            Assert.ThrowsAny<IOException>(() => new ExcelApi(excel).EnsureSavedAs(workbook, target));
+            Assert.False(File.Exists(target));
+        }
+
         // The watch after a Save As on an edited document ends when the document is closed unsaved, and still sees a Save As the user completes.
         [Fact]
         public void WordSaveAsWatchEndsWhenTheDocumentClosesAndSeesACompletedSaveAs()

@@ -260,7 +260,7 @@ namespace JaltaRix.ApplicationAPI
                     if (File.Exists(filename))
                     {
                         // The existing file is removed first so SaveAs does not find a file at the
-                        // target. Any failure here or in SaveAs is only traced, never rethrown.
+                        // target. Any failure here or in SaveAs is traced and rethrown to the caller.
                         File.Delete(filename);
                     }
 
@@ -283,6 +283,7 @@ namespace JaltaRix.ApplicationAPI
                 catch (Exception ex)
                 {
                     ((TraceListener)WelralinDebug.Instance).WriteLine(ex.ToString());
+                    throw;
                 }
             }
         }
