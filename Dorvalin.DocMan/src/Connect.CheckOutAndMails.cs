@@ -267,6 +267,10 @@ namespace Dorvalin.DocMan
             }
             catch (Exception exc)
             {
+                string text = string.Format("Exception (DocMan) - '{0}' {1}", exc.Message, exc.StackTrace);
+                WelralinDebug.Instance.WriteLine(text, WELRALINTraceStatus.Error);
+
+                OfficeDialog.ShowMessage(string.Format(Properties.Resources.msgErrorThrown, text));
             }
         }
 
