@@ -143,6 +143,22 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms.Tests
             Assert.StartsWith("Report ", parsed.ParserResults);
         }
 
+        [Fact]
+        public void Tokens_FailWhenAValueRefersBackToItsOwnKeyButExpandATokenHeldInAnotherValue()
+        {
+            GeneratedUI ui = Show();
+            ui.DynamicParameters["self"] = "[@self.x]";
+            ui.DynamicParameters["ping"] = "[@pong.x]";
+            ui.DynamicParameters["pong"] = "[@ping.x]";
+            ui.DynamicParameters["heading"] = "[@dynamic_title.x]:";
+
+            var parse = System.Threading.Tasks.Task.Run(() => new[] { "[@self.x]", "[@ping.x]", "[@heading.x] [@heading.x]" }.Select(input => DynamicTokensParser.ParseDynamicTokens(ui, input)).ToList());
+
+            Assert.True(parse.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(new[] { false, false, true }, parse.Result.Select(p => p.SuccessfullyParsed));
+            Assert.Equal("Report: Report:", parse.Result[2].ParserResults);
+        }
+
         [Theory]
         [InlineData(OperatorEnum.NotEquals, "a", "b", true)]
         [InlineData(OperatorEnum.LessThan, "9", "10", true)]

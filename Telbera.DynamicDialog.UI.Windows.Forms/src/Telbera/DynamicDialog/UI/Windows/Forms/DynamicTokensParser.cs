@@ -30,12 +30,15 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms
 
                 // Tokens are found again after each replacement because inserting a value shifts
                 // later indexes; a value that itself holds a token gets expanded on the next pass.
+                // Each inserted value's token key is kept with the length of the text after it, so a
+                // token met again inside its own value (directly or through other values) is known.
+                List<KeyValuePair<string, int>> expanding = new List<KeyValuePair<string, int>>();
                 while (tokens.Count > 0)
                 {
                     Match token = tokens.First();
                     bool abortParsing = false;
 
-                    ProcessToken(token, ui, result, ref abortParsing);
+                    ProcessToken(token, ui, result, expanding, ref abortParsing);
 
                     if (abortParsing)
                     {
@@ -69,7 +72,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms
             return tokens;
         }
 
-        private static void ProcessToken(Match token, GeneratedUI ui, DynamicTokensParserResult result, ref bool abortParsing)
+        private static void ProcessToken(Match token, GeneratedUI ui, DynamicTokensParserResult result, List<KeyValuePair<string, int>> expanding, ref bool abortParsing)
         {
             int start = token.Value.IndexOf(startToken, StringComparison.Ordinal) + startToken.Length;
             // This is a length, not an index: for "[@A.B]" start is 2, the bracket is at 5, so the
@@ -88,6 +91,14 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms
             string propertyName = keyItems[1];
 
             Log.WriteLine("Parsed token: {0}", key);
+
+            // Values that end at or before this token are done; a key still being expanded would
+            // insert this token again and again.
+            expanding.RemoveAll(e => result.ParserResults.Length - e.Value <= token.Index);
+            if (expanding.Any(e => e.Key == key))
+            {
+                throw new ArgumentException(string.Format("Dynamic token {0} refers back to its own key", token.Value));
+            }
 
             object keyValue = null;
 
@@ -126,6 +137,7 @@ namespace Telbera.DynamicDialog.UI.Windows.Forms
                 return;
             }
 
+            expanding.Add(new KeyValuePair<string, int>(key, result.ParserResults.Length - token.Index - token.Length));
             result.ParserResults = result.ParserResults.Remove(token.Index, token.Length);
             result.ParserResults = result.ParserResults.Insert(token.Index, keyValue.ToString());
             result.SuccessfullyParsed = true;
