@@ -57,6 +57,10 @@ namespace ObdeTra {
         ICommand _checkInAndClose;
         ICommand _createAndContinue;
         ICommand _checkInAndRelease;
+        // The handlers this dialog puts on DocumentViewModel's static events; the window's
+        // closing removes them in SaveCheckInDialogSettings.
+        EventHandler _updateButtons;
+        EventHandler _updateStructured;
 
         public string OasVersion { get; set; }
         public string Title { get; private set; }
@@ -367,25 +371,19 @@ namespace ObdeTra {
                 Title = Properties.Resources.title_CheckinDocument;
             }           
             // Create delegate to update Enable/Disable buttons
-            DocumentViewModel.CheckBoxUpdated += delegate(object sender, EventArgs args)
+            _updateButtons = delegate(object sender, EventArgs args)
             {
                 UpdateButtons();
             };
-            // Create delegate to update Enable/Disable buttons
-            DocumentViewModel.CheckBoxMailUpdated += delegate (object sender, EventArgs args)
-            {
-                UpdateButtons();
-            };
+            DocumentViewModel.CheckBoxUpdated += _updateButtons;
+            DocumentViewModel.CheckBoxMailUpdated += _updateButtons;
             // Create delegate to update StructuredDocuments Enable
-            DocumentViewModel.CheckBoxUpdated += delegate (object sender, EventArgs args)
+            _updateStructured = delegate (object sender, EventArgs args)
             {
                 UpdateStructured();
             };
-            // Create delegate to update StructuredDocuments Enable
-            DocumentViewModel.CheckBoxMailUpdated += delegate (object sender, EventArgs args)
-            {
-                UpdateStructured();
-            };
+            DocumentViewModel.CheckBoxUpdated += _updateStructured;
+            DocumentViewModel.CheckBoxMailUpdated += _updateStructured;
             // Logon starts from the constructor and is not awaited. The constructor returns before
             // logon, class/format loading and FillData have run.
             if (!isLoadDefault)
@@ -447,12 +445,18 @@ namespace ObdeTra {
 
 
         /// <summary>
-        /// Runs on a worker thread but only reads properties of the view models. TabPages[0] is
+        /// Called as the window closes. It first takes this dialog's handlers off the static
+        /// checkbox events, so a closed dialog no longer reacts to the rows of a later one. The
+        /// save runs on a worker thread but only reads properties of the view models. TabPages[0] is
         /// always the new-document tab and TabPages[1] the revision tab, in the order the
         /// constructor builds them; the casts depend on that order.
         /// </summary>
         public async Task SaveCheckInDialogSettings()
         {
+            DocumentViewModel.CheckBoxUpdated -= _updateButtons;
+            DocumentViewModel.CheckBoxMailUpdated -= _updateButtons;
+            DocumentViewModel.CheckBoxUpdated -= _updateStructured;
+            DocumentViewModel.CheckBoxMailUpdated -= _updateStructured;
             await Task.Run(() =>
             {
 
