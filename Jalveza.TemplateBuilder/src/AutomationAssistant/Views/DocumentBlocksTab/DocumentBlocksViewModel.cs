@@ -175,8 +175,6 @@ namespace Jalveza.TemplateBuilder.GUI.AutomationAssistant.Views.DocumentBlocksTa
             catch (Exception e)
             {
                 OfficeDialog.ShowMessage("Editing of the building block has failed: \n" + e.Message, null, MessageBoxButton.OK, null, null, MessageBoxIcon.Error);
-                // Unlike create and delete, the error is rethrown after the message is shown.
-                throw;
             }
         }
 
