@@ -156,6 +156,27 @@ namespace WelveVia.Library.Tests
             Assert.Equal(new[] { ("B1", "second"), ("A1", "") }, revisions.Select(r => (r.Rev, r.RevisionComments)));
         }
 
+        // A saved query's sort statement orders the hits, also with a time span, and the count of such a query counts them.
+        [Fact]
+        public void ASortStatementOrdersTheHitsWithATimeSpanAndTheCountCountsThem()
+        {
+            string title = Unique("Order "), order = Unique("CO");
+            var doc = NewDocument(title, order);
+            var sorted = new SearchOptions { SearchKeyAttribText = title, UseAnyTime = true, ExtraOrderByStatement = "Dir.Doc_Rev desc" };
+            var search = new FindDocumentService.FindDocumentService();
+            try
+            {
+                Assert.Equal(new[] { "B1", "A1" }, search.LoadDocuments(sorted).Select(d => d.Rev));
+                Assert.Equal(2, search.GetSelectRecordsCount(sorted));
+            }
+            finally
+            {
+                Sql("begin DELETE FROM &AO.DOC_REFERENCE_OBJECT WHERE doc_class = :C; DELETE FROM &AO.EDM_FILE WHERE doc_class = :C; DELETE FROM &AO.DOCUMENT_ISSUE_ACCESS WHERE doc_class = :C;" +
+                    " DELETE FROM &AO.DOCUMENT_ISSUE_HISTORY WHERE doc_class = :C; DELETE FROM &AO.DOC_ISSUE WHERE doc_class = :C; DELETE FROM &AO.DOC_TITLE WHERE doc_class = :C;" +
+                    " DELETE FROM &AO.DOC_CLASS WHERE doc_class = :C; DELETE FROM &AO.CUSTOMER_ORDER WHERE order_no = :O; end;", ("C", doc.Class), ("O", order));
+            }
+        }
+
         // The content search finds the words in the stored files; "distributed to me" the revisions sent to the person;
         // a revision is found only where its access names the person or a group of the person.
         [Fact]

@@ -1247,12 +1247,6 @@ Dir.objid,
                     query.Append(")");
                 }
             }
-
-            if (!string.IsNullOrEmpty(searchOptions.ExtraOrderByStatement))
-            {
-                query.AppendLine("\n/*  Additional Order By statement from query tab      */ ");
-                query.Append($" ORDER BY {searchOptions.ExtraOrderByStatement}");
-            }
         }
 
         private static void BuildSelectOrderBy(SearchOptions searchOptions, StringBuilder query)
@@ -1261,6 +1255,13 @@ Dir.objid,
             bool useTimeSpan = searchOptions.UseTimeSpan;
             bool useAnytime = searchOptions.UseAnyTime;
             bool dateRefer = searchOptions.DateRefer;
+
+            if (!string.IsNullOrEmpty(searchOptions.ExtraOrderByStatement))
+            {
+                query.AppendLine("\n/*  Additional Order By statement from query tab      */ ");
+                query.Append($" ORDER BY {searchOptions.ExtraOrderByStatement}");
+                return;
+            }
 
             if (useSearchForContent && AGlobal.Connection.IFSVersion != ADDOIFSVersion.IFS7)
             {
