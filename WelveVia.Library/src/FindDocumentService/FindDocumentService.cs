@@ -556,13 +556,13 @@ select Dir.Doc_Class,
                                             and Doc_Rev = Dir.Doc_Rev
                                             and Doc_Sheet = Dir.Doc_Sheet)) Hi_Created_By,
                     (select Date_Created
-                    from IFSAPP.Document_Issue_History Dh4
+                    from {AppOwner}.Document_Issue_History Dh4
                     where Dh4.Doc_Class = Dir.Doc_Class
                     and Dh4.Doc_No = Dir.Doc_No
                     and Dh4.Doc_Sheet = Dir.Doc_Sheet
                     and Dh4.Doc_Rev = Dir.Doc_Rev
                     and Dh4.Line_No = (select Nvl(max(Line_No), 0)
-                                        from IFSAPP.Document_Issue_History
+                                        from {AppOwner}.Document_Issue_History
                                         where Doc_Class = Dir.Doc_Class
                                             and Doc_No = Dir.Doc_No
                                             and Doc_Rev = Dir.Doc_Rev
@@ -822,7 +822,7 @@ Dir.objid,
        /*-----------------------------------------------------*/
        /* TIMESPAN query 1 - Start                            */
        (select Dh.Doc_Class, Dh.Doc_No, Dh.Doc_Sheet, Dh.Doc_Rev, max(dhist.Date_Created) Latest_Handling
-          from IFSAPP.Doc_Issue Dh, IFSAPP.Document_Issue_History dhist
+          from {AppOwner}.Doc_Issue Dh, {AppOwner}.Document_Issue_History dhist
          where Dh.Dt_Cre between To_Date(:FROM_DATE, 'YYYY-MM-DD-HH24.MI.SS') - 1 and To_Date(:TO_DATE, 'YYYY-MM-DD-HH24.MI.SS') + 1
          and USER_CREATED = :USERID_INVOLVED
          and Dh.Doc_No = dhist.doc_no
@@ -854,7 +854,7 @@ Dir.objid,
        /*-----------------------------------------------------*/
        /* TIMESPAN query 1 - Start                            */
        (select Dh.Doc_Class, Dh.Doc_No, Dh.Doc_Sheet, Dh.Doc_Rev, max(dhist.Date_Created) Latest_Handling
-          from IFSAPP.Doc_Issue Dh, IFSAPP.Document_Issue_History dhist
+          from {AppOwner}.Doc_Issue Dh, {AppOwner}.Document_Issue_History dhist
          where Dh.Dt_Cre between To_Date(:FROM_DATE, 'YYYY-MM-DD-HH24.MI.SS') - 1 and To_Date(:TO_DATE, 'YYYY-MM-DD-HH24.MI.SS') + 1
          and Dh.Doc_No = dhist.doc_no
          group by Dh.Doc_Class, Dh.Doc_No, Dh.Doc_Sheet, Dh.Doc_Rev) Dh, 
@@ -960,24 +960,24 @@ Dir.objid,
                 select Dt2.Doc_Class, Dt2.Doc_No from {AppOwner}.Doc_Title Dt2 where Dt2.Doc_No like '%' || :KEY_ATTRIB_TEXT || '%'
                 UNION ALL
                 SELECT DI.Doc_Class, DI.Doc_No
-                FROM IFSAPP.Doc_Issue DI
+                FROM {AppOwner}.Doc_Issue DI
                 WHERE UPPER(DI.CORRESPONDENT) LIKE '%' || UPPER(:KEY_ATTRIB_TEXT) || '%'
                 UNION ALL
                 SELECT DI.Doc_Class, DI.Doc_No
-                FROM IFSAPP.Doc_Issue DI
+                FROM {AppOwner}.Doc_Issue DI
                 WHERE UPPER(DI.REFERENCE) LIKE '%' || UPPER(:KEY_ATTRIB_TEXT) || '%'
                 UNION ALL
                 SELECT DI.Doc_Class, DI.Doc_No
-                FROM IFSAPP.Doc_Issue DI
-                WHERE UPPER(IFSAPP.Doc_Issue_Api.Get_Correspondent_Name(
+                FROM {AppOwner}.Doc_Issue DI
+                WHERE UPPER({AppOwner}.Doc_Issue_Api.Get_Correspondent_Name(
                     CASE WHEN UPPER(DI.CORRESPONDENT) NOT LIKE '%' || UPPER(:KEY_ATTRIB_TEXT) || '%' 
                          THEN DI.CORRESPONDENT 
                          ELSE '' 
                     END, 'CUSTOMER')) LIKE '%' || UPPER(:KEY_ATTRIB_TEXT) || '%'
                 UNION ALL
                 SELECT DI.Doc_Class, DI.Doc_No
-                FROM IFSAPP.Doc_Issue DI
-                WHERE UPPER(IFSAPP.Doc_Issue_Api.Get_Correspondent_Name(
+                FROM {AppOwner}.Doc_Issue DI
+                WHERE UPPER({AppOwner}.Doc_Issue_Api.Get_Correspondent_Name(
                     CASE WHEN UPPER(DI.CORRESPONDENT) NOT LIKE '%' || UPPER(:KEY_ATTRIB_TEXT) || '%' 
                          THEN DI.CORRESPONDENT 
                          ELSE '' 
@@ -1242,8 +1242,8 @@ Dir.objid,
                     var conditionsWithCorrespondent = searchOptions.ExtraWhereConditions.Find((line) => line.Contains("Dir.CORRESPONDENT"));
                     query.Append(conditionsWithCorrespondent);
                     query.Append(" OR " + conditionsWithCorrespondent.Replace("Dir.CORRESPONDENT", "Dir.REFERENCE"));
-                    query.Append(" OR " + conditionsWithCorrespondent.Replace("Dir.CORRESPONDENT", "IFSAPP.Doc_Issue_Api.Get_Correspondent_Name(Dir.CORRESPONDENT,'CUSTOMER')"));
-                    query.Append(" OR " + conditionsWithCorrespondent.Replace("Dir.CORRESPONDENT", "IFSAPP.Doc_Issue_Api.Get_Correspondent_Name(Dir.CORRESPONDENT,'SUPPLIER')"));
+                    query.Append(" OR " + conditionsWithCorrespondent.Replace("Dir.CORRESPONDENT", $"{AppOwner}.Doc_Issue_Api.Get_Correspondent_Name(Dir.CORRESPONDENT,'CUSTOMER')"));
+                    query.Append(" OR " + conditionsWithCorrespondent.Replace("Dir.CORRESPONDENT", $"{AppOwner}.Doc_Issue_Api.Get_Correspondent_Name(Dir.CORRESPONDENT,'SUPPLIER')"));
                     query.Append(")");
                 }
             }
