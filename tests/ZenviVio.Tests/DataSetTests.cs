@@ -27,5 +27,17 @@ namespace ZenviVio.Tests
             Assert.Equal(Welralin.vbString, row.Field(1).Type);
             Assert.Equal(Welralin.vbNull, row.Field("DUE").Type);
         }
+
+        [Fact]
+        public void NumberColumnKeepsAFractionalValue()
+        {
+            var ds = new DB.DataSet.DataSet();
+            ds.InitializeEmpty("Prices");
+            Assert.True(ds.AddColumn("PRICE", DataType.Number));
+            ds.NewRow();
+            Assert.True(ds.SetValue(0, 0, 12.75));
+
+            Assert.Equal(12.75m, ds.GetValue(0, 0));
+        }
     }
 }

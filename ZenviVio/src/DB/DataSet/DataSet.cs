@@ -343,10 +343,12 @@ namespace ZenviVio.DB.DataSet
                         dataColumn.DataType = typeof(string);
                         break;
                     case DataType.Integer:
-                    // Number is stored as int, so fractional values assigned later are converted
-                    // or rejected by DataTable.
-                    case DataType.Number:
                         dataColumn.DataType = typeof(int);
+                        break;
+                    // Number is stored as decimal, as InitializeFromExcel does for number columns,
+                    // so fractional values keep their fraction.
+                    case DataType.Number:
+                        dataColumn.DataType = typeof(decimal);
                         break;
                     case DataType.Boolean:
                         dataColumn.DataType = typeof(bool);
