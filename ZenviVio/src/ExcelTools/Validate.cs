@@ -480,11 +480,11 @@ namespace ZenviVio.ExcelTools
                         {
                             case DataType.Integer:
                             // Number is checked with long.Parse as well, so decimals such as 1.5
-                            // fail; an empty cell also fails, because Value() is null and ToString
+                            // fail; an empty cell also fails, because get_Value() is null and ToString
                             // throws.
                             case DataType.Number:
                                 tInfo = " Number is expected ";
-                                long.Parse(excelCell.Value().ToString());
+                                long.Parse(excelCell.get_Value().ToString());
                                 break;
                             case DataType.Date:
                                 tInfo = " Date is expected ";
@@ -494,7 +494,7 @@ namespace ZenviVio.ExcelTools
                                 if (!excelCell.NumberFormat.ToString().Contains("y")
                                     && !excelCell.NumberFormat.ToString().Contains("d")
                                     && !excelCell.NumberFormat.ToString().Contains("m")
-                                    && !string.IsNullOrEmpty(excelCell.Value().ToString()))
+                                    && !string.IsNullOrEmpty(excelCell.get_Value().ToString()))
                                 {
                                     throw new WelralinException("Expected format was date format");
                                 }
@@ -504,7 +504,7 @@ namespace ZenviVio.ExcelTools
                                 tInfo = " Boolean is expected ";
                                 // bool.Parse accepts only True or False in any case, so a cell
                                 // holding 1 fails.
-                                bool.Parse(excelCell.Value().ToString());
+                                bool.Parse(excelCell.get_Value().ToString());
                                 break;
                             case DataType.Time:
                             case DataType.TimeStamp:
@@ -514,7 +514,7 @@ namespace ZenviVio.ExcelTools
                                 if (!excelCell.NumberFormat.ToString().Contains("h")
                                     && !excelCell.NumberFormat.ToString().Contains(":mm")
                                     && !excelCell.NumberFormat.ToString().Contains("ss")
-                                    && !string.IsNullOrEmpty(excelCell.Value().ToString()))
+                                    && !string.IsNullOrEmpty(excelCell.get_Value().ToString()))
                                 {
                                     throw new WelralinException("Expected format was time format");
                                 }
