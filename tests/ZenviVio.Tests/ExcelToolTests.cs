@@ -97,6 +97,18 @@ namespace ZenviVio.Tests
         }
 
         [Fact]
+        public void NumberCellHoldingADecimalIsValid()
+        {
+            _sheet.Range["A1"].Value = 1.5;
+            var validate = new Validate();
+            string status = string.Empty;
+            bool valid = false;
+            validate.CellDataType("A1", DataType.Number, ref status, ref valid);
+            Assert.True(valid);
+            Assert.Equal(string.Empty, status);
+        }
+
+        [Fact]
         public void TableRowsAreAddedAndTheirCellsWrittenAndRead()
         {
             _sheet.Range["A1:B1"].Value2 = new[] { "NO", "NAME" };

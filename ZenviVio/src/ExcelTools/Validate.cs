@@ -478,13 +478,16 @@ namespace ZenviVio.ExcelTools
                         }
                         switch (dataType)
                         {
+                            // An empty cell fails Integer and Number, because get_Value() is null
+                            // and ToString throws.
                             case DataType.Integer:
-                            // Number is checked with long.Parse as well, so decimals such as 1.5
-                            // fail; an empty cell also fails, because get_Value() is null and ToString
-                            // throws.
-                            case DataType.Number:
                                 tInfo = " Number is expected ";
                                 long.Parse(excelCell.get_Value().ToString());
+                                break;
+                            // Number is checked with double.Parse, so decimals such as 1.5 pass.
+                            case DataType.Number:
+                                tInfo = " Number is expected ";
+                                double.Parse(excelCell.get_Value().ToString());
                                 break;
                             case DataType.Date:
                                 tInfo = " Date is expected ";
