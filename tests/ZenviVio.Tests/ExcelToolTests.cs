@@ -85,6 +85,23 @@ namespace ZenviVio.Tests
         }
 
         [Fact]
+        public void ComboOnACellWithoutValidationGetsItsTitlesMessagesAndDropdown()
+        {
+            _sheet.Range["D1"].Value = "NO";
+            _book.Names.Add("Answers", "=Sheet1!$D$1:$D$2");
+            var validate = new Validate();
+            validate.AddCombo("Sheet1!A1", "Answers", "Pick", "Choose one", "Wrong", "Not in the list");
+            var validation = (ValidationClass)_sheet.Range["A1"].Validation;
+            Assert.Equal("Pick", validation.InputTitle);
+            Assert.Equal("Choose one", validation.InputMessage);
+            Assert.Equal("Wrong", validation.ErrorTitle);
+            Assert.Equal("Not in the list", validation.ErrorMessage);
+            Assert.True(validation.InCellDropdown);
+            Assert.True(validation.ShowInput);
+            Assert.True(validation.ShowError);
+        }
+
+        [Fact]
         public void IntegerCellHoldingAWholeNumberIsValid()
         {
             _sheet.Range["A1"].Value = 42;

@@ -152,14 +152,9 @@ namespace ZenviVio.ExcelTools
                             }
                             catch
                             {
-                                // On this path the titles, messages and dropdown flags below are
-                                // never set, and the formula is returned early.
                                 excelRangeToValidate.Validation.Add(xlDvType, ExcelInterop.XlDVAlertStyle.xlValidAlertStop, ExcelInterop.XlFormatConditionOperator.xlBetween, formula);
-                                Result.Success = true;
-                                return formula;
                             }
-                            // These settings are applied only after the Delete and Add above have
-                            // both succeeded.
+                            // These settings are applied to the rule added on either path above.
                             excelRangeToValidate.Validation.IgnoreBlank = true;
                             excelRangeToValidate.Validation.InCellDropdown = true;
                             // Null or empty arguments become empty strings, so no title or message
