@@ -186,5 +186,25 @@ namespace ZenviVio.Tests
             Assert.Equal(1, binding.RowCountNew);
             Assert.Equal(1, binding.RowCountDeleted);
         }
+
+        // Marking all rows modified leaves the user's pending deletion of a row to be saved, and marks every row after it.
+        [Fact]
+        public void AllRowsMarkedModifiedKeepTheDeletionOfARow()
+        {
+            Erp.LogOn();
+            var sheet = (Worksheet)(object)_book.ActiveSheet;
+            sheet.Range["A1:B4"].Value2 = new object[,] { { "DOC_CLASS", "DOC_NAME" }, { "K1", "One" }, { "K2", "Two" }, { "K3", "Three" } };
+            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B4"], null, XlYesNoGuess.xlYes);
+            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var binding = new Bindings.BindingObject.BindingObject();
+            Assert.True(binding.InitializeFromLocal("select doc_class, doc_name from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("M") + "'", table, "SaveClasses"));
+            table.ListRows[2].Delete();
+            sheet.Range["A3:B3"].Value = sheet.Range["A3:B3"].Value;
+            Assert.Equal(1, binding.RowCountDeleted);
+
+            binding.SetAllRowsModified();
+            Assert.Equal(1, binding.RowCountDeleted);
+            Assert.Equal(2, binding.RowCountModified);
+        }
     }
 }

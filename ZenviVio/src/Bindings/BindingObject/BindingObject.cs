@@ -430,9 +430,9 @@ namespace ZenviVio.Bindings.BindingObject
                     {
                         rowIndex = i;
                         // SetModified is only valid on an Unchanged row, so each row is accepted
-                        // first. A Deleted row is removed from the collection by AcceptChanges,
-                        // which shifts later rows down while i keeps counting. The catch then
-                        // stops the loop and logs the index it reached.
+                        // first. A Deleted row is passed over: AcceptChanges would remove it, drop
+                        // its pending deletion and shift later rows under i.
+                        if (CurrentSession.MirrorDataTable.Rows[i].RowState == DataRowState.Deleted) continue;
                         CurrentSession.MirrorDataTable.Rows[i].AcceptChanges();
                         CurrentSession.MirrorDataTable.Rows[i].SetModified();
                     }
