@@ -929,11 +929,10 @@ namespace ZenviVio.Bindings.BindingObject
                             var cellValue = cell.Value;
                             if (cellValue is string && string.IsNullOrEmpty(cellValue.ToString().Trim()))
                             {
-                                Type columnType = mirrorTableRows[rowReference][ExcelHelper.GetNewColumnIndex(i, this)].GetType();
+                                Type columnType = CurrentSession.MirrorDataTable.Columns[ExcelHelper.GetNewColumnIndex(i, this)].DataType;
                                 // A whitespace-only cell is stored as an empty string in string
-                                // columns. For any other type it becomes that type's default
-                                // value, such as 0 or DateTime.MinValue. GetType on DBNull yields
-                                // DBNull, which Activator can create.
+                                // columns. For any other type it becomes the column type's default
+                                // value, such as 0 or DateTime.MinValue.
                                 object emptyFromExcel = columnType == typeof(string) ? string.Empty : Activator.CreateInstance(columnType);
                                 mirrorTableRows[rowReference][ExcelHelper.GetNewColumnIndex(i, this)] = emptyFromExcel;
                             }
@@ -947,7 +946,7 @@ namespace ZenviVio.Bindings.BindingObject
                             var cellValue = cell.Value;
                             if (cellValue is string && string.IsNullOrEmpty(cellValue.ToString().Trim()))
                             {
-                                Type columnType = mirrorTableRows[rowReference][ExcelHelper.GetNewColumnIndex(i, this)].GetType();
+                                Type columnType = CurrentSession.MirrorDataTable.Columns[ExcelHelper.GetNewColumnIndex(i, this)].DataType;
                                 object emptyFromExcel = columnType == typeof(string) ? string.Empty : Activator.CreateInstance(columnType);
                                 mirrorTableRows[rowReference][ExcelHelper.GetNewColumnIndex(i, this)] = emptyFromExcel;
                             }
