@@ -227,5 +227,26 @@ namespace ZenviVio.Tests
             Assert.Equal("K9", binding.CurrentSession.MirrorDataTable.Rows[0]["DOC_CLASS"]);
             Assert.Equal(string.Empty, binding.CurrentSession.MirrorDataTable.Rows[0]["DOC_NAME"]);
         }
+
+        // A cell a macro cleared while events were off is read back with the row when the user edits another of its cells.
+        [Fact]
+        public void EditReadsBackACellClearedWhileTheMirrorHoldsText()
+        {
+            Erp.LogOn();
+            var sheet = (Worksheet)(object)_book.ActiveSheet;
+            sheet.Range["A1:B2"].Value2 = new object[,] { { "DOC_CLASS", "DOC_NAME" }, { "K1", "One" } };
+            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B2"], null, XlYesNoGuess.xlYes);
+            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var binding = new Bindings.BindingObject.BindingObject();
+            Assert.True(binding.InitializeFromLocal("select doc_class, doc_name from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("C") + "'", table, "SaveClasses"));
+            _excel.EnableEvents = false;
+            sheet.Range["B2"].Value = null;
+            _excel.EnableEvents = true;
+
+            sheet.Range["A2"].Value = "K9";
+            Assert.Equal(1, binding.RowCountModified);
+            Assert.Equal("K9", binding.CurrentSession.MirrorDataTable.Rows[0]["DOC_CLASS"]);
+            Assert.Equal(DBNull.Value, binding.CurrentSession.MirrorDataTable.Rows[0]["DOC_NAME"]);
+        }
     }
 }

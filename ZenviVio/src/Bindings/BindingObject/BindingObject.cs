@@ -917,9 +917,8 @@ namespace ZenviVio.Bindings.BindingObject
                     foreach (Range cell in excelRow.Range.Cells)
                     {
                         // Values are compared as text, so 1 and "1" count as equal. A cell that is
-                        // null while the mirror holds text reaches cell.Value.ToString() and
-                        // throws.
-                        if ((cell.Value == null && string.IsNullOrEmpty(mirrorTableRows[rowReference][ExcelHelper.GetNewColumnIndex(i, this)].ToString())) || cell.Value.ToString() == mirrorTableRows[rowReference][ExcelHelper.GetNewColumnIndex(i, this)].ToString())
+                        // null while the mirror holds text is read back below.
+                        if ((cell.Value == null && string.IsNullOrEmpty(mirrorTableRows[rowReference][ExcelHelper.GetNewColumnIndex(i, this)].ToString())) || (cell.Value != null && cell.Value.ToString() == mirrorTableRows[rowReference][ExcelHelper.GetNewColumnIndex(i, this)].ToString()))
                         {
                             i++;
                             continue;
