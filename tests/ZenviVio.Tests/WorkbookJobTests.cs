@@ -248,5 +248,26 @@ namespace ZenviVio.Tests
             Assert.Equal("K9", binding.CurrentSession.MirrorDataTable.Rows[0]["DOC_CLASS"]);
             Assert.Equal(DBNull.Value, binding.CurrentSession.MirrorDataTable.Rows[0]["DOC_NAME"]);
         }
+
+        // Text typed into a number cell of the first data row is put back to the mirror's number, as in any other row.
+        [Fact]
+        public void TextTypedIntoANumberCellOfTheFirstRowIsPutBack()
+        {
+            Erp.LogOn();
+            var sheet = (Worksheet)(object)_book.ActiveSheet;
+            sheet.Range["A1:B1"].Value2 = new[] { "DOC_CLASS", "AMOUNT" };
+            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B1"], null, XlYesNoGuess.xlYes);
+            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var binding = new Bindings.BindingObject.BindingObject();
+            Assert.True(binding.Initialize("select doc_class, cast(length(doc_name) as double precision) amount from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("F") + "'", table, "SaveClasses"));
+            table.Resize(sheet.Range["A1:B3"]);
+            sheet.Range["A2:B3"].Value2 = new object[,] { { "K1", 1.5 }, { "K2", 2.5 } };
+            Assert.Equal(2, binding.RowCount);
+
+            sheet.Range["B2"].Value = "x";
+            Assert.Equal(1.5, (object)sheet.Range["B2"].Value);
+            sheet.Range["B3"].Value = "y";
+            Assert.Equal(2.5, (object)sheet.Range["B3"].Value);
+        }
     }
 }

@@ -870,9 +870,9 @@ namespace ZenviVio.Bindings.BindingObject
             double valueDouble;
             DateTime valueTime;
 
-            // Row 0 is skipped by the type check, and the condition repeats itself. A bad value in
-            // the first data row is therefore not rejected here.
-            if (columnDataType == typeof(double) && rowReference != 0 && rowReference != 0
+            // The type check runs on rows the mirror holds, the first data row (0) among them. A row
+            // past the last mirror row has no value to put back and is not checked.
+            if (columnDataType == typeof(double) && rowReference < mirrorTableRows.Length
                         && intersectionObject.Value != null
                         && !double.TryParse(intersectionObject.Value.ToString(), out valueDouble))
             {
@@ -883,7 +883,7 @@ namespace ZenviVio.Bindings.BindingObject
                 if (ExcelHelper.MacroExist("WelralinOnError"))
                     CurrentDocument.Application.Run("WelralinOnError", TargetTable.Name, rowReference, colReference);
             }
-            else if (columnDataType == typeof(DateTime) && rowReference != 0 && rowReference != 0
+            else if (columnDataType == typeof(DateTime) && rowReference < mirrorTableRows.Length
                 && intersectionObject.Value != null
                 && !DateTime.TryParse(intersectionObject.Value.ToString(), out valueTime))
             {
