@@ -269,5 +269,32 @@ namespace ZenviVio.Tests
             sheet.Range["B3"].Value = "y";
             Assert.Equal(2.5, (object)sheet.Range["B3"].Value);
         }
+
+        // A watched column edited in a row below a deleted one hands the macro the edited row's data, its hidden OBJID among them.
+        [Fact]
+        public void WatchedColumnEditedBelowADeletedRowReachesTheMacroWithItsOwnRow()
+        {
+            Erp.LogOn();
+            var sheet = (Worksheet)(object)_book.ActiveSheet;
+            sheet.Range["A1:B1"].Value2 = new[] { "DOC_CLASS", "DOC_NAME" };
+            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B1"], null, XlYesNoGuess.xlYes);
+            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            Bindings.BindingObject.UpdatedDataRow watched = null;
+            ((WorkbookClass)_book).Macros["SurveillanceCellValueChanged"] = new Func<object, object, object, object, object>((column, before, after, row) => watched = (Bindings.BindingObject.UpdatedDataRow)row);
+            var binding = new Bindings.BindingObject.BindingObject();
+            Assert.True(binding.Initialize("select doc_class objid, doc_class, doc_name from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("S") + "'", table, "SaveClasses"));
+            table.Resize(sheet.Range["A1:B4"]);
+            sheet.Range["A2:B4"].Value2 = new object[,] { { "K1", "One" }, { "K2", "Two" }, { "K3", "Three" } };
+            for (int i = 1; i <= 3; i++) binding.GetRow(i)["OBJID"].SetValue("I" + i);
+            binding.AcceptChanges();
+            binding.Metadata["DOC_NAME"].UnderSurveillance = true;
+            table.ListRows[1].Delete();
+            sheet.Range["A2:B2"].Value = sheet.Range["A2:B2"].Value;
+            Assert.Equal(1, binding.RowCountDeleted);
+
+            sheet.Range["A3:B3"].Value2 = new object[,] { { "K3", "Drei" } };
+            Assert.Equal("I3", watched["OBJID"].Value);
+            Assert.Equal("Drei", watched["DOC_NAME"].Value);
+        }
     }
 }

@@ -797,7 +797,7 @@ namespace ZenviVio.Bindings.BindingObject
                                 {
                                     UpdatedDataRow row = ((Range)TargetTableRange
                                         .Rows[literator + 1])
-                                        .ItemArrayToListOfUpdatedRecords(CurrentSession.MirrorDataTable.Rows[literator], RowState.MODIFY, literator, this);
+                                        .ItemArrayToListOfUpdatedRecords(mirrorTableRows[literator], RowState.MODIFY, literator, this);
 
                                     if (currentValue is DBNull)
                                     {
