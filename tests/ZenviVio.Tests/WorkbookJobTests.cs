@@ -296,5 +296,26 @@ namespace ZenviVio.Tests
             Assert.Equal("I3", watched["OBJID"].Value);
             Assert.Equal("Drei", watched["DOC_NAME"].Value);
         }
+
+        // A date pasted as Excel's number past the last row of a table whose hidden OBJID comes first is added as that date.
+        [Fact]
+        public void DatePastedPastTheLastRowBesideAHiddenColumnIsAddedAsADate()
+        {
+            Erp.LogOn();
+            var sheet = (Worksheet)(object)_book.ActiveSheet;
+            sheet.Range["A1:B1"].Value2 = new[] { "DOC_CLASS", "VALID_FROM" };
+            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B1"], null, XlYesNoGuess.xlYes);
+            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var binding = new Bindings.BindingObject.BindingObject();
+            Assert.True(binding.Initialize("select doc_class objid, doc_class, cast(null as timestamp) valid_from from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("P") + "'", table, "SaveClasses"));
+            table.Resize(sheet.Range["A1:B3"]);
+            sheet.Range["A2:B3"].Value2 = new object[,] { { "K1", null }, { "K2", null } };
+            Assert.Equal(2, binding.RowCount);
+
+            table.Resize(sheet.Range["A1:B5"]);
+            sheet.Range["A5:B5"].Value2 = new object[,] { { "K4", 45000.0 } };
+            Assert.Equal(3, binding.RowCount);
+            Assert.Equal(DateTime.FromOADate(45000), binding.CurrentSession.MirrorDataTable.Rows[2]["VALID_FROM"]);
+        }
     }
 }

@@ -583,10 +583,9 @@ namespace ZenviVio.Bindings.BindingObject
                                     var cellValue = rows[i];
                                     var columnIndex = ExcelHelper.GetNewColumnIndex(i, this);
 
-                                    // The type is read using the Excel position i, while the value
-                                    // is written to the mapped columnIndex. These only agree when
-                                    // no hidden column comes before i.
-                                    if (CurrentSession.MirrorDataTable.Columns[i].DataType == typeof (DateTime))
+                                    // The type is read from the mapped columnIndex, the column the
+                                    // value is written to.
+                                    if (CurrentSession.MirrorDataTable.Columns[columnIndex].DataType == typeof (DateTime))
                                     {
                                         if (cellValue is double)
                                         {
@@ -609,7 +608,7 @@ namespace ZenviVio.Bindings.BindingObject
                                         }
 
                                     }
-                                    else if (CurrentSession.MirrorDataTable.Columns[i].DataType == typeof (double))
+                                    else if (CurrentSession.MirrorDataTable.Columns[columnIndex].DataType == typeof (double))
                                     {
                                         if (cellValue.GetType() != typeof (double))
                                         {
