@@ -317,5 +317,28 @@ namespace ZenviVio.Tests
             Assert.Equal(3, binding.RowCount);
             Assert.Equal(DateTime.FromOADate(45000), binding.CurrentSession.MirrorDataTable.Rows[2]["VALID_FROM"]);
         }
+
+        // Text pasted over rows into a text column of a table whose hidden OBJID comes first is checked against that column, not the number column before it.
+        [Fact]
+        public void TextPastedIntoATextColumnBesideAHiddenColumnIsKept()
+        {
+            Erp.LogOn();
+            var sheet = (Worksheet)(object)_book.ActiveSheet;
+            sheet.Range["A1:C1"].Value2 = new[] { "DOC_CLASS", "AMOUNT", "DOC_NAME" };
+            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:C1"], null, XlYesNoGuess.xlYes);
+            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var binding = new Bindings.BindingObject.BindingObject();
+            Assert.True(binding.Initialize("select doc_class objid, doc_class, cast(length(doc_name) as double precision) amount, doc_name from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("T") + "'", table, "SaveClasses"));
+            table.Resize(sheet.Range["A1:C3"]);
+            sheet.Range["A2:C3"].Value2 = new object[,] { { "K1", 1.5, "One" }, { "K2", 2.5, "Two" } };
+            Assert.Equal(2, binding.RowCount);
+
+            sheet.Range["C2:C3"].Value2 = new object[,] { { "Uno" }, { "Dos" } };
+            Assert.Equal(new object[] { "Uno", "Dos" }, new[] { "C2", "C3" }.Select(a => (object)sheet.Range[a].Value));
+            Assert.Equal("Uno", binding.CurrentSession.MirrorDataTable.Rows[0]["DOC_NAME"]);
+
+            sheet.Range["B2:B3"].Value2 = new object[,] { { "x" }, { "y" } };
+            Assert.Equal(new object[] { 1.5, 2.5 }, new[] { "B2", "B3" }.Select(a => (object)sheet.Range[a].Value));
+        }
     }
 }

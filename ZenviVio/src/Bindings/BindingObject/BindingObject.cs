@@ -460,15 +460,15 @@ namespace ZenviVio.Bindings.BindingObject
             // Check input data type
             foreach (Range cell in intersectionObject.Cells)
             {
-                // cell.Column is a sheet column number, so it is only comparable to mirror column
-                // indexes when the table starts in column A.
-                if (cell.Column - 1 >= CurrentSession.MirrorDataTable.Columns.Count) break;
+                // A cell's mirror column is the first changed cell's mirror column plus the cell's
+                // offset from it, the column an invalid value is reset from below.
+                if (colReference + Math.Abs(x - cell.Column) >= CurrentSession.MirrorDataTable.Columns.Count) break;
                 // Type checks only run on cells of rows the mirror holds, for example on a paste
                 // over existing rows. An invalid cell is reset to the mirror value at the matching
                 // offset; a row past the last mirror row has no such value and is not checked.
                 if (rowReference + Math.Abs(y - cell.Row) < mirrorTableRows.Length)
                 {
-                    Type columnDataType = CurrentSession.MirrorDataTable.Columns[cell.Column - 1].DataType;
+                    Type columnDataType = CurrentSession.MirrorDataTable.Columns[colReference + Math.Abs(x - cell.Column)].DataType;
                     colReferenceTemp = Math.Abs(x - cell.Column);
                     rowReferenceTemp = Math.Abs(y - cell.Row);
                     double valueDouble;
