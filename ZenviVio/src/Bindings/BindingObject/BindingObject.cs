@@ -1261,7 +1261,7 @@ namespace ZenviVio.Bindings.BindingObject
                     Range range;
                     if (Keyboard.IsKeyDown(Key.Return))
                     {
-                        columnMetadata = CurrentSession.SessionMetadata[ExcelHelper.GetNewColumnIndex((columnRef - 1), this)];
+                        columnMetadata = CurrentSession.SessionMetadata[ExcelHelper.GetNewColumnIndex((columnRef - TargetTableRange.Column), this)];
                         string columnChar = GetExcelColumnName(columnRef);
                         var workSheet = (Worksheet)CurrentDocument.ActiveSheet;
                         // Activate the cell for proper behaviour of focus
