@@ -340,5 +340,27 @@ namespace ZenviVio.Tests
             sheet.Range["B2:B3"].Value2 = new object[,] { { "x" }, { "y" } };
             Assert.Equal(new object[] { 1.5, 2.5 }, new[] { "B2", "B3" }.Select(a => (object)sheet.Range[a].Value));
         }
+
+        // A note the user adds to a cell is copied into its comment column on Update, also below a row whose cell has no note.
+        [Fact]
+        public void NoteBelowARowWithoutOneIsCopiedIntoItsCommentColumn()
+        {
+            Erp.LogOn();
+            var sheet = (Worksheet)(object)_book.ActiveSheet;
+            sheet.Range["A1:C1"].Value2 = new[] { "DOC_CLASS", "DOC_NAME", "NOTE" };
+            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:C1"], null, XlYesNoGuess.xlYes);
+            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var binding = new Bindings.BindingObject.BindingObject();
+            Assert.True(binding.Initialize("select doc_class, doc_name, doc_name note from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("O") + "'", table, "SaveClasses"));
+            binding.Metadata["DOC_NAME"].CommentColumnName = "NOTE";
+            table.Resize(sheet.Range["A1:C3"]);
+            sheet.Range["A2:C3"].Value2 = new object[,] { { "K1", "One", null }, { "K2", "Two", null } };
+            binding.AcceptChanges();
+
+            sheet.Range["B3"].AddComment("Check the second");
+            binding.Update();
+            Assert.Equal("Check the second", sheet.Range["C3"].Value);
+            Assert.Equal("Check the second", binding.CurrentSession.MirrorDataTable.Rows[1]["NOTE"]);
+        }
     }
 }

@@ -1806,8 +1806,8 @@ namespace ZenviVio.Bindings.BindingObject
                     foreach (ListRow row in table.ListRows)
                     {
                         // This copies the cell notes back into the comment column so they are
-                        // saved with the row. A cell with no note throws, and the empty catch then
-                        // skips the rest of that column.
+                        // saved with the row. A cell with no note leaves its row's comment as it is.
+                        if (((Range)row.Range.Cells[1, targetListColumn.Index]).Comment == null) continue;
                         string cellComment = ((Range)row.Range.Cells[1, targetListColumn.Index]).Comment.Text();
                         ((Range)row.Range.Cells[1, commentsListColumn.Index]).Value2 = cellComment;
                     }
