@@ -101,26 +101,17 @@ namespace ZenviVio.Tests
             Assert.True(validation.ShowError);
         }
 
-        [Fact]
-        public void IntegerCellHoldingAWholeNumberIsValid()
+        // A filled cell passes its own number type's check: a whole number as Integer, a decimal as Number.
+        [Theory]
+        [InlineData(42, DataType.Integer)]
+        [InlineData(1.5, DataType.Number)]
+        public void NumberCellHoldingAValueOfItsTypeIsValid(object value, DataType dataType)
         {
-            _sheet.Range["A1"].Value = 42;
+            _sheet.Range["A1"].Value = value;
             var validate = new Validate();
             string status = string.Empty;
             bool valid = false;
-            validate.CellDataType("A1", DataType.Integer, ref status, ref valid);
-            Assert.True(valid);
-            Assert.Equal(string.Empty, status);
-        }
-
-        [Fact]
-        public void NumberCellHoldingADecimalIsValid()
-        {
-            _sheet.Range["A1"].Value = 1.5;
-            var validate = new Validate();
-            string status = string.Empty;
-            bool valid = false;
-            validate.CellDataType("A1", DataType.Number, ref status, ref valid);
+            validate.CellDataType("A1", dataType, ref status, ref valid);
             Assert.True(valid);
             Assert.Equal(string.Empty, status);
         }

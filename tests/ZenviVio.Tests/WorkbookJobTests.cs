@@ -28,6 +28,15 @@ namespace ZenviVio.Tests
             _connect.OnConnection(_excel, ext_ConnectMode.ext_cm_AfterStartup, null, ref custom);
         }
 
+        // A table over the sheet's range with its first row as headers, whose save macro SaveClasses does nothing.
+        private ListObject AddTable(Worksheet sheet, string address, object values)
+        {
+            sheet.Range[address].Value2 = values;
+            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range[address], null, XlYesNoGuess.xlYes);
+            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            return table;
+        }
+
         [Fact]
         public void AttachmentsAreSavedWithTheWorkbookAndReadBack()
         {
@@ -125,9 +134,7 @@ namespace ZenviVio.Tests
         {
             Erp.LogOn();
             var sheet = (Worksheet)(object)_book.ActiveSheet;
-            sheet.Range["A1:B4"].Value2 = new object[,] { { "DOC_CLASS", "DOC_NAME" }, { "K1", "One" }, { "K2", "Two" }, { "K3", "Three" } };
-            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B4"], null, XlYesNoGuess.xlYes);
-            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var table = AddTable(sheet, "A1:B4", new object[,] { { "DOC_CLASS", "DOC_NAME" }, { "K1", "One" }, { "K2", "Two" }, { "K3", "Three" } });
             var binding = new Bindings.BindingObject.BindingObject();
             Assert.True(binding.InitializeFromLocal("select doc_class, doc_name from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("D") + "'", table, "SaveClasses"));
 
@@ -146,9 +153,7 @@ namespace ZenviVio.Tests
         {
             Erp.LogOn();
             var sheet = (Worksheet)(object)_book.ActiveSheet;
-            sheet.Range["A1:B1"].Value2 = new[] { "DOC_CLASS", "AMOUNT" };
-            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B1"], null, XlYesNoGuess.xlYes);
-            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var table = AddTable(sheet, "A1:B1", new[] { "DOC_CLASS", "AMOUNT" });
             var binding = new Bindings.BindingObject.BindingObject();
             Assert.True(binding.Initialize("select doc_class, cast(length(doc_name) as double precision) amount from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("N") + "'", table, "SaveClasses"));
             table.Resize(sheet.Range["A1:B3"]);
@@ -170,9 +175,7 @@ namespace ZenviVio.Tests
         {
             Erp.LogOn();
             var sheet = (Worksheet)(object)_book.ActiveSheet;
-            sheet.Range["A1:B1"].Value2 = new[] { "DOC_CLASS", "DOC_NAME" };
-            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B1"], null, XlYesNoGuess.xlYes);
-            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var table = AddTable(sheet, "A1:B1", new[] { "DOC_CLASS", "DOC_NAME" });
             var binding = new Bindings.BindingObject.BindingObject();
             Assert.True(binding.Initialize("select doc_class objid, doc_class objversion, doc_class, doc_name from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("R") + "'", table, "SaveClasses"));
             table.Resize(sheet.Range["A1:B4"]);
@@ -193,9 +196,7 @@ namespace ZenviVio.Tests
         {
             Erp.LogOn();
             var sheet = (Worksheet)(object)_book.ActiveSheet;
-            sheet.Range["A1:B4"].Value2 = new object[,] { { "DOC_CLASS", "DOC_NAME" }, { "K1", "One" }, { "K2", "Two" }, { "K3", "Three" } };
-            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B4"], null, XlYesNoGuess.xlYes);
-            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var table = AddTable(sheet, "A1:B4", new object[,] { { "DOC_CLASS", "DOC_NAME" }, { "K1", "One" }, { "K2", "Two" }, { "K3", "Three" } });
             var binding = new Bindings.BindingObject.BindingObject();
             Assert.True(binding.InitializeFromLocal("select doc_class, doc_name from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("M") + "'", table, "SaveClasses"));
             table.ListRows[2].Delete();
@@ -213,9 +214,7 @@ namespace ZenviVio.Tests
         {
             Erp.LogOn();
             var sheet = (Worksheet)(object)_book.ActiveSheet;
-            sheet.Range["A1:B2"].Value2 = new object[,] { { "DOC_CLASS", "DOC_NAME" }, { "K1", null } };
-            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B2"], null, XlYesNoGuess.xlYes);
-            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var table = AddTable(sheet, "A1:B2", new object[,] { { "DOC_CLASS", "DOC_NAME" }, { "K1", null } });
             var binding = new Bindings.BindingObject.BindingObject();
             Assert.True(binding.InitializeFromLocal("select doc_class, doc_name from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("W") + "'", table, "SaveClasses"));
             _excel.EnableEvents = false;
@@ -234,9 +233,7 @@ namespace ZenviVio.Tests
         {
             Erp.LogOn();
             var sheet = (Worksheet)(object)_book.ActiveSheet;
-            sheet.Range["A1:B2"].Value2 = new object[,] { { "DOC_CLASS", "DOC_NAME" }, { "K1", "One" } };
-            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B2"], null, XlYesNoGuess.xlYes);
-            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var table = AddTable(sheet, "A1:B2", new object[,] { { "DOC_CLASS", "DOC_NAME" }, { "K1", "One" } });
             var binding = new Bindings.BindingObject.BindingObject();
             Assert.True(binding.InitializeFromLocal("select doc_class, doc_name from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("C") + "'", table, "SaveClasses"));
             _excel.EnableEvents = false;
@@ -255,9 +252,7 @@ namespace ZenviVio.Tests
         {
             Erp.LogOn();
             var sheet = (Worksheet)(object)_book.ActiveSheet;
-            sheet.Range["A1:B1"].Value2 = new[] { "DOC_CLASS", "AMOUNT" };
-            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B1"], null, XlYesNoGuess.xlYes);
-            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var table = AddTable(sheet, "A1:B1", new[] { "DOC_CLASS", "AMOUNT" });
             var binding = new Bindings.BindingObject.BindingObject();
             Assert.True(binding.Initialize("select doc_class, cast(length(doc_name) as double precision) amount from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("F") + "'", table, "SaveClasses"));
             table.Resize(sheet.Range["A1:B3"]);
@@ -276,9 +271,7 @@ namespace ZenviVio.Tests
         {
             Erp.LogOn();
             var sheet = (Worksheet)(object)_book.ActiveSheet;
-            sheet.Range["A1:B1"].Value2 = new[] { "DOC_CLASS", "DOC_NAME" };
-            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B1"], null, XlYesNoGuess.xlYes);
-            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var table = AddTable(sheet, "A1:B1", new[] { "DOC_CLASS", "DOC_NAME" });
             Bindings.BindingObject.UpdatedDataRow watched = null;
             ((WorkbookClass)_book).Macros["SurveillanceCellValueChanged"] = new Func<object, object, object, object, object>((column, before, after, row) => watched = (Bindings.BindingObject.UpdatedDataRow)row);
             var binding = new Bindings.BindingObject.BindingObject();
@@ -303,9 +296,7 @@ namespace ZenviVio.Tests
         {
             Erp.LogOn();
             var sheet = (Worksheet)(object)_book.ActiveSheet;
-            sheet.Range["A1:B1"].Value2 = new[] { "DOC_CLASS", "VALID_FROM" };
-            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:B1"], null, XlYesNoGuess.xlYes);
-            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var table = AddTable(sheet, "A1:B1", new[] { "DOC_CLASS", "VALID_FROM" });
             var binding = new Bindings.BindingObject.BindingObject();
             Assert.True(binding.Initialize("select doc_class objid, doc_class, cast(null as timestamp) valid_from from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("P") + "'", table, "SaveClasses"));
             table.Resize(sheet.Range["A1:B3"]);
@@ -324,9 +315,7 @@ namespace ZenviVio.Tests
         {
             Erp.LogOn();
             var sheet = (Worksheet)(object)_book.ActiveSheet;
-            sheet.Range["A1:C1"].Value2 = new[] { "DOC_CLASS", "AMOUNT", "DOC_NAME" };
-            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:C1"], null, XlYesNoGuess.xlYes);
-            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var table = AddTable(sheet, "A1:C1", new[] { "DOC_CLASS", "AMOUNT", "DOC_NAME" });
             var binding = new Bindings.BindingObject.BindingObject();
             Assert.True(binding.Initialize("select doc_class objid, doc_class, cast(length(doc_name) as double precision) amount, doc_name from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("T") + "'", table, "SaveClasses"));
             table.Resize(sheet.Range["A1:C3"]);
@@ -347,9 +336,7 @@ namespace ZenviVio.Tests
         {
             Erp.LogOn();
             var sheet = (Worksheet)(object)_book.ActiveSheet;
-            sheet.Range["A1:C1"].Value2 = new[] { "DOC_CLASS", "DOC_NAME", "NOTE" };
-            var table = sheet.ListObjects.Add(XlListObjectSourceType.xlSrcRange, sheet.Range["A1:C1"], null, XlYesNoGuess.xlYes);
-            ((WorkbookClass)_book).Macros["SaveClasses"] = new Func<object, object, object>((rows, name) => null);
+            var table = AddTable(sheet, "A1:C1", new[] { "DOC_CLASS", "DOC_NAME", "NOTE" });
             var binding = new Bindings.BindingObject.BindingObject();
             Assert.True(binding.Initialize("select doc_class, doc_name, doc_name note from @APPOWNER.DOC_CLASS where doc_class = '" + Erp.Unique("O") + "'", table, "SaveClasses"));
             binding.Metadata["DOC_NAME"].CommentColumnName = "NOTE";
